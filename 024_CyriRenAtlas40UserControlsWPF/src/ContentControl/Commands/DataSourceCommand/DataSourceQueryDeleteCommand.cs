@@ -1,0 +1,39 @@
+using System.Windows;
+using System.Windows.Input;
+using CyriRen.Atlas40.AtlasCommon.UserInterface ;
+using Word = Microsoft.Office.Interop.Word;
+using Excel = Microsoft.Office.Interop.Excel;
+using PowerPoint = Microsoft.Office.Interop.PowerPoint;
+using Core40 = Microsoft.Office.Core;
+
+namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Commands.DataSourceCommand
+{
+    public class DataSourceQueryDeleteCommand : CommandModel
+    {
+       public DataSourceQueryDeleteCommand(string text)
+            : base(text)
+        {
+
+        }
+
+      /// <summary>
+      /// Enabled only with a valid connection and a SavedQueryTVI focused in the tree. Handled ends
+      /// routing, and a foreign sender leaves CanExecute false.
+      /// </summary>
+      public override void OnQueryEnabled( object sender , System.Windows.Input.CanExecuteRoutedEventArgs e )
+        {
+            AtlasUserContentControlDataSource myCount = sender as AtlasUserContentControlDataSource;
+
+            if( myCount != null )
+            {
+                e.CanExecute = ( myCount.DataConnectionValid ) && ( myCount.FocusedTreeViewItem is SavedQueryTVI );
+            }
+
+            e.Handled = true ;
+        }
+
+        public override void OnExecute( object sender , System.Windows.Input.ExecutedRoutedEventArgs e )
+        {
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using GalaSoft.MvvmLight.Messaging;
+using CyriRen.Atlas.DBDesigner.MVM.ViewModel;
+using CyriRen.Atlas40.AtlasCommonClient.WPF;
+using System.Windows;
+using System.Windows.Controls;
+
+
+namespace CyriRen.Atlas.DBDesigner.View
+{
+    /// <summary>
+    /// Interaction logic for EnumSelectorView.xaml
+    /// </summary>
+    public partial class EnumSelectorView : ViewBase
+    {
+        /// <summary>
+        /// Holds only the enum grid. No messenger registrations, so closing needs no cleanup.
+        /// </summary>
+        public EnumSelectorView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using GalaSoft.MvvmLight.Messaging;
+using CyriRen.Atlas.DBDesigner.MVM.ViewModel;
+using CyriRen.Atlas40.AtlasCommonClient.WPF;
+using System.Windows;
+using System.Windows.Controls;
+
+
+namespace CyriRen.Atlas.DBDesigner.View
+{
+    /// <summary>
+    /// Interaction logic for MultiFieldSelectorView.xaml
+    /// </summary>
+    public partial class MultiFieldSelectorView : ViewBase
+    {
+        /// <summary>
+        /// Holds only the field grid. No messenger registrations, so closing the window needs no
+        /// cleanup.
+        /// </summary>
+        public MultiFieldSelectorView()
+        {
+            InitializeComponent();
+        }
+    }
+}

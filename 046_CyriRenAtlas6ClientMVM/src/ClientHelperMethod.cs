@@ -1,0 +1,16 @@
+using CyriRen.Atlas6.Common.PCL;
+
+namespace CyriRen.Atlas6.Client.MVM
+{
+    internal class ClientHelperMethod
+    {
+        public static int AccSecurityFlagIndexConverter(LogonCredential logonCredential)
+        {
+            // Maps the two remember flags to 50 (both), 25 (user name only) or 0; password without
+            // user name also gives 0.
+            return logonCredential.RememberPassword && logonCredential.RememberUserName ? 50
+                : (!logonCredential.RememberPassword && logonCredential.RememberUserName ? 25
+                    : 0);
+        }
+    }
+}

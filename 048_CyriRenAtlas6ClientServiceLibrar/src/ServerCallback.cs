@@ -1,0 +1,11 @@
+using CyriRen.Atlas6.Contracts.Contract;
+
+namespace CyriRen.Atlas6.ClientServiceLibrary
+{
+    public class ServerCallback
+    {
+        public void Signal()
+        {
+        }
+    }
+}

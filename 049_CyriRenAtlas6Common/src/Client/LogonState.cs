@@ -1,0 +1,11 @@
+namespace CyriRen.Atlas6.Common.Client
+{
+    /// <summary>
+    /// LoggedOut is zero, so an unassigned LogonState reads as logged out.
+    /// </summary>
+    public enum LogonState
+    {
+        LoggedOut = 0,
+        LoggedIn = 1
+    }
+}

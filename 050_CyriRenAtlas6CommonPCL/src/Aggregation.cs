@@ -1,0 +1,18 @@
+namespace CyriRen.Atlas6.Common.PCL
+{
+    public enum Aggregation
+    {
+        /// <summary>
+        /// None is set to -1, so Average is 0 and each later member is its position minus one; code
+        /// that stores or compares numeric values depends on this offset.
+        /// </summary>
+        None = -1,
+        Average,
+        Sum,
+        Minimum,
+        Maximum,
+        Count,
+        Database,
+        MultipleFieldSum
+    }
+}

@@ -1,0 +1,31 @@
+namespace CyriRen.Atlas6.Common.PCL
+{
+    /// <summary>
+    /// Member names serve as query attribute keys; renaming a member changes the key that code
+    /// written against the old name expects.
+    /// </summary>
+    public enum AtlasQueryAttributeName
+    {
+        DataAreaId,
+        Id,
+        Language,
+        Property,
+        RecordLimit,
+        SysValue,
+        CacheName,
+        ReturnValue,
+        ReturnField,
+        DisableValidation,
+        PageStartIndex,
+        PageLimit,
+        AtomicTransaction,
+        InsertChildRecordsFirst,
+        IgnoreIfRecordExist,
+        DoInsert,
+        DoDelete,
+        DataAreaId_Ref,
+        CrossCompany,
+        SuccessMethodCall,
+        FailureMethodCall
+    }
+}

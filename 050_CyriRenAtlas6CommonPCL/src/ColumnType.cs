@@ -1,0 +1,17 @@
+namespace CyriRen.Atlas6.Common.PCL
+{
+    /// <summary>
+    /// The kind of a report column; AXField is data read from the source, and the other kinds are
+    /// produced during processing.
+    /// </summary>
+    public enum ColumnType
+    {
+        AXField,
+        CalculatedField,
+        ManagedColumn,
+        Rank,
+        RunningBalance,
+        Percentage
+    }
+    
+}

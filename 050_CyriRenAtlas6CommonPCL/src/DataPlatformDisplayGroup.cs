@@ -1,0 +1,10 @@
+namespace CyriRen.Atlas6.Common.PCL
+{
+    public enum DataPlatformDisplayGroup
+    {
+        /// <summary>
+        /// Groups used for display, a smaller set than DataPlatformGroup.
+        /// </summary>
+        AX, CRM, DB, OLAP, OData
+    }
+}

@@ -1,0 +1,10 @@
+namespace CyriRen.Atlas6.Common.PCL
+{
+    public enum DataPlatformGroup
+    {
+        /// <summary>
+        /// Starts at AX = 0; the order fixes each group's numeric value.
+        /// </summary>
+        AX = 0, CRM, DB, OLAP, Mobile, HubSpot, OData, Management
+    }
+}

@@ -1,0 +1,10 @@
+namespace CyriRen.Atlas6.Common.PCL
+{
+    public enum DataSourceFetchMode
+    {
+        /// <summary>
+        /// Whether a joined data source yields one related record or many per parent record.
+        /// </summary>
+        OneToOne, OneToMany
+    }
+}

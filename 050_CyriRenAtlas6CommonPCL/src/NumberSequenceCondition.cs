@@ -1,0 +1,13 @@
+namespace CyriRen.Atlas6.Common.PCL
+{
+    public enum NumberSequenceCondition
+    {
+        /// <summary>
+        /// When a new number is taken from a sequence: with the balance, once per run, or for every
+        /// line.
+        /// </summary>
+        InConnectionWithBalance,
+        OnceOnly,
+        EveryLine
+    }
+}

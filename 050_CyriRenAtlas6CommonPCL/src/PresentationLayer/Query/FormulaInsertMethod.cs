@@ -1,0 +1,10 @@
+namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Query
+{
+    public enum FormulaInsertMethod
+    {
+        /// <summary>
+        /// UDF inserts a formula as a user-defined function; Native uses a built-in formula.
+        /// </summary>
+        UDF, Native
+    }
+}

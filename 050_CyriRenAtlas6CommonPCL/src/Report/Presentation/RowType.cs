@@ -1,0 +1,10 @@
+namespace CyriRen.Atlas6.Common.PCL.Report.Presentation
+{
+    public enum RowType
+    {
+        /// <summary>
+        /// The kinds of row written to a report table.
+        /// </summary>
+        Data, ReportColumnHeader, GrandTotal, Blank, DataHeader, ReportTitle
+    }
+}

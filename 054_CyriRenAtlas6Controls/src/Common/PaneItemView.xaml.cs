@@ -1,0 +1,15 @@
+using CyriRen.Atlas6.Controls.MVM.Panes;
+
+namespace CyriRen.Atlas6.Controls.Common
+{
+    public partial class PaneItemView
+    {
+        /// <summary>
+        /// All of the view's content comes from its XAML.
+        /// </summary>
+        public PaneItemView()
+        {
+            InitializeComponent();
+        }
+    }
+}

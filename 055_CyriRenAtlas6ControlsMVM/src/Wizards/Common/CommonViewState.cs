@@ -1,0 +1,11 @@
+namespace CyriRen.Atlas6.Controls.MVM.Wizards.Common
+{
+    /// <summary>
+    /// Tells whether a common wizard view shows its normal layout or search results.
+    /// </summary>
+    public enum CommonViewState
+    {
+        Normal,
+        Search
+    }
+}

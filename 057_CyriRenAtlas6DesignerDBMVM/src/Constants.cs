@@ -1,0 +1,18 @@
+namespace CyriRen.Atlas6.Designer.DB.MVM
+{
+    /// <summary>
+    /// Data type names as plain strings.
+    /// </summary>
+    public class Constants
+    {
+        #region Data type
+
+        public class DataType
+        {
+            public const string Int = "int";
+            public const string String = "string";
+        }
+
+        #endregion Data type
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using GalaSoft.MvvmLight;
+
+namespace CyriRen.Atlas6.DesktopClient.MVM.ViewModel.Tabs
+{
+    /// <summary>
+    /// Pairs a grouping option with its display label; equality depends on Value only, so two items
+    /// with the same Value but different labels count as equal.
+    /// </summary>
+    public class ProjectGroupPropertyViewModel
+    {
+        public ProjectGroupProperty Value { get; set; }
+
+        public String Label { get; set; }
+
+        public ProjectGroupPropertyViewModel(ProjectGroupProperty value, String label)
+        {
+            Value = value;
+            Label = label;
+        }
+
+        public override int GetHashCode()
+        {
+            return Value.GetHashCode();
+        }
+
+        public override bool Equals(object obj)
+        {
+            // Compares hash codes, meaning Value alone; obj must not be null.
+            return obj.GetHashCode().Equals(GetHashCode());
+        }
+    }
+}

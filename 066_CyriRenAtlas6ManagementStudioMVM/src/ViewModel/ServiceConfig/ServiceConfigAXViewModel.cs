@@ -1,0 +1,80 @@
+using CyriRen.Atlas6.Common.ServiceConfig;
+using CyriRen.Atlas6.Common.ServiceType;
+using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties;
+using GalaSoft.MvvmLight;
+using ServiceType = CyriRen.Atlas6.Common.PCL.ServiceType.Service;
+using AxService = CyriRen.Atlas6.Common.PCL.ServiceType.AxService;
+
+
+namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig
+{
+    /// <summary>
+    /// Settings for the ERP back end: a server name and a port kept as text in the underlying
+    /// config.
+    /// </summary>
+    public class ServiceConfigAXViewModel : CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig.ServiceConfigViewModel, IServiceConfigAXViewModel
+    {
+        public ServiceConfigAXViewModel(IServiceConfigAX serviceConfig, ServiceViewModel serviceViewModel = null)
+            : base(serviceConfig, serviceViewModel)
+        {
+            ServiceConfig = serviceConfig;
+        }
+
+        public IServiceConfigAX ServiceConfig { get; private set; }
+        public ServiceType Service
+        {
+            get
+            {
+                var service = new AxService();
+                service.BackendServerName = this.AXServerName ?? string.Empty;
+                // int.Parse throws if the stored port is not numeric. The setter below keeps only
+                // parseable text, but the config can be filled from elsewhere.
+                service.BackendPort = this.AXPortNumber != null ? int.Parse(this.AXPortNumber) : 0;
+                return service;
+            }
+        }
+
+        public void AssignFrom(IServiceConfigAXViewModel assignFrom)
+        {
+            base.AssignFrom(assignFrom);
+            AXPortNumber = assignFrom.AXPortNumber;
+            AXServerName = assignFrom.AXServerName;
+        }
+
+        public override bool IsServiceDetailsValid
+        {
+            get
+            {
+                // The server name is read straight from the config; the port must also pass
+                // ValidPortNumber after conversion.
+                return !string.IsNullOrEmpty(ServiceConfig.AXServerName) && ServiceConfigViewModel.ValidPortNumber(SafeInt(AXPortNumber));
+            }
+        }
+
+        public string AXServerName
+        {
+            get { return ServiceConfig.AXServerName; }
+            set
+            {
+                ServiceConfig.AXServerName = value;
+                RaisePropertyChanged(() => AXServerName);
+            }
+        }
+
+        public string AXPortNumber
+        {
+            get { return ServiceConfig.AXServerPort; }
+            set
+            {
+                int temp;
+                // Text that does not parse as an integer is dropped without notice, and the old
+                // port stays in place.
+                if (int.TryParse(value, out temp))
+                {
+                    ServiceConfig.AXServerPort = value;
+                    RaisePropertyChanged(()=>AXPortNumber);
+                }
+            }
+        }
+    }
+}

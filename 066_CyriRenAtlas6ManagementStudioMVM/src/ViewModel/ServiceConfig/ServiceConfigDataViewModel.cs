@@ -1,0 +1,105 @@
+using System.Windows;
+using CyriRen.Atlas6.Common.PCL;
+using CyriRen.Atlas6.Common.ServiceConfig;
+using CyriRen.Atlas6.Common.ServiceType;
+using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties;
+using ServiceType = CyriRen.Atlas6.Common.PCL.ServiceType.Service;
+
+namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig
+{
+    /// <summary>
+    /// Common base for database back ends. Whether a database name is needed depends on the data
+    /// platform.
+    /// </summary>
+    public abstract class ServiceConfigDataViewModel : CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig.ServiceConfigViewModel, IServiceConfigDataViewModel
+    {
+        protected ServiceConfigDataViewModel(IServiceConfigData serviceConfig, ServiceViewModel serviceViewModel = null)
+            : base(serviceConfig, serviceViewModel)
+        {
+            ServiceConfig = serviceConfig;
+        }
+
+        public IServiceConfigData ServiceConfig { get; private set; }
+
+        public void AssignFrom(IServiceConfigDataViewModel assignFrom)
+        {
+            base.AssignFrom(assignFrom);
+            DBServerName = assignFrom.DBServerName;
+            DatabaseName = assignFrom.DatabaseName;
+        }
+
+        public override bool IsServiceDetailsValid
+        {
+            get
+            {
+                // Despite its name, this flag holds whether the database-name rule is met for the
+                // platform, not whether a name is needed.
+                var dbNameRequired = false;
+                switch (DataPlatform)
+                {
+                    case DataPlatform.MsSql:
+                    case DataPlatform.MsSqlExpress:
+                    case DataPlatform.MySql:
+                    case DataPlatform.FaDb:
+                    case DataPlatform.SapHana:
+                    case DataPlatform.PostgreSql:
+                        dbNameRequired = !string.IsNullOrEmpty(DatabaseName);
+                        break;
+                    case DataPlatform.MsOle:
+                        // For this platform the rule is inverted: the settings are valid only when
+                        // the database name is empty.
+                        dbNameRequired = string.IsNullOrEmpty(DatabaseName);
+                        break;
+                    case DataPlatform.Excel:
+                        dbNameRequired = true;
+                        break;
+                    case DataPlatform.HiveMetaStore:
+                        // Platforms that fall through leave the flag false, so the settings never
+                        // count as valid for them.
+                        break;
+                    case DataPlatform.OracleNetManaged:
+                        break;
+                    case DataPlatform.MongoDb:
+                        break;
+                    default:
+                        break;
+                }
+
+                // The non-short-circuit & evaluates both sides; with bools the result matches &&.
+                return !string.IsNullOrEmpty(DBServerName) & dbNameRequired;
+            }
+        }
+
+        public bool EnabledDatabaseName
+        {
+            // Only these platforms show the name field, while more of them require a name to count
+            // as valid.
+            get { return DataPlatform == DataPlatform.MsSql || DataPlatform == DataPlatform.FaDb || DataPlatform == DataPlatform.Excel; }
+        }
+
+        public string DBServerName
+        {
+            get { return ServiceConfig.DBServerName; }
+            set
+            {
+                ServiceConfig.DBServerName = value;
+                RaisePropertyChanged(() => DBServerName);
+            }
+        }
+
+        public Visibility DbNameVisibility
+        {
+            get { return EnabledDatabaseName ? Visibility.Visible : Visibility.Collapsed; }
+        }
+
+        public string DatabaseName
+        {
+            get { return ServiceConfig.DatabaseName; }
+            set
+            {
+                ServiceConfig.DatabaseName = value;
+                RaisePropertyChanged(() => DatabaseName);
+            }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
+{
+    /// <summary>
+    /// Start-up state of the scheduler service.
+    /// </summary>
+    public enum ServiceStatus
+    {
+        Initializing,
+        Error,
+        Ready
+    }
+}
