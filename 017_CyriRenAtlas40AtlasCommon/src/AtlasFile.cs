@@ -28,7 +28,10 @@ namespace CyriRen.Atlas40.AtlasCommon
         {
             AppData,
             Common,
-            Pre2200
+            Pre2200,
+            Server,
+            SharedData,
+            Configuration
         }
 
         #region Public Static Methods

@@ -1,5 +1,5 @@
 using CyriRen.Atlas40.AtlasCommon.Type;
-using CyriRen.Atlas40.AtlasCommon.Type.Column;
+using static CyriRen.Atlas40.AtlasCommon.Type.Column;
 using System;
 using System.Security.Cryptography;
 

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using CyriRen.Atlas40.AXLabelCopy.Properties;
 
 namespace CyriRen.Atlas40.AXLabelCopy
@@ -69,7 +71,7 @@ namespace CyriRen.Atlas40.AXLabelCopy
             {
                 // FileMode.Create truncates an existing file, so each default replaces whatever
                 // the copy step left under that name.
-                using (var binaryWriter = new BinaryWriter(File.Open(targetPath + (char)(92) + l.FileName, FileMode.Create)))
+                using (var binaryWriter = new BinaryWriter(File.Open(Path.Combine(targetPath, l.FileName), FileMode.Create)))
                 {
                     binaryWriter.Write(l.Content);
                 }
@@ -158,10 +160,12 @@ namespace CyriRen.Atlas40.AXLabelCopy
                     DirectoryInfo d = new DirectoryInfo(source);
 
 
-                    foreach (var file in d.GetFiles(searchCriteria))
+                    // Matched without regard to case, as on Windows, so AX's "axSYSen-us.ald" is
+                    // found on case-sensitive file systems too.
+                    foreach (var file in d.GetFiles("*.ald").Where(f => MatchesIgnoreCase(f.Name, searchCriteria)))
                     {
                         // Copies overwrite existing files in the target.
-                        file.CopyTo(targetPath.Trim() + (char)(92) + file.Name, true);
+                        file.CopyTo(Path.Combine(targetPath.Trim(), file.Name), true);
 
                         // Set once any file matches in any folder, and never reset.
                         _labelsCopied = true;
@@ -170,6 +174,11 @@ namespace CyriRen.Atlas40.AXLabelCopy
 
                 }
             }
+        }
+
+        private static bool MatchesIgnoreCase(string fileName, string pattern)
+        {
+            return Regex.IsMatch(fileName, "^" + Regex.Escape(pattern).Replace(@"\*", ".*") + "$", RegexOptions.IgnoreCase);
         }
     }
 }

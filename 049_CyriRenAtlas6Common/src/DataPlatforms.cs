@@ -22,28 +22,44 @@ namespace CyriRen.Atlas6.Common
     new List<System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup> >
         {
             new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax365, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.OData),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax2012R3, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Ax),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax2012R2, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Ax),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax2012, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Ax),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Ax),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax4, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Ax),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Crm365, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Crm),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.CrmWebProxy_2016, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Crm),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.CrmSoap_2015, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Crm),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.CrmWebProxy, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Crm),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.CrmSoap, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Crm),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax2012R3, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.AX),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax2012R2, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.AX),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax2012, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.AX),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.AX),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax4, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.AX),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.CRM365, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.CRM),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.CrmWebProxy_2016, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.CRM),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.CrmSoap_2015, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.CRM),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.CrmWebProxy, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.CRM),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.CrmSoap, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.CRM),
             new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.SqlServerDatabase, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Relational),
             new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OracleDatabase, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Relational),
             new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.MySqlDatabase, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Relational),
             new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OtherDatabase, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Relational),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OlapSS2_2016, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Olap),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OlapSS2_2014, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Olap),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OlapSS2, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Olap),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OlapSS, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Olap),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OlapSS2_2016, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.OLAP),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OlapSS2_2014, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.OLAP),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OlapSS2, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.OLAP),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OlapSS, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.OLAP),
             new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Mobile, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Financial),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Hubspot, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Hubspot),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.HubSpot, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.HubSpot),
             new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.WebService, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Web),
             new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OData, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.OData),
+            // The platform names the rest of the suite uses (DataPlatform's first members).
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax2009, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.AX),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax7, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.OData),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.MsSql, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.DB),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Oracle, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.DB),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.MySql, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.DB),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OtherDb, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.DB),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OLAP2016, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.OLAP),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OLAP2014, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.OLAP),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OLAP2012, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.OLAP),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OLAP2008, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.OLAP),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.CRM2016, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.CRM),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.CRM2015, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.CRM),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.CRM2013, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.CRM),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.CRM2011, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.CRM),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Management, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Management),
         };
         
         /// <summary>
@@ -66,19 +82,19 @@ namespace CyriRen.Atlas6.Common
                 {
                         
                     //Ax
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax365,                (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Ax),               _displayOrder++),
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax2012R3,             (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Ax),               _displayOrder++),
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax2012R2,             (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Ax),               _displayOrder++),
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax2012,             (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Ax),               _displayOrder++),
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax,                 (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Ax),               _displayOrder++),
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax4,                (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Ax),               _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax365,                (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.AX),               _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax2012R3,             (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.AX),               _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax2012R2,             (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.AX),               _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax2012,             (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.AX),               _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax,                 (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.AX),               _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax4,                (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.AX),               _displayOrder++),
 
                     //Crm
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.Crm365,               (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Crm),              _displayOrder++),
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.CrmWebProxy_2016,       (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Crm),              _displayOrder++),
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.CrmSoap_2015,         (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Crm),              _displayOrder++),
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.CrmWebProxy,          (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Crm),              _displayOrder++),
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.CrmSoap,              (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Crm),              _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.CRM365,               (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.CRM),              _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.CrmWebProxy_2016,       (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.CRM),              _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.CrmSoap_2015,         (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.CRM),              _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.CrmWebProxy,          (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.CRM),              _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.CrmSoap,              (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.CRM),              _displayOrder++),
 
                     //Relational
                     new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.SqlServerDatabase,        (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Relational),       _displayOrder++),
@@ -87,10 +103,10 @@ namespace CyriRen.Atlas6.Common
                     new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.OtherDatabase,          (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Relational),       _displayOrder++),
                     
                     //Olap
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.OlapSS2_2016,          (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Olap),             _displayOrder++),
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.OlapSS2_2014,          (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Olap),             _displayOrder++),
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.OlapSS2,               (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Olap),             _displayOrder++),
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.OlapSS,                (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Olap),             _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.OlapSS2_2016,          (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.OLAP),             _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.OlapSS2_2014,          (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.OLAP),             _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.OlapSS2,               (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.OLAP),             _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.OlapSS,                (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.OLAP),             _displayOrder++),
 
                     //OData
                     new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.OData,                 (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.OData),            _displayOrder++),
@@ -103,10 +119,10 @@ namespace CyriRen.Atlas6.Common
         public static readonly Dictionary<DataPlatformDisplayGroup, string> DataPlatformDisplayGroupTitle =
             new Dictionary<DataPlatformDisplayGroup, string>
                 {
-                    {CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Ax,            "AX Services"},
-                    {CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Crm,           "CRM Services"},
+                    {CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.AX,            "AX Services"},
+                    {CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.CRM,           "CRM Services"},
                     {CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Relational,    "Database Services"},
-                    {CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Olap,          "OLAP Services"},
+                    {CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.OLAP,          "OLAP Services"},
                     {CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.OData,         "OData Services"},
                 };
 
@@ -133,10 +149,10 @@ namespace CyriRen.Atlas6.Common
         private static readonly Dictionary<DataPlatformDisplayGroup, LicenseCapabilities> DataPlatformDisplayGroupLicenseCapabilities =
             new Dictionary<DataPlatformDisplayGroup, LicenseCapabilities>
                 {
-                    {CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Ax, LicenseCapabilities.AxSourceSystemServices},
-                    {CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Crm, LicenseCapabilities.CrmSourceSystemServices},
+                    {CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.AX, LicenseCapabilities.AxSourceSystemServices},
+                    {CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.CRM, LicenseCapabilities.CrmSourceSystemServices},
                     {CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Relational, LicenseCapabilities.NonAxRelationalSql},
-                    {CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Olap, LicenseCapabilities.NonAxOlapSql},
+                    {CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.OLAP, LicenseCapabilities.NonAxOlapSql},
                     {CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.OData, LicenseCapabilities.ODataSql}
                 };
 
@@ -158,7 +174,7 @@ namespace CyriRen.Atlas6.Common
                     {DataPlatform.CrmWebProxy, "Dynamics CRM 2013"},
                     {DataPlatform.CrmSoap_2015, "Dynamics CRM 2015"},
                     {DataPlatform.CrmWebProxy_2016, "Dynamics CRM 2016"},
-                    {DataPlatform.Crm365, "Dynamics 365"},
+                    {DataPlatform.CRM365, "Dynamics 365"},
                     {DataPlatform.SqlServerDatabase, "Microsoft SQL Database"},
                     {DataPlatform.OracleDatabase, "Oracle Database"},
                     {DataPlatform.MySqlDatabase, "MySql Database"},
@@ -168,7 +184,7 @@ namespace CyriRen.Atlas6.Common
                     {DataPlatform.OlapSS2, "SQL Server OLAP 2012"},
                     {DataPlatform.OlapSS2_2014, "SQL Server OLAP 2014"},
                     {DataPlatform.OlapSS2_2016, "SQL Server OLAP 2016"},
-                    {DataPlatform.Hubspot, "Hubspot"},
+                    {DataPlatform.HubSpot, "Hubspot"},
                     {DataPlatform.OData, "OData"},
                 };
 
@@ -189,7 +205,7 @@ namespace CyriRen.Atlas6.Common
                     {DataPlatform.CrmWebProxy, "Microsoft Dynamics - CRM 2013"},
                     {DataPlatform.CrmSoap_2015, "Microsoft Dynamics - CRM 2015"},
                     {DataPlatform.CrmWebProxy_2016, "Microsoft Dynamics - CRM 2016"},
-                    {DataPlatform.Crm365, "Microsoft Dynamics 365 (Sales, Customer Service, Field Services and Project Service Automation)."},
+                    {DataPlatform.CRM365, "Microsoft Dynamics 365 (Sales, Customer Service, Field Services and Project Service Automation)."},
                     {DataPlatform.SqlServerDatabase, "Microsoft SQL Database"},
                     {DataPlatform.OracleDatabase, "Oracle Database"},
                     {DataPlatform.MySqlDatabase, "MySQL Database"},
@@ -199,7 +215,7 @@ namespace CyriRen.Atlas6.Common
                     {DataPlatform.OlapSS2, "Microsoft SQL Server OLAP 2012"},
                     {DataPlatform.OlapSS2_2014, "Microsoft SQL Server OLAP 2014"},
                     {DataPlatform.OlapSS2_2016, "Microsoft SQL Server OLAP 2016"},
-                    {DataPlatform.Hubspot, "HubSpot"},
+                    {DataPlatform.HubSpot, "HubSpot"},
                     {DataPlatform.OData, "OData"},
                 };
 
@@ -274,7 +290,7 @@ namespace CyriRen.Atlas6.Common
         /// </summary>
         public static bool IsDataPlatformAX(DataPlatform dataPlatform)
         {
-            return DataPlatformList(CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Ax).Contains(dataPlatform);
+            return DataPlatformList(CyriRen.Atlas6.Common.PCL.DataPlatformGroup.AX).Contains(dataPlatform);
         }
 
         /// <summary>
@@ -282,7 +298,7 @@ namespace CyriRen.Atlas6.Common
         /// </summary>
         public static bool IsDataPlatformCRM(DataPlatform dataPlatform)
         {
-            return DataPlatformList(CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Crm).Contains(dataPlatform);
+            return DataPlatformList(CyriRen.Atlas6.Common.PCL.DataPlatformGroup.CRM).Contains(dataPlatform);
         }
 
         /// <summary>

@@ -26,6 +26,8 @@ namespace CyriRen.Atlas6.Common.PCL
         DataAreaId_Ref,
         CrossCompany,
         SuccessMethodCall,
-        FailureMethodCall
+        FailureMethodCall,
+        NextX,
+        Offset
     }
 }

@@ -5,6 +5,6 @@ namespace CyriRen.Atlas6.Common.PCL
         /// <summary>
         /// Groups used for display, a smaller set than DataPlatformGroup.
         /// </summary>
-        AX, CRM, DB, OLAP, OData
+        AX, CRM, DB, OLAP, OData, Relational
     }
 }

@@ -5,6 +5,7 @@ namespace CyriRen.Atlas6.Common.PCL
         /// <summary>
         /// Starts at AX = 0; the order fixes each group's numeric value.
         /// </summary>
-        AX = 0, CRM, DB, OLAP, Mobile, HubSpot, OData, Management
+        AX = 0, CRM, DB, OLAP, Mobile, HubSpot, OData, Management,
+        Relational, Financial, Web, MSDynamicsCRM, XOrg, BC
     }
 }

@@ -6,7 +6,7 @@ namespace CyriRen.Atlas6.Common.PCL
         /// The kind of a data source; the type becomes part of the key built by
         /// Constants.CreateDataSourceKey.
         /// </summary>
-        Table, View, Query, Cache
+        Table, View, Query, Cache, Temporary, BufferedTemporary
     }
 
 }

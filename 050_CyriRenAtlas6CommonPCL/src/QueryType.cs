@@ -5,6 +5,6 @@ namespace CyriRen.Atlas6.Common.PCL
         /// <summary>
         /// Balance and Report read data; the other members change data or write journals.
         /// </summary>
-        Balance, Report, Insert, Replace, Delete, Update, UpdateInsert, JournalHeader, JournalLine
+        Balance, Report, Insert, Replace, Delete, Update, UpdateInsert, JournalHeader, JournalLine, Select
     }
 }

@@ -17,19 +17,19 @@ namespace CyriRen.Atlas40.AtlasCommon.CustomWCFAttributes
         {
         }
 
-        public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
+        public override XmlObjectSerializer CreateSerializer(System.Type type, string name, string ns, IList<System.Type> knownTypes)
         {          
             return CreateDataContractSerializer(type, name, ns, knownTypes);
         }
 
-        private static XmlObjectSerializer CreateDataContractSerializer(Type type, string name, string ns, IList<Type> knownTypes)
+        private static XmlObjectSerializer CreateDataContractSerializer(System.Type type, string name, string ns, IList<System.Type> knownTypes)
         {            
             // Sets no graph-size limit, keeps extension data and preserves object references (the
             // true argument). Uses no surrogate.
             return new DataContractSerializer(type, name, ns, knownTypes, int.MaxValue, false, true, null);
         }                  
         
-        public override XmlObjectSerializer CreateSerializer(Type type, XmlDictionaryString name, XmlDictionaryString ns, IList<Type> knownTypes)
+        public override XmlObjectSerializer CreateSerializer(System.Type type, XmlDictionaryString name, XmlDictionaryString ns, IList<System.Type> knownTypes)
         {
             // Keep these arguments identical to the string overload so both paths serialize alike.
             return new DataContractSerializer(type, name, ns, knownTypes, int.MaxValue, false, true, null);          

@@ -706,7 +706,7 @@ namespace CyriRen.Atlas40.AtlasCommon.LicensingUtilities
 
         private sealed class StringOnlyBinder : SerializationBinder
         {
-            public override Type BindToType(string assemblyName, string typeName)
+            public override System.Type BindToType(string assemblyName, string typeName)
             {
                 throw new SerializationException("Unexpected type in date file: " + typeName);
             }

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Runtime.Serialization;
 using System.Xml;
 using CyriRen.Atlas40.AtlasCommon.Server;
-using CyriRen.Atlas40.AtlasCommon.Utilities;
 
 namespace CyriRen.Atlas40.AtlasCommon.Type
 {

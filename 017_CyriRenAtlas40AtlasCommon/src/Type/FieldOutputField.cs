@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using System.Xml;
 using CyriRen.Atlas40.AtlasCommon.Server;
-using CyriRen.Atlas40.AtlasCommon.Utilities;
 
 namespace CyriRen.Atlas40.AtlasCommon.Type
 {

@@ -1,4 +1,3 @@
-using CyriRen.Atlas40.AtlasCommon.Files.QueryResult;
 using System.Collections.Generic;
 
 namespace CyriRen.Atlas40.AtlasCommon.Type

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CyriRen.Atlas40.AtlasCommon.Files.QueryResult;
-using CyriRen.Atlas40.AtlasCommon.Type.Graph;
 using System.Xml;
 using System.Data;
 

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Xml;
-using CyriRen.Atlas40.AtlasCommon.AuthenticationProtocol;
-using CyriRen.Atlas40.AtlasCommon.Localization;
 
 namespace CyriRen.Atlas40.AtlasCommon.Type
 {

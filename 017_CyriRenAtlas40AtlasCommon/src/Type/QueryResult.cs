@@ -8,8 +8,6 @@ using System.Xml;
 using System.Data;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using System.Dynamic;
-using System.Linq.Dynamic;
-using CyriRen.Atlas40.AtlasCommon.AtlasPersistence;
 using CyriRen.Atlas40.AtlasCommon.AxType;
 
 namespace CyriRen.Atlas40.AtlasCommon.Type {

@@ -9,8 +9,6 @@ using CyriRen.Atlas40.AtlasCommon.LicensingUtilities;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
-using CyriRen.Atlas40.LicensingWebService;
-using CyriRen.Atlas40.AtlasCommon.FileAccess;
 #pragma warning disable 1591 // Missing XML comment for publicly visible type or member
 
 namespace CyriRen.Atlas40.AtlasCommon.UserInterface

@@ -80,7 +80,7 @@ namespace CyriRen.Atlas6.Common.Config
                 UserName = string.Empty,
                 Domain = string.Empty,
                 Password = string.Empty,
-                ServiceDataPlatform = DataPlatform.MsSQL,
+                ServiceDataPlatform = DataPlatform.MsSql,
                 ServiceId = new Guid("d43853be-01c1-4187-a83b-36fe481878fc"),
             };
         }
@@ -96,7 +96,7 @@ namespace CyriRen.Atlas6.Common.Config
                 UserName = "A6FullPerm",
                 Domain = string.Empty,
                 Password = DPAPI.Encrypt(DPAPI.KeyType.UserKey, "DB_PASSWORD_PLACEHOLDER", STR_DPAPI_ENTROPY),
-                ServiceDataPlatform = DataPlatform.MySQL,
+                ServiceDataPlatform = DataPlatform.MySql,
                 ServiceId = new Guid("d43853be-01c1-4187-a83b-36fe481878fb"),
             };
         }

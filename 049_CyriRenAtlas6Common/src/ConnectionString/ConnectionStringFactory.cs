@@ -25,11 +25,11 @@ namespace CyriRen.Atlas6.Common.ConnectionString
                 case DataPlatformGroup.XOrg:
                     switch (dbPlatform)
                     {
-                        case DataPlatform.MsSQL:
+                        case DataPlatform.MsSql:
                             connectionString = new ConnectionStringMsSql(currentValue, config);
                             break;
 
-                        case DataPlatform.MySQL:
+                        case DataPlatform.MySql:
                             connectionString = new ConnectionStringMySql(currentValue, config);
                             break;
 

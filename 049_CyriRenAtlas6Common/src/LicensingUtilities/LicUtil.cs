@@ -1,7 +1,6 @@
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.ServiceType;
-using CyriRen.Atlas6.FrameworkCommon;
 using CyriRen.Atlas6.LicensingProxy;
 using System;
 using System.Net;
@@ -569,7 +568,7 @@ namespace CyriRen.Atlas6.Common.LicensingUtilities {
             string serviceConfig = "";
 
             switch (DataPlatforms.DataPlatformGroup(service.DataPlatform)) {
-                case DataPlatformGroup.Ax:
+                case DataPlatformGroup.AX:
                     if (service.DataPlatform == DataPlatform.AxODataServer) {
                         ODataService oDataService = service as ODataService;
                         serviceConfig = $"Url: {oDataService.Url}, ClientId: {oDataService.ClientId}, Authority: {oDataService.Authority}, Resources: {oDataService.Resource}";
@@ -578,15 +577,15 @@ namespace CyriRen.Atlas6.Common.LicensingUtilities {
                         serviceConfig = $"ServerName: {axService.BackendServerName}, Port: {axService.BackendPort}";
                     }
                     break;
-                case DataPlatformGroup.Crm:
+                case DataPlatformGroup.CRM:
                     CrmService crmService = service as CrmService;
                     serviceConfig = $"OrgUri: {crmService.OrganizationUri}, DiscUri: {crmService.DiscoveryUri}";
                     break;
-                case DataPlatformGroup.Db:
+                case DataPlatformGroup.DB:
                     DbService dbService = service as DbService;
                     serviceConfig = $"BackendServerName: {dbService.BackendServerName}, BackendDatabaseName: {dbService.BackendDatabaseName}";
                     break;
-                case DataPlatformGroup.Olap:
+                case DataPlatformGroup.OLAP:
                     OlapService olapService = service as OlapService;
                     serviceConfig = $"BackendServerName: {olapService.BackendServerName}, BackendDatabaseName: {olapService.BackendDatabaseName}, BackendCubeName{olapService.BackendCubeName} ";
                     break;

@@ -111,7 +111,7 @@ namespace CyriRen.Atlas6.Common.LicensingUtilities
                         ssasCubes.Add(licenseNode);
                         break;
 
-                    case LicenseCapabilities.Crm:
+                    case LicenseCapabilities.CRM:
                         crm.Add(licenseNode);
                         break;
 
@@ -228,7 +228,7 @@ namespace CyriRen.Atlas6.Common.LicensingUtilities
             var crmContainer = root.Element("Crm");
             if ((crmContainer != null) && (crmContainer.HasElements))
             {
-                ExtractLicenseKeysFromNode(licenses, crmContainer, LicenseCapabilities.Crm);
+                ExtractLicenseKeysFromNode(licenses, crmContainer, LicenseCapabilities.CRM);
             }
             var hubSpotContainer = root.Element("HubSpot");
             if ((hubSpotContainer != null) && (hubSpotContainer.HasElements))

@@ -4,7 +4,7 @@ using System.Data;
 using System.Linq;
 using System.Runtime.Serialization;
 using CyriRen.Atlas6.Common.PCL;
-using CyriRen.Atlas6.Common.PCL.AxConstants;
+using static CyriRen.Atlas6.Common.PCL.AxConstants;
 using CyriRen.Atlas6.Common.PCL.Query;
 
 namespace CyriRen.Atlas6.Common.Query

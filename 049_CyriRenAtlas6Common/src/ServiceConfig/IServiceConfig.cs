@@ -1,4 +1,3 @@
-using CyriRen.Atlas6.Common.ConfigIni;
 using CyriRen.Atlas6.Common.PCL.Client;
 using CyriRen.Atlas6.Common.PCL.ServiceType;
 using System;

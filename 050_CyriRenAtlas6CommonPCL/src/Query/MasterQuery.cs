@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using CyriRen.Atlas6.Common.PCL.Query.ServerInterface;
 
 namespace CyriRen.Atlas6.Common.PCL.Query
 {

@@ -10,7 +10,7 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects
 	/// Not declared IsReference, so a statement that is shared is serialized once for each place it
 	/// appears.
 	/// </summary>
-	[DataContract( Namespace = AtlasConstant.DataContractNamespace )]
+	[DataContract( Namespace = PCL.Constants.XML_NAMESPACE )]
 	public class BatchTask : IQuery
 	{
 		private List<Statement> _statements = new List<Statement>();

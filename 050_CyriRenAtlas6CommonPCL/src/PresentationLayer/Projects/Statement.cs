@@ -8,7 +8,7 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects
 	/// Each concrete subclass must be listed as a known type so the serializer can read it back
 	/// through a Statement reference.
 	/// </summary>
-	[DataContract( Namespace=AtlasConstant.DataContractNamespace )]
+	[DataContract( Namespace=PCL.Constants.XML_NAMESPACE )]
 	[KnownType( typeof (UploadStatement) )]
 	[KnownType( typeof (ShowMessageStatement) )]
 	[KnownType( typeof (RefreshStatement) )]

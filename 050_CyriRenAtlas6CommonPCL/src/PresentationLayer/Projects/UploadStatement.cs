@@ -4,7 +4,7 @@ using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 
 namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects
 {
-	[ DataContract( Namespace=AtlasConstant.DataContractNamespace ) ]
+	[ DataContract( Namespace=PCL.Constants.XML_NAMESPACE ) ]
 	public class UploadStatement : Statement
 	{
 		/// <summary>
@@ -63,14 +63,14 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects
 		}
 	}
 
-	[DataContract( Namespace = AtlasConstant.DataContractNamespace )]
+	[DataContract( Namespace = PCL.Constants.XML_NAMESPACE )]
 	public class ShowMessageStatement : Statement
 	{
 		[DataMember]
 		public string Message { get; set; }
 	}
 
-	[DataContract( Namespace = AtlasConstant.DataContractNamespace )]
+	[DataContract( Namespace = PCL.Constants.XML_NAMESPACE )]
 	public class SetTextStatement : Statement
 	{
 		[DataMember]
@@ -80,7 +80,7 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects
 		public string Text { get; set; }
 	}
 
-	[DataContract( Namespace = AtlasConstant.DataContractNamespace )]
+	[DataContract( Namespace = PCL.Constants.XML_NAMESPACE )]
 	public class RefreshStatement : Statement
 	{
 		[DataMember]

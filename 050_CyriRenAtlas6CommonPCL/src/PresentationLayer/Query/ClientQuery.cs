@@ -7,14 +7,6 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Query
 {
     #region Enumeration
 
-    public enum SeriesType
-    {
-        Line,
-        Pie,
-        Bar,
-        Scatter
-    }
-
     public enum QueryInsertMethod
     {
         Udf,

@@ -6,19 +6,6 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Query
 {
     #region Enumeration
 
-    /// <summary>
-    /// The explicit values fix the serialised numbers, so they must not be renumbered even though
-    /// declaration order differs.
-    /// </summary>
-    public enum FormulaType
-    {
-        Filter = 3,
-        HLookup = 5,
-        Match = 6,
-        Balance = 0,
-        Transaction = 2,
-        VLookup = 4
-    }
 
     #endregion
 

@@ -4,12 +4,6 @@ using System.Runtime.Serialization;
 
 namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Query
 {
-    public enum PivotType
-    {
-        Pivot,
-        Report
-    }
-
     [DataContract(IsReference = true, Namespace = "http://www.cyriren.com.au/Atlas6")]
     public class PivotPresentation : ReportPresentationBase
     {

@@ -2,11 +2,11 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 using CyriRen.Atlas6.Common.PCL.Query;
-using CyriRen.Atlas6.Common.PCL.Time;
+using CyriRen.Atlas6.Common.PCL.AtlasType;
 
 namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Query
 {
-	[DataContract( Namespace = AtlasConstant.DataContractNamespace, IsReference = true )]
+	[DataContract( Namespace = PCL.Constants.XML_NAMESPACE, IsReference = true )]
 	public class ReportColumn
 	{
 		[DataMember]

@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 
 namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Query
 {
-	[DataContract( Namespace = AtlasConstant.DataContractNamespace, IsReference = true )]
+	[DataContract( Namespace = PCL.Constants.XML_NAMESPACE, IsReference = true )]
 	public class ReportPresentation : ReportPresentationBase
 	{
 		[DataMember]

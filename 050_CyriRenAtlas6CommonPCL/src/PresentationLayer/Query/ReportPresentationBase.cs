@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 
 namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Query
 {
-	[DataContract( Namespace = AtlasConstant.DataContractNamespace, IsReference = true )]
+	[DataContract( Namespace = PCL.Constants.XML_NAMESPACE, IsReference = true )]
 	public abstract class ReportPresentationBase : IPresentation
 	{
 		[DataMember]

@@ -6,7 +6,7 @@ using CyriRen.Atlas6.Common.PCL.Query;
 
 namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Query
 {
-	[DataContract( Namespace = AtlasConstant.DataContractNamespace , IsReference = true )]
+	[DataContract( Namespace = PCL.Constants.XML_NAMESPACE , IsReference = true )]
 	[KnownType( typeof(ServerQuery) )]
 	public class UploadTemplate
 	{

@@ -1,0 +1,42 @@
+namespace CyriRen.Atlas40.AtlasCommon
+{
+    /// <summary>
+    /// Kind of report column.
+    /// </summary>
+    /// <remarks>
+    /// Atlas 4.0 enum, written from the members its Atlas 4.0 callers use. Values are implicit from 0
+    /// in declaration order.
+    /// </remarks>
+    public enum ColumnType
+    {
+        AXField,
+        CalculatedField,
+        ManagedColumn,
+        Calculation,
+        Fields,
+        Field,
+        Special,
+        COLUMN,
+        Term,
+        FreeText,
+        ApplicationManaged,
+        Calculated,
+        CalculationColumn,
+        Expression,
+        Output,
+        DETAILTOTALS,
+        VisibleFields,
+        FIELD,
+        Structure,
+        MetaData,
+        Formula,
+        Implicit,
+        Aggregate,
+        Standard,
+        ClientPropertyBound,
+        Data,
+        Aggregation,
+        Measure,
+        Basic
+    }
+}

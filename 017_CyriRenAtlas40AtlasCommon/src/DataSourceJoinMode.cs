@@ -1,0 +1,17 @@
+namespace CyriRen.Atlas40.AtlasCommon
+{
+    /// <summary>
+    /// How a child data source joins its parent.
+    /// </summary>
+    /// <remarks>
+    /// Atlas 4.0 enum, written from the members its Atlas 4.0 callers use. Values are implicit from 0
+    /// in declaration order.
+    /// </remarks>
+    public enum DataSourceJoinMode
+    {
+        InnerJoin,
+        OuterJoin,
+        Inner,
+        NormalJoin
+    }
+}

@@ -1,0 +1,18 @@
+namespace CyriRen.Atlas40.AtlasCommon
+{
+    /// <summary>
+    /// When a number sequence value is drawn.
+    /// </summary>
+    /// <remarks>
+    /// Atlas 4.0 enum, written from the members its Atlas 4.0 callers use. Values are implicit from 0
+    /// in declaration order.
+    /// </remarks>
+    public enum NumberSequenceCondition
+    {
+        Always,
+        OnceOnly,
+        SEQUENCE,
+        RunningBalance,
+        ReferencingEntity
+    }
+}

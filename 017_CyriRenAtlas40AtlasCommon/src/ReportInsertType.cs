@@ -1,0 +1,19 @@
+namespace CyriRen.Atlas40.AtlasCommon
+{
+    /// <summary>
+    /// What a report insert method writes.
+    /// </summary>
+    /// <remarks>
+    /// Atlas 4.0 enum, written from the members its Atlas 4.0 callers use. Values are implicit from 0
+    /// in declaration order.
+    /// </remarks>
+    public enum ReportInsertType
+    {
+        ColumnCount,
+        RowCount,
+        ReportName,
+        UserName,
+        TimeStamp,
+        Update
+    }
+}

@@ -1,0 +1,22 @@
+// The vendor's licensing web service contract (CyriRen.Atlas6.LicensingContracts, a separate DLL that is
+// not part of this tree); written from the calls LicensingClient makes on its channel.
+using System.ServiceModel;
+using System.Xml;
+using System.Xml.Linq;
+
+namespace CyriRen.Atlas6.LicensingContracts {
+    [ServiceContract]
+    public interface ILicensingService {
+        [OperationContract]
+        bool IsValidLicense(string companyName, string licenseKey);
+
+        [OperationContract]
+        XmlElement ActivateLicense(string hardwareId, string licenseKey, string buildNum, object[] param);
+
+        [OperationContract]
+        XmlElement UpdateLicense(XmlElement licenseEle, string buildNum, object[] param);
+
+        [OperationContract]
+        XElement GetRelatedLicenses(XmlElement licenseEle);
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for Perceiveit.Data (DynamicSQL): column options of CREATE TABLE.
+using System;
+
+namespace Perceiveit.Data.Query
+{
+    [Flags]
+    public enum DBColumnFlags
+    {
+        Nullable = 1,
+        PrimaryKey = 2,
+        NotNull = 4
+    }
+}
