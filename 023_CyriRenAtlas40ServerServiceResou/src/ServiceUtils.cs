@@ -332,7 +332,7 @@ namespace CyriRen.Atlas40.ServerServiceResource
         /// </summary>
         public static void ConfigSave(ServerConfig config)
         {
-            string configFile = string.Format("{0}\\{1}", config.ServicePath, ServiceUtils.SERVERCONFIG);
+            string configFile = Path.Combine(config.ServicePath, ServiceUtils.SERVERCONFIG);
             var xmlDocument = new XmlDocument();
             XmlNode xmlNode;
             XmlAttribute xmlAttribute;
@@ -431,7 +431,7 @@ namespace CyriRen.Atlas40.ServerServiceResource
 
             // save data platform details in configuration file
             DataPlatformConfig dataPlatformConfig = Install.DataPlatformConfig(Install.ConfigDataPlatform(config));
-            configFile = string.Format("{0}\\{1}", config.ServicePath, dataPlatformConfig.ConfigFilename);
+            configFile = Path.Combine(config.ServicePath, dataPlatformConfig.ConfigFilename);
 
             if (File.Exists(configFile))
             {
@@ -705,7 +705,7 @@ namespace CyriRen.Atlas40.ServerServiceResource
         {
             var path = Assembly.GetCallingAssembly().Location;
             // Gives the folder of the calling assembly, without a trailing backslash.
-            return path.Substring(0, path.LastIndexOf('\\'));
+            return Path.GetDirectoryName(path);
         }
 
         #endregion

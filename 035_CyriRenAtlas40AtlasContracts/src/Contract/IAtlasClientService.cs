@@ -10,6 +10,7 @@ using CyriRen.Atlas40.AtlasCommon.CustomWCFAttributes;
 using CyriRen.Atlas40.AtlasCommon.Exceptions;
 using CyriRen.Atlas40.AtlasCommon.LicensingUtilities;
 using CyriRen.Atlas40.AtlasCommon.Type;
+using DataConnection = CyriRen.Atlas40.AtlasCommon.Client.DataConnection;
 namespace CyriRen.Atlas40.AtlasContracts.Contract
 {
   #region IAtlasClientService Interface

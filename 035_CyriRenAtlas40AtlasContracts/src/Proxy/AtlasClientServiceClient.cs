@@ -6,7 +6,8 @@ using CyriRen.Atlas40.AtlasCommon.Client;
 using CyriRen.Atlas40.AtlasCommon.AxType;
 using CyriRen.Atlas40.AtlasCommon.LicensingUtilities;
 using CyriRen.Atlas40.AtlasCommon.Type;
-using CyriRen.Atlas40.AtlasCommon.Type.Dataview;
+using static CyriRen.Atlas40.AtlasCommon.Type.Dataview;
+using DataConnection = CyriRen.Atlas40.AtlasCommon.Client.DataConnection;
 using CyriRen.Atlas40.AtlasContracts.Contract;
 
 namespace CyriRen.Atlas40.AtlasContracts.Proxy

@@ -4,7 +4,7 @@ using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.AxType;
 using CyriRen.Atlas40.AtlasCommon.LicensingUtilities;
 using CyriRen.Atlas40.AtlasCommon.Type;
-using CyriRen.Atlas40.AtlasCommon.Type.Dataview;
+using static CyriRen.Atlas40.AtlasCommon.Type.Dataview;
 using CyriRen.Atlas40.AtlasContracts.Contract;
 
 namespace CyriRen.Atlas40.AtlasContracts.Proxy
