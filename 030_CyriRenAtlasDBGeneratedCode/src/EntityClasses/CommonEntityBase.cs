@@ -1,5 +1,6 @@
 using System;
 using CyriRen.Atlas.DBGeneratedCode.HelperClasses;
+using SD.LLBLGen.Pro.ORMSupportClasses;
 
 namespace CyriRen.Atlas.DBGeneratedCode.EntityClasses
 {
