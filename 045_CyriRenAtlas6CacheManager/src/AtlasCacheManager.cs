@@ -10,7 +10,6 @@ using System.Data.Common;
 using System.Data;
 using CyriRen.Atlas6.Common.Metadata;
 using CyriRen.Atlas6.Common.Query;
-using Perceiveit.Data.Loading;
 using CyriRen.Atlas6.Common.SQLite;
 using CyriRen.Atlas6.Common.Extensions;
 using CyriRen.Atlas6.Common.PCL;
@@ -346,7 +345,7 @@ namespace CyriRen.Atlas6.CacheManager
                 return false;
             }
 
-            return query.PrimaryDataSource.DataSourceType == DataSourceType.Cached;
+            return query.PrimaryDataSource.DataSourceType == DataSourceType.Cache;
         }
 
 

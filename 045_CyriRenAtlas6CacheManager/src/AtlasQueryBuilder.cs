@@ -310,7 +310,7 @@ namespace CyriRen.Atlas6.CacheManager
         {
             DBClause dbClause = GetDbField(outputField);
             needFieldAlias = false;
-			if (outputField.Aggregation != Aggregation.NoAggregation)
+			if (outputField.Aggregation != Aggregation.None)
 			{
 				needFieldAlias = true;
 				// Aggregation values not listed below fall back to Average.
@@ -320,10 +320,10 @@ namespace CyriRen.Atlas6.CacheManager
 					case Aggregation.Average:
 						aggregateFunction = AggregateFunction.Average;
 						break;
-					case Aggregation.Max:
+					case Aggregation.Maximum:
 						aggregateFunction = AggregateFunction.Max;
 						break;
-					case Aggregation.Min:
+					case Aggregation.Minimum:
 						aggregateFunction = AggregateFunction.Min;
 						break;
 					case Aggregation.Sum:
@@ -414,11 +414,11 @@ namespace CyriRen.Atlas6.CacheManager
 
                 switch (ds.JoinMode)
                 {
-                    case DataSourceJoinMode.Inner:
+                    case DataSourceJoinMode.InnerJoin:
                         sqlQuery.InnerJoin(ds.Name);
                         sqlQuery.As(tblAlias);
                         break;
-                    case DataSourceJoinMode.LeftOuter:
+                    case DataSourceJoinMode.OuterJoin:
                         sqlQuery.LeftJoin(ds.Name);
                         sqlQuery.As(tblAlias);
                         break;
@@ -459,7 +459,7 @@ namespace CyriRen.Atlas6.CacheManager
             // must always explictly state group by for any non aggregated field
             if (query.HasAggregation())
             {
-                foreach (var outputField in query.Fields.Where(outputField => outputField != null).Where(outputField => outputField.Aggregation == Aggregation.NoAggregation))
+                foreach (var outputField in query.Fields.Where(outputField => outputField != null).Where(outputField => outputField.Aggregation == Aggregation.None))
                 {
                     bool needFieldAlias;
                     var dbClause = BuildColumnClause(outputField, out needFieldAlias);
@@ -475,7 +475,7 @@ namespace CyriRen.Atlas6.CacheManager
         private void BuildQueryOrderBy(IServerQuery query, DBSelectQuery sqlQuery)
         {
             // Sort order follows the order of the query fields.
-            var orderByCols = query.Fields.Where(col => col.SortOrder != SortOrder.Unsorted);
+            var orderByCols = query.Fields.Where(col => col.SortOrder != SortOrder.None);
             var hadOne = false;
             foreach (var orderByCol in orderByCols)
             {
@@ -486,7 +486,7 @@ namespace CyriRen.Atlas6.CacheManager
                         order = Order.Ascending;
                         hadOne = true;
                         break;
-                    case SortOrder.Decending:
+                    case SortOrder.Descending:
                         order = Order.Descending;
                         hadOne = true;
                         break;
@@ -496,7 +496,7 @@ namespace CyriRen.Atlas6.CacheManager
                 sqlQuery.OrderBy(dbClause, order);
 
             }
-            // A sort value that is neither Ascending nor Decending still adds an ascending sort,
+            // A sort value that is neither Ascending nor Descending still adds an ascending sort,
             // but it does not set hadOne. The rowid fallback is then appended as well.
             if (!hadOne)
             {

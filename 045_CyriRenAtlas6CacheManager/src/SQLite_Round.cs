@@ -30,7 +30,7 @@ namespace CyriRen.Atlas6.CacheManager
 
                 // Goes through a current-culture string round trip, so the result has the
                 // culture's precision and Unspecified kind.
-                return SQLiteConvert.ToDateTime(value.ToString(CultureInfo.CurrentCulture), SQLiteDateFormats.CurrentCulture, DateTimeKind.Unspecified);
+                return SQLiteConvert.ToDateTime(value.ToString(CultureInfo.CurrentCulture), SQLiteDateFormats.CurrentCulture, DateTimeKind.Unspecified, null);
             }
          
             return null;

@@ -28,6 +28,8 @@ namespace CyriRen.Atlas6.Common.PCL
         SuccessMethodCall,
         FailureMethodCall,
         NextX,
-        Offset
+        Offset,
+        sqloffsetstart,
+        sqloffsetend
     }
 }

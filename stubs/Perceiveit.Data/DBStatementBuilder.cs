@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Text;
 using Perceiveit.Data.Query;
 
@@ -55,6 +56,52 @@ namespace Perceiveit.Data
             _sql.Append(GetParameterName(param.Name));
             if (!_parameters.Exists(p => string.Equals(p.Name, param.Name, StringComparison.OrdinalIgnoreCase)))
                 _parameters.Add(param);
+        }
+
+        /// <summary>
+        /// A constant written into the text: strings quoted with embedded quotes doubled, numbers
+        /// in invariant form, null as NULL.
+        /// </summary>
+        public virtual void WriteLiteral(object value)
+        {
+            if (value == null || value is DBNull)
+                _sql.Append("NULL");
+            else if (value is string)
+                _sql.Append('\'').Append(((string)value).Replace("'", "''")).Append('\'');
+            else if (value is int || value is long || value is short || value is byte || value is double || value is float || value is decimal)
+                _sql.Append(Convert.ToString(value, CultureInfo.InvariantCulture));
+            else
+                throw new NotSupportedException("No literal form for " + value.GetType());
+        }
+
+        public virtual void WriteOperator(Compare op)
+        {
+            switch (op)
+            {
+                case Compare.Equal: _sql.Append(" = "); break;
+                case Compare.GreaterThan: _sql.Append(" > "); break;
+                case Compare.GreaterThanEqual: _sql.Append(" >= "); break;
+                case Compare.LessThan: _sql.Append(" < "); break;
+                case Compare.LessThanEqual: _sql.Append(" <= "); break;
+                case Compare.Like: _sql.Append(" LIKE "); break;
+                default: throw new NotSupportedException("No operator for " + op);
+            }
+        }
+
+        /// <summary>
+        /// Row paging at the end of a SELECT: skip offset rows, return at most count.
+        /// </summary>
+        public virtual void WriteLimit(int offset, int count)
+        {
+            if (IsProvider("SQLite") || IsProvider("MySql"))
+            {
+                _sql.Append(" LIMIT ").Append(count);
+                if (offset > 0) _sql.Append(" OFFSET ").Append(offset);
+            }
+            else
+            {
+                _sql.Append(" OFFSET ").Append(offset).Append(" ROWS FETCH NEXT ").Append(count).Append(" ROWS ONLY");
+            }
         }
 
         public virtual string GetNativeTypeName(DbType type, int length)

@@ -28,6 +28,12 @@ namespace Perceiveit.Data.Query
             return this;
         }
 
+        public DBInsertQuery Values(params DBClause[] values)
+        {
+            _values.AddRange(values);
+            return this;
+        }
+
         public override void BuildStatement(DBStatementBuilder builder)
         {
             if (_values.Count == 0) throw new InvalidOperationException("INSERT INTO " + TableName + " has no values");
