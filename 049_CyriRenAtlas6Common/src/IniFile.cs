@@ -7,9 +7,10 @@ namespace CyriRen.Atlas6.Common
 {
     /// <summary>
     /// Base for settings classes backed by a Windows INI file. Every read and write goes straight
-    /// to the file through the kernel32 profile calls, with nothing cached here.
+    /// to the file through the kernel32 profile calls (managed ones off Windows, IniFile.Managed.cs),
+    /// with nothing cached here.
     /// </summary>
-    public abstract class IniFile
+    public abstract partial class IniFile
     {
         [DllImport("kernel32")]
         private static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
@@ -43,6 +44,7 @@ namespace CyriRen.Atlas6.Common
         /// </summary>
         public void IniWriteValue(string section, string key, string value)
         {
+            if (!IsWindows) { ManagedWriteProfileString(section, key, value, _iniFileName); return; }
             WritePrivateProfileString(section, key, value, _iniFileName);
         }
 
@@ -90,6 +92,7 @@ namespace CyriRen.Atlas6.Common
             var retVal = new StringBuilder(255);
             // A missing key copies the default into the buffer. Values are cut to 254 characters,
             // since the buffer also holds the terminator.
+            if (!IsWindows) return ManagedGetProfileString(section, key, defaultValue, 255, _iniFileName);
             GetPrivateProfileString(section, key, defaultValue, retVal, 255, _iniFileName);
             return retVal.ToString();
         }

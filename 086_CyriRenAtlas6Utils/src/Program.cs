@@ -323,9 +323,17 @@ namespace CyriRen.Atlas6.Utils
                 var atlasEventLog = EventLog.GetEventLogs().FirstOrDefault(el => el.LogDisplayName.Equals(AtlasEventLog.Name));
                 // Overwriting as needed with 0 retention days stops the log from refusing writes
                 // when it is full.
-                atlasEventLog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 0);
-                // 524288 KB is 512 × 1024 KB, which is 512 MB.
-                atlasEventLog.MaximumKilobytes = 524288; // equals 512MB
+                try
+                {
+                    atlasEventLog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 0);
+                    // 524288 KB is 512 × 1024 KB, which is 512 MB.
+                    atlasEventLog.MaximumKilobytes = 524288; // equals 512MB
+                }
+                catch (NotSupportedException ex)
+                {
+                    // Mono's file-backed event log keeps no overflow policy or size limit.
+                    Console.WriteLine("EventLogCreate: {0}", ex.Message);
+                }
 
                 AtlasEventLog.Write(successMessage);
                 Console.WriteLine(successMessage);
