@@ -41,12 +41,6 @@ namespace CyriRen.Atlas40.AtlasCommon
                     MaxBytesPerRead = 104857600,
                     MaxNameTableCharCount = 104857600
                 },
-                ReliableSession =
-                {
-                    Ordered = true,
-                    InactivityTimeout = TimeSpan.FromMinutes(10),
-                    Enabled = false
-                },
                 Security = 
                 {
                     Mode = SecurityMode.Transport,
@@ -61,6 +55,13 @@ namespace CyriRen.Atlas40.AtlasCommon
                     }
                 }
             };
+            // Mono's NetTcpBinding has no reliable session (the property is null there).
+            if (serverTcpBinding.ReliableSession != null)
+            {
+                serverTcpBinding.ReliableSession.Ordered = true;
+                serverTcpBinding.ReliableSession.InactivityTimeout = TimeSpan.FromMinutes(10);
+                serverTcpBinding.ReliableSession.Enabled = false;
+            }
 
             return serverTcpBinding;
         }

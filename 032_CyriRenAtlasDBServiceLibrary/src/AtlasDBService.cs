@@ -74,14 +74,21 @@ namespace CyriRen.Atlas.DBServiceLibrary
                 _tableNameToEntityName.Add(AtlasDBUtility.ConvertToTableName(name), name);
             }
 
-            var doc = XDocument.Load(Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), SERVER_CONFIG_FILENAME));
+            string programFolder = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+            var doc = XDocument.Load(Path.Combine(programFolder, SERVER_CONFIG_FILENAME));
+            // |DataDirectory| in the connection string stands for the program's folder.
+            if (AppDomain.CurrentDomain.GetData("DataDirectory") == null)
+            {
+                AppDomain.CurrentDomain.SetData("DataDirectory", programFolder);
+            }
             XElement configDoc = doc.Element(ATLAS_CONFIGURATION_NODE);
             if (configDoc != null)
             {
                 XElement labelsNode = configDoc.Element(LABELS_LOCATION_NODE);
                 if (labelsNode != null)
                 {
-                    var directoryInfo = new DirectoryInfo(labelsNode.Value);
+                    // A relative labels folder is taken from the program's folder.
+                    var directoryInfo = new DirectoryInfo(Path.Combine(programFolder, labelsNode.Value));
                     if (directoryInfo.Exists)
                     {
                         FileInfo[] fileInfos = directoryInfo.GetFiles("*.ald");
@@ -483,7 +490,7 @@ namespace CyriRen.Atlas.DBServiceLibrary
                                           MaskConnectionStringSecrets(_connectionString)),
                             EventLogEntryType.Information);
 
-                        Logoff(clientSessionId);
+                        Logoff(SessionsByClientSessionId[serverSession.ClientSessionId].ServerSessionId);
                     }
 
                     SessionsByClientSessionId.Add(serverSession.ClientSessionId, serverSession.GenerateLicenseSession());
@@ -579,9 +586,10 @@ namespace CyriRen.Atlas.DBServiceLibrary
                     }
                     string alias2 = keyToAlias[fieldOutputField.Key];
 
-                    if (fieldOutputField.Aggregation == Aggregation.Aggregate)
+                    AggregateFunction aggregateFunction = AtlasDBUtility.ConvertToAggregateFunction(fieldOutputField.Aggregation);
+                    if (aggregateFunction != AggregateFunction.None)
                     {
-                        fields.DefineField(entityField, fieldKeyToEntityField.Count, alias2, alias, AggregateFunction.StDevDistinct);
+                        fields.DefineField(entityField, fieldKeyToEntityField.Count, alias2, alias, aggregateFunction);
                     }
                     else
                     {
@@ -723,10 +731,18 @@ namespace CyriRen.Atlas.DBServiceLibrary
                     }
                     string alias2 = keyToAlias[fieldOutputField.Key];
 
-                    fields.DefineField(entityField, fieldKeyToEntityField.Count, alias2, childDataSourceAlias);
-                    if (aggregation)
+                    AggregateFunction aggregateFunction = AtlasDBUtility.ConvertToAggregateFunction(fieldOutputField.Aggregation);
+                    if (aggregateFunction != AggregateFunction.None)
                     {
-                        groupByClause.Add(entityField);
+                        fields.DefineField(entityField, fieldKeyToEntityField.Count, alias2, childDataSourceAlias, aggregateFunction);
+                    }
+                    else
+                    {
+                        fields.DefineField(entityField, fieldKeyToEntityField.Count, alias2, childDataSourceAlias);
+                        if (aggregation)
+                        {
+                            groupByClause.Add(entityField);
+                        }
                     }
 
                     fieldKeyToEntityField.Add(fieldOutputField.Key, entityField);

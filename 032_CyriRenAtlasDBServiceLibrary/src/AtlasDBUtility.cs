@@ -6,8 +6,8 @@ namespace CyriRen.Atlas.DBServiceLibrary
     using CyriRen.Atlas.DBGeneratedCode;
     using CyriRen.Atlas.DBGeneratedCode.EntityClasses;
     using CyriRen.Atlas.DBGeneratedCode.HelperClasses;
+    using CyriRen.Atlas40.AtlasCommon;
     using CyriRen.Atlas40.AtlasCommon.AxType;
-    using CyriRen.Atlas40.AtlasCommon.Extensions.Data;
     using CyriRen.Atlas40.AtlasCommon.Type;
     using SD.LLBLGen.Pro.ORMSupportClasses;
 
@@ -26,6 +26,39 @@ namespace CyriRen.Atlas.DBServiceLibrary
             // Strips the last six characters of the entity type name, so "CustTableEntity" gives
             // "CustTable"; a name shorter than six characters throws.
             return entityType.Remove(entityType.Length - 6);
+        }
+
+        /// <summary>
+        /// The SQL aggregate of an output field's aggregation (Sum, Average, Count, Min, Max in the
+        /// spellings the clients use); None for a field that is grouped by.
+        /// </summary>
+        internal static AggregateFunction ConvertToAggregateFunction(Aggregation aggregation)
+        {
+            switch (aggregation)
+            {
+                case Aggregation.Sum:
+                case Aggregation.SUM:
+                case Aggregation.sum:
+                    return AggregateFunction.Sum;
+                case Aggregation.Average:
+                case Aggregation.AVERAGE:
+                case Aggregation.AVG:
+                case Aggregation.Avg:
+                case Aggregation.avg:
+                    return AggregateFunction.Avg;
+                case Aggregation.Count:
+                case Aggregation.COUNT:
+                case Aggregation.count:
+                    return AggregateFunction.Count;
+                case Aggregation.Min:
+                case Aggregation.MIN:
+                    return AggregateFunction.Min;
+                case Aggregation.Max:
+                case Aggregation.MAX:
+                    return AggregateFunction.Max;
+                default:
+                    return AggregateFunction.None;
+            }
         }
 
         /// <summary>
