@@ -192,9 +192,10 @@ namespace CyriRen.Atlas6.CommonServer
                         $"Server session contains duplicate users. Logging {session.Username} off.",
                         EventLogEntryType.Information);
                     // Logoff takes SessionsLock again; that works because Monitor locks are
-                    // re-entrant on the same thread. The lookup inside it uses ClientSessionId as
-                    // a server session id.
-                    Logoff(session.ClientSessionId, true);
+                    // re-entrant on the same thread. It is keyed by the old entry's server session
+                    // id; the licensing server already holds the new session under this client id,
+                    // so only the local entry goes.
+                    Logoff(SessionsByClientSessionId[session.ClientSessionId].ServerSessionId, false);
                 }
                 // Add throws if the key is still present, so the earlier removal must succeed
                 // first.

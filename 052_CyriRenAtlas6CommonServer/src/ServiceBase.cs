@@ -14,7 +14,9 @@ using CyriRen.Atlas6.ManagementServiceLibrary.Shared;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Contract;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Proxy;
 using CyriRen.Atlas6.ServerServiceLibrary.Resources;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
+using Unity.Resolution;
 
 namespace CyriRen.Atlas6.CommonServer
 {
@@ -175,7 +177,7 @@ namespace CyriRen.Atlas6.CommonServer
 
         public bool SaveCache { get; set; }
 
-        public virtual void OnOnlineUserListChanged(List<User> onlineUsers)
+        public virtual void OnOnlineUserListChanged(List<CyriRen.Atlas6.Common.LicensingUtilities.User> onlineUsers)
         {
             throw new NotImplementedException();
         }

@@ -2,6 +2,8 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary.Shared
 {
     public static class Constants
     {
+        public const string Namespace = CyriRen.Atlas6.Common.PCL.Constants.XML_NAMESPACE;
+
         public static class File
         {
             /// <summary>

@@ -4,6 +4,7 @@ using System.Reflection;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.LicensingUtilities;
 using CyriRen.Atlas6.Common.PCL;
+using CyriRen.Atlas6.Common.Attributes;
 using System.Runtime.Serialization;
 
 namespace CyriRen.Atlas6.ManagementServiceLibrary.Shared

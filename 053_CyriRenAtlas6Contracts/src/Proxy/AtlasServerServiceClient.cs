@@ -7,7 +7,6 @@ using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.Metadata;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.Query;
-using CyriRen.Atlas6.Common.PCL.Utility.Extensions;
 using CyriRen.Atlas6.Contracts.Contract;
 
 namespace CyriRen.Atlas6.Contracts.Proxy

@@ -49,12 +49,6 @@ namespace CyriRen.Atlas6.Contracts.Proxy
                         MaxBytesPerRead = ConnectionSettings.DefaultReaderQuotasMaxBytesPerRead,
                         MaxNameTableCharCount = ConnectionSettings.DefaultReaderQuotasMaxNameTableCharCount
                     },
-                ReliableSession =
-                    {
-                        Ordered = true,
-                        InactivityTimeout = new TimeSpan(0, 10, 0),
-                        Enabled = false
-                    },
                 Security = 
                     {
                         Mode = SecurityMode.Transport,
@@ -63,6 +57,13 @@ namespace CyriRen.Atlas6.Contracts.Proxy
                     },
                 TransferMode = TransferMode.Buffered,
             };
+            // Mono's NetTcpBinding has no reliable session (the property is null there).
+            if (binding.ReliableSession != null)
+            {
+                binding.ReliableSession.Ordered = true;
+                binding.ReliableSession.InactivityTimeout = new TimeSpan(0, 10, 0);
+                binding.ReliableSession.Enabled = false;
+            }
             return binding;
         }
 

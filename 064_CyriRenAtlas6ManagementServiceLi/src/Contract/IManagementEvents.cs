@@ -15,7 +15,7 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary.Shared.Contract
         /// One-way, so an exception in the client handler is not reported back to the server.
         /// </summary>
         [OperationContract(IsOneWay = true)]
-        void OnOnlineUserListChanged(List<User> onlineUsers);
+        void OnOnlineUserListChanged(List<CyriRen.Atlas6.Common.LicensingUtilities.User> onlineUsers);
 
         [OperationContract(IsOneWay = true)]
         void OnErrorMsg(string errorMsg);

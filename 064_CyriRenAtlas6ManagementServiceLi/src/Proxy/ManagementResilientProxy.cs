@@ -278,17 +278,17 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary.Shared.Proxy
             Proxy.RemoveServer(server);
         }
 
-        public virtual List<User> GetOnlineUsers()
+        public virtual List<CyriRen.Atlas6.Common.LicensingUtilities.User> GetOnlineUsers()
         {
             return Proxy.GetOnlineUsers();
         }
 
-        public virtual List<User> GetAllUsers()
+        public virtual List<CyriRen.Atlas6.Common.LicensingUtilities.User> GetAllUsers()
         {
             return Proxy.GetAllUsers();
         }
 
-        public virtual void DeleteLicenses(List<User> users)
+        public virtual void DeleteLicenses(List<CyriRen.Atlas6.Common.LicensingUtilities.User> users)
         {
             Proxy.DeleteLicenses(users);
         }
@@ -402,7 +402,7 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary.Shared.Proxy
         /// Callbacks from the server arrive here and are forwarded unchanged to the proxy reference
         /// when one exists.
         /// </summary>
-        public virtual void OnOnlineUserListChanged(List<User> onlineUsers)
+        public virtual void OnOnlineUserListChanged(List<CyriRen.Atlas6.Common.LicensingUtilities.User> onlineUsers)
         {
             if (_proxyReference != null)
             {

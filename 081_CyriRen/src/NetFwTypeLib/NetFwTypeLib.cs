@@ -27,4 +27,28 @@ namespace NetFwTypeLib
     [DispId(5)] NET_FW_SCOPE_ Scope { [MethodImpl(MethodImplOptions.InternalCall), DispId(5)] get; [MethodImpl(MethodImplOptions.InternalCall), DispId(5)] [param: In] set; }
     [DispId(7)] bool Enabled { [MethodImpl(MethodImplOptions.InternalCall), DispId(7)] get; [MethodImpl(MethodImplOptions.InternalCall), DispId(7)] [param: In] set; }
   }
+  /// <summary>
+  /// Only the type is used (INetFwMgr.LocalPolicy); its members are left out of this declaration.
+  /// </summary>
+  [ComImport, Guid("D46D2478-9AC9-4008-9DC7-5563CE5536CC"), TypeIdentifier]
+  public interface INetFwPolicy
+  {
+  }
+
+  [TypeIdentifier("58FBCF7C-E7A9-467C-80B3-FC65E8FCCA08", "NetFwTypeLib.NET_FW_IP_PROTOCOL_")]
+  public enum NET_FW_IP_PROTOCOL_
+  {
+    NET_FW_IP_PROTOCOL_TCP = 6,
+    NET_FW_IP_PROTOCOL_UDP = 17,
+    NET_FW_IP_PROTOCOL_ANY = 256
+  }
+
+  [TypeIdentifier("58FBCF7C-E7A9-467C-80B3-FC65E8FCCA08", "NetFwTypeLib.NET_FW_SCOPE_")]
+  public enum NET_FW_SCOPE_
+  {
+    NET_FW_SCOPE_ALL = 0,
+    NET_FW_SCOPE_LOCAL_SUBNET = 1,
+    NET_FW_SCOPE_CUSTOM = 2,
+    NET_FW_SCOPE_MAX = 3
+  }
 }
