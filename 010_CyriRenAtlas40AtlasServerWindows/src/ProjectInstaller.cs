@@ -53,9 +53,9 @@ namespace CyriRen.Atlas40.AtlasServerWindowsService
             this.serviceInstaller1.Description =
                 ServiceUtils.DataServiceDescription(instanceName, platform);
             this.serviceInstaller1.DisplayName =
-                ServiceUtils.DataServiceName(instanceName, platform);
+                ServiceUtils.DataServiceServiceName(instanceName, platform);
             this.serviceInstaller1.ServiceName =
-                ServiceUtils.DataServiceName(instanceName, platform);
+                ServiceUtils.DataServiceServiceName(instanceName, platform);
             this.serviceInstaller1.StartType = ServiceStartMode.Automatic;
 
             this.Installers.AddRange(new Installer[] {

@@ -15,7 +15,6 @@ using CyriRen.Atlas.CommonServer;
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.AxType;
 using CyriRen.Atlas40.AtlasCommon.Exceptions;
-using CyriRen.Atlas40.AtlasCommon.Interfaces;
 using CyriRen.Atlas40.AtlasCommon.Server;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasContracts;
@@ -77,7 +76,10 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
                 }
             }
 
-            string serviceConfigFile = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+            // A host without an entry program (a test runner, IIS) has no entry assembly; the
+            // application's base folder is taken then.
+            Assembly entryAssembly = Assembly.GetEntryAssembly();
+            string serviceConfigFile = entryAssembly != null ? Path.GetDirectoryName(entryAssembly.Location) : AppDomain.CurrentDomain.BaseDirectory;
 
             XmlDocument serviceConfig = new XmlDocument();
             serviceConfig.Load(Path.Combine(serviceConfigFile, SERVER_CONFIG_FILENAME));
@@ -406,7 +408,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
                 QueryImpl execQuery = new QueryImpl();
                 execQuery.QueryType = QueryType.ExecutionQuery;
 
-                DataSource dataSource = new DataSource(DataSourceType.Primary, "LedgerPeriodCode");
+                DataSource dataSource = new DataSource(DataSourceType.Table, "LedgerPeriodCode");
                 execQuery.AddDataSource(dataSource);
 
                 Aot ledgerPeriodCode = AotTable(sessionId, "LedgerPeriodCode", false);
@@ -458,7 +460,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
             QueryImpl command = new QueryImpl();
             command.QueryType = QueryType.Companies;
 
-            DataSource dsPrimary = new DataSource(DataSourceType.Primary, "DataArea");
+            DataSource dsPrimary = new DataSource(DataSourceType.Table, "DataArea");
             command.AddDataSource(dsPrimary);
             FieldOutputField outPut;
 
@@ -1143,7 +1145,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
                                         UploadUtility.EvaluateNumberSequenceGeneration(axapta, queryResult, isDelayCommit);
                                         try
                                         {
-                                            AxaptaOperations.UpdateRecord(axapta, queryResult, transactionLog, false, isDelayCommit);
+                                            AxaptaOperations.UpdateRecord(axapta, queryResult, transactionLog, false, isDelayCommit, false);
                                         }
                                         catch (BusinessConnectorException ex)
                                         {
@@ -1173,7 +1175,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
                                         UploadUtility.EvaluateNumberSequenceGeneration(axapta, queryResult, isDelayCommit);
                                         try
                                         {
-                                            AxaptaOperations.UpdateRecord(axapta, queryResult, transactionLog, true, isDelayCommit);
+                                            AxaptaOperations.UpdateRecord(axapta, queryResult, transactionLog, true, isDelayCommit, false);
                                         }
                                         catch (BusinessConnectorException ex)
                                         {
@@ -1408,7 +1410,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
             // Get the smallest DataRounding value for each field and round the field values to the smallest rounding value
             foreach (FieldOutputField fieldOutputField in query.PrimaryDataSource.OutputFields.Values)
             {
-                Column.DataRoundingType smallestRounding = Column.DataRoundingType.Between1_1;
+                Column.DataRoundingType smallestRounding = Column.DataRoundingType.None;
                 foreach (Column column in query.Columns)
                 {
                     foreach (Field field in column.Fields)
@@ -1420,7 +1422,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
                         }
                     }
                 }
-                if (!smallestRounding.Equals(Column.DataRoundingType.Between1_1))
+                if (!smallestRounding.Equals(Column.DataRoundingType.None))
                 {
                     if (dataRounding == null)
                     {

@@ -3,7 +3,6 @@ using System;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using Microsoft.Dynamics.BusinessConnectorNet;
 using CyriRen.Atlas40.AtlasServerServiceLibrary.ResultExtractor;
-using AxTable = CyriRen.Atlas40.AtlasCommon.AxType.Table;
 
 namespace CyriRen.Atlas40.AtlasServerServiceLibrary
 {

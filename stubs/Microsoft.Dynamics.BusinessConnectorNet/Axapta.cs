@@ -64,8 +64,8 @@
 //   4 count, 5 none; QueryRun.addPageRange(first position from 1, number of records). A view with no
 //   rows of its own over one table shows that table's rows through its fields' DataField.
 //   Records: Insert checks unique indexes (AllowDuplicates="No"); Update and Delete need a
-//   "select forupdate" and a transaction; ValidateField checks the field's table/EDT relation,
-//   ValidateWrite the mandatory fields (messages in the infolog). ttsAbort, and any X++ error
+//   "select forupdate" and a transaction; ValidateField checks the field's table/EDT relation
+//   (not one back to the field itself, as on a new CustGroup.CustGroup), ValidateWrite the mandatory fields (messages in the infolog). ttsAbort, and any X++ error
 //   inside a transaction, undo the transaction's changes.
 using System;
 using System.Collections.Generic;
@@ -76,7 +76,7 @@ using System.Net;
 
 namespace Microsoft.Dynamics.BusinessConnectorNet
 {
-    public class Axapta
+    public class Axapta : IDisposable
     {
         internal const string DataFileSetting = "AxStandInData";
 
@@ -171,6 +171,12 @@ namespace Microsoft.Dynamics.BusinessConnectorNet
             if (_session.TtsLevel > 0) _session.TtsAbort();
             _session = null;
             return true;
+        }
+
+        /// <summary>Releases the connector object; a session still logged on is logged off.</summary>
+        public void Dispose()
+        {
+            Logoff();
         }
 
         /// <summary>Refreshes the client's metadata caches; the stand-in has none.</summary>

@@ -274,6 +274,9 @@ namespace Microsoft.Dynamics.BusinessConnectorNet
                     var related = Session.Store.Table(relation.Key);
                     var relatedField = related?.Field(relation.Value);
                     if (relatedField == null) continue;
+                    // A relation back to this very field (the key of the table its type refers
+                    // to, e.g. CustGroup.CustGroup) is not checked, or no new key could be added.
+                    if (related == Table && relatedField == field) continue;
                     bool exists = Session.Store.RowsOf(related).Any(r => Session.RowInCompany(related, r, false, new List<string>())
                         && XValue.Compare(XValue.Read(r, relatedField, 0), value) == 0);
                     if (!exists)

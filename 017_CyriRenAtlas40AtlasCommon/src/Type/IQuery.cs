@@ -14,5 +14,8 @@ namespace CyriRen.Atlas40.AtlasCommon.Type
         List<Column> Columns { get; set; }
         QueryType QueryType { get; set; }
         IDataConnection DataConnection { get; set; }
+        void AddDataSource(DataSource dataSource);
+        bool hasAggregation();
+        bool IsCrossCompany(DataPlatform dataPlatform);
     }
 }

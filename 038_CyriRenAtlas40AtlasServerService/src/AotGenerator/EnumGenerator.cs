@@ -12,7 +12,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
         /// runs first so AotObj and Ax are set up before either path writes to them.
         /// </summary>
         public override void GenerateAot(Axapta axapta,
-                                         AxaptaObject  aotEnum, AxType.Aot aot)
+                                         AxaptaObject  aotEnum, Aot aot)
         {
             base.GenerateAot(axapta, aotEnum, aot);
 
@@ -76,7 +76,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
                 // one to one onto SysDictEnum indexes 0..count-1.
                 for (int i = 0; i < childdNodeCount; i++)
                 {
-                    AxType.AxField enumField = new AxType.AxField();
+                    AxField enumField = new AxField();
 
                     str = (string)enumInfo.Call("index2Symbol", i);
                     if (!string.IsNullOrEmpty(str))
@@ -194,7 +194,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
                 {
                     try
                     {
-                        AxType.AxField enumField = new AxType.AxField();
+                        AxField enumField = new AxField();
                         string axEnumFieldPropertiesStr = (string)axSubNode.Call("AOTgetProperties");
                         string[] axEnumFieldProperties = axEnumFieldPropertiesStr.Split('\n');
                         foreach (string axEnumFieldProperty in axEnumFieldProperties)

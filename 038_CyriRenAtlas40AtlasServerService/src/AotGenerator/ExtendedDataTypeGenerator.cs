@@ -17,7 +17,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
             _axAxRelagionPolicy = axAxRelagionPolicy;
         }
 
-        public override void GenerateAot(Axapta axapta, AxaptaObject aotEdt, AxType.Aot aot)
+        public override void GenerateAot(Axapta axapta, AxaptaObject aotEdt, Aot aot)
         {
             base.GenerateAot(axapta, aotEdt, aot);
 
@@ -32,7 +32,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
             }
         }
 
-        public override void GenerateAot(Axapta axapta, AxaptaObject aotEdt, bool propertiesOnly, AxType.Aot aot)
+        public override void GenerateAot(Axapta axapta, AxaptaObject aotEdt, bool propertiesOnly, Aot aot)
         {
             base.GenerateAot(axapta, aotEdt, propertiesOnly, aot);
 

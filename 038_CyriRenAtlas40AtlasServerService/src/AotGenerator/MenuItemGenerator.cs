@@ -8,7 +8,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
     class MenuItemGenerator : BaseAotGenerator
     {
         public override void GenerateAot(Axapta axapta,
-                                         AxaptaObject aotMenuItem, AxType.Aot aot)
+                                         AxaptaObject aotMenuItem, Aot aot)
         {
             base.GenerateAot(axapta, aotMenuItem, aot);
 
