@@ -6,6 +6,7 @@ using System.ServiceModel.Discovery;
 using CyriRen.Atlas6.Common;
 using System.ServiceModel.Dispatcher;
 using CyriRen.Atlas6.Common.Exceptions;
+using CustomWCFAttributes = CyriRen.Atlas6.Common.CustomWCFAttributes;
 using CyriRen.Atlas6.ServerServiceLibrary.Resources;
 using OLAPServer = CyriRen.Atlas6.ServerServiceLibrary.OLAP.OLAPService;
 

@@ -30,6 +30,19 @@ namespace CyriRen.Atlas6.Common.PCL
         NextX,
         Offset,
         sqloffsetstart,
-        sqloffsetend
+        sqloffsetend,
+        // Used by CyriRen.Atlas6.ServerServiceLibrary.AX (071).
+        FirstRowsOnly,
+        IgnoreFilter,
+        UserExtensionDeleteMethodFlag,
+        PostUploadMssDataSource,
+        PostUploadMss,
+        FailedPostUploadMss,
+        IgnoreForeignKeysAndConstraints,
+        QueryBeginRecordCount,
+        QueryEndRecordCount,
+        Reserved4,
+        // Used by CyriRen.Atlas6.ServerServiceLibrary.OLAP (079).
+        RowCount
     }
 }

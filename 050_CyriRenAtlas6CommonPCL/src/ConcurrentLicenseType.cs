@@ -5,6 +5,8 @@ namespace CyriRen.Atlas6.Common.PCL
         /// <summary>
         /// Designer is fixed at 0, and the other members follow in order.
         /// </summary>
-        Designer = 0, Standard, Mobile
+        Designer = 0, Standard, Mobile,
+        // Used by CyriRen.Atlas6.ManagementServiceLibrary (063).
+        Runtime
     }
 }

@@ -11,6 +11,12 @@ namespace CyriRen.Atlas6.Common.PCL
         // existing ordinal moves.
         Ax, Ax365, CrmSoap, CrmWebProxy, CrmSoap_2015, CrmWebProxy_2016, SqlServerDatabase, OracleDatabase, MySqlDatabase, OtherDatabase,
         OlapSS, OlapSS2, OlapSS2_2014, OlapSS2_2016, WebService, AxODataServer,
-        Axapta2012, Axapta2012R2, Axapta2012Rq, D365, FinOps, Sql, CRMOnline, XOrgCloudServices, XOrgAXr2C5, XOrgAXr2R6
+        Axapta2012, Axapta2012R2, Axapta2012Rq, D365, FinOps, Sql, CRMOnline, XOrgCloudServices, XOrgAXr2C5, XOrgAXr2R6,
+        // Used by CyriRen.Atlas6.ServerServiceLibrary.AX (071).
+        NavSp1U2R2, AX2009, AX2012, AX2012R2, AX2012_R2, AX2012_R3, AX4, AX4Express, AX_Metadata,
+        // Used by CyriRen.Atlas6.ServerServiceLibrary.OLAP (079).
+        Olap,
+        // Used by CyriRen.Atlas6.ManagementServiceLibrary (063).
+        SalesforceOperationsHub
     }
 }

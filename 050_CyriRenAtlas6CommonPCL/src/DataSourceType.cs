@@ -6,7 +6,17 @@ namespace CyriRen.Atlas6.Common.PCL
         /// The kind of a data source; the type becomes part of the key built by
         /// Constants.CreateDataSourceKey.
         /// </summary>
-        Table, View, Query, Cache, Temporary, BufferedTemporary
+        Table, View, Query, Cache, Temporary, BufferedTemporary,
+        // Used by CyriRen.Atlas6.ServerServiceLibrary.AX (071).
+        Left, Map,
+        // Used by CyriRen.Atlas6.ServerServiceLibrary.OLAP (079).
+        CompositeDataSource,
+        // Used by CyriRen.Atlas6.ServerServiceLibrary.DB (074).
+        DbSource,
+        // Used by CyriRen.Atlas6.ServerServiceLibrary.OData (078).
+        PrimaryTable,
+        // Used by CyriRen.Atlas6.ServerServiceLibrary.CRM (072).
+        CRM
     }
 
 }

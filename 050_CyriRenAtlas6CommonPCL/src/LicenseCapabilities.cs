@@ -36,5 +36,11 @@ namespace CyriRen.Atlas6.Common.PCL
         [EnumLabel("Runtime")] Runtime,
         [EnumLabel("Runtime NFR")] RuntimeNFR,
         [EnumLabel("Runtime Trial")] RuntimeTrial,
+        // Used by CyriRen.Atlas6.ManagementServiceLibrary (063).
+        [EnumLabel("Administration")] Administration,
+        [EnumLabel("Design")] Design,
+        [EnumLabel("Design and Runtime")] DesignRuntime,
+        [EnumLabel("Automation")] Automation,
+        [EnumLabel("Mobile Processor Limited")] MobileProcessorLimited,
     }
 }

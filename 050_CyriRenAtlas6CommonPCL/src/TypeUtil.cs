@@ -148,7 +148,7 @@ namespace CyriRen.Atlas6.Common.PCL
              type.Equals(Constants.SupportedTypes.INT64) || type.Equals(Constants.SupportedTypes.INT16);
     }
 
-    public static bool IsDate(string type)
+    public static bool IsDate(this string type)
     {
       if (string.IsNullOrEmpty(type))
         return false;

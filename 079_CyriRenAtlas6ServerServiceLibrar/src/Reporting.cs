@@ -10,7 +10,6 @@ using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.Query;
 using CyriRen.Atlas6.CommonServer;
 using CyriRen.Atlas6.Contracts.Contract;
-using CyriRen.Atlas6.Contracts.Contract.Callback;
 using Microsoft.AnalysisServices;
 using Microsoft.AnalysisServices.AdomdClient;
 
@@ -236,10 +235,10 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OLAP
 
                 if (entity != null)
                 {
-                    // Entity keys are expected to be "Table." plus the data source name, which the
-                    // lookups below rebuild; two data sources resolving to the same key make Add
-                    // throw.
-                    entityDict.Add(entity.Key, entity);
+                    // Keyed by "Table." plus the data source name, which the lookups below rebuild
+                    // (the cached entity's own Key carries its CompositeDataSource type); two data
+                    // sources with the same name make Add throw.
+                    entityDict.Add(string.Format("Table.{0}", dataSource.Name), entity);
                 }
             }
 

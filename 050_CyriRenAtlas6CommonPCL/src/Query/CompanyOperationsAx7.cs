@@ -30,7 +30,7 @@ namespace CyriRen.Atlas6.Common.PCL.Query
         /// Returns an empty string, never null, when there is no company filter or its criteria is
         /// null.
         /// </summary>
-        public static string GetDataAreaId(IServerQuery query)
+        public static string GetDataAreaId(this IServerQuery query)
         {
             var dataAreaIdFilter = GetDataAreaIdFilter(query);
             string currentCompany = string.Empty;
