@@ -20,7 +20,15 @@ namespace CyriRen.Atlas6.Common
             Utils = 1,  //app name
             ManagementService = 2, //app name
             DesktopClient = 3,   //app name
-            MobileService = 4   //app name
+            MobileService = 4,   //app name
+            Server = 5,   //app name; used by CyriRen.Atlas6.ServerServiceLibrary.AX (071)
+            ServerService = 6,   //app name; used by CyriRen.Atlas6.ServerServiceLibrary.HubSpot (076)
+            HubSpot = 7,   //app name; used by CyriRen.Atlas6.ServerWindowsService.HubSpot (085)
+            Core = 8,   //app name; used by CyriRen.Atlas6.ServerServiceLibrary.DB (074)
+            CRMService = 9,   //app name; used by CyriRen.Atlas6.ServerServiceLibrary.CRM (072)
+            Management = 10,   //app name; used by CyriRen.Atlas6.ManagementServiceLibrary (063)
+            AdminServer = 11,   //app name; used by CyriRen.Atlas6.ManagementServiceLibrary (063)
+            ServerServiceRunning = 12   //app name; used by CyriRen.Atlas6.ServerWindowsService.OData (006)
         }
 
         public static string Name

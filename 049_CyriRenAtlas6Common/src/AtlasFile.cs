@@ -27,7 +27,12 @@ namespace CyriRen.Atlas6.Common
         {
             AppData,
             Common,
-            Local
+            Local,
+            // Used by CyriRen.Atlas6.ManagementServiceLibrary (063): the management service's settings and
+            // licence files, and the ServerManager folder its archiver backs up; all in the common folder.
+            User,
+            ManagementService,
+            CommonAppData
         }
 
         /// <summary>
@@ -43,6 +48,9 @@ namespace CyriRen.Atlas6.Common
                     dir = Path.Combine(AppData, ApplicationName);
                     break;
                 case AtlasIOLocation.Common:
+                case AtlasIOLocation.User:
+                case AtlasIOLocation.ManagementService:
+                case AtlasIOLocation.CommonAppData:
                     dir = Path.Combine(CommonAppData, ApplicationName);
                     break;
                 default:

@@ -87,6 +87,6 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.HubSpot.Resources
         /// <summary>
         /// Named from the instance's service description, so each instance gets its own cache file.
         /// </summary>
-        public static string CacheFilename(string instanceName) => $"{ServiceUtils.DataServiceDescription(instanceName, DataPlatform.HUBSPOT.ToString())}.cache";
+        public static string CacheFilename(string instanceName) => $"{ServiceUtils.DataServiceDescription(instanceName, DataPlatform.HubSpot.ToString())}.cache";
     }
 }

@@ -6,6 +6,7 @@ using System.Reflection;
 
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.Exceptions;
+using CustomWCFAttributes = CyriRen.Atlas6.Common.CustomWCFAttributes;
 using CyriRen.Atlas6.CommonServer;
 using CyriRen.Atlas6.ServerServiceLibrary.HubSpot;
 

@@ -1,5 +1,5 @@
 // Stand-in for the HubSpot REST API: the portal's data (object types, their properties, records
-// and the accepted API keys / access tokens), loaded from the stand-in's JSON data file.
+// and the accepted API keys), loaded from the stand-in's JSON data file.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -13,7 +13,6 @@ namespace HubSpotApi
     {
         public long Id;
         public bool Archived;
-        public DateTime? ArchivedAt;
         /// <summary>Property values as HubSpot keeps them: strings, or null for no value.</summary>
         public Dictionary<string, string> Properties = new Dictionary<string, string>(StringComparer.Ordinal);
     }
@@ -21,17 +20,7 @@ namespace HubSpotApi
     internal class HubObject
     {
         public string Name;
-        public string ObjectTypeId;
-        public string FullyQualifiedName;
-        public string Singular;
-        public string Plural;
-        public bool Custom;
-        public string LegacyIdName;
-        public string PrimaryDisplayProperty;
-        public string CreatedProperty;
-        public string ModifiedProperty;
         public List<string> DefaultProperties = new List<string>();
-        public List<string> RequiredProperties = new List<string>();
         public List<JObject> PropertyDefinitions = new List<JObject>();
         public List<HubRecord> Records = new List<HubRecord>();
 
@@ -46,25 +35,10 @@ namespace HubSpotApi
             return p == null ? "string" : ((string)p["type"] ?? "string");
         }
 
-        public HubRecord FindRecord(long id, bool archived)
+        /// <summary>Records that are not archived, in id order, the order list paging walks.</summary>
+        public List<HubRecord> Ordered()
         {
-            return Records.FirstOrDefault(r => r.Id == id && r.Archived == archived);
-        }
-
-        /// <summary>Records of the given archived state in id order, the order list paging walks.</summary>
-        public List<HubRecord> Ordered(bool archived)
-        {
-            return Records.Where(r => r.Archived == archived).OrderBy(r => r.Id).ToList();
-        }
-
-        public DateTime Created(HubRecord r)
-        {
-            return DataStore.ParseTime(Get(r, CreatedProperty)) ?? DateTime.MinValue;
-        }
-
-        public DateTime Modified(HubRecord r)
-        {
-            return DataStore.ParseTime(Get(r, ModifiedProperty)) ?? Created(r);
+            return Records.Where(r => !r.Archived).OrderBy(r => r.Id).ToList();
         }
 
         public string Get(HubRecord r, string property)
@@ -83,7 +57,6 @@ namespace HubSpotApi
         public readonly object Lock = new object();
         public long PortalId;
         public HashSet<string> ApiKeys = new HashSet<string>(StringComparer.Ordinal);
-        public HashSet<string> AccessTokens = new HashSet<string>(StringComparer.Ordinal);
         public List<HubObject> Objects = new List<HubObject>();
 
         public static DataStore Load(string path)
@@ -95,28 +68,10 @@ namespace HubSpotApi
                 store.ApiKeys.Add((string)k);
             }
 
-            foreach (var k in (JArray)root["accessTokens"] ?? new JArray())
-            {
-                store.AccessTokens.Add((string)k);
-            }
-
             foreach (JObject o in (JArray)root["objects"])
             {
-                var obj = new HubObject
-                {
-                    Name = (string)o["name"],
-                    ObjectTypeId = (string)o["objectTypeId"],
-                    FullyQualifiedName = (string)o["fullyQualifiedName"] ?? (string)o["name"],
-                    Singular = (string)o["singular"] ?? (string)o["name"],
-                    Plural = (string)o["plural"] ?? (string)o["name"],
-                    Custom = (bool?)o["custom"] ?? false,
-                    LegacyIdName = (string)o["legacyIdName"],
-                    PrimaryDisplayProperty = (string)o["primaryDisplayProperty"],
-                    CreatedProperty = (string)o["createdProperty"] ?? "createdate",
-                    ModifiedProperty = (string)o["modifiedProperty"] ?? "hs_lastmodifieddate",
-                };
+                var obj = new HubObject { Name = (string)o["name"] };
                 obj.DefaultProperties.AddRange(((JArray)o["defaultProperties"] ?? new JArray()).Select(t => (string)t));
-                obj.RequiredProperties.AddRange(((JArray)o["requiredProperties"] ?? new JArray()).Select(t => (string)t));
                 obj.PropertyDefinitions.AddRange(((JArray)o["properties"] ?? new JArray()).Cast<JObject>());
                 foreach (JObject r in (JArray)o["records"] ?? new JArray())
                 {
@@ -130,11 +85,6 @@ namespace HubSpotApi
                         rec.Properties[p.Name] = p.Value.Type == JTokenType.Null ? null : p.Value.ToString();
                     }
 
-                    if (rec.Archived)
-                    {
-                        rec.ArchivedAt = obj.Modified(rec);
-                    }
-
                     obj.Records.Add(rec);
                 }
 
@@ -144,23 +94,10 @@ namespace HubSpotApi
             return store;
         }
 
-        /// <summary>
-        /// An object type is named by its name ("contacts"), singular ("contact"), type id ("0-1")
-        /// or fully qualified name, as the v3 API accepts.
-        /// </summary>
+        /// <summary>An object type by its name ("contacts").</summary>
         public HubObject FindObject(string key)
         {
-            if (key == null)
-            {
-                return null;
-            }
-
-            return Objects.FirstOrDefault(o =>
-                string.Equals(o.Name, key, StringComparison.OrdinalIgnoreCase)
-                || string.Equals(o.ObjectTypeId, key, StringComparison.OrdinalIgnoreCase)
-                || string.Equals(o.FullyQualifiedName, key, StringComparison.OrdinalIgnoreCase)
-                || string.Equals(o.Singular, key, StringComparison.OrdinalIgnoreCase)
-                || string.Equals(o.Name.TrimEnd('s'), key, StringComparison.OrdinalIgnoreCase));
+            return Objects.FirstOrDefault(o => string.Equals(o.Name, key, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>Reads an ISO 8601 date/time or a Unix time in milliseconds (HubSpot's two forms).</summary>
@@ -200,9 +137,5 @@ namespace HubSpotApi
             return (long)(utc - Epoch).TotalMilliseconds;
         }
 
-        public static string Iso(DateTime utc)
-        {
-            return utc.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", CultureInfo.InvariantCulture);
-        }
     }
 }

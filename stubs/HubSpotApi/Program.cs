@@ -1,5 +1,6 @@
-// Stand-in for the HubSpot REST API host (api.hubapi.com): serves the CRM v3 and the legacy
-// contacts v1 / companies v2 / deals v1 / properties endpoints on loopback from a JSON data file.
+// Stand-in for the HubSpot REST API host (api.hubapi.com): serves the legacy properties v1,
+// contacts v1, companies v2 and deals v1 endpoints that the HubSpot data service reads, on
+// loopback, from a JSON data file.
 using System;
 using System.Configuration;
 using System.IO;

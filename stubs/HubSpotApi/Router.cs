@@ -1,5 +1,5 @@
 // Stand-in for the HubSpot REST API: request handling shared by every endpoint (authentication
-// by hapikey query parameter or bearer token, routing, JSON answers and HubSpot-style errors).
+// by hapikey query parameter, routing, JSON answers and HubSpot-style errors).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -17,18 +17,16 @@ namespace HubSpotApi
     {
         public readonly int Status;
         public readonly string Category;
-        public readonly JToken Extra;
 
-        public ApiException(int status, string category, string message, JToken extra = null)
+        public ApiException(int status, string category, string message)
             : base(message)
         {
             Status = status;
             Category = category;
-            Extra = extra;
         }
     }
 
-    /// <summary>One request: its method, path segments, query and body.</summary>
+    /// <summary>One request: its method, path segments and query.</summary>
     internal class Request
     {
         public HttpListenerRequest Raw;
@@ -79,59 +77,6 @@ namespace HubSpotApi
 
             return v;
         }
-
-        public bool QueryBool(string name)
-        {
-            return string.Equals(Query(name), "true", StringComparison.OrdinalIgnoreCase);
-        }
-
-        private JObject _body;
-
-        public JObject Body()
-        {
-            if (_body != null)
-            {
-                return _body;
-            }
-
-            string text;
-            using (var reader = new StreamReader(Raw.InputStream, Raw.ContentEncoding ?? Encoding.UTF8))
-            {
-                text = reader.ReadToEnd();
-            }
-
-            try
-            {
-                _body = string.IsNullOrWhiteSpace(text) ? new JObject() : DataStore.ParseJson(text);
-            }
-            catch (JsonException ex)
-            {
-                throw new ApiException(400, "VALIDATION_ERROR", "Invalid input JSON on line 1: " + ex.Message);
-            }
-
-            return _body;
-        }
-
-        /// <summary>The absolute URL of this request with one query parameter set to a new value.</summary>
-        public string LinkWith(string name, string value)
-        {
-            var parts = new List<string>();
-            foreach (string key in Raw.QueryString.AllKeys)
-            {
-                if (key == null || key == name)
-                {
-                    continue;
-                }
-
-                foreach (var v in Raw.QueryString.GetValues(key))
-                {
-                    parts.Add(Uri.EscapeDataString(key) + "=" + Uri.EscapeDataString(v));
-                }
-            }
-
-            parts.Add(Uri.EscapeDataString(name) + "=" + Uri.EscapeDataString(value));
-            return Raw.Url.GetLeftPart(UriPartial.Path) + "?" + string.Join("&", parts);
-        }
     }
 
     /// <summary>What a handler answers: a status code and an optional JSON body.</summary>
@@ -144,23 +89,16 @@ namespace HubSpotApi
         {
             return new Response { Body = body, Status = status };
         }
-
-        public static Response NoContent()
-        {
-            return new Response { Status = 204 };
-        }
     }
 
     internal class Router
     {
         private readonly DataStore _store;
-        private readonly V3Api _v3;
         private readonly LegacyApi _legacy;
 
         public Router(DataStore store)
         {
             _store = store;
-            _v3 = new V3Api(store);
             _legacy = new LegacyApi(store);
         }
 
@@ -191,11 +129,6 @@ namespace HubSpotApi
                     ["correlationId"] = Guid.NewGuid().ToString(),
                     ["category"] = ex.Category,
                 };
-                if (ex.Extra != null)
-                {
-                    body["errors"] = ex.Extra;
-                }
-
                 response = Response.Json(body, ex.Status);
             }
             catch (Exception ex)
@@ -215,45 +148,26 @@ namespace HubSpotApi
         }
 
         /// <summary>
-        /// The legacy API key comes as the hapikey query parameter, an app's token as
-        /// "Authorization: Bearer ...". A missing or unknown credential gets HubSpot's 401 answer.
+        /// The API key comes as the hapikey query parameter. A missing or unknown key gets
+        /// HubSpot's 401 answer.
         /// </summary>
         private void Authenticate(Request request)
         {
             string hapikey = request.Query("hapikey");
-            string authorization = request.Raw.Headers["Authorization"];
-            if (hapikey != null)
+            if (hapikey == null)
             {
-                if (!_store.ApiKeys.Contains(hapikey))
-                {
-                    throw new ApiException(401, "INVALID_AUTHENTICATION", "The API key provided is invalid. View or manage your API key in your portal's integration settings.");
-                }
-
-                return;
+                throw new ApiException(401, "INVALID_AUTHENTICATION", "Authentication credentials not found. This API supports both API Key and OAuth 2.0 authentication.");
             }
 
-            if (authorization != null && authorization.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase))
+            if (!_store.ApiKeys.Contains(hapikey))
             {
-                if (!_store.AccessTokens.Contains(authorization.Substring(7).Trim()))
-                {
-                    throw new ApiException(401, "INVALID_AUTHENTICATION", "Authentication credentials not found. The access token provided is invalid or has expired.");
-                }
-
-                return;
+                throw new ApiException(401, "INVALID_AUTHENTICATION", "The API key provided is invalid. View or manage your API key in your portal's integration settings.");
             }
-
-            throw new ApiException(401, "INVALID_AUTHENTICATION", "Authentication credentials not found. This API supports both API Key and OAuth 2.0 authentication.");
         }
 
         private Response Route(Request request)
         {
-            var s = request.Segments;
-            if (s.Length >= 2 && s[0] == "crm" && s[1] == "v3")
-            {
-                return _v3.Route(request, s.Skip(2).ToArray()) ?? NotFound(request);
-            }
-
-            return _legacy.Route(request, s) ?? NotFound(request);
+            return _legacy.Route(request, request.Segments) ?? NotFound(request);
         }
 
         private static Response NotFound(Request request)

@@ -1,5 +1,10 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Serialization;
 using System.ServiceModel.Description;
 using System.ServiceModel;
+using System.Xml;
 
 namespace CyriRen.Atlas6.Common.CustomWCFAttributes
 {
@@ -32,10 +37,35 @@ namespace CyriRen.Atlas6.Common.CustomWCFAttributes
             DataContractSerializerOperationBehavior serializerBehavior =
                 operation.Behaviors.Find<DataContractSerializerOperationBehavior>()
                 as DataContractSerializerOperationBehavior;
-            // Operations without a DataContractSerializer behavior are left as they are.
             if (serializerBehavior != null)
             {
                 serializerBehavior.MaxItemsInObjectGraph = int.MaxValue;
+            }
+            else
+            {
+                // Mono's WCF adds no serializer behavior and hands a synchronous operation's
+                // serializer none of its known types (ServiceKnownType); this one adds them.
+                operation.Behaviors.Add(new KnownTypesSerializerOperationBehavior(operation) { MaxItemsInObjectGraph = int.MaxValue });
+            }
+        }
+
+        private sealed class KnownTypesSerializerOperationBehavior : DataContractSerializerOperationBehavior
+        {
+            private readonly OperationDescription _operation;
+
+            public KnownTypesSerializerOperationBehavior(OperationDescription operation) : base(operation)
+            {
+                _operation = operation;
+            }
+
+            public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
+            {
+                return base.CreateSerializer(type, name, ns, (knownTypes ?? new List<Type>()).Union(_operation.KnownTypes).ToList());
+            }
+
+            public override XmlObjectSerializer CreateSerializer(Type type, XmlDictionaryString name, XmlDictionaryString ns, IList<Type> knownTypes)
+            {
+                return base.CreateSerializer(type, name, ns, (knownTypes ?? new List<Type>()).Union(_operation.KnownTypes).ToList());
             }
         }
     }

@@ -14,6 +14,8 @@ namespace CyriRen.Atlas6.Common.LicensingUtilities
         Provisional,
         Training,
         Subscription,
-        Development
+        Development,
+        // Used by CyriRen.Atlas6.ManagementServiceLibrary (063).
+        MobileProcessor
     }
 }

@@ -92,6 +92,11 @@ namespace CyriRen.Atlas6.Common.LicensingUtilities {
             }
         }
 
+        // Used by CyriRen.Atlas6.ManagementServiceLibrary (063): its licence files sit in the management service's folder.
+        public static XmlDocument GetLicenseFile(string licenseFileName, string licenseFileDomainName = null) {
+            return GetLicenseFile(licenseFileName, licenseFileDomainName, AtlasFile.AtlasIOLocation.ManagementService);
+        }
+
         public static void SaveLicenseFile(XmlDocument doc) {
             SaveLicenseFile(doc, DEFAULT_LICENSE_FILENAME, AtlasFile.AtlasIOLocation.AppData);
         }
@@ -236,7 +241,7 @@ namespace CyriRen.Atlas6.Common.LicensingUtilities {
         public static License ActivateLicense(License licenseDetails, string userName, string userDomainName, 
             string proxyUserName, string proxyDomain, string proxyPassword, 
             AtlasFile.AtlasIOLocation location, bool enableClientSideAuthentication, bool disableSecurity, 
-            string serviceConfig, string dataPlatform) {
+            string serviceConfig = null, string dataPlatform = null) {
 
             LicensingClient licensingClient = null;
             string errorMsg = null;
@@ -336,7 +341,7 @@ namespace CyriRen.Atlas6.Common.LicensingUtilities {
         /// <returns>Validation error</returns>
         public static License ValidateLicense(License licenseDetails, string userName, string userDomainName,
             string proxyUserName, string proxyDomain, string proxyPassword, 
-            AtlasFile.AtlasIOLocation location, bool enableClientSideAuthentication, bool disableSecurity, string serviceConfig) {
+            AtlasFile.AtlasIOLocation location, bool enableClientSideAuthentication, bool disableSecurity, string serviceConfig = null) {
 
             string errorMsg = null;
             WSHttpBinding binding = new WSHttpBinding();
@@ -481,23 +486,31 @@ namespace CyriRen.Atlas6.Common.LicensingUtilities {
         public static EndpointAddress ResolveAddressAndSetBinding(WSHttpBinding binding, bool clientSideAuthentication, bool disableSecurity) {
             EndpointAddress endPointAddrs = null;
             if (!clientSideAuthentication && !disableSecurity) {
-                endPointAddrs = new EndpointAddress(new Uri("https://A6Licensing.cyriren.example:443/1"), EndpointIdentity.CreateDnsIdentity("cyriren.example"));
+                endPointAddrs = new EndpointAddress(LicensingServiceUri("LicensingServiceHttpsAddress", "https://A6Licensing.cyriren.example:443", "/1"), EndpointIdentity.CreateDnsIdentity("cyriren.example"));
                 binding.Security.Mode = SecurityMode.Transport;
                 binding.Security.Message.ClientCredentialType = MessageCredentialType.None;
             } else if (!clientSideAuthentication && disableSecurity) {
-                endPointAddrs = new EndpointAddress(new Uri("http://A6Licensing.cyriren.example:80/1"), EndpointIdentity.CreateDnsIdentity("cyriren.example"));
+                endPointAddrs = new EndpointAddress(LicensingServiceUri("LicensingServiceHttpAddress", "http://A6Licensing.cyriren.example:80", "/1"), EndpointIdentity.CreateDnsIdentity("cyriren.example"));
                 binding.Security.Mode = SecurityMode.None;
                 binding.Security.Message.ClientCredentialType = MessageCredentialType.None;
             } else if (clientSideAuthentication && disableSecurity) {
-                endPointAddrs = new EndpointAddress(new Uri("http://A6Licensing.cyriren.example:80/2"), EndpointIdentity.CreateDnsIdentity("cyriren.example"));
+                endPointAddrs = new EndpointAddress(LicensingServiceUri("LicensingServiceHttpAddress", "http://A6Licensing.cyriren.example:80", "/2"), EndpointIdentity.CreateDnsIdentity("cyriren.example"));
                 binding.Security.Mode = SecurityMode.None;
                 binding.Security.Message.ClientCredentialType = MessageCredentialType.Certificate;
             } else if (clientSideAuthentication && !disableSecurity) {
-                endPointAddrs = new EndpointAddress(new Uri("https://A6Licensing.cyriren.example:443/2"), EndpointIdentity.CreateDnsIdentity("cyriren.example"));
+                endPointAddrs = new EndpointAddress(LicensingServiceUri("LicensingServiceHttpsAddress", "https://A6Licensing.cyriren.example:443", "/2"), EndpointIdentity.CreateDnsIdentity("cyriren.example"));
                 binding.Security.Mode = SecurityMode.Transport;
                 binding.Security.Message.ClientCredentialType = MessageCredentialType.Certificate;
             }
             return endPointAddrs;
+        }
+
+        /// <summary>
+        /// The licensing web service's base address (scheme://host:port) comes from the appSettings key
+        /// named by setting; without it the vendor's host is used.
+        /// </summary>
+        private static Uri LicensingServiceUri(string setting, string defaultAddress, string path) {
+            return new Uri((System.Configuration.ConfigurationManager.AppSettings[setting] ?? defaultAddress).TrimEnd('/') + path);
         }
 
         private static string ErrorMsgMaintenanceLapsed() {

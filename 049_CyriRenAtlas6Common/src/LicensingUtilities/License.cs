@@ -31,7 +31,7 @@ namespace CyriRen.Atlas6.Common.LicensingUtilities
         /// </summary>
         /// <param name="licenseDoc"></param>
         /// <param name="errorMsg"></param>
-        public License(string licenseDoc, string errorMsg)
+        public License(string licenseDoc, string errorMsg = null)
         {
             // This constructor sets no defaults. Members the document does not supply keep null,
             // or the enum's zero value, which need not be Trial.

@@ -8,6 +8,9 @@ namespace CyriRen.Atlas6.Contracts.Contract
     /// Query execution part of the server contract.
     /// </summary>
     [ServiceContract]
+    // Also named here: Mono's WCF takes known types only from the interface that declares the operation.
+    [ServiceKnownType(typeof(ServerQuery))]
+    [ServiceKnownType(typeof(QueryResult))]
     public interface IReporting
     {
         /// <summary>

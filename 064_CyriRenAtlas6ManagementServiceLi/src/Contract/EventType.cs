@@ -23,6 +23,29 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary.Shared.Contract
         /// A new event takes the next unused bit, 1 &lt;&lt; 12; reusing a bit would merge two
         /// events in subscriber masks.
         /// </summary>
-        MobileMaxConcurrentUserLimitChange = 1 << 11
+        MobileMaxConcurrentUserLimitChange = 1 << 11,
+        // Names CyriRen.Atlas6.ManagementServiceLibrary (063) raises the same events under; each
+        // takes the bit of the event it names, so no new bit is used.
+        ErrorMsg = Error,
+        ErrorMessage = Error,
+        InfoMsg = Info,
+        OnlineUserCountUpdated = OnlineUserListChange,
+        OnlineUserRefresh = OnlineUserListChange,
+        LicencePoolUpdated = LicensePoolChange,
+        GetLicenseKeysFromPool = LicensePoolChange,
+        DesignerConcurrentUserCountUpdated = DesignerConcurrentUserCountChange,
+        UpdateDesignLicenseCount = DesignerConcurrentUserCountChange,
+        DesignerMaxConcurrentUserLimitUpdated = DesignerMaxConcurrentUserLimitChange,
+        UpdateDesignLimit = DesignerMaxConcurrentUserLimitChange,
+        RuntimeConcurrentUserCountUpdated = RuntimeConcurrentUserCountChange,
+        UpdateRuntimeLicenseCount = RuntimeConcurrentUserCountChange,
+        RuntimeMaxConcurrentUserLimitUpdated = RuntimeMaxConcurrentUserLimitChange,
+        UpdateRuntimeLimit = RuntimeMaxConcurrentUserLimitChange,
+        MobileConcurrentUserCountUpdated = MobileConcurrentUserCountChange,
+        UpdateMobileLicenseCount = MobileConcurrentUserCountChange,
+        MobileMaxConcurrentUserLimitUpdated = MobileMaxConcurrentUserLimitChange,
+        UpdateMobileLimit = MobileMaxConcurrentUserLimitChange,
+        ValidateServerServiceLicense = ServicesLicenseUpdated,
+        LicenseRemovedFromPool = ForceDisconnectByOtherUser
     }
 }
