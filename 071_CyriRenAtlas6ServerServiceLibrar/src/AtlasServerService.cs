@@ -70,13 +70,13 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
             // The cache file is named after the service, so services sharing CommonApplicationData
             // keep separate caches. SaveServerCache writes to the same name.
             string fileName = ServiceName + ".cache";
-            if (AtlasFile.FileExists(fileName, AtlasFile.AtlasIOLocation.CommonApplicationData))
+            if (AtlasFile.FileExists(fileName, AtlasFile.AtlasIOLocation.Common))
             {
                 // With SaveCache off, a leftover cache file is deleted, not ignored, so a later
                 // run with caching on cannot restore stale data.
                 if (!SaveCache)
                 {
-                    AtlasFile.Delete(fileName, AtlasFile.AtlasIOLocation.CommonApplicationData);
+                    AtlasFile.Delete(fileName, AtlasFile.AtlasIOLocation.Common);
                 }
                 else
                 {
@@ -86,7 +86,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
                     try
                     {
                         using (var stream = AtlasFile.OpenStream(fileName, FileMode.Open, FileAccess.Read,
-                                                                 AtlasFile.AtlasIOLocation.CommonApplicationData))
+                                                                 AtlasFile.AtlasIOLocation.Common))
                         {
                             ServerCache.RestoreInstanceFromStream(stream);
                             stream.Close();
@@ -662,23 +662,26 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
             // FileMode.Create overwrites any earlier cache file. The constructor reads this file
             // on the next start.
             using (var stream = AtlasFile.OpenStream(ServiceName + ".cache", FileMode.Create, FileAccess.Write,
-                                                     AtlasFile.AtlasIOLocation.CommonApplicationData))
+                                                     AtlasFile.AtlasIOLocation.Common))
             {
                 ServerCache.SaveInstanceToStream(stream);
                 stream.Close();
             }
 
-            // Proxy errors are logged, not thrown. The proxy is closed on both paths.
-            var proxy = new ManagementResilientProxy(this, LicensingServerName, LicensingServerPort, null, null, null);
+            // Proxy errors are logged, not thrown. The proxy is closed on both paths. It is built
+            // inside the try: its constructor opens the channel, which fails when the management
+            // service can't be reached.
+            ManagementResilientProxy proxy = null;
             try
             {
+                proxy = new ManagementResilientProxy(this, LicensingServerName, LicensingServerPort, null, null, null);
                 proxy.RemoveUsers(userList);
                 proxy.CloseProxy();
             }
             catch (Exception e)
             {
                 AtlasEventLog.Write(e, AtlasEventLog.EventSource.Server);
-                proxy.CloseProxy();
+                proxy?.CloseProxy();
             }
         }
 

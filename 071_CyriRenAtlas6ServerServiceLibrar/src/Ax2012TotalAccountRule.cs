@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CyriRen.Atlas6.Common.BusinessConnector.ServerService.QueryRules;
 using CyriRen.Atlas6.Common.Metadata;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.Query;
@@ -170,7 +169,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
             // non-string value never matches.
             var mainAccountDs =
                 query.DataSourcesDict.Select(r => r.Value).ToList().Where(ds => ds.Name.Equals(MainAccountTableName)).
-                    Where(ds => ds.GetFiltersExceptDataAreaId().FirstOrDefault(
+                    Where(ds => CompanyOperations.GetFiltersExceptDataAreaId(ds).FirstOrDefault(
                         filter =>
                         filter.Name.Equals(AccountTypeFieldName) &&
                         string.Equals(AccountTypeTotalCriteria, filter.Value as string, StringComparison.InvariantCultureIgnoreCase)) != null);
@@ -192,7 +191,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
 
         public static Field GetMainAccountFilterField(ServerQuery query, AtlasServerService axService, Guid sessionId)
         {
-            foreach (var filter in query.GetFiltersExceptDataAreaId())
+            foreach (var filter in CompanyOperations.GetFiltersExceptDataAreaId(query))
             {
                 var entity = axService.Entity(sessionId, filter.DsName, false);
                 // If one filter's data source has no entity metadata, the whole search stops and
@@ -239,7 +238,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
             if (mainAccountDs != null)
             {
                 var filterField =
-                    mainAccountDs.GetFiltersExceptDataAreaId().FirstOrDefault(
+                    CompanyOperations.GetFiltersExceptDataAreaId(mainAccountDs).FirstOrDefault(
                         field => field.Name.Equals(AccountTypeFieldName));
 
                 if (filterField != null)
@@ -261,12 +260,12 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
             var dimAttributeValueTotallingCriteriaDs = DataSource.Create(DataSourceType.Table, DimAttributeValueTotallingCriteriaTableName,
                                                               string.Empty, -1);
             dimAttributeValueTotallingCriteriaQuery.AddDataSource(dimAttributeValueTotallingCriteriaDs);
-            dimAttributeValueTotallingCriteriaQuery.SetDataAreaId(company);
-            var fromValueField = FieldOutputField.Create(FromValueFieldName, Aggregation.Default, false, "String", dimAttributeValueTotallingCriteriaDs);
-            var toValueField = FieldOutputField.Create(ToValueFieldName, Aggregation.Default, false, "String", dimAttributeValueTotallingCriteriaDs);
-            var invertTotalSignField = FieldOutputField.Create(InvertTotalSignFieldName, Aggregation.Default, false, "Enum", dimAttributeValueTotallingCriteriaDs);
+            CompanyOperations.SetDataAreaId(dimAttributeValueTotallingCriteriaQuery, company);
+            var fromValueField = FieldOutputField.Create(FromValueFieldName, Aggregation.None, false, "String", dimAttributeValueTotallingCriteriaDs);
+            var toValueField = FieldOutputField.Create(ToValueFieldName, Aggregation.None, false, "String", dimAttributeValueTotallingCriteriaDs);
+            var invertTotalSignField = FieldOutputField.Create(InvertTotalSignFieldName, Aggregation.None, false, "Enum", dimAttributeValueTotallingCriteriaDs);
             var dimensionAttributeValueField = FieldOutputField.Create(DimensionAttributeValueFieldName, 
-                Aggregation.Default, false, "Int64", dimAttributeValueTotallingCriteriaDs);
+                Aggregation.None, false, "Int64", dimAttributeValueTotallingCriteriaDs);
 
             dimAttributeValueTotallingCriteriaDs.OutputFields[fromValueField.Key] = fromValueField;
             dimAttributeValueTotallingCriteriaDs.OutputFields[toValueField.Key] = toValueField;
@@ -281,10 +280,10 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
                                                                          DimAttributeValueRecIdField);
             dimAttributeValueTotallingCriteriaQuery.AddDataSource(dimensionAttributeValueDs);
 
-            var recIdField = FieldOutputField.Create(DimAttributeValueRecIdField, Aggregation.Default, false, "Int64",
+            var recIdField = FieldOutputField.Create(DimAttributeValueRecIdField, Aggregation.None, false, "Int64",
                                                      dimensionAttributeValueDs);
             var entityInstanceField = FieldOutputField.Create(DimAttributeValueEntityInstanceField,
-                                                              Aggregation.Default, false, "Int64",
+                                                              Aggregation.None, false, "Int64",
                                                               dimensionAttributeValueDs);
 
             dimensionAttributeValueDs.OutputFields[recIdField.Key] = recIdField;
@@ -297,7 +296,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
                                                                          DimAttributeMainAccountKeyField);
             dimAttributeValueTotallingCriteriaQuery.AddDataSource(dimAttributeMainAccountDs);
 
-            var mainAccountField = FieldOutputField.Create(DimAttributeMainAccountValueField, Aggregation.Default, false,
+            var mainAccountField = FieldOutputField.Create(DimAttributeMainAccountValueField, Aggregation.None, false,
                                                            "String", dimAttributeMainAccountDs);
             dimAttributeMainAccountDs.OutputFields[mainAccountField.Key] = mainAccountField;
 
@@ -341,7 +340,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
         public static void ConvertMainAccountFilter(ServerQuery query, AtlasServerService axService, Guid sessionId)
         {
             var mainAccountFilter = GetMainAccountFilterField(query, axService, sessionId);
-            var company = query.GetDataAreaId();
+            var company = CompanyOperations.GetDataAreaId(query);
             // A null data area id becomes empty, so Split yields one empty company entry and a
             // single query still runs.
             company = company ?? string.Empty;

@@ -17,6 +17,7 @@ using Entity = CyriRen.Atlas6.Common.Metadata.Entity;
 using EntityField = CyriRen.Atlas6.Common.Metadata.EntityField;
 using EntityRelation = CyriRen.Atlas6.Common.Metadata.EntityRelation;
 using QueryResultOperations = CyriRen.Atlas6.Common.Query.QueryResultOperations;
+using AtlasType = CyriRen.Atlas6.Common.PCL.AtlasType;
 
 #endregion
 

@@ -8,7 +8,6 @@ using CyriRen.Atlas6.CommonServer;
 using CyriRen.Atlas6.Contracts.Contract;
 using CyriRen.Atlas6.ServerServiceLibrary.AX.AotGenerator;
 using CyriRen.Atlas6.Common.Metadata;
-using CyriRen.Atlas6.Contracts.Exception;
 using Microsoft.Dynamics.BusinessConnectorNet;
 
 namespace CyriRen.Atlas6.ServerServiceLibrary.AX

@@ -6,8 +6,6 @@ using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.Query;
 using CyriRen.Atlas6.Common.Query;
 using CyriRen.Atlas6.Contracts.Contract;
-using CyriRen.Atlas6.Contracts.Data;
-using CyriRen.Atlas6.Contracts.Fault;
 using CyriRen.Atlas6.ServerServiceLibrary.AX.ResultExtractor;
 using CyriRen.Atlas6.ServerServiceLibrary.AX.Security;
 using Microsoft.Dynamics.BusinessConnectorNet;
@@ -167,7 +165,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
                                       
                                     } 
 
-                                    queryResult = QueryResultExtractor.GenerateQueryResult(axapta, axQueryRun, query, queryAggregateTable, queryBuilderState);
+                                    queryResult = (QueryResult)QueryResultExtractor.GenerateQueryResult(axapta, axQueryRun, query, queryAggregateTable, queryBuilderState);
                                 }
                             }                           
                         }
@@ -197,7 +195,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
             {
                 // Totals and counts are computed again over the merged rows, since each company's
                 // result was aggregated on its own.
-                if (serverQuery.Fields.Any(field => field.Aggregation == Aggregation.Summary || field.Aggregation == Aggregation.Count))
+                if (serverQuery.Fields.Any(field => field.Aggregation == Aggregation.Sum || field.Aggregation == Aggregation.Count))
                 {
                     queryResult = SummarySortRoundingLimitResultTransform.AggregateResult(queryResult, serverQuery) as QueryResult;
                 }

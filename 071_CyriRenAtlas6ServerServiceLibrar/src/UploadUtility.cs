@@ -250,8 +250,8 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
         public static string STR_NUMBER_SEQUENCE_ERROR = "{0}\r\n\r\n{1} - \"{2}\"";
 
         /// <summary>
-        /// Number sequences are generated only for atomic uploads. ByBalance starts a new number
-        /// each time the running balance returns to zero, ByLine gives every row its own number,
+        /// Number sequences are generated only for atomic uploads. InConnectionWithBalance starts a new number
+        /// each time the running balance returns to zero, EveryLine gives every row its own number,
         /// and any other condition shares one number across all rows.
         /// </summary>
         internal static void EvaluateNumberSequenceGeneration(global::Microsoft.Dynamics.BusinessConnectorNet.Axapta axapta, QueryResult data, bool atomicTransaction)
@@ -266,11 +266,11 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
                     {
                         switch (field.NumSeqCondition)
                         {
-                            case NumberSequenceCondition.ByBalance:
+                            case NumberSequenceCondition.InConnectionWithBalance:
                                 PerformRunningBalanceCalculation(axapta, data, field);
                                 break;
 
-                            case NumberSequenceCondition.ByLine:
+                            case NumberSequenceCondition.EveryLine:
                                 GenerateNumberSequence(axapta, data, field, true);
                                 break;
 

@@ -21,7 +21,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX.AotGenerator
         /// With refresh true the cache is bypassed and the node is reloaded with AOTrestore; the
         /// new entity replaces the cache entry. Returns null when the table node does not exist.
         /// </summary>
-        internal static Entity AotTable(Axapta axapta, string tableName, bool refresh)
+        internal static Entity AotTable(Axapta axapta, string tableName, bool refresh = false)
         {
             Entity table = null;
 
@@ -385,7 +385,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX.AotGenerator
             return edtList;
         }
 
-        internal static Entity AotView(Axapta axapta, string viewName, bool refresh)
+        internal static Entity AotView(Axapta axapta, string viewName, bool refresh = false)
         {
             Entity view = null;
 

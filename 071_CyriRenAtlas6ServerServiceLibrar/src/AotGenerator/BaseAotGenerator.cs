@@ -304,10 +304,10 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX.AotGenerator
                                         {
                                             switch ((EntityFieldProperties)Enum.Parse(typeof(EntityFieldProperties), name))
                                             {
-                                                case EntityFieldProperties.NAME:
+                                                case EntityFieldProperties.Name:
                                                     groupItem.Attributes.Add("Name", nativeValue);
                                                     break;
-                                                case EntityFieldProperties.LABEL:
+                                                case EntityFieldProperties.Label:
                                                     // A value starting with '@' is a label id and is
                                                     // resolved to its text before being stored.
                                                     if (nativeValue.StartsWith("@"))

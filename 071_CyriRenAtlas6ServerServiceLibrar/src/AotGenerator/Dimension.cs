@@ -8,7 +8,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX.AotGenerator
     using CyriRen.Atlas6.Common.Metadata;
     using CyriRen.Atlas6.Common.PCL;
     using CyriRen.Atlas6.Common.PCL.Query;
-    using CyriRen.Atlas6.ServerServiceLibrary.DataContracts;
+    using CyriRen.Atlas6.Common;
     using CyriRen.Atlas6.ServerServiceLibrary.AX.ResultExtractor;
 
     /// <summary>
@@ -130,7 +130,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX.AotGenerator
             Entity dimensionAttributeTableEntity = AotFactory.AotTable(axapta, Dimension.DIMENSION_ATTRIBUTE_TABLE, false);
             FieldOutputField dimensionAttributeNameOutputField = FieldOutputField.Create(
                 Dimension.DIMENSION_ATTRIBUTE_NAME,
-                Aggregation.Empty,
+                Aggregation.None,
                 false,
                 dimensionAttributeTableEntity.Fields[DIMENSION_ATTRIBUTE_NAME].Attributes["Type"],
                 dimensionAttributeTableEntity.Fields[DIMENSION_ATTRIBUTE_NAME].Attributes["Label"],
@@ -141,7 +141,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX.AotGenerator
 
             FieldOutputField backingEntityTypeOutputField = FieldOutputField.Create(
                 Dimension.DIMENSION_ATTRIBUTE_BACKING_ENTITY_TYPE,
-                Aggregation.Empty,
+                Aggregation.None,
                 false,
                 dimensionAttributeTableEntity.Fields[DIMENSION_ATTRIBUTE_BACKING_ENTITY_TYPE].Attributes["Type"],
                 dimensionAttributeTableEntity.Fields[DIMENSION_ATTRIBUTE_BACKING_ENTITY_TYPE].Attributes["Label"],
@@ -150,7 +150,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX.AotGenerator
 
             FieldOutputField viewNameOutputField = FieldOutputField.Create(
                 Dimension.DIMENSION_ATTRIBUTE_VIEW_NAME,
-                Aggregation.Empty,
+                Aggregation.None,
                 false,
                 dimensionAttributeTableEntity.Fields[DIMENSION_ATTRIBUTE_VIEW_NAME].Attributes["Type"],
                 dimensionAttributeTableEntity.Fields[DIMENSION_ATTRIBUTE_VIEW_NAME].Attributes["Label"],
@@ -159,7 +159,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX.AotGenerator
 
             FieldOutputField recIdFieldOutputField = FieldOutputField.Create(
                 "RecId",
-                Aggregation.Empty,
+                Aggregation.None,
                 false,
                 dimensionAttributeTableEntity.Fields["RecId"].Attributes["Type"],
                 dimensionAttributeTableEntity.Fields["RecId"].Attributes["Label"],

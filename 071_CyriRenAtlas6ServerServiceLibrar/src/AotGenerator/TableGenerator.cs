@@ -722,7 +722,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX.AotGenerator
                                                     attribute.Attributes.Add("StringSize", attributeValue);
                                                     break;
 
-                                                case EntityFieldProperties.FieldType:
+                                                case EntityFieldProperties.Type:
                                                     attribute.Attributes.Add("Type", attributeValue);
                                                     break;
 
@@ -744,7 +744,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX.AotGenerator
                                                     attribute.Attributes.Add("AllowEdit", attributeValue.Equals(YES) ? bool.TrueString : bool.FalseString);
                                                     break;
 
-                                                case EntityFieldProperties.InheritFrom:
+                                                case EntityFieldProperties.ExtendedDataType:
                                                     attribute.Attributes.Add("ExtendedDataType", attributeValue);
                                                     break;
                                             }
@@ -759,7 +759,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX.AotGenerator
                                 else if (Enum.IsDefined(typeof(EntityFieldProperties), fieldProperties[fieldProperty].Trim()))
                                 {
                                     EntityFieldProperties fieldProp = (EntityFieldProperties)Enum.Parse(typeof(EntityFieldProperties), fieldProperties[fieldProperty].Trim());
-                                    if (fieldProp == EntityFieldProperties.InheritFrom)
+                                    if (fieldProp == EntityFieldProperties.ExtendedDataType)
                                     {
                                         attribute.Attributes.Add("ExtendedDataType", fieldProperties[fieldProperty + 2].Replace("#", "").Trim());
                                     }

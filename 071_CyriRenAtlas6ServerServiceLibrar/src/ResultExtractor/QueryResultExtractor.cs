@@ -6,9 +6,9 @@ using CyriRen.Atlas6.Common;
 using System.ServiceModel;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared;
 using CyriRen.Atlas6.Contracts;
+using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.Query;
 using CyriRen.Atlas6.Common.Query;
-using CyriRen.Atlas6.Common.Security;
 using CyriRen.Atlas6.ServerServiceLibrary.AX.AotGenerator;
 using CyriRen.Atlas6.CommonServer;
 

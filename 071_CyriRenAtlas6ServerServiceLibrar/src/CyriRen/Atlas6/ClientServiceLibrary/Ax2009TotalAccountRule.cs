@@ -129,7 +129,7 @@ namespace CyriRen.Atlas6.ClientServiceLibrary
                 // the "AccountPlType" field only exists on the LedgerTable table (at least in MS Dynamics AX 2009)
                 if (dataSource.Name.Equals(LEDGER_TABLE))
                 {
-                    foreach (var f in dataSource.GetFiltersExceptDataAreaId())
+                    foreach (var f in CompanyOperations.GetFiltersExceptDataAreaId(dataSource))
                     {
                         if (!string.IsNullOrEmpty(f.Name) && f.Name.Equals(ACCOUNT_TYPE_FIELD_NAME))
                         {
@@ -155,7 +155,7 @@ namespace CyriRen.Atlas6.ClientServiceLibrary
             {
                 if (dataSource.Name.Equals(LEDGER_TABLE))
                 {
-                    foreach (var f in dataSource.GetFiltersExceptDataAreaId())
+                    foreach (var f in CompanyOperations.GetFiltersExceptDataAreaId(dataSource))
                     {
                         if (!string.IsNullOrEmpty(f.Name) && f.Name.Equals(ACCOUNT_TYPE_FIELD_NAME))
                         {
@@ -187,7 +187,7 @@ namespace CyriRen.Atlas6.ClientServiceLibrary
                 {
                     var metaData = _axServerService.Entity(_sessionId, dataSource.Name, false);
 
-                    foreach (var filter in dataSource.GetFiltersExceptDataAreaId())
+                    foreach (var filter in CompanyOperations.GetFiltersExceptDataAreaId(dataSource))
                     {
                         // The indexers throw if the metadata has no such field or no
                         // ExtendedDataType attribute. If several data sources match, the last one
@@ -224,7 +224,7 @@ namespace CyriRen.Atlas6.ClientServiceLibrary
             qwa.AddDataSource(ledgerTableIntervalTable);
 
             //AOT/Tables/LedgerTableInterval/Fields
-            qwa.SetDataAreaId(company);
+            CompanyOperations.SetDataAreaId(qwa, company);
             var ledgerTableIntervalFromAccountString = FieldOutputField.Create(FROM_ACCOUNT_FIELD_NAME, Aggregation.None, false, "String", ledgerTableIntervalTable);
             ledgerTableIntervalTable.OutputFields.Add(ledgerTableIntervalFromAccountString.Key, ledgerTableIntervalFromAccountString);
             var ledgerTableIntervalToAccountString = FieldOutputField.Create(TO_ACCOUNT_FIELD_NAME, Aggregation.None, false, "String", ledgerTableIntervalTable);

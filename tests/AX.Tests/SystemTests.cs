@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Generic;
+using Xunit;
+
+namespace AX.Tests
+{
+    [Collection("AX service")]
+    public class SystemTests
+    {
+        private readonly AxServiceHost _host;
+
+        public SystemTests(AxServiceFixture fixture)
+        {
+            _host = fixture.Host;
+        }
+
+        [Fact]
+        public void LabelsComeFromTheLabelFilesThenFromAxInTheAskedLanguage()
+        {
+            Guid id = _host.Logon("admin", "", "axpass").Id;
+
+            // @ATL100 is only in the shipped .ald files, @SYS11307 only in AX.
+            Dictionary<string, string> german = _host.Client.GetLabelsByLanguage(id, new List<string> { "@ATL100", "@SYS11307" }, "de");
+            Dictionary<string, string> users = _host.Client.GetLabelsByLanguage(id, new List<string> { "@SYS11307" }, null);
+
+            Assert.Equal("Eroeffnungssaldo", german["@ATL100"]);
+            Assert.Equal("Debitoren", german["@SYS11307"]);
+            Assert.Equal("Customers", users["@SYS11307"]);
+        }
+
+        [Fact]
+        public void SystemDateIsSetAndReadBack()
+        {
+            Guid id = _host.Logon("admin", "", "axpass").Id;
+            var date = new DateTime(2026, 6, 30);
+
+            _host.Client.SetSystemDate(id, date);
+
+            Assert.Equal(date, _host.Client.GetSystemDate(id).Date);
+        }
+    }
+}
