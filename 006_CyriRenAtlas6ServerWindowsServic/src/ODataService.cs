@@ -10,6 +10,8 @@ namespace CyriRen.Atlas6.ServerWindowsService.OData
   using System.ServiceModel.Discovery;
   using System.IO;
   using Common;
+  // The host is a Windows service: its base is the Resources ServiceBase (instance name, data platform).
+  using ServiceBase = CyriRen.Atlas6.ServerServiceLibrary.Resources.ServiceBase;
 
   public class ODataService : ServiceBase
   {

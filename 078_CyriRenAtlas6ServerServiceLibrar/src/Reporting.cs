@@ -78,7 +78,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OData
 
                             if (odataEx != null)
                             {
-                                AtlasEventLog.Write(_service.GetDataPlatform() == DataPlatform.AX7 ? Util.ExtractAx7ErrorMessage(odataEx) : odataEx.Response, odataEx, EventLogEntryType.Error);
+                                AtlasEventLog.Write(_service.GetDataPlatform() == DataPlatform.Ax7 ? Util.ExtractAx7ErrorMessage(odataEx) : odataEx.Response, odataEx, EventLogEntryType.Error);
                             }
                             else
                             {
@@ -106,7 +106,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OData
                 // These three conditions must match the ones in RunODataQuery, otherwise rows
                 // fetched without a limit are never limited, or limited rows get aggregated.
                 bool containsMonthYearRounding = query.Fields.Any(f => f.DataRounding != DataRoundingType.None && f.GetComputedType().IsDate());
-                bool hasSortingByTotalField = query.Fields.Any(f => f.SortOrder != SortOrder.Unknown);
+                bool hasSortingByTotalField = query.Fields.Any(f => f.SortOrder != SortOrder.None);
 
                 if (hasAggregation || containsMonthYearRounding || hasSortingByTotalField)
                 {
@@ -121,7 +121,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OData
             {
                 AtlasEventLog.Write(e.Response, EventLogEntryType.Error);
                 //If Ax service call returns an error, its payload will be reflected in odataEx.Response
-                if (_service.GetDataPlatform() == DataPlatform.AX7)
+                if (_service.GetDataPlatform() == DataPlatform.Ax7)
                 {
                     // AX7 errors are rethrown with the message taken from the service payload;
                     // other platforms use the raw response text.
@@ -285,22 +285,22 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OData
 
             switch (criterion.Compare)
             {
-                case CompareOperation.EqualTo:
+                case CompareOperation.Equals:
                     clause = string.Format("{0} {1} {2}", fieldName, "eq", valueToCompare);
                     break;
                 case CompareOperation.GreaterThan:
                     clause = string.Format("{0} {1} {2}", fieldName, "gt", valueToCompare);
                     break;
-                case CompareOperation.GreaterThanEqualTo:
+                case CompareOperation.GreaterThanEqual:
                     clause = string.Format("{0} {1} {2}", fieldName, "ge", valueToCompare);
                     break;
                 case CompareOperation.LessThan:
                     clause = string.Format("{0} {1} {2}", fieldName, "lt", valueToCompare);
                     break;
-                case CompareOperation.LesThanEqualTo:
+                case CompareOperation.LessThanEqual:
                     clause = string.Format("{0} {1} {2}", fieldName, "le", valueToCompare);
                     break;
-                case CompareOperation.IsBetween:
+                case CompareOperation.Between:
                     var valueToCompare2 = ConvertFilterValue(criterion.Column, paramsList[criterion.ParameterNames[1]]);
 
                     clause = string.Format(
@@ -313,7 +313,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OData
                     if ("String" == criterion.Column.GetFieldType())
                     {
                         //Non-AX datasources like CRM do not support String contains operation
-                        if (_service.GetDataPlatform() == DataPlatform.AX7)
+                        if (_service.GetDataPlatform() == DataPlatform.Ax7)
                         {
                             // On AX7 the value is compared for equality with any '*' characters
                             // left in it.
@@ -590,7 +590,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OData
             //There is no point for OData to apply undue restriction on record limit when query involves aggregation or months/year rounding
             bool hasAggregation = query.HasAggregation(); //Calculate once only
             bool containsMonthYearRounding = query.Fields.Any(f => f.DataRounding != DataRoundingType.None && f.GetComputedType().IsDate());
-            bool hasSortingByTotalField = query.Fields.Any(f => f.SortOrder != SortOrder.Unknown);
+            bool hasSortingByTotalField = query.Fields.Any(f => f.SortOrder != SortOrder.None);
 
             // Aggregation, date rounding and total-field sorting all run later over the full
             // result in memory, so the row limit is dropped here for them; otherwise grouping

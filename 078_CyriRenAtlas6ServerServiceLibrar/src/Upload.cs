@@ -11,7 +11,7 @@ using CyriRen.Atlas6.CommonServer;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.Query;
 using System.Net;
-using Microsoft.OData.Core;
+using Microsoft.OData;
 
 namespace CyriRen.Atlas6.ServerServiceLibrary.OData
 {
@@ -146,7 +146,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OData
 			{
 				AtlasEventLog.Write(webRequestException.Response);
 
-				if (_service.GetDataPlatform() == DataPlatform.AX7)
+				if (_service.GetDataPlatform() == DataPlatform.Ax7)
 				{
 					// handle weird returning format
 					string errorMsg = Util.ExtractAx7ErrorMessage(webRequestException);

@@ -1,4 +1,4 @@
-using Microsoft.OData.Core;
+using Microsoft.OData;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Simple.OData.Client;
@@ -46,7 +46,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OData
                 // When an "error" object is present, only its inner error message is returned, so
                 // this relies on that inner error being present.
                 strOdataError = JsonConvert
-                    .DeserializeObject<Microsoft.OData.Core.ODataError>(odataError.ToString())
+                    .DeserializeObject<Microsoft.OData.ODataError>(odataError.ToString())
                     .InnerError
                     .Message;
             }

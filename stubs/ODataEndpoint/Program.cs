@@ -3,8 +3,7 @@
 //   ODataEndpoint.exe [port, default 5078] [data file, default odata-data.json beside the exe] [bearer token]
 // Service root: http://localhost:PORT/ (also answered under /data/, the Dynamics 365 F&O root).
 //   GET    $metadata                          EDMX/CSDL from the data file's model
-//   GET    Set?$filter&$select&$expand&$orderby&$top&$skip&$count   server paging: @odata.nextLink with $skiptoken
-//   GET    Set(key) | Set/$count
+//   GET    Set?$filter&$select&$expand        server paging: @odata.nextLink with $skiptoken
 //   POST   Set                                create (Prefer: return=minimal gives 204, else 201 with the entity)
 //   PATCH  Set(key)                           update (204, or 200 with Prefer: return=representation)
 //   DELETE Set(key)                           delete (204)
@@ -101,16 +100,6 @@ namespace ODataEndpoint
             }).ToList();
             var prefer = (request.Headers["Prefer"] ?? string.Empty).Split(',').Select(p => p.Trim()).ToList();
 
-            if (resource.Length == 0)
-            {
-                RequireMethod(request, "GET");
-                WriteJson(response, 200, new JObject
-                {
-                    ["@odata.context"] = baseUrl + "$metadata",
-                    ["value"] = new JArray(_store.Sets.Select(s => new JObject { ["name"] = s.Name, ["kind"] = "EntitySet", ["url"] = s.Name })),
-                });
-                return;
-            }
             if (resource == "$metadata")
             {
                 RequireMethod(request, "GET");
@@ -118,7 +107,7 @@ namespace ODataEndpoint
                 return;
             }
 
-            // Set, Set(key), Set/$count
+            // Set, Set(key), Set/Action
             var open = resource.IndexOf('(');
             var slash = resource.IndexOf('/');
             var nameEnd = new[] { open, slash, resource.Length }.Where(i => i >= 0).Min();
@@ -144,7 +133,7 @@ namespace ODataEndpoint
                     return;
                 }
             }
-            if (rest.Length > 0 && !(rest == "/$count" && keyText == null))
+            if (rest.Length > 0)
             {
                 throw new ODataError(404, "Resource not found for the segment '" + rest.TrimStart('/') + "'.");
             }
@@ -156,11 +145,6 @@ namespace ODataEndpoint
                     case "GET":
                         var options = QueryOptions.Parse(query);
                         var rows = Query.Apply(_store, set, set.Rows, options);
-                        if (rest == "/$count")
-                        {
-                            WriteText(response, 200, "text/plain", rows.Count.ToString(CultureInfo.InvariantCulture));
-                            return;
-                        }
                         WriteFeed(response, baseUrl, resource, query, set, rows, options, prefer);
                         return;
                     case "POST":
@@ -174,12 +158,6 @@ namespace ODataEndpoint
             var row = FindByKey(set, keyText);
             switch (request.HttpMethod)
             {
-                case "GET":
-                    var options = QueryOptions.Parse(query);
-                    var entity = Query.Write(_store, set, row, options);
-                    entity.AddFirst(new JProperty("@odata.context", baseUrl + "$metadata#" + set.Name + "/$entity"));
-                    WriteJson(response, 200, entity);
-                    return;
                 case "PATCH":
                 case "MERGE":
                     var changes = _store.ReadRow(set, ReadBody(request), false);
@@ -220,26 +198,18 @@ namespace ODataEndpoint
         private static void WriteFeed(HttpListenerResponse response, string baseUrl, string resource, List<KeyValuePair<string, string>> query,
             EntitySetDef set, List<Dictionary<string, object>> rows, QueryOptions options, List<string> prefer)
         {
-            var selected = Query.Page(rows, options).ToList();
+            var selected = rows;
 
-            // Server-driven paging: $skiptoken is the offset into the $skip/$top window.
+            // Server-driven paging: $skiptoken is the offset into the filtered rows.
             int offset = 0;
             var token = query.FirstOrDefault(q => q.Key == "$skiptoken").Value;
             if (token != null && (!int.TryParse(token, out offset) || offset < 0)) throw new ODataError(400, "Invalid $skiptoken '" + token + "'.");
             int pageSize = _store.MaxPageSize;
-            var maxPage = prefer.FirstOrDefault(p => p.StartsWith("odata.maxpagesize="));
-            int preferred;
-            if (maxPage != null && int.TryParse(maxPage.Substring(18), out preferred) && preferred > 0 && preferred < pageSize)
-            {
-                pageSize = preferred;
-                response.Headers["Preference-Applied"] = maxPage;
-            }
 
             var feed = new JObject();
             var context = baseUrl + "$metadata#" + set.Name;
             if (options.Select != null) context += "(" + string.Join(",", options.Select) + ")";
             feed["@odata.context"] = context;
-            if (options.Count) feed["@odata.count"] = rows.Count;
             feed["value"] = new JArray(selected.Skip(offset).Take(pageSize).Select(r => Query.Write(_store, set, r, options)));
             if (offset + pageSize < selected.Count)
             {

@@ -1,5 +1,5 @@
 // Part of the stand-in for the Dynamics 365 OData endpoint: query options ($select, $expand with nested
-// options, $filter, $orderby, $top, $skip) applied to the rows of a set, and rows written as JSON.
+// options, $filter) applied to the rows of a set, and rows written as JSON.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,10 +12,6 @@ namespace ODataEndpoint
         public List<string> Select;
         public List<KeyValuePair<string, QueryOptions>> Expand = new List<KeyValuePair<string, QueryOptions>>();
         public Expr Filter;
-        public List<KeyValuePair<Expr, bool>> OrderBy = new List<KeyValuePair<Expr, bool>>();
-        public int? Top;
-        public int? Skip;
-        public bool Count;
 
         public static QueryOptions Parse(IEnumerable<KeyValuePair<string, string>> options)
         {
@@ -54,28 +50,6 @@ namespace ODataEndpoint
                     case "$filter":
                         result.Filter = ODataEndpoint.Filter.Parse(value);
                         break;
-                    case "$orderby":
-                        foreach (var item in SplitTopLevel(value, ','))
-                        {
-                            var parts = item.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                            if (parts.Length == 0) continue;
-                            bool descending = parts.Length > 1 && parts[1] == "desc";
-                            if (parts.Length > 2 || (parts.Length == 2 && parts[1] != "asc" && parts[1] != "desc"))
-                            {
-                                throw new ODataError(400, "Bad $orderby item '" + item + "'.");
-                            }
-                            result.OrderBy.Add(new KeyValuePair<Expr, bool>(ODataEndpoint.Filter.Parse(parts[0]), descending));
-                        }
-                        break;
-                    case "$top":
-                        result.Top = ParseCount(option.Key, value);
-                        break;
-                    case "$skip":
-                        result.Skip = ParseCount(option.Key, value);
-                        break;
-                    case "$count":
-                        result.Count = value == "true";
-                        break;
                     case "$format":
                     case "$skiptoken":
                         break;
@@ -86,13 +60,6 @@ namespace ODataEndpoint
                 }
             }
             return result;
-        }
-
-        private static int ParseCount(string name, string value)
-        {
-            int n;
-            if (!int.TryParse(value, out n) || n < 0) throw new ODataError(400, "Invalid value '" + value + "' for " + name + ".");
-            return n;
         }
 
         public static List<string> SplitTopLevel(string text, char separator)
@@ -132,7 +99,7 @@ namespace ODataEndpoint
             }));
         }
 
-        /// <summary>Filtered and ordered rows (before $skip/$top).</summary>
+        /// <summary>Filtered rows, in the data file's order.</summary>
         public static List<Dictionary<string, object>> Apply(DataStore store, EntitySetDef set, IEnumerable<Dictionary<string, object>> rows, QueryOptions options)
         {
             var result = rows;
@@ -140,33 +107,7 @@ namespace ODataEndpoint
             {
                 result = result.Where(row => Filter.Truth(options.Filter.Eval(new Context { Store = store, Set = set, Row = row })));
             }
-            var list = result.ToList();
-            if (options.OrderBy.Count > 0)
-            {
-                var comparer = Comparer<Dictionary<string, object>>.Create((a, b) =>
-                {
-                    foreach (var order in options.OrderBy)
-                    {
-                        var va = order.Key.Eval(new Context { Store = store, Set = set, Row = a });
-                        var vb = order.Key.Eval(new Context { Store = store, Set = set, Row = b });
-                        int c = va == null ? (vb == null ? 0 : -1) : vb == null ? 1 : Filter.Compare(va, vb);
-                        if (c != 0) return order.Value ? -c : c;
-                    }
-                    return 0;
-                });
-                // A stable sort keeps the data file's order among equal rows.
-                list = list.Select((row, i) => new { row, i })
-                    .OrderBy(x => x.row, comparer).ThenBy(x => x.i)
-                    .Select(x => x.row).ToList();
-            }
-            return list;
-        }
-
-        public static IEnumerable<Dictionary<string, object>> Page(IEnumerable<Dictionary<string, object>> rows, QueryOptions options)
-        {
-            if (options.Skip.HasValue) rows = rows.Skip(options.Skip.Value);
-            if (options.Top.HasValue) rows = rows.Take(options.Top.Value);
-            return rows;
+            return result.ToList();
         }
 
         public static JObject Write(DataStore store, EntitySetDef set, Dictionary<string, object> row, QueryOptions options)
@@ -200,7 +141,7 @@ namespace ODataEndpoint
                 var related = Apply(store, target, Related(store, row, nav), expand.Value);
                 if (nav.Collection)
                 {
-                    json[nav.Name] = new JArray(Page(related, expand.Value).Select(r => Write(store, target, r, expand.Value)));
+                    json[nav.Name] = new JArray(related.Select(r => Write(store, target, r, expand.Value)));
                 }
                 else
                 {

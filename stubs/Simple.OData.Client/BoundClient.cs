@@ -123,10 +123,7 @@ namespace Simple.OData.Client
         public async Task<IDictionary<string, object>> ExecuteAsSingleAsync()
         {
             var model = await _client.GetModelAsync().ConfigureAwait(false);
-            if (_action == null)
-            {
-                return (await ReadFeedAsync(BuildQueryUri(model), model, new ODataFeedAnnotations()).ConfigureAwait(false)).FirstOrDefault();
-            }
+            if (_action == null) throw new InvalidOperationException("Action(...) must name the action to run.");
 
             var set = EdmJson.FindEntitySet(model, _collection);
             var action = FindAction(model, set);
@@ -189,7 +186,6 @@ namespace Simple.OData.Client
             var feed = response.Body as JObject;
 
             annotations.NextPageLink = null;
-            annotations.Count = null;
             var entries = new List<IDictionary<string, object>>();
             if (feed == null) return entries;
 
@@ -198,11 +194,6 @@ namespace Simple.OData.Client
             {
                 var link = new Uri((string)next, UriKind.RelativeOrAbsolute);
                 annotations.NextPageLink = link.IsAbsoluteUri ? link : new Uri(_client.BaseUri, link);
-            }
-            JToken count;
-            if (feed.TryGetValue("@odata.count", out count) && count.Type != JTokenType.Null)
-            {
-                annotations.Count = Convert.ToInt64(((JValue)count).Value, System.Globalization.CultureInfo.InvariantCulture);
             }
 
             JToken value;

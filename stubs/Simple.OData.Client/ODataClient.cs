@@ -29,8 +29,6 @@ namespace Simple.OData.Client
 
         Task DeleteEntryAsync(string collection, IDictionary<string, object> entryKey);
 
-        Task<string> GetMetadataAsStringAsync();
-
         Task<T> GetMetadataAsync<T>();
     }
 
@@ -39,12 +37,6 @@ namespace Simple.OData.Client
         private static readonly HttpClient SharedHttp = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
         private static readonly ConcurrentDictionary<string, Task<MetadataEntry>> MetadataCache = new ConcurrentDictionary<string, Task<MetadataEntry>>();
 
-        private readonly HttpClient _http;
-
-        public ODataClient(string baseUri) : this(new ODataClientSettings(baseUri))
-        {
-        }
-
         public ODataClient(ODataClientSettings settings)
         {
             if (settings == null) throw new ArgumentNullException("settings");
@@ -52,9 +44,6 @@ namespace Simple.OData.Client
             Settings = settings;
             var root = settings.BaseUri.AbsoluteUri;
             BaseUri = new Uri(root.EndsWith("/") ? root : root + "/");
-            _http = settings.Credentials == null
-                ? SharedHttp
-                : new HttpClient(new HttpClientHandler { Credentials = settings.Credentials }) { Timeout = Timeout.InfiniteTimeSpan };
         }
 
         internal ODataClientSettings Settings { get; private set; }
@@ -76,11 +65,6 @@ namespace Simple.OData.Client
 
             if (!resultRequired) return null;
             if (response.Body != null) return EdmJson.ReadEntry((JObject)response.Body, set == null ? null : set.EntityType());
-            if (response.Location != null)
-            {
-                var created = await SendAsync(HttpMethod.Get, response.Location, null, null).ConfigureAwait(false);
-                return EdmJson.ReadEntry((JObject)created.Body, set == null ? null : set.EntityType());
-            }
             return new Dictionary<string, object>(entryData);
         }
 
@@ -98,19 +82,12 @@ namespace Simple.OData.Client
             await SendAsync(HttpMethod.Delete, EntityUri(set, entryKey), null, null).ConfigureAwait(false);
         }
 
-        public async Task<string> GetMetadataAsStringAsync()
-        {
-            return (await GetMetadataEntryAsync().ConfigureAwait(false)).Document;
-        }
-
-        /// <summary>T is IEdmModel (the parsed CSDL) or string (the document).</summary>
+        /// <summary>T is IEdmModel: the parsed CSDL.</summary>
         public async Task<T> GetMetadataAsync<T>()
         {
             var entry = await GetMetadataEntryAsync().ConfigureAwait(false);
             if (typeof(T).IsAssignableFrom(typeof(IEdmModel)) && typeof(T) != typeof(object)) return (T)entry.Model;
-            if (typeof(T) == typeof(string)) return (T)(object)entry.Document;
-            if (typeof(T) == typeof(object)) return (T)(object)entry.Model;
-            throw new NotSupportedException("Metadata is available as IEdmModel or string, not " + typeof(T).FullName + ".");
+            throw new NotSupportedException("Metadata is available as IEdmModel, not " + typeof(T).FullName + ".");
         }
 
         internal async Task<IDictionary<string, object>> PatchAsync(IEdmEntitySet set, IDictionary<string, object> entryKey, IDictionary<string, object> entryData, bool resultRequired)
@@ -194,7 +171,7 @@ namespace Simple.OData.Client
             {
                 model = CsdlReader.Parse(reader);
             }
-            return new MetadataEntry { Document = response.Text, Model = model };
+            return new MetadataEntry { Model = model };
         }
 
         internal async Task<ODataResponse> SendAsync(HttpMethod method, Uri uri, JToken body, string prefer, string accept = "application/json;odata.metadata=minimal", bool notFoundIsEmpty = false)
@@ -212,9 +189,8 @@ namespace Simple.OData.Client
                 if (Settings.BeforeRequest != null) Settings.BeforeRequest(request);
 
                 using (var cts = new CancellationTokenSource(Settings.RequestTimeout))
-                using (var response = await _http.SendAsync(request, cts.Token).ConfigureAwait(false))
+                using (var response = await SharedHttp.SendAsync(request, cts.Token).ConfigureAwait(false))
                 {
-                    if (Settings.AfterResponse != null) Settings.AfterResponse(response);
                     var text = response.Content == null ? string.Empty : await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                     if (!response.IsSuccessStatusCode)
                     {
@@ -226,13 +202,6 @@ namespace Simple.OData.Client
                     }
 
                     var result = new ODataResponse { Status = response.StatusCode, Text = text };
-                    var location = response.Headers.Location;
-                    IEnumerable<string> entityIds;
-                    if (location == null && response.Headers.TryGetValues("OData-EntityId", out entityIds))
-                    {
-                        location = new Uri(entityIds.First(), UriKind.RelativeOrAbsolute);
-                    }
-                    if (location != null) result.Location = location.IsAbsoluteUri ? location : new Uri(BaseUri, location);
                     if (accept.StartsWith("application/json") && !string.IsNullOrWhiteSpace(text))
                     {
                         result.Body = EdmJson.Parse(text);
@@ -247,12 +216,10 @@ namespace Simple.OData.Client
             public HttpStatusCode Status;
             public string Text;
             public JToken Body;
-            public Uri Location;
         }
 
         private class MetadataEntry
         {
-            public string Document;
             public IEdmModel Model;
         }
     }

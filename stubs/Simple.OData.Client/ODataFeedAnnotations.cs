@@ -7,8 +7,5 @@ namespace Simple.OData.Client
     {
         /// <summary>@odata.nextLink of the last page read, or null on the last page.</summary>
         public Uri NextPageLink { get; internal set; }
-
-        /// <summary>@odata.count when the service sent it.</summary>
-        public long? Count { get; internal set; }
     }
 }

@@ -6,19 +6,16 @@ namespace Simple.OData.Client
 {
     public class WebRequestException : Exception
     {
-        public WebRequestException(string message, HttpStatusCode code, string response, Uri requestUri, Exception inner = null)
-            : base(message, inner)
+        public WebRequestException(string message, HttpStatusCode code, string response, Uri requestUri)
+            : base(message + " (" + requestUri + ")")
         {
             Code = code;
             Response = response;
-            RequestUri = requestUri;
         }
 
         public HttpStatusCode Code { get; private set; }
 
         /// <summary>Body of the error response as the service sent it.</summary>
         public string Response { get; private set; }
-
-        public Uri RequestUri { get; private set; }
     }
 }

@@ -8,6 +8,8 @@ namespace Perceiveit.Data.Query
     {
         Nullable = 1,
         PrimaryKey = 2,
-        NotNull = 4
+        NotNull = 4,
+        // Used by part 078: the value is given later by the insert; no constraint is written for it.
+        AutoinserValueDelayed = 8
     }
 }
