@@ -60,6 +60,7 @@ namespace CyriRen.Atlas6.Common
             new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.CRM2013, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.CRM),
             new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.CRM2011, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.CRM),
             new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Management, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Management),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Generic, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Generic),
         };
         
         /// <summary>

@@ -17,6 +17,8 @@ namespace CyriRen.Atlas6.Common.PCL
         // Used by CyriRen.Atlas6.ServerServiceLibrary.OLAP (079).
         Olap,
         // Used by CyriRen.Atlas6.ManagementServiceLibrary (063).
-        SalesforceOperationsHub
+        SalesforceOperationsHub,
+        // Used by CyriRen.Atlas6.ServerServiceUtils (082): a service with no platform installer of its own.
+        Generic
     }
 }

@@ -6,6 +6,8 @@ namespace CyriRen.Atlas6.Common.PCL
         /// Starts at AX = 0; the order fixes each group's numeric value.
         /// </summary>
         AX = 0, CRM, DB, OLAP, Mobile, HubSpot, OData, Management,
-        Relational, Financial, Web, MSDynamicsCRM, XOrg, BC
+        Relational, Financial, Web, MSDynamicsCRM, XOrg, BC,
+        // Used by CyriRen.Atlas6.ServerServiceUtils (082).
+        Generic
     }
 }

@@ -109,7 +109,7 @@ namespace CyriRen.Atlas6.ServerWindowsService.CRM
             // The file is named after the service, so each instance keeps its own cache file, and
             // FileMode.Create overwrites any earlier one.
             using (AtlasFileStream afs = AtlasFile.OpenStream( ServiceName + CACHE_FILE_EXTENSION, 
-                                                               FileMode.Create, FileAccess.Write, AtlasFile.AtlasIOLocation.ALL_USER_APP_DATA_FOLDER))
+                                                               FileMode.Create, FileAccess.Write, AtlasFile.AtlasIOLocation.Common))
             {
                 ServerCache.SaveInstanceToStream(afs);
                 afs.Close();

@@ -5,9 +5,7 @@ using System.Diagnostics;
 using CyriRen.Atlas6.CommonServer;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.Query;
-using CyriRen.Atlas6.Contracts.PCL;
 using CyriRen.Atlas6.Common;
-using CyriRen.Atlas6.ServerServiceContracts;
 
 using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Client;

@@ -18,7 +18,6 @@ using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.Query;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.CommonServer;
-using AtlasQueryColumnSet = CyriRen.Atlas6.Common.PCL.Query.ColumnSet;
 using AccessDeniedException = System.ServiceModel.Security.SecurityAccessDeniedException;
 
 namespace CyriRen.Atlas6.ServerServiceLibrary.CRM

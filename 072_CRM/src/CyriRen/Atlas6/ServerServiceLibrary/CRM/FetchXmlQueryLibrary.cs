@@ -9,7 +9,6 @@ using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.Query;
 using System.Text.RegularExpressions;
 using CyriRen.Atlas6.Common.Metadata;
-using CyriRen.Atlas6.Common.Enums;
 using CyriRen.Atlas6.CommonServer;
 using CyriRen.Atlas6.Common;
 
@@ -30,7 +29,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.CRM
             // One aggregated output column anywhere, on the main table or any joined table,
             // switches the whole fetch to aggregate mode. In that mode every non-aggregated column
             // has to be grouped, which the loops below do.
-            bool aggregateCheck = query.DataSourcesList.SelectMany<DataSource,FieldOutputField>(ds => ds.OutputFields.Values).Any(f => f.Aggregation != Aggregation.Null);
+            bool aggregateCheck = query.DataSourcesList.SelectMany<DataSource,FieldOutputField>(ds => ds.OutputFields.Values).Any(f => f.Aggregation != Aggregation.None);
 
             if (aggregateCheck)
             {
@@ -50,7 +49,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.CRM
             {
                 if(!aggregateCheck)
                     mixedFieldsCollection.Add(new FetchAttributeType { name = CrmUtility.GetFieldName(datasourceField.Key) } );
-                else if(datasourceField.Value.Aggregation == Aggregation.Null)
+                else if(datasourceField.Value.Aggregation == Aggregation.None)
                 {
                     // In aggregate mode a DateTime column is grouped three times, by day, month
                     // and year, each under its own alias (FetchDay_x, FetchMonth_x, FetchYear_x).
@@ -411,7 +410,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.CRM
 
                     // A relation join sets linktype only when outer; otherwise none is written and
                     // the server's default join applies.
-                    if (childDataSource.JoinMode == DataSourceJoinMode.Outer)
+                    if (childDataSource.JoinMode == DataSourceJoinMode.OuterJoin)
                     {
                         fetchLink.linktype = "outer";
                     }
@@ -425,7 +424,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.CRM
 
                 fetchLink.from = childDataSource.RelatedFieldName;
                 fetchLink.to = childDataSource.ParentFieldName;
-                fetchLink.linktype = (childDataSource.JoinMode == DataSourceJoinMode.Outer) ? "outer" : "inner";
+                fetchLink.linktype = (childDataSource.JoinMode == DataSourceJoinMode.OuterJoin) ? "outer" : "inner";
             }
             List<object> tempList = new List<object>();
             foreach (KeyValuePair<string, FieldOutputField> field in childDataSource.OutputFields)
@@ -441,7 +440,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.CRM
                     // "." before the name, since the DateTime branch cuts its prefix at the first
                     // dot.
                     string newAlias = fieldMapping.Where(r => { return r.Value.AtlasField.Equals(field.Key); }).FirstOrDefault().Key;
-                    if (field.Value.Aggregation == Aggregation.Null)
+                    if (field.Value.Aggregation == Aggregation.None)
                     {
                         if (field.Value.Type.Equals("DateTime"))
                         {

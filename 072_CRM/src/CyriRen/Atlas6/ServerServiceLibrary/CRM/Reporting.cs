@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ServiceModel.Channels;
 using System.Xml.Serialization;
 using CyriRen.Atlas6.Common.PCL.Query;
-using CyriRen.Atlas6.Contracts.Fault;
 using CyriRen.Atlas6.Contracts.Contract;
 using CyriRen.Atlas6.CommonServer;
 

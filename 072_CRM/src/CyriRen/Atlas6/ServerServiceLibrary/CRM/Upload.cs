@@ -183,7 +183,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.CRM
                var updt = new List<Entity>();
 
                // Compute and select the matching records
-               DataTable dt = data.ToDataTable(data.ServerQuery);
+               DataTable dt = QueryResultOperations.ToDataTable(data, data.ServerQuery);
                List<string> uniqueKey = CrmUtility.ExtractUniqueFieldKeys(dataSource);
                EntityCollection ec = crmService.RetrieveCrmRecords(orgProxy, data.ServerQuery);
                DataTable crmEntityTable = EntityCollectionUniqueKeyToDataTable(ec, uniqueKey);

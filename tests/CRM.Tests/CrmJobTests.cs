@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.ServiceModel;
+using System.Xml.Linq;
+using CyriRen.Atlas6.Common;
+using CyriRen.Atlas6.Common.PCL;
+using CyriRen.Atlas6.Common.PCL.Query;
+using CyriRen.Atlas6.ServerServiceLibrary.CRM;
+using Xunit;
+
+namespace CRM.Tests
+{
+    /// <summary>
+    /// The CRM SDK's own connection setup (ServiceConfigurationFactory) stops under Mono, so these
+    /// tests run the service's jobs up to that connection and the code that works behind it.
+    /// </summary>
+    public class CrmJobTests
+    {
+        private static FieldOutputField Output(DataSource dataSource, string name, string type, SortOrder sortOrder = SortOrder.None)
+        {
+            var field = FieldOutputField.Create(name, Aggregation.None, false, type, dataSource);
+            field.SortOrder = sortOrder;
+            dataSource.OutputFields.Add(field.Key, field);
+            return field;
+        }
+
+        [Fact]
+        public void LogonGoesToTheConfiguredOrganizationAndLogoffEndsTheSession()
+        {
+            using (var host = new CrmServiceHost())
+            {
+                var credential = new LogonCredential { UserName = "ann", Domain = "corp", Password = "pw", MachineUserName = "ann", MachineUserDomainName = "corp", ClientSessionId = Guid.NewGuid() };
+
+                // The licence check passes (test double); the CRM connection is then made from
+                // config.xml's OrganisationUri through the SDK, which finds no organization service.
+                var refused = Assert.Throws<FaultException<ExceptionDetail>>(() => host.Client.Logon(credential));
+                Assert.Contains("localhost:5555/CyriRen/XRMServices/2011/Organization.svc?wsdl", refused.Message);
+                Assert.Empty(host.Server.GetValidUsers());
+
+                Guid sessionId = host.Server.SessionWithoutConnection();
+                host.Client.Logoff(sessionId, false);
+                Assert.Throws<FaultException<ExceptionDetail>>(() => host.Server.GetServerSession(sessionId));
+            }
+        }
+
+        [Fact]
+        public void EntityMetadataBecomesAnAtlasEntityWithFieldsRelationsAndEnums()
+        {
+            using (var host = new CrmServiceHost())
+            using (var stream = System.IO.File.OpenRead(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "contact.metadata.xml")))
+            {
+                var metadata = (Microsoft.Xrm.Sdk.Metadata.EntityMetadata)new System.Runtime.Serialization.DataContractSerializer(typeof(Microsoft.Xrm.Sdk.Metadata.EntityMetadata)).ReadObject(stream);
+
+                var entity = host.Server.ToAtlasEntity(metadata);
+
+                Assert.Equal("Contact", entity.Attributes["Label"]);
+                // Customer lookups and fields that can't be read are left out.
+                Assert.Equal(new[] { "accountid", "contactid", "lastname", "preferredcontactmethodcode" }, entity.Fields.Keys.ToArray());
+                Assert.Equal("String", entity.Fields["lastname"].Attributes["Type"]);
+                Assert.Equal(bool.TrueString, entity.Fields["lastname"].Attributes["AllowEdit"]);
+                Assert.Equal("Guid", entity.Fields["accountid"].Attributes["Type"]);
+                Assert.Equal("contact_preferredcontactmethodcode", entity.Fields["preferredcontactmethodcode"].Attributes["EnumType"]);
+                var relation = Assert.Single(entity.Relations);
+                Assert.Equal(new[] { "account_primary_contact", "accountid", "account", "accountid" },
+                             new[] { relation.Attributes["Name"], relation.Attributes["Field"], relation.Attributes["Table"], relation.Attributes["RelatedField"] });
+                // The option set is an Atlas enum in the cache, its values in option-value order.
+                var enumEntity = CyriRen.Atlas6.CommonServer.ServerCache.Instance.GetEnum((int)CyriRen.Atlas6.CommonServer.ServerCache.Instance.GetEnumIdBasedOnEnumName("contact_preferredcontactmethodcode"));
+                Assert.Equal(new[] { "Any=1", "Email=2" }, enumEntity.Fields.Values.Select(f => f.Attributes["Name"] + "=" + f.Attributes["EnumValue"]).ToArray());
+                Assert.Same(entity, CyriRen.Atlas6.CommonServer.ServerCache.Instance.GetEntity("contact"));
+            }
+        }
+
+        [Fact]
+        public void QueryFilterBecomesFetchXmlConditions()
+        {
+            using (var host = new CrmServiceHost())
+            {
+                var query = new ServerQuery { QueryType = QueryType.Report };
+                var contact = DataSource.Create(DataSourceType.CRM, "contact");
+                query.AddDataSource(contact);
+                Output(contact, "fullname", "String", SortOrder.Ascending);
+                Output(contact, "lastname", "String");
+                var range = new FieldString(contact, "lastname", "Con*,Smith");
+                range.Attributes["Type"] = "String";
+                contact.RangeFields.Add(range.Key, range);
+
+                XElement fetch = XElement.Parse(FetchXmlQueryLibrary.GenerateFetchXML(query, host.Server, null, 1));
+
+                XElement entity = fetch.Element("entity");
+                Assert.Equal("logical", (string)fetch.Attribute("mapping"));
+                Assert.Equal("1", (string)fetch.Attribute("page"));
+                Assert.Equal("contact", (string)entity.Attribute("name"));
+                Assert.Equal(new[] { "fullname", "lastname" }, entity.Elements("attribute").Select(a => (string)a.Attribute("name")).ToArray());
+                // Each comma-separated value is one condition of an "or" filter on the field.
+                XElement filter = entity.Element("filter");
+                Assert.Equal("or", (string)filter.Attribute("type"));
+                Assert.Equal(new[] { "lastname begins-with Con", "lastname eq Smith" },
+                             filter.Elements("condition").Select(c => c.Attribute("attribute").Value + " " + c.Attribute("operator").Value + " " + c.Attribute("value").Value).ToArray());
+            }
+        }
+
+        [Fact]
+        public void RecordCountsAsIdenticalWhenTheOrganizationCannotBeReached()
+        {
+            var log = new TransactionLog();
+            var record = new Microsoft.Xrm.Sdk.Entity("contact", Guid.NewGuid());
+            record["lastname"] = "Smith";
+
+            // No connection (the session's proxy is missing): the retrieve fails, a warning is
+            // logged and the record counts as identical, so a rollback would revert it.
+            Assert.True(CrmUtility.IdenticalEntityRecord(null, record, log));
+            Assert.Single(log.WarningMessages[0]);
+        }
+
+        [Fact]
+        public void UploadLogReportsEveryRowThatCouldNotBeCreated()
+        {
+            using (var host = new CrmServiceHost())
+            {
+                Guid sessionId = host.Server.SessionWithoutConnection();
+                var query = new ServerQuery { QueryType = QueryType.Insert };
+                var contact = DataSource.Create(DataSourceType.CRM, "contact");
+                query.AddDataSource(contact);
+                var lastname = Output(contact, "lastname", "String");
+                var rows = new QueryResult(query);
+                foreach (string name in new[] { "Smith", "Jones" })
+                {
+                    rows.Next();
+                    rows.Add(lastname.Key, name);
+                }
+
+                List<TransactionLog> logs = host.Client.UploadData(sessionId, new List<IQueryResult> { rows });
+
+                TransactionLog log = Assert.Single(logs);
+                Assert.Equal(0, log.InsertedRecords);
+                Assert.Equal(2, log.ErrorMessages.Count);
+                Assert.All(log.ErrorMessages.Values, messages => Assert.Equal(2, messages.Count));
+            }
+        }
+    }
+}
