@@ -5,7 +5,6 @@ using System.ServiceModel.Discovery;
 using System.Diagnostics;
 
 using CyriRen.Atlas6.Common;
-using CyriRen.Atlas6.Common.ServerController;
 using CyriRen.Atlas6.Common.Exceptions;
 using CyriRen.Atlas6.Common.CustomWCFAttributes;
 using CyriRen.Atlas6.ServerServiceLibrary.DB;

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using CyriRen.Atlas6.ServerServiceLibrary.DB.Resources.Model;
 using SD.LLBLGen.Pro.ORMSupportClasses;
-using CyriRen.Atlas6.GeneratedCode.DB.DatabaseSpecific;
-using CyriRen.Atlas6.GeneratedCode.DB.FactoryClasses;
+using CyriRen.Atlas.DBGeneratedCode.DatabaseSpecific;
+using CyriRen.Atlas.DBGeneratedCode.FactoryClasses;
 
 namespace CyriRen.Atlas6.ServerServiceLibrary.DB
 {
@@ -26,7 +26,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.DB
             // Validates the session before any metadata is returned.
             Service.GetServerSession(sessionId);
             List<Atlas6.Common.Metadata.Entity> entityList = new List<Atlas6.Common.Metadata.Entity>();
-            foreach (string entName in System.Enum.GetNames(typeof(GeneratedCode.DB.EntityType)))
+            foreach (string entName in System.Enum.GetNames(typeof(Atlas.DBGeneratedCode.EntityType)))
             {
                 string tableName = DbUtility.ConvertToTableName(entName);
                 Atlas6.Common.Metadata.Entity newEnt = new Atlas6.Common.Metadata.Entity();
@@ -70,7 +70,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.DB
         private Atlas6.Common.Metadata.Entity Entity(string tableName)
         {
             string entityName = Service.TableNameToEntityName[tableName];
-            IEntity2 entity = GeneralEntityFactory.Create((GeneratedCode.DB.EntityType)System.Enum.Parse(typeof(GeneratedCode.DB.EntityType), entityName));
+            IEntity2 entity = GeneralEntityFactory.Create((Atlas.DBGeneratedCode.EntityType)System.Enum.Parse(typeof(Atlas.DBGeneratedCode.EntityType), entityName));
             // Table names match definitions case-insensitively here, unlike field names in
             // ExtractFields; First throws if the project has no definition for the table.
             EntityDefinition entDef = Service.ProjectProperties.EntityDefinitionList.First(ent => ent.Name.Equals(tableName, StringComparison.InvariantCultureIgnoreCase));

@@ -3,17 +3,18 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using SD.LLBLGen.Pro.ORMSupportClasses;
+using EntityType = CyriRen.Atlas.DBGeneratedCode.EntityType;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.Query;
 using CyriRen.Atlas6.CommonServer;
 using CyriRen.Atlas6.Contracts.Contract;
-using CyriRen.Atlas6.GeneratedCode.DB;
-using CyriRen.Atlas6.GeneratedCode.DB.DatabaseSpecific;
-using CyriRen.Atlas6.GeneratedCode.DB.EntityClasses;
-using CyriRen.Atlas6.GeneratedCode.DB.FactoryClasses;
-using CyriRen.Atlas6.GeneratedCode.DB.HelperClasses;
-using CyriRen.Atlas6.GeneratedCode.DB.RelationClasses;
+using CyriRen.Atlas.DBGeneratedCode;
+using CyriRen.Atlas.DBGeneratedCode.DatabaseSpecific;
+using CyriRen.Atlas.DBGeneratedCode.EntityClasses;
+using CyriRen.Atlas.DBGeneratedCode.FactoryClasses;
+using CyriRen.Atlas.DBGeneratedCode.HelperClasses;
+using CyriRen.Atlas.DBGeneratedCode.RelationClasses;
 
 
 namespace CyriRen.Atlas6.ServerServiceLibrary.DB
@@ -125,11 +126,11 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.DB
                         // fieldKeyToEntityField or the lookup throws.
                         if (field.SortOrder.Equals(SortOrder.Ascending))
                         {
-                            sorter.Add(fieldKeyToEntityField[field.Key] | SortOperator.Ascending);
+                            sorter.Add((EntityField2)fieldKeyToEntityField[field.Key] | SortOperator.Ascending);
                         }
                         else if (field.SortOrder.Equals(SortOrder.Descending))
                         {
-                            sorter.Add(fieldKeyToEntityField[field.Key] | SortOperator.Descending);
+                            sorter.Add((EntityField2)fieldKeyToEntityField[field.Key] | SortOperator.Descending);
                         }
                     }
                 }

@@ -10,13 +10,14 @@ using CyriRen.Atlas6.Common.PCL.AtlasType;
 using CyriRen.Atlas6.Common.PCL.Query;
 using CyriRen.Atlas6.Contracts.Contract;
 using CyriRen.Atlas6.CommonServer;
-using CyriRen.Atlas6.GeneratedCode.DB;
-using CyriRen.Atlas6.GeneratedCode.DB.DatabaseSpecific;
-using CyriRen.Atlas6.GeneratedCode.DB.EntityClasses;
-using CyriRen.Atlas6.GeneratedCode.DB.FactoryClasses;
-using CyriRen.Atlas6.GeneratedCode.DB.HelperClasses;
-using CyriRen.Atlas6.GeneratedCode.DB.RelationClasses;
+using CyriRen.Atlas.DBGeneratedCode;
+using CyriRen.Atlas.DBGeneratedCode.DatabaseSpecific;
+using CyriRen.Atlas.DBGeneratedCode.EntityClasses;
+using CyriRen.Atlas.DBGeneratedCode.FactoryClasses;
+using CyriRen.Atlas.DBGeneratedCode.HelperClasses;
+using CyriRen.Atlas.DBGeneratedCode.RelationClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
+using EntityType = CyriRen.Atlas.DBGeneratedCode.EntityType;
 
 namespace CyriRen.Atlas6.ServerServiceLibrary.DB
 {

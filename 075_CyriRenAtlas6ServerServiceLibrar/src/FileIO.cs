@@ -65,8 +65,8 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.DB.Resources
                     projectProperties = (ProjectProperties)dcs.ReadObject(stream);
                 }
 
-                // Get entities from llblGen file
-                var entityListDefault = FileIO.GetEntityDefinitions(projectProperties.LlblGenProjectFileName);
+                // Get entities from llblGen file (a relative name is taken from the Atlas project's folder)
+                var entityListDefault = FileIO.GetEntityDefinitions(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(filename)), projectProperties.LlblGenProjectFileName));
 
                 var warningsList = new List<string>();
                 warnings = warningsList;

@@ -59,7 +59,7 @@ namespace CyriRen.Atlas6.Common.Tests
             Assert.Equal("Ledger", read.AtlasProjectName);
             Assert.Equal(config.Id, read.Id);
 
-            var connectionString = new ConnectionStringMsSql(null, read);
+            var connectionString = (ConnectionStringMsSql)ConnectionStringFactory.Create(null, DataPlatform.MsSql, read);
             Assert.Equal("localhost", connectionString.DBServerName);
             Assert.Equal("AtlasDb", connectionString.DatabaseName);
             Assert.Equal("data source=localhost;initial catalog=AtlasDb;integrated security=SSPI;persist security info=False;packet size=4096",

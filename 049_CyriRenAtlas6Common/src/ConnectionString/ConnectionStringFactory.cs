@@ -8,7 +8,7 @@ namespace CyriRen.Atlas6.Common.ConnectionString
     public class ConnectionStringFactory
     {
         /// <summary>
-        /// Every MSDynamicsCRM platform gets the SQL Server format. Any group, or any XOrg
+        /// Every MSDynamicsCRM platform gets the SQL Server format. Any group, or any XOrg or DB
         /// platform, not listed here yields null.
         /// </summary>
         public static IConnectionString Create(string currentValue, DataPlatform dbPlatform, ServiceConfig.IServiceConfigData config = null)
@@ -21,8 +21,9 @@ namespace CyriRen.Atlas6.Common.ConnectionString
                     connectionString = new ConnectionStringMsSql(currentValue, config);
                     break;
 
-                // XOrg platforms
+                // XOrg and database platforms
                 case DataPlatformGroup.XOrg:
+                case DataPlatformGroup.DB:
                     switch (dbPlatform)
                     {
                         case DataPlatform.MsSql:
