@@ -14,5 +14,17 @@ namespace CyriRen.Atlas6.Designer.DB.MVM
         }
 
         #endregion Data type
+
+        #region Message token
+
+        /// <summary>
+        /// Messenger tokens of the designer's messages.
+        /// </summary>
+        public enum MessageToken
+        {
+            UpdateDesignerOutput
+        }
+
+        #endregion Message token
     }
 }

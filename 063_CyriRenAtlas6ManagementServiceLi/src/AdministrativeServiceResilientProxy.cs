@@ -37,11 +37,20 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary
     /// </summary>
     /// <param name="serverName">the name of the server hosting the service</param>
     /// <param name="portNumber">the port number of the service</param>
+    [Unity.InjectionConstructor]
     public AdministrativeServiceResilientProxy(string serverName, string portNumber)
     {
       _serverName = serverName;
       _portNumber = portNumber;
-      InitializeAtlasServerClient(_serverName, _portNumber);
+      try
+      {
+        InitializeAtlasServerClient(_serverName, _portNumber, null, null, null);
+      }
+      catch (System.Net.Sockets.SocketException)
+      {
+        // Mono connects a session channel as soon as it is created (.NET at the first call), so an
+        // unreachable service fails here; it is left to fail at the first call, as it does on .NET.
+      }
     }
 
     /// <summary>
@@ -68,7 +77,7 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary
       CloseProxy();
       // With the parameterless constructor both values are unset, so the rebuilt client gets null
       // server name and port.
-      InitializeAtlasServerClient(_serverName, _portNumber);
+      InitializeAtlasServerClient(_serverName, _portNumber, null, null, null);
       ShieldInstance();
     }
 

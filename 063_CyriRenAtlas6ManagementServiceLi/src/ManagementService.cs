@@ -9,14 +9,14 @@ using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.LicensingUtilities;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.ServiceType;
-using CyriRen.Atlas6.Common.ServiceModel;
 using CyriRen.Atlas6.Contracts.Contract;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Comparer;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Contract;
 using CyriRen.Atlas6.ServerServiceLibrary.Resources;
 
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Resolution;
 using System.Configuration;
 using System.ServiceModel.Configuration;
 using User = CyriRen.Atlas6.ManagementServiceLibrary.Shared.User;
@@ -351,14 +351,14 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary
                     //Set Data Platform specific properties
                     switch (DataPlatforms.DataPlatformGroup(existingService.DataPlatform))
                     {
-                        case DataPlatformGroup.Ax:
+                        case DataPlatformGroup.AX:
                             ((AxService)existingService).BackendPort = ((AxService)service).BackendPort;
                             break;
-                        case DataPlatformGroup.Salesforce:
+                        case DataPlatformGroup.CRM:
                             ((CrmService)existingService).OrganizationUri = ((CrmService)service).OrganizationUri;
                             ((CrmService)existingService).DiscoveryUri = ((CrmService)service).DiscoveryUri;
                             break;
-                        case DataPlatformGroup.Sql:
+                        case DataPlatformGroup.DB:
                             ((DbService)existingService).BackendDatabaseName = ((DbService)service).BackendDatabaseName;
                             break;
                         case DataPlatformGroup.Mobile:
@@ -366,7 +366,7 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary
                             ((MobileService)existingService).IsSecure = ((MobileService)service).IsSecure;
                             ((MobileService)existingService).CertificateName = ((MobileService)service).CertificateName;
                             break;
-                        case DataPlatformGroup.Ssas:
+                        case DataPlatformGroup.OLAP:
                             ((OlapService)existingService).BackendDatabaseName = ((OlapService)service).BackendDatabaseName;
                             ((OlapService)existingService).BackendCubeName = ((OlapService)service).BackendCubeName;
                             break;

@@ -74,7 +74,7 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary
 
                         if (eventToRaise == EventType.OnlineUserCountUpdated && eventSubscription.HasFlag(EventType.OnlineUserCountUpdated))
                         {
-                            pValue.Callback.OnOnlineUserListChanged(arguments[0] as List<LicensingUtilities.User>);
+                            pValue.Callback.OnOnlineUserListChanged(arguments[0] as List<Common.LicensingUtilities.User>);
                         }
                         else if (eventToRaise == EventType.ErrorMsg && eventSubscription.HasFlag(EventType.ErrorMsg))
                         {

@@ -2,12 +2,12 @@ using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.Exceptions;
 using CyriRen.Atlas6.Common.LicensingUtilities;
-using CyriRen.Atlas6.Common.Utilities;
 using CyriRen.Atlas6.Contracts.Contract;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Contract;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared;
 using CyriRen.Atlas6.ServerServiceLibrary.Resources;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Resolution;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -24,6 +24,8 @@ using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
+using CyriRen.Atlas6.Common.PCL.ServiceType;
+using User = CyriRen.Atlas6.Common.LicensingUtilities.User;
 
 namespace CyriRen.Atlas6.ManagementServiceLibrary
 {
@@ -1064,6 +1066,10 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary
 			} catch (CommunicationException communicationException) {
 				AtlasEventLog.Write(communicationException, AtlasEventLog.EventSource.AdminServer);
 				_callback.RaiseEvent(EventType.ErrorMessage, new List<object>(new[] { communicationException.Message }));
+			} catch (System.Net.Sockets.SocketException socketException) {
+				// Mono reports an unreachable service this way rather than as a CommunicationException.
+				AtlasEventLog.Write(socketException, AtlasEventLog.EventSource.AdminServer);
+				_callback.RaiseEvent(EventType.ErrorMessage, new List<object>(new[] { socketException.Message }));
 			}
 		}
 

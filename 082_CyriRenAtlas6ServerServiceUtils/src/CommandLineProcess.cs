@@ -341,7 +341,9 @@ namespace CyriRen.Atlas6.ServerServiceUtils
 
         protected override void CacheClear()
         {
-            ServiceUtils.CacheDelete(ServiceConfig);
+            // The base constructor runs this before ServiceConfig is loaded, so the config is read
+            // here from the same path.
+            ServiceUtils.CacheDelete(ServiceConfig ?? Config.Load(this.ConfigPath() ?? ServiceUtils.CurrentPath()));
         }
 
         private String ConfigPath()

@@ -8,6 +8,7 @@ using CyriRen.Atlas6.ServerServiceLibrary.DB.Resources;
 using CyriRen.Atlas6.ServerServiceLibrary.DB.Resources.Model;
 using CyriRen.Atlas6.ServerServiceLibrary.Resources;
 using System.Linq;
+using Install = CyriRen.Atlas6.ServerServiceLibrary.DB.Resources.Install;
 
 namespace CyriRen.Atlas6.Designer.DB.MVM.Utils
 {

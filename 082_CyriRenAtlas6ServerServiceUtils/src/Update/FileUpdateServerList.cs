@@ -32,19 +32,19 @@ namespace CyriRen.Atlas6.ServerServiceUtils.Update
                 }
                 foreach (var naural in this.AuthenticationRequiredNodesIsNull(doc))
                 {
-                    var elementTemp = new XElement(this.A6ns + "AuthenticationRequired");
+                    var elementTemp = new XElement(this.ServiceNs + "AuthenticationRequired");
                     elementTemp.SetValue("true");
                     // Inserted after Activated; a Service node without Activated throws
                     // NullReferenceException here.
-                    naural.Element(this.A6ns + "Activated").AddAfterSelf(elementTemp);
+                    naural.Element(this.ServiceNs + "Activated").AddAfterSelf(elementTemp);
 
                 }
                 foreach (var element in this.SaveCacheNodesIsNull(doc))
                 {
-                    var elementTemp = new XElement(this.A6ns + "SaveCache");
+                    var elementTemp = new XElement(this.ServiceNs + "SaveCache");
                     elementTemp.SetValue("true");
                     // Inserted after Port, which must exist in every Service node.
-                    element.Element(this.A6ns + "Port").AddAfterSelf(elementTemp);
+                    element.Element(this.ServiceNs + "Port").AddAfterSelf(elementTemp);
 
                 }
                 doc.Save(Filename);
@@ -56,24 +56,32 @@ namespace CyriRen.Atlas6.ServerServiceUtils.Update
 
         private System.Collections.Generic.IEnumerable<XElement> AuthenticationRequiredNodesIsNull(XDocument doc)
         {
-            return this.ServiceNodes(doc).Where(e => e.Element(this.A6ns + "AuthenticationRequired") == null);
+            return this.ServiceNodes(doc).Where(e => e.Element(this.ServiceNs + "AuthenticationRequired") == null);
         }
         private System.Collections.Generic.IEnumerable<XElement> SaveCacheNodesIsNull(XDocument doc)
         {
-            return this.ServiceNodes(doc).Where(e => e.Element(this.A6ns + "SaveCache") == null);
+            return this.ServiceNodes(doc).Where(e => e.Element(this.ServiceNs + "SaveCache") == null);
         }
 
         private System.Collections.Generic.IEnumerable<XElement> ServiceNodes(XDocument doc)
         {
-            // Expects the ArrayOfServer root in this namespace; a different root makes Element
-            // return null and the chained Elements call throw.
-            return doc.Element(this.A6ns + @"ArrayOfServer").Elements(this.A6ns + @"Server").Elements(this.A6ns + @"Services").Elements(this.A6ns + @"Service");
+            // Expects the ArrayOfServer root in the server list's namespace; a different root makes
+            // Element return null and the chained Elements call throw. Service nodes are in the
+            // Service contract's namespace.
+            return doc.Element(this.A6ns + @"ArrayOfServer").Elements(this.A6ns + @"Server").Elements(this.A6ns + @"Services").Elements(this.ServiceNs + @"Service");
         }
         private XNamespace A6ns
         {
             get
             {
-                return (XNamespace)"http://www.vendor.example/Atlas6";
+                return (XNamespace)Common.PCL.Constants.XML_NAMESPACE;
+            }
+        }
+        private XNamespace ServiceNs
+        {
+            get
+            {
+                return (XNamespace)((System.Runtime.Serialization.DataContractAttribute)Attribute.GetCustomAttribute(typeof(Common.PCL.ServiceType.Service), typeof(System.Runtime.Serialization.DataContractAttribute))).Namespace;
             }
         }
 

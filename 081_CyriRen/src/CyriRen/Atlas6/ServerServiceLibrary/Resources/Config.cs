@@ -636,7 +636,8 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.Resources
         private static string DbConnectionString(IServiceConfigData config, string currentValue, DataPlatform dbPlatform)
         {
             var cs = ConnectionStringFactory.Create(currentValue, dbPlatform, config);
-            return cs != null ? cs.Value : null;
+            // No connection string for the platform: an empty element.
+            return cs != null ? cs.Value : string.Empty;
         }
         #endregion
     }

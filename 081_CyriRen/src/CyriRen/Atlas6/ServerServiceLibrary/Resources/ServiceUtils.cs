@@ -157,8 +157,8 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.Resources
     public static string CurrentPath()
     {
       var curPath = System.Reflection.Assembly.GetCallingAssembly().Location;
-      // Takes the directory of the calling assembly; throws if the location contains no backslash.
-      return curPath.Substring(0, curPath.LastIndexOf('\\'));
+      // Takes the directory of the calling assembly (a Windows or a Unix path).
+      return curPath.Substring(0, curPath.LastIndexOfAny(new[] { '\\', '/' }));
     }
 
     /// <summary>

@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+
+namespace CyriRen.Atlas6.ManagementServiceLibrary
+{
+    /// <summary>
+    /// Extracts configuration archives, replacing files that are already there (ZipFile's own
+    /// extract methods refuse to overwrite).
+    /// </summary>
+    static class CompressionHelpers
+    {
+        internal enum Overwrite
+        {
+            Always
+        }
+
+        internal static void ImprovedExtractToDirectory(string sourceArchiveFileName, string destinationDirectoryName, Overwrite overwriteMethod)
+        {
+            using (var archive = ZipFile.OpenRead(sourceArchiveFileName))
+            {
+                foreach (var entry in archive.Entries)
+                {
+                    ImprovedExtractToFile(entry, destinationDirectoryName, overwriteMethod);
+                }
+            }
+        }
+
+        internal static void ImprovedExtractToFile(ZipArchiveEntry file, string destinationPath, Overwrite overwriteMethod)
+        {
+            // An entry name that climbs out of the destination folder ("..\x") is refused.
+            string basePath = Path.GetFullPath(destinationPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            string destinationFileName = Path.GetFullPath(Path.Combine(basePath, file.FullName));
+            if (!destinationFileName.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
+            {
+                throw new IOException($"Archive entry is outside the destination folder: {file.FullName}");
+            }
+
+            Directory.CreateDirectory(Path.GetDirectoryName(destinationFileName));
+            // A folder entry has an empty name and holds no data.
+            if (file.Name.Length > 0)
+            {
+                file.ExtractToFile(destinationFileName, overwriteMethod == Overwrite.Always);
+            }
+        }
+    }
+}
