@@ -141,7 +141,7 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
 
         public bool IsServerBasedLicensing()
         {
-            throw new NotImplementedException();
+            return _server.IsServerBasedLicensing();
         }
 
         #region Licensing
@@ -150,19 +150,19 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
                                        string proxyPassword,
                                        ConcurrentLicenseType concurrentLicenseType, Guid clientSessionId)
         {
-            throw new NotImplementedException();
+            return _server.ActivateLicense(licenseDetails, userName, proxyUserName, proxyDomain, proxyPassword, concurrentLicenseType, clientSessionId);
         }
 
         public bool LicenseExist(string userName)
         {
-            throw new NotImplementedException();
+            return _server.LicenseExist(userName);
         }
 
         public License ValidateLicense(License licenseDetails, string userName, string proxyUserName, string proxyDomain,
                                        string proxyPassword,
                                        Guid clientSessionId)
         {
-            throw new NotImplementedException();
+            return _server.ValidateLicense(licenseDetails, userName, proxyUserName, proxyDomain, proxyPassword, clientSessionId);
         }
 
         /// <summary>
@@ -216,42 +216,42 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
 
         public System.Collections.Generic.List<Aot> AotTableList(Guid sessionId)
         {
-            throw new NotImplementedException();
+            return _server.AotTableList(sessionId);
         }
 
         public System.Collections.Generic.List<Aot> AotEnumList(Guid sessionId)
         {
-            throw new NotImplementedException();
+            return _server.AotEnumList(sessionId);
         }
 
         public System.Collections.Generic.List<Aot> AotExtendedDataTypesList(Guid sessionId)
         {
-            throw new NotImplementedException();
+            return _server.AotExtendedDataTypesList(sessionId);
         }
 
         public Aot AotTable(Guid sessionId, string tableName, bool refresh)
         {
-            throw new NotImplementedException();
+            return _server.AotTable(sessionId, tableName, refresh);
         }
 
         public Aot AotEnum(Guid sessionId, int enumId)
         {
-            throw new NotImplementedException();
+            return _server.AotEnum(sessionId, enumId);
         }
 
         public Aot AotExtendedDataType(Guid sessionId, int edtId)
         {
-            throw new NotImplementedException();
+            return _server.AotExtendedDataType(sessionId, edtId);
         }
 
         public Aot AotView(Guid sessionId, string viewName, bool refresh)
         {
-            throw new NotImplementedException();
+            return _server.AotView(sessionId, viewName, refresh);
         }
 
         public Aot AotMainTable(Guid sessionId, string tableName, string fieldName)
         {
-            throw new NotImplementedException();
+            return _server.AotMainTable(sessionId, tableName, fieldName);
         }
 
         #endregion
@@ -260,12 +260,12 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
 
         public System.Collections.Generic.List<Aot> AotDisplayMenuItemsList(Guid sessionId)
         {
-            throw new NotImplementedException();
+            return _server.AotDisplayMenuItemsList(sessionId);
         }
 
         public Aot AotDisplayMenuItem(Guid sessionId, string menuItemName)
         {
-            throw new NotImplementedException();
+            return _server.AotDisplayMenuItem(sessionId, menuItemName);
         }
 
         #endregion
@@ -274,12 +274,12 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
 
         public System.Collections.Generic.List<Aot> AotOutputMenuItemsList(Guid sessionId)
         {
-            throw new NotImplementedException();
+            return _server.AotOutputMenuItemsList(sessionId);
         }
 
         public Aot AotOutputMenuItem(Guid sessionId, string menuItemName)
         {
-            throw new NotImplementedException();
+            return _server.AotOutputMenuItem(sessionId, menuItemName);
         }
 
         #endregion
@@ -288,12 +288,12 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
 
         public System.Collections.Generic.List<Aot> AotActionMenuItemsList(Guid sessionId)
         {
-            throw new NotImplementedException();
+            return _server.AotActionMenuItemsList(sessionId);
         }
 
         public Aot AotActionMenuItem(Guid sessionId, string menuItemName)
         {
-            throw new NotImplementedException();
+            return _server.AotActionMenuItem(sessionId, menuItemName);
         }
 
         #endregion
@@ -304,17 +304,17 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
 
         public int EnumNameToId(Guid sessionId, string enumName)
         {
-            throw new NotImplementedException();
+            return _server.EnumNameToId(sessionId, enumName);
         }
 
         public int EnumValueNameToId(Guid sessionId, string enumName, string enumValueName)
         {
-            throw new NotImplementedException();
+            return _server.EnumValueNameToId(sessionId, enumName, enumValueName);
         }
 
         public int TypeNameToId(Guid sessionId, string typeName)
         {
-            throw new NotImplementedException();
+            return _server.TypeNameToId(sessionId, typeName);
         }
 
         #endregion
@@ -326,7 +326,7 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
         public System.Collections.Generic.Dictionary<string, string> LabelSearch(Guid sessionId, string language,
                                                                   string searchCriteria)
         {
-            throw new NotImplementedException();
+            return _server.LabelSearch(sessionId, language, searchCriteria);
         }
 
         #endregion
@@ -335,7 +335,7 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
 
         public double Balance(Guid sessionId, Query query)
         {
-            throw new NotImplementedException();
+            return _server.Balance(sessionId, query);
         }
 
         #endregion
@@ -345,7 +345,7 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
         public Session Logon(string machineUserName, string userName, string domain, bool isNamedUser, string password,
                              Guid clientSessionId)
         {
-            throw new NotImplementedException();
+            return _server.Logon(machineUserName, userName, domain, isNamedUser, password, clientSessionId);
         }
 
         public Session Logon(string machineUserName, string userName, string domain, bool isNamedUser, string password)
@@ -361,7 +361,7 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
 
         public void Logoff(Guid sessionId)
         {
-            throw new NotImplementedException();
+            _server.Logoff(sessionId);
         }
 
         #endregion
@@ -370,7 +370,7 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
 
         public string GetLabelByLanguage(Guid sessionId, string labelIdentifier, string language)
         {
-            throw new NotImplementedException();
+            return _server.GetLabelByLanguage(sessionId, labelIdentifier, language);
         }
 
         public System.Collections.Generic.Dictionary<string, string> GetLabelsByLanguage(Guid sessionId,
@@ -380,17 +380,17 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
                                                                               labelIdentifier,
                                                                           string language)
         {
-            throw new NotImplementedException();
+            return _server.GetLabelsByLanguage(sessionId, labelIdentifier, language);
         }
 
         public string GetDefaultLanguageCode(Guid sessionId)
         {
-            throw new NotImplementedException();
+            return _server.GetDefaultLanguageCode(sessionId);
         }
 
         public string CompanyDefaultGet(Guid sessionId)
         {
-            throw new NotImplementedException();
+            return _server.CompanyDefaultGet(sessionId);
         }
 
         #endregion
@@ -399,7 +399,7 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
 
         public QueryResult QueryGet(Guid sessionId, Query query)
         {
-            throw new NotImplementedException();
+            return _server.QueryGet(sessionId, query);
         }
 
         #endregion
@@ -409,7 +409,7 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
         public System.Collections.Generic.List<TransactionLog> UploadData(Guid sessionId,
                                                             System.Collections.Generic.List<QueryResult> dataList)
         {
-            throw new NotImplementedException();
+            return _server.UploadData(sessionId, dataList);
         }
 
         #endregion
@@ -418,12 +418,12 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
 
         public string SharedDataPath()
         {
-            throw new NotImplementedException();
+            return _server.SharedDataPath();
         }
 
         public QueryResult GetDateInterval(Guid sessionId, string dataareaId)
         {
-            throw new NotImplementedException();
+            return _server.GetDateInterval(sessionId, dataareaId);
         }
 
         #endregion
@@ -431,23 +431,23 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
         #region System Date
         public QueryResult GetDateIntervalWithNewSystemDate(Guid sessionId, string dataareaId, DateTime systemDate)
         {
-            throw new NotImplementedException();
+            return _server.GetDateIntervalWithNewSystemDate(sessionId, dataareaId, systemDate);
         }
 
         public DateTime GetSystemDate(Guid sessionId)
         {
-            throw new NotImplementedException();
+            return _server.GetSystemDate(sessionId);
         }
 
         public void SetSystemDate(Guid sessionId, DateTime systemDate)
         {
-            throw new NotImplementedException();
+            _server.SetSystemDate(sessionId, systemDate);
         }
         #endregion
 
         public void SaveServerCache()
         {
-            throw new NotImplementedException();
+            _server.SaveServerCache();
         }
 
         #region Data Platform

@@ -9,7 +9,6 @@ using System.ServiceProcess;
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.CustomWCFAttributes;
 using CyriRen.Atlas40.AtlasCommon.Exceptions;
-using CyriRen.Atlas40.AtlasCommon.TypeConverter;
 using CyriRen.Atlas40.AtlasContracts.Proxy;
 using CyriRen.Atlas40.AtlasServerLicensingServiceLibrary;
 using CyriRen.Atlas40.ServerServiceResource;
@@ -36,10 +35,6 @@ namespace CyriRen.Atlas40.AtlasServerLicensingWindowsService
             try
             {
                 _serviceHost = new ServiceHost<AtlasServerLicensingService>();
-                // The announced port comes from the first base address, so configuration must
-                // define at least one.
-                _licenseServer = new ServerLicensingResilientProxy(null,Environment.MachineName,
-                                                                  _serviceHost.BaseAddresses[0].Port.ToString());
                 // Swaps each operation's data contract serializer behavior for
                 // PreserveReferencesOperationBehavior. This must run before Open, because WCF
                 // builds the runtime from the description when the host opens.
@@ -61,6 +56,11 @@ namespace CyriRen.Atlas40.AtlasServerLicensingWindowsService
                 // Also registered before Open so it applies to the dispatchers built there.
                 _serviceHost.AddErrrHandler(new ErrorHandler());
                 _serviceHost.Open();
+                // The announced port comes from the first base address, so configuration must
+                // define at least one. Built after Open: Mono's duplex client connects as soon as
+                // its channel is created.
+                _licenseServer = new ServerLicensingResilientProxy(null,Environment.MachineName,
+                                                                  _serviceHost.BaseAddresses[0].Port.ToString());
                 // Announced only after Open, so the advertised port is already listening.
                 _licenseServer.ConnectToAtlasServerServices();
                 // The proxy serves this single call, then is closed and released.

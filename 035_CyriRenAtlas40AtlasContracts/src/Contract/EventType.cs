@@ -15,6 +15,7 @@ namespace CyriRen.Atlas40.AtlasContracts.Contract
     DesignerConcurrentUserCountChange = 16,
     DesignerMaxConcurrentUserLimitChange = 32,
     RuntimeConcurrentUserCountChange = 64,
-    RuntimeMaxConcurrentUserLimitChange = 128
+    RuntimeMaxConcurrentUserLimitChange = 128,
+    All = OnlineUserListChange | Error | Info | LicensePoolChange | DesignerConcurrentUserCountChange | DesignerMaxConcurrentUserLimitChange | RuntimeConcurrentUserCountChange | RuntimeMaxConcurrentUserLimitChange
   }
 }
