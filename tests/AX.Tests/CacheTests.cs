@@ -36,7 +36,7 @@ namespace AX.Tests
             ServerCache.Instance.ClearCache();
             try
             {
-                new AtlasServerService(AxServiceFixture.ServiceName, AxServiceHost.FreePort().ToString(), AppDomain.CurrentDomain.BaseDirectory);
+                new AtlasServerService(AxServiceFixture.ServiceName, TestSupport.Ports.Free().ToString(), AppDomain.CurrentDomain.BaseDirectory);
 
                 Assert.Equal(1052, blocked);
                 Assert.Equal(blocked, ServerCache.Instance.GetEnumIdBasedOnEnumName("CustVendorBlocked"));

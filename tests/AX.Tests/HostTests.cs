@@ -1,15 +1,10 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.ServiceModel;
-using System.Threading;
 using System.Xml.Linq;
-using CyriRen.Atlas6.Common.CustomWCFAttributes;
 using CyriRen.Atlas6.Common.PCL;
-using CyriRen.Atlas6.Contracts.Proxy;
+using TestSupport;
 using Xunit;
 
 namespace AX.Tests
@@ -28,7 +23,7 @@ namespace AX.Tests
         {
             string folder = Path.Combine(Path.GetTempPath(), "ax-service-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
-            Process process = null;
+            MonoProcess process = null;
             try
             {
                 string bin = AppDomain.CurrentDomain.BaseDirectory;
@@ -38,7 +33,7 @@ namespace AX.Tests
                 foreach (string file in Directory.GetFiles(Path.Combine(bin, "Labels")))
                     File.Copy(file, Path.Combine(folder, "Labels", Path.GetFileName(file)));
 
-                int port = AxServiceHost.FreePort();
+                int port = Ports.Free();
                 string configFile = Path.Combine(folder, ServiceExe + ".config");
                 XDocument exeConfig = XDocument.Load(configFile);
                 exeConfig.Descendants("baseAddresses").Elements("add").Single().SetAttributeValue("baseAddress", string.Format("net.tcp://localhost:{0}/", port));
@@ -46,21 +41,13 @@ namespace AX.Tests
                 foreach (string name in new[] { "Config.xml", "config.xml" })
                 {
                     XDocument atlasConfig = XDocument.Load(Path.Combine(folder, name));
-                    atlasConfig.Root.Element("LicensingServer").SetAttributeValue("port", AxServiceHost.FreePort().ToString());
+                    atlasConfig.Root.Element("LicensingServer").SetAttributeValue("port", Ports.Free().ToString());
                     atlasConfig.Save(Path.Combine(folder, name));
                 }
 
-                var startInfo = new ProcessStartInfo("mono-service", string.Format("--no-daemon -l:\"{0}\" \"{1}\"", Path.Combine(folder, "service.lock"), Path.Combine(folder, ServiceExe)))
-                {
-                    UseShellExecute = false,
-                    WorkingDirectory = folder
-                };
-                startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
-                process = Process.Start(startInfo);
-                WaitForPort(process, port);
+                process = MonoProcess.Service(Path.Combine(folder, ServiceExe), folder).WaitForPort(port);
 
-                var client = new AtlasServerServiceClient(AxServiceHost.Binding(), new EndpointAddress(string.Format("net.tcp://localhost:{0}/", port)));
-                DataContractSerializerBehavior.ApplyMaxItemsInObjectGraphBehavior(client.ChannelFactory);
+                var client = Atlas6Service.Client(port, string.Empty);
                 try
                 {
                     Assert.Equal(DataPlatform.NavSp1U2R2, client.GetDataPlatform());
@@ -76,28 +63,9 @@ namespace AX.Tests
             }
             finally
             {
-                // With --no-daemon the started process is the service itself.
-                if (process != null && !process.HasExited) process.Kill();
-                process?.WaitForExit(10000);
+                process?.Dispose();
                 try { Directory.Delete(folder, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
             }
-        }
-
-        private static void WaitForPort(Process process, int port)
-        {
-            DateTime until = DateTime.Now.AddSeconds(60);
-            while (DateTime.Now < until && !process.HasExited)
-            {
-                try
-                {
-                    using (var client = new TcpClient()) { client.Connect(IPAddress.Loopback, port); return; }
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(250);
-                }
-            }
-            throw new InvalidOperationException("The AX service did not start listening on port " + port);
         }
     }
 }

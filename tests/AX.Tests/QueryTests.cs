@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.Query;
 using Xunit;
+using static TestSupport.Queries;
 
 namespace AX.Tests
 {
@@ -16,29 +17,10 @@ namespace AX.Tests
             _host = fixture.Host;
         }
 
-        internal static FieldOutputField Output(DataSource dataSource, string name, string type, Aggregation aggregation = Aggregation.None, SortOrder sortOrder = SortOrder.None)
-        {
-            var field = FieldOutputField.Create(name, aggregation, false, type, dataSource);
-            field.SortOrder = sortOrder;
-            dataSource.OutputFields.Add(field.Key, field);
-            return field;
-        }
-
         internal static void Filter(DataSource dataSource, string name, string value)
         {
             var range = new FieldString(dataSource, name, value);
             dataSource.RangeFields.Add(range.Key, range);
-        }
-
-        internal static List<object[]> Rows(IQueryResult result, params FieldOutputField[] fields)
-        {
-            var rows = new List<object[]>();
-            result.InitReader();
-            while (result.Read())
-            {
-                rows.Add(Array.ConvertAll(fields, f => result.GetValue(f.Key)));
-            }
-            return rows;
         }
 
         [Fact]
@@ -65,7 +47,7 @@ namespace AX.Tests
             var trans = DataSource.Create(DataSourceType.Table, "CustTrans");
             query.AddDataSource(trans);
             var account = Output(trans, "AccountNum", "String", sortOrder: SortOrder.Ascending);
-            var amount = Output(trans, "AmountMST", "Real", Aggregation.Sum);
+            var amount = Output(trans, "AmountMST", "Real", aggregation: Aggregation.Sum);
 
             List<object[]> rows = Rows(_host.Client.RunQuery(id, query), account, amount);
 

@@ -4,6 +4,7 @@ using System.Linq;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.Query;
+using TestSupport;
 using Xunit;
 
 namespace AX.Tests
@@ -26,7 +27,7 @@ namespace AX.Tests
             query.Attributes[AtlasQueryAttributeName.IgnoreForeignKeysAndConstraints] = bool.TrueString;
             var dataSource = DataSource.Create(DataSourceType.Table, table);
             query.AddDataSource(dataSource);
-            var fields = columns.Select(c => QueryTests.Output(dataSource, c, "String")).ToArray();
+            var fields = columns.Select(c => Queries.Output(dataSource, c, "String")).ToArray();
             foreach (var field in fields.Where(f => f.Name == uniqueColumn))
             {
                 field.Attributes["UniqueField"] = bool.TrueString;
@@ -48,9 +49,9 @@ namespace AX.Tests
             var query = new ServerQuery { QueryType = QueryType.Report };
             var dataSource = DataSource.Create(DataSourceType.Table, table);
             query.AddDataSource(dataSource);
-            var key = QueryTests.Output(dataSource, keyField, "String", sortOrder: SortOrder.Ascending);
-            var value = QueryTests.Output(dataSource, valueField, "String");
-            return QueryTests.Rows(host.Client.RunQuery(id, query), key, value).ConvertAll(r => r[0] + "=" + r[1]);
+            var key = Queries.Output(dataSource, keyField, "String", sortOrder: SortOrder.Ascending);
+            var value = Queries.Output(dataSource, valueField, "String");
+            return Queries.Rows(host.Client.RunQuery(id, query), key, value).ConvertAll(r => r[0] + "=" + r[1]);
         }
 
         [Fact]

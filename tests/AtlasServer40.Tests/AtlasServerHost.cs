@@ -1,6 +1,4 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 using CyriRen.Atlas40.AtlasCommon;
@@ -9,6 +7,7 @@ using CyriRen.Atlas40.AtlasCommon.Exceptions;
 using CyriRen.Atlas40.AtlasContracts.Contract;
 using CyriRen.Atlas40.AtlasContracts.Proxy;
 using CyriRen.Atlas40.AtlasServerServiceLibrary;
+using TestSupport;
 
 namespace AtlasServer40.Tests
 {
@@ -26,7 +25,7 @@ namespace AtlasServer40.Tests
 
         public AtlasServerHost(string serviceName)
         {
-            int port = FreePort();
+            int port = Ports.Free();
             var address = new Uri(string.Format("net.tcp://localhost:{0}/AtlasServerService", port));
             var server = new AtlasServerService(serviceName, port.ToString());
 
@@ -54,15 +53,6 @@ namespace AtlasServer40.Tests
                 if (dc != null) operation.Behaviors.Remove(dc);
                 operation.Behaviors.Add(new PreserveReferencesOperationBehavior(operation));
             }
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         public Session Logon(string user, string domain, string password)

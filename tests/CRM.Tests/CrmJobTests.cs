@@ -8,6 +8,7 @@ using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.Query;
 using CyriRen.Atlas6.ServerServiceLibrary.CRM;
 using Xunit;
+using static TestSupport.Queries;
 
 namespace CRM.Tests
 {
@@ -17,14 +18,6 @@ namespace CRM.Tests
     /// </summary>
     public class CrmJobTests
     {
-        private static FieldOutputField Output(DataSource dataSource, string name, string type, SortOrder sortOrder = SortOrder.None)
-        {
-            var field = FieldOutputField.Create(name, Aggregation.None, false, type, dataSource);
-            field.SortOrder = sortOrder;
-            dataSource.OutputFields.Add(field.Key, field);
-            return field;
-        }
-
         [Fact]
         public void LogonGoesToTheConfiguredOrganizationAndLogoffEndsTheSession()
         {

@@ -1,19 +1,10 @@
 using System;
-using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
-using System.ServiceModel;
 using CyriRen.Atlas6.Common;
-using CyriRen.Atlas6.Common.CustomWCFAttributes;
-using CyriRen.Atlas6.Common.Exceptions;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.CommonServer;
-using CyriRen.Atlas6.Contracts.Contract;
 using CyriRen.Atlas6.Contracts.Proxy;
-using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Contract;
-using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Proxy;
 using CyriRen.Atlas6.ServerServiceLibrary.CRM;
-using Unity;
+using TestSupport;
 
 namespace CRM.Tests
 {
@@ -26,22 +17,6 @@ namespace CRM.Tests
     /// </summary>
     public sealed class CrmServiceHost : IDisposable
     {
-        /// <summary>Management proxy that accepts every session.</summary>
-        public sealed class AcceptingManagement : ManagementResilientProxy
-        {
-            public override void ValidateSession(string userName, string userDomainName, string serverName, string portNumber, Guid clientSessionId, Guid serviceId, string deviceName = null)
-            {
-            }
-
-            public override void RemoveUsers(List<Guid> clientSessionIdList)
-            {
-            }
-
-            public override void ResetInactivityTimeout(Guid sessionId)
-            {
-            }
-        }
-
         /// <summary>
         /// The service with a session registered as Logon registers it once the licence check
         /// passes, but without the CRM connection that the SDK can't make under Mono.
@@ -70,43 +45,12 @@ namespace CRM.Tests
         public CrmServiceHost()
         {
             string folder = AppDomain.CurrentDomain.BaseDirectory;
-            int port = FreePort();
+            int port = Ports.Free();
             Server = new Service("Atlas CRM test", port.ToString(), folder);
-            Server.Container = new UnityContainer();
-            Server.Container.RegisterInstance<IManagementService>(new AcceptingManagement());
-
-            var address = new Uri(string.Format("net.tcp://localhost:{0}/", port));
-            _host = new ServiceHost<CrmService>(Server, address);
-            _host.AddServiceEndpoint(typeof(IAtlasServerService), Binding(), string.Empty);
-            DataContractSerializerBehavior.ApplyMaxItemsInObjectGraphBehavior(_host.Description);
-            _host.AddErrrHandler(new ErrorHandler());
-            _host.Open();
-
-            Client = new AtlasServerServiceClient(Binding(), new EndpointAddress(address));
-            DataContractSerializerBehavior.ApplyMaxItemsInObjectGraphBehavior(Client.ChannelFactory);
+            _host = Atlas6Service.Open<CrmService>(Server, new AcceptingManagement(), port, string.Empty);
+            Client = Atlas6Service.Client(port, string.Empty);
         }
 
-        private static NetTcpBinding Binding()
-        {
-            var binding = new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = 104857600, MaxBufferSize = 104857600 };
-            binding.ReaderQuotas.MaxStringContentLength = 104857600;
-            binding.ReaderQuotas.MaxArrayLength = 104857600;
-            return binding;
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        public void Dispose()
-        {
-            try { Client.Close(); } catch (Exception) { Client.Abort(); }
-            _host.Abort();
-        }
+        public void Dispose() => Atlas6Service.Close(Client, _host);
     }
 }

@@ -1,22 +1,12 @@
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.ServiceModel;
-using System.Threading;
 using System.Xml.Linq;
 using CyriRen.Atlas6.Common;
-using CyriRen.Atlas6.Common.Exceptions;
 using CyriRen.Atlas6.Common.PCL;
-using CyriRen.Atlas6.Contracts.Contract;
 using CyriRen.Atlas6.Contracts.Proxy;
-using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Contract;
-using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Proxy;
 using CyriRen.Atlas6.ServerServiceLibrary.HubSpot;
-using Unity;
+using TestSupport;
 
 namespace HubSpot.Tests
 {
@@ -31,26 +21,11 @@ namespace HubSpot.Tests
         public const string ApiKey = "demo-hapikey-0000-1111-2222";
         private const string ExeConfig = "CyriRen.Atlas6.ServerWindowsService.HubSpot.exe.config";
 
-        /// <summary>Management proxy that accepts every session and records removals.</summary>
-        public class AcceptingManagementProxy : ManagementResilientProxy
-        {
-            public readonly List<Guid> Removed = new List<Guid>();
-
-            public override void ValidateSession(string userName, string userDomainName, string serverName, string portNumber, Guid clientSessionId, Guid serviceId, string deviceName = null)
-            {
-            }
-
-            public override void RemoveUsers(List<Guid> clientSessionIdList)
-            {
-                Removed.AddRange(clientSessionIdList);
-            }
-        }
-
-        private readonly Process _api;
+        private readonly MonoProcess _api;
         private readonly ServiceHost<HubSpotServerService> _host;
         private readonly string _folder;
 
-        public AcceptingManagementProxy Management { get; } = new AcceptingManagementProxy();
+        public AcceptingManagement Management { get; } = new AcceptingManagement();
         public HubSpotServerService Service { get; }
         public int Port { get; }
 
@@ -59,18 +34,10 @@ namespace HubSpot.Tests
         public HubSpotServiceHost(string apiKey = ApiKey, bool startApi = true)
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory;
-            int apiPort = FreePort();
+            int apiPort = Ports.Free();
             if (startApi)
             {
-                _api = Process.Start(new ProcessStartInfo("mono", string.Format("HubSpotApi.exe {0} hubspot-data.json", apiPort))
-                {
-                    UseShellExecute = false,
-                    WorkingDirectory = bin,
-                    RedirectStandardOutput = true,
-                });
-                _api.OutputDataReceived += (s, e) => { };
-                _api.BeginOutputReadLine();
-                WaitForPort(apiPort);
+                _api = new MonoProcess("mono", string.Format("HubSpotApi.exe {0} hubspot-data.json", apiPort), bin).WaitForPort(apiPort);
             }
 
             try
@@ -86,15 +53,9 @@ namespace HubSpot.Tests
                 config.Root.Element("ApiKey").Value = apiKey;
                 config.Save(Path.Combine(_folder, "config.xml"));
 
-                Port = FreePort();
+                Port = Ports.Free();
                 Service = new HubSpotServerService("Atlas 6 HubSpot Test", Port.ToString(), _folder);
-                Service.Container.RegisterInstance<IManagementService>(Management);
-
-                _host = new ServiceHost<HubSpotServerService>(Service, new Uri(string.Format("net.tcp://localhost:{0}/", Port)));
-                _host.AddServiceEndpoint(typeof(IAtlasServerService), Binding(), "AtlasServerService");
-                CyriRen.Atlas6.Common.CustomWCFAttributes.DataContractSerializerBehavior.ApplyMaxItemsInObjectGraphBehavior(_host.Description);
-                _host.AddErrrHandler(new ErrorHandler());
-                _host.Open();
+                _host = Atlas6Service.Open(Service, Management, Port, "AtlasServerService");
             }
             catch
             {
@@ -104,65 +65,18 @@ namespace HubSpot.Tests
             }
         }
 
-        private static NetTcpBinding Binding()
-        {
-            return new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = 104857600 };
-        }
-
         /// <summary>A client through the project's proxy, as a data client builds it.</summary>
-        public AtlasServerServiceClient Client()
-        {
-            var client = new AtlasServerServiceClient(Binding(), new EndpointAddress(string.Format("net.tcp://localhost:{0}/AtlasServerService", Port)));
-            CyriRen.Atlas6.Common.CustomWCFAttributes.DataContractSerializerBehavior.ApplyMaxItemsInObjectGraphBehavior(client.ChannelFactory);
-            return client;
-        }
+        public AtlasServerServiceClient Client() => Atlas6Service.Client(Port, "AtlasServerService");
 
         public static LogonCredential Credential()
         {
             return new LogonCredential { MachineUserName = "ann", MachineUserDomainName = "corp", ClientSessionId = Guid.NewGuid() };
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        private void WaitForPort(int port)
-        {
-            DateTime until = DateTime.Now.AddSeconds(30);
-            while (DateTime.Now < until && !_api.HasExited)
-            {
-                try
-                {
-                    using (var client = new TcpClient()) { client.Connect(IPAddress.Loopback, port); return; }
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(200);
-                }
-            }
-
-            Dispose();
-            throw new InvalidOperationException("The HubSpot API stand-in did not start on port " + port);
-        }
-
         public void Dispose()
         {
-            try { _host?.Close(); } catch (CommunicationException) { _host.Abort(); } catch (TimeoutException) { _host.Abort(); }
-            if (_api != null)
-            {
-                if (!_api.HasExited)
-                {
-                    _api.Kill();
-                }
-
-                _api.WaitForExit(10000);
-            }
-
+            Atlas6Service.Close(_host);
+            _api?.Dispose();
             try { if (_folder != null) Directory.Delete(_folder, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
         }
     }

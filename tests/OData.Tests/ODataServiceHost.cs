@@ -1,24 +1,16 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Net.Sockets;
 using System.ServiceModel;
-using System.Threading;
 using System.Xml.Linq;
 using CyriRen.Atlas6.Common;
-using CyriRen.Atlas6.Common.Exceptions;
 using CyriRen.Atlas6.Common.PCL;
-using CyriRen.Atlas6.Contracts.Contract;
 using CyriRen.Atlas6.Contracts.Proxy;
-using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Contract;
-using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Proxy;
 using CyriRen.Atlas6.ServerServiceLibrary.OData;
 using Newtonsoft.Json.Linq;
-using Unity;
+using TestSupport;
 
 namespace OData.Tests
 {
@@ -33,21 +25,6 @@ namespace OData.Tests
     {
         public const string Token = "test-bearer-token";
         private const string ExeConfig = "CyriRen.Atlas6.ServerWindowsService.OData.exe.config";
-
-        /// <summary>Management proxy that accepts every session and records removals.</summary>
-        public class AcceptingManagementProxy : ManagementResilientProxy
-        {
-            public readonly List<Guid> Removed = new List<Guid>();
-
-            public override void ValidateSession(string userName, string userDomainName, string serverName, string portNumber, Guid clientSessionId, Guid serviceId, string deviceName = null)
-            {
-            }
-
-            public override void RemoveUsers(List<Guid> clientSessionIdList)
-            {
-                Removed.AddRange(clientSessionIdList);
-            }
-        }
 
         /// <summary>
         /// The service with its Azure AD sign-in replaced: each sign-in takes the next token given
@@ -75,11 +52,11 @@ namespace OData.Tests
             }
         }
 
-        private readonly Process _endpoint;
+        private readonly MonoProcess _endpoint;
         private readonly ServiceHost<ODataService> _host;
         private readonly string _folder;
 
-        public AcceptingManagementProxy Management { get; } = new AcceptingManagementProxy();
+        public AcceptingManagement Management { get; } = new AcceptingManagement();
         public SignInReplacedODataService Service { get; }
         public int Port { get; }
         public int EndpointPort { get; }
@@ -87,16 +64,8 @@ namespace OData.Tests
         public ODataServiceHost()
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory;
-            EndpointPort = FreePort();
-            _endpoint = Process.Start(new ProcessStartInfo("mono", string.Format("ODataEndpoint.exe {0} odata-data.json {1}", EndpointPort, Token))
-            {
-                UseShellExecute = false,
-                WorkingDirectory = bin,
-                RedirectStandardOutput = true,
-            });
-            _endpoint.OutputDataReceived += (s, e) => { };
-            _endpoint.BeginOutputReadLine();
-            WaitForPort(EndpointPort);
+            EndpointPort = Ports.Free();
+            _endpoint = new MonoProcess("mono", string.Format("ODataEndpoint.exe {0} odata-data.json {1}", EndpointPort, Token), bin).WaitForPort(EndpointPort);
 
             // The service folder: the host's .exe.config and its config.xml pointing at the stand-in.
             _folder = Path.Combine(Path.GetTempPath(), "odata-service-" + Guid.NewGuid().ToString("N"));
@@ -107,29 +76,13 @@ namespace OData.Tests
             config.Root.Element("UploadBatchSize").Value = "2";
             config.Save(Path.Combine(_folder, "config.xml"));
 
-            Port = FreePort();
+            Port = Ports.Free();
             Service = new SignInReplacedODataService("Atlas 6 OData Test", Port.ToString(), _folder);
-            Service.Container.RegisterInstance<IManagementService>(Management);
-
-            _host = new ServiceHost<ODataService>(Service, new Uri(string.Format("net.tcp://localhost:{0}/", Port)));
-            _host.AddServiceEndpoint(typeof(IAtlasServerService), Binding(), "AtlasServerService");
-            CyriRen.Atlas6.Common.CustomWCFAttributes.DataContractSerializerBehavior.ApplyMaxItemsInObjectGraphBehavior(_host.Description);
-            _host.AddErrrHandler(new ErrorHandler());
-            _host.Open();
-        }
-
-        private static NetTcpBinding Binding()
-        {
-            return new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = 104857600 };
+            _host = Atlas6Service.Open<ODataService>(Service, Management, Port, "AtlasServerService");
         }
 
         /// <summary>A client through the project's proxy, as a data client builds it.</summary>
-        public AtlasServerServiceClient Client()
-        {
-            var client = new AtlasServerServiceClient(Binding(), new EndpointAddress(string.Format("net.tcp://localhost:{0}/AtlasServerService", Port)));
-            CyriRen.Atlas6.Common.CustomWCFAttributes.DataContractSerializerBehavior.ApplyMaxItemsInObjectGraphBehavior(client.ChannelFactory);
-            return client;
-        }
+        public AtlasServerServiceClient Client() => Atlas6Service.Client(Port, "AtlasServerService");
 
         public static LogonCredential Credential()
         {
@@ -154,43 +107,10 @@ namespace OData.Tests
             }
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        private void WaitForPort(int port)
-        {
-            DateTime until = DateTime.Now.AddSeconds(30);
-            while (DateTime.Now < until && !_endpoint.HasExited)
-            {
-                try
-                {
-                    using (var client = new TcpClient()) { client.Connect(IPAddress.Loopback, port); return; }
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(200);
-                }
-            }
-
-            Dispose();
-            throw new InvalidOperationException("The OData endpoint stand-in did not start on port " + port);
-        }
-
         public void Dispose()
         {
-            try { _host?.Close(); } catch (CommunicationException) { _host.Abort(); } catch (TimeoutException) { _host.Abort(); }
-            if (!_endpoint.HasExited)
-            {
-                _endpoint.Kill();
-            }
-
-            _endpoint.WaitForExit(10000);
+            Atlas6Service.Close(_host);
+            _endpoint.Dispose();
             try { Directory.Delete(_folder, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
         }
     }

@@ -12,6 +12,7 @@ using CyriRen.Atlas6.CommonServer;
 using CyriRen.Atlas6.ServerServiceLibrary.OData;
 using Constants = CyriRen.Atlas6.Common.PCL.Constants;
 using Xunit;
+using static TestSupport.Queries;
 
 namespace OData.Tests
 {
@@ -26,17 +27,6 @@ namespace OData.Tests
             }
             dataSource.OutputFields.Add(field.Key, field);
             return field;
-        }
-
-        private static List<object[]> Rows(IQueryResult result, params FieldOutputField[] fields)
-        {
-            var rows = new List<object[]>();
-            result.InitReader();
-            while (result.Read())
-            {
-                rows.Add(Array.ConvertAll(fields, f => result.GetValue(f.Key)));
-            }
-            return rows;
         }
 
         [Fact]

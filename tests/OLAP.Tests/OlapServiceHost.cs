@@ -1,21 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.ServiceModel;
 using System.Xml.Linq;
 using CyriRen.Atlas6.Common;
-using CyriRen.Atlas6.Common.CustomWCFAttributes;
-using CyriRen.Atlas6.Common.Exceptions;
 using CyriRen.Atlas6.Common.PCL;
-using CyriRen.Atlas6.Contracts.Contract;
 using CyriRen.Atlas6.Contracts.Proxy;
-using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Contract;
-using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Proxy;
 using CyriRen.Atlas6.ServerServiceLibrary.OLAP;
-using Unity;
+using TestSupport;
 
 namespace OLAP.Tests
 {
@@ -31,26 +22,7 @@ namespace OLAP.Tests
     {
         public const string HostConfig = "CyriRen.Atlas6.ServerWindowsService.OLAP.exe.config";
 
-        /// <summary>Management proxy that accepts every session and records removals.</summary>
-        public sealed class AcceptingManagement : ManagementResilientProxy
-        {
-            public readonly List<Guid> Removed = new List<Guid>();
-
-            public override void ValidateSession(string userName, string userDomainName, string serverName, string portNumber, Guid clientSessionId, Guid serviceId, string deviceName = null)
-            {
-            }
-
-            public override void RemoveUsers(List<Guid> clientSessionIdList)
-            {
-                Removed.AddRange(clientSessionIdList);
-            }
-
-            public override void ResetInactivityTimeout(Guid sessionId)
-            {
-            }
-        }
-
-        private readonly Process _ssas;
+        private readonly MonoProcess _ssas;
         private readonly List<string> _folders = new List<string>();
         private readonly ServiceHost<OLAPService> _host;
 
@@ -62,29 +34,13 @@ namespace OLAP.Tests
         public OlapServiceHost()
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory;
-            SsasPort = FreePort();
-            _ssas = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" {1} \"{2}\"", Path.Combine(bin, "SsasXmla.exe"), SsasPort, Path.Combine(bin, "cube.xml")))
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true
-            });
-            // The stand-in prints one line once it listens.
-            _ssas.StandardOutput.ReadLine();
+            SsasPort = Ports.Free();
+            _ssas = new MonoProcess("mono", string.Format("\"{0}\" {1} \"{2}\"", Path.Combine(bin, "SsasXmla.exe"), SsasPort, Path.Combine(bin, "cube.xml")), bin).WaitForPort(SsasPort);
 
-            int port = FreePort();
+            int port = Ports.Free();
             Server = new OLAPService("Atlas OLAP TEST Service", port.ToString(), ServiceFolder("Sales"));
-            Server.Container = new UnityContainer();
-            Server.Container.RegisterInstance<IManagementService>(Management);
-
-            var address = new Uri(string.Format("net.tcp://localhost:{0}/", port));
-            _host = new ServiceHost<OLAPService>(Server, address);
-            _host.AddServiceEndpoint(typeof(IAtlasServerService), Binding(), string.Empty);
-            DataContractSerializerBehavior.ApplyMaxItemsInObjectGraphBehavior(_host.Description);
-            _host.AddErrrHandler(new ErrorHandler());
-            _host.Open();
-
-            Client = new AtlasServerServiceClient(Binding(), new EndpointAddress(address));
-            DataContractSerializerBehavior.ApplyMaxItemsInObjectGraphBehavior(Client.ChannelFactory);
+            _host = Atlas6Service.Open(Server, Management, port, string.Empty);
+            Client = Atlas6Service.Client(port, string.Empty);
         }
 
         /// <summary>A service folder with the host's exe.config and its Config.xml (under both names
@@ -105,41 +61,11 @@ namespace OLAP.Tests
             return folder;
         }
 
-        public static NetTcpBinding Binding()
-        {
-            var binding = new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = 104857600, MaxBufferSize = 104857600 };
-            binding.ReaderQuotas.MaxStringContentLength = 104857600;
-            binding.ReaderQuotas.MaxArrayLength = 104857600;
-            return binding;
-        }
-
-        public static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        public Session Logon(string user, string domain, string password)
-        {
-            return Client.Logon(new LogonCredential
-            {
-                UserName = user,
-                Domain = domain,
-                Password = password,
-                MachineUserName = user,
-                MachineUserDomainName = domain,
-                ClientSessionId = Guid.NewGuid()
-            });
-        }
+        public Session Logon(string user, string domain, string password) => Client.Logon(user, domain, password);
 
         public void Dispose()
         {
-            try { Client.Close(); } catch (Exception) { Client.Abort(); }
-            _host.Abort();
-            try { _ssas.Kill(); } catch (InvalidOperationException) { }
+            Atlas6Service.Close(Client, _host);
             _ssas.Dispose();
             foreach (string folder in _folders)
             {

@@ -4,6 +4,7 @@ using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.Query;
 using CyriRen.Atlas6.ServerServiceLibrary.OLAP;
 using Xunit;
+using static TestSupport.Queries;
 
 namespace OLAP.Tests
 {
@@ -17,14 +18,6 @@ namespace OLAP.Tests
         public QueryTests(OlapServiceFixture fixture)
         {
             _host = fixture.Host;
-        }
-
-        private static FieldOutputField Output(DataSource dataSource, string name, string type, SortOrder sortOrder = SortOrder.None)
-        {
-            var field = FieldOutputField.Create(name, Aggregation.None, false, type, dataSource);
-            field.SortOrder = sortOrder;
-            dataSource.OutputFields.Add(field.Key, field);
-            return field;
         }
 
         /// <summary>Customers whose name starts with "A", by name descending, with their sales.</summary>
