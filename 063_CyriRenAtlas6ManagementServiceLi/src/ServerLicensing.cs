@@ -1066,10 +1066,11 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary
 			} catch (CommunicationException communicationException) {
 				AtlasEventLog.Write(communicationException, AtlasEventLog.EventSource.AdminServer);
 				_callback.RaiseEvent(EventType.ErrorMessage, new List<object>(new[] { communicationException.Message }));
-			} catch (System.Net.Sockets.SocketException socketException) {
-				// Mono reports an unreachable service this way rather than as a CommunicationException.
-				AtlasEventLog.Write(socketException, AtlasEventLog.EventSource.AdminServer);
-				_callback.RaiseEvent(EventType.ErrorMessage, new List<object>(new[] { socketException.Message }));
+			} catch (Exception unreachableException) when (unreachableException is System.Net.Sockets.SocketException || unreachableException is TimeoutException) {
+				// Mono reports an unreachable service this way rather than as a CommunicationException: a closed
+				// port as a SocketException, a port without an AdministrativeService endpoint by not answering.
+				AtlasEventLog.Write(unreachableException, AtlasEventLog.EventSource.AdminServer);
+				_callback.RaiseEvent(EventType.ErrorMessage, new List<object>(new[] { unreachableException.Message }));
 			}
 		}
 

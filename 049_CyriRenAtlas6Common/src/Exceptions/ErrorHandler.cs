@@ -25,7 +25,7 @@ namespace CyriRen.Atlas6.Common.Exceptions
             {
                 FaultException<ServiceNotActivatedFault> faultException = (FaultException<ServiceNotActivatedFault>)error;
                 MessageFault messageFault = faultException.CreateMessageFault();
-                fault = System.ServiceModel.Channels.Message.CreateMessage(version, messageFault, faultException.Action);
+                fault = System.ServiceModel.Channels.Message.CreateMessage(version, messageFault, FaultAction(faultException.Action));
                 return;
             }
             else if (!(error is FaultException<ExceptionDetail>))
@@ -34,7 +34,7 @@ namespace CyriRen.Atlas6.Common.Exceptions
                 // ExceptionDetail carries the type, message and stack trace to the caller.
                 FaultException<ExceptionDetail> faultException = new FaultException<ExceptionDetail>(new ExceptionDetail(error), new FaultReason(error.Message));
                 MessageFault messageFault = faultException.CreateMessageFault();
-                fault = System.ServiceModel.Channels.Message.CreateMessage(version, messageFault, faultException.Action);
+                fault = System.ServiceModel.Channels.Message.CreateMessage(version, messageFault, FaultAction(faultException.Action));
                 return;
             }
 
@@ -42,7 +42,29 @@ namespace CyriRen.Atlas6.Common.Exceptions
             // action.
             FaultException<ExceptionDetail> faultEx = (FaultException<ExceptionDetail>)error;
             MessageFault msgFault = faultEx.CreateMessageFault();
-            fault = System.ServiceModel.Channels.Message.CreateMessage(version, msgFault, faultEx.Action);
+            fault = System.ServiceModel.Channels.Message.CreateMessage(version, msgFault, FaultAction(faultEx.Action));
+        }
+
+        /// <summary>
+        /// Mono's duplex client (the management service's callers) hands a message to the waiting call only
+        /// when its Action is the operation's reply action; a fault under its own action is dropped there and
+        /// the call times out. Under Mono the fault goes out under the reply action; .NET keeps the fault's own.
+        /// </summary>
+        private static string FaultAction(string faultAction)
+        {
+            OperationContext context = OperationContext.Current;
+            if (Type.GetType("Mono.Runtime") == null || context == null || context.EndpointDispatcher == null)
+            {
+                return faultAction;
+            }
+            foreach (DispatchOperation operation in context.EndpointDispatcher.DispatchRuntime.Operations)
+            {
+                if (operation.Action == context.IncomingMessageHeaders.Action && !string.IsNullOrEmpty(operation.ReplyAction))
+                {
+                    return operation.ReplyAction;
+                }
+            }
+            return faultAction;
         }
 
         /// <summary>
