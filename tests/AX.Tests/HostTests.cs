@@ -47,7 +47,7 @@ namespace AX.Tests
 
                 process = MonoProcess.Service(Path.Combine(folder, ServiceExe), folder).WaitForPort(port);
 
-                var client = Atlas6Service.Client(port, string.Empty);
+                var client = Atlas6Service.Client(port, "AtlasServerService");
                 try
                 {
                     Assert.Equal(DataPlatform.NavSp1U2R2, client.GetDataPlatform());
