@@ -117,7 +117,6 @@ namespace Microsoft.Dynamics.BusinessConnectorNet
             {
                 var select = SelectStatement.Parse(statement, Session);
                 var rows = Session.Store.RowsOf(Table).Where(r => Session.RowInCompany(Table, r, false, new List<string>()) && select.Matches(this, r)).ToList();
-                if (select.FirstOnly && rows.Count > 1) rows.RemoveRange(1, rows.Count - 1);
                 _cursor = rows;
                 _selectForUpdate = select.ForUpdate;
                 Fetch();

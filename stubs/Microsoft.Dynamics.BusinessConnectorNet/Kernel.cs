@@ -45,7 +45,6 @@ namespace Microsoft.Dynamics.BusinessConnectorNet
                         var table = store.Table(XValue.Int(Arg(args, 0)));
                         return table == null ? null : new DictTableObj(className, table);
                     }
-                case "dictfield":
                 case "sysdictfield":
                     {
                         var table = store.Table(XValue.Int(Arg(args, 0)));
@@ -171,8 +170,7 @@ namespace Microsoft.Dynamics.BusinessConnectorNet
                 case "Date": return 3;
                 case "Enum": return 4;
                 case "RString": return 5;
-                case "DateTime":
-                case "UtcDateTime": return 6;
+                case "DateTime": return 6;
                 case "Container": return 7;
                 case "VarString": return 8;
                 case "Guid": return 15;

@@ -14,7 +14,6 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
     {
         string ConnectionString { get; set; }
         bool KeepConnectionOpen { get; set; }
-        bool IsTransactionInProgress { get; }
         void StartTransaction(IsolationLevel isolationLevelToUse, string name);
         void Commit();
         void Rollback();
@@ -55,7 +54,6 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
         /// <summary>Seconds a command may run.</summary>
         public int CommandTimeOut { get; set; }
 
-        public bool IsTransactionInProgress { get { return _transaction != null; } }
 
         /// <summary>A new connection of the database's provider.</summary>
         protected abstract DbConnection CreateNewPhysicalConnection(string connectionString);

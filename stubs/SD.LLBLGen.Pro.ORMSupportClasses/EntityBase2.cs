@@ -22,7 +22,6 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
         IEntityFields2 Fields { get; set; }
         IEntityFactory2 GetEntityFactory();
         List<IEntityRelation> GetAllRelations();
-        object GetCurrentFieldValue(int fieldIndex);
         bool SetNewFieldValue(int fieldIndex, object value);
         bool SetNewFieldValue(string fieldName, object value);
         /// <summary>Marks every field as saved: the current values become the database values.</summary>
@@ -152,11 +151,6 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
         List<IEntityRelation> IEntity2.GetAllRelations()
         {
             return GetAllRelations();
-        }
-
-        public object GetCurrentFieldValue(int fieldIndex)
-        {
-            return _fields[fieldIndex].CurrentValue;
         }
 
         public bool SetNewFieldValue(int fieldIndex, object value)

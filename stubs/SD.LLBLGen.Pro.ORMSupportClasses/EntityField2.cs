@@ -9,7 +9,6 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
     {
         string Name { get; }
         string ContainingObjectName { get; }
-        string ActualContainingObjectName { get; }
         Type DataType { get; }
         bool IsPrimaryKey { get; }
         bool IsForeignKey { get; }
@@ -22,7 +21,6 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
         object CurrentValue { get; }
         object DbValue { get; }
         bool IsChanged { get; set; }
-        bool IsNull { get; }
         string Alias { get; set; }
         string ObjectAlias { get; set; }
         AggregateFunction AggregateFunctionToApply { get; set; }
@@ -55,7 +53,6 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
 
         public string Name { get { return _fieldInfo.Name; } }
         public string ContainingObjectName { get { return _fieldInfo.ContainingObjectName; } }
-        public string ActualContainingObjectName { get { return _fieldInfo.ContainingObjectName; } }
         public Type DataType { get { return _fieldInfo.DataType; } }
         public bool IsPrimaryKey { get { return _fieldInfo.IsPrimaryKey; } }
         public bool IsForeignKey { get { return _fieldInfo.IsForeignKey; } }
@@ -69,7 +66,6 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
         public object CurrentValue { get { return _currentValue; } }
         public object DbValue { get { return _dbValue; } }
         public bool IsChanged { get; set; }
-        public bool IsNull { get { return _currentValue == null; } }
 
         /// <summary>Name of the column in a select list; the field name when not set.</summary>
         public string Alias

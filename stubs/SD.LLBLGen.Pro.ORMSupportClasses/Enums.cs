@@ -23,19 +23,15 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
     public enum JoinHint
     {
         None,
-        Inner,
         Left,
-        Right,
-        Cross
+        Right
     }
 
     /// <summary>Multiplicity of a relation, seen from its start entity.</summary>
     public enum RelationType
     {
-        OneToOne,
         OneToMany,
-        ManyToOne,
-        ManyToMany
+        ManyToOne
     }
 
     /// <summary>Aggregate applied to a field in a select list.</summary>
@@ -43,27 +39,17 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
     {
         None,
         Count,
-        CountDistinct,
         CountAll,
-        CountRow,
         Sum,
-        SumDistinct,
         Avg,
-        AvgDistinct,
         Max,
-        Min,
-        StDev,
-        StDevDistinct,
-        Variance,
-        VarianceDistinct
+        Min
     }
 
     /// <summary>Kind of inheritance hierarchy an entity is in.</summary>
     public enum InheritanceHierarchyType
     {
-        None,
-        TargetPerEntityHierarchy,
-        TargetPerEntity
+        None
     }
 
     /// <summary>How entities write themselves into a serialization stream.</summary>

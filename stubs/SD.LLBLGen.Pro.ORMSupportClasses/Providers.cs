@@ -140,8 +140,8 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
         IPredicateExpression GetEntityTypeFilter(string entityName, string objectAlias, bool negate);
     }
 
-    /// <summary>Base of the generated InheritanceInfoProviderCore. Hierarchies are registered with AddHierarchyInfo;
-    /// an entity outside any hierarchy gets no inheritance info, no hierarchy relations and no type filter.</summary>
+    /// <summary>Base of the generated InheritanceInfoProviderCore. No generated entity is in a hierarchy, so
+    /// every entity gets no inheritance info, no hierarchy relations and no type filter.</summary>
     public abstract class InheritanceInfoProviderBase : IInheritanceInfoProvider
     {
         [Serializable]
@@ -153,12 +153,6 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
 
         private readonly Dictionary<string, InheritanceHierarchyType> _hierarchyInfo = new Dictionary<string, InheritanceHierarchyType>();
         private Dictionary<string, IInheritanceInfo> _store = new Dictionary<string, IInheritanceInfo>();
-
-        /// <summary>Registers an entity that is part of a hierarchy.</summary>
-        protected void AddHierarchyInfo(string entityName, InheritanceHierarchyType hierarchyType)
-        {
-            _hierarchyInfo[entityName] = hierarchyType;
-        }
 
         /// <summary>Builds the inheritance info of every registered entity.</summary>
         protected void BuildHierarchyInfoStore()

@@ -26,7 +26,6 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
             _command = command;
         }
 
-        public DbCommand Command { get { return _command; } }
 
         /// <summary>Quotes an identifier.</summary>
         public static string Quote(string identifier)
@@ -85,19 +84,11 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
             {
                 case AggregateFunction.None: return column;
                 case AggregateFunction.Count: return "COUNT(" + column + ")";
-                case AggregateFunction.CountDistinct: return "COUNT(DISTINCT " + column + ")";
-                case AggregateFunction.CountAll:
-                case AggregateFunction.CountRow: return "COUNT(*)";
+                case AggregateFunction.CountAll: return "COUNT(*)";
                 case AggregateFunction.Sum: return "SUM(" + column + ")";
-                case AggregateFunction.SumDistinct: return "SUM(DISTINCT " + column + ")";
                 case AggregateFunction.Avg: return "AVG(" + column + ")";
-                case AggregateFunction.AvgDistinct: return "AVG(DISTINCT " + column + ")";
                 case AggregateFunction.Max: return "MAX(" + column + ")";
                 case AggregateFunction.Min: return "MIN(" + column + ")";
-                case AggregateFunction.StDev: return "STDEV(" + column + ")";
-                case AggregateFunction.StDevDistinct: return "STDEV(DISTINCT " + column + ")";
-                case AggregateFunction.Variance: return "VAR(" + column + ")";
-                case AggregateFunction.VarianceDistinct: return "VAR(DISTINCT " + column + ")";
                 default: throw new ArgumentOutOfRangeException("field", "Unknown aggregate function.");
             }
         }
@@ -334,7 +325,6 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
             {
                 case JoinHint.Left: return " LEFT JOIN ";
                 case JoinHint.Right: return " RIGHT JOIN ";
-                case JoinHint.Cross: return " CROSS JOIN ";
                 default: return " INNER JOIN ";
             }
         }

@@ -77,7 +77,6 @@ namespace SsasXmla
         public List<KeyValuePair<Node, bool>> Axes = new List<KeyValuePair<Node, bool>>();  // set, NON EMPTY
         public string CubeName;
         public MdxQuery Inner;
-        public Node Where;
     }
 
     internal sealed class Parser
@@ -185,50 +184,29 @@ namespace SsasXmla
                 if (!cube.StartsWith("[")) throw new XmlaException("Query (MDX): syntax error, cube name expected.");
                 q.CubeName = cube.Substring(1);
             }
-            if (Is("WHERE")) { _p++; q.Where = Expr(); }
             return q;
         }
 
-        private Node Expr() { return Or(); }
-
-        private Node Or()
-        {
-            var n = And();
-            while (Is("OR")) { _p++; n = Bin("OR", n, And()); }
-            return n;
-        }
+        private Node Expr() { return And(); }
 
         private Node And()
         {
-            var n = Not();
-            while (Is("AND")) { _p++; n = Bin("AND", n, Not()); }
+            var n = Compare();
+            while (Is("AND")) { _p++; n = Bin("AND", n, Compare()); }
             return n;
-        }
-
-        private Node Not()
-        {
-            if (Is("NOT")) { _p++; return new Node { Kind = "unary", Text = "NOT", Items = { Not() } }; }
-            return Compare();
         }
 
         private Node Compare()
         {
-            var n = Additive();
-            while (new[] { "=", "<>", "<", ">", "<=", ">=" }.Contains(Peek())) { string op = Next(); n = Bin(op, n, Additive()); }
-            return n;
-        }
-
-        private Node Additive()
-        {
             var n = Multiplicative();
-            while (Is("+") || Is("-")) { string op = Next(); n = Bin(op, n, Multiplicative()); }
+            while (new[] { "=", "<>", "<", ">", "<=", ">=" }.Contains(Peek())) { string op = Next(); n = Bin(op, n, Multiplicative()); }
             return n;
         }
 
         private Node Multiplicative()
         {
             var n = Unary();
-            while (Is("*") || Is("/")) { string op = Next(); n = Bin(op, n, Unary()); }
+            while (Is("*")) { string op = Next(); n = Bin(op, n, Unary()); }
             return n;
         }
 
@@ -321,7 +299,6 @@ namespace SsasXmla
                 case "unary":
                     {
                         var v = Eval(n.Items[0], context);
-                        if (n.Text == "NOT") return !Truth(Scalar(v, context));
                         return -Number(Scalar(v, context));
                     }
                 case "binary": return Binary(n, context);
@@ -333,19 +310,12 @@ namespace SsasXmla
         private object Binary(Node n, TupleRef context)
         {
             if (n.Text == "AND") return Truth(Scalar(Eval(n.Items[0], context), context)) && Truth(Scalar(Eval(n.Items[1], context), context));
-            if (n.Text == "OR") return Truth(Scalar(Eval(n.Items[0], context), context)) || Truth(Scalar(Eval(n.Items[1], context), context));
             var a = Eval(n.Items[0], context);
             var b = Eval(n.Items[1], context);
             if (n.Text == "*" && IsSetLike(a) && IsSetLike(b)) return CrossJoin(AsSet(a), AsSet(b));
             var x = Scalar(a, context);
             var y = Scalar(b, context);
-            switch (n.Text)
-            {
-                case "+": return x is string || y is string ? (object)(Text(x) + Text(y)) : Number(x) + Number(y);
-                case "-": return Number(x) - Number(y);
-                case "*": return Number(x) * Number(y);
-                case "/": return Number(x) / Number(y);
-            }
+            if (n.Text == "*") return Number(x) * Number(y);
             int cmp;
             if (x == null || y == null)
             {
@@ -377,29 +347,8 @@ namespace SsasXmla
                         string uname = h.Measures ? "[Measures]" : h.Dimension.HierarchyUniqueName;
                         return context.Get(uname) ?? Default(h);
                     }
-                case ".MEMBERS":
-                case ".ALLMEMBERS":
-                case ".CHILDREN":
-                    {
-                        var v = Eval(n.Items[0], context);
-                        if (v is LevelRef) return LevelMembers((LevelRef)v);
-                        var h = v as HierarchyRef;
-                        if (h != null)
-                        {
-                            if (h.Measures) return _cube.Measures.Select(m => Tuple(new MemberRef { Hierarchy = "[Measures]", Measure = m })).ToList();
-                            var all = n.Text == ".CHILDREN" ? new List<TupleRef>() : LevelMembers(new LevelRef { Dimension = h.Dimension, All = true });
-                            return all.Concat(LevelMembers(new LevelRef { Dimension = h.Dimension })).ToList();
-                        }
-                        var m0 = AsMember(v);
-                        if (m0 != null && m0.IsAll && n.Text == ".CHILDREN") return LevelMembers(new LevelRef { Dimension = m0.Dimension });
-                        return new List<TupleRef>();
-                    }
                 case ".NAME":
-                case ".CAPTION":
-                case ".MEMBER_CAPTION":
                     return AsMember(Eval(n.Items[0], context)).Caption;
-                case ".UNIQUENAME":
-                    return AsMember(Eval(n.Items[0], context)).UniqueName;
                 case ".VALUE":
                     return Scalar(Eval(n.Items[0], context), context);
                 case "ORDER":
@@ -419,14 +368,6 @@ namespace SsasXmla
                     {
                         var set = AsSet(Eval(n.Items[0], context));
                         return set.Where(t => Truth(Scalar(Eval(n.Items[1], Merge(context, t)), Merge(context, t)))).ToList();
-                    }
-                case "CROSSJOIN":
-                    return CrossJoin(AsSet(Eval(n.Items[0], context)), AsSet(Eval(n.Items[1], context)));
-                case "NONEMPTY":
-                    {
-                        var set = AsSet(Eval(n.Items[0], context));
-                        var with = n.Items.Count > 1 ? AsSet(Eval(n.Items[1], context)) : new List<TupleRef> { new TupleRef() };
-                        return set.Where(t => with.Any(w => CellValue(Merge(Merge(context, t), w)) != null)).ToList();
                     }
                 case "INSTR":
                     {
@@ -448,9 +389,6 @@ namespace SsasXmla
                         int len = (int)Number(Scalar(Eval(n.Items[1], context), context));
                         return s.Substring(Math.Max(0, s.Length - len));
                     }
-                case "LEN": return (double)Text(Scalar(Eval(n.Items[0], context), context)).Length;
-                case "UCASE": return Text(Scalar(Eval(n.Items[0], context), context)).ToUpperInvariant();
-                case "LCASE": return Text(Scalar(Eval(n.Items[0], context), context)).ToLowerInvariant();
             }
             throw new XmlaException("Query (MDX): the '" + n.Text.TrimStart('.') + "' function does not exist.");
         }
@@ -618,7 +556,7 @@ namespace SsasXmla
                     throw new XmlaException("Query (MDX): the cube '" + query.CubeName + "' cannot be found.");
             }
             var evaluator = new Evaluator(cube, sub);
-            var slicer = query.Where != null ? evaluator.AsSet(evaluator.Eval(query.Where, new TupleRef())).Single() : new TupleRef();
+            var slicer = new TupleRef();
             var result = new CellSetResult { Cube = cube, Evaluator = evaluator, Slicer = slicer };
             foreach (var axis in query.Axes)
                 result.Axes.Add(evaluator.AsSet(evaluator.Eval(axis.Key, slicer)));

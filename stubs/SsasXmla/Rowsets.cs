@@ -125,10 +125,6 @@ namespace SsasXmla
                     rs = new Rowset("DataSourceName DataSourceDescription URL DataSourceInfo ProviderName ProviderType AuthenticationMode");
                     rs.Add("SsasXmla", "SSAS stand-in", null, null, "Microsoft Analysis Services", "MDP", "Unauthenticated");
                     break;
-                case "DBSCHEMA_CATALOGS":
-                    rs = new Rowset("CATALOG_NAME DESCRIPTION ROLES DATE_MODIFIED:dateTime");
-                    rs.Add(cat, null, null, catalog.Cubes.Select(c => c.LastUpdate).DefaultIfEmpty(DateTime.UtcNow).Max());
-                    break;
                 case "MDSCHEMA_CUBES":
                     rs = new Rowset("CATALOG_NAME SCHEMA_NAME CUBE_NAME CUBE_TYPE CUBE_GUID:uuid CREATED_ON:dateTime LAST_SCHEMA_UPDATE:dateTime SCHEMA_UPDATED_BY LAST_DATA_UPDATE:dateTime DATA_UPDATED_BY DESCRIPTION IS_DRILLTHROUGH_ENABLED:boolean IS_LINKABLE:boolean IS_WRITE_ENABLED:boolean IS_SQL_ENABLED:boolean CUBE_CAPTION BASE_CUBE_NAME CUBE_SOURCE:unsignedShort PREFERRED_QUERY_PATTERNS:unsignedShort");
                     foreach (var c in catalog.Cubes)
@@ -187,20 +183,6 @@ namespace SsasXmla
                                 if (d != null)
                                     rs.Add(cat, null, c.Name, g.Key, "MANY", d.UniqueName, "ONE", true, false, d.LevelUniqueName);
                             }
-                    break;
-                case "MDSCHEMA_MEMBERS":
-                    rs = new Rowset("CATALOG_NAME SCHEMA_NAME CUBE_NAME DIMENSION_UNIQUE_NAME HIERARCHY_UNIQUE_NAME LEVEL_UNIQUE_NAME LEVEL_NUMBER:unsignedInt MEMBER_ORDINAL:unsignedInt MEMBER_NAME MEMBER_UNIQUE_NAME MEMBER_TYPE:int MEMBER_GUID:uuid MEMBER_CAPTION CHILDREN_CARDINALITY:unsignedInt PARENT_LEVEL:unsignedInt PARENT_UNIQUE_NAME PARENT_COUNT:unsignedInt DESCRIPTION EXPRESSION MEMBER_KEY IS_PLACEHOLDERMEMBER:boolean IS_DATAMEMBER:boolean");
-                    foreach (var c in catalog.Cubes)
-                    {
-                        foreach (var m in c.Measures)
-                            rs.Add(cat, null, c.Name, "[Measures]", "[Measures]", "[Measures].[MeasuresLevel]", 0u, 0u, m.Name, m.UniqueName, 3, null, m.Name, 0u, 0u, null, 0u, null, null, m.Name, false, false);
-                        foreach (var d in c.Dimensions)
-                        {
-                            rs.Add(cat, null, c.Name, d.UniqueName, d.HierarchyUniqueName, d.AllLevelUniqueName, 0u, 0u, "All", d.AllMemberUniqueName, 2, null, "All", (uint)d.Members.Count, 0u, null, 0u, null, null, "0", false, false);
-                            foreach (var m in d.Members)
-                                rs.Add(cat, null, c.Name, d.UniqueName, d.HierarchyUniqueName, d.LevelUniqueName, 1u, 0u, m, d.MemberUniqueName(m), 1, null, m, 0u, 0u, d.AllMemberUniqueName, 1u, null, null, m, false, false);
-                        }
-                    }
                     break;
                 default:
                     throw new XmlaException("The '" + requestType + "' request type is not supported by the SSAS stand-in.");

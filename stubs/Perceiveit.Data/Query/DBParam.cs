@@ -1,20 +1,17 @@
 // Stand-in for Perceiveit.Data (DynamicSQL): a named parameter place holder.
-using System.Data;
 
 namespace Perceiveit.Data.Query
 {
     public class DBParam : DBClause
     {
         public string Name { get; set; }
-        public DbType DbType { get; set; }
-        public object Value { get; set; }
 
         /// <summary>
         /// A parameter whose value the caller binds on the command (name without prefix).
         /// </summary>
         public static DBParam Param(string name)
         {
-            return new DBParam { Name = name, DbType = DbType.Object };
+            return new DBParam { Name = name };
         }
 
         public override void BuildStatement(DBStatementBuilder builder)
