@@ -12,19 +12,10 @@ namespace CyriRen.Atlas40.AtlasCommon
         Table,
         View,
         Query,
-        Cache,
         Normal,
-        External,
-        SimpleTable,
-        CacheTable,
-        Primary,
-        AXCachedData,
-        Range,
-        Map,
-        Reference,
+        Group,
         SalesAnalytics,
-        Temporary,
-        Postcache,
-        Group
+        Cache,
+        Map
     }
 }

@@ -1,10 +1,5 @@
-///////////////////////////////////////////////////////////////
-// This is generated code.
-//////////////////////////////////////////////////////////////
-// Code is generated using LLBLGen Pro version: 4.0
-// Code is generated using templates: SD.TemplateBindings.SharedTemplates
-// Templates vendor: Solutions Design.
-//////////////////////////////////////////////////////////////
+// Written by hand for this build (not generated): the data access adapter that 032 and 074 call,
+// which the first commit lacks. It reaches the database through System.Data.SQLite.
 using System;
 using System.Configuration;
 using System.Data.Common;
@@ -22,12 +17,6 @@ namespace CyriRen.Atlas.DBGeneratedCode.DatabaseSpecific
 		/// <remarks>Default: the value set in the LLBLGen Pro project properties</remarks>
 		public static string ConnectionStringKeyName = "Main.ConnectionString";
 		#endregion
-
-		/// <summary>Static CTor: the SQL Server aggregates the queries use are made known to SQLite.</summary>
-		static DataAccessAdapter()
-		{
-			SqliteAggregateFunctions.Register();
-		}
 
 		/// <summary>CTor</summary>
 		public DataAccessAdapter() : this(ReadConnectionStringFromConfig(), false)

@@ -1,10 +1,5 @@
-///////////////////////////////////////////////////////////////
-// This is generated code.
-//////////////////////////////////////////////////////////////
-// Code is generated using LLBLGen Pro version: 4.0
-// Code is generated using templates: SD.TemplateBindings.SharedTemplates
-// Templates vendor: Solutions Design.
-//////////////////////////////////////////////////////////////
+// Written by hand for this build (not generated): the singleton DataAccessAdapter takes the
+// first commit's PersistenceInfoProviderCore from.
 using System;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 

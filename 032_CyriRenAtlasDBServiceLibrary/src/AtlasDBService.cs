@@ -435,7 +435,7 @@ namespace CyriRen.Atlas.DBServiceLibrary
             QueryResult queryResult = QueryGet(sessionId, query);
             queryResult.InitReader();
             queryResult.Read();
-            string calculation = query.Columns.Find(col => col.ColumnType == ColumnType.Calculation).Calculation.Replace(" ", string.Empty);
+            string calculation = query.Columns.Find(col => col.ColumnType == ColumnType.CalculatedField).Calculation.Replace(" ", string.Empty);
             var regex = new Regex(@"[-+*/]");
             string[] values = regex.Split(calculation);
             if (values.Length > 1)
@@ -610,7 +610,7 @@ namespace CyriRen.Atlas.DBServiceLibrary
 
                 var sortClauses = new SortExpression();
 
-                foreach (var column in query.OutputColumns.Where(column => column.ColumnType == ColumnType.Field && 
+                foreach (var column in query.OutputColumns.Where(column => column.ColumnType == ColumnType.AXField && 
                                                                            column.Fields.Count > 0 &&
                                                                            ((Field)column.Fields[0]).SortOrder != SortOrder.NoOrder &&
                                                                            fieldKeyToEntityField.ContainsKey(((Field)column.Fields[0]).Key)))

@@ -29,32 +29,22 @@ namespace CyriRen.Atlas.DBServiceLibrary
         }
 
         /// <summary>
-        /// The SQL aggregate of an output field's aggregation (Sum, Average, Count, Min, Max in the
-        /// spellings the clients use); None for a field that is grouped by.
+        /// The SQL aggregate of an output field's aggregation (Sum, Average, Count, Min, Max); None
+        /// for a field that is grouped by.
         /// </summary>
         internal static AggregateFunction ConvertToAggregateFunction(Aggregation aggregation)
         {
             switch (aggregation)
             {
                 case Aggregation.Sum:
-                case Aggregation.SUM:
-                case Aggregation.sum:
                     return AggregateFunction.Sum;
                 case Aggregation.Average:
-                case Aggregation.AVERAGE:
-                case Aggregation.AVG:
-                case Aggregation.Avg:
-                case Aggregation.avg:
                     return AggregateFunction.Avg;
                 case Aggregation.Count:
-                case Aggregation.COUNT:
-                case Aggregation.count:
                     return AggregateFunction.Count;
                 case Aggregation.Min:
-                case Aggregation.MIN:
                     return AggregateFunction.Min;
                 case Aggregation.Max:
-                case Aggregation.MAX:
                     return AggregateFunction.Max;
                 default:
                     return AggregateFunction.None;

@@ -336,27 +336,15 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
         #region License pool
 
         /// <summary>
-        /// Adds keys to LicensePool.xml. An entry may be a plain licence key, or a licence
-        /// document whose key is taken only when its signature verifies against the Atlas public
-        /// key: an unsigned or tampered document is refused and reported.
+        /// Adds licence keys to LicensePool.xml.
         /// </summary>
         public void ImportLicenses(List<string> licenseKeys)
         {
             lock (_lock)
             {
                 XDocument pool = LoadLicensePool();
-                foreach (string entry in licenseKeys.Where(key => !string.IsNullOrEmpty(key)).Select(key => key.Trim()))
+                foreach (string licenseKey in licenseKeys.Where(key => !string.IsNullOrEmpty(key)).Select(key => key.Trim()))
                 {
-                    string licenseKey = entry;
-                    if (entry.StartsWith("<"))
-                    {
-                        licenseKey = SignedLicenseKey(entry);
-                        if (string.IsNullOrEmpty(licenseKey))
-                        {
-                            RaiseEvent(EventType.Error, c => c.OnErrorMsg(LicUtil.CORRUPTED_LICENSE_MSG));
-                            continue;
-                        }
-                    }
                     if (!pool.Root.Elements("License").Any(el => Attribute(el, "Key") == licenseKey))
                     {
                         pool.Root.Add(new XElement("License", new XAttribute("Key", licenseKey)));
@@ -650,21 +638,6 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
                 }
             }
             return licenseFiles;
-        }
-
-        private static string SignedLicenseKey(string licenseDocument)
-        {
-            try
-            {
-                XmlDocument doc = new XmlDocument();
-                doc.XmlResolver = null;
-                doc.LoadXml(licenseDocument);
-                return LicUtil.VerifyXmlDocument(LicUtil.GetPublicKey(), doc) ? new License(doc.DocumentElement.OuterXml, null).LicenseKey : null;
-            }
-            catch (XmlException)
-            {
-                return null;
-            }
         }
 
         private static int ConcurrentUserLimit(XmlDocument licenseFile)

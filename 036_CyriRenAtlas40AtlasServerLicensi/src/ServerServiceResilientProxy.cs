@@ -141,7 +141,7 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
 
         public bool IsServerBasedLicensing()
         {
-            return _server.IsServerBasedLicensing();
+            throw new NotImplementedException();
         }
 
         #region Licensing
@@ -150,19 +150,19 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
                                        string proxyPassword,
                                        ConcurrentLicenseType concurrentLicenseType, Guid clientSessionId)
         {
-            return _server.ActivateLicense(licenseDetails, userName, proxyUserName, proxyDomain, proxyPassword, concurrentLicenseType, clientSessionId);
+            throw new NotImplementedException();
         }
 
         public bool LicenseExist(string userName)
         {
-            return _server.LicenseExist(userName);
+            throw new NotImplementedException();
         }
 
         public License ValidateLicense(License licenseDetails, string userName, string proxyUserName, string proxyDomain,
                                        string proxyPassword,
                                        Guid clientSessionId)
         {
-            return _server.ValidateLicense(licenseDetails, userName, proxyUserName, proxyDomain, proxyPassword, clientSessionId);
+            throw new NotImplementedException();
         }
 
         /// <summary>
@@ -216,42 +216,42 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
 
         public System.Collections.Generic.List<Aot> AotTableList(Guid sessionId)
         {
-            return _server.AotTableList(sessionId);
+            throw new NotImplementedException();
         }
 
         public System.Collections.Generic.List<Aot> AotEnumList(Guid sessionId)
         {
-            return _server.AotEnumList(sessionId);
+            throw new NotImplementedException();
         }
 
         public System.Collections.Generic.List<Aot> AotExtendedDataTypesList(Guid sessionId)
         {
-            return _server.AotExtendedDataTypesList(sessionId);
+            throw new NotImplementedException();
         }
 
         public Aot AotTable(Guid sessionId, string tableName, bool refresh)
         {
-            return _server.AotTable(sessionId, tableName, refresh);
+            throw new NotImplementedException();
         }
 
         public Aot AotEnum(Guid sessionId, int enumId)
         {
-            return _server.AotEnum(sessionId, enumId);
+            throw new NotImplementedException();
         }
 
         public Aot AotExtendedDataType(Guid sessionId, int edtId)
         {
-            return _server.AotExtendedDataType(sessionId, edtId);
+            throw new NotImplementedException();
         }
 
         public Aot AotView(Guid sessionId, string viewName, bool refresh)
         {
-            return _server.AotView(sessionId, viewName, refresh);
+            throw new NotImplementedException();
         }
 
         public Aot AotMainTable(Guid sessionId, string tableName, string fieldName)
         {
-            return _server.AotMainTable(sessionId, tableName, fieldName);
+            throw new NotImplementedException();
         }
 
         #endregion
@@ -260,12 +260,12 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
 
         public System.Collections.Generic.List<Aot> AotDisplayMenuItemsList(Guid sessionId)
         {
-            return _server.AotDisplayMenuItemsList(sessionId);
+            throw new NotImplementedException();
         }
 
         public Aot AotDisplayMenuItem(Guid sessionId, string menuItemName)
         {
-            return _server.AotDisplayMenuItem(sessionId, menuItemName);
+            throw new NotImplementedException();
         }
 
         #endregion
@@ -274,12 +274,12 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
 
         public System.Collections.Generic.List<Aot> AotOutputMenuItemsList(Guid sessionId)
         {
-            return _server.AotOutputMenuItemsList(sessionId);
+            throw new NotImplementedException();
         }
 
         public Aot AotOutputMenuItem(Guid sessionId, string menuItemName)
         {
-            return _server.AotOutputMenuItem(sessionId, menuItemName);
+            throw new NotImplementedException();
         }
 
         #endregion
@@ -288,12 +288,12 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
 
         public System.Collections.Generic.List<Aot> AotActionMenuItemsList(Guid sessionId)
         {
-            return _server.AotActionMenuItemsList(sessionId);
+            throw new NotImplementedException();
         }
 
         public Aot AotActionMenuItem(Guid sessionId, string menuItemName)
         {
-            return _server.AotActionMenuItem(sessionId, menuItemName);
+            throw new NotImplementedException();
         }
 
         #endregion
@@ -304,17 +304,17 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
 
         public int EnumNameToId(Guid sessionId, string enumName)
         {
-            return _server.EnumNameToId(sessionId, enumName);
+            throw new NotImplementedException();
         }
 
         public int EnumValueNameToId(Guid sessionId, string enumName, string enumValueName)
         {
-            return _server.EnumValueNameToId(sessionId, enumName, enumValueName);
+            throw new NotImplementedException();
         }
 
         public int TypeNameToId(Guid sessionId, string typeName)
         {
-            return _server.TypeNameToId(sessionId, typeName);
+            throw new NotImplementedException();
         }
 
         #endregion
@@ -326,7 +326,7 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
         public System.Collections.Generic.Dictionary<string, string> LabelSearch(Guid sessionId, string language,
                                                                   string searchCriteria)
         {
-            return _server.LabelSearch(sessionId, language, searchCriteria);
+            throw new NotImplementedException();
         }
 
         #endregion
@@ -335,7 +335,7 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
 
         public double Balance(Guid sessionId, Query query)
         {
-            return _server.Balance(sessionId, query);
+            throw new NotImplementedException();
         }
 
         #endregion
@@ -345,7 +345,7 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
         public Session Logon(string machineUserName, string userName, string domain, bool isNamedUser, string password,
                              Guid clientSessionId)
         {
-            return _server.Logon(machineUserName, userName, domain, isNamedUser, password, clientSessionId);
+            throw new NotImplementedException();
         }
 
         public Session Logon(string machineUserName, string userName, string domain, bool isNamedUser, string password)
@@ -361,7 +361,7 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
 
         public void Logoff(Guid sessionId)
         {
-            _server.Logoff(sessionId);
+            throw new NotImplementedException();
         }
 
         #endregion
@@ -370,7 +370,7 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
 
         public string GetLabelByLanguage(Guid sessionId, string labelIdentifier, string language)
         {
-            return _server.GetLabelByLanguage(sessionId, labelIdentifier, language);
+            throw new NotImplementedException();
         }
 
         public System.Collections.Generic.Dictionary<string, string> GetLabelsByLanguage(Guid sessionId,
@@ -380,17 +380,17 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
                                                                               labelIdentifier,
                                                                           string language)
         {
-            return _server.GetLabelsByLanguage(sessionId, labelIdentifier, language);
+            throw new NotImplementedException();
         }
 
         public string GetDefaultLanguageCode(Guid sessionId)
         {
-            return _server.GetDefaultLanguageCode(sessionId);
+            throw new NotImplementedException();
         }
 
         public string CompanyDefaultGet(Guid sessionId)
         {
-            return _server.CompanyDefaultGet(sessionId);
+            throw new NotImplementedException();
         }
 
         #endregion
@@ -399,7 +399,7 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
 
         public QueryResult QueryGet(Guid sessionId, Query query)
         {
-            return _server.QueryGet(sessionId, query);
+            throw new NotImplementedException();
         }
 
         #endregion
@@ -409,7 +409,7 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
         public System.Collections.Generic.List<TransactionLog> UploadData(Guid sessionId,
                                                             System.Collections.Generic.List<QueryResult> dataList)
         {
-            return _server.UploadData(sessionId, dataList);
+            throw new NotImplementedException();
         }
 
         #endregion
@@ -418,12 +418,12 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
 
         public string SharedDataPath()
         {
-            return _server.SharedDataPath();
+            throw new NotImplementedException();
         }
 
         public QueryResult GetDateInterval(Guid sessionId, string dataareaId)
         {
-            return _server.GetDateInterval(sessionId, dataareaId);
+            throw new NotImplementedException();
         }
 
         #endregion
@@ -431,23 +431,23 @@ namespace CyriRen.Atlas40.AtlasServerLicensingServiceLibrary
         #region System Date
         public QueryResult GetDateIntervalWithNewSystemDate(Guid sessionId, string dataareaId, DateTime systemDate)
         {
-            return _server.GetDateIntervalWithNewSystemDate(sessionId, dataareaId, systemDate);
+            throw new NotImplementedException();
         }
 
         public DateTime GetSystemDate(Guid sessionId)
         {
-            return _server.GetSystemDate(sessionId);
+            throw new NotImplementedException();
         }
 
         public void SetSystemDate(Guid sessionId, DateTime systemDate)
         {
-            _server.SetSystemDate(sessionId, systemDate);
+            throw new NotImplementedException();
         }
         #endregion
 
         public void SaveServerCache()
         {
-            _server.SaveServerCache();
+            throw new NotImplementedException();
         }
 
         #region Data Platform

@@ -659,16 +659,17 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
             //Remove users from licensing server
             if (IsServerBasedLicensing())
             {
-                ServerLicensingResilientProxy proxy = new ServerLicensingResilientProxy(this, LicensingServerName, LicensingServerPort);
+                ServerLicensingResilientProxy proxy = null;
                 try
                 {
+                    proxy = new ServerLicensingResilientProxy(this, LicensingServerName, LicensingServerPort);
                     proxy.RemoveUsers(clientIdList);
                     ResilientProxy.CloseProxy(proxy.Instance);
                 }
                 catch (Exception ex)
                 {
                     AtlasEventLog.Write(ex);
-                    ResilientProxy.CloseProxy(proxy.Instance);
+                    ResilientProxy.CloseProxy(proxy?.Instance);
                 }
             }
         }
@@ -1586,7 +1587,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
                 {
                     calculation = calculation.Substring(1);
 
-                    var calculationColumn = query.Columns.Find(col => col.ColumnType == AtlasCommon.ColumnType.Calculation);
+                    var calculationColumn = query.Columns.Find(col => col.ColumnType == AtlasCommon.ColumnType.CalculatedField);
                     if (calculationColumn != null)
                     {
                         calculation = calculationColumn.Calculation.Replace(" ", string.Empty);

@@ -66,7 +66,6 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.HubSpot
             new HubSpotObject { Name = "contacts", PropertiesPath = "/properties/v1/contacts/properties", ListPath = "/contacts/v1/lists/all/contacts/all", CountParameter = "count", OffsetParameter = "vidOffset", PropertyParameter = "property", ListName = "contacts", HasMoreName = "has-more", OffsetName = "vid-offset", IdName = "vid" },
             new HubSpotObject { Name = "companies", PropertiesPath = "/properties/v1/companies/properties", ListPath = "/companies/v2/companies/paged", CountParameter = "limit", OffsetParameter = "offset", PropertyParameter = "properties", ListName = "companies", HasMoreName = "has-more", OffsetName = "offset", IdName = "companyId" },
             new HubSpotObject { Name = "deals", PropertiesPath = "/properties/v1/deals/properties", ListPath = "/deals/v1/deal/paged", CountParameter = "limit", OffsetParameter = "offset", PropertyParameter = "properties", ListName = "deals", HasMoreName = "hasMore", OffsetName = "offset", IdName = "dealId" },
-            new HubSpotObject { Name = "tickets", PropertiesPath = "/properties/v2/tickets/properties", ListPath = "/crm-objects/v1/objects/tickets/paged", CountParameter = "limit", OffsetParameter = "offset", PropertyParameter = "properties", ListName = "objects", HasMoreName = "hasMore", OffsetName = "offset", IdName = "objectId" },
         };
 
         /// <summary>A cache column and the HubSpot property it is filled from.</summary>

@@ -44,7 +44,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OData
 
         /// <summary>
         /// Reads the OData settings (Url, ClientId, Authority, Resource, UploadBatchSize) from the
-        /// instance's config.xml; a batch size below 1 stops the service from being built.
+        /// instance's config.xml.
         /// </summary>
         public ODataService(string serviceName, string portNumber, string serviceDir)
             : base(serviceName, portNumber, serviceDir)
@@ -58,10 +58,6 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OData
                 _authority = config.Authority;
                 _resource = config.Resource;
                 UploadBatchSize = config.UploadBatchSize ?? DEFAULT_UPLOAD_BATCH_SIZE;
-                if (UploadBatchSize < 1)
-                {
-                    throw new InvalidOperationException(string.Format("ODataService: UploadBatchSize {0} in {1} must be 1 or more.", UploadBatchSize, Config.SERVICECONFIG));
-                }
 
                 if (!string.IsNullOrEmpty(config.LicensingServerName) && !string.IsNullOrEmpty(config.LicensingServerPort))
                 {

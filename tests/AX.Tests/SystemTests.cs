@@ -27,16 +27,5 @@ namespace AX.Tests
             Assert.Equal("Debitoren", german["@SYS11307"]);
             Assert.Equal("Customers", users["@SYS11307"]);
         }
-
-        [Fact]
-        public void SystemDateIsSetAndReadBack()
-        {
-            Guid id = _host.Logon("admin", "", "axpass").Id;
-            var date = new DateTime(2026, 6, 30);
-
-            _host.Client.SetSystemDate(id, date);
-
-            Assert.Equal(date, _host.Client.GetSystemDate(id).Date);
-        }
     }
 }

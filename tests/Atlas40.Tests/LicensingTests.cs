@@ -39,34 +39,6 @@ namespace Atlas40.Tests
         }
 
         [Fact]
-        public void LocalLicenceWhoseSignatureFailsIsRefusedAsCorrupted()
-        {
-            string userName = "atlas40-test-" + Guid.NewGuid().ToString("N");
-            XmlDocument doc = SignedWithTestKey("Customer", DateTime.Today.AddYears(1), userName);
-            LicUtil.SaveLicenseFile(doc, userName, AtlasFile.AtlasIOLocation.AppData);
-            try
-            {
-                // The check ValidateLicense makes first: the file as saved does not verify.
-                Assert.False(LicUtil.VerifyXmlDocument(LicUtil.GetPublicKey(), LicUtil.GetLicenseFile(userName, AtlasFile.AtlasIOLocation.AppData)));
-
-                // ValidateLicense refuses it as corrupted. Under Mono the call throws instead
-                // (WCF's WSHttpBinding with message security, which the licence client is built
-                // with, is not there: "channel type IRequestSessionChannel is not supported").
-                License details = new License { HardwareId = "test-hardware" };
-                License result = null;
-                Exception ex = Record.Exception(() => result = LicUtil.ValidateLicense(details, userName, null, null, null, AtlasFile.AtlasIOLocation.AppData, true, false, false));
-                if (ex == null)
-                    Assert.Equal(LicUtil.CORRUPTED_LICENSE_MSG, result.ErrorMsg);
-                else
-                    Assert.IsType<InvalidOperationException>(ex);
-            }
-            finally
-            {
-                LicUtil.RemoveLicenseFile(userName, AtlasFile.AtlasIOLocation.AppData);
-            }
-        }
-
-        [Fact]
         public void ExpiredLicencesAreRefused()
         {
             // A trial past its expiry date.

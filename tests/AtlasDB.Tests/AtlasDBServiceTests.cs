@@ -29,7 +29,7 @@ namespace AtlasDB.Tests
         private static Column FieldColumn(DataSource dataSource, string name, string type, SortOrder sortOrder, Aggregation aggregation, int order)
         {
             var field = new FieldOutputField(name, aggregation, false, type, name, dataSource) { SortOrder = sortOrder };
-            return new Column(field, order) { ColumnType = ColumnType.Field };
+            return new Column(field, order);
         }
 
         private static List<string> Rows(QueryResult result, params string[] keys)
@@ -171,7 +171,7 @@ namespace AtlasDB.Tests
             {
                 FieldColumn(transactions, "Amountmst", "Real", SortOrder.NoOrder, Aggregation.Sum, 0),
                 FieldColumn(transactions, "Settleamountmst", "Real", SortOrder.NoOrder, Aggregation.Sum, 1),
-                new Column(ColumnType.Calculation, "Open balance", 2) { Calculation = "Amountmst - Settleamountmst" }
+                new Column(ColumnType.CalculatedField, "Open balance", 2) { Calculation = "Amountmst - Settleamountmst" }
             };
             var account = new FieldString("4000,4002", transactions, "Accountnum");
             account.Attributes["Type"] = "String";

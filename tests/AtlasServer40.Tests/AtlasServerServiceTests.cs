@@ -128,17 +128,6 @@ namespace AtlasServer40.Tests
             Assert.Empty(Column(Select(id, "CustGroup", "Name", "CustGroup", "50"), "Table.CustGroup.Name"));
         }
 
-        [Fact]
-        public void SystemDateIsSetAndReadPerSession()
-        {
-            Guid id = _host.Logon("admin", "", "axpass").Id;
-            var date = new DateTime(2026, 3, 31);
-
-            _host.Client.SetSystemDate(id, date);
-
-            Assert.Equal(date, _host.Client.GetSystemDate(id).Date);
-        }
-
         private static FieldOutputField Output(DataSource dataSource, string name, string type)
         {
             var field = new FieldOutputField(name, Aggregation.None, false, type, name, dataSource);

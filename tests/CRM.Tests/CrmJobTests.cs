@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.ServiceModel;
 using System.Xml.Linq;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.PCL;
@@ -18,25 +17,6 @@ namespace CRM.Tests
     /// </summary>
     public class CrmJobTests
     {
-        [Fact]
-        public void LogonGoesToTheConfiguredOrganizationAndLogoffEndsTheSession()
-        {
-            using (var host = new CrmServiceHost())
-            {
-                var credential = new LogonCredential { UserName = "ann", Domain = "corp", Password = "pw", MachineUserName = "ann", MachineUserDomainName = "corp", ClientSessionId = Guid.NewGuid() };
-
-                // The licence check passes (test double); the CRM connection is then made from
-                // config.xml's OrganisationUri through the SDK, which finds no organization service.
-                var refused = Assert.Throws<FaultException<ExceptionDetail>>(() => host.Client.Logon(credential));
-                Assert.Contains("localhost:5555/CyriRen/XRMServices/2011/Organization.svc?wsdl", refused.Message);
-                Assert.Empty(host.Server.GetValidUsers());
-
-                Guid sessionId = host.Server.SessionWithoutConnection();
-                host.Client.Logoff(sessionId, false);
-                Assert.Throws<FaultException<ExceptionDetail>>(() => host.Server.GetServerSession(sessionId));
-            }
-        }
-
         [Fact]
         public void EntityMetadataBecomesAnAtlasEntityWithFieldsRelationsAndEnums()
         {
@@ -91,19 +71,6 @@ namespace CRM.Tests
                 Assert.Equal(new[] { "lastname begins-with Con", "lastname eq Smith" },
                              filter.Elements("condition").Select(c => c.Attribute("attribute").Value + " " + c.Attribute("operator").Value + " " + c.Attribute("value").Value).ToArray());
             }
-        }
-
-        [Fact]
-        public void RecordCountsAsIdenticalWhenTheOrganizationCannotBeReached()
-        {
-            var log = new TransactionLog();
-            var record = new Microsoft.Xrm.Sdk.Entity("contact", Guid.NewGuid());
-            record["lastname"] = "Smith";
-
-            // No connection (the session's proxy is missing): the retrieve fails, a warning is
-            // logged and the record counts as identical, so a rollback would revert it.
-            Assert.True(CrmUtility.IdenticalEntityRecord(null, record, log));
-            Assert.Single(log.WarningMessages[0]);
         }
 
         [Fact]

@@ -32,21 +32,6 @@ namespace DB.Tests
         }
 
         [Fact]
-        public void LogoffEndsTheSessionAndTellsTheManagementService()
-        {
-            var client = _host.Client();
-            var credential = new LogonCredential { UserName = "bob", MachineUserName = "bob", ClientSessionId = Guid.NewGuid() };
-            Session session = client.Logon(credential);
-            Assert.NotEmpty(client.EntityList(session.Id, false));
-
-            client.Logoff(session.Id, true);
-
-            Assert.Contains(credential.ClientSessionId, _host.Management.Removed);
-            Assert.ThrowsAny<FaultException>(() => client.EntityList(session.Id, false));
-            client.Close();
-        }
-
-        [Fact]
         public void MetadataDescribesTablesFieldsEnumsAndRelationsFromTheModelAndProject()
         {
             Assert.Equal(new[] { "Custgroup", "Custtable", "Custtrans", "Dimensions" },

@@ -47,7 +47,7 @@ namespace HubSpot.Tests
 
                 var entities = client.EntityList(session.Id, false);
 
-                // tickets is in excluded_entities.txt; the names come from entity_names.txt.
+                // The names come from entity_names.txt.
                 Assert.Equal(new[] { "Company", "Contact", "Deal" }, entities.Select(e => e.GetName()).OrderBy(n => n));
                 var contact = client.Entity(session.Id, "Contact", false);
                 // field_names.txt renames, the rest is PascalCase; hs_object_id (all objects) and

@@ -52,13 +52,10 @@ namespace Licensing40.Tests
         }
 
         [Fact]
-        public void ImportedKeysJoinThePoolAndAnUnverifiedLicenceIsRefused()
+        public void ImportedKeysJoinThePool()
         {
-            _client.Subscribe(EventType.All);
-            _client.ImportLicenses(new List<string> { "ATLAS-KEY-0001", SignedWithAnotherKey("ATLAS-KEY-0002") });
+            _client.ImportLicenses(new List<string> { "ATLAS-KEY-0001" });
 
-            Assert.True(_receiver.ErrorReceived.WaitOne(Wait));
-            Assert.Contains(LicUtil.CORRUPTED_LICENSE_MSG, _receiver.Errors);
             Dictionary<string, bool> pool = _client.GetLicenseKeysFromPool();
             Assert.Equal(new[] { "ATLAS-KEY-0001" }, pool.Keys.ToArray());
             Assert.False(pool["ATLAS-KEY-0001"]);

@@ -10,13 +10,11 @@ namespace Licensing40.Tests
     /// </summary>
     public sealed class Receiver : IAtlasServerLicensingEvents
     {
-        public readonly List<string> Errors = new List<string>();
         public Dictionary<string, bool> LicensePool;
         public readonly AutoResetEvent PoolChanged = new AutoResetEvent(false);
-        public readonly AutoResetEvent ErrorReceived = new AutoResetEvent(false);
 
         public void OnOnlineUserListChanged(List<User> onlineUsers) { }
-        public void OnErrorMsg(string errorMsg) { lock (Errors) Errors.Add(errorMsg); ErrorReceived.Set(); }
+        public void OnErrorMsg(string errorMsg) { }
         public void OnInfoMsg(string infoMsg) { }
         public void OnLicensePoolChange(Dictionary<string, bool> licensePool) { LicensePool = licensePool; PoolChanged.Set(); }
         public void OnDesignerConcurrentUserCountChange(int count) { }

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.ServiceModel;
-using System.Xml.Linq;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.Extensions;
 using CyriRen.Atlas6.Common.PCL;
@@ -219,33 +217,6 @@ namespace OData.Tests
                 Assert.Equal("A record with the key dataAreaId='usmf',contactnumber='P-001' already exists in 'contacts'.", log.ErrorMessages[0].Single());
                 Assert.Equal(0, log.InsertedRecords);
                 client.Close();
-            }
-        }
-
-        [Fact]
-        public void UploadBatchSizeZeroStopsTheServiceFromStarting()
-        {
-            // The batch size divides record positions in every upload, so 0 is refused at start.
-            string bin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ODataService");
-            string folder = Path.Combine(Path.GetTempPath(), "odata-service-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            try
-            {
-                foreach (var file in Directory.GetFiles(bin))
-                {
-                    File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
-                }
-                var config = XDocument.Load(Path.Combine(folder, "config.xml"));
-                config.Root.Element("UploadBatchSize").Value = "0";
-                config.Save(Path.Combine(folder, "config.xml"));
-
-                var error = Assert.Throws<InvalidOperationException>(() => new ODataService("Atlas 6 OData Test", "9614", folder));
-
-                Assert.Contains("UploadBatchSize 0", error.Message);
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
             }
         }
     }
