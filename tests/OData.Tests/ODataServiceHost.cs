@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -17,47 +17,27 @@ namespace OData.Tests
     /// <summary>
     /// The OData data service hosted in-process over net.tcp on a free loopback port, set up from the
     /// host's shipped App.config and config.xml, its OData service the endpoint stand-in
-    /// (stubs/ODataEndpoint) run as a process on another free port, which asks for a bearer token.
-    /// Two things are replaced, both outside reach here: a management service double that accepts
-    /// every session (the licence check), and the Azure AD sign-in, which hands out the tokens given.
+    /// (stubs/ODataEndpoint) run as a process on another free port, which asks for a bearer token, and
+    /// its Azure AD the sign-in stand-in (stubs/AzureAdSignIn) on a third, which issues that token to
+    /// the users of signin-data.json. The licence check is a management service double that accepts
+    /// every session.
     /// </summary>
     public sealed class ODataServiceHost : IDisposable
     {
-        public const string Token = "test-bearer-token";
         private const string ExeConfig = "CyriRen.Atlas6.ServerWindowsService.OData.exe.config";
 
-        /// <summary>
-        /// The service with its Azure AD sign-in replaced: each sign-in takes the next token given
-        /// (a null one is a refused sign-in), then the endpoint's token.
-        /// </summary>
-        [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
-        public class SignInReplacedODataService : ODataService
-        {
-            public readonly Queue<string> Tokens = new Queue<string>();
-            public int SignIns;
+        /// <summary>The bearer token the sign-in stand-in issues (from its data file).</summary>
+        public static readonly string Token = (string)JObject.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "signin-data.json")))["accessToken"];
 
-            public SignInReplacedODataService(string serviceName, string portNumber, string serviceDir)
-                : base(serviceName, portNumber, serviceDir)
-            {
-            }
-
-            public override void UpdateAuthorizationToken(ODataSession session)
-            {
-                SignIns++;
-                session.AuthorizationToken = Tokens.Count > 0 ? Tokens.Dequeue() : Token;
-                if (session.AuthorizationToken == null)
-                {
-                    throw new InvalidOperationException("AADSTS50126: Invalid username or password.");
-                }
-            }
-        }
+        private static bool _certificateTrusted;
 
         private readonly MonoProcess _endpoint;
+        private readonly MonoProcess _signIn;
         private readonly ServiceHost<ODataService> _host;
         private readonly string _folder;
 
         public AcceptingManagement Management { get; } = new AcceptingManagement();
-        public SignInReplacedODataService Service { get; }
+        public ODataService Service { get; }
         public int Port { get; }
         public int EndpointPort { get; }
 
@@ -66,6 +46,9 @@ namespace OData.Tests
             string bin = AppDomain.CurrentDomain.BaseDirectory;
             EndpointPort = Ports.Free();
             _endpoint = new MonoProcess("mono", string.Format("ODataEndpoint.exe {0} odata-data.json {1}", EndpointPort, Token), bin).WaitForPort(EndpointPort);
+            int signInPort = Ports.Free();
+            _signIn = new MonoProcess("mono", string.Format("AzureAdSignIn.exe {0} signin-data.json", signInPort), bin).WaitForPort(signInPort);
+            TrustSignInCertificate();
 
             // The service folder: the host's .exe.config and its config.xml pointing at the stand-in.
             _folder = Path.Combine(Path.GetTempPath(), "odata-service-" + Guid.NewGuid().ToString("N"));
@@ -73,16 +56,34 @@ namespace OData.Tests
             File.Copy(Path.Combine(bin, "ODataService", ExeConfig), Path.Combine(_folder, ExeConfig));
             var config = XDocument.Load(Path.Combine(bin, "ODataService", "config.xml"));
             config.Root.Element("Url").Value = string.Format("http://localhost:{0}/data/", EndpointPort);
+            config.Root.Element("Authority").Value = string.Format("https://localhost:{0}/adfs", signInPort);
             config.Root.Element("UploadBatchSize").Value = "2";
             config.Save(Path.Combine(_folder, "config.xml"));
 
             Port = Ports.Free();
-            Service = new SignInReplacedODataService("Atlas 6 OData Test", Port.ToString(), _folder);
+            Service = new ODataService("Atlas 6 OData Test", Port.ToString(), _folder);
             _host = Atlas6Service.Open<ODataService>(Service, Management, Port, "AtlasServerService");
         }
 
         /// <summary>A client through the project's proxy, as a data client builds it.</summary>
         public AtlasServerServiceClient Client() => Atlas6Service.Client(Port, "AtlasServerService");
+
+        /// <summary>
+        /// Mono trusts the sign-in stand-in's certificate (made at its first start) once it is in Mono's
+        /// user store: cert-sync --user puts it there, once per test run.
+        /// </summary>
+        private static void TrustSignInCertificate()
+        {
+            if (!_certificateTrusted)
+            {
+                string pem = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "AzureAdSignIn", "localhost.crt");
+                using (var certSync = Process.Start(new ProcessStartInfo("cert-sync", "--quiet --user \"" + pem + "\"") { UseShellExecute = false }))
+                {
+                    certSync.WaitForExit();
+                }
+                _certificateTrusted = true;
+            }
+        }
 
         public static LogonCredential Credential()
         {
@@ -111,6 +112,7 @@ namespace OData.Tests
         {
             Atlas6Service.Close(_host);
             _endpoint.Dispose();
+            _signIn.Dispose();
             try { Directory.Delete(_folder, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
         }
     }

@@ -53,9 +53,9 @@ namespace OData.Tests
         {
             using (var host = new ODataServiceHost())
             {
-                host.Service.Tokens.Enqueue(null);
                 var client = host.Client();
                 var credential = ODataServiceHost.Credential();
+                credential.Password = "not-her-password";
 
                 var fault = Assert.Throws<FaultException<ExceptionDetail>>(() => client.Logon(credential));
 
@@ -126,9 +126,10 @@ namespace OData.Tests
         {
             using (var host = new ODataServiceHost())
             {
-                host.Service.Tokens.Enqueue("expired-token");
                 var client = host.Client();
                 Session session = client.Logon(ODataServiceHost.Credential());
+                var signedIn = (ODataSession)host.Service.GetServerSession(session.Id);
+                signedIn.AuthorizationToken = "expired-token";
 
                 var query = new ServerQuery { QueryType = QueryType.Report };
                 var contacts = DataSource.Create(DataSourceType.Table, "contacts");
@@ -140,7 +141,7 @@ namespace OData.Tests
                 List<object[]> rows = Rows(client.RunQuery(session.Id, query), number);
 
                 Assert.Equal(new[] { "P-001" }, rows.Select(r => (string)r[0]));
-                Assert.Equal(2, host.Service.SignIns);
+                Assert.Equal(ODataServiceHost.Token, signedIn.AuthorizationToken);
                 client.Close();
             }
         }
