@@ -28,7 +28,12 @@ namespace CyriRen.Atlas6.Common
             CRMService = 9,   //app name; used by CyriRen.Atlas6.ServerServiceLibrary.CRM (072)
             Management = 10,   //app name; used by CyriRen.Atlas6.ManagementServiceLibrary (063)
             AdminServer = 11,   //app name; used by CyriRen.Atlas6.ManagementServiceLibrary (063)
-            ServerServiceRunning = 12   //app name; used by CyriRen.Atlas6.ServerWindowsService.OData (006)
+            ServerServiceRunning = 12,   //app name; used by CyriRen.Atlas6.ServerWindowsService.OData (006)
+            ManagementStudio = 13,   //app name; used by CyriRen.Atlas6.ManagementStudio.MVM (066)
+            UI = 14,   //used by CyriRen.Atlas6.ManagementStudio.MVM (066)
+            Atlas = 15,   //used by CyriRen.Atlas6.ManagementStudio.MVM (066)
+            General = 16,   //used by CyriRen.Atlas6.CommonClient (051)
+            Presentation = 17   //used by CyriRen.Atlas6.CommonClient (051)
         }
 
         public static string Name

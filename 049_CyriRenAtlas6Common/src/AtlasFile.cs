@@ -32,7 +32,9 @@ namespace CyriRen.Atlas6.Common
             // licence files, and the ServerManager folder its archiver backs up; all in the common folder.
             User,
             ManagementService,
-            CommonAppData
+            CommonAppData,
+            // Used by CyriRen.Atlas6.ManagementStudio.MVM (066): the studio's saved connection settings.
+            Shared
         }
 
         /// <summary>

@@ -13,6 +13,8 @@ namespace CyriRen.Atlas6.Common.PCL
         Maximum,
         Count,
         Database,
-        MultipleFieldSum
+        MultipleFieldSum,
+        // Used by CyriRen.Atlas6.CommonClient (051).
+        Values
     }
 }

@@ -43,6 +43,8 @@ namespace CyriRen.Atlas6.Common.PCL
         QueryEndRecordCount,
         Reserved4,
         // Used by CyriRen.Atlas6.ServerServiceLibrary.OLAP (079).
-        RowCount
+        RowCount,
+        // Used by CyriRen.Atlas6.CommonClient (051).
+        BatchUploadReturnFieldName
     }
 }

@@ -19,6 +19,9 @@ namespace CyriRen.Atlas6.Common.PCL
         // Used by CyriRen.Atlas6.ManagementServiceLibrary (063).
         SalesforceOperationsHub,
         // Used by CyriRen.Atlas6.ServerServiceUtils (082): a service with no platform installer of its own.
-        Generic
+        Generic,
+        // Used by CyriRen.Atlas6.ManagementStudio.MVM (066).
+        DB, Trial, LocalDesigner, AgileDataProvider, VirtualDataPortAdmin, Atlas_v3,
+        MsSqlExpress, FaDb, SapHana, PostgreSql, MsOle, Excel, HiveMetaStore, OracleNetManaged, MongoDb
     }
 }

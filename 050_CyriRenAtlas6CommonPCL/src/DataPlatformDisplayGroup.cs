@@ -5,6 +5,8 @@ namespace CyriRen.Atlas6.Common.PCL
         /// <summary>
         /// Groups used for display, a smaller set than DataPlatformGroup.
         /// </summary>
-        AX, CRM, DB, OLAP, OData, Relational
+        AX, CRM, DB, OLAP, OData, Relational,
+        // Used by CyriRen.Atlas6.ManagementStudio.MVM (066).
+        Atlas, GenericAtlas, AtlasServer, SSAS
     }
 }

@@ -8,6 +8,8 @@ namespace CyriRen.Atlas6.Common.PCL
         AX = 0, CRM, DB, OLAP, Mobile, HubSpot, OData, Management,
         Relational, Financial, Web, MSDynamicsCRM, XOrg, BC,
         // Used by CyriRen.Atlas6.ServerServiceUtils (082).
-        Generic
+        Generic,
+        // Used by CyriRen.Atlas6.ManagementStudio.MVM (066).
+        SSAS, AtlasV3Family, AtlasV4Family
     }
 }

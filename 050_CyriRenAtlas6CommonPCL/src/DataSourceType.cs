@@ -16,7 +16,9 @@ namespace CyriRen.Atlas6.Common.PCL
         // Used by CyriRen.Atlas6.ServerServiceLibrary.OData (078).
         PrimaryTable,
         // Used by CyriRen.Atlas6.ServerServiceLibrary.CRM (072).
-        CRM
+        CRM,
+        // Used by CyriRen.Atlas6.CommonClient (051).
+        TableValuedFunction, QueryResult, Entity, Local
     }
 
 }

@@ -24,7 +24,7 @@ namespace CyriRen.Atlas6.Common.PCL
     /// </summary>
     static Regex HyperlinkRegex = new Regex(HYPERLINK_REGEX_PATTERN, RegexOptions.IgnorePatternWhitespace);
 
-    public static bool IsHyperlink(string text)
+    public static bool IsHyperlink(this string text)
     {
       // Null is treated as empty text, which has no "%%%" and so is not a hyperlink.
       return HyperlinkRegex.IsMatch(text ?? String.Empty);

@@ -11,6 +11,8 @@ namespace CyriRen.Atlas6.Common.PCL
         // Used by CyriRen.Atlas6.ServerServiceLibrary.DB (074).
         Add, Merge, Upload, Remove,
         // Used by CyriRen.Atlas6.ServerServiceLibrary.OData (078).
-        InsertWithKeyResult, DeleteInsert, JournalLineInsertWithKeyResult, Fetch
+        InsertWithKeyResult, DeleteInsert, JournalLineInsertWithKeyResult, Fetch,
+        // Used by CyriRen.Atlas6.ClientServiceLibrary (048).
+        DataOnly
     }
 }

@@ -5,6 +5,8 @@ namespace CyriRen.Atlas6.Common.PCL
         /// <summary>
         /// Where inserted output goes in the host document.
         /// </summary>
-        CellsVertically, CellsHorisontally, Columns, Rows, OverWrite
+        CellsVertically, CellsHorisontally, Columns, Rows, OverWrite,
+        // Used by CyriRen.Atlas6.CommonClient (051).
+        ShiftTableDown = Rows, ShiftTableRight = Columns, ShiftCellsRight = CellsHorisontally
     }
 }

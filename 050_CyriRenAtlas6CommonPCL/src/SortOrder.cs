@@ -7,6 +7,8 @@ namespace CyriRen.Atlas6.Common.PCL
         /// </summary>
         Ascending,
         Descending,
-        None
+        None,
+        // Used by CyriRen.Atlas6.CommonClient (051).
+        Asc = Ascending, Desc = Descending, NotSorted = None
     }
 }

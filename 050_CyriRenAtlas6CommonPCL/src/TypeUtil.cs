@@ -11,7 +11,7 @@ namespace CyriRen.Atlas6.Common.PCL
     /// Unknown or null type names fall back to string; VarString, Enum and Guid also map to string
     /// here.
     /// </summary>
-    public static System.Type DataType(string type)
+    public static System.Type DataType(this string type)
     {
       System.Type dataType = typeof(string);
 
@@ -72,7 +72,7 @@ namespace CyriRen.Atlas6.Common.PCL
     /// <summary>
     /// Date, time and unknown types default to null, while numeric types default to a typed zero.
     /// </summary>
-    public static object GetDefaultValue(string type)
+    public static object GetDefaultValue(this string type)
     {
       object defaultValue;
 
@@ -139,7 +139,7 @@ namespace CyriRen.Atlas6.Common.PCL
       return date;
     }
 
-    public static bool IsNumeric(string type)
+    public static bool IsNumeric(this string type)
     {
       if (string.IsNullOrEmpty(type))
         return false;

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer;
-using CyriRen.Atlas6.Common.PCL.PresentationLayer.InArrears;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects;
-using CyriRen.Atlas6.Common.Serialization;
-using CyriRen.Atlas6.Common.Settings;
 using CyriRen.Atlas6.Contracts;
 using CyriRen.Atlas6.Contracts.Contract;
 

@@ -1,7 +1,5 @@
 using System;
 using System.Windows.Controls.Primitives;
-using CyriRen.Atlas6.Common.AddInSettings;
-using CyriRen.Atlas6.Common.Serialization;
 
 namespace CyriRen.Atlas6.CommonClient
 {

@@ -210,6 +210,17 @@ namespace CyriRen.Atlas6.Common.LicensingUtilities {
             return licKey;
         }
 
+        /// <summary>
+        /// Client licence kinds, the values GetLicCapabilities reads from the licence file (shown by
+        /// 047's licence information view).
+        /// </summary>
+        public enum LicenseCapabilities
+        {
+            Full,
+            Runtime,
+            ExcelClient
+        }
+
         public static int GetLicCapabilities() {
             XmlDocument doc = LicUtil.GetLicenseFile();
             string licKey = string.Empty;

@@ -28,6 +28,13 @@ namespace CyriRen.Atlas6.Common.LicensingUtilities
         [DataMember] private string _lastName;
         [DataMember] private string _email;
 
+        // Used by CyriRen.Atlas6.ManagementStudio.MVM (066): names a user whose licence keys are released.
+        public User(string userName, string domainName)
+        {
+            _userName = userName;
+            _domainName = domainName;
+        }
+
         /// <summary>
         /// Constructor for a valid session. No invalidity reason is set, so Valid is true.
         /// </summary>

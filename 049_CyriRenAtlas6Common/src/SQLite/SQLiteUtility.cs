@@ -51,7 +51,7 @@ namespace CyriRen.Atlas6.Common.SQLite
         /// <summary>
         /// Type names match without regard to case; an unknown or null type is stored as a string.
         /// </summary>
-        public static DbType GetDbType(string type)
+        public static DbType GetDbType(this string type)
         {
             DbType val;
             if (type == null || !_atlasTypeToDbType.TryGetValue(type, out val))

@@ -157,7 +157,7 @@ namespace CyriRen.Atlas6.Common.PCL.Query
             return col;
         }
 
-        public static FieldColumn CreateFieldColumn(IServerQuery serverQuery, FieldOutputField field, int order)
+        public static FieldColumn CreateFieldColumn(IServerQuery serverQuery, FieldOutputField field, int order = 0)
         {
             var fieldCol = new FieldColumn(field)
             {

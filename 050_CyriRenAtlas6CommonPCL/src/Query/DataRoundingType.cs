@@ -6,6 +6,10 @@ namespace CyriRen.Atlas6.Common.PCL.Query
         /// The unit that dates are rounded to when grouping; LedgerPeriod uses fiscal periods, and
         /// None leaves dates unrounded.
         /// </summary>
-        Day, Week, Month, Quarter, Year, LedgerPeriod, None, Period
+        Day, Week, Month, Quarter, Year, LedgerPeriod, None, Period,
+        // Used by CyriRen.Atlas6.CommonClient (051).
+        NoRounding = None,
+        // Used by CyriRen.Atlas6.ClientServiceLibrary (048): rounded only when the value is evaluated.
+        WhenEvaluating
     }
 }

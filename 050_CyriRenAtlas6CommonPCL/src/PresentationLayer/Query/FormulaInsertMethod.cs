@@ -5,6 +5,8 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Query
         /// <summary>
         /// UDF inserts a formula as a user-defined function; Native uses a built-in formula.
         /// </summary>
-        UDF, Native
+        UDF, Native,
+        // Used by CyriRen.Atlas6.CommonClient (051).
+        UserDefinedFunction = UDF, Direct = Native
     }
 }

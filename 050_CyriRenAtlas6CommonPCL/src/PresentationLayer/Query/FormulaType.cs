@@ -5,6 +5,8 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Query
         /// <summary>
         /// Whether a formula returns a single balance or a table of rows.
         /// </summary>
-        Balance, Table
+        Balance, Table,
+        // Used by CyriRen.Atlas6.CommonClient (051): a number formula is a balance, a text formula fills one cell.
+        Number = Balance, String = Table, Column = Table
     }
 }

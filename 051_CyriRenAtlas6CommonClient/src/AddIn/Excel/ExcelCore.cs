@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using CyriRen.Atlas6.Common;
-using CyriRen.Atlas6.Common.ContractStructures;
 using CyriRen.Atlas6.Common.Extensions;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Office;
@@ -8,7 +7,6 @@ using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.CommonClient.AddIn.Common;
 using CyriRen.Atlas6.CommonClient.AddIn.Excel.ControlResolver;
 using CyriRen.Atlas6.CommonClient.AddIn.Excel.Parser;
-using CyriRen.Atlas6.CommonClient.Cache;
 
 namespace CyriRen.Atlas6.CommonClient.AddIn.Excel
 {

@@ -7,7 +7,7 @@ namespace CyriRen.Atlas6.CommonClient.AddIn.Excel.ControlResolver
 		/// <summary>
 		/// Null offset or size arguments leave that dimension unchanged.
 		/// </summary>
-		IControlRange Offset(int? row, int? column);
+		IControlRange Offset(int? row, int? column = null);
 		IControlRange Resize(int? numRows, int? numColumns);
 		IControlListObject GetListObject();
 		int Row { get; }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using CyriRen.Atlas6.CommonClient.AddIn.Common;
 using CyriRen.Atlas6.CommonClient.AddIn.Excel.Parser;
-using CyriRen.Atlas6.CommonClient.AddIn.Excel.Parser.FormulaBuilders;
 using CyriRen.Atlas6.CommonClient.AddIn.Excel.ControlResolver;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Common.PCL.Query;

@@ -5,8 +5,6 @@ using System.Linq;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Common.PCL.Query;
-using CyriRen.Atlas6.Common.PCL.ReportsBuilder;
-using CyriRen.Atlas6.Common.PCL.Style;
 
 #if !WINDOWS_PHONE
 using System.Text.RegularExpressions;
@@ -438,7 +436,7 @@ namespace CyriRen.Atlas6.CommonClient.AddIn.Excel.Parser
                     }
 
                     var aggregation = field.Aggregation;
-                    if (aggregation != AggregationType.None)
+                    if (aggregation != Aggregation.None)
                     {
                         columnNameString = string.Format("{0}({1})", aggregation, columnNameString);
                     }

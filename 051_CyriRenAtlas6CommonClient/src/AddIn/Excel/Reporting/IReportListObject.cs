@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.CommonClient.AddIn.Excel.ControlResolver;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
-using CyriRen.Atlas6.CommonClient.Excel;
 
 namespace CyriRen.Atlas6.CommonClient.AddIn.Excel.Reporting
 {

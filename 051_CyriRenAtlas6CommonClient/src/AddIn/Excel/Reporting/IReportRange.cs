@@ -25,8 +25,8 @@ namespace CyriRen.Atlas6.CommonClient.AddIn.Excel.Reporting
 		/// <summary>
 		/// Null arguments leave that offset or size unchanged.
 		/// </summary>
-		IReportRange OffsetResize(int? offsetRow, int? offsetColumn, int? resizeRowCount, int? resizeColumnCount);
-		IReportRange GetOffsetCell(int? offsetRow, int? offsetColumn);
+		IReportRange OffsetResize(int? rowIndex = null, int? columnIndex = null, int? rowCount = null, int? columnCount = null);
+		IReportRange GetOffsetCell(int? rowIndex = null, int? columnIndex = null);
 		RangeRect GetRangeRect();
 		string Formula { set; }
 		void InsertEntireColumn();

@@ -2,7 +2,6 @@ using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Common.PCL.Query;
-using CyriRen.Atlas6.Contracts.Data.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,0 +1,6 @@
+namespace CyriRen.Atlas6.CommonClient.AddIn.Excel
+{
+    public interface IWorksheet
+    {
+    }
+}
