@@ -37,7 +37,7 @@ namespace AtlasFormulas {
         }
 
         public static string BuildCompany(Query query) {
-            string company = query.Attributes.ContainsKey(AtlasQueryAttributeName.AXLegalEntity) ? query.Attributes[AtlasQueryAttributeName.AXLegalEntity] : query.DataAreaId;
+            string company = query.Attributes.ContainsKey(AtlasQueryAttributeName.Query_Wrapper) ? query.Attributes[AtlasQueryAttributeName.Query_Wrapper] : query.DataAreaId;
             // A company that starts with "=" is a formula reference and goes in unquoted; anything
             // else is quoted. A null DataAreaId with no legal entity attribute throws here.
             if(company.StartsWith("=")) {
@@ -67,7 +67,7 @@ namespace AtlasFormulas {
 
             // A cache replaces the whole join list, so only the primary source's RefersTo is used
             // and the other entries are ignored.
-            if(primaryDataSource.DataSourceType == DataSourceType.AXCachedData) {
+            if(primaryDataSource.DataSourceType == DataSourceType.Cache) {
                 if(primaryDataSource.RefersTo == string.Empty) {
                     throw new Exception("Cache refers-to field is empty");
                 }
@@ -271,9 +271,9 @@ namespace AtlasFormulas {
             var lookupParameters = new List<string>();
             var keyIdList = new List<string>();
             foreach (Column col in query.Columns) {
-                if(col.ColumnType.Equals(ColumnType.FreeText)) {
-                    // Only free-text columns add keys, and only each column's first field is used;
-                    // a free-text column with no fields throws.
+                if(col.ColumnType.Equals(ColumnType.AXField)) {
+                    // Only field columns add keys, and only each column's first field is used;
+                    // a field column with no fields throws.
                     FieldOutputField field = col.Fields[0];
                     keyIdList.Add(string.Format("{0}", BuildFullFieldKey(query, field, dsKeyToAliasMap, field.SortOrder)));
                 }
@@ -290,10 +290,10 @@ namespace AtlasFormulas {
             }
             lookupParameters.Add(string.Format("\"{0}\"", query.Attributes[AtlasQueryAttributeName.LookupReturnValue]));
 
-            if (!query.Attributes.ContainsKey(AtlasQueryAttributeName.LookupReturnField)) {
+            if (!query.Attributes.ContainsKey(AtlasQueryAttributeName.ReturnField)) {
                 throw new Exception("Lookup formula requires a return field to be specified.");
             }
-            lookupParameters.Add(string.Format("\"{0}\"", query.Attributes[AtlasQueryAttributeName.LookupReturnField]));
+            lookupParameters.Add(string.Format("\"{0}\"", query.Attributes[AtlasQueryAttributeName.ReturnField]));
 
             if(query.Attributes.ContainsKey(AtlasQueryAttributeName.LookupType)) {
                 lookupParameters.Add(string.Format("\"{0}\"", query.Attributes[AtlasQueryAttributeName.LookupType]));
@@ -309,7 +309,7 @@ namespace AtlasFormulas {
         public static IEnumerable<string> BuildCachePart(Query query, Dictionary<string, string> dsKeyToAliasMap) {
             var keyIdList = new List<string>();
             foreach (Column col in query.Columns) {
-                if(col.ColumnType == ColumnType.FreeText) {
+                if(col.ColumnType == ColumnType.AXField) {
                     FieldOutputField field = col.Fields[0];
                     // Cache keys carry no sort order; only the alias and aggregation are applied.
                     keyIdList.Add(BuildFullFieldKey(query, field, dsKeyToAliasMap, SortOrder.None));
@@ -324,7 +324,7 @@ namespace AtlasFormulas {
             var topNParameters = new List<string>();
             var topNIdList = new List<string>();
             foreach (Column col in query.Columns) {
-                if(col.ColumnType == ColumnType.FreeText) {
+                if(col.ColumnType == ColumnType.AXField) {
                     FieldOutputField field = col.Fields[0];
                     string fieldRepresentation = BuildFullFieldKey(query, field, dsKeyToAliasMap, field.SortOrder);
                     topNIdList.Add(fieldRepresentation);

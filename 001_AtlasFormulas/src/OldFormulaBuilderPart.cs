@@ -42,8 +42,8 @@ namespace AtlasFormulas
         public static string BuildCompany(Query query)
         {
             var company =
-                query.Attributes.ContainsKey(AtlasQueryAttributeName.Company)
-                    ? query.Attributes[AtlasQueryAttributeName.Company]
+                query.Attributes.ContainsKey(AtlasQueryAttributeName.Query_Wrapper)
+                    ? query.Attributes[AtlasQueryAttributeName.Query_Wrapper]
                     : query.DataAreaId;
 
             if (company.StartsWith("="))
@@ -242,8 +242,8 @@ namespace AtlasFormulas
         }
 
         /// <summary>
-        /// Returns six arguments in a fixed order: fields, aggregations, sort orders, RowLimit,
-        /// PivotLevels and ClearDuplicates. Only Term columns count, each through its first field.
+        /// Returns six arguments in a fixed order: fields, aggregations, sort orders, MaxResults,
+        /// PivotLevels and ClearDuplicates. Only field columns count, each through its first field.
         /// </summary>
         public static IEnumerable<string> BuildLookupPart(Query query)
         {
@@ -253,7 +253,7 @@ namespace AtlasFormulas
             var aggregations = new List<string>();
             foreach (var column in query.Columns)
             {
-                if (!column.ColumnType.Equals(ColumnType.Term))
+                if (!column.ColumnType.Equals(ColumnType.AXField))
                 {
                     continue;
                 }
@@ -276,9 +276,9 @@ namespace AtlasFormulas
             result.Add(string.Format("\"{0}\"", string.Join("|", columnFields)));
             result.Add(string.Format("\"{0}\"", string.Join("|", aggregations)));
             result.Add(string.Format("\"{0}\"", string.Join("|", sortOrder)));
-            // RowLimit and PivotLevels must be present in Attributes, because the indexer is used.
+            // MaxResults and PivotLevels must be present in Attributes, because the indexer is used.
             // ClearDuplicates is optional and falls back to "".
-            result.Add(string.Format("\"{0}\"", query.Attributes[AtlasQueryAttributeName.RowLimit]));
+            result.Add(string.Format("\"{0}\"", query.Attributes[AtlasQueryAttributeName.MaxResults]));
             result.Add(string.Format("\"{0}\"", query.Attributes[AtlasQueryAttributeName.PivotLevels]));
 
             result.Add(string.Format("\"{0}\"",
@@ -290,7 +290,7 @@ namespace AtlasFormulas
         }
 
         /// <summary>
-        /// Returns two arguments. Keys come from Term columns only, while aggregations come from
+        /// Returns two arguments. Keys come from field columns only, while aggregations come from
         /// every output field of every data source, whether or not it is a column.
         /// </summary>
         public static IEnumerable<string> BuildCachePart(Query query)
@@ -299,7 +299,7 @@ namespace AtlasFormulas
             var aggregations = new List<string>();
             foreach (var column in query.Columns)
             {
-                if (column.ColumnType != ColumnType.Term)
+                if (column.ColumnType != ColumnType.AXField)
                 {
                     continue;
                 }
@@ -351,7 +351,7 @@ namespace AtlasFormulas
 
             foreach (var column in query.Columns)
             {
-                if (column.ColumnType != ColumnType.Term)
+                if (column.ColumnType != ColumnType.AXField)
                 {
                     continue;
                 }

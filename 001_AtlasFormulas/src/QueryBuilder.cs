@@ -105,7 +105,7 @@ namespace AtlasFormulas
             string filterFields, List<string> filterCriteria, ClientServiceResilientProxy client, Microsoft.Office.Interop.Excel.Application excelApplication)
         {
             Query query = new QueryImpl();
-            query.QueryType = QueryType.CacheTableTopN;
+            query.QueryType = QueryType.Superlative;
             QueryBuilderPart.BuildDataConnection(query, dataConnection, excelApplication);
             QueryBuilderPart.BuildCompany(query, company, excelApplication);
             var sourcesDict = new Dictionary<string, DataSource>();
@@ -126,7 +126,7 @@ namespace AtlasFormulas
             Query query = new QueryImpl();
             query.QueryType = QueryType.Label;
             // The system value and language are stored as given, with no check for null or empty.
-            query.Attributes[AtlasQueryAttributeName.SysValue] = sysValue;
+            query.Attributes[AtlasQueryAttributeName.Label] = sysValue;
             query.Attributes[AtlasQueryAttributeName.Language] = language;
             QueryBuilderPart.BuildDataConnection(query, dataConnection, excelApplication);
             return query;

@@ -266,7 +266,7 @@ namespace AtlasFormulas
         /// <summary>Regex that extracts all the elements of fields that may contain sum and count aggregations and Ascending and descending sorts.</summary>
         private static readonly Regex _regexFieldFullParser = new Regex(
             string.Format(
-                @"^
+                @"^(?:
                 (?:
                     (?:
                         (?:
@@ -366,7 +366,7 @@ namespace AtlasFormulas
                 }
 
                 // Add balance formula column
-                var newColumn = new Column(ColumnType.Field, Guid.NewGuid().ToString(), 0);
+                var newColumn = new Column(ColumnType.CalculatedField, Guid.NewGuid().ToString(), 0);
                 // The column keeps the whole formula text, so its operand names must match the
                 // output field names created above.
                 newColumn.Calculation = balanceFormula.Trim();
@@ -398,7 +398,7 @@ namespace AtlasFormulas
                 // table metadata of their own datasource.
                 var aot = GetAot(client, connectionName, rangeField.DsName);
                 // The indexer throws if the filter field is not in that table's metadata.
-                var outputField = new FieldOutputField(rangeField.Name, Aggregation.Undefined, false, aot.Fields[rangeField.Name].Attributes["Type"], query.PrimaryDataSource);
+                var outputField = new FieldOutputField(rangeField.Name, Aggregation.None, false, aot.Fields[rangeField.Name].Attributes["Type"], query.PrimaryDataSource);
                 query.PrimaryDataSource.OutputFields[outputField.Key] = outputField;
             }
 
@@ -441,7 +441,7 @@ namespace AtlasFormulas
                 FieldOutputField dsField;
                 dsField = new FieldOutputField(
                         fieldName,
-                        Aggregation.Undefined,
+                        Aggregation.None,
                         false,
                         dsAot.Fields[fieldName].Attributes["Type"],
                         dataSource);
@@ -462,12 +462,12 @@ namespace AtlasFormulas
             }
 
             // Create new column in dataview
-            Column newColumn = new Column(ColumnType.Field, Guid.NewGuid().ToString(), 0);
+            Column newColumn = new Column(ColumnType.CalculatedField, Guid.NewGuid().ToString(), 0);
             query.Columns.Add(newColumn);
             // Newlines are normalised to "\n" before the calculation is stored.
             query.Columns[0].Calculation = (calculation ?? string.Empty).Replace(Environment.NewLine, "\n");
             // A table formula yields a single value, so the dataview is limited to one record.
-            query.Attributes[AtlasQueryAttributeName.Dataview_RecordLimit] = 1.ToString();
+            query.Attributes[AtlasQueryAttributeName.MaxResults] = 1.ToString();
         }
 
         #endregion
@@ -509,14 +509,14 @@ namespace AtlasFormulas
             if (returnFieldColumn != null)
                 query.Attributes[AtlasQueryAttributeName.Dataview_LookupReturnColumn] = returnFieldColumn.Order.ToString(CultureInfo.InvariantCulture);
 
-            query.Attributes[AtlasQueryAttributeName.Dataview_LookupReturnArray] = returnValue;
-            query.Attributes[AtlasQueryAttributeName.Dataview_LookupReturnSearchString] = returnField;
+            query.Attributes[AtlasQueryAttributeName.LookupReturnValue] = returnValue;
+            query.Attributes[AtlasQueryAttributeName.ReturnField] = returnField;
 
             // Only set record limit if not 0 (default)
             if (!recordLimit.Equals(0))
             {
                 // A limit of 0 leaves the attribute unset, which means all records.
-                query.Attributes[AtlasQueryAttributeName.Dataview_RecordLimit] = recordLimit.ToString(CultureInfo.InvariantCulture);
+                query.Attributes[AtlasQueryAttributeName.MaxResults] = recordLimit.ToString(CultureInfo.InvariantCulture);
             }
         }
 
@@ -647,7 +647,7 @@ namespace AtlasFormulas
             if (!resolvedCompany.Length.Equals(0))
             {
                 // An empty resolved company leaves the display connection name unchanged.
-                query.Attributes[AtlasQueryAttributeName.Query_DisplayConnectionName] = resolvedCompany;
+                query.Attributes[AtlasQueryAttributeName.DataAreaId] = resolvedCompany;
             }
         }
 
@@ -857,7 +857,7 @@ namespace AtlasFormulas
                 // one field is listed more than once, the last entry wins.
                 string fieldName = ExtractFieldDetails(str, query, aliasToDsMap, out relatedDataSource, out aggregation, out sort);
 
-                if (aggregation != Aggregation.Undefined)
+                if (aggregation != Aggregation.None)
                 {
                     // Add aggregation to dictionary
                     fieldAggregation[string.Format("{0}.{1}", relatedDataSource.Key, fieldName)] = aggregation;
@@ -909,7 +909,7 @@ namespace AtlasFormulas
                     // Create output field in its specific data source/table
                     // This is so that query audit trail can point to the source of fields it used
                     // Real type is the closest type to convert ax messages safely into a C# accessible type
-                    FieldOutputField outputField = new FieldOutputField(fieldName, Aggregation.Undefined, false, type, label, relatedDataSource);
+                    FieldOutputField outputField = new FieldOutputField(fieldName, Aggregation.None, false, type, label, relatedDataSource);
                     // Replaces any earlier output field with the same key on this datasource.
                     relatedDataSource.OutputFields[outputField.Key] = outputField;
 
@@ -937,7 +937,7 @@ namespace AtlasFormulas
 
                     // As with sort, an aggregation written on the column itself overrides one from
                     // the aggregated list.
-                    if (aggregation != Aggregation.Undefined)
+                    if (aggregation != Aggregation.None)
                     {
                         outputField.Aggregation = aggregation;
                     }
@@ -1006,7 +1006,7 @@ namespace AtlasFormulas
             }
 
             sort = SortOrder.None;
-            aggregation = Aggregation.Undefined;
+            aggregation = Aggregation.None;
 
             Group aggGroup = result.Groups[RegexFieldParserAggregation];
             // Only sum and count can match here, and both are parsed case-insensitively into

@@ -20,6 +20,21 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp
         #endregion
         #region Private members
 
+        /// <summary>
+        /// Applies the command line; a command or a changed setting ends the program, otherwise
+        /// the main window opens.
+        /// </summary>
+        private void Application_Startup(object sender, StartupEventArgs e)
+        {
+            CommandLineProcess commandLineProcess = new CommandLineProcess(e.Args);
+            if (commandLineProcess.Shutdown)
+            {
+                Shutdown();
+                return;
+            }
+            new AtlasClientView().Show();
+        }
+
         #endregion
 
     }

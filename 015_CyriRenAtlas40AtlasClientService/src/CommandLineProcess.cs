@@ -1,5 +1,7 @@
-using CyriRen.Atlas40.AtlasClientServiceApp.Registration;
+using CyriRen.Atlas40.AtlasClientServiceAppShared;
+using CyriRen.Atlas40.AtlasClientServiceAppShared.Registration;
 using CyriRen.Atlas40.AtlasCommon;
+using CyriRen.Atlas40.AtlasCommon.Client;
 using CyriRen.Atlas40.AtlasCommonClient;
 using System;
 
@@ -38,12 +40,11 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp
                 //GET CONNECTION CONFIGURATION
                 AtlasUserConfigurations atlasUserConfigurations = ClientServiceIO.GetLocalConnectionSettings();
                 // Only the first stored connection is edited. If the list is empty this throws.
-                AtlasUserConfig atlasUserConfig = atlasUserConfigurations.AtlasUserConfigs[0];
+                DataConnection atlasUserConfig = atlasUserConfigurations.AtlasUserConfigs[0].DataConnections[0];
 
                 //GET USER SETTINGS CONFIGURATIONS
                 AtlasUserSettings atlasUserSettings = ClientService.GetSettings();
                 bool settingsChanged=false;
-                string profilePath;
                    
                 //PROCESS ARGUMENTS AND 
                 foreach(string argument in arguments)
@@ -60,10 +61,9 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp
                         switch (parameters[0].ToLower())
                         {
                             case "cacheclear":
-                                 // The "*" goes into the file name, so the delete is meant to
-                                 // cover every cache file for the active connection's title.
-                                 profilePath = String.Format(@"Cache\{0}\AtlasClientCache{1}.cache", ClientServiceIO.GetActiveConnection().Title, "*");
-                                AtlasFileStream.Delete(profilePath);
+                                 // Every cache file the client service wrote for the active
+                                 // configuration's connections.
+                                 ClientServiceIO.ClearCache(ClientServiceIO.GetActiveConnection());
                                 break;
                             case CommandClientSettingsWrite:
                                 // The whole argument array is passed, so the target path is always
@@ -165,7 +165,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp
         /// values as they stand when the command is reached, so settings given after
         /// "writesetupini" are not included.
         /// </summary>
-        static void WriteSetupIni(AtlasUserConfig atlasUserConfig, AtlasUserSettings atlasUserSettings)
+        static void WriteSetupIni(DataConnection atlasUserConfig, AtlasUserSettings atlasUserSettings)
         {
             AtlasSetupIni atlasSetupIni = new AtlasSetupIni();
             atlasSetupIni.IniWriteValue(AtlasSetupIni.SectionSetup, AtlasSetupIni.KeyClient, true.ToString());

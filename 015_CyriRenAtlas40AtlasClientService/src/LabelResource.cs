@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 
+using CyriRen.Atlas40.AtlasClientServiceAppShared;
 using CyriRen.Atlas40.AtlasCommon;
 
 namespace CyriRen.Atlas40.AtlasClientServiceApp

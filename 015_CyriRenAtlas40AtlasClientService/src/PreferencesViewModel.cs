@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using CyriRen.Atlas40.AtlasClientServiceAppShared;
 using CyriRen.Atlas40.AtlasClientServiceApp.ViewModel;
 
 namespace CyriRen.Atlas40.AtlasClientServiceApp

@@ -7,7 +7,6 @@ using CyriRen.Atlas40.AtlasCommon.Client;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using System.Collections.Generic;
 using CyriRen.Atlas40.AtlasCommon.AxType;
-using CyriRen.Atlas40.AtlasCommon.SqLite;
 using CyriRen.Atlas40.AtlasContracts.Proxy;
 using System.Security.Permissions;
 using CyriRen.Atlas40.AtlasCommon.LicensingUtilities;
@@ -455,12 +454,12 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary {
                     {
                         // Build query
                         var lookupQuery = new QueryImpl();
-                        lookupQuery.QueryType = QueryType.Simple;
-                        lookupQuery.DataConnection = new DataConnection() { Name = query.DataConnection.Name };
+                        lookupQuery.QueryType = QueryType.Table;
+                        lookupQuery.DataConnection = new AtlasCommon.Type.DataConnection() { Name = query.DataConnection.Name };
                         var dataSource = new DataSource(DataSourceType.Table, query.PrimaryDataSource.Name);
                         lookupQuery.AddDataSource(dataSource);
-                        Field outputFieldOne = new FieldOutputField(
-                                new FieldOutputField(query.PrimaryDataSource.OutputFields[query.PrimaryDataSource.OutputFieldKey0].Name, Aggregation.Group, false, query.PrimaryDataSource.OutputFields[query.PrimaryDataSource.OutputFieldKey0].Type, dataSource)
+                        var outputFieldOne = new FieldOutputField(
+                                new FieldOutputField(query.PrimaryDataSource.OutputFields[query.PrimaryDataSource.OutputFieldKey0].Name, Aggregation.None, false, query.PrimaryDataSource.OutputFields[query.PrimaryDataSource.OutputFieldKey0].Type, dataSource)
                             );
                         dataSource.OutputFields.Add(outputFieldOne.Key, outputFieldOne);
 

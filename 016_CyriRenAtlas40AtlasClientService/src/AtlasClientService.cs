@@ -18,7 +18,7 @@ using CyriRen.Atlas40.AtlasCommon.Client;
 using CyriRen.Atlas40.AtlasCommon.Exceptions;
 using CyriRen.Atlas40.AtlasCommon.LicensingUtilities;
 using CyriRen.Atlas40.AtlasCommon.Type;
-using CyriRen.Atlas40.AtlasCommon.Type.Dataview;
+using static CyriRen.Atlas40.AtlasCommon.Type.Dataview;
 using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.AtlasContracts.Contract;
 using DataConnection = CyriRen.Atlas40.AtlasCommon.Client.DataConnection;
@@ -230,7 +230,10 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
 
         private static string CurrentPath()
         {
-            return Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+            // A host without an entry program (a test runner, IIS) has no entry assembly; the
+            // application's base folder is taken then.
+            Assembly entryAssembly = Assembly.GetEntryAssembly();
+            return entryAssembly != null ? Path.GetDirectoryName(entryAssembly.Location) : AppDomain.CurrentDomain.BaseDirectory;
         }
 
         public double Balance(Query query)
@@ -255,7 +258,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
                 }
                 else
                 {
-                    if (!query.Attributes.ContainsKey(AtlasQueryAttributeName.Company) || query.Attributes[AtlasQueryAttributeName.Company].Length.Equals(0))
+                    if (!query.Attributes.ContainsKey(AtlasQueryAttributeName.DataAreaId) || query.Attributes[AtlasQueryAttributeName.DataAreaId].Length.Equals(0))
                     {
                         balance = Balance(query, serverServiceConnection.ServerService, serverServiceConnection.ClientSession.Id);
                     }
@@ -263,7 +266,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
                     {
                         if (query.IsCrossCompany(serverServiceConnection.ServerService.GetDataPlatform()))
                         {
-                            query.Attributes[AtlasQueryAttributeName.Company] = string.Join(",", CompanyList(query).ToArray());
+                            query.Attributes[AtlasQueryAttributeName.DataAreaId] = string.Join(",", CompanyList(query).ToArray());
                             balance = Balance(query, serverServiceConnection.ServerService, serverServiceConnection.ClientSession.Id);
                         }
                         else
@@ -342,7 +345,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
         {
             if (string.IsNullOrEmpty(query.DataAreaId))
             {
-                query.Attributes[AtlasQueryAttributeName.Company] = GetDefaultCompany(query.DataConnection.Name);
+                query.Attributes[AtlasQueryAttributeName.DataAreaId] = GetDefaultCompany(query.DataConnection.Name);
             }
         }
 
@@ -352,7 +355,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
             foreach (var company in CompanyList(query))
             {
                 var companyQuery = CloneQuery(query);
-                companyQuery.Attributes[AtlasQueryAttributeName.Company] = company;
+                companyQuery.Attributes[AtlasQueryAttributeName.DataAreaId] = company;
                 queryList.Add(companyQuery);
             }
             return queryList;
@@ -361,13 +364,13 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
         private List<string> CompanyList(IQuery query)
         {
             var companyList = new List<string>();
-            if (IsComplexCompany(query.Attributes[AtlasQueryAttributeName.Company]))
+            if (IsComplexCompany(query.Attributes[AtlasQueryAttributeName.DataAreaId]))
             {
-                companyList = ComplexCompanyList(query.DataConnection.Name, query.Attributes[AtlasQueryAttributeName.Company]);
+                companyList = ComplexCompanyList(query.DataConnection.Name, query.Attributes[AtlasQueryAttributeName.DataAreaId]);
             }
             else
             {
-                companyList.AddRange(query.Attributes[AtlasQueryAttributeName.Company].Split(','));
+                companyList.AddRange(query.Attributes[AtlasQueryAttributeName.DataAreaId].Split(','));
                 for (var index = 0; index < companyList.Count; index++)
                 {
                     companyList[index] = companyList[index].Trim();
@@ -522,7 +525,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
                 dataServiceConnection.ServerService = new ServerServiceResilientProxy(username, domain, password, _connectionSettings, dataConnection.ConnectionName);
                 dataServiceConnection.InitialTimeSpan = dataServiceConnection.ServerService.Instance.ChannelFactory.Endpoint.Binding.SendTimeout;
                 dataServiceConnection.ServerService.Instance.InnerChannel.OperationTimeout = _timeoutLogon;
-                dataServiceConnection.ClientSession = dataServiceConnection.ServerService.Logon(machineUserName, username, domain, isNamedUser, password, ClientSessionId);
+                dataServiceConnection.ClientSession = (ClientSession)dataServiceConnection.ServerService.Logon(machineUserName, username, domain, isNamedUser, password, ClientSessionId);
                 lock (_syncDataServiceConnections) { DataServiceConnections.Add(dataConnection.ConnectionName, dataServiceConnection); }
 
                 var message = string.Format("AtlasClientService.LogonServerServiceConnection: connected '{0}' as '{1}\\{2}' to {3}", WindowsIdentity.GetCurrent().Name, domain, username, dataConnection.Description);
@@ -630,7 +633,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
             }
             else
             {
-                if (!query.Attributes.ContainsKey(AtlasQueryAttributeName.Company) || query.Attributes[AtlasQueryAttributeName.Company].Length.Equals(0))
+                if (!query.Attributes.ContainsKey(AtlasQueryAttributeName.DataAreaId) || query.Attributes[AtlasQueryAttributeName.DataAreaId].Length.Equals(0))
                 {
                     queryResult = QueryGet(query, serverServiceConnection.ServerService, serverServiceConnection.ClientSession.Id);
                     if (resolveEnum) { ResolveEnumValuesToLabels(queryResult); }
@@ -639,7 +642,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
                 {
                     if (query.IsCrossCompany(serverServiceConnection.ServerService.GetDataPlatform()))
                     {
-                        query.Attributes[AtlasQueryAttributeName.Company] = string.Join(",", CompanyList(query).ToArray());
+                        query.Attributes[AtlasQueryAttributeName.DataAreaId] = string.Join(",", CompanyList(query).ToArray());
                         queryResult = QueryGet(query, serverServiceConnection.ServerService, serverServiceConnection.ClientSession.Id);
                         if (resolveEnum) { ResolveEnumValuesToLabels(queryResult); }
                     }
@@ -1066,7 +1069,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
                     aot = AotView(ConnectionName(connectionName), dataSource.Name, false);
                     break;
                 }
-                case DataSourceType.Reference:
+                case DataSourceType.Cache:
                 {
                     var cacheManager = GetCacheManager(ConnectionName(connectionName));
                     var query = cacheManager.GetCacheEntry(dataSource.Name).CacheQuery;
@@ -1190,7 +1193,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
             var dataPath = string.Empty;
             switch (snapshotLocation)
             {
-                case SnapshotLocation.UploadServer:
+                case SnapshotLocation.Shared:
                     {
                         dataPath = SharedDataPath();
                         break;
@@ -1328,6 +1331,12 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
         public bool IsLoggedOn()
         {
             return _loggedOn;
+        }
+
+        /// <summary>Answers the contract's probe: a call that arrives here finds the endpoint running.</summary>
+        public bool IsEndPointRunning()
+        {
+            return true;
         }
 
         public void Logoff()

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using CyriRen.Atlas40.AtlasCommon.Type;
-using CyriRen.Atlas40.AtlasCommonClient.ClientQueryRule;
 
 namespace CyriRen.Atlas40.AtlasClientServiceLibrary
 {

@@ -31,7 +31,8 @@ namespace CyriRen.Atlas40.AtlasCommon
             Pre2200,
             Server,
             SharedData,
-            Configuration
+            Configuration,
+            Local
         }
 
         #region Public Static Methods

@@ -93,6 +93,7 @@ namespace CyriRen.Atlas40.AtlasCommon
         public static string KeyClientSideAuthentication = "ClientSideAuthentication";
         public static string KeyDatabaseName = "DatabaseName";
         public static string KeyDataPlatform = "DataPlatform";
+        public static string KeyDataSourceNameDefault = "DataSourceNameDefault";
         public static string KeyDataServerName = "DataServerName";
         public static string KeyDBDesigner = "DBDesigner";
         public static string KeyDesignerConcurrentLicense = "DesignerConcurrentLicense";

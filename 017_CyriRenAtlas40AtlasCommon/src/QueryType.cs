@@ -36,6 +36,9 @@ namespace CyriRen.Atlas40.AtlasCommon
         Detail,
         CustomReport,
         Prompted,
-        Table
+        Table,
+        Lookup,
+        Cache,
+        Label
     }
 }

@@ -9,7 +9,6 @@ using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommonClient.Report;
 using System.Threading;
-using CyriRen.Atlas40.AtlasCommon.Wpf;
 using System.Windows;
 using Microsoft.Win32;
 using System.Windows.Media.Imaging;
@@ -103,27 +102,27 @@ namespace CyriRen.Atlas40.AtlasCommonClient
             double aggregatedValue = 0;
             switch (aggregation)
             {
-                case Aggregation.AVG:
+                case Aggregation.Average:
                     {
                         aggregatedValue = fieldValues.Average();
                         break;
                     }
-                case Aggregation.COUNT:
+                case Aggregation.Count:
                     {
                         aggregatedValue = fieldValues.Count();
                         break;
                     }
-                case Aggregation.MAX:
+                case Aggregation.Max:
                     {
                         aggregatedValue = fieldValues.Max();
                         break;
                     }
-                case Aggregation.MIN:
+                case Aggregation.Min:
                     {
                         aggregatedValue = fieldValues.Min();
                         break;
                     }
-                case Aggregation.SUM:
+                case Aggregation.Sum:
                     {
                         aggregatedValue = fieldValues.Sum();
                         break;

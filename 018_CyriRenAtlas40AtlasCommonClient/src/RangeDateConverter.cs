@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
 using CyriRen.Atlas40.AtlasCommon;
-using CyriRen.Atlas40.AtlasCommon.Wpf;
 using Microsoft.Win32;
 using System.Text.RegularExpressions;
 using CyriRen.Atlas40.AtlasCommon.Type;

@@ -1,4 +1,3 @@
-using CyriRen.Atlas40.AtlasClientServiceApp;
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.Exceptions;
 using CyriRen.Atlas40.AtlasCommon.Type;
@@ -13,7 +12,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using CyriRen.Atlas40.AtlasCommon.LicensingUtilities;
 
-namespace CyriRen.Atlas40.AtlasClientServiceApp
+namespace CyriRen.Atlas40.AtlasClientServiceAppShared
 {
     /// <summary>
     /// Holds one shared proxy for the process. Login, the licensing calls and the settings file
@@ -76,7 +75,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp
                     // sees both the desktop user and the login identity.
                     _client.Logon(Environment.UserName, username, domain, true,
                         Thread.CurrentThread.CurrentCulture,
-                        loginSettings.Password, loginSettings.ActiveConfigName);
+                        loginSettings.Password, ClientServiceIO.GetActiveConnection(loginSettings));
                 }
             }
             catch (FaultException<ServiceConnectionException> exc)
@@ -103,7 +102,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp
         /// <param name="userNameAndDomain"></param>
         /// <param name="domain"></param>
         /// <param name="username"></param>
-        internal static void ExtractUserNameAndDomain(string userNameAndDomain, out string domain, out string username)
+        public static void ExtractUserNameAndDomain(string userNameAndDomain, out string domain, out string username)
         {
             if (userNameAndDomain.Contains(@"\"))
             {
@@ -154,13 +153,13 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp
 
             ExtractUserNameAndDomain(loginSettings.Username, out string domain, out string username);
             
-            return _client.IsServerBasedLicensing(username, domain, loginSettings.Password);
+            return _client.IsServerBasedLicensing(ConnectionNameDefault(loginSettings), username, domain, loginSettings.Password);
         }
 
         public static bool LicenseExist(LoginSettings loginSettings)
         {
             ExtractUserNameAndDomain(loginSettings.Username, out string domain, out string username);
-            return _client.LicenseExist(AtlasCommon.LicensingUtilities.MachineInfo.GetUserName(), username, domain, loginSettings.Password);
+            return _client.LicenseExist(ConnectionNameDefault(loginSettings), AtlasCommon.LicensingUtilities.MachineInfo.GetUserName(), username, domain, loginSettings.Password);
         }
 
         public static string Activate(License licenseDetails, LoginSettings loginSettings, ConcurrentLicenseType concurrentLicenseType)
@@ -175,7 +174,16 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp
         {
             ExtractUserNameAndDomain(loginSettings.Username, out string domain, out string username);
             
-            return _client.ValidateLicense(licenseDetails, AtlasCommon.LicensingUtilities.MachineInfo.GetUserName(), username, domain, loginSettings.Password);
+            return _client.ValidateLicense(ConnectionNameDefault(loginSettings), licenseDetails, AtlasCommon.LicensingUtilities.MachineInfo.GetUserName(), username, domain, loginSettings.Password);
+        }
+
+        /// <summary>
+        /// The connection the licence calls go through: the first of the active configuration, the
+        /// one the client service takes by default.
+        /// </summary>
+        private static string ConnectionNameDefault(LoginSettings loginSettings)
+        {
+            return ClientServiceIO.GetActiveConnection(loginSettings).DataConnections[0].ConnectionName;
         }
 
         public static QueryResult SupportedTables()
@@ -187,9 +195,9 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp
         {
             // An existing file is truncated before writing, so a shorter document leaves no
             // trailing bytes from the old one.
-            if (AtlasFileStream.FileExists(USER_SETTINGS_FILENAME))
+            if (AtlasFile.FileExists(USER_SETTINGS_FILENAME))
             {
-                using (Stream fStream = AtlasFileStream.OpenStream(USER_SETTINGS_FILENAME, FileMode.Truncate, FileAccess.Write))
+                using (Stream fStream = AtlasFile.OpenStream(USER_SETTINGS_FILENAME, FileMode.Truncate, FileAccess.Write))
                 {
                     XmlDocument xmlDocument = settings.Serialize();
                     xmlDocument.Save(fStream);
@@ -198,7 +206,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp
             }
             else
             {
-                using (Stream fStream = AtlasFileStream.OpenStream(USER_SETTINGS_FILENAME, FileMode.OpenOrCreate, FileAccess.Write))
+                using (Stream fStream = AtlasFile.OpenStream(USER_SETTINGS_FILENAME, FileMode.OpenOrCreate, FileAccess.Write))
                 {
                     XmlDocument xmlDocument = settings.Serialize();
                     xmlDocument.Save(fStream);
@@ -212,48 +220,12 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp
 
             AtlasUserSettings settings = null;
              // A missing file yields fresh default settings, and nothing is written to disk.
-             if (AtlasFileStream.FileExists(USER_SETTINGS_FILENAME))
+             if (AtlasFile.FileExists(USER_SETTINGS_FILENAME))
              {
-                 using(Stream fStream = AtlasFileStream.OpenStream(USER_SETTINGS_FILENAME,FileMode.Open, FileAccess.ReadWrite))
+                 using(Stream fStream = AtlasFile.OpenStream(USER_SETTINGS_FILENAME,FileMode.Open, FileAccess.ReadWrite))
                  {
-                     //Deserialize
-                     XmlSerializer xSerializer = new XmlSerializer(typeof(AtlasUserSettings));
-                     settings = (AtlasUserSettings)xSerializer.Deserialize(fStream);
+                     settings = AtlasUserSettingsLoader.Load(fStream);
                      fStream.Close();
- 
-                     //Ensure that AtlasUserSettings aren't refering to the example data source
-                     string atlasExampleDataSource = String.Format(@"{0}\Example\Example.{1}", CurrentPath(), AtlasDataSourceSettings.DATASOURCE_EXTENSION);
-                     // The most recent data source is kept unless it is the bundled example. In
-                     // that case a better default is looked for.
-                     if(!settings.DataSource.LastUsedSettings.Count.Equals(0) && !settings.DataSource.LastUsedSettings[0].Equals(atlasExampleDataSource))
-                     {
-                         AtlasDataSourceSettings.CurrentDataSourceLocation = settings.DataSource.LastUsedSettings[0];
-                     }
-                     else
-                     {
-                         //Default to DatasourceNameDefault from the config file
-                         string defaultDataSource = settings.SharedConfigFilePath + "\\" + settings.DataSource.DatasourceNameDefault + "." + AtlasDataSourceSettings.DATASOURCE_EXTENSION;
-                         if(System.IO.File.Exists(defaultDataSource))
-                         {
-                             AtlasDataSourceSettings.CurrentDataSourceLocation = defaultDataSource;
-                             settings.DataSource.AddLastUsedSettings(defaultDataSource);
-                             settings.UploadDataSource.AddLastUsedSettings(defaultDataSource);
-                         }
-                         else if (settings.UploadDataSource.LastUsedSettings.Count > 0)
-                         {
-                             AtlasDataSourceSettings.CurrentDataSourceLocation = settings.UploadDataSource.LastUsedSettings[0];
-                         }
-                         else if(System.IO.File.Exists(atlasExampleDataSource))
-                         { 
-                             AtlasDataSourceSettings.CurrentDataSourceLocation = atlasExampleDataSource;
-                             settings.DataSource.AddLastUsedSettings(atlasExampleDataSource);
-                             settings.UploadDataSource.AddLastUsedSettings(atlasExampleDataSource);
-                             // Only the example fallback persists straight away. This call runs
-                             // while the read stream is still inside its using block, after Close
-                             // has been called on it.
-                             SaveSettings(settings);
-                         }
-                     }
                  }
              }
              else
@@ -271,7 +243,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp
         /// <returns></returns>
         public static bool AtlasUserSettingsExist()
         {
-            return AtlasFileStream.FileExists(USER_SETTINGS_FILENAME);
+            return AtlasFile.FileExists(USER_SETTINGS_FILENAME);
         }
 
         /// <summary>

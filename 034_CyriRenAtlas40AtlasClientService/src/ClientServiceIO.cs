@@ -41,7 +41,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceAppShared
 
             var data = new AtlasUserConfig();
 
-            var userSettings = ClientService.GetUserSettings();
+            var userSettings = ClientService.GetSettings();
             data.Title = "Original Installation";
             data.DataConnections.Add(new DataConnection
             {
@@ -319,8 +319,12 @@ namespace CyriRen.Atlas40.AtlasClientServiceAppShared
 
         public static AtlasUserConfig GetActiveConnection()
         {
+            return GetActiveConnection(LoginSettings.Load());
+        }
+
+        public static AtlasUserConfig GetActiveConnection(LoginSettings loginSettings)
+        {
             // Loading the local settings may create the index file as a side effect.
-            var loginSettings = LoginSettings.Load();
             var localConfigs = GetLocalConnectionSettings();
             var sharedConfigs = GetSharedConnectionSettings();
 

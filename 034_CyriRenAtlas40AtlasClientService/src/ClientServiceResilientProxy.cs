@@ -15,6 +15,7 @@ using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.AtlasContracts.Contract;
 using CyriRen.Atlas40.AtlasContracts.Proxy;
+using DataConnection = CyriRen.Atlas40.AtlasCommon.Client.DataConnection;
 
 #endregion
 

@@ -37,6 +37,14 @@ namespace Perceiveit.Data
                 _sql.Append('\'').Append(((string)value).Replace("'", "''")).Append('\'');
             else if (value is int)
                 _sql.Append(Convert.ToString(value, CultureInfo.InvariantCulture));
+            else if (value is double)
+            {
+                // Written with a decimal point, so SQL keeps it a real number (3.0 / 2 is 1.5).
+                var text = ((double)value).ToString("R", CultureInfo.InvariantCulture);
+                _sql.Append(text).Append(text.IndexOfAny(new[] { '.', 'E' }) < 0 ? ".0" : "");
+            }
+            else if (value == null)
+                _sql.Append("NULL");
             else
                 throw new NotSupportedException("No literal form for " + (value == null ? "null" : value.GetType().ToString()));
         }

@@ -5,6 +5,8 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using CyriRen.Atlas40.AtlasClientServiceApp.ViewModel;
+using CyriRen.Atlas40.AtlasClientServiceAppShared;
+using CyriRen.Atlas40.AtlasCommon.Client;
 
 namespace CyriRen.Atlas40.AtlasClientServiceApp.UserControls {
     /// <summary>

@@ -1,4 +1,4 @@
-using Globe.Desktop.Library;
+using CyriRen.Atlas40.AtlasClientServiceAppShared;
 using CyriRen.Atlas40.AtlasClientServiceApp.Library.Common;
 using CyriRen.Atlas40.AtlasClientServiceLibrary;
 using CyriRen.Atlas40.AtlasCommon;
@@ -155,7 +155,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp.UserControls
             // never left blank because of that setting.
             if (string.IsNullOrEmpty(localPath))
             {
-                localPath = AtlasFileStream.GetPath(AtlasFileStream.AtlasIOLocation.ClientInstallationPath);
+                localPath = AtlasClientServiceAppConfigIO.GetClientInstallationFolder();
             }
 
             lblInfoSharedPath.Text = sharedPath;
@@ -239,8 +239,8 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp.UserControls
                 if (atlasConfig != null)
                 {
                     lblInfoConfigName.Text = atlasConfig.Title;
-                    lblInfoServerName.Text = atlasConfig.ServerName;
-                    lblInfoPortNumber.Text = atlasConfig.PortNumber;
+                    lblInfoServerName.Text = atlasConfig.DataConnections[0].ServerName;
+                    lblInfoPortNumber.Text = atlasConfig.DataConnections[0].PortNumber;
                 }
                 else
                 {

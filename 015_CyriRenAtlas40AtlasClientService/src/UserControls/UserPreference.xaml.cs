@@ -10,13 +10,7 @@ using System.Windows.Data;
 using CyriRen.Atlas40.AtlasClientServiceLibrary;
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.UserInterface;
-using CyriRen.Atlas40.AtlasCommonClient.Configuration;
-using CyriRen.Atlas40.AtlasCommonClient.Dependencies;
 using CyriRen.Atlas40.AtlasContracts;
-using CyriRen.Atlas40.AtlasContracts.Documents;
-using CyriRen.Atlas40.AtlasContracts.Sessions;
-using CyriRen.Atlas40.AtlasContracts.Streams;
-using CyriRen.Atlas40.AtlasContracts.Users;
 
 using System.IO;
 
@@ -24,7 +18,6 @@ using Microsoft.Win32;
 using Forms = System.Windows.Forms;
 using System.Diagnostics;
 
-using CyriRen.Atlas40.AtlasClientServiceApp.Model;
 using CyriRen.Atlas40.AtlasClientServiceApp.ViewModel;
 
 namespace CyriRen.Atlas40.AtlasClientServiceApp.UserControls

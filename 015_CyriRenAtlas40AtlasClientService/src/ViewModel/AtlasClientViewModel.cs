@@ -8,10 +8,13 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp.ViewModel
     using System.ServiceModel;
     using System.Xml;
 
+    using CyriRen.Atlas40.AtlasClientServiceAppShared;
     using CyriRen.Atlas40.AtlasCommon;
+    using CyriRen.Atlas40.AtlasCommon.Client;
     using CyriRen.Atlas40.AtlasCommon.LicensingUtilities;
     using CyriRen.Atlas40.AtlasCommon.UserInterface;
     using CyriRen.Atlas40.AtlasCommonClient;
+    using License = CyriRen.Atlas40.AtlasCommon.LicensingUtilities.License;
 
     public class AtlasClientViewModel : INotifyPropertyChanged
     {
@@ -59,15 +62,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp.ViewModel
                 // AtlasUserConfig holds, including its Title.
                 if (selected != null)
                 {
-                    this._activeConfig.LocalCustomEnabled = selected.LocalCustomEnabled;
-                    this._activeConfig.LocalCustomPath = selected.LocalCustomPath;
-                    this._activeConfig.LoggingEnabled = selected.LoggingEnabled;
-                    this._activeConfig.LogPath = selected.LogPath;
-                    this._activeConfig.PortNumber = selected.PortNumber;
-                    this._activeConfig.ServerName = selected.ServerName;
-                    this._activeConfig.SharedPath = selected.SharedPath;
-                    this._activeConfig.Title = selected.Title;
-                    this._activeConfig.WebService = selected.WebService;
+                    this._activeConfig = selected.Clone();
                 }
             }
         }
@@ -156,7 +151,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp.ViewModel
                               null,
                               default(DateTime),
                               default(LicType),
-                              AtlasVersion.BuildNumber(),
+                              AtlasVersion.BuildNumber,
                               MachineInfo.IsInVirtualMachine(),
                               false,
                               false,
@@ -214,7 +209,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp.ViewModel
                             string domainName;
                             string loginName;
                             ClientService.ExtractUserNameAndDomain(this.LoginViewModel.Username, out loginName, out domainName);
-                            var result = LicUtil.ActivateLicense(this.GenerateLicense(), null, domainName, loginName, this.LoginViewModel.Password, AtlasFileStream.AtlasIOLocation.Local);
+                            var result = LicUtil.ActivateLicense(this.GenerateLicense(), null, domainName, loginName, this.LoginViewModel.Password, AtlasFile.AtlasIOLocation.Local, false, false, false);
                             errorMsg = result.ErrorMsg;
                         }
 
@@ -228,7 +223,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp.ViewModel
                             this.ActivationViewModel.LicenseKey = string.Empty;
 
                             //re-validate login after successful activation
-                            this.LoginViewModel.ValidatedLoginAsync();
+                            this.LoginViewModel.ValidatedLoginAsync(null);
                         }
                         else
                         {
@@ -307,7 +302,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp.ViewModel
                 ClientService.ExtractUserNameAndDomain(
                     loginSettings.Username, out loginName, out domainName);
                 var result = LicUtil.ValidateLicense(
-                    this.GenerateLicense(), null, loginName, domainName, loginSettings.Password, AtlasFileStream.AtlasIOLocation.Local);
+                    this.GenerateLicense(), null, loginName, domainName, loginSettings.Password, AtlasFile.AtlasIOLocation.Local, false, false, false);
                 errorMsg = result.ErrorMsg;
             }
 
@@ -414,12 +409,8 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp.ViewModel
                     NotificationType.Information,
                     NotificationMessageType.Event);
 
-                string title = activeConfig.Title;
-                // For example, a title of "Main" gives "Cache\Main\AtlasClientCache*.cache". The
-                // pattern is passed to AtlasFileStream.Delete with its wildcard as is.
-                string path = string.Format("Cache\\{0}\\AtlasClientCache{1}.cache", title, "*");
-
-                AtlasFileStream.Delete(path);
+                // Every cache file the client service wrote for the configuration's connections.
+                ClientServiceIO.ClearCache(activeConfig);
 
                 this.AtlasClientView.NotifyMessage(
                     string.Format(STR_CACHE_CLEARED, this.GetActiveConnectionTitle()),
@@ -533,7 +524,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp.ViewModel
             try
             {
                 // save connection settings
-                List<AtlasUserConfig> configuration = this.ConnectionConfigViewModel.GetConnectionConfigurations(ConnectionConfigViewModel.ConnectionConfigType.Local);
+                AtlasUserConfigurations configuration = this.ConnectionConfigViewModel.GetConnectionConfigurations(ConnectionConfigViewModel.ConnectionConfigType.Local);
 
                 // saving only local config since connection config for shared is save via admin console and read-only to all
                 ClientServiceIO.Save(configuration, null);

@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
-using CyriRen.Atlas40.AtlasClientServiceLibrary.Configuration;
+using CyriRen.Atlas40.AtlasClientServiceAppShared;
+using CyriRen.Atlas40.AtlasCommon.Client;
 
 namespace CyriRen.Atlas40.AtlasClientServiceApp.ViewModel
 {
@@ -243,23 +244,23 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp.ViewModel
                     {
                         Title = configName
                     };
+                newConnectionConfig =
+                    new AtlasConnectionViewModel(newConnectionConfigModel);
                 // Only the logging and path settings are taken from the active entry. Server, port
                 // and web service are left at the model defaults.
                 if (ActiveConnectionConfig != null)
                 {
-                    newConnectionConfigModel.LoggingEnabled =
+                    newConnectionConfig.LoggingEnabled =
                         ActiveConnectionConfig.LoggingEnabled;
-                    newConnectionConfigModel.LogPath =
+                    newConnectionConfig.LogPath =
                         ActiveConnectionConfig.LogPath;
-                    newConnectionConfigModel.LocalCustomEnabled =
+                    newConnectionConfig.LocalCustomEnabled =
                         ActiveConnectionConfig.LocalCustomEnabled;
-                    newConnectionConfigModel.LocalCustomPath =
+                    newConnectionConfig.LocalCustomPath =
                         ActiveConnectionConfig.LocalCustomPath;
-                    newConnectionConfigModel.SharedPath =
+                    newConnectionConfig.SharedPath =
                         ActiveConnectionConfig.SharedPath;
                 }
-                newConnectionConfig =
-                    new AtlasConnectionViewModel(newConnectionConfigModel);
                 ConnectionConfigurations.Add(newConnectionConfig);
                 if (isSelectDefault)
                 {
@@ -337,7 +338,11 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp.ViewModel
                 AtlasUserConfig newConnectionConfigModel =
                     new AtlasUserConfig
                     {
-                        Title = configName,
+                        Title = configName
+                    };
+                newConnectionConfig =
+                    new AtlasConnectionViewModel(newConnectionConfigModel)
+                    {
                         LocalCustomEnabled = copyConfig.LocalCustomEnabled,
                         LocalCustomPath = copyConfig.LocalCustomPath,
                         LoggingEnabled = copyConfig.LoggingEnabled,
@@ -347,8 +352,6 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp.ViewModel
                         PortNumber = copyConfig.PortNumber,
                         WebService = copyConfig.WebService
                     };
-                newConnectionConfig =
-                    new AtlasConnectionViewModel(newConnectionConfigModel);
                 ConnectionConfigurations.Add(newConnectionConfig);
                 ActiveConnectionConfig = newConnectionConfig;
             }

@@ -10,7 +10,8 @@ using CyriRen.Atlas40.AtlasCommon.AxType;
 using CyriRen.Atlas40.AtlasCommon.Exceptions;
 using CyriRen.Atlas40.AtlasCommon.UserInterface;
 using CyriRen.Atlas40.AtlasCommonClient;
-using CyriRen.Atlas40.AtlasClientServiceApp.Registration;
+using CyriRen.Atlas40.AtlasClientServiceAppShared;
+using CyriRen.Atlas40.AtlasClientServiceAppShared.Registration;
 
 namespace CyriRen.Atlas40.AtlasClientServiceApp.ViewModel
 {
@@ -270,6 +271,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp.ViewModel
             {
 
                 var title = _atlasClientViewModel.GetActiveConnectionTitle();
+                var connectionName = _atlasClientViewModel.GetActiveConnection().DataConnections[0].ConnectionName;
                 NotifyMessage(String.Format(STR_PRELOADING_DATASOURCE, title, Environment.NewLine),
                     NotificationType.Information, NotificationMessageType.Comment, null);
 
@@ -278,12 +280,12 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp.ViewModel
                 sourceList.Add(autoGenSource); // always include the default application datasources
 
                 //For uploads
-                if (_atlasClientViewModel.UserSettings.UploadDataSource != null && _atlasClientViewModel.UserSettings.UploadDataSource.LastUsedSettings.Count > 0)
+                if (_atlasClientViewModel.UserSettings.UploadDataSource != null && _atlasClientViewModel.UserSettings.UploadDataSource.DataSourceMRU(title, connectionName).Count > 0)
                 {
                     // Only the most recent upload setting, at index 0, is preloaded. An empty list
                     // adds nothing.
-                    var uploadSetting = _atlasClientViewModel.UserSettings.UploadDataSource.LastUsedSettings[0];
-                    sourceList.Add(AtlasDataSourceSettings.LoadFromXML(uploadSetting));
+                    var uploadSetting = _atlasClientViewModel.UserSettings.UploadDataSource.DataSourceMRU(title, connectionName)[0];
+                    sourceList.Add(AtlasDataSourceSettings.LoadOrCreate(uploadSetting));
                 }
       
                 var cache = new Dictionary<string, object>();
@@ -308,11 +310,11 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp.ViewModel
                                 // Any other value throws and aborts the preload.
                                 if (type.Equals(DataSourceType.Table.ToString()))
                                 {
-                                    dataSource = proxy.AotTable(name);
+                                    dataSource = proxy.AotTable(connectionName, name, false);
                                 }
                                 else if (type.Equals(DataSourceType.View.ToString()))
                                 {
-                                    dataSource = proxy.AotView(name);
+                                    dataSource = proxy.AotView(connectionName, name, false);
                                 }
                                 else
                                 {

@@ -90,7 +90,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary.CacheManager
         private void BuildCacheIndex(string cacheName, IEnumerable<FieldDescription> fields)
         {
             //Indexes only first schema fields, i.e. not DataAreaId field
-            var indexCols = fields.Where(field => field.IsSchemaField && field.Field.Aggregation == AggregationType.Undefined).Select(field => field.DbName).ToArray();
+            var indexCols = fields.Where(field => field.IsSchemaField && field.Field.Aggregation == Aggregation.None).Select(field => field.DbName).ToArray();
             if (indexCols.Any())
             {
                 string sql = DBHelper.BuildCreateIndexSql(cacheName, indexCols);
@@ -387,7 +387,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary.CacheManager
         {
             if (query == null) return false;
             if (query.PrimaryDataSource == null) return false;
-            return (query.PrimaryDataSource.DataSourceType == DataSourceType.CacheTable);
+            return (query.PrimaryDataSource.DataSourceType == DataSourceType.Cache);
         }
 
         #region Private methods
@@ -410,7 +410,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary.CacheManager
             }
             else
             {
-                bool isRanked = query.QueryType == QueryType.Select_WithRanking;
+                bool isRanked = query.QueryType == QueryType.Superlative;
                 string isSummary = query.hasAggregation() ? "Summary" : "List";
                 // The number comes from the current count, so after a delete a generated name can
                 // match an existing cache; CreateCacheEntry then replaces that entry.
@@ -457,7 +457,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary.CacheManager
                 return null;
             //Generating simple query
             var query = new QueryImpl();
-            var ds = new DataSource(DataSourceType.CacheTable, cacheName);
+            var ds = new DataSource(DataSourceType.Cache, cacheName);
             query.AddDataSource(ds);
             var columns = new List<Column>();
             foreach (var field in cache.Fields)

@@ -209,16 +209,16 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary.CacheManager
 
             // Paging window
             string pageString, rowsString;
-            if (query.Attributes.TryGetValue(CyriRen.Atlas40.AtlasCommon.Type.AtlasQueryAttributeName.IndexFrom, out pageString))
+            if (query.Attributes.TryGetValue(CyriRen.Atlas40.AtlasCommon.Type.AtlasQueryAttributeName.PageStartIndex, out pageString))
             {
-                if (query.Attributes.TryGetValue(CyriRen.Atlas40.AtlasCommon.Type.AtlasQueryAttributeName.NumberOfRows, out rowsString))
+                if (query.Attributes.TryGetValue(CyriRen.Atlas40.AtlasCommon.Type.AtlasQueryAttributeName.PageLimit, out rowsString))
                 {
                     int page, rows;
                     if (int.TryParse(pageString, out page) && int.TryParse(rowsString, out rows))
                     {
-                        // IndexFrom is one-based, hence the minus one; both attributes must be
-                        // present and numeric or no paging is applied. For example IndexFrom 21
-                        // and NumberOfRows 20 start at offset 20 and take 20 rows.
+                        // PageStartIndex is one-based, hence the minus one; both attributes must be
+                        // present and numeric or no paging is applied. For example PageStartIndex 21
+                        // and PageLimit 20 start at offset 20 and take 20 rows.
                         sqlQuery.TopRange(page - 1, rows);
                     }
                 }

@@ -41,6 +41,15 @@ namespace CyriRen.Atlas40.AtlasCommon.Type
         CSIMode,
         LevelIndent,
         ReportTitleStyle,
-        CacheName
+        CacheName,
+        Query_Wrapper,
+        LookupReturnValue,
+        Dataview_LookupReturnColumn,
+        LookupType,
+        Language,
+        ChartType,
+        Measure,
+        PivotLevels,
+        ClearDuplicates
     }
 }

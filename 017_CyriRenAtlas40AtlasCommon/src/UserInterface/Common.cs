@@ -21,16 +21,30 @@ namespace CyriRen.Atlas40.AtlasCommon.UserInterface
   {
     Balloon = 1,
     MessageBox = 2,
-    StatusBar = 4
+    StatusBar = 4,
+    Information = 8,
+    Warning = 16,
+    Error = 32,
+    Complete = 64,
+    Connected = 128,
+    NotStarted = 256
   }
   /// <summary>
-  /// Implicit values 0 to 2 in declaration order.
+  /// Implicit values from 0 in declaration order.
   /// </summary>
   public enum NotificationMessageType
   {
     Success,
     Error,
-    Information
+    Information,
+    Alert,
+    Comment,
+    Event,
+    Debug,
+    Dialog,
+    BalloonTooltip,
+    TitleBubbleNotification,
+    ActivationProcess
   }
 
   /// <summary>

@@ -453,7 +453,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                 {
                     foreach (Column footerColumn in outputColumn.FooterColumns)
                     {
-                        if (!footerColumn.Aggregation.Equals(Aggregation.NotSet))
+                        if (!footerColumn.Aggregation.Equals(Aggregation.None))
                         {
                             // A footer aggregate points to the first output column that shows its
                             // field, or -1 when there is none.
@@ -471,7 +471,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
             _iGroupByLabelKey = ReportQuery.ICrossTabFieldKey(Column.CrossTabColumnType.Label);
             // Date grouping in an earlier group column forces missing periods on the label column,
             // so that every period column exists for every item.
-            if (ReportQuery.Columns[_iGroupByLabelKey].DataRounding != Column.DataRoundingType.DoNotGroupByDate)
+            if (ReportQuery.Columns[_iGroupByLabelKey].DataRounding != Column.DataRoundingType.None)
             {
                 // then when we have a grouping column on the crosstab labels we need
                 //  to show missing periods so that all rows are returned with the 
@@ -487,7 +487,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
             CrosstabValueColumns = new List<Column>();
             foreach (Column column in ReportQuery.Columns)
             {
-                if (column.CrossTab == Column.CrossTabColumnType.ValueAggregation)
+                if (column.CrossTab == Column.CrossTabColumnType.Value)
                 {
                     CrosstabValueColumns.Add(column);
                 }
@@ -496,7 +496,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
 
             // get the distinct crosstab label values
             CrossTabLabels = new List<object>();
-            Column.DataRoundingType dataRoundingGrouping = Column.DataRoundingType.DoNotGroupByDate;
+            Column.DataRoundingType dataRoundingGrouping = Column.DataRoundingType.None;
 
             if (ReportQuery.Columns[_iGroupByLabelKey].ShowMissingPeriods)
             {
@@ -504,7 +504,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                 // the level at which the crosstab labels are recalculated.
                 for (int i = _groups.Count - 1; i > -1; i--)
                 {
-                    if (ReportQuery.Columns[i].DataRounding.Equals(Column.DataRoundingType.DoNotGroupByDate))
+                    if (ReportQuery.Columns[i].DataRounding.Equals(Column.DataRoundingType.None))
                     {
                         continue;
                     }
@@ -514,7 +514,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                 }
             }
 
-            if (!dataRoundingGrouping.Equals(Column.DataRoundingType.DoNotGroupByDate))
+            if (!dataRoundingGrouping.Equals(Column.DataRoundingType.None))
             {
                 // Labels come from the first item of the first group, and are recalculated for
                 // each item in ProcessGroupItem.
@@ -542,7 +542,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                 // sort the cross label values so that the columns appear in order
                 CrossTabLabels = ClientUtility.ListSort(CrossTabLabels);
 
-                if (ReportQuery.Columns[_iGroupByLabelKey].DataRounding != Column.DataRoundingType.DoNotGroupByDate)
+                if (ReportQuery.Columns[_iGroupByLabelKey].DataRounding != Column.DataRoundingType.None)
                 {
                     if (ReportQuery.Columns[_iGroupByLabelKey].Attributes.ContainsKey(ColumnAttributes.FromValue)
                         || ReportQuery.Columns[_iGroupByLabelKey].Attributes.ContainsKey(ColumnAttributes.ToValue))
@@ -611,10 +611,10 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                     // order. ProcessGroupItem relies on this order when it relabels them.
                     Column reportColumn = new Column(fieldOutputField, OutputColumns.Count); 
 
-                    reportColumn.CrossTab = Column.CrossTabColumnType.ValueCrossTab;
+                    reportColumn.CrossTab = Column.CrossTabColumnType.Output;
                     reportColumn.CrossTabValue = crossTabLabel;
 
-                    reportColumn.ColumnType = ColumnType.Fields;
+                    reportColumn.ColumnType = ColumnType.AXField;
                     reportColumn.Order = OutputColumns.Count;
                     reportColumn.Aggregation = crosstabValueColumn.Aggregation;
                     reportColumn.Key = crosstabValueColumn.Key;
@@ -635,8 +635,8 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                     fieldOutputField.Label = string.Format("Total - {0}",crosstabValueColumn.Label);
                     Column reportColumn = new Column(fieldOutputField, OutputColumns.Count);
 
-                    reportColumn.CrossTab = Column.CrossTabColumnType.ValueCrossTabTotal;
-                    reportColumn.ColumnType = ColumnType.Fields;
+                    reportColumn.CrossTab = Column.CrossTabColumnType.Total;
+                    reportColumn.ColumnType = ColumnType.AXField;
 
                     reportColumn.Order = OutputColumns.Count;
                     // 2012-07-15 this column holds a crosstab total so the next value
@@ -664,8 +664,8 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                         // add as many footer columns for each data column
                         switch (outputColumn.CrossTab)
                         {
-                            case Column.CrossTabColumnType.ValueCrossTab:
-                            case Column.CrossTabColumnType.ValueCrossTabTotal:
+                            case Column.CrossTabColumnType.Output:
+                            case Column.CrossTabColumnType.Total:
                                 string key = outputColumn.Fields[0].Key + "." + outputColumn.CrossTab;
                                 if (!tempFooters.ContainsKey(key))
                                 {
@@ -675,7 +675,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                                 // each field and type. Each output column gets its own clone.
                                 footers.Add(ObjectCopier.Clone(tempFooters[key]));
                                 break;
-                            case Column.CrossTabColumnType.ValueAggregation:
+                            case Column.CrossTabColumnType.Value:
                             default: // Column.CrossTabColumnType.None
                                 // Plain columns take the group's existing footer at their own
                                 // output column number. This must run before the output column
@@ -724,7 +724,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                 {
                     break;
                 }
-                else if (groupColumn.DataRounding.Equals(Column.DataRoundingType.DoNotGroupByDate))
+                else if (groupColumn.DataRounding.Equals(Column.DataRoundingType.None))
                 {
                     continue;
                 }
@@ -754,7 +754,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                 group.Key = groupColumn.FieldKey;
                 // The top level's distinct values come from all records. Deeper levels are limited
                 // to the parent item's value and rounding.
-                group.Items = ClientUtility.DataRoundingValues(groupColumn, validRecords, groupColumn.ShowMissingPeriods, null, Column.DataRoundingType.DoNotGroupByDate, _periodResult);
+                group.Items = ClientUtility.DataRoundingValues(groupColumn, validRecords, groupColumn.ShowMissingPeriods, null, Column.DataRoundingType.None, _periodResult);
             }
             else
             {
@@ -781,7 +781,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
             foreach (Column column in ReportQuery.Columns)
             {
                 string key = column.Key;
-                if (!column.DataRounding.Equals(Column.DataRoundingType.DoNotGroupByDate))
+                if (!column.DataRounding.Equals(Column.DataRoundingType.None))
                 {
                     // create a new column which contains the date rounded value
                     if (_dataRounding == null) 
@@ -812,10 +812,10 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
             Column footerColumn = null;
             switch (column.CrossTab)
             {
-                case Column.CrossTabColumnType.ValueCrossTabTotal:
+                case Column.CrossTabColumnType.Total:
                     foreach (Column c in column.FooterColumns)
                     {
-                        if (c.ColumnType.Equals(ColumnType.Fields) && c.Fields[0].Key.Equals(fieldKey))
+                        if (c.ColumnType.Equals(ColumnType.AXField) && c.Fields[0].Key.Equals(fieldKey))
                         {
                             footerColumn = c;
                             break;
@@ -831,7 +831,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
             int outputColumnNo = -1;
             foreach (Column column in OutputColumns)
             {
-                if (column.ColumnType.Equals(ColumnType.Fields) && column.Fields[0].Key.Equals(fieldKey))
+                if (column.ColumnType.Equals(ColumnType.AXField) && column.Fields[0].Key.Equals(fieldKey))
                 {
                     outputColumnNo = column.OutputColumnNo;
                     break;
@@ -985,9 +985,9 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                     {
                         switch (OutputColumns[i].ColumnType)
                         {
-                            case ColumnType.Fields:
+                            case ColumnType.AXField:
                             case ColumnType.Expression:
-                            case ColumnType.Calculation:
+                            case ColumnType.CalculatedField:
                             case ColumnType.Formula:
                                 row[OutputColumns[i].OutputColumnNo] = OutputColumns[i].Label;
                                 break;
@@ -1044,7 +1044,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                                 {
                                     for (int i = _dataColumn; i < OutputColumns.Count; i++)
                                     {
-                                        if (OutputColumns[i].ColumnType.Equals(ColumnType.Fields) && OutputColumns[i].Aggregation.Equals(Aggregation.NotSet) && !OutputColumns[i].Fields[0].isNumeric())
+                                        if (OutputColumns[i].ColumnType.Equals(ColumnType.AXField) && OutputColumns[i].Aggregation.Equals(Aggregation.None) && !OutputColumns[i].Fields[0].isNumeric())
                                         {
                                             drillDown.AddRange(ListDataSourceFieldValue(OutputColumns[i], dataRow[OutputColumns[i].FieldKey]));
                                         }
@@ -1056,7 +1056,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                         for (int i = _dataColumn; i < OutputColumns.Count; i++)
                         {
                             Column outputColumn = OutputColumns[i];
-                            if (!outputColumn.ColumnType.Equals(ColumnType.Fields))
+                            if (!outputColumn.ColumnType.Equals(ColumnType.AXField))
                             {
                                 continue;
                             }
@@ -1070,7 +1070,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                                 object cellValue = dataRow[outputColumn.FieldKey];
                                 if (cellValue != null)
                                 {
-                                    if (outputColumn.FromToDateFormat && !outputColumn.DataRounding.Equals(Column.DataRoundingType.DoNotGroupByDate))
+                                    if (outputColumn.FromToDateFormat && !outputColumn.DataRounding.Equals(Column.DataRoundingType.None))
                                     {
                                         row[outputColumn.OutputColumnNo] = FromToDateFormat(outputColumn, cellValue);
                                     }
@@ -1117,9 +1117,9 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                                     row[outputColumn.OutputColumnNo] = string.Empty;
                                 }
                             }
-                            else if (outputColumn.CrossTab.Equals(Column.CrossTabColumnType.ValueCrossTab) || outputColumn.CrossTab.Equals(Column.CrossTabColumnType.ValueCrossTabTotal))
+                            else if (outputColumn.CrossTab.Equals(Column.CrossTabColumnType.Output) || outputColumn.CrossTab.Equals(Column.CrossTabColumnType.Total))
                             {
-                                if (outputColumn.CrossTab.Equals(Column.CrossTabColumnType.ValueCrossTabTotal) && _hostAppType.Equals(HostAppType.Excel))
+                                if (outputColumn.CrossTab.Equals(Column.CrossTabColumnType.Total) && _hostAppType.Equals(HostAppType.Excel))
                                 {
                                     // In Excel a crosstab total cell is an R1C1 sum of its value
                                     // cells in the same row, not a computed number.
@@ -1134,7 +1134,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                                     // Only the first row under a group item records the drill-down
                                     // for each crosstab cell reference, because the key is shared
                                     // across the rows.
-                                    if (outputColumn.CrossTab.Equals(Column.CrossTabColumnType.ValueCrossTab) && !DrillDownCriteria.ContainsKey(cellReference))
+                                    if (outputColumn.CrossTab.Equals(Column.CrossTabColumnType.Output) && !DrillDownCriteria.ContainsKey(cellReference))
                                     {
                                         drillDown = new List<DataSourceFieldValue>();
                                         if (outputColumn.NullColumn)
@@ -1149,7 +1149,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                                     }
 
                                     double aggregate = CrossTabAggregate(dataRow, outputColumn, recordsIn);
-                                    if (outputColumn.CrossTab.Equals(Column.CrossTabColumnType.ValueCrossTabTotal))
+                                    if (outputColumn.CrossTab.Equals(Column.CrossTabColumnType.Total))
                                     {
                                         if (grpItem != null)
                                         {
@@ -1376,7 +1376,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
             string fieldType = column.Fields[0].Type;
             if (value != null && value != DBNull.Value)
             {
-                if (column.DataRounding.Equals(Column.DataRoundingType.DoNotGroupByDate))
+                if (column.DataRounding.Equals(Column.DataRoundingType.None))
                 {
                     switch (fieldType)
                     {
@@ -1542,9 +1542,9 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
 
             foreach (Column headerColumn in column.HeaderColumns)
             {
-                if (column.ColumnType.Equals(ColumnType.Fields) && headerColumn.ColumnType.Equals(ColumnType.Fields) && column.Fields[0].Key.Equals(headerColumn.Fields[0].Key))
+                if (column.ColumnType.Equals(ColumnType.AXField) && headerColumn.ColumnType.Equals(ColumnType.AXField) && column.Fields[0].Key.Equals(headerColumn.Fields[0].Key))
                 {
-                    if (!column.DataRounding.Equals(Column.DataRoundingType.DoNotGroupByDate) && headerColumn.FromToDateFormat)
+                    if (!column.DataRounding.Equals(Column.DataRoundingType.None) && headerColumn.FromToDateFormat)
                     {
                         item.Label = FromToDateFormat(column, item.Value);
                     }
@@ -1594,7 +1594,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                 StringBuilder record = new StringBuilder();
                 foreach (Column column in _fieldDataColumns)
                 {
-                    if (!column.ColumnType.Equals(ColumnType.Calculation))
+                    if (!column.ColumnType.Equals(ColumnType.CalculatedField))
                         record.Append(records[i][column.FieldKey] + ".");
                 }
 
@@ -1631,7 +1631,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
 
             foreach (Column column in OutputColumns)
             {
-                if (column.CrossTab.Equals(Column.CrossTabColumnType.ValueCrossTab) && column.Fields[0].Key.Equals(totalColumn.Fields[0].Key))
+                if (column.CrossTab.Equals(Column.CrossTabColumnType.Output) && column.Fields[0].Key.Equals(totalColumn.Fields[0].Key))
                 {
                     // This gives the relative column offset of each value column from the total
                     // column. For example, a value column at Order 4 and a total at Order 7 give
@@ -1648,15 +1648,15 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
             {
                 switch (OutputColumns[groupNo].HeaderPageBreak)
                 {
-                    case Column.BreakPosition.BeforeGroup:
-                    case Column.BreakPosition.BeforeAndAfterGroup:
+                    case Column.BreakPosition.Before:
+                    case Column.BreakPosition.Both:
                         _pageBreaks.Add(CurrentRow);
                         break;
                 }
                 switch (OutputColumns[groupNo].HeaderLineBreak)
                 {
-                    case Column.BreakPosition.BeforeGroup:
-                    case Column.BreakPosition.BeforeAndAfterGroup:
+                    case Column.BreakPosition.Before:
+                    case Column.BreakPosition.Both:
                         _data.Add(RowNew());
                         break;
                 }
@@ -1667,15 +1667,15 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
         {
             switch (OutputColumns[groupNo].HeaderPageBreak)
             {
-                case Column.BreakPosition.AfterGroup:
-                case Column.BreakPosition.BeforeAndAfterGroup:
+                case Column.BreakPosition.After:
+                case Column.BreakPosition.Both:
                     _pageBreaks.Add(CurrentRow);
                     break;
             }
             switch (OutputColumns[groupNo].HeaderLineBreak)
             {
-                case Column.BreakPosition.AfterGroup:
-                case Column.BreakPosition.BeforeAndAfterGroup:
+                case Column.BreakPosition.After:
+                case Column.BreakPosition.Both:
                     _data.Add(RowNew());
                     break;
             }
@@ -1685,15 +1685,15 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
         {
             switch (OutputColumns[groupNo].FooterPageBreak)
             {
-                case Column.BreakPosition.BeforeGroup:
-                case Column.BreakPosition.BeforeAndAfterGroup:
+                case Column.BreakPosition.Before:
+                case Column.BreakPosition.Both:
                     _pageBreaks.Add(CurrentRow);
                     break;
             }
             switch (OutputColumns[groupNo].FooterLineBreak)
             {
-                case Column.BreakPosition.BeforeGroup:
-                case Column.BreakPosition.BeforeAndAfterGroup:
+                case Column.BreakPosition.Before:
+                case Column.BreakPosition.Both:
                     _data.Add(RowNew());
                     break;
             }
@@ -1703,15 +1703,15 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
         {
             switch (OutputColumns[groupNo].FooterPageBreak)
             {
-                case Column.BreakPosition.AfterGroup:
-                case Column.BreakPosition.BeforeAndAfterGroup:
+                case Column.BreakPosition.After:
+                case Column.BreakPosition.Both:
                     _pageBreaks.Add(CurrentRow);
                     break;
             }
             switch (OutputColumns[groupNo].FooterLineBreak)
             {
-                case Column.BreakPosition.AfterGroup:
-                case Column.BreakPosition.BeforeAndAfterGroup:
+                case Column.BreakPosition.After:
+                case Column.BreakPosition.Both:
                     _data.Add(RowNew());
                     break;
             }
@@ -1721,7 +1721,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
         {
             switch (column.CrossTab)
             {
-                case Column.CrossTabColumnType.ValueCrossTab:
+                case Column.CrossTabColumnType.Output:
                     // The records are narrowed to this crosstab label value, and then to the
                     // current values of every non-crosstab field column, before the values are
                     // summed.
@@ -1742,7 +1742,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                     column.AggregateValue = accumulated;
 
                     break;
-                case Column.CrossTabColumnType.ValueCrossTabTotal:
+                case Column.CrossTabColumnType.Total:
                     // The total is the sum of the aggregate values most recently stored on the
                     // matching value columns. It therefore depends on those columns being computed
                     // earlier in the same row, which holds because the totals come after them in
@@ -1750,7 +1750,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                     column.AggregateValue = 0;
                     foreach (Column col in OutputColumns)
                     {
-                        if (col.CrossTab.Equals(Column.CrossTabColumnType.ValueCrossTab) && col.Fields[0].Key.Equals(column.Fields[0].Key))
+                        if (col.CrossTab.Equals(Column.CrossTabColumnType.Output) && col.Fields[0].Key.Equals(column.Fields[0].Key))
                         {
                             column.AggregateValue += col.AggregateValue;
                         }
@@ -1765,7 +1765,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
             DataView result = recordsIn;
             foreach (Column outputColumn in OutputColumns)
             {
-                if (outputColumn.CrossTab.Equals(Column.CrossTabColumnType.None) && outputColumn.ColumnType.Equals(ColumnType.Fields))
+                if (outputColumn.CrossTab.Equals(Column.CrossTabColumnType.None) && outputColumn.ColumnType.Equals(ColumnType.AXField))
                 {
                     result = FilterView(result, outputColumn, record[outputColumn.FieldKey]);
                 }
@@ -1816,7 +1816,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
 
                 foreach (Column outputColumn in OutputColumns)
                 {
-                    if (outputColumn.Aggregation.Equals(Aggregation.NotSet))
+                    if (outputColumn.Aggregation.Equals(Aggregation.None))
                     {
                         // 2012-07-02 Added test for TotalLabel
                         if (outputColumn.Attributes.ContainsKey(ColumnAttributes.TotalLabel))
@@ -1842,7 +1842,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                                 }
                                 else
                                 {
-                                    if (!outputColumn.ColumnType.Equals(ColumnType.Calculation))
+                                    if (!outputColumn.ColumnType.Equals(ColumnType.CalculatedField))
                                     {
                                         for (int i = 0; i < itemRecords.Count; i++)
                                         {
@@ -1852,7 +1852,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                                 }
                                 break;
 
-                            case Column.CrossTabColumnType.ValueCrossTabTotal:
+                            case Column.CrossTabColumnType.Total:
                                 if (item != null)
                                 {
                                     if (item.Items == null)
@@ -1875,7 +1875,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                                 }
                                 break;
 
-                            case Column.CrossTabColumnType.ValueCrossTab:
+                            case Column.CrossTabColumnType.Output:
                                 if (outputColumn.NullColumn)
                                 {
                                     for (int i = 0; i < itemRecords.Count; i++)

@@ -1,9 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using Infragistics.Windows.Automation.Peers.DataPresenter;
-using Infragistics.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
-using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
 
 namespace CyriRen.Atlas40.AtlasCommonClient.WPF

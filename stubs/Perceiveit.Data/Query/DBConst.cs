@@ -16,6 +16,21 @@ namespace Perceiveit.Data.Query
             return new DBConst { Value = value };
         }
 
+        public static DBConst Int32(int value)
+        {
+            return new DBConst { Value = value };
+        }
+
+        public static DBConst Double(double value)
+        {
+            return new DBConst { Value = value };
+        }
+
+        public static DBConst Null()
+        {
+            return new DBConst { Value = null };
+        }
+
         public override void BuildStatement(DBStatementBuilder builder)
         {
             builder.WriteLiteral(Value);

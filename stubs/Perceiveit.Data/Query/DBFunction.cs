@@ -87,6 +87,11 @@ namespace Perceiveit.Data.Query
             switch (Operator)
             {
                 case BinaryOp.Subtraction: builder.WriteRaw(" - "); break;
+                case BinaryOp.Add: builder.WriteRaw(" + "); break;
+                case BinaryOp.Multiply: builder.WriteRaw(" * "); break;
+                case BinaryOp.Divide: builder.WriteRaw(" / "); break;
+                case BinaryOp.Concat: builder.WriteRaw(" || "); break;
+                case BinaryOp.Or: builder.WriteRaw(" OR "); break;
                 default: throw new NotSupportedException("Operator " + Operator);
             }
             Right.BuildStatement(builder);

@@ -112,10 +112,20 @@ namespace Perceiveit.Data.Query
             return this;
         }
 
+        public DBSelectQuery GroupBy(string field)
+        {
+            return GroupBy(DBField.Field(field));
+        }
+
         public DBSelectQuery GroupBy(DBClause clause)
         {
             _groupBy.Add(clause);
             return this;
+        }
+
+        public DBSelectQuery OrderBy(string field, Order order)
+        {
+            return OrderBy(DBField.Field(field), order);
         }
 
         public DBSelectQuery OrderBy(DBClause clause, Order order)

@@ -21,5 +21,30 @@ namespace Perceiveit.Data.Query
     /// </summary>
     public abstract class DBClause : DBStatement
     {
+        public DBCalc Plus(DBClause other)
+        {
+            return DBCalc.Calculate(this, BinaryOp.Add, other);
+        }
+
+        public DBCalc Minus(DBClause other)
+        {
+            return DBCalc.Calculate(this, BinaryOp.Subtraction, other);
+        }
+
+        public DBCalc Times(DBClause other)
+        {
+            return DBCalc.Calculate(this, BinaryOp.Multiply, other);
+        }
+
+        public DBCalc Divide(DBClause other)
+        {
+            return DBCalc.Calculate(this, BinaryOp.Divide, other);
+        }
+
+        /// <summary>The logical OR of the two clauses.</summary>
+        public DBCalc Or(DBClause other)
+        {
+            return DBCalc.Calculate(this, BinaryOp.Or, other);
+        }
     }
 }

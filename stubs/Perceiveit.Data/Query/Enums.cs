@@ -19,18 +19,18 @@ namespace Perceiveit.Data.Query
         Descending
     }
 
-    public enum AggregateFunction
-    {
-        Count,
-        Sum,
-        Average,
-        Min,
-        Max
-    }
-
     public enum BinaryOp
     {
-        Subtraction
+        Subtraction,
+        /// <summary>Same as Subtraction (callers use both spellings).</summary>
+        Subtract = Subtraction,
+        Add,
+        Multiply,
+        Divide,
+        /// <summary>String concatenation (||).</summary>
+        Concat,
+        /// <summary>Logical OR (DBClause.Or).</summary>
+        Or
     }
 
     /// <summary>
@@ -39,5 +39,20 @@ namespace Perceiveit.Data.Query
     /// </summary>
     public enum Function
     {
+    }
+}
+
+namespace Perceiveit.Data
+{
+    /// <summary>In the library's root namespace, where its callers name it (Perceiveit.Data.AggregateFunction).</summary>
+    public enum AggregateFunction
+    {
+        Count,
+        Sum,
+        Average,
+        /// <summary>Same as Average (callers use both spellings).</summary>
+        Avg = Average,
+        Min,
+        Max
     }
 }
