@@ -5,7 +5,6 @@ using CyriRen.Atlas6.Common.Metadata;
 using CyriRen.Atlas6.Contracts;
 using CyriRen.Atlas6.ManagementServiceLibrary;
 using CyriRen.Atlas6.CommonClient;
-using CyriRen.Atlas6.Common.PCL.Shared;
 
 namespace CyriRen.Atlas6.ClientServiceLibrary
 {

@@ -58,7 +58,8 @@ namespace CyriRen.Atlas6.ClientServiceLibrary
                                         serverQuery.PrimaryDataSource.OutputFields
                                             [serverQuery.PrimaryDataSource.OutputFieldKey0])
                                     .Name,
-                                searchField: false,
+                                Aggregation.None,
+                                false,
                                 type:
                                     serverQuery.PrimaryDataSource.OutputFields[
                                         serverQuery.PrimaryDataSource.OutputFieldKey0].Type,

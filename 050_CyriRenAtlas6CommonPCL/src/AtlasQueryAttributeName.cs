@@ -45,6 +45,7 @@ namespace CyriRen.Atlas6.Common.PCL
         // Used by CyriRen.Atlas6.ServerServiceLibrary.OLAP (079).
         RowCount,
         // Used by CyriRen.Atlas6.CommonClient (051).
-        BatchUploadReturnFieldName
+        BatchUploadReturnFieldName,
+        LookupRefersTo
     }
 }

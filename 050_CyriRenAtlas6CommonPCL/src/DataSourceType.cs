@@ -18,7 +18,8 @@ namespace CyriRen.Atlas6.Common.PCL
         // Used by CyriRen.Atlas6.ServerServiceLibrary.CRM (072).
         CRM,
         // Used by CyriRen.Atlas6.CommonClient (051).
-        TableValuedFunction, QueryResult, Entity, Local
+        TableValuedFunction, QueryResult, Entity, Local,
+        CalloffSecondary
     }
 
 }

@@ -13,6 +13,10 @@ namespace CyriRen.Atlas6.Common.PCL
         // Used by CyriRen.Atlas6.ServerServiceLibrary.OData (078).
         InsertWithKeyResult, DeleteInsert, JournalLineInsertWithKeyResult, Fetch,
         // Used by CyriRen.Atlas6.ClientServiceLibrary (048).
-        DataOnly
+        DataOnly,
+        BankStatementUpload,
+        JournalUpload,
+        BasicID,
+        ComplexID
     }
 }

@@ -3,7 +3,6 @@ namespace CyriRen.Atlas6.Client.Shared.Proxy
     using Common;
     using Common.Client;
     using Common.Config;
-    using Common.CH;
     using Common.Exceptions;
     using Common.LicensingUtilities;
     using Common.PCL;
@@ -12,7 +11,9 @@ namespace CyriRen.Atlas6.Client.Shared.Proxy
     using Contracts.Contract;
     using ManagementServiceLibrary.Shared;
     using ManagementServiceLibrary.Shared.Contract;
-    using Microsoft.Practices.Unity;
+    using Unity;
+    using Unity.Injection;
+    using Unity.Resolution;
     using System;
     using System.Collections.Generic;
     using System.ServiceModel;

@@ -13,14 +13,10 @@ using CyriRen.Atlas6.Common.LicensingUtilities;
 using CyriRen.Atlas6.Common.Metadata;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.Client;
-using CyriRen.Atlas6.Common.PCL.ConfigurationFactory;
-using CyriRen.Atlas6.Common.PCL.DataProvider.QueryBuilder;
 using CyriRen.Atlas6.Common.PCL.Query;
 using CyriRen.Atlas6.Common.PCL.ServiceType;
-using CyriRen.Atlas6.Common.WebServices;
 using CyriRen.Atlas6.Contracts.Contract;
 using CyriRen.Atlas6.Contracts.Proxy;
-using CyriRen.Atlas6.ManagementService.FileServer;
 using CyriRen.Atlas6.Common.CustomWCFAttributes;
 
 namespace CyriRen.Atlas6.Client.Shared.Proxy
@@ -973,6 +969,46 @@ namespace CyriRen.Atlas6.Client.Shared.Proxy
                 if (Proxy.IsLoggedOn())
                 {
                     return Proxy.RunCacheQuery(query);
+                }
+                else
+                {
+                    throw new LoginRequiredException();
+                }
+            }
+        }
+
+        public IQueryResult GetDateInterval(string connectionName, string dataAreaId)
+        {
+            try
+            {
+                return Proxy.GetDateInterval(connectionName, dataAreaId);
+            }
+            catch (CommunicationException error)
+            {
+                WriteLog(RECOVERY_MESSAGE, error);
+                if (Proxy.IsLoggedOn())
+                {
+                    return Proxy.GetDateInterval(connectionName, dataAreaId);
+                }
+                else
+                {
+                    throw new LoginRequiredException();
+                }
+            }
+        }
+
+        public IQueryResult GetDateIntervalWithNewSystemDate(string connectionName, string dataAreaId, DateTime systemDate)
+        {
+            try
+            {
+                return Proxy.GetDateIntervalWithNewSystemDate(connectionName, dataAreaId, systemDate);
+            }
+            catch (CommunicationException error)
+            {
+                WriteLog(RECOVERY_MESSAGE, error);
+                if (Proxy.IsLoggedOn())
+                {
+                    return Proxy.GetDateIntervalWithNewSystemDate(connectionName, dataAreaId, systemDate);
                 }
                 else
                 {

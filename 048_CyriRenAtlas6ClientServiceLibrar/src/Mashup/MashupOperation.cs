@@ -19,6 +19,7 @@ namespace CyriRen.Atlas6.ClientServiceLibrary.Mashup
     using Perceiveit.Data.Query;
 
     using AggregateFunction = Perceiveit.Data.AggregateFunction;
+    using AtlasType = CyriRen.Atlas6.Common.PCL.AtlasType;
 
     /// <summary>
     /// Loads each server query's rows into its own table in a private in-memory SQLite connection,
@@ -218,10 +219,10 @@ namespace CyriRen.Atlas6.ClientServiceLibrary.Mashup
                                     // total.
                                     queryColumn = DBAggregate.Aggregate(AggregateFunction.Sum, queryField);
                                     break;
-                                case Aggregation.Max:
+                                case Aggregation.Maximum:
                                     queryColumn = DBAggregate.Aggregate(AggregateFunction.Max, queryField);
                                     break;
-                                case Aggregation.Min:
+                                case Aggregation.Minimum:
                                     queryColumn = DBAggregate.Aggregate(AggregateFunction.Min, queryField);
                                     break;
                                 default:

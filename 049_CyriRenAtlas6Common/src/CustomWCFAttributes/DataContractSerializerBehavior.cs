@@ -15,14 +15,14 @@ namespace CyriRen.Atlas6.Common.CustomWCFAttributes
     /// </summary>
     public static class DataContractSerializerBehavior
     {
-        public static void ApplyMaxItemsInObjectGraphBehavior(ChannelFactory channelFactory)
+        public static void ApplyMaxItemsInObjectGraphBehavior(this ChannelFactory channelFactory)
         {
             foreach (OperationDescription operation in channelFactory.Endpoint.Contract.Operations)
             {
                 ApplyMaxItemsInObjectGraphBehavior(operation);
             }
         }
-        public static void ApplyMaxItemsInObjectGraphBehavior(ServiceDescription serviceDescription)
+        public static void ApplyMaxItemsInObjectGraphBehavior(this ServiceDescription serviceDescription)
         {
             foreach (ServiceEndpoint endpoint in serviceDescription.Endpoints)
             {

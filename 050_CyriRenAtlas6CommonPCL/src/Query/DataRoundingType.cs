@@ -9,7 +9,7 @@ namespace CyriRen.Atlas6.Common.PCL.Query
         Day, Week, Month, Quarter, Year, LedgerPeriod, None, Period,
         // Used by CyriRen.Atlas6.CommonClient (051).
         NoRounding = None,
-        // Used by CyriRen.Atlas6.ClientServiceLibrary (048): rounded only when the value is evaluated.
-        WhenEvaluating
+        // Used by CyriRen.Atlas6.ClientServiceLibrary (048): not rounded in the query, only when the value is evaluated.
+        WhenEvaluating = None
     }
 }

@@ -7,6 +7,9 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Query
         /// </summary>
         Balance, Table,
         // Used by CyriRen.Atlas6.CommonClient (051): a number formula is a balance, a text formula fills one cell.
-        Number = Balance, String = Table, Column = Table
+        Number = Balance, String = Table, Column = Table,
+        // Used by Atlas6.Formulas (025) and Atlas6.FormulasThreaded (026): the single value a balance formula gives.
+        SingleValue = Balance, Single = Balance,
+        Value
     }
 }

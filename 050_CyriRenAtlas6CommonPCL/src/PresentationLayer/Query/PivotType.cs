@@ -5,6 +5,7 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Query
         /// <summary>
         /// A matrix and a pivot are two different ways to lay out grouped data.
         /// </summary>
-        Matrix, Pivot
+        Matrix, Pivot,
+        Columnar
     }
 }

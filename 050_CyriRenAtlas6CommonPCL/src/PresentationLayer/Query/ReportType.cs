@@ -10,7 +10,9 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Query
         /// </summary>
         ReportList,
 
-        ReportSummary
+        ReportSummary,
+        Table,
+        Columnar
 
 
 
