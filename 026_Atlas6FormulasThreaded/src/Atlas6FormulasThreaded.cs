@@ -5,7 +5,6 @@ using ExcelDna.Integration;
 using CyriRen.Atlas6.Client.Shared.Proxy;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.Metadata;
-using CyriRen.Atlas6.Common.Engines.Helpers;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.CommonClient.AddIn.Excel.Parser;
 

@@ -33,7 +33,10 @@ namespace CyriRen.Atlas6.Common
             UI = 14,   //used by CyriRen.Atlas6.ManagementStudio.MVM (066)
             Atlas = 15,   //used by CyriRen.Atlas6.ManagementStudio.MVM (066)
             General = 16,   //used by CyriRen.Atlas6.CommonClient (051)
-            Presentation = 17   //used by CyriRen.Atlas6.CommonClient (051)
+            Presentation = 17,   //used by CyriRen.Atlas6.CommonClient (051)
+            AddInForExcel = 18,   //used by Atlas6.Formulas (025)
+            Designer = 19,   //app name; used by CyriRen.Atlas6.ManagementStudio (065)
+            ClientService = 20   //app name; used by CyriRen.Atlas6.Client.MVM (046), the Atlas 6 Client
         }
 
         public static string Name

@@ -26,6 +26,14 @@ namespace Microsoft.Office.Interop.Excel
         bool DisplayAlerts { get; set; }
         bool UserControl { get; set; }
         bool ShowWindowsInTaskbar { get; set; }
+        bool ScreenUpdating { get; set; }
+        bool EditDirectlyInCell { get; set; }
+        bool Ready { get; }
+        int Hwnd { get; }
+        string Version { get; }
+        XlMousePointer Cursor { get; set; }
+        dynamic StatusBar { get; set; }
+        AutoCorrect AutoCorrect { get; }
 
         /// <summary>Excel's indexed property Range[Cell1, Cell2].</summary>
         IndexedRange Range { get; }
@@ -34,10 +42,22 @@ namespace Microsoft.Office.Interop.Excel
         Range get_Range(object Cell1, object Cell2 = null);
 
         Range Intersect(Range Arg1, Range Arg2);
+        Range Union(Range Arg1, Range Arg2);
+        dynamic Evaluate(object Name);
         dynamic InputBox(string Prompt, object Title = null, object Default = null, object Left = null, object Top = null, object HelpFile = null, object HelpContextID = null, object Type = null);
         dynamic ConvertFormula(object Formula, XlReferenceStyle FromReferenceStyle, object ToReferenceStyle = null, object ToAbsolute = null, object RelativeTo = null);
         void CalculateFull();
         void CalculateFullRebuild();
+    }
+
+    public interface AutoCorrect
+    {
+        bool AutoFillFormulasInLists { get; set; }
+    }
+
+    public class AutoCorrectClass : AutoCorrect
+    {
+        public bool AutoFillFormulasInLists { get; set; } = true;
     }
 
     public class ApplicationClass : Application
@@ -56,6 +76,9 @@ namespace Microsoft.Office.Interop.Excel
             DisplayAlerts = true;
             UserControl = true;
             ShowWindowsInTaskbar = true;
+            ScreenUpdating = true;
+            EditDirectlyInCell = true;
+            Cursor = XlMousePointer.xlDefault;
         }
 
         public Workbooks Workbooks { get { return _workbooks; } }
@@ -91,6 +114,22 @@ namespace Microsoft.Office.Interop.Excel
         public bool DisplayAlerts { get; set; }
         public bool UserControl { get; set; }
         public bool ShowWindowsInTaskbar { get; set; }
+        public bool ScreenUpdating { get; set; }
+        public bool EditDirectlyInCell { get; set; }
+        public XlMousePointer Cursor { get; set; }
+
+        /// <summary>The status bar text, or false when Excel shows its own.</summary>
+        public dynamic StatusBar { get; set; } = false;
+
+        public AutoCorrect AutoCorrect { get; } = new AutoCorrectClass();
+
+        /// <summary>The in-memory host is never busy with a dialog or an edit.</summary>
+        public bool Ready { get { return true; } }
+
+        /// <summary>The in-memory host has no window: its handle is 0.</summary>
+        public int Hwnd { get { return 0; } }
+
+        public string Version { get { return "16.0"; } }
 
         public IndexedRange Range { get; }
 
@@ -104,6 +143,32 @@ namespace Microsoft.Office.Interop.Excel
         public Range Intersect(Range Arg1, Range Arg2)
         {
             return RangeClass.Intersect((RangeClass)Arg1, (RangeClass)Arg2);
+        }
+
+        public Range Union(Range Arg1, Range Arg2)
+        {
+            return RangeClass.Union((RangeClass)Arg1, (RangeClass)Arg2);
+        }
+
+        /// <summary>
+        /// The cells an address or name refers to, a number, or text in quotes; anything else is
+        /// Excel's #NAME? error value (the in-memory host evaluates no formulas).
+        /// </summary>
+        public dynamic Evaluate(object Name)
+        {
+            string text = Convert.ToString(Name, System.Globalization.CultureInfo.InvariantCulture).Trim();
+            if (text.StartsWith("=")) text = text.Substring(1);
+            double number;
+            if (double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number)) return number;
+            if (text.Length > 1 && text.StartsWith("\"") && text.EndsWith("\"")) return text.Substring(1, text.Length - 2).Replace("\"\"", "\"");
+            try
+            {
+                return get_Range(text);
+            }
+            catch (ArgumentException)
+            {
+                return -2146826259;
+            }
         }
 
         /// <summary>The in-memory host has no one to answer: the box is cancelled, which Excel reports as false.</summary>
@@ -131,6 +196,9 @@ namespace Microsoft.Office.Interop.Excel
         public void CalculateFullRebuild()
         {
         }
+
+        /// <summary>The cells copied last (Range.Copy), which PasteSpecial pastes.</summary>
+        internal RangeClass Clipboard { get; set; }
 
         /// <summary>What the last Find looked for; FindNext looks for it again.</summary>
         internal string LastFind { get; set; }

@@ -51,6 +51,36 @@ namespace Microsoft.Office.Interop.Excel
             return (columnAbsolute ? "$" : "") + ColumnName(column) + (rowAbsolute ? "$" : "") + row;
         }
 
+        private static readonly Regex A1Reference = new Regex(@"(?<![A-Za-z0-9_])(\$?)([A-Z]{1,3})(\$?)([0-9]+)(?![0-9A-Za-z_(\[])");
+        private static readonly Regex R1C1Reference = new Regex(@"(?<![A-Za-z0-9_])R(\[-?[0-9]+\]|[0-9]+)?C(\[-?[0-9]+\]|[0-9]+)?(?![0-9A-Za-z_(])");
+
+        /// <summary>The formula's A1 references in R1C1 style: absolute parts by number (R2C3), relative ones as offsets from the cell (R[-1]C).</summary>
+        public static string ToR1C1(string formula, int row, int column)
+        {
+            return A1Reference.Replace(formula, m =>
+            {
+                int r = int.Parse(m.Groups[4].Value), c = ColumnNumber(m.Groups[2].Value);
+                return "R" + (m.Groups[3].Value == "$" ? r.ToString() : Offset(r - row)) + "C" + (m.Groups[1].Value == "$" ? c.ToString() : Offset(c - column));
+            });
+        }
+
+        /// <summary>The formula's R1C1 references in A1 style, for the cell at row and column.</summary>
+        public static string FromR1C1(string formula, int row, int column)
+        {
+            return R1C1Reference.Replace(formula, m =>
+            {
+                string r = m.Groups[1].Value, c = m.Groups[2].Value;
+                string rowPart = r.StartsWith("[") || r == "" ? (row + (r == "" ? 0 : int.Parse(r.Trim('[', ']')))).ToString() : "$" + r;
+                string columnPart = c.StartsWith("[") || c == "" ? ColumnName(column + (c == "" ? 0 : int.Parse(c.Trim('[', ']')))) : "$" + ColumnName(int.Parse(c));
+                return columnPart + rowPart;
+            });
+        }
+
+        private static string Offset(int offset)
+        {
+            return offset == 0 ? "" : "[" + offset + "]";
+        }
+
         /// <summary>The sheet name as a reference writes it: quoted when it holds more than letters, digits and '_'.</summary>
         public static string SheetPrefix(string sheetName)
         {

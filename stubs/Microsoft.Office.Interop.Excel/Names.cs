@@ -21,7 +21,9 @@ namespace Microsoft.Office.Interop.Excel
         string Name { get; set; }
         string NameLocal { get; }
         dynamic RefersTo { get; }
+        dynamic RefersToR1C1 { get; set; }
         Range RefersToRange { get; }
+        void Delete();
     }
 
     public class NamesClass : Names
@@ -55,11 +57,16 @@ namespace Microsoft.Office.Interop.Excel
             var name = Find(text);
             if (name == null)
             {
-                name = new NameClass(_workbook, text);
+                name = new NameClass(_workbook, this, text);
                 _names.Add(name);
             }
             name.RefersTo = refersTo;
             return name;
+        }
+
+        internal void Remove(NameClass name)
+        {
+            _names.Remove(name);
         }
 
         internal NameClass Find(string name)
@@ -76,16 +83,30 @@ namespace Microsoft.Office.Interop.Excel
     public class NameClass : Name
     {
         private readonly WorkbookClass _workbook;
+        private readonly NamesClass _names;
 
-        internal NameClass(WorkbookClass workbook, string name)
+        internal NameClass(WorkbookClass workbook, NamesClass names, string name)
         {
             _workbook = workbook;
+            _names = names;
             Name = name;
         }
 
         public string Name { get; set; }
         public string NameLocal { get { return Name; } }
         public dynamic RefersTo { get; internal set; }
+
+        /// <summary>What the name refers to with its cell references in R1C1 style (all absolute, as a name's are).</summary>
+        public dynamic RefersToR1C1
+        {
+            get { return CellAddress.ToR1C1((string)RefersTo, 1, 1); }
+            set { RefersTo = CellAddress.FromR1C1((string)value, 1, 1); }
+        }
+
+        public void Delete()
+        {
+            _names.Remove(this);
+        }
 
         /// <summary>The cells the name refers to; Excel raises an error when it refers to no cells (e.g. "=#REF!").</summary>
         public Range RefersToRange

@@ -74,6 +74,7 @@ namespace Microsoft.Office.Interop.Excel
             public double Size = 11;
             public string FontName = "Calibri";
             public string Hyperlink;
+            public int IndentLevel;
 
             public Cell Clone()
             {
@@ -259,5 +260,13 @@ namespace Microsoft.Office.Interop.Excel
         {
             return Enumerable.Empty<PivotTable>().GetEnumerator();
         }
+    }
+}
+
+namespace Microsoft.Office.Interop.Excel
+{
+    /// <summary>A window showing a workbook; the in-memory host shows none.</summary>
+    public interface Window
+    {
     }
 }

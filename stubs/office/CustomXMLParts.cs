@@ -28,6 +28,8 @@ namespace Microsoft.Office.Core
     {
         string XML { get; }
         string Text { get; set; }
+        string NodeValue { get; set; }
+        void ReplaceChildSubtree(string XML, CustomXMLNode OldNode);
         void Delete();
     }
 
@@ -111,6 +113,21 @@ namespace Microsoft.Office.Core
         {
             get { return _node.InnerText; }
             set { _node.InnerText = value; }
+        }
+
+        /// <summary>The value of an attribute or text node (null for an element, as in the DOM).</summary>
+        public string NodeValue
+        {
+            get { return _node.Value; }
+            set { _node.Value = value; }
+        }
+
+        /// <summary>Puts the XML in place of the child node OldNode.</summary>
+        public void ReplaceChildSubtree(string XML, CustomXMLNode OldNode)
+        {
+            var fragment = _node.OwnerDocument.CreateDocumentFragment();
+            fragment.InnerXml = XML;
+            _node.ReplaceChild(fragment, ((CustomXMLNodeClass)OldNode)._node);
         }
 
         public void Delete()
