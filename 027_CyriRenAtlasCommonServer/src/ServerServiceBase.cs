@@ -273,9 +273,10 @@ namespace CyriRen.Atlas.CommonServer
         public virtual License ActivateLicense(License licenseDetails, string userName, string proxyUserName,
             string proxyDomain, string proxyPassword, ConcurrentLicenseType concurrentLicenseType, Guid clientSessionId)
         {
-            var licensingServerProxy = new ServerLicensingResilientProxy(this, LicensingServerName, LicensingServerPort);
+            ServerLicensingResilientProxy licensingServerProxy = null;
             try
             {
+                licensingServerProxy = new ServerLicensingResilientProxy(this, LicensingServerName, LicensingServerPort);
                 License licenseActivated =
                 licensingServerProxy.ActivateLicense(licenseDetails, userName, proxyUserName, proxyDomain, proxyPassword, Environment.MachineName, PortNumber, concurrentLicenseType, clientSessionId);
                 ResilientProxy.CloseProxy(licensingServerProxy.Instance);
@@ -284,13 +285,13 @@ namespace CyriRen.Atlas.CommonServer
             catch (EndpointNotFoundException ex)
             {
                 AtlasEventLog.Write(ex);
-                ResilientProxy.CloseProxy(licensingServerProxy.Instance);
+                ResilientProxy.CloseProxy(licensingServerProxy?.Instance);
                 throw new Exception("Unable to connect to your local licensing server. Please make sure that your Atlas Licensing Windows Service is started.", ex);
             }
             catch (Exception ex)
             {
                 AtlasEventLog.Write(ex);
-                ResilientProxy.CloseProxy(licensingServerProxy.Instance);
+                ResilientProxy.CloseProxy(licensingServerProxy?.Instance);
                 throw;
             }
         }
@@ -302,9 +303,10 @@ namespace CyriRen.Atlas.CommonServer
         /// <returns>Whether the user's license exists</returns>
         public virtual bool LicenseExist(string userName)
         {
-            var licensingServerProxy = new ServerLicensingResilientProxy(this, LicensingServerName, LicensingServerPort);
+            ServerLicensingResilientProxy licensingServerProxy = null;
             try
             {
+                licensingServerProxy = new ServerLicensingResilientProxy(this, LicensingServerName, LicensingServerPort);
                 bool licenseExist = licensingServerProxy.LicenseExist(userName);
                 ResilientProxy.CloseProxy(licensingServerProxy.Instance);
                 return licenseExist;
@@ -312,13 +314,13 @@ namespace CyriRen.Atlas.CommonServer
             catch (EndpointNotFoundException ex)
             {
                 AtlasEventLog.Write(ex);
-                ResilientProxy.CloseProxy(licensingServerProxy.Instance);
+                ResilientProxy.CloseProxy(licensingServerProxy?.Instance);
                 throw new Exception("Unable to connect to your local licensing server. Please make sure that your Atlas Licensing Windows Service is started.", ex);
             }
             catch (Exception ex)
             {
                 AtlasEventLog.Write(ex);
-                ResilientProxy.CloseProxy(licensingServerProxy.Instance);
+                ResilientProxy.CloseProxy(licensingServerProxy?.Instance);
                 throw;
             }
         }
@@ -329,9 +331,10 @@ namespace CyriRen.Atlas.CommonServer
         public virtual License ValidateLicense(License licenseDetails, string userName, string proxyUserName,
             string proxyDomain, string proxyPassword, Guid clientSessionId)
         {
-            var licensingServerProxy = new ServerLicensingResilientProxy(this, LicensingServerName, LicensingServerPort);
+            ServerLicensingResilientProxy licensingServerProxy = null;
             try
             {
+                licensingServerProxy = new ServerLicensingResilientProxy(this, LicensingServerName, LicensingServerPort);
                 License licenseValidated =
                 licensingServerProxy.ValidateLicense(licenseDetails, userName, proxyUserName, proxyDomain, proxyPassword, Environment.MachineName, PortNumber, clientSessionId);
                 ResilientProxy.CloseProxy(licensingServerProxy.Instance);
@@ -340,13 +343,13 @@ namespace CyriRen.Atlas.CommonServer
             catch (EndpointNotFoundException ex)
             {
                 AtlasEventLog.Write(ex);
-                ResilientProxy.CloseProxy(licensingServerProxy.Instance);
+                ResilientProxy.CloseProxy(licensingServerProxy?.Instance);
                 throw new Exception("Unable to connect to your local licensing server. Please make sure that your Atlas Licensing Windows Service is started.", ex);
             }
             catch (Exception ex)
             {
                 AtlasEventLog.Write(ex);
-                ResilientProxy.CloseProxy(licensingServerProxy.Instance);
+                ResilientProxy.CloseProxy(licensingServerProxy?.Instance);
                 throw;
             }
         }
@@ -386,16 +389,17 @@ namespace CyriRen.Atlas.CommonServer
         {
             if (IsServerBasedLicensing() && session != null && session.Invalid == false)
             {
-                var licensingClient = new ServerLicensingResilientProxy(this, LicensingServerName, LicensingServerPort);
+                ServerLicensingResilientProxy licensingClient = null;
                 try
                 {
+                    licensingClient = new ServerLicensingResilientProxy(this, LicensingServerName, LicensingServerPort);
                     licensingClient.RemoveUsers(new List<Guid> {session.ClientSessionId});
                     ResilientProxy.CloseProxy(licensingClient.Instance);
                 }
                 catch (Exception ex)
                 {
                     AtlasEventLog.Write(ex);
-                    ResilientProxy.CloseProxy(licensingClient.Instance);
+                    ResilientProxy.CloseProxy(licensingClient?.Instance);
                 }
             }
         }

@@ -34,7 +34,9 @@ namespace CyriRen.Atlas6.Common
             ManagementService,
             CommonAppData,
             // Used by CyriRen.Atlas6.ManagementStudio.MVM (066): the studio's saved connection settings.
-            Shared
+            Shared,
+            // Used by CyriRen.Atlas6.Client.MVM (046): the user's roaming application data folder.
+            Roaming
         }
 
         /// <summary>
@@ -47,6 +49,7 @@ namespace CyriRen.Atlas6.Common
             switch (location)
             {
                 case AtlasIOLocation.AppData:
+                case AtlasIOLocation.Roaming:
                     dir = Path.Combine(AppData, ApplicationName);
                     break;
                 case AtlasIOLocation.Common:

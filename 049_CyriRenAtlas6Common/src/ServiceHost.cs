@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 using CyriRen.Atlas6.Common.CustomWCFAttributes;
 
@@ -25,6 +27,20 @@ namespace CyriRen.Atlas6.Common
         public ServiceHost(T singletonInstance, params Uri[] baseAddresses)
             : base(singletonInstance, baseAddresses)
         {
+        }
+
+        /// <summary>
+        /// Endpoints read from config each get their own binding, and two endpoints of one service
+        /// share a port under Mono only when they share one Binding instance: endpoints of the same
+        /// binding configuration are given the first one's.
+        /// </summary>
+        protected override void ApplyConfiguration()
+        {
+            base.ApplyConfiguration();
+            foreach (ServiceEndpoint endpoint in Description.Endpoints)
+            {
+                endpoint.Binding = Description.Endpoints.First(e => e.Binding.GetType() == endpoint.Binding.GetType() && e.Binding.Name == endpoint.Binding.Name).Binding;
+            }
         }
     }
 

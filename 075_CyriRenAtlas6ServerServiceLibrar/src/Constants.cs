@@ -70,7 +70,15 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.DB.Resources
             ShowDialogMessage,
             SetWaitCursor,
             RestoreCursor,
-            LaunchLlblGenOrOpenDownloadPage
+            LaunchLlblGenOrOpenDownloadPage,
+            CloseWindow,
+            Exception,
+            Output,
+            PublishProject,
+            ServiceStateUpdate,
+            UpdateServiceList,
+            LoadEnumListForEnumViewModelRequested,
+            LoadInheritedTypeListForInheritTypeViewModelRequested
         }
         #endregion
 

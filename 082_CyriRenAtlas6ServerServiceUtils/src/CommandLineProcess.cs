@@ -59,7 +59,7 @@ namespace CyriRen.Atlas6.ServerServiceUtils
                                     // second argument is taken as the project to build.
                                     if (this.Arguments.Count().Equals(2))
                                     {
-                                        Console.WriteLine(Designer.DB.MVM.Utils.DataAccess.ProjectBuild(Arguments.ToList()[1].ToString()));
+                                        Console.WriteLine(Designer.DB.MVM.Utils.DataAccess.ProjectBuild(arguments.ToList()[1]));
                                     }
                                     break;
                                 case "managementservicebackuppath":
@@ -253,7 +253,7 @@ namespace CyriRen.Atlas6.ServerServiceUtils
         {
             // The key is scoped by machine and instance, for example "HOST1.Sales.Id", so one ini
             // can hold ids for several machines. FileUpdateIni reads the same format.
-            return string.Format("{0}.{1}.Id", Environment.GetEnvironmentVariable("COMPUTERNAME"), instanceName);
+            return string.Format("{0}.{1}.Id", Environment.MachineName, instanceName);
         }
 
         protected override void SetupIniWrite(String iniFilename = null)

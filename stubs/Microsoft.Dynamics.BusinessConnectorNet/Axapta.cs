@@ -24,7 +24,7 @@
 //         <FieldGroup Name=".." Label=".."> <DataField Name=".."/> </FieldGroup>
 //         <Index Name=".." AllowDuplicates="No"> <DataField Name=".."/> </Index>
 //         <Relation Name=".." Table=".."> <Link Field=".." RelatedField=".."/> <Link RelatedField=".." Value=".."/> </Relation>
-//         <Method Name=".."/>
+//         <Method Name=".." Field=".."/>  (Field: a display method returning that field's stored value)
 //       </Table>
 //       <Enum Name=".." Id=".." Label=".."> <Element Name=".." EnumValue="0" Label=".."/> </Enum>
 //       <Type Name=".." Id=".." Type=".." Extends=".." StringSize=".." ArrayLength="1" Label=".." HelpText="..">
@@ -56,7 +56,8 @@
 //   sysLabel::labelId2String, xUserInfo::find, xDataArea::checkAccessible, TreeNode::findNode,
 //   DateTimeUtil::get/setSystemDateTime, Atlas4SupportFunction::get/setSystemDate,
 //   NumberSeq::newGetNumFromId, SecurityRights::construct. Application code (table methods,
-//   other classes, jobs, AOT queries) is not there: calling it raises XppException.
+//   other classes, jobs, AOT queries) is not there: calling it raises XppException (a table method
+//   declared with a Field returns that field).
 //   Queries: ranges in the X++ range syntax (a,b  !a  a..b  <a  >a  wildcards  "literal"; ranges on
 //   one field are alternatives), addLink/addRelation joins with joinMode 0 inner, 1 outer, 2 exists,
 //   3 not exists; addSortField/addOrderByField(field, 0 asc | 1 desc); orderMode 1 = group by the

@@ -337,11 +337,15 @@ namespace Microsoft.Dynamics.BusinessConnectorNet
         #endregion
 
         /// <summary>
-        /// Table methods are application code, which the stand-in does not have: every call fails
-        /// as X++ does for an unknown method.
+        /// Table methods are application code, which the stand-in does not have: a method the data
+        /// declares with a Field (a display method, e.g. LedgerPeriodCode's FromDate) returns that
+        /// field's stored value; every other call fails as X++ does for an unknown method.
         /// </summary>
         public object Call(string methodName, params object[] paramList)
         {
+            var method = Table.Node.Child("Methods")?.Children.FirstOrDefault(m => string.Equals(m.Name, methodName, StringComparison.OrdinalIgnoreCase));
+            if (method?.Get("Field") != null)
+                return get_Field(method.Get("Field"));
             throw Session.Error(string.Format("Method '{0}' in table '{1}' is not available (the AX stand-in has no application code).", methodName, Table.Name));
         }
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.ServiceModel;
 using System.Xml.Linq;
 using CyriRen.Atlas6.Common.PCL;
+using CyriRen.Atlas6.Contracts.Proxy;
 using TestSupport;
 using Xunit;
 
@@ -19,7 +20,7 @@ namespace AX.Tests
         private const string ServiceExe = "CyriRen.Atlas6.ServerWindowsService.AX.exe";
 
         [Fact]
-        public void TheServiceStartsAndRefusesALogonTheManagementServiceDidNotValidate()
+        public void TheServiceStartsServesItsAdministrationAndRefusesALogonTheManagementServiceDidNotValidate()
         {
             string folder = Path.Combine(Path.GetTempPath(), "ax-service-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
@@ -51,6 +52,10 @@ namespace AX.Tests
                 try
                 {
                     Assert.Equal(DataPlatform.NavSp1U2R2, client.GetDataPlatform());
+                    // The management service and Management Studio call AdministrativeService on the same port.
+                    var admin = new AdministrativeServiceClient(Atlas6Service.Binding(), new EndpointAddress(string.Format("net.tcp://localhost:{0}/AdministrativeService", port)));
+                    Assert.Contains("AX2009", admin.GetServiceName());
+                    admin.Abort();
                     Assert.ThrowsAny<FaultException>(() => client.Logon(new LogonCredential
                     {
                         UserName = "admin", Password = "axpass", MachineUserName = "admin", ClientSessionId = Guid.NewGuid()

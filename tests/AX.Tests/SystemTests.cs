@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using CyriRen.Atlas6.Common.PCL.Query;
 using Xunit;
 
 namespace AX.Tests
@@ -26,6 +27,20 @@ namespace AX.Tests
             Assert.Equal("Eroeffnungssaldo", german["@ATL100"]);
             Assert.Equal("Debitoren", german["@SYS11307"]);
             Assert.Equal("Customers", users["@SYS11307"]);
+        }
+
+        [Fact]
+        public void DateIntervalListsTheLedgerPeriodsOfTheAskedCompany()
+        {
+            Guid id = _host.Logon("admin", "", "axpass").Id;
+
+            IQueryResult periods = _host.Client.GetDateInterval(id, "nzl");
+
+            Assert.Equal(1, periods.Count());
+            periods.InitReader();
+            Assert.True(periods.Read());
+            Assert.Equal("CM", periods.GetValue("Table.LedgerPeriodCode.Code"));
+            Assert.Equal(new DateTime(2026, 3, 31), periods.GetValue("Table.LedgerPeriodCode.ToDate"));
         }
     }
 }

@@ -123,6 +123,22 @@ namespace Management.Tests
             proxy.RemoveService(db);
         }
 
+        /// <summary>
+        /// A data service asks through a proxy of its own for each call and closes it after (052's
+        /// CloseMangementServiceProxy), so the close must not hold a logon up.
+        /// </summary>
+        [Fact]
+        public void AProxyClosesWithoutWaiting()
+        {
+            var proxy = _host.Proxy();
+            proxy.GetServiceName();
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+
+            proxy.CloseProxy();
+
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), watch.Elapsed.ToString());
+        }
+
         [Fact]
         public void ActivationIsRefusedByTheLicensingService()
         {

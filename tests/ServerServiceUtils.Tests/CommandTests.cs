@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
+using TestSupport;
 using Xunit;
 
 namespace CyriRen.Atlas6.ServerServiceUtils.Tests
@@ -52,15 +53,18 @@ namespace CyriRen.Atlas6.ServerServiceUtils.Tests
         }
 
         [Fact]
-        public void InstallAxLaysOutTheAxServiceHostFiles()
+        public void InstallAxLaysOutAnInstanceThatStarts()
         {
             using (var utils = new UtilsRunner())
             {
-                ErrorText(utils.Run("install", "InstanceName=Ax1", "DataPlatform=Ax2012", "ServicePort=9710", "AXServerName=localhost", "AXServerPort=2712"));
+                var port = Ports.Free();
+                ErrorText(utils.Run("install", "InstanceName=Ax1", "DataPlatform=Ax2012", "ServicePort=" + port, "AXServerName=localhost", "AXServerPort=2712", "LicensingServerName=localhost", "LicensingServerPort=9605"));
 
-                Assert.Equal(new[] { "CyriRen.Atlas6.ServerServiceLibrary.AX.dll", "CyriRen.Atlas6.ServerWindowsService.AX.exe", "CyriRen.Atlas6.ServerWindowsService.AX.exe.config", "Microsoft.Dynamics.BusinessConnectorNet.dll", "config.xml" },
-                    Directory.GetFiles(utils.In("Ax1")).Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal));
                 Assert.Equal("Ax2012", AppSetting(utils.In("Ax1", "CyriRen.Atlas6.ServerWindowsService.AX.exe.config"), "DataPlatform"));
+                // The host loads the shared assemblies (CommonServer, ServerServiceLibrary.Resources, Unity...) from the instance folder.
+                using (MonoProcess.Service(utils.In("Ax1", "CyriRen.Atlas6.ServerWindowsService.AX.exe"), utils.In("Ax1")).WaitForPort(port))
+                {
+                }
             }
         }
 
@@ -133,6 +137,8 @@ namespace CyriRen.Atlas6.ServerServiceUtils.Tests
                 Assert.Contains("[Server0]", lines);
                 Assert.Contains("InstanceName=Sales", lines);
                 Assert.Contains("CubeName=Sales", lines);
+                // The key the setupini reader (Update/FileUpdateIni) takes the instance's id from.
+                Assert.Contains(lines, line => line.StartsWith(Environment.MachineName + ".Sales.Id="));
             }
         }
 
@@ -145,6 +151,28 @@ namespace CyriRen.Atlas6.ServerServiceUtils.Tests
 
                 Assert.Equal(0, result.ExitCode);
                 Assert.Contains($"File not found '{utils.In("CyriRen.Atlas6.GeneratedCode.DB.csproj")}'.", result.Output);
+            }
+        }
+
+        [Fact]
+        public void BuildDbProjectPreparesTheGeneratedProjectsInTheFolderGiven()
+        {
+            using (var utils = new UtilsRunner())
+            {
+                var code = utils.In("GeneratedCode");
+                Directory.CreateDirectory(Path.Combine(code, "Properties"));
+                foreach (var project in new[] { "CyriRen.Atlas6.GeneratedCode.DB.csproj", "CyriRen.Atlas6.GeneratedCode.DBDBSpecific.csproj" })
+                {
+                    File.WriteAllText(Path.Combine(code, project), "<Project xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\"><PropertyGroup /><PropertyGroup Condition=\" '$(Configuration)|$(Platform)' == 'Release|AnyCPU' \"><OutputPath>Properties\\bin\\</OutputPath></PropertyGroup><ItemGroup><Compile Include=\"Properties\\AssemblyInfo.cs\" /></ItemGroup></Project>");
+                }
+                File.WriteAllText(Path.Combine(code, "Properties", "AssemblyInfo.cs"), "[assembly: System.Reflection.AssemblyVersion(\"1.0.0.0\")]");
+
+                // The build itself runs msbuild from %WINDIR%, which is Windows' own.
+                Assert.Contains("msbuild.exe", utils.Run("builddbproject", code).Output);
+
+                Assert.StartsWith("/* Atlas version", File.ReadAllText(Path.Combine(code, "DataAccessAdapter.cs")));
+                Assert.Equal(596, new FileInfo(Path.Combine(code, "AtlasGeneratedCode.snk")).Length);
+                Assert.Contains("<Compile Include=\"DataAccessAdapter.cs\" />", File.ReadAllText(Path.Combine(code, "CyriRen.Atlas6.GeneratedCode.DBDBSpecific.csproj")));
             }
         }
 

@@ -6,6 +6,9 @@ namespace CyriRen.Atlas6.Common.Client
     public enum LogonState
     {
         LoggedOut = 0,
-        LoggedIn = 1
+        LoggedIn = 1,
+        // The same state under the names CyriRen.Atlas6.Client.MVM (046) reads it by.
+        Logon = LoggedIn,
+        Login = LoggedIn
     }
 }

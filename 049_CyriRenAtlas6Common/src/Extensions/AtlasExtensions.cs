@@ -259,7 +259,7 @@ namespace CyriRen.Atlas6.Common.Extensions
         /// returns a BufferedTemporary entity describing the result. Only the first server query of
         /// the primary master query is changed. Null input returns null.
         /// </summary>
-        public static Entity CreateLocalCacheEntity(Entity cacheEntity, ClientQuery query)
+        public static Entity CreateLocalCacheEntity(this Entity cacheEntity, ClientQuery query)
         {
             if (cacheEntity == null || query == null)
             {

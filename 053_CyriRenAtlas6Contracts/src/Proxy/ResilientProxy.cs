@@ -78,8 +78,11 @@ namespace CyriRen.Atlas6.Contracts.Proxy
                 try
                 {
                     // Calling Close on a faulted channel throws, so those states go straight to
-                    // Abort.
-                    if (Proxy.State == CommunicationState.Closing || Proxy.State == CommunicationState.Closed || Proxy.State == CommunicationState.Faulted)
+                    // Abort. Mono's duplex client ends its session on Abort as on Close, but its
+                    // Close then waits out the whole close timeout for a receive-loop signal it
+                    // never gives, so under Mono a duplex proxy is aborted.
+                    if (Proxy.State == CommunicationState.Closing || Proxy.State == CommunicationState.Closed || Proxy.State == CommunicationState.Faulted
+                        || (Proxy is DuplexClientBase<TChannel> && Type.GetType("Mono.Runtime") != null))
                     {
                         Proxy.Abort();
                     }

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Resources;
 using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 
@@ -204,7 +205,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.Resources
       AtlasEventLog.Write(string.Format("Install.ServiceInstall: '{0}' ({1}) in '{2}', {3} files", serviceConfig.InstanceName, serviceConfig.DataPlatform, serviceConfig.ServicePath, installFiles.Count), EventLogEntryType.Information);
 
       Directory.CreateDirectory(serviceConfig.ServicePath);
-      foreach (var installFile in installFiles)
+      foreach (var installFile in SharedFiles().Concat(installFiles))
       {
         InstallFileWrite(serviceConfig.ServicePath, installFile);
       }
@@ -215,6 +216,23 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.Resources
       ServiceRegister(serviceConfig);
       if (serviceStart)
         ServiceUtils.ServiceStart(serviceConfig);
+    }
+
+    /// <summary>
+    /// The files every data service host loads besides its own (this part's resources "Common_*"),
+    /// carried Deflate-compressed by the platform installer (build/InstallerPayload.targets).
+    /// </summary>
+    private static readonly string[] SharedFilenames =
+    {
+      "CyriRen.Atlas6.Common.dll", "CyriRen.Atlas6.Common.PCL.dll", "CyriRen.Atlas6.CommonServer.dll", "CyriRen.Atlas6.Contracts.dll",
+      "CyriRen.Atlas6.LicensingProxy.dll", "CyriRen.Atlas6.ManagementServiceLibrary.Shared.dll", "CyriRen.Atlas6.ServerServiceLibrary.Resources.dll",
+      "Perceiveit.Data.dll", "System.Data.SQLite.dll", "Unity.Abstractions.dll", "Unity.Container.dll", "System.Runtime.CompilerServices.Unsafe.dll"
+    };
+
+    private IEnumerable<InstallFile> SharedFiles()
+    {
+      var resources = new ResourceManager(GetType().Namespace + ".Properties.Resources", GetType().Assembly);
+      return SharedFilenames.Select(f => new InstallFile(f, new InstallFileContent((byte[])resources.GetObject("Common_" + f.Replace('.', '_')), true)));
     }
 
     /// <summary>
