@@ -15,6 +15,8 @@ namespace CyriRen.Atlas6.Common.PCL
         Database,
         MultipleFieldSum,
         // Used by CyriRen.Atlas6.CommonClient (051).
-        Values
+        Values,
+        // Used by CyriRen.Atlas6.Controls.MVM (055) wizards.
+        Custom, NotApplicable, Total, Unknown
     }
 }

@@ -46,6 +46,8 @@ namespace CyriRen.Atlas6.Common.PCL
         RowCount,
         // Used by CyriRen.Atlas6.CommonClient (051).
         BatchUploadReturnFieldName,
-        LookupRefersTo
+        LookupRefersTo,
+        // Used by CyriRen.Atlas6.Controls.MVM (055) uploads.
+        OverwritePreviousImportedData, HasInventDim, MakeNewInventDim, LookupInventDim
     }
 }

@@ -11,7 +11,9 @@ namespace CyriRen.Atlas6.Common.PCL
         ManagedColumn,
         Rank,
         RunningBalance,
-        Percentage
+        Percentage,
+        // Used by CyriRen.Atlas6.Controls.MVM (055) uploads.
+        CustomRow
     }
     
 }

@@ -22,6 +22,14 @@ namespace CyriRen.Atlas6.Common.PCL
         Generic,
         // Used by CyriRen.Atlas6.ManagementStudio.MVM (066).
         DB, Trial, LocalDesigner, AgileDataProvider, VirtualDataPortAdmin, Atlas_v3,
-        MsSqlExpress, FaDb, SapHana, PostgreSql, MsOle, Excel, HiveMetaStore, OracleNetManaged, MongoDb
+        MsSqlExpress, FaDb, SapHana, PostgreSql, MsOle, Excel, HiveMetaStore, OracleNetManaged, MongoDb,
+        // Used by CyriRen.Atlas6.Controls.MVM (055) wizards.
+        NAV2009, NAV2013, NAV2013_SQL, NAV4_SQL, NAV2016CSIDE_SQL, Relational,
+        // Used by CyriRen.Atlas6.Controls.MVM (055) uploads.
+        OracleFusion,
+        // Used by CyriRen.Atlas6.Controls.MVM (055) root: sample services per platform version.
+        PostgreSql93, SqlServer2008, SqlServer2012, SqlServer2014, AmazonAthena, Redshift, Couchbase,
+        // Used by CyriRen.Atlas6.Controls.MVM (055) field lookups.
+        Ax2012Memory, Ax6CU4, DesktopFlatFile, DesktopBelvorN, DesktopOdbc, DesktopTrailBalance
     }
 }

@@ -19,7 +19,9 @@ namespace CyriRen.Atlas6.Common.PCL
         CRM,
         // Used by CyriRen.Atlas6.CommonClient (051).
         TableValuedFunction, QueryResult, Entity, Local,
-        CalloffSecondary
+        CalloffSecondary,
+        // Used by CyriRen.Atlas6.Controls.MVM (055) wizards.
+        Relation
     }
 
 }

@@ -8,6 +8,8 @@ namespace CyriRen.Atlas6.Common.PCL
         /// </summary>
         InConnectionWithBalance,
         OnceOnly,
-        EveryLine
+        EveryLine,
+        // Used by CyriRen.Atlas6.Controls.MVM (055) wizards.
+        AlwaysUse
     }
 }

@@ -17,6 +17,22 @@ namespace CyriRen.Atlas6.Common.PCL
         BankStatementUpload,
         JournalUpload,
         BasicID,
-        ComplexID
+        ComplexID,
+        CalculationOnly,
+        Cache,
+        ExcelWorkbookUpload,
+        ExcelWebQueryUpload,
+        WordDocumentUpload,
+        PowerPointUpload,
+        // Used by CyriRen.Atlas6.Controls.MVM (055) wizards.
+        FormulaBasedReverseReversals, MultiLinedReverseReversals, UploadSummary, Value,
+        // Used by CyriRen.Atlas6.Controls.MVM (055) uploads: append/find-replace/update uploads and their templates
+        // insert/replace/update; a journal upload is its header's type, the second journal kind loads as JournalUpload.
+        Append = Insert, FindReplace = Replace, PrUploadAppend = Insert, PrUploadUpdate = Update, PrUploadFindReplace = Replace,
+        PrJournalHeaderCreate = JournalHeader, PrJournalLinesCreate = JournalLine,
+        Create = JournalHeader, Journal = JournalHeader, Journals = JournalHeader, TableDataImport = JournalHeader,
+        ExtendedJournal = JournalUpload, ProposedJournals = JournalUpload, TableDataImportExpansion = JournalUpload,
+        // Used by CyriRen.Atlas6.Controls.MVM (055) batch and upload samples.
+        PositionInformation, WaisTextQueries, Notifications, Parts, OrFlow, UploadSoft
     }
 }

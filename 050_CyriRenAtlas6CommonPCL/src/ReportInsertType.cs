@@ -7,6 +7,8 @@ namespace CyriRen.Atlas6.Common.PCL
         /// </summary>
         CellsVertically, CellsHorisontally, Columns, Rows, OverWrite,
         // Used by CyriRen.Atlas6.CommonClient (051).
-        ShiftTableDown = Rows, ShiftTableRight = Columns, ShiftCellsRight = CellsHorisontally
+        ShiftTableDown = Rows, ShiftTableRight = Columns, ShiftCellsRight = CellsHorisontally,
+        // Used by CyriRen.Atlas6.Controls.MVM (055) wizards.
+        Merge
     }
 }

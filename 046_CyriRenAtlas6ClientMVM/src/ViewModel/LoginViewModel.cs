@@ -19,6 +19,7 @@ using CyriRen.Atlas6.CommonClient.WPF;
 using CyriRen.Atlas6.Common.LicensingUtilities;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Comparer;
+using User = CyriRen.Atlas6.ManagementServiceLibrary.Shared.User;
 
 using CyriRen.Atlas6.Client.Shared;
 using CyriRen.Atlas6.Common.PCL.ServiceType;

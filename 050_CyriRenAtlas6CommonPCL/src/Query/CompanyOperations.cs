@@ -10,7 +10,7 @@ namespace CyriRen.Atlas6.Common.PCL.Query
         /// <summary>
         /// Creates a DataAreaId filter with an empty value.
         /// </summary>
-        public static FieldString CreateDataAreaIdFilter(IServerQuery query)
+        public static FieldString CreateDataAreaIdFilter(this IServerQuery query)
         {
             return GetDataAreaIdFilter(query) ?? new FieldString(query.PrimaryDataSource, "DataAreaId", String.Empty);
         }
@@ -138,7 +138,7 @@ namespace CyriRen.Atlas6.Common.PCL.Query
         /// <summary>
         /// returns a field and if the DataSource.RangeFields already contains a DataAreaId filter returns that one instead.
         /// </summary>
-        public static FieldString GetOrCreateDataAreaIdFilter(IServerQuery query)
+        public static FieldString GetOrCreateDataAreaIdFilter(this IServerQuery query)
         {
             FieldString field = CreateDataAreaIdFilter(query);
             DataSource ds = query.PrimaryDataSource;
@@ -163,7 +163,7 @@ namespace CyriRen.Atlas6.Common.PCL.Query
         /// If no instants is found, GetOrAddDataAreaUploadColumn will add a new UploadColumn
         /// to the input UploadTemplate.Upload.Columns collection as the first column
         /// </summary>
-        public static UploadColumn GetOrAddDataAreaUploadColumn(UploadTemplate template)
+        public static UploadColumn GetOrAddDataAreaUploadColumn(this UploadTemplate template)
         {
             UploadColumn col =
                 template.Columns.FirstOrDefault(col1 => IsDataAreaId(col1.Field.Name));

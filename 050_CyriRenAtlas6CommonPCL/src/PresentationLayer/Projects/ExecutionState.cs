@@ -29,7 +29,9 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects
 
         [EnumMember]
 
-        Skipped
+        Skipped,
+        // Used by CyriRen.Atlas6.Controls.MVM (055) batches: not run yet / to run, done, failed.
+        Pending = Ready, Active = Ready, None = Ready, Successful = Success, Completed = Success, Failed = Error
 
 
 

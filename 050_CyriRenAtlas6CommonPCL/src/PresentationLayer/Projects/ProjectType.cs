@@ -7,7 +7,9 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects
     public enum PageLayout
     {
         Canvas,
-        Dashboard
+        Dashboard,
+        // Used by CyriRen.Atlas6.Controls.MVM (055) drill-down.
+        OnePanel
 
 
     }
@@ -16,7 +18,10 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects
     public enum PageOrientation
     {
         Horizontal,
-        Vertical
+        Vertical,
+        // Used by CyriRen.Atlas6.Controls.MVM (055) drill-down.
+        Side,
+        Full
 
     }
 
@@ -33,7 +38,8 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects
 
         Phone,
 
-        Sidebar
-
+        Sidebar,
+        // Used by CyriRen.Atlas6.Controls.MVM (055) projects: kinds of project.
+        Presentation, InformationWall, Poster, Template
     }
 }

@@ -10,6 +10,10 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Query
         Number = Balance, String = Table, Column = Table,
         // Used by Atlas6.Formulas (025) and Atlas6.FormulasThreaded (026): the single value a balance formula gives.
         SingleValue = Balance, Single = Balance,
-        Value
+        Value = Balance,
+        // Used by CyriRen.Atlas6.Controls.MVM (055): a value formula computes a number, a select formula fills text.
+        ValueFormula = Balance, SelectFormula = Table,
+        // Used by CyriRen.Atlas6.Controls.MVM (055) field editors: a formula whose fields are fixed.
+        Integrated
     }
 }

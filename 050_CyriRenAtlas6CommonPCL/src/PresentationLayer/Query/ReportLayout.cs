@@ -7,6 +7,12 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Query
         /// <summary>
         /// The layout used when a report is written out.
         /// </summary>
-        Tabular, Compact, Sparklines
+        Tabular, Compact, Sparklines,
+        // Used by CyriRen.Atlas6.Controls.MVM (055) wizards.
+        Portrait,
+        // Used by CyriRen.Atlas6.Controls.MVM (055) drill-down.
+        Custom,
+        // Used by CyriRen.Atlas6.Controls.MVM (055) style inspectors: matrix and report layouts.
+        MatrixTable, MatrixCrosstab, MatrixSparkTable, Table, PivotTable
     }
 }

@@ -12,7 +12,11 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Query
 
         ReportSummary,
         Table,
-        Columnar
+        Columnar,
+        // Used by CyriRen.Atlas6.Controls.MVM (055) wizards.
+        List_Totals,
+        // Used by CyriRen.Atlas6.Controls.MVM (055) drill-down.
+        DataCloud
 
 
 
