@@ -31,6 +31,7 @@ namespace CyriRen.Atlas40.AtlasCommon
         ParaStyleName,
         ParaTotalStyleName,
         TotalLabel,
-        OutputColumnNo
+        OutputColumnNo,
+        CustomLabel
     }
 }

@@ -287,14 +287,16 @@ namespace CyriRen.Atlas40.AtlasServerLicensingApp
 			{
 				configFile.Element("AtlasConfiguration").Add(new XElement("AtlasServers"));
 			}
+			// host:port without the web service part is a net.tcp server.
+			string webService = newServer.Length > 2 ? newServer[2] : false.ToString();
 			// Duplicate test: names are compared case-insensitively after localhost is mapped to
 			// the machine name, ports exactly, and webService case-insensitively.
-			if (configFile.Element("AtlasConfiguration").Element("AtlasServers").Elements("Server").Where(el => NoLocalNames(el.Attribute("name").Value).ToLower().Equals(NoLocalNames(newServer[0]).ToLower()) && el.Attribute("port").Value.Equals(newServer[1]) && el.Attribute("webService").Value.ToLower().Equals(newServer[2].ToLower())).SingleOrDefault() == null)
+			if (configFile.Element("AtlasConfiguration").Element("AtlasServers").Elements("Server").Where(el => NoLocalNames(el.Attribute("name").Value).ToLower().Equals(NoLocalNames(newServer[0]).ToLower()) && el.Attribute("port").Value.Equals(newServer[1]) && el.Attribute("webService").Value.ToLower().Equals(webService.ToLower())).SingleOrDefault() == null)
 			{
 				ElementGet(configFile.Root, "AtlasServers").Add(new XElement("Server",
 					new XAttribute("name", NoLocalNames(newServer[0])),
 					new XAttribute("port", newServer[1]),
-					new XAttribute("webService", newServer[2].ToLower().Equals("true").ToString().ToLower())));
+					new XAttribute("webService", webService.ToLower().Equals("true").ToString().ToLower())));
 				updateConfigFile = true;
 			}
 			return updateConfigFile;

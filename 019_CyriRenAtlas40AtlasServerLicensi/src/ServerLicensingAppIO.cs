@@ -137,7 +137,7 @@ namespace CyriRen.Atlas40.AtlasServerLicensingApp
 
         private static string AppConfigFilename()
         {
-            return String.Format("{0}\\{1}", GetAppInstallationFolder(), APP_CONFIG_FILE_NAME);
+            return Path.Combine(GetAppInstallationFolder(), APP_CONFIG_FILE_NAME);
         }
 
 		public static string GetAppInstallationFolder()

@@ -2,7 +2,7 @@ using System;
 using System.Xml;
 using System.Xml.Serialization;
 using System.IO;
-using CyriRen.Atlas40.AtlasCommonClient;
+using CyriRen.Atlas40.AtlasCommon.Client;
 
 namespace CyriRen.Atlas40.AtlasServerServiceApp
 {

@@ -66,7 +66,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceApp
           case 2:
             switch (settingSplitter[0].ToLower())
             {
-              case SettingAXServerName: config.AXServerName = settingSplitter[1]; bConfigChanged = true; continue;
+              case SettingAXServerName: config.DataServerName = settingSplitter[1]; bConfigChanged = true; continue;
               case SettingAXPortNumber: config.AXPortNumber = settingSplitter[1]; bConfigChanged = true; continue;
               case SettingDataPlatform: config.DataPlatform = Install.DataPlatform(settingSplitter[1]); bConfigChanged = true; continue;
               case SettingLicensingServerName: config.LicensingServerName = settingSplitter[1]; bConfigChanged = true; continue;
@@ -147,7 +147,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceApp
         setupIni.IniWriteValue(server, AtlasSetupIni.KeyServerServiceInstance, config.InstanceName);
         setupIni.IniWriteValue(server, AtlasSetupIni.KeyServicePort, config.ServicePort);
         setupIni.IniWriteValue(server, AtlasSetupIni.KeyWebService, config.WebService.ToString());
-        setupIni.IniWriteValue(server, AtlasSetupIni.KeyAXServerName, config.AXServerName);
+        setupIni.IniWriteValue(server, AtlasSetupIni.KeyAXServerName, config.DataServerName);
         setupIni.IniWriteValue(server, AtlasSetupIni.KeyAXServerPort, config.AXPortNumber);
         setupIni.IniWriteValue(server, AtlasSetupIni.KeyDataPlatform, config.DataPlatform);
         setupIni.IniWriteValue(server, AtlasSetupIni.KeyLabelPath, config.LabelPath);
@@ -193,10 +193,10 @@ namespace CyriRen.Atlas40.AtlasServerServiceApp
       {
         // The service name depends on both instance name and data platform, so both must be set
         // for the lookup to find the service.
-        ServerServiceController ssc = new ServerServiceController(ServiceUtils.DataServiceName(serviceConfig.InstanceName, serviceConfig.DataPlatform));
+        ServerServiceController ssc = new ServerServiceController(ServiceUtils.DataServiceServiceName(serviceConfig.InstanceName, serviceConfig.DataPlatform));
         result = ssc.IsRunning();
       }
-      catch (Exception ex) { AtlasEventLog.Write(string.Format("ServerServiceApp.CommandLineProcess: Error communicating with service '{0}'. /n/r {1} ", ServiceUtils.DataServiceName(serviceConfig.InstanceName, serviceConfig.DataPlatform), ex.Message)); }
+      catch (Exception ex) { AtlasEventLog.Write(string.Format("ServerServiceApp.CommandLineProcess: Error communicating with service '{0}'. /n/r {1} ", ServiceUtils.DataServiceServiceName(serviceConfig.InstanceName, serviceConfig.DataPlatform), ex.Message)); }
       return result;
     }
 

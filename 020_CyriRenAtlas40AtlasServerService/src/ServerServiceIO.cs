@@ -61,8 +61,8 @@ namespace CyriRen.Atlas40.AtlasServerServiceApp
         internal static ServerConfig ConfigLoad(string path)
         {
             ServerConfig serverConfig = null;
-            string axPath = string.Format(@"{0}\{1}", path, ServerServiceIO.SERVERCONFIG);
-            string serviceConfig = string.Format(@"{0}\{1}", path, ServerServiceIO.SERVICECONFIG);
+            string axPath = System.IO.Path.Combine(path, ServerServiceIO.SERVERCONFIG);
+            string serviceConfig = System.IO.Path.Combine(path, ServerServiceIO.SERVICECONFIG);
             if (System.IO.File.Exists(axPath) && System.IO.File.Exists(serviceConfig))
             {
                 serverConfig = new ServerConfig();
@@ -80,7 +80,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceApp
                 // logged and the instance is dropped.
                 try
                 {
-                    serverConfig.AXServerName = axDoc.SelectSingleNode("/AtlasConfiguration/ServerName").InnerText;
+                    serverConfig.DataServerName = axDoc.SelectSingleNode("/AtlasConfiguration/ServerName").InnerText;
                     serverConfig.AXPortNumber = axDoc.SelectSingleNode("/AtlasConfiguration/Port").InnerText;
                     serverConfig.LabelPath = axDoc.SelectSingleNode("/AtlasConfiguration/LabelsLocation").InnerText;
 
@@ -179,7 +179,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceApp
                 serverNode = axDoc.CreateElement("ServerName");
                 axNode.AppendChild(serverNode);
             };
-            serverNode.InnerText = config.AXServerName;
+            serverNode.InnerText = config.DataServerName;
             serverNode = axDoc.SelectSingleNode("/AtlasConfiguration/Port");
             if (serverNode == null)
             {
@@ -497,7 +497,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceApp
         /// </summary>
         public static void CacheDelete(ServerConfig serverConfig)
         {
-            AtlasFileStream.Delete(string.Format("{0}.cache", string.Format("Atlas {0} {1} {2} Service", AtlasVersion.VersionNumber(), serverConfig.DataPlatform, serverConfig.InstanceName)), AtlasFileStream.AtlasIOLocation.Common);
+            AtlasFile.Delete(string.Format("{0}.cache", string.Format("Atlas {0} {1} {2} Service", AtlasVersion.VersionNumber(), serverConfig.DataPlatform, serverConfig.InstanceName)), AtlasFile.AtlasIOLocation.Common);
         }
 
 
@@ -515,8 +515,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceApp
         /// </summary>
         public static string CurrentPath()
         {
-            string currentPath = Assembly.GetCallingAssembly().Location;
-            return currentPath.Substring(0, currentPath.LastIndexOf('\\'));
+            return Path.GetDirectoryName(Assembly.GetCallingAssembly().Location);
         }
 
         #endregion Private Methods

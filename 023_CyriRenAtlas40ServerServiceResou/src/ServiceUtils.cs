@@ -123,7 +123,7 @@ namespace CyriRen.Atlas40.ServerServiceResource
         /// Runs sc.exe with the command and the quoted service name and waits for it to exit; its
         /// exit code is not checked.
         /// </summary>
-        private static void ServiceControl(ServerConfig serverConfig, string command)
+        internal static void ServiceControl(ServerConfig serverConfig, string command)
         {
             var startInfo = new ProcessStartInfo(Environment.GetFolderPath(Environment.SpecialFolder.System) + "\\sc.exe");
             var process = new Process();

@@ -8,7 +8,7 @@ using GalaSoft.MvvmLight.Messaging;
 using CyriRen.Atlas.DBDesigner.MVM.Model;
 using CyriRen.Atlas.DBDesigner.MVM.ViewModel;
 using CyriRen.Atlas.DBDesigner.View;
-using CyriRen.Atlas.DBDesigner.MVM.Constants;
+using static CyriRen.Atlas.DBDesigner.MVM.Constants;
 using CyriRen.Atlas40.AtlasCommon;
 
 
@@ -37,35 +37,35 @@ namespace CyriRen.Atlas.DBDesigner
             };
             // Every Register call uses this window as recipient, so Messenger.Unregister(this)
             // would drop all of these handlers together.
-            Messenger.Default.Register<string>(this, MessageToken.ApplicationExit, (message) => this.Close());
-            Messenger.Default.Register<CyriRen.Atlas.DBDesigner.MVM.ViewModel.MainViewModel>(this, MessageToken.NewProject, (msg) =>
+            Messenger.Default.Register<string>(this, MessageToken.ExitApplicationCommand, (message) => this.Close());
+            Messenger.Default.Register<CyriRen.Atlas.DBDesigner.MVM.ViewModel.MainViewModel>(this, MessageToken.CreateNewProjectView, (msg) =>
             {
                 _modalWindow = new NewProject();
                 _modalWindow.ShowDialog();
             });
             // Close is called on the stored window, so this message must only arrive while
             // NewProject is showing; if no dialog was opened first, _modalWindow is null here.
-            Messenger.Default.Register<ProjectProperties>(this, MessageToken.ProjectCreated, (msg) => _modalWindow.Close());
-            Messenger.Default.Register<ProjectProperties>(this, MessageToken.ProjectOpened, (projectProperties) => _modalWindow.Close());
-            Messenger.Default.Register<ProjectProperties>(this, MessageToken.Preferences, (projectProperties) =>
+            Messenger.Default.Register<ProjectProperties>(this, MessageToken.CloseNewProjectView, (msg) => _modalWindow.Close());
+            Messenger.Default.Register<ProjectProperties>(this, MessageToken.ClosePreferencesView, (projectProperties) => _modalWindow.Close());
+            Messenger.Default.Register<ProjectProperties>(this, MessageToken.CreatePreferencesView, (projectProperties) =>
             {
                 _modalWindow = new Preferences();
                 // The properties are sent after the window is created but before ShowDialog,
                 // because ShowDialog blocks until the dialog closes and the message would come too
                 // late.
-                Messenger.Default.Send<ProjectProperties>(projectProperties, MessageToken.ViewModelLocator);
+                Messenger.Default.Send<ProjectProperties>(projectProperties, MessageToken.BroadcastProjectProperties);
                 _modalWindow.ShowDialog();
             }
             );
-            Messenger.Default.Register<ProjectProperties>(this, MessageToken.Publish, (projectProperties) =>
+            Messenger.Default.Register<ProjectProperties>(this, MessageToken.CreatePublishView, (projectProperties) =>
             {
                 _modalWindow = new PublishView();
-                Messenger.Default.Send<ProjectProperties>(projectProperties, MessageToken.ViewModelLocator);
+                Messenger.Default.Send<ProjectProperties>(projectProperties, MessageToken.BroadcastProjectProperties);
                 _modalWindow.ShowDialog();
             }
            );
             //Register for Label Selector
-            Messenger.Default.Register<Type>(this, MessageToken.LabelSelector, (viewModelType) =>
+            Messenger.Default.Register<Type>(this, MessageToken.CreateLabelSelectorView, (viewModelType) =>
             {
                 var labelSelector = new CyriRen.Atlas.DBDesigner.View.LabelSelector();
                 // The source type is set on the static view model before ShowDialog so the
@@ -76,7 +76,7 @@ namespace CyriRen.Atlas.DBDesigner
             );
 
             //Register messages for Open and Save file
-            Messenger.Default.Register<NotificationMessageAction<string>>(this, MessageToken.LoadFile, (callback) =>
+            Messenger.Default.Register<NotificationMessageAction<string>>(this, MessageToken.CreateOpenFileDialog, (callback) =>
             {
                 OpenFileDialog openFileDialog = new OpenFileDialog();
                 // ShowDialog returns a nullable bool; the callback runs only on an explicit true,
@@ -85,7 +85,7 @@ namespace CyriRen.Atlas.DBDesigner
                     callback.Execute(openFileDialog.FileName);
             });
 
-            Messenger.Default.Register<NotificationMessageAction<string>>(this, MessageToken.LoadLLBLProj, (callback) =>
+            Messenger.Default.Register<NotificationMessageAction<string>>(this, MessageToken.CreateOpenLlblGenProjectFileDialog, (callback) =>
             {
                 OpenFileDialog openFileDialog = new OpenFileDialog()
                 {
@@ -99,7 +99,7 @@ namespace CyriRen.Atlas.DBDesigner
                     callback.Execute(openFileDialog.FileName);
             });
 
-            Messenger.Default.Register<NotificationMessageAction<string>>(this, MessageToken.LoadAtlasProj, (callback) =>
+            Messenger.Default.Register<NotificationMessageAction<string>>(this, MessageToken.CreateOpenAtlasProjectFileDialog, (callback) =>
             {
                 OpenFileDialog openFileDialog = new OpenFileDialog()
                 {
@@ -113,7 +113,7 @@ namespace CyriRen.Atlas.DBDesigner
                     callback.Execute(openFileDialog.FileName);
             });
 
-            Messenger.Default.Register<NotificationMessageAction<string>>(this, MessageToken.SaveFile, (callback) =>
+            Messenger.Default.Register<NotificationMessageAction<string>>(this, MessageToken.CreateSaveFileDialog, (callback) =>
             {
                 var saveFileDialog = new SaveFileDialog()
                 {
@@ -124,7 +124,7 @@ namespace CyriRen.Atlas.DBDesigner
                     callback.Execute(saveFileDialog.FileName);
             });
 
-            Messenger.Default.Register<NotificationMessageAction<string>>(this, MessageToken.LoadOutputLocation, (callback) =>
+            Messenger.Default.Register<NotificationMessageAction<string>>(this, MessageToken.CreateOpenFolderDialog, (callback) =>
             {
                 var outputFolderDialog = new FolderBrowserDialog();;
                 // The folder picker is the Windows Forms dialog, so its result is compared with
@@ -133,7 +133,7 @@ namespace CyriRen.Atlas.DBDesigner
                     callback.Execute(outputFolderDialog.SelectedPath);
             });
 
-            Messenger.Default.Register<Exception>(this, MessageToken.ExceptionThrown, (ex) => 
+            Messenger.Default.Register<Exception>(this, MessageToken.Exception, (ex) => 
                 MessageBox.Show(!String.IsNullOrEmpty(ex.Message) ? ex.Message : ex.ToString()));
         }
     }

@@ -2,12 +2,16 @@
 // plain WPF DataGrid.
 using System.Collections;
 using System.Collections.ObjectModel;
+using System.Windows;
 using System.Windows.Controls;
 
 namespace Infragistics.Windows.DataPresenter
 {
     public class XamDataGrid : DataGrid
     {
+        public static readonly DependencyProperty DataSourceProperty = DependencyProperty.Register("DataSource", typeof(IEnumerable), typeof(XamDataGrid),
+            new PropertyMetadata(null, (d, e) => ((XamDataGrid)d).ItemsSource = (IEnumerable)e.NewValue));
+
         private readonly ObservableCollection<FieldLayout> _fieldLayouts = new ObservableCollection<FieldLayout>();
 
         /// <summary>
@@ -15,8 +19,8 @@ namespace Infragistics.Windows.DataPresenter
         /// </summary>
         public IEnumerable DataSource
         {
-            get { return ItemsSource; }
-            set { ItemsSource = value; }
+            get { return (IEnumerable)GetValue(DataSourceProperty); }
+            set { SetValue(DataSourceProperty, value); }
         }
 
         public ObservableCollection<FieldLayout> FieldLayouts { get { return _fieldLayouts; } }

@@ -50,6 +50,9 @@ namespace CyriRen.Atlas40.AtlasCommon.Type
         ChartType,
         Measure,
         PivotLevels,
-        ClearDuplicates
+        ClearDuplicates,
+        LookupRefersTo,
+        DefaultSelectedFieldKey,
+        BatchUploadReturnLocation
     }
 }

@@ -728,7 +728,10 @@ namespace CyriRen.Atlas40.AtlasCommon.Type
             Label,
             Output,
             Value,
-            Total
+            Total,
+            Page,
+            Side,
+            Top
         }
         #endregion Enums
 

@@ -108,7 +108,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceApp.Controls {
         private void ServerConfigToUI() {
             txtServiceName.Text = _config.InstanceName;
             txtServicePortNumber.Text = _config.ServicePort;
-            txtAXServerName.Text = _config.AXServerName;
+            txtAXServerName.Text = _config.DataServerName;
             txtAXPortNumber.Text = _config.AXPortNumber;
             txtLabelFolder.Text = _config.LabelPath;
             chkLogging.IsChecked = _config.LoggingEnabled;
@@ -121,7 +121,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceApp.Controls {
             try {
                 // If the controller cannot be built or queried, the error is shown and the
                 // start/stop button is left pending and disabled rather than failing construction.
-                _serverServiceController = new Atlas40.ServerServiceResource.ServerServiceController(Atlas40.ServerServiceResource.ServiceUtils.DataServiceName(_config.InstanceName, _config.DataPlatform));
+                _serverServiceController = new Atlas40.ServerServiceResource.ServerServiceController(Atlas40.ServerServiceResource.ServiceUtils.DataServiceServiceName(_config.InstanceName, _config.DataPlatform));
                 ServiceStatus();
             }
             catch (Exception ex) {
@@ -176,7 +176,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceApp.Controls {
             // live configuration even before it is saved.
             config.InstanceName = txtServiceName.Text;
             config.ServicePort = txtServicePortNumber.Text;
-            config.AXServerName = txtAXServerName.Text;
+            config.DataServerName = txtAXServerName.Text;
             config.DataPlatform = (this.txtDataPlatform.Visibility.Equals(Visibility.Visible)) ? txtDataPlatform.Text : lstDataPlatform.Text;
             config.AXPortNumber = txtAXPortNumber.Text;
             config.LabelPath = txtLabelFolder.Text;

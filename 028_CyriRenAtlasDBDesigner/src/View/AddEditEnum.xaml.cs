@@ -1,5 +1,5 @@
 using GalaSoft.MvvmLight.Messaging;
-using CyriRen.Atlas.DBDesigner.MVM.Constants;
+using static CyriRen.Atlas.DBDesigner.MVM.Constants;
 using CyriRen.Atlas.DBDesigner.MVM.ViewModel;
 using CyriRen.Atlas40.AtlasCommonClient.WPF;
 using System.Windows;
@@ -11,7 +11,7 @@ namespace CyriRen.Atlas.DBDesigner.View
     /// <summary>
     /// Interaction logic for AddEditEnum.xaml
     /// </summary>
-    public partial class AddEditEnum : ViewBase
+    public partial class AddEditEnum : CyriRen.Atlas40.AtlasCommonClient.WPF.ViewBase
     {
         public AddEditEnum()
         {

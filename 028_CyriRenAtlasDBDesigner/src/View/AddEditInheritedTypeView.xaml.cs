@@ -10,7 +10,7 @@ namespace CyriRen.Atlas.DBDesigner.View
     /// <summary>
     /// Interaction logic for AddEditInheritedTypeView.xaml
     /// </summary>
-    public partial class AddEditInheritedTypeView : ViewBase
+    public partial class AddEditInheritedTypeView : CyriRen.Atlas40.AtlasCommonClient.WPF.ViewBase
     {
         /// <summary>
         /// The layout is an empty grid and no messages are registered, so there is nothing to clean

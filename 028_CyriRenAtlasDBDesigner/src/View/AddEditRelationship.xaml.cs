@@ -1,5 +1,5 @@
 using GalaSoft.MvvmLight.Messaging;
-using CyriRen.Atlas.DBDesigner.MVM.Constants;
+using static CyriRen.Atlas.DBDesigner.MVM.Constants;
 using CyriRen.Atlas.DBDesigner.MVM.ViewModel;
 using CyriRen.Atlas40.AtlasCommonClient.WPF;
 using System.Windows;
@@ -10,7 +10,7 @@ namespace CyriRen.Atlas.DBDesigner.View
     /// <summary>
     /// Interaction logic for AddEditRelationship.xaml
     /// </summary>
-    public partial class AddEditRelationshipView : ViewBase
+    public partial class AddEditRelationshipView : CyriRen.Atlas40.AtlasCommonClient.WPF.ViewBase
     {
         public AddEditRelationshipView()
         {
@@ -18,14 +18,14 @@ namespace CyriRen.Atlas.DBDesigner.View
 
             // The table selector runs modally, and its view model is cleared after ShowDialog
             // returns so the next open starts fresh.
-            Messenger.Default.Register<AddEditRelationshipViewModel>(this, MessageToken.ShowTableSelectorDialog, (AddEditRelationshipViewModel msg) =>
+            Messenger.Default.Register<AddEditRelationshipViewModel>(this, MessageToken.CreateTableSelectorView, (AddEditRelationshipViewModel msg) =>
             {
                 Window w = WindowsManager.CreateWindow("Add table", new TableSelectorView());
                 w.ShowDialog();
                 ViewModelLocator.ClearTableSelectorViewModel();
             });
 
-            Messenger.Default.Register<string>(this, MessageToken.ShowFieldSelectorDialogForRelationship, (string entityName) =>
+            Messenger.Default.Register<string>(this, MessageToken.CreateFieldSelectorView, (string entityName) =>
             {
                 // EntityName is set after the window is created but before ShowDialog, because the
                 // dialog reads it while it is shown.

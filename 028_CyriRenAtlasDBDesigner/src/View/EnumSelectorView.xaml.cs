@@ -10,7 +10,7 @@ namespace CyriRen.Atlas.DBDesigner.View
     /// <summary>
     /// Interaction logic for EnumSelectorView.xaml
     /// </summary>
-    public partial class EnumSelectorView : ViewBase
+    public partial class EnumSelectorView : CyriRen.Atlas40.AtlasCommonClient.WPF.ViewBase
     {
         /// <summary>
         /// Holds only the enum grid. No messenger registrations, so closing needs no cleanup.

@@ -10,7 +10,7 @@ namespace CyriRen.Atlas.DBDesigner.View
     /// <summary>
     /// Interaction logic for FieldSelectorView.xaml
     /// </summary>
-    public partial class FieldSelectorView : ViewBase
+    public partial class FieldSelectorView : CyriRen.Atlas40.AtlasCommonClient.WPF.ViewBase
     {
         /// <summary>
         /// Holds only the field grid. No messenger registrations, so closing needs no cleanup.

@@ -10,7 +10,7 @@ namespace CyriRen.Atlas.DBDesigner.View
     /// <summary>
     /// Interaction logic for InheritedTypeSelectorView.xaml
     /// </summary>
-    public partial class InheritedTypeSelectorView : ViewBase
+    public partial class InheritedTypeSelectorView : CyriRen.Atlas40.AtlasCommonClient.WPF.ViewBase
     {
         /// <summary>
         /// Holds only the data grid. No messages are registered, so nothing needs unregistering

@@ -1,5 +1,5 @@
 using GalaSoft.MvvmLight.Messaging;
-using CyriRen.Atlas.DBDesigner.MVM.Constants;
+using static CyriRen.Atlas.DBDesigner.MVM.Constants;
 using CyriRen.Atlas.DBDesigner.MVM.Model;
 using CyriRen.Atlas.DBDesigner.MVM.ViewModel;
 using CyriRen.Atlas40.AtlasCommonClient.WPF;
@@ -19,8 +19,8 @@ namespace CyriRen.Atlas.DBDesigner.View
             InitializeComponent();
             // Closes as soon as a label, or a set of labels, is chosen for product scope. Both
             // message kinds are received as Label.
-            Messenger.Default.Register(this, MessageToken.LabelSelectedForProductScope, (Label label) => Close());
-            Messenger.Default.Register(this, MessageToken.LabelsSelectedForProductScope, (Label label) => Close());
+            Messenger.Default.Register(this, MessageToken.SendSelectedLabelItem, (MVM.Model.Label label) => Close());
+            Messenger.Default.Register(this, MessageToken.SendSelectedLabelItemToPropertiesExplorer, (MVM.Model.Label label) => Close());
         }
 
         private void WindowClosing(object sender, System.ComponentModel.CancelEventArgs e)

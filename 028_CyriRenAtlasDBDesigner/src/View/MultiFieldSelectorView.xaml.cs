@@ -10,7 +10,7 @@ namespace CyriRen.Atlas.DBDesigner.View
     /// <summary>
     /// Interaction logic for MultiFieldSelectorView.xaml
     /// </summary>
-    public partial class MultiFieldSelectorView : ViewBase
+    public partial class MultiFieldSelectorView : CyriRen.Atlas40.AtlasCommonClient.WPF.ViewBase
     {
         /// <summary>
         /// Holds only the field grid. No messenger registrations, so closing the window needs no

@@ -1,6 +1,6 @@
 namespace CyriRen.Atlas.DBDesigner.View {
     using MVM;
-    using MVM.Constants;
+    using static MVM.Constants;
     using System.Windows.Controls;
     
     /// <summary>
@@ -20,13 +20,13 @@ namespace CyriRen.Atlas.DBDesigner.View {
 
             // A string payload on this token means a new enum; the string content itself is
             // ignored.
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<string>(this, (CyriRen.Atlas.DBDesigner.MVM.Constants.MessageToken.AddNewEnum), (msg) => {
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<string>(this, (CyriRen.Atlas.DBDesigner.MVM.Constants.MessageToken.CreateAddEditEnumView), (msg) => {
                 CreateAddEditEnumView("Add new Enum", null);
             });
 
             // Same token as the add handler, but an EnumViewModel payload opens the dialog in edit
             // mode on that instance.
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<CyriRen.Atlas.DBDesigner.MVM.ViewModel.ProjectExplorer.EnumViewModel>(this, (CyriRen.Atlas.DBDesigner.MVM.Constants.MessageToken.AddNewEnum), (enumViewModel) => {
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<CyriRen.Atlas.DBDesigner.MVM.ViewModel.ProjectExplorer.EnumViewModel>(this, (CyriRen.Atlas.DBDesigner.MVM.Constants.MessageToken.CreateAddEditEnumView), (enumViewModel) => {
                 CreateAddEditEnumView("Edit Enum", enumViewModel);
             });
 
@@ -36,11 +36,11 @@ namespace CyriRen.Atlas.DBDesigner.View {
 
             // A container payload means adding a relationship to it; the edit variant passes null
             // here instead.
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<CyriRen.Atlas.DBDesigner.MVM.ViewModel.ProjectExplorer.RelationsContainerViewModel>(this, (CyriRen.Atlas.DBDesigner.MVM.Constants.MessageToken.AddNewRelationship), (relationsContainerViewModel) => {
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<CyriRen.Atlas.DBDesigner.MVM.ViewModel.ProjectExplorer.RelationsContainerViewModel>(this, (CyriRen.Atlas.DBDesigner.MVM.Constants.MessageToken.CreateAddEditRelationshipView), (relationsContainerViewModel) => {
                 CreateAddEditRelationshipView("Add new relationship", relationsContainerViewModel, null);
             });
 
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<CyriRen.Atlas.DBDesigner.MVM.ViewModel.ProjectExplorer.EntityRelationshipViewModel>(this, (CyriRen.Atlas.DBDesigner.MVM.Constants.MessageToken.AddNewRelationship), (entityRelationshipViewModel) => {
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<CyriRen.Atlas.DBDesigner.MVM.ViewModel.ProjectExplorer.EntityRelationshipViewModel>(this, (CyriRen.Atlas.DBDesigner.MVM.Constants.MessageToken.CreateAddEditRelationshipView), (entityRelationshipViewModel) => {
                 CreateAddEditRelationshipView("Edit relationship", null, entityRelationshipViewModel);
             });
 
@@ -48,7 +48,7 @@ namespace CyriRen.Atlas.DBDesigner.View {
             
             // The payload is the type of the view model asking for an enum, so the selector knows
             // whom to answer.
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<System.Type>(this, (CyriRen.Atlas.DBDesigner.MVM.Constants.MessageToken.ShowEnumSelector), (viewmodelType) =>
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<System.Type>(this, (CyriRen.Atlas.DBDesigner.MVM.Constants.MessageToken.CreateEnumSelectorView), (viewmodelType) =>
             {
                 var window = WindowsManager.CreateWindow("Add enum", new EnumSelectorView());
                 // Set after the window is created, because creating the view can build the
@@ -63,7 +63,7 @@ namespace CyriRen.Atlas.DBDesigner.View {
             });
             
             // The type payload is received but not passed on, unlike the enum selector.
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<System.Type>(this, (CyriRen.Atlas.DBDesigner.MVM.Constants.MessageToken.ShowInheritedTypeSelector), (viewmodelType) =>
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<System.Type>(this, (CyriRen.Atlas.DBDesigner.MVM.Constants.MessageToken.CreateInheritedTypeSelectorView), (viewmodelType) =>
             {
                 var window = WindowsManager.CreateWindow("Add inherited type", new InheritedTypeSelectorView());
                 window.ShowDialog();
@@ -73,18 +73,18 @@ namespace CyriRen.Atlas.DBDesigner.View {
 
             // Closes whatever window WindowsManager tracks; any string payload on this token
             // triggers it.
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<string>(this, CyriRen.Atlas.DBDesigner.MVM.Constants.MessageToken.CloseWindow, (msg) =>
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<string>(this, CyriRen.Atlas.DBDesigner.MVM.Constants.MessageToken.CloseModalWindow, (msg) =>
             {
                 WindowsManager.CloseWindow();
             });
 
             #region Inherited
 
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<string>(this, (CyriRen.Atlas.DBDesigner.MVM.Constants.MessageToken.InheritedType), (msg) => {
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<string>(this, (CyriRen.Atlas.DBDesigner.MVM.Constants.MessageToken.CreateAddEditInheritedTypeView), (msg) => {
                 CreateAddEditInheritedTypeView("Add new Inherited type", null);
             });
 
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<CyriRen.Atlas.DBDesigner.MVM.ViewModel.ProjectExplorer.InheritedTypeViewModel>(this, (CyriRen.Atlas.DBDesigner.MVM.Constants.MessageToken.InheritedType), (inheritedTypeViewModel) => {
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<CyriRen.Atlas.DBDesigner.MVM.ViewModel.ProjectExplorer.InheritedTypeViewModel>(this, (CyriRen.Atlas.DBDesigner.MVM.Constants.MessageToken.CreateAddEditInheritedTypeView), (inheritedTypeViewModel) => {
                 CreateAddEditInheritedTypeView("Edit Inherited type", inheritedTypeViewModel);
             });
 
@@ -94,7 +94,7 @@ namespace CyriRen.Atlas.DBDesigner.View {
 
             // registering a message handler here
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<CyriRen.Atlas.DBDesigner.MVM.ViewModel.ProjectExplorer.DefaultReportFieldsContainerViewModel>(
-                this, (CyriRen.Atlas.DBDesigner.MVM.Constants.MessageToken.ViewDefaultReportFieldsContainerFields),
+                this, (CyriRen.Atlas.DBDesigner.MVM.Constants.MessageToken.CreateMultiFieldSelectorView),
                 (defaultReportFieldsContainer) =>
                 {
                     // The container is handed over before ShowDialog, so the field selector sees

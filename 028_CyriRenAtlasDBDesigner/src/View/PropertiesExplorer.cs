@@ -1,7 +1,7 @@
 namespace CyriRen.Atlas.DBDesigner.View
 {
     using MVM;
-    using MVM.Constants;
+    using static MVM.Constants;
     using System.Windows.Controls;
     
     /// <summary>
@@ -15,11 +15,11 @@ namespace CyriRen.Atlas.DBDesigner.View
 
             // Each case swaps the grid's single field layout for the one matching the selected
             // item, then rebinds the data.
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<MVM.ViewModel.PropertiesExplorerType>(this, MVM.Constants.MessageToken.ShowProperties, displayType =>
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<MVM.ViewModel.PropertiesExplorerType>(this, MVM.Constants.MessageToken.PropertiesExplorerDisplayTypeChanged, displayType =>
             {
                 switch (displayType)
                 {
-                    case MVM.ViewModel.PropertiesExplorerType.EntityDefinition:
+                    case MVM.ViewModel.PropertiesExplorerType.EntityDefinitionViewModel:
                         // The source is cleared before the layout swap so the grid never binds old
                         // records to the new layout.
                         this.PropertiesDataGrid.DataSource = null;
@@ -31,31 +31,31 @@ namespace CyriRen.Atlas.DBDesigner.View
                         // IEnumerable.
                         this.PropertiesDataGrid.DataSource = (System.Collections.IEnumerable)MVM.ViewModel.ViewModelLocator.PropertiesExplorerViewModelStatic.EntDefViewModel;
                         break;
-                    case MVM.ViewModel.PropertiesExplorerType.Field:
+                    case MVM.ViewModel.PropertiesExplorerType.FieldViewModel:
                         this.PropertiesDataGrid.DataSource = null;
                         this.PropertiesDataGrid.FieldLayouts.RemoveAt(0);
                         this.PropertiesDataGrid.FieldLayouts.Add((Infragistics.Windows.DataPresenter.FieldLayout)this.Resources["FieldFieldLayout"]);
                         this.PropertiesDataGrid.DataSource = (System.Collections.IEnumerable)MVM.ViewModel.ViewModelLocator.PropertiesExplorerViewModelStatic.FieldViewModel;
                         break;
-                    case MVM.ViewModel.PropertiesExplorerType.EnumDefinition:
+                    case MVM.ViewModel.PropertiesExplorerType.EnumDefinitionViewModel:
                         this.PropertiesDataGrid.DataSource = null;
                         this.PropertiesDataGrid.FieldLayouts.RemoveAt(0);
                         this.PropertiesDataGrid.FieldLayouts.Add((Infragistics.Windows.DataPresenter.FieldLayout)this.Resources["EnumDefFieldLayout"]);
                         this.PropertiesDataGrid.DataSource = (System.Collections.IEnumerable)MVM.ViewModel.ViewModelLocator.PropertiesExplorerViewModelStatic.EnumDefViewModel;
                         break;
-                    case MVM.ViewModel.PropertiesExplorerType.EnumValue:
+                    case MVM.ViewModel.PropertiesExplorerType.EnumValueViewModel:
                         this.PropertiesDataGrid.DataSource = null;
                         this.PropertiesDataGrid.FieldLayouts.RemoveAt(0);
                         this.PropertiesDataGrid.FieldLayouts.Add((Infragistics.Windows.DataPresenter.FieldLayout)this.Resources["EnumValueFieldLayout"]);
                         this.PropertiesDataGrid.DataSource = (System.Collections.IEnumerable)MVM.ViewModel.ViewModelLocator.PropertiesExplorerViewModelStatic.EnumValueViewModel;
                         break;
-                    case MVM.ViewModel.PropertiesExplorerType.EntityRelationship:
+                    case MVM.ViewModel.PropertiesExplorerType.EntityRelationshipViewModel:
                         this.PropertiesDataGrid.DataSource = null;
                         this.PropertiesDataGrid.FieldLayouts.RemoveAt(0);
                         this.PropertiesDataGrid.FieldLayouts.Add((Infragistics.Windows.DataPresenter.FieldLayout)this.Resources["EntityRelationshipFieldLayout"]);
                         this.PropertiesDataGrid.DataSource = (System.Collections.IEnumerable)MVM.ViewModel.ViewModelLocator.PropertiesExplorerViewModelStatic.EntityRelationshipViewModel;
                         break;
-                    case MVM.ViewModel.PropertiesExplorerType.InheritedType:
+                    case MVM.ViewModel.PropertiesExplorerType.InheritedTypeViewModel:
                         this.PropertiesDataGrid.DataSource = null;
                         this.PropertiesDataGrid.FieldLayouts.RemoveAt(0);
                         this.PropertiesDataGrid.FieldLayouts.Add((Infragistics.Windows.DataPresenter.FieldLayout)this.Resources["InheritedTypeFieldLayout"]);

@@ -17,11 +17,11 @@ namespace CyriRen.Atlas.DBDesigner.View {
             // never touches the ListBox itself.
             GalaSoft.MvvmLight.Messaging.Messenger.Default
                 .Register<GalaSoft.MvvmLight.Messaging.NotificationMessageAction<IList<object>>>(
-                this, MVM.Constants.MessageToken.ServicesToPublish,
+                this, MVM.Constants.MessageToken.GetSelectedDBServices,
                 msg => { msg.Execute(this.lstServices.SelectedItems); });
 
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<PublishViewModel>(
-                this, MVM.Constants.MessageToken.PublishViewCloseView, msg => { this.Close(); });
+                this, MVM.Constants.MessageToken.ClosePublishView, msg => { this.Close(); });
         }
         /// <summary>
         /// Releases the shared view model however the window closes, including the close message.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using CyriRen.Atlas40.AtlasCommon.Abstract;
 using CyriRen.Atlas40.AtlasCommon.Type;
 
 namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5

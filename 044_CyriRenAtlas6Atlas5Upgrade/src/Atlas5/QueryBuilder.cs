@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Windows.Interop;
 using CyriRen.Atlas40.AtlasCommon;
-using CyriRen.Atlas40.AtlasCommon.Abstract;
 using CyriRen.Atlas40.AtlasCommon.Type;
 
 namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
@@ -13,7 +12,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
             System.Windows.Application excelApplication)
         {
             var query = new QueryImpl();
-            query.QueryType = QueryType.BALANCE;
+            query.QueryType = QueryType.Balance;
             QueryBuilderPart.BuildDataConnection(query, dataConnection, excelApplication);
             var dataSrcDict = new Dictionary<string, DataSource>();
             QueryBuilderPart.BuildDataSources(query, dataSources, dataSrcDict, excelApplication, true);
@@ -30,7 +29,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
             System.Windows.Application excelApplication)
         {
             var query = new QueryImpl();
-            query.QueryType = QueryType.TABLE;
+            query.QueryType = QueryType.Table;
             QueryBuilderPart.BuildDataConnection(query, dataConnection, excelApplication);
             QueryBuilderPart.BuildCompany(query, company, excelApplication);
             var dataSrcDict = new Dictionary<string, DataSource>();
@@ -49,7 +48,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
             List<string> filterCriteria, System.Windows.Application excelApplication)
         {
             var query = new QueryImpl();
-            query.QueryType = QueryType.LOOKUP;
+            query.QueryType = QueryType.Lookup;
             QueryBuilderPart.BuildDataConnection(query, dataConnection, excelApplication);
             var dataSrcDict = new Dictionary<string, DataSource>();
             QueryBuilderPart.BuildDataSources(query, dataSources, dataSrcDict, excelApplication, false);
@@ -66,7 +65,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
             System.Windows.Application excelApplication)
         {
             var query = new QueryImpl();
-            query.QueryType = QueryType.CACHE;
+            query.QueryType = QueryType.Cache;
             QueryBuilderPart.BuildDataConnection(query, dataConnection, excelApplication);
             QueryBuilderPart.BuildCompany(query, company, excelApplication);
             var dataSrcDict = new Dictionary<string, DataSource>();
@@ -82,7 +81,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
             System.Windows.Application excelApplication)
         {
             var query = new QueryImpl();
-            query.QueryType = QueryType.CACHETOPN;
+            query.QueryType = QueryType.Superlative;
             QueryBuilderPart.BuildDataConnection(query, dataConnection, excelApplication);
             QueryBuilderPart.BuildCompany(query, company, excelApplication);
             var dataSrcDict = new Dictionary<string, DataSource>();
@@ -97,9 +96,9 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
             System.Windows.Application excelApplication)
         {
             var query = new QueryImpl();
-            query.QueryType = QueryType.LABEL;
-            query.Attributes[AtlasQueryAttributeName.QUERY_LABEL_SYS_VALUE] = sysValue;
-            query.Attributes[AtlasQueryAttributeName.QUERY_LABEL_LANGUAGE] = language;
+            query.QueryType = QueryType.Label;
+            query.Attributes[AtlasQueryAttributeName.Label] = sysValue;
+            query.Attributes[AtlasQueryAttributeName.Language] = language;
 
             QueryBuilderPart.BuildDataConnection(query, dataConnection, excelApplication);
 

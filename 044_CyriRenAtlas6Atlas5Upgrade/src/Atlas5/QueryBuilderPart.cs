@@ -154,7 +154,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
             }
 
             // The whole expression becomes one calculated column with order 0 and a new Guid name.
-            query.Columns.Add(new Column(ColumnType.Calculated, Guid.NewGuid().ToString(), 0)
+            query.Columns.Add(new Column(ColumnType.CalculatedField, Guid.NewGuid().ToString(), 0)
             {
                 Calculation = calculation.Trim()
             });
@@ -168,7 +168,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
             {
                 Group sortMatch = match.Groups[RegexFieldParserSort];
 
-                SortOrder sort = SortOrder.NotApplicable;
+                SortOrder sort = SortOrder.None;
 
                 if (sortMatch.Success)
                 {
@@ -208,13 +208,13 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
                 field.SortOrder = sort;
             }
 
-            query.Columns.Add(new Column(ColumnType.Calculated, Guid.NewGuid().ToString(), 0));
+            query.Columns.Add(new Column(ColumnType.CalculatedField, Guid.NewGuid().ToString(), 0));
             // Newlines are normalised to "\n". Columns[0] is the first column in the list, which
             // is the column just added only when the list was empty.
             query.Columns[0].Calculation = (calculation ?? string.Empty).Replace(Environment.NewLine, "\n");
 
             // A table formula always returns a single record.
-            query.Attributes[AtlasQueryAttributeName.RecordLimit] = 1.ToString();
+            query.Attributes[AtlasQueryAttributeName.MaxResults] = 1.ToString();
         }
 
         static Func<string, DataSource, string, FieldOutputField> _createTableOutputFieldCallback;
@@ -241,7 +241,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
 
             string type = field.Attributes["Type"];
 
-            return new FieldOutputField(fieldName, Aggregation.NotApplicable, false, type, label, dataSource);
+            return new FieldOutputField(fieldName, Aggregation.None, false, type, label, dataSource);
         }
 
         private static FieldOutputField CreateTableOutputField(string connectionName, DataSource dataSource, string fieldName)
@@ -252,7 +252,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
                 throw new Exception($"Column output field: Field '{fieldName}' not found in table '{dataSource.Name}' ({connectionName})");
             }
 
-            return new FieldOutputField(fieldName, Aggregation.NotApplicable, false, aot.Fields[fieldName].Attributes["Type"], dataSource);
+            return new FieldOutputField(fieldName, Aggregation.None, false, aot.Fields[fieldName].Attributes["Type"], dataSource);
         }
 
         public static void BuildLookupColumns(Query query,
@@ -271,17 +271,17 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
             {
                 // The search column is stored as its zero-based order, written in invariant
                 // culture.
-                query.Attributes[AtlasQueryAttributeName.SearchColumn] = searchCol.Order.ToString(CultureInfo.InvariantCulture);
+                query.Attributes[AtlasQueryAttributeName.Dataview_LookupReturnColumn] = searchCol.Order.ToString(CultureInfo.InvariantCulture);
             }
 
-            query.Attributes[AtlasQueryAttributeName.ReturnValue] = returnValue;
+            query.Attributes[AtlasQueryAttributeName.LookupReturnValue] = returnValue;
             query.Attributes[AtlasQueryAttributeName.ReturnField] = returnField;
 
             // A limit of zero means no limit, and then any existing record limit attribute is left
             // as it is.
             if (!recordLimit.Equals(0))
             {
-                query.Attributes[AtlasQueryAttributeName.RecordLimit] = recordLimit.ToString(CultureInfo.InvariantCulture);
+                query.Attributes[AtlasQueryAttributeName.MaxResults] = recordLimit.ToString(CultureInfo.InvariantCulture);
             }
         }
 
@@ -320,16 +320,16 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
             {
                 // A COM range keeps its reference text, while a plain string is stored as written.
                 // The resolved value is stored separately for filtering existing records.
-                query.Attributes[AtlasQueryAttributeName.Company] = ExcelCoreReference(company);
+                query.Attributes[AtlasQueryAttributeName.Query_Wrapper] = ExcelCoreReference(company);
             }
             else if (company is string)
             {
-                query.Attributes[AtlasQueryAttributeName.Company] = company;
+                query.Attributes[AtlasQueryAttributeName.Query_Wrapper] = company;
             }
 
             if (!jstCompany.Length.Equals(0))
             {
-                query.Attributes[AtlasQueryAttributeName.FilterExistingRecordsCompany] = jstCompany;
+                query.Attributes[AtlasQueryAttributeName.DataAreaId] = jstCompany;
             }
         }
 
@@ -376,7 +376,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
 
             // A Global primary data source keeps the unresolved formula text without its leading
             // "=" as its reference.
-            if (query.PrimaryDataSource.DataSourceType == DataSourceType.Global)
+            if (query.PrimaryDataSource.DataSourceType == DataSourceType.Cache)
             {
                 query.PrimaryDataSource.RefersTo = dataSources.StartsWith("=") ? dataSources.Substring(1) : dataSources;
             }
@@ -451,12 +451,12 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
                                      SortOrder sort;
                                      string fieldName = ExtractFieldDetails(str, query, aliasToDsMap, out dataSource, out aggregation, out sort);
 
-                                     if (aggregation != Aggregation.NotApplicable)
+                                     if (aggregation != Aggregation.None)
                                      {
                                          fieldAggregation[$"{dataSource.Key}.{fieldName}"] = aggregation;
                                      }
 
-                                     if (sort != SortOrder.NotApplicable)
+                                     if (sort != SortOrder.None)
                                      {
                                          fieldSort[$"{dataSource.Key}.{fieldName}"] = sort;
                                      }
@@ -489,7 +489,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
 
                 // A sort written on the field entry itself takes precedence over one from the
                 // separate sort list.
-                if (sort != SortOrder.NotApplicable)
+                if (sort != SortOrder.None)
                 {
                     column.SortOrder = field.SortOrder = sort;
                 }
@@ -500,7 +500,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
 
                 // An aggregation written on the field entry itself takes precedence over one from
                 // the separate aggregation list.
-                if (aggregation != Aggregation.NotApplicable)
+                if (aggregation != Aggregation.None)
                 {
                     field.Aggregation = aggregation;
                 }
@@ -561,8 +561,8 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
                 throw new Exception($"Failed to parse field '{field}'");
             }
 
-            sort = SortOrder.NotApplicable;
-            aggregation = Aggregation.NotApplicable;
+            sort = SortOrder.None;
+            aggregation = Aggregation.None;
 
             Group aggregationCapturedGroup = complexMatch.Groups[RegexFieldParserAggregation];
             if (aggregationCapturedGroup.Success)
@@ -654,7 +654,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
             if (rangeMatch.Success)
             {
                 string refersTo = rangeMatch.Groups["ref"].Value;
-                dsType = DataSourceType.Global;
+                dsType = DataSourceType.Cache;
                 relatedFieldName = "";
                 parentFieldKey = "";
                 parentDs = null;
@@ -682,7 +682,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
             }
             else
             {
-                dsType = DataSourceType.Global;
+                dsType = DataSourceType.Cache;
             }
 
             string dataSourceName = result.Groups[RegexDsParserDsName].Value;
@@ -735,7 +735,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
                     dsType = DataSourceType.View;
                     break;
                 case DsTypeCache:
-                    dsType = DataSourceType.Global;
+                    dsType = DataSourceType.Cache;
                     break;
                 default:
                     throw new Exception("Unknown dataSources type: " + clearedTableType);

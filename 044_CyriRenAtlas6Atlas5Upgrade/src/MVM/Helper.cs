@@ -44,7 +44,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM
         /// <summary>
         /// Copy a dictionary data from one instance to another with same key
         /// </summary>
-        public static void Copy(Dictionary<string, string> source, Dictionary<string, string> target, string[] keys)
+        public static void Copy(Dictionary<string, string> source, Dictionary<string, string> target, params string[] keys)
         {
             foreach (var key in keys)
             {

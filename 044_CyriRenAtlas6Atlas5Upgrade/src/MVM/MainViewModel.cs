@@ -15,7 +15,6 @@ using GalaSoft.MvvmLight.Command;
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas6.Atlas5Upgrade.MVM.Structures;
 using CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader;
-using CyriRen.Atlas6.Common.PCL.PresentationLayer.Serialization;
 using CyriRen.Atlas6.CommonClient;
 using Microsoft.Win32;
 

@@ -21,6 +21,12 @@ using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommonClient.BatchUpload;
 using CyriRen.Atlas6.CommonClient.AddIn.Excel.Parser;
+using QueryType = CyriRen.Atlas40.AtlasCommon.QueryType;
+using BatchTask = CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects.BatchTask;
+using DataSource = CyriRen.Atlas6.Common.PCL.Query.DataSource;
+using DataSourceType = CyriRen.Atlas6.Common.PCL.DataSourceType;
+using Dataview = CyriRen.Atlas6.Common.PCL.PresentationLayer.Query.Dataview;
+using AtlasQueryAttributeName = CyriRen.Atlas6.Common.PCL.AtlasQueryAttributeName;
 
 namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
 {
@@ -120,7 +126,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
                         case QueryType.Lookup:
                         case QueryType.Multi:
                         case QueryType.Table:
-                        case QueryType.Top_N:
+                        case QueryType.Superlative:
                             ClientQuery query6 = queryUpgrader.UpgradeClientQuery(query);
                             snippet.Queries.Add(query6);
                             break;
@@ -143,7 +149,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
                         // than the new content, its old trailing bytes remain.
                         using (var targetStream = File.OpenWrite(targetFile))
                         {
-                            Atlas6Utility.Serialize(snippet, targetStream);
+                            CommonClient.AtlasIO.Serialize(snippet, targetStream);
                             UpgradedFileLog.UpgradedItems.Add(queryUpgrader.CurrentQueryLog);
                         }
                     }
@@ -226,7 +232,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
                                         case QueryType.Lookup:
                                         case QueryType.Multi:
                                         case QueryType.Table:
-                                        case QueryType.Top_N:
+                                        case QueryType.Superlative:
                                             ClientQuery query6 = queryUpgrader.UpgradeClientQuery(query);
                                             if (query6 != null)
                                             {
@@ -380,7 +386,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
                 {
                     // First throws if no CachedName source exists. Every query in this list passed
                     // IsQueryUsingCache, so one is expected.
-                    DataSource ds = query.EnumerateDataSources().First(m => m.DataSourceType == DataSourceType.CachedName);
+                    DataSource ds = query.EnumerateDataSources().First(m => m.DataSourceType == DataSourceType.Cache);
                     UpgradedFileLog.AddWarning(string.Format("Query '{0}' ({1}) based on missing cache '{2}'", query.ContentControlTitle, query.GetPresentationType().Name, ds.RefersTo));
                 }
             }
@@ -746,7 +752,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
             {
                 if (Atlas6Utility.IsQueryUsingCache(query))
                 {
-                    List<DataSource> sources = query.EnumerateDataSources().Where(ds => ds.DataSourceType == DataSourceType.CachedName).ToList();
+                    List<DataSource> sources = query.EnumerateDataSources().Where(ds => ds.DataSourceType == DataSourceType.Cache).ToList();
 
                     bool isSuccess = true;
                     string message = "";

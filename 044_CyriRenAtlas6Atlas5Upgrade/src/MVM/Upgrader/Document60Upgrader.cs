@@ -10,7 +10,6 @@ using System.Xml.XPath;
 using DocumentFormat.OpenXml.Packaging;
 using CyriRen.Atlas6.Atlas5Upgrade.MVM.Structures;
 using CyriRen.Atlas6.Common.PCL;
-using CyriRen.Atlas6.Common.PCL.Extensions;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Office;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects;
@@ -254,14 +253,14 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
 			string result;
 			// TryGetValue leaves the result null when the attribute is absent, which callers treat
 			// like an empty string.
-			server.Attributes.TryGetValue(AtlasQueryAttributeName.DataAreaRef, out result);
+			server.Attributes.TryGetValue(AtlasQueryAttributeName.DataAreaId_Ref, out result);
 			return result;
 		}
 
 		private static string GetDataArea(IServerQuery server)
 		{
 			string result;
-			server.Attributes.TryGetValue(AtlasQueryAttributeName.DataArea, out result);
+			server.Attributes.TryGetValue(AtlasQueryAttributeName.DataAreaId, out result);
 			return result;
 		}
 		#endregion
@@ -365,8 +364,8 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
 
 		private static void ClearDataAreaId(IServerQuery serverQuery)
 		{
-			serverQuery.Attributes.Remove(AtlasQueryAttributeName.DataAreaRef);
-			serverQuery.Attributes.Remove(AtlasQueryAttributeName.DataArea);
+			serverQuery.Attributes.Remove(AtlasQueryAttributeName.DataAreaId_Ref);
+			serverQuery.Attributes.Remove(AtlasQueryAttributeName.DataAreaId);
 		}
 		#endregion
 

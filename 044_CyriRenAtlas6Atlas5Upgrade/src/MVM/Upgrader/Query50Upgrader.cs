@@ -1,7 +1,6 @@
 using CyriRen.Atlas6.Atlas5Upgrade.MVM.Structures;
 using CyriRen.Atlas6.Atlas5Upgrade.Atlas5;
 using CyriRen.Atlas6.Atlas5Upgrade.Atlas6;
-using CyriRen.Atlas6.Atlas5Upgrade.Utility;
 using CyriRen.Atlas6.CacheManager;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer;
@@ -78,7 +77,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
                     query6.Report.Style.IsInteractive = true;
                     BuildClientQuery(query5, query6);
                     break;
-                case QueryType.Pivot:
+                case QueryType.ReportCrosstab:
                     query6 = ClientQuery.CreatePivot(PivotType.Pivot);
                     query6.Report.Style.IsInteractive = true;
                     BuildClientQuery(query5, query6);
@@ -293,12 +292,34 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
             }
         }
 
+        /// <summary>
+        /// Adds an upload column for each Atlas5 column, on the field upgraded for it in the
+        /// template's query, with the Atlas5 upload value. With uploadSettings the Atlas5 query's
+        /// upload settings (validation, post methods, return field) go to this template.
+        /// </summary>
+        private void UpgradeUploadTemplate(QueryImpl query5, List<Column5> columns5, ServerQuery query6, UploadTemplate template, bool uploadSettings)
+        {
+            foreach (Column5 column5 in columns5)
+            {
+                FieldOutputField field6 = QueryContext.FindOutputField(column5.Fields[0], query6);
+                template.Columns.Add(new UploadColumn(field6, column5.Order) { UploadValue = column5.UploadValue });
+            }
+
+            if (uploadSettings)
+            {
+                Helper.TryGet(query5.Attributes, AtlasQueryAttributeName.IGNORE_VALIDATION, value => template.IsDisableValidation = value.Equals(true.ToString(), StringComparison.OrdinalIgnoreCase));
+                Helper.TryGet(query5.Attributes, AtlasQueryAttributeName.PostMethod, value => template.SuccessMethodName = value);
+                Helper.TryGet(query5.Attributes, AtlasQueryAttributeName.PostErrorMethod, value => template.FailureMethodName = value);
+                Helper.TryGet(query5.Attributes, AtlasQueryAttributeName.ReturnField, value => template.ReturnFieldKey = value);
+            }
+        }
+
         private void UpgradeCompanyFilter(QueryImpl query5, ServerQuery query6)
         {
             string dataAreaIdValue = query5.DataAreaId;//company code
             string dataAreaIdRecId = string.Empty;//should not be messed with dataAreaValue
 
-            Helper.TryGet(query5.Attributes, AtlasQueryAttributeName.DataAreaIdProperty, value =>
+            Helper.TryGet(query5.Attributes, AtlasQueryAttributeName.Query_Wrapper, value =>
             {
                 // Only a value starting with "=" is taken as a cell reference for the company
                 // filter. Any other value is ignored.
@@ -338,10 +359,10 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
             // The attribute names are copied pairwise by position. The two arrays must stay in the
             // same order.
             Helper.Copy(query5.Attributes, server6.Attributes,
-                new[] { AtlasQueryAttributeName.ReportRecordLimit, AtlasQueryAttributeName.LookupRefersTo },
-                new[] { Common.PCL.AtlasQueryAttributeName.ReportRecordLimit, Common.PCL.AtlasQueryAttributeName.LookupRefersTo });
+                new[] { AtlasQueryAttributeName.MaxResults, AtlasQueryAttributeName.LookupRefersTo },
+                new[] { Common.PCL.AtlasQueryAttributeName.RecordLimit, Common.PCL.AtlasQueryAttributeName.LookupRefersTo });
 
-            Helper.TryGet(query5.Attributes, AtlasQueryAttributeName.ReportRecordLimit, value =>
+            Helper.TryGet(query5.Attributes, AtlasQueryAttributeName.MaxResults, value =>
             {
                 uint limit;
                 // A record limit that is not a valid unsigned integer is left unset without any
@@ -365,7 +386,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
             {
                 if (!column5.Group)
                 {
-                    if (column5.ColumnType == ColumnType.Calc)
+                    if (column5.ColumnType == ColumnType.CalculatedField)
                     {
                         // A calculation column adds a field column for every output field of every
                         // data source, not just the fields the calculation uses. These columns are
@@ -405,7 +426,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
                     break;
                 case QueryType.Report:
                 case QueryType.ColumnarReport:
-                case QueryType.Pivot:
+                case QueryType.ReportCrosstab:
                 case QueryType.ColumnarPivot:
                 case QueryType.Lookup:
                     UpgradeReportQuery(query6, query5);
@@ -440,7 +461,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
 
         private void UpgradeTableFormulaQuery(QueryImpl query5, ServerQuery query6)
         {
-            Column5 calculationColumn = query5.Columns.FirstOrDefault(col => col.ColumnType == ColumnType.Calc);
+            Column5 calculationColumn = query5.Columns.FirstOrDefault(col => col.ColumnType == ColumnType.CalculatedField);
             if (calculationColumn == null)
             {
                 throw new NullReferenceException("Table query must have 1 calculation column");
@@ -547,7 +568,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
                 case QueryType.Lookup:
                     //6.3 : not needed
                     break;
-                case QueryType.Pivot:
+                case QueryType.ReportCrosstab:
                 case QueryType.ColumnarPivot:
                 case QueryType.Report:
                 case QueryType.ColumnarReport:
@@ -560,7 +581,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
         //legacy support v6.1
         private void UpgradeBalanceFormulaQuery(QueryImpl query5, ClientQuery query6)
         {
-            Column5 calculationColumn = query5.Columns.FirstOrDefault(col => col.ColumnType == ColumnType.Calc);
+            Column5 calculationColumn = query5.Columns.FirstOrDefault(col => col.ColumnType == ColumnType.CalculatedField);
             if (calculationColumn == null)
             {
                 throw new NullReferenceException("Balance query must have 1 calculation column");
@@ -618,7 +639,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
             {
                 GroupColumnTotal columnTotal = new GroupColumnTotal(outputColumn);
                 // A total is shown only for columns whose total aggregation is not NA.
-                columnTotal.IsShowTotal = (outputColumn.TotalAggregation != Common.PCL.Aggregation.NA);
+                columnTotal.IsShowTotal = (outputColumn.TotalAggregation != Common.PCL.Aggregation.None);
                 reportGroup6.ColumnTotals.Add(columnTotal);
             }
 
@@ -630,7 +651,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
             Column column6;
             switch (column5.ColumnType)
             {
-                case ColumnType.Output:
+                case ColumnType.AXField:
                     // The field is found by Atlas5 key among the fields upgraded so far. If none
                     // matches, fieldOutput6 is null.
                     FieldOutputField fieldOutput6 = QueryContext.Fields.FirstOrDefault(p => p.Key.Key.Equals(column5.Fields[0].Key)).Value;
@@ -668,7 +689,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
             switch (query5.QueryType)
             {
                 case QueryType.Lookup:
-                case QueryType.Pivot:
+                case QueryType.ReportCrosstab:
                 case QueryType.ColumnarPivot:
                 case QueryType.Report:
                 case QueryType.ColumnarReport:
@@ -683,7 +704,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
                         case QueryType.ColumnarReport:
                             ((ReportPresentation)QueryContext.Query.Report).OutputColumns.Add(reportColumn);
                             break;
-                        case QueryType.Pivot:
+                        case QueryType.ReportCrosstab:
                         case QueryType.ColumnarPivot:
                             PivotPresentation pivotPresentation = (PivotPresentation)QueryContext.Query.Report;
                             switch (column5.CrossTab)
@@ -734,7 +755,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
                     break;
                 case QueryType.Report:
                 case QueryType.ColumnarReport:
-                case QueryType.Pivot:
+                case QueryType.ReportCrosstab:
                 case QueryType.ColumnarPivot:
                 case QueryType.TableFormula:
                 case QueryType.TempTable:

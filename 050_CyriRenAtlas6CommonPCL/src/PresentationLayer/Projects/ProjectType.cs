@@ -19,9 +19,9 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects
     {
         Horizontal,
         Vertical,
-        // Used by CyriRen.Atlas6.Controls.MVM (055) drill-down.
-        Side,
-        Full
+        // Used by CyriRen.Atlas6.Controls.MVM (055) drill-down: a side bar page is a vertical page, a full page a horizontal one.
+        Side = Vertical,
+        Full = Horizontal
 
     }
 

@@ -1,0 +1,6 @@
+namespace CyriRen.Atlas6.Atlas5UpgradeApp
+{
+    public partial class App
+    {
+    }
+}
