@@ -36,7 +36,8 @@ namespace CyriRen.Atlas6.Common
             Presentation = 17,   //used by CyriRen.Atlas6.CommonClient (051)
             AddInForExcel = 18,   //used by Atlas6.Formulas (025)
             Designer = 19,   //app name; used by CyriRen.Atlas6.ManagementStudio (065)
-            ClientService = 20   //app name; used by CyriRen.Atlas6.Client.MVM (046), the Atlas 6 Client
+            ClientService = 20,   //app name; used by CyriRen.Atlas6.Client.MVM (046), the Atlas 6 Client
+            Client = 21   //used by CyriRen.Atlas6.DesktopClient.MVM (060)
         }
 
         public static string Name

@@ -125,6 +125,12 @@ namespace CyriRen.Atlas6.Common
                     {CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Relational,    "Database Services"},
                     {CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.OLAP,          "OLAP Services"},
                     {CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.OData,         "OData Services"},
+                    // Management Studio (066) lists a heading for every display group, used in the list above or not.
+                    {CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.DB,            "Database Services"},
+                    {CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Atlas,         "Atlas Services"},
+                    {CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.GenericAtlas,  "Generic Atlas Services"},
+                    {CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.AtlasServer,   "Atlas Server Services"},
+                    {CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.SSAS,          "SSAS Services"},
                 };
 
         /// <summary>

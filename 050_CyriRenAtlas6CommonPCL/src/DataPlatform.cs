@@ -30,6 +30,8 @@ namespace CyriRen.Atlas6.Common.PCL
         // Used by CyriRen.Atlas6.Controls.MVM (055) root: sample services per platform version.
         PostgreSql93, SqlServer2008, SqlServer2012, SqlServer2014, AmazonAthena, Redshift, Couchbase,
         // Used by CyriRen.Atlas6.Controls.MVM (055) field lookups.
-        Ax2012Memory, Ax6CU4, DesktopFlatFile, DesktopBelvorN, DesktopOdbc, DesktopTrailBalance
+        Ax2012Memory, Ax6CU4, DesktopFlatFile, DesktopBelvorN, DesktopOdbc, DesktopTrailBalance,
+        // Used by CyriRen.Atlas6.Controls (054): the icon of Atlas itself, a data platform icon's default.
+        Atlas
     }
 }

@@ -3,17 +3,13 @@ using CyriRen.Atlas6.CommonClient.AddIn;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
-using CyriRen.Atlas6.Contracts.Client.ServiceModel;
 using CyriRen.Atlas6.Contracts.Contract;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
-using CyriRen.Atlas6.CommonClient.AddIn.Batch;
 using CyriRen.Atlas6.CommonClient.AddIn.Common;
-using CyriRen.Atlas6.CommonClient.AddIn.PropertyBag;
-using CyriRen.Atlas6.Common.PCL.PresentationLayer.Generic;
 using CyriRen.Atlas6.Controls.MVM.DocumentQueryManager;
 using CyriRen.Atlas6.Controls.MVM.DrillDown.ContextPane;
 using CyriRen.Atlas6.Controls.MVM.Panes;
@@ -21,7 +17,6 @@ using CyriRen.Atlas6.Controls.MVM.RefreshLogic;
 using CyriRen.Atlas6.Common.PCL.Query;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer;
 using CyriRen.Atlas6.Common.Metadata;
-using CyriRen.Atlas6.Contracts.Client;
 
 namespace CyriRen.Atlas6.Controls.MVM
 {
@@ -373,6 +368,12 @@ namespace CyriRen.Atlas6.Controls.MVM
         ChartPie,
         ChartScatter,
         Cache,
+        // Used by the wizards (Wizards/QueryWizard.cs): a query whose presentation is not chosen yet.
+        Unknown,
+        // Used by the field editors (FieldEditors/FieldEditorsBuilder.cs): a filter query.
+        Filter,
+        // Used by CyriRen.Atlas6.Controls (054) QueryPresentationTypeLabelConverter: a query shown as text.
+        Text,
     }
 
     /// <summary>

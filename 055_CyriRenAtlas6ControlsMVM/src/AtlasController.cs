@@ -268,7 +268,7 @@ namespace CyriRen.Atlas6.Controls.MVM
                     var query = snippet.Queries.OfType<ClientQuery>().FirstOrDefault();
                     if (query != null)
                     {
-                        var q = new ShowInspectorOption(showIfIdenticalInspectorQueryExists: true, showIfSimilarInspectorQueryExist: true)
+                        var q = new ShowInspectorOption(true, true)
                         {
                             ActiveTab = InspectorTab.Data,
                             IsSnippet = true
@@ -474,7 +474,7 @@ namespace CyriRen.Atlas6.Controls.MVM
 
         private void OnEditOptions()
         {
-            var dialogParameter = new ShowDialogParameter(new AddInOptionsViewModel(State)).SetSize(width: 320);
+            var dialogParameter = new ShowDialogParameter(new AddInOptionsViewModel(State)).SetWidth(320);
             View.ShowPopup(dialogParameter);
         }
 
@@ -539,7 +539,7 @@ namespace CyriRen.Atlas6.Controls.MVM
                     var isSupportsMasterDetailRefresh = AtlasAddIn.IsMasterDetailRefreshSupported;
                     // Only queries affected by the changed value are refreshed, and never
                     // forcibly.
-                    var refreshParameter = new RefreshParameter(refreshQueries: queriesAffectedByChanges, isSupportsMasterDetailRefresh: isSupportsMasterDetailRefresh, isForceRefresh: false);
+                    var refreshParameter = new RefreshParameter(queriesAffectedByChanges, isSupportsMasterDetailRefresh, false);
                     var runResult = RefreshQueries(refreshParameter);
                     if (runResult.HasErrors)
                     {
@@ -678,7 +678,7 @@ namespace CyriRen.Atlas6.Controls.MVM
         private void LoadLicense(IAtlasClientService client)
         {
             // GetLicense is called once for the capabilities and again for the upload flag.
-            LicenseCapabilities = new LicTypeAccessVisibility(accessToFields: client.GetLicense().LicenseCapabilities);
+            LicenseCapabilities = new LicTypeAccessVisibility(client.GetLicense().LicenseCapabilities);
             var isUploadAllowed = !client.GetLicense().DisableUpload;
 
             // The state receives the license before the ribbon reloads, so the following
@@ -709,7 +709,7 @@ namespace CyriRen.Atlas6.Controls.MVM
                     // user's language.
                     var labels = client.GetLabelsByLanguage(connectionName: null,
                         labelIdentifier: codes.ToList(),
-                        language: client.UserLanguage(connectionName: null));
+                        language: client.UserLanguage(null));
 
                     return labels;
                 });
@@ -867,7 +867,7 @@ namespace CyriRen.Atlas6.Controls.MVM
                 }
                 // Local cache entities are never stored, so they are always fetched again. A null
                 // result is not cached either.
-                if (entity != null && entity.DsType != DataSourceType.LocalCache)
+                if (entity != null && entity.DsType != DataSourceType.Local)
                 {
                     _entityCache[key] = entity;
                 }
@@ -904,7 +904,7 @@ namespace CyriRen.Atlas6.Controls.MVM
             {
                 ContentNameExists = cName => Core.ContentNameExists(cName)
             };
-            var uniqueName = uniqueNameResolver.GetUniqueContentName(contentName, isSpaceAsUnderscore: true);
+            var uniqueName = uniqueNameResolver.GetUniqueContentName(contentName, true);
             return uniqueName;
         }
 
@@ -1064,7 +1064,7 @@ namespace CyriRen.Atlas6.Controls.MVM
                 // The host, saved queries, projects and the document control are renamed before
                 // references are rewritten, so the rewritten references point at names that
                 // already exist.
-                AtlasAddIn.OnRenameControl(oldControlName: oldName, newControlName: newName);
+                AtlasAddIn.OnRenameControl(oldName, newName);
 
                 AtlasAddIn.DocumentQueryManager.RenameSavedQuery(oldName: oldName, newName: newName);
                 AtlasAddIn.DocumentQueryManager.RenameProjects(oldName: oldName, newName: newName);
@@ -1165,11 +1165,11 @@ namespace CyriRen.Atlas6.Controls.MVM
             // sequence.
             var allDocumentQueries = new IQuery[0].Concat(savedQueries).Concat(uploadQueries).Concat(batchTasks);
 
-            ReferenceOperations.UpdateReferencesInQueries(oldName: oldName, newName: newName,
-                documentQueries: allDocumentQueries,
-                updateQueryCallback: queryManager.SaveQuery,
-                updateUploadQueryCallback: queryManager.SaveUploadQuery,
-                updateBatchTaskCallback: queryManager.SaveBatchTask);
+            ReferenceOperations.UpdateReferencesInQueries(oldName, newName,
+                allDocumentQueries,
+                queryManager.SaveQuery,
+                queryManager.SaveUploadQuery,
+                queryManager.SaveBatchTask);
         }
 
         public ResolveUploadResult ResolveUploadQuery(UploadQuery uploadquery)
@@ -1268,7 +1268,7 @@ namespace CyriRen.Atlas6.Controls.MVM
 
                     if (query != null)
                     {
-                        var parameter = new ShowInspectorOption(showIfIdenticalInspectorQueryExists: true, showIfSimilarInspectorQueryExist: true)
+                        var parameter = new ShowInspectorOption(true, true)
                         {
                             ActiveTab = isFilterTabActive ? InspectorTab.Filter : InspectorTab.Data,
                             IsSnippet = false
@@ -1457,14 +1457,15 @@ namespace CyriRen.Atlas6.Controls.MVM
         }
 
         /// <summary>
-        /// Runs the action and always puts the ignore-events flag back to the value it had before,
-        /// even if the action throws.
+        /// Runs the action with document events ignored and always puts the ignore-events flag back
+        /// to the value it had before, even if the action throws.
         /// </summary>
         private T DisableEvents<T>(Func<T> action)
         {
             var previous = IsIgnoreEvents;
             try
             {
+                IsIgnoreEvents = true;
                 return action();
             }
             finally
@@ -1515,7 +1516,7 @@ namespace CyriRen.Atlas6.Controls.MVM
                     var reportQuery = query.OfType<ClientQuery>().FirstOrDefault();
                     if (reportQuery != null)
                     {
-                        var q = new ShowInspectorOption(showIfIdenticalInspectorQueryExists: true, showIfSimilarInspectorQueryExist: true)
+                        var q = new ShowInspectorOption(true, true)
                         {
                             ActiveTab = InspectorTab.Data,
                             IsSnippet = true
@@ -1655,7 +1656,7 @@ namespace CyriRen.Atlas6.Controls.MVM
             // Every "=" is removed and null becomes empty. The check only tests whether the name
             // resolves and does not read values.
             var parameter = new ResolveControlParameter((referenceName ?? string.Empty).Replace("=", ""), 
-                isCheckSelection: false, isDontGetValues: false) {IsCheckExistOnly = true};
+                false, false) {IsCheckExistOnly = true};
             var result = Core.GetReferenceResolver().GetControlValues(parameter);
             return result.IsResolved;
         }
@@ -1733,12 +1734,12 @@ namespace CyriRen.Atlas6.Controls.MVM
         public void SaveDrillDownProject(string name, Project drillDownProject)
         {
             //Delete the old set.
-            AtlasAddIn.DocumentQueryManager.DeleteProject(name: name);
+            AtlasAddIn.DocumentQueryManager.DeleteProject(name);
 
             //Save the new set
             if (drillDownProject != null)
             {
-                AtlasAddIn.DocumentQueryManager.SaveProject(name: name, project: drillDownProject);
+                AtlasAddIn.DocumentQueryManager.SaveProject(name, drillDownProject);
             }
 
             ActiveNavigation.OnSelectionChanged();

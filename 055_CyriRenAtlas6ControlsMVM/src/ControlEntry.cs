@@ -1,4 +1,3 @@
-using CyriRen.Atlas6.Common.PCL.Controls;
 using System;
 
 namespace CyriRen.Atlas6.Controls.MVM

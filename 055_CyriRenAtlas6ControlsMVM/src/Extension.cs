@@ -4,7 +4,6 @@ using System.Dynamic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Data;
-using CyriRen.Atlas6.Common.PCL.Diagnostics;
 using CyriRen.Atlas6.Common.Metadata;
 
 namespace CyriRen.Atlas6.Controls.MVM
@@ -110,6 +109,15 @@ namespace CyriRen.Atlas6.Controls.MVM
                     return i;
 
             return -1;
+        }
+
+        /// <summary>
+        /// Runs the action on each item in order (used by 054's PickControlView samples).
+        /// </summary>
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            foreach (var item in items)
+                action(item);
         }
 
         public static void AddRange<T>(this ICollection<T> list, IEnumerable<T> items)

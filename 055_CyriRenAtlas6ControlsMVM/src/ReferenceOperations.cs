@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using CyriRen.Atlas6.Common.PCL;
+using CyriRen.Atlas6.Common.PCL.PresentationLayer;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Common.PCL.Query;

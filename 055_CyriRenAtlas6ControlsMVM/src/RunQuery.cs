@@ -149,7 +149,7 @@ namespace CyriRen.Atlas6.Controls.MVM
                 string queryResultValue = string.Empty;
                 switch (query.Formula.Type)
                 {
-                    case FormulaType.Expression:
+                    case FormulaType.Balance:
                         // Unlike the other branches, a formula error is not caught here, so it
                         // reaches Run and becomes an error on the result.
                         double result = atlas.RunBalanceFormula(query);

@@ -40,17 +40,17 @@ namespace CyriRen.Atlas6.Controls.MVM
                 case DataPlatform.SqlServer2008:
                 case DataPlatform.SqlServer2012:
                 case DataPlatform.SqlServer2014:
-                case DataPlatform.Postgre:
+                case DataPlatform.PostgreSql:
                     service = new AxService { InstanceName = name };
                     break;
-                case DataPlatform.Amo2008:
-                case DataPlatform.Amo2012:
-                case DataPlatform.Amo2014:
+                case DataPlatform.OLAP2008:
+                case DataPlatform.OLAP2012:
+                case DataPlatform.OLAP2014:
                     service = new OlapService { InstanceName = name };
                     break;
-                case DataPlatform.Crm2011:
-                case DataPlatform.Crm2013:
-                case DataPlatform.Crm2015:
+                case DataPlatform.CRM2011:
+                case DataPlatform.CRM2013:
+                case DataPlatform.CRM2015:
                     service = new CrmService { InstanceName = name };
                     break;
                 case DataPlatform.AmazonAthena:
@@ -61,7 +61,7 @@ namespace CyriRen.Atlas6.Controls.MVM
                     break;
                 // Mongo and Couchbase both map to MobileService, so their samples differ only in
                 // DataPlatform.
-                case DataPlatform.Mongo:
+                case DataPlatform.MongoDb:
                     service = new MobileService { InstanceName = name };
                     break;
                 case DataPlatform.Couchbase:
@@ -89,7 +89,7 @@ namespace CyriRen.Atlas6.Controls.MVM
             var label = string.Empty; 
             // Service is dereferenced here before the null test below, so this method needs a
             // non-null Service; the constructor only calls it when that holds.
-            if (DataPlatforms.DataPlatformGroup(Service.DataPlatform) == DataPlatformGroup.Olap)
+            if (DataPlatforms.DataPlatformGroup(Service.DataPlatform) == DataPlatformGroup.OLAP)
             {
               label = ((OlapService)Service).BackendCubeName;
             }

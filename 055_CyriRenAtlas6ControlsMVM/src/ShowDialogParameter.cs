@@ -24,7 +24,7 @@ namespace CyriRen.Atlas6.Controls.MVM
 
         public static ShowDialogParameter CreatePaneModal(object viewModel) => new ShowDialogParameter(viewModel).SetWidth(Width300);
 
-        public static ShowDialogParameter CreateWidePaneModal(object viewModel) => new ShowDialogParameter(viewModel).SetWidth(Width390);
+        public static ShowDialogParameter CreateWidePaneModal(object viewModel = null) => new ShowDialogParameter(viewModel).SetWidth(Width390);
 
         /// <summary>
         /// A window is wider and is not docked beside the pane.
@@ -96,7 +96,7 @@ namespace CyriRen.Atlas6.Controls.MVM
             return this;
         }
 
-        public ShowDialogParameter SetMaxSize(int? width, int? height)
+        public ShowDialogParameter SetMaxSize(int? width = null, int? height = null)
         {
             MaxWidth = width;
             MaxHeight = height;

@@ -6,7 +6,6 @@ using System.Text;
 using CyriRen.Atlas6.CommonClient.AddIn.Common;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.Client;
-using CyriRen.Atlas6.Common.ComponentModel;
 using CyriRen.Atlas6.Common.Metadata;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.AtlasType;
@@ -800,7 +799,7 @@ namespace CyriRen.Atlas6.Controls.MVM
             var stringValueIndex = 0;
             DateTime dateTime;
             string refColumnKey = null;
-            MultiColumnPeriod period = MultiColumnPeriod.ByDay;
+            MultiColumnPeriod period = MultiColumnPeriod.Day;
             int periodCount = 1;
             var removeColumnIdx = new List<int>();
             var removeColumns = new List<UploadColumn>();
@@ -909,19 +908,19 @@ namespace CyriRen.Atlas6.Controls.MVM
                                     // add time based on period selected
                                     switch (period)
                                     {
-                                        case MultiColumnPeriod.ByDay:
+                                        case MultiColumnPeriod.Day:
                                             dateTime = dateTime.AddDays(counter*periodCount);
                                             break;
-                                        case MultiColumnPeriod.ByWeek:
+                                        case MultiColumnPeriod.Week:
                                             dateTime = dateTime.AddDays(counter*7*periodCount);
                                             break;
-                                        case MultiColumnPeriod.ByMonth:
+                                        case MultiColumnPeriod.Month:
                                             dateTime = dateTime.AddMonths(counter*periodCount);
                                             break;
-                                        case MultiColumnPeriod.ByQuarter:
+                                        case MultiColumnPeriod.Quarter:
                                             dateTime = dateTime.AddMonths(counter*3*periodCount);
                                             break;
-                                        case MultiColumnPeriod.ByYear:
+                                        case MultiColumnPeriod.Year:
                                             dateTime = dateTime.AddYears(counter*periodCount);
                                             break;
                                     }

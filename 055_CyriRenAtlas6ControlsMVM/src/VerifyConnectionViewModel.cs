@@ -216,6 +216,13 @@ namespace CyriRen.Atlas6.Controls.MVM
 
         public Action CloseAction { get; set; }
 
+        private bool _isBusy;
+        public bool IsBusy
+        {
+            get { return _isBusy; }
+            set { Set(() => IsBusy, ref _isBusy, value); }
+        }
+
         /// <summary>
         /// Entry point: verifies the given queries, opens the fix dialog only if a connection is
         /// unmatched, and reports renames as one message line each.
@@ -228,8 +235,8 @@ namespace CyriRen.Atlas6.Controls.MVM
                         .OnNeedToFixConnection(verifyViewModel =>
                         {
                             atlas.ShowVerifyConnectionDialog(verifyViewModel, 
-                                Common.PCL.AtlasLabel.Instance.ManageDataSources,
-                                Common.PCL.AtlasLabel.Instance.DataSourcesInDocument);
+                                CyriRen.Atlas6.Common.PCL.AtlasLabel.Instance.ManageDataSources,
+                                CyriRen.Atlas6.Common.PCL.AtlasLabel.Instance.DataSourcesInDocument);
                         })
                         .OnConnectionsVerified(onConnectionVerifiedCallback)
                         .OnConnectionsReplaced(replacements =>

@@ -29,10 +29,10 @@ namespace CyriRen.Atlas6.Controls.MVM.Common
         {
             switch (seriesType)
             {
-                case SeriesType.BarChart:
-                case SeriesType.LineChart:
-                case SeriesType.PieChart:
-                case SeriesType.ColumnChart:
+                case SeriesType.Bar:
+                case SeriesType.Line:
+                case SeriesType.Pie:
+                case SeriesType.Column:
                     return true;
             }
             return false;
@@ -43,7 +43,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Common
         /// </summary>
         public static bool IsXYSeries(SeriesType seriesType)
         {
-            if (seriesType == SeriesType.ScatterChart) return true;
+            if (seriesType == SeriesType.Scatter) return true;
             return false;
         }
 
@@ -92,7 +92,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Common
                                 // Duplicate categories are summed, e.g. rows (A,2), (A,3), (B,1)
                                 // give A=5 and B=1.
                                 var groupValue = groupedPair.Sum(item => item.Item);
-                                if (seriesType == SeriesType.PieChart)
+                                if (seriesType == SeriesType.Pie)
                                 {
                                     // Pie slices take the absolute total, so a group summing to -4
                                     // is drawn as 4.

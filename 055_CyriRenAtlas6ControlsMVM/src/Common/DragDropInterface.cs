@@ -56,7 +56,11 @@ namespace CyriRen.Atlas6.Controls.MVM.Common
     public enum WizardNextCommandType
     {
         Next,
-        Insert
+        Insert,
+        // Used by CyriRen.Atlas6.Controls (054) WizardView2: a last step that applies.
+        Apply,
+        // Used by CyriRen.Atlas6.DesktopClient.MVM (060) page wizards: a step that goes on or finishes.
+        NextOrFinish
     }
 
     public enum DocumentationIcon

@@ -22,8 +22,8 @@ namespace CyriRen.Atlas6.Controls.MVM.Common
         /// time and never refresh.
         /// </summary>
         public static NumberSequenceConditionViewModel OnceOnlyModel = new NumberSequenceConditionViewModel(NumberSequenceCondition.OnceOnly, AtlasLabel.Instance.OnceOnly);
-        public static NumberSequenceConditionViewModel InConnectionWithBalance = new NumberSequenceConditionViewModel(NumberSequenceCondition.InConnectionWithBalanceTransactions, AtlasLabel.Instance.InConnectionWithBalance);
-        public static NumberSequenceConditionViewModel EveryLine = new NumberSequenceConditionViewModel(NumberSequenceCondition.PerLine, AtlasLabel.Instance.PerLine);
+        public static NumberSequenceConditionViewModel InConnectionWithBalance = new NumberSequenceConditionViewModel(NumberSequenceCondition.InConnectionWithBalance, AtlasLabel.Instance.InConnectionWithBalance);
+        public static NumberSequenceConditionViewModel EveryLine = new NumberSequenceConditionViewModel(NumberSequenceCondition.EveryLine, AtlasLabel.Instance.PerLine);
 
         /// <summary>
         /// Returns a new list each call over the same shared instances, so callers can change the

@@ -101,7 +101,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Common
         /// Labels are read from AtlasLabel when the class is first initialised; later label changes
         /// do not reach these instances.
         /// </summary>
-        public static AggregationTypeViewModel None = new AggregationTypeViewModel(Aggregation.NotSpecified,
+        public static AggregationTypeViewModel None = new AggregationTypeViewModel(Aggregation.None,
                                                                                     AtlasLabel.Instance.None);
 
         public static AggregationTypeViewModel Average = new AggregationTypeViewModel(Aggregation.Average,
@@ -183,8 +183,8 @@ namespace CyriRen.Atlas6.Controls.MVM.Common
             {
                 return (value as AggregationTypeViewModel).Value;
             }
-            // A cleared or foreign selection writes back NotSpecified.
-            return Aggregation.NotSpecified;
+            // A cleared or foreign selection writes back None.
+            return Aggregation.None;
         }
 
         #endregion
@@ -253,7 +253,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Common
             return Values.First(val => val.Value.Equals(colType));
         }
 
-        private static ColumnTypeViewModel AxField = new ColumnTypeViewModel(ColumnType.AxField, "Ax Field");
+        private static ColumnTypeViewModel AxField = new ColumnTypeViewModel(ColumnType.AXField, "Ax Field");
         private static ColumnTypeViewModel CalculatedField = new ColumnTypeViewModel(ColumnType.CalculatedField, AtlasLabel.Instance.CalculationExpression);
         private static ColumnTypeViewModel ManagedColumn = new ColumnTypeViewModel(ColumnType.ManagedColumn, "Managed Column");
         private static ColumnTypeViewModel Rank = new ColumnTypeViewModel(ColumnType.Rank, AtlasLabel.Instance.Rank);

@@ -18,7 +18,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Common
         /// Labels are read once, when the type is first used, so later label changes are not picked
         /// up.
         /// </summary>
-        public static SortOrderViewModel None = new SortOrderViewModel(SortOrder.NoSort, AtlasLabel.Instance.None);
+        public static SortOrderViewModel None = new SortOrderViewModel(SortOrder.None, AtlasLabel.Instance.None);
         public static SortOrderViewModel Ascending = new SortOrderViewModel(SortOrder.Ascending, AtlasLabel.Instance.Ascending);
         public static SortOrderViewModel Descending = new SortOrderViewModel(SortOrder.Descending, AtlasLabel.Instance.Descending);
 
@@ -91,7 +91,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Common
             }
 
             // Anything other than a SortOrderViewModel falls back to NoSort.
-            return SortOrder.NoSort;
+            return SortOrder.None;
         }
 
         public override object ProvideValue(IServiceProvider serviceProvider)

@@ -1,6 +1,7 @@
 using System;
 using GalaSoft.MvvmLight;
 using CyriRen.Atlas6.Common;
+using CyriRen.Atlas6.Controls.MVM.Panes;
 using CyriRen.Atlas6.Controls.MVM.Panes.Builders.Common;
 using CyriRen.Atlas6.CommonClient;
 

@@ -1,10 +1,7 @@
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects;
 using CyriRen.Atlas6.Controls.MVM.DrillDown.AddDrillDown;
 using CyriRen.Atlas6.Controls.MVM.DrillDown.ContextPane;
-using CyriRen.Atlas6.Controls.MVM.FilterProcess;
-using CyriRen.Atlas6.Controls.MVM.Managers;
 using CyriRen.Atlas6.Controls.MVM.Panes;
-using CyriRen.Atlas6.Contracts.ServiceModel.Projects;
 
 namespace CyriRen.Atlas6.Controls.MVM.DrillDown
 {

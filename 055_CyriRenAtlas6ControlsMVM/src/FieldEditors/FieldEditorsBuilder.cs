@@ -120,7 +120,7 @@ namespace CyriRen.Atlas6.Controls.MVM.FieldEditors
             var label = filter.Label;
 
             // Filter-type queries keep the field editor from adding or removing fields.
-            var fieldEditor = fieldEditorBuilder.CreateEditor(dataSource, fieldName, query.Type != QueryType.Filter);
+            var fieldEditor = fieldEditorBuilder.CreateEditor(dataSource, fieldName, query.Type != QueryPresentationType.Filter);
             var filterEditor = filterEditorBuilder.CreateEditor(dataSource, fieldName);
 
             return new CompositeFieldNode(label, fieldEditor, filterEditor) { ActiveTabIndex = 1 };

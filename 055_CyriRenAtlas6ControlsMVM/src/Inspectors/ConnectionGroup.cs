@@ -1,4 +1,3 @@
-using CyriRen.Atlas6.Controls.MVM.Wizards.AppQuery;
 using System.Collections.Generic;
 
 namespace CyriRen.Atlas6.Controls.MVM.Inspectors

@@ -6,13 +6,11 @@ using System.Linq;
 using CyriRen.Atlas6.Common.Metadata;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Contracts;
-using CyriRen.Atlas6.Contracts.Spaces;
 using CyriRen.Atlas6.Controls.MVM.VirtualColumnBuilder;
 using CyriRen.Atlas6.Controls.MVM.Wizards.AddMoreFields;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Common;
 using CyriRen.Atlas6.Controls.MVM.Wizards.FieldPropertiesEditor.DataField;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Query;
-using CyriRen.Atlas6.Service.Contracts;
 
 namespace CyriRen.Atlas6.Controls.MVM.Inspectors
 {
@@ -111,7 +109,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Inspectors
       } while (CalculatedFields.Any(f => f.Info.CustomLabel.Equals(customLabel)));
       
       var calculatedField = new CalculatedField { Name = fieldName };
-      calculatedField.SetCustomLabel(customLabel, CalculatedFieldLabelConnectionName, Atlas.GetColumnLabel);
+      NewQueryHelper.SetCustomLabel(calculatedField, customLabel, CalculatedFieldLabelConnectionName, Atlas.GetColumnLabel);
 
       var showDialog = ShowDialogParameter.CreateWidePaneModal();
       var op = new VirtualColumnAdapterFactory(Atlas).VirtualColumn(ShowPopup);
@@ -337,7 +335,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Inspectors
         {
           // Reapplies the current label after editing, so the label is rebuilt against the
           // connection name and column label lookup.
-          calculationNode.Info.SetCustomLabel(calculationNode.Info.CustomLabel, CalculatedFieldLabelConnectionName, Atlas.GetColumnLabel);
+          NewQueryHelper.SetCustomLabel(calculationNode.Info, calculationNode.Info.CustomLabel, CalculatedFieldLabelConnectionName, Atlas.GetColumnLabel);
         }
         catch (Exception exception)
         {

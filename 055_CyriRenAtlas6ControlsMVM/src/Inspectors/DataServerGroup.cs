@@ -6,9 +6,10 @@ using System.Linq;
 using System.Collections.Generic;
 using CyriRen.Atlas6.Common.Metadata;
 using CyriRen.Atlas6.Contracts;
-using CyriRen.Atlas6.Contracts.Spaces;
 using CyriRen.Atlas6.Controls.MVM.Wizards.AddMoreFields;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Common;
+using FieldNode = CyriRen.Atlas6.Controls.MVM.Wizards.Common.FieldNode;
+using IFieldNodeCallback = CyriRen.Atlas6.Controls.MVM.Wizards.Common.IFieldNodeCallback;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Query;
 
 namespace CyriRen.Atlas6.Controls.MVM.Inspectors

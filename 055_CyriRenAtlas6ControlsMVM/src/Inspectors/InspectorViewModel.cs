@@ -5,7 +5,6 @@ using System.Linq;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using CyriRen.Atlas6.Controls.MVM.Common;
-using CyriRen.Atlas6.Controls.MVM.Inspectors.InspectorData;
 using CyriRen.Atlas6.Controls.MVM.Inspectors.Style;
 using CyriRen.Atlas6.Controls.MVM.VirtualColumnBuilder;
 using CyriRen.Atlas6.Controls.MVM.Wizards;

@@ -45,7 +45,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Inspectors
             if (Query != null)
             {
                 CollectionChangedEventManager.RemoveHandler(Query.OutputFields, OnOutputFieldsChanged);
-                PropertyChangedEventManager.RemoveHandler(Query, OnLinksValidityChanged, this.GetPropertyName(() => Query.AreLinksValid));
+                PropertyChangedEventManager.RemoveHandler(Query, OnLinksValidityChanged, GetPropertyName(() => Query.AreLinksValid));
             }
         }
 
@@ -105,7 +105,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Inspectors
             Query = query;
 
             // Weak event managers are used so the query does not keep this view model alive.
-            PropertyChangedEventManager.AddHandler(Query, OnLinksValidityChanged, this.GetPropertyName(() => Query.AreLinksValid));
+            PropertyChangedEventManager.AddHandler(Query, OnLinksValidityChanged, GetPropertyName(() => Query.AreLinksValid));
             CollectionChangedEventManager.AddHandler(Query.OutputFields, OnOutputFieldsChanged);
             RebuildLinks(query);
 

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows;
+using CyriRen.Atlas6.Common.PCL.PresentationLayer;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.CommonClient.AddIn.Common;
 using CyriRen.Atlas6.Controls.MVM.Common;

@@ -1,6 +1,5 @@
 using CyriRen.Atlas6.Controls.MVM.Common;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Common;
-using CyriRen.Atlas6.Controls.MVM.Wizards.Common.WizardPages;
 using System;
 
 namespace CyriRen.Atlas6.Controls.MVM.Panes

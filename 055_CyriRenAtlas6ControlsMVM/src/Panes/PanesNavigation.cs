@@ -8,8 +8,6 @@ using CyriRen.Atlas6.Common.Extensions;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Controls.MVM.AddInOptions;
-using CyriRen.Atlas6.Controls.MVM.Configuration;
-using CyriRen.Atlas6.Controls.MVM.Configuration.Editors.Sections;
 using CyriRen.Atlas6.Controls.MVM.DocumentProperties;
 using CyriRen.Atlas6.Controls.MVM.DocumentProperties.CacheHub;
 using CyriRen.Atlas6.Controls.MVM.DocumentProperties.Navigation;
@@ -111,7 +109,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Panes
 		/// </summary>
 		public void ShowAddInOptions()
 		{
-			var showDialogParam = new ShowDialogParameter(new AddInOptionsViewModel(Atlas.State)).SetSize(width: 320);
+			var showDialogParam = new ShowDialogParameter(new AddInOptionsViewModel(Atlas.State)).SetWidth(320);
 			Atlas.View.ShowPopup(showDialogParam);
 		}
 

@@ -5,7 +5,6 @@ using System.Data;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Common;
-using CyriRen.Atlas6.Controls.MVM.Wizards.SettingsLibrary;
 
 namespace CyriRen.Atlas6.Controls.MVM.Panes
 {

@@ -1,5 +1,6 @@
 using System;
 using CyriRen.Atlas6.Common.PCL;
+using CyriRen.Atlas6.Common.PCL.PresentationLayer;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Common.PCL.Query;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Common;
@@ -164,7 +165,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Uploads {
                     new [] { "AmountMST", "Amount", "Real"  }
                 }
                 .Select(item => FieldOutputField.Create(dataSource, item[0], item[1], item[2]))
-                .Select(item => new UploadColumn(item))
+                .Select(item => new UploadColumn(item, 0))
                 .ToList();
             // Registers each column's field as an output of the data source, keyed by field key.
             list.ForEach(item => dataSource.OutputFields[item.Field.Key] = item.Field);

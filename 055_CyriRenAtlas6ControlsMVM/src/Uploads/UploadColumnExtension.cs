@@ -4,7 +4,6 @@ using CyriRen.Atlas6.Common.Metadata;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Common.PCL.Query;
-using CyriRen.Atlas6.Controls.MVM.Wizards.EndToEnd;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Query;
 
 namespace CyriRen.Atlas6.Controls.MVM.Uploads {
@@ -22,7 +21,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Uploads {
         private static readonly string AX_2012_OFFSET_ACCOUNT_FIELD_KEY = "Table.LedgerJournalTrans.OffsetLedgerDimension_MainAccount";
         public static string GetInstruction(this UploadColumn column) {
             string result;
-            column.Attributes.TryGetValue(ColumnAttributes.Instruction, out result);
+            column.Attributes.TryGetValue(ColumnAttributes.Instructions, out result);
             return result;
         }
 
@@ -48,13 +47,13 @@ namespace CyriRen.Atlas6.Controls.MVM.Uploads {
         public static bool GetIsSkipZero(this UploadColumn column) {
             var result = false;
             string value;
-            if (column.Attributes.TryGetValue(ColumnAttributes.IsSkipZero, out value))
+            if (column.Attributes.TryGetValue(ColumnAttributes.SkipZero, out value))
                 bool.TryParse(value, out result);
             return result;
         }
 
         public static void SetIsSkipZero(this UploadColumn column, bool isSkipZero) {
-            column.Attributes[ColumnAttributes.IsSkipZero] = isSkipZero.ToString();
+            column.Attributes[ColumnAttributes.SkipZero] = isSkipZero.ToString();
         }
 
         /// <summary>

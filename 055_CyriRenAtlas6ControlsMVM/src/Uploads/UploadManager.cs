@@ -1,5 +1,4 @@
 using System.Linq;
-using CyriRen.Atlas6.Common.PCL.PresentationLayer.Auth;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Controls.MVM.Common;

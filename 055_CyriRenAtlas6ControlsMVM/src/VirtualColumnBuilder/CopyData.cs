@@ -1,5 +1,4 @@
 using CyriRen.Atlas6.Contracts;
-using CyriRen.Atlas6.Contracts.DataModels.DataSource;
 using CyriRen.Atlas6.Controls.MVM.VirtualColumnBuilder.DataModels;
 using System;
 

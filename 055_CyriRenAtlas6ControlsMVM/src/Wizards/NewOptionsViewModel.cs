@@ -309,7 +309,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards
             get { return !string.IsNullOrEmpty(TitleValidationError); }
         }
 
-        public override bool IsValid
+        public bool IsValid
         {
             get { return !IsTitleMandatory || !string.IsNullOrEmpty(Callback.Title); }
         }

@@ -73,7 +73,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards
         private NewQuery Query { get; set; }
 
         #region Merge
-        public void NewQuery(bool showSnippets)
+        public void NewQuery(bool isForSnippet)
         {
             // Earlier wizard state is dropped first so a new run never merges into, or links
             // against, the previous query.
@@ -86,7 +86,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards
             Wizard = new QueryPaneWizard();
             Pane.GetTaskPane().Visible = true;
 
-            ShowNewOptions(showSnippets);
+            ShowNewOptions(isForSnippet);
         }
 
         /// <summary>

@@ -21,7 +21,11 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects
         Vertical,
         // Used by CyriRen.Atlas6.Controls.MVM (055) drill-down: a side bar page is a vertical page, a full page a horizontal one.
         Side = Vertical,
-        Full = Horizontal
+        Full = Horizontal,
+        // Used by CyriRen.Atlas6.DesktopClient.MVM (060): page orientations by their paper names.
+        Landscape = Horizontal,
+        Portrait = Vertical,
+        Letter
 
     }
 
@@ -40,6 +44,8 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects
 
         Sidebar,
         // Used by CyriRen.Atlas6.Controls.MVM (055) projects: kinds of project.
-        Presentation, InformationWall, Poster, Template
+        Presentation, InformationWall, Poster, Template,
+        // Used by CyriRen.Atlas6.DesktopClient.MVM (060): kinds of project the desktop client creates.
+        Document, Dashboard, Diagram, Infographic, FlexFilmFlyer, FlexFilmFlyerStory, FlyerStory, Widget
     }
 }

@@ -9,6 +9,8 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Query
         // Used by CyriRen.Atlas6.Controls.MVM (055): hosts without Office.
         HTML, SpreadsheetGear,
         // Used by CyriRen.Atlas6.Controls.MVM (055) inspectors: a relational SQL host.
-        RelationalSql
+        RelationalSql,
+        // Used by CyriRen.Atlas6.DesktopClient.MVM (060): the desktop client's own host.
+        FifthClient
     }
 }

@@ -13,6 +13,10 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Query
         // Used by CyriRen.Atlas6.Controls.MVM (055) drill-down.
         Custom,
         // Used by CyriRen.Atlas6.Controls.MVM (055) style inspectors: matrix and report layouts.
-        MatrixTable, MatrixCrosstab, MatrixSparkTable, Table, PivotTable
+        MatrixTable, MatrixCrosstab, MatrixSparkTable, Table, PivotTable,
+        // Used by CyriRen.Atlas6.Controls (054) pivot grid: the outline layout.
+        Outline,
+        // Used by CyriRen.Atlas6.AddIn.Base (039) report output columns.
+        LinearWithFilter
     }
 }

@@ -1,8 +1,6 @@
-using CyriRen.Atlas6.CommonClient.AddIn.Batch;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects;
 using CyriRen.Atlas6.Controls.MVM.Common;
 using CyriRen.Atlas6.Controls.MVM.DocumentQueryManager;
-using CyriRen.Atlas6.Controls.MVM.DrillDown.TaskPane;
 using CyriRen.Atlas6.Controls.MVM.Panes;
 
 namespace CyriRen.Atlas6.Controls.MVM.Batch.Inspector

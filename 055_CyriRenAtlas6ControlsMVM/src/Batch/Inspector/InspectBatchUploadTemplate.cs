@@ -2,7 +2,6 @@ using System;
 using GalaSoft.MvvmLight.Command;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
-using CyriRen.Atlas6.Common.PCL.Utility;
 using CyriRen.Atlas6.Controls.MVM.Common;
 using CyriRen.Atlas6.Controls.MVM.Uploads;
 using CyriRen.Atlas6.Controls.MVM.Uploads.Inspectors;

@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects;
-using CyriRen.Atlas6.Controls.MVM.Graphic;
 using GalaSoft.MvvmLight.Command;
 using CyriRen.Atlas6.Common.PCL;
 using System;

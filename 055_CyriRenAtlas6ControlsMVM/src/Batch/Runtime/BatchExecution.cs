@@ -37,7 +37,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Batch.Runtime
 
         public ResolveUploadResult RunUpload(UploadQuery uploadQuery, IList<CyriRen.Atlas6.Common.PCL.Query.IQueryResult> uploadData)
         {
-            return Atlas.RunUploadQuery(uploadData: uploadData, uploadQuery: uploadQuery);
+            return Atlas.RunUploadQuery(uploadData: uploadData, query: uploadQuery);
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Batch.Runtime
             if (!result.ResolveResult.HasErrors)
             {
                 var splitter = Atlas.AtlasAddIn.CreateUploadSplitter();
-                result.SplitResult = splitter.SplitTask(uploadStatement: uploadStatement, queryResults: result.ResolveResult.Data.ToList());
+                result.SplitResult = splitter.SplitTask(task: uploadStatement, dataList: result.ResolveResult.Data.ToList());
             }
 
             // Restores the original template even after a successful split, so the clone never

@@ -1,11 +1,5 @@
 using System.Collections.Concurrent;
-using CyriRen.Atlas6.Common.ClientPublic;
-using CyriRen.Atlas6.Common.Presentation;
-using CyriRen.Atlas6.Common.ComponentModel;
-using CyriRen.Atlas6.Common.MetaData;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
-using CyriRen.Atlas6.CommonClient.Properties;
-using CyriRen.Atlas6.ClientController;
 using CyriRen.Atlas6.CommonClient.AddIn;
 using CyriRen.Atlas6.Common;
 using System.Xml.XPath;

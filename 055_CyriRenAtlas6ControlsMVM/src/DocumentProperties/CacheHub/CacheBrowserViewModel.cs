@@ -22,6 +22,13 @@ namespace CyriRen.Atlas6.Controls.MVM.DocumentProperties.CacheHub
 {
     public class CacheBrowserViewModel : ViewModelBase
     {
+        private bool _isBusy;
+        public bool IsBusy
+        {
+            get { return _isBusy; }
+            set { Set(() => IsBusy, ref _isBusy, value); }
+        }
+
         private int? _cacheCount;
         private TimeSpan? _elapsedTime;
         private DateTime? _end;

@@ -25,6 +25,13 @@ namespace CyriRen.Atlas6.Controls.MVM.DocumentProperties.CacheHub
     /// </summary>
     public class CacheListViewModel : ViewModelBase, IUpdateListener, ICacheBrowserCallback, IHelpSource
     {
+        private bool _isBusy;
+        public bool IsBusy
+        {
+            get { return _isBusy; }
+            set { Set(() => IsBusy, ref _isBusy, value); }
+        }
+
         public delegate void EditCacheDelegate(ControlEntry refersTo, ClientQuery cacheQuery, bool isNewCache);
 
         public delegate void NewCacheDelegate(string newCacheName);
@@ -392,7 +399,7 @@ namespace CyriRen.Atlas6.Controls.MVM.DocumentProperties.CacheHub
             // The names are captured before refreshing, and these names select the dependents
             // later.
             var cacheNames = CacheList.Select(c => c.CacheName).ToArray();
-            var result = Atlas.RefreshQueries(new RefreshParameter(CacheList.Select(c => c.Query).ToList(), silentMode: false, force: isForceRefresh));
+            var result = Atlas.RefreshQueries(new RefreshParameter(CacheList.Select(c => c.Query).ToList(), false, isForceRefresh));
             if (result.HasErrors)
             {
                 // A cache error throws here, so dependent queries are not refreshed against failed
@@ -406,7 +413,7 @@ namespace CyriRen.Atlas6.Controls.MVM.DocumentProperties.CacheHub
                 cache.RefreshStatus();
             }
             var dependents = graph.FindDependents(cacheNames);
-            result = Atlas.RefreshQueries(new RefreshParameter(dependents, shouldCreateDependencies: true, force: isForceRefresh));
+            result = Atlas.RefreshQueries(new RefreshParameter(dependents, true, isForceRefresh));
             if (result.HasErrors)
             {
                 result.RaiseException();
@@ -469,7 +476,7 @@ namespace CyriRen.Atlas6.Controls.MVM.DocumentProperties.CacheHub
                                 {
                                     // Always forced, so a single-cache refresh ignores
                                     // manual-refresh settings.
-                                    var result = Atlas.RefreshQueries(new RefreshParameter(new[] { cacheItem.Query }, force: true));
+                                    var result = Atlas.RefreshQueries(new RefreshParameter(new[] { cacheItem.Query }, false, true));
                                     if (result.HasErrors)
                                     {
                                         result.RaiseException();

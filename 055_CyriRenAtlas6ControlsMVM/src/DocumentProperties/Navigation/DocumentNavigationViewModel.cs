@@ -5,7 +5,6 @@ using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Common.PCL.Query;
 using CyriRen.Atlas6.Controls.MVM.Common;
 using CyriRen.Atlas6.Controls.MVM.Panes;
-using CyriRen.Atlas6.Services.Contract.Addin;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -250,7 +249,7 @@ namespace CyriRen.Atlas6.Controls.MVM.DocumentProperties.Navigation
          if (query.Presentation is ReportPresentation)
          {
             // The type check is made on Presentation but the cast is made on Report.
-            strType = ((ReportPresentation) query.Report).Type == ReportType.List
+            strType = ((ReportPresentation) query.Report).Type == ReportType.ReportList
                ? AtlasLabel.Instance.List
                : AtlasLabel.Instance.Summary;
          }

@@ -9,8 +9,6 @@ using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Common.PCL.Query;
 using CyriRen.Atlas6.Controls.MVM.Common;
 using CyriRen.Atlas6.Controls.MVM.Panes;
-using CyriRen.Atlas6.Client.Shared.Core.View.Popup;
-using CyriRen.Atlas6.Client.Shared.Core.View.Popup.Parameters;
 using CyriRen.Atlas6.CommonClient.AddIn.Common;
 
 namespace CyriRen.Atlas6.Controls.MVM.DocumentProperties.Parameters

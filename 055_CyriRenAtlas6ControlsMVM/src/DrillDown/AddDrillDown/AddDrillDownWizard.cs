@@ -4,8 +4,6 @@ using CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Controls.MVM.Common;
 using CyriRen.Atlas6.Controls.MVM.DrillDown.ContextPane;
-using CyriRen.Atlas6.Controls.MVM.DrillDownSelector;
-using CyriRen.Atlas6.Controls.MVM.DrillDownSelector.Container;
 
 namespace CyriRen.Atlas6.Controls.MVM.DrillDown.AddDrillDown
 {

@@ -243,7 +243,7 @@ namespace CyriRen.Atlas6.Controls.MVM.DrillDown.AddDrillDown
                 var field = FieldOutputField.Create(ds, name, label, "String");
                 return ReportColumn.CreateReportColumn(Column.CreateFieldColumn(server, field, 0));
             };
-            var query = ClientQuery.CreateReport(ReportType.Grid);
+            var query = ClientQuery.CreateReport(ReportType.Table);
             query.ContentControlTitle = "My Report Query";
             query.UnionQuery = new UnionQuery();
             var report = (ReportPresentation)query.Report;

@@ -131,7 +131,7 @@ namespace CyriRen.Atlas6.Controls.MVM.DrillDown.AddDrillDown
             var page = new Page { IsVisible = true };
             project.Pages.Add(page);
             page.PageLayout = PageLayout.OnePanel;
-            page.Orientation = PageOrientation.Portrait;
+            page.Orientation = PageOrientation.Vertical;
             var dashboard = new Dashboard { DashboardPanes = new List<DashboardPane>() };
             page.Layout = dashboard;
             var pane = new DashboardPane();

@@ -114,7 +114,7 @@ namespace CyriRen.Atlas6.Controls.MVM.DrillDown.AddDrillDown
             var project = new Project()
             {
                 Name = title,
-                ProjectType = ProjectType.SideBar
+                ProjectType = ProjectType.Sidebar
             };
             project.Pages.AddRange(pages);
             return project;

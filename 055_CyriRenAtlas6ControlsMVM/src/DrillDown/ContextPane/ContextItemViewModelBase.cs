@@ -1,11 +1,8 @@
 using System.Windows;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using CyriRen.Atlas6.Common.PCL.Filters;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects;
-using CyriRen.Atlas6.Common.PCL.Projects;
 using CyriRen.Atlas6.Controls.MVM.DrillDown.AddDrillDown;
-using CyriRen.Atlas6.Controls.MVM.FilterProcess;
 using CyriRen.Atlas6.Controls.MVM.Projects;
 
 namespace CyriRen.Atlas6.Controls.MVM.DrillDown.ContextPane

@@ -1,5 +1,4 @@
 using CyriRen.Atlas6.CommonClient.AddIn.Common;
-using CyriRen.Atlas6.Contracts.DataContracts;
 using CyriRen.Atlas6.Controls.MVM.Common;
 using CyriRen.Atlas6.Client.Shared;
 using CyriRen.Atlas6.Common;
@@ -8,7 +7,6 @@ using CyriRen.Atlas6.Common.PCL.PresentationLayer;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Common.PCL.Query;
 using GalaSoft.MvvmLight.Command;
-using CyriRen.Atlas6.Controls.MVM.DrillDown.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -37,7 +35,7 @@ namespace CyriRen.Atlas6.Controls.MVM.DrillDown.ContextPane
                     ServerQuery server = new ServerQuery();
                     ClientQuery query;
 
-                    DataSource source = DataSource.Create(DataSourceType.TABLE, "CustTrans","", -1);
+                    DataSource source = DataSource.Create(DataSourceType.Table, "CustTrans","", -1);
 
                     FieldOutputField fieldOutputField1 = FieldOutputField.Create(null, "AccountNum", "Customer account", source, "String");
                     FieldOutputField fieldOutputField2 = FieldOutputField.Create(null, "AmountMST", "amount", source, "Real");

@@ -1,28 +1,18 @@
 using System;
 using System.Data;
 using System.Linq;
-using CyriRen.Atlas6.Client.Shared.UnitTest;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Common.PCL.Query;
 using CyriRen.Atlas6.Common.PCL.Report;
-using CyriRen.Atlas6.Common.PCL.Serialization;
 using CyriRen.Atlas6.CommonClient;
 using CyriRen.Atlas6.CommonClient.AddIn.Common;
 using CyriRen.Atlas6.Contracts;
 using CyriRen.Atlas6.Controls.MVM.Projects.Pages;
 using CyriRen.Atlas6.Controls.MVM.Projects.Pages.Containers;
 using CyriRen.Atlas6.Controls.MVM.Projects.Pages.Contents;
-using CyriRen.Atlas6.Controls.MVM.Projects.Pages.Elements;
 using CyriRen.Atlas6.Controls.MVM.Projects.Pages.Layouts;
-using CyriRen.Atlas6.Controls.MVM.Projects.Pages.Utilities;
-using CyriRen.Atlas6.Controls.MVM.Projects.Sections;
-using CyriRen.Atlas6.Controls.MVM.Projects.Sections.ConfigSections;
-using CyriRen.Atlas6.Controls.MVM.Projects.Sections.LayoutSections;
-using CyriRen.Atlas6.Controls.MVM.Query;
-using CyriRen.Atlas6.Controls.MVM.Report.Pivot;
-using CyriRen.Atlas6.Core.Home;
 using System.ServiceModel;
 
 namespace CyriRen.Atlas6.Controls.MVM.DrillDown.ContextPane
@@ -160,7 +150,7 @@ namespace CyriRen.Atlas6.Controls.MVM.DrillDown.ContextPane
                     }
                     else if (query.Presentation is PivotPresentation)
                     {
-                        if (((PivotPresentation) query.Presentation).Style.Layout == ReportLayout.Sparkline)
+                        if (((PivotPresentation) query.Presentation).Style.Layout == ReportLayout.Sparklines)
                         {
                             // This reads the container's current content, which is the same value
                             // as existing; a table found there receives the new sparkline styling.

@@ -69,13 +69,13 @@ namespace CyriRen.Atlas6.Controls.MVM.Inspectors.Style
             if (Atlas != null && !Atlas.State.IsStyleInspectorChartsSupported)
             {
                 SwitchableTypes.RemoveRange
-                (
+                (new[] {
                     QueryPresentationType.ChartBar,
                     QueryPresentationType.ChartLine,
                     QueryPresentationType.ChartArea,
                     QueryPresentationType.ChartPie,
                     QueryPresentationType.ChartScatter
-                );
+                });
             }
         }
         public List<QueryPresentationType> SwitchableTypes { get; set; }

@@ -1,7 +1,6 @@
 using System;
 using CyriRen.Atlas6.Common.Metadata;
 using CyriRen.Atlas6.Common.PCL;
-using CyriRen.Atlas6.Common.PCL.Communication;
 using CyriRen.Atlas6.Common.PCL.Query;
 using CyriRen.Atlas6.Contracts;
 using CyriRen.Atlas6.Controls.MVM;
@@ -18,7 +17,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Uploads.Inspectors
     /// <summary>
     /// Inspector tab that shows the query filters of each upload template, one group per template.
     /// </summary>
-    public class UploadFilterInspectorViewModel : Atlas6.Controls.MVM.Inspectors.InspectorEditFieldsViewModelBase, IFilterServerGroupCallback
+    public class UploadFilterInspectorViewModel : Atlas6.Controls.MVM.Inspectors.InspectorEditFieldsViewModelBase, IFilterServerGroupCallback, IServerGroupCallback
     {
         public UploadFilterInspectorViewModel(IAtlasController atlas, UploadInspectorViewModel inspector) : base(atlas, inspector,
             Atlas6.Controls.MVM.Inspectors.InspectorTab.Filter)

@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using CyriRen.Atlas6.Controls.MVM.Common;
-using CyriRen.Atlas6.Controls.MVM.Reports.Inspectors;
 
 namespace CyriRen.Atlas6.Controls.MVM.Uploads.NewOptions
 {

@@ -1,6 +1,6 @@
 namespace CyriRen.Atlas6.Controls.MVM.Uploads.NewWizard
 {
-    using Common.Metadata;
+    using CyriRen.Atlas6.Common.Metadata;
     using CyriRen.Atlas6.Common.PCL;
     using CyriRen.Atlas6.Common.PCL.PresentationLayer;
     using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;

@@ -1,4 +1,3 @@
-using CyriRen.Atlas6.Contracts.Common;
 using CyriRen.Atlas6.Controls.MVM.Uploads.UploadFieldSelector;
 using CyriRen.Atlas6.Controls.MVM.Common;
 using CyriRen.Atlas6.Controls.MVM.Wizards;

@@ -9,7 +9,6 @@ using CyriRen.Atlas6.Common.Query;
 using CyriRen.Atlas6.Common.Metadata;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Query;
 using CyriRen.Atlas6.Client.Shared;
-using CyriRen.Atlas6.Common.Service;
 
 namespace CyriRen.Atlas6.Controls.MVM.Uploads.NewWizard
 {

@@ -221,7 +221,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Uploads.NewWizard
 				currentDataConnection = Query.Connection.Name;
 			}
 
-			var viewModel = new ConnectionSelectorViewModel(Atlas, OnSelectConnection, OnSelectCache, GetServices, filterIsCatalogs: false, currentDataConnection: currentDataConnection);
+			var viewModel = new ConnectionSelectorViewModel(Atlas, OnSelectConnection, OnSelectCache, GetServices, isCacheSupported: false, connectionName: currentDataConnection);
 
 			var wizardItem = new QueryWizardItem(Wizard)
 							{ 
@@ -329,7 +329,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Uploads.NewWizard
 				LastFilterStep.Cleanup();
 			}
 
-			var viewModel = LastFilterStep = new FilterSelectorViewModel(utilityQuery, this, showLabel: true);
+			var viewModel = LastFilterStep = new FilterSelectorViewModel(utilityQuery, this, isUploadQuery: true);
 			var wizardItem = new QueryWizardItem(Wizard)
 			{ 
 				Title = utilityQuery.PrimaryDataSource.DisplayLabel, 

@@ -14,7 +14,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Uploads.Result
     public class LogItemMessage : ViewModelBase
 
     {
-        public LogItemMessage(LogMessageType type, string fullMessage, int? initialLines)
+        public LogItemMessage(LogMessageType type, string fullMessage, int? initialLines = null)
         {
             Type = type;
             FullMessage = fullMessage;

@@ -10,7 +10,6 @@ using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Controls.MVM.Common;
 using CyriRen.Atlas6.Controls.MVM.Uploads.Logs;
-using CyriRen.Atlas6.Core.Contracts;
 
 namespace CyriRen.Atlas6.Controls.MVM.Uploads.Result
 {

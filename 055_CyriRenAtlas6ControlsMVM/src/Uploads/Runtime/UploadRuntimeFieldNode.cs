@@ -4,7 +4,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using CyriRen.Atlas6.Controls.MVM.Wizards.FieldPropertiesEditor.UploadField;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Query;
-using CyriRen.Atlas6.Core.Contracts;
 
 namespace CyriRen.Atlas6.Controls.MVM.Uploads.Runtime
 {

@@ -3,7 +3,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using CyriRen.Atlas6.Controls.MVM.Panes.Builders.FieldLookup;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Query;
-using CyriRen.Atlas6.Core.Contracts;
 
 namespace CyriRen.Atlas6.Controls.MVM.Uploads.Runtime
 {

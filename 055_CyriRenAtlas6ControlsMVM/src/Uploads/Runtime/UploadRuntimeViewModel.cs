@@ -10,7 +10,6 @@ using CyriRen.Atlas6.Controls.MVM.Wizards;
 using CyriRen.Atlas6.Controls.MVM.Wizards.FieldPropertiesEditor.UploadField;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Query;
 using CyriRen.Atlas6.Controls.MVM.Uploads.NewWizard;
-using CyriRen.Atlas6.Core.Contracts;
 
 namespace CyriRen.Atlas6.Controls.MVM.Uploads.Runtime
 {

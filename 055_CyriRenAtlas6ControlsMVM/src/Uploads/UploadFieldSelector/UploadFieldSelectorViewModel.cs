@@ -636,9 +636,9 @@ namespace CyriRen.Atlas6.Controls.MVM.Uploads.UploadFieldSelector
                     var node = new UploadFieldNode(vm) { Name = info.Name };
                     // Sample fields get neutral properties so the designer shows plain rows.
                     info.DataProperties.Aggregation = Aggregation.None;
-                    info.DataProperties.SortOrder = SortOrder.SortNone;
+                    info.DataProperties.SortOrder = SortOrder.None;
                     info.StyleProperties.IsVisible = false;
-                    info.DataProperties.DateRounding = DataRoundingType.DoNotRound;
+                    info.DataProperties.DateRounding = DataRoundingType.None;
                     node.LoadInfo(info);
                     return node;
                 });

@@ -5,10 +5,8 @@ using CyriRen.Atlas6.CommonClient.Compiler;
 using CyriRen.Atlas6.CommonClient.Lexer;
 using CyriRen.Atlas6.Controls.MVM.VirtualColumnBuilder.Editor;
 using CyriRen.Atlas6.Controls.MVM.VirtualColumnBuilder.FormulaBuilder;
-using CyriRen.Atlas6.Controls.MVM.VirtualColumnBuilder.Parsing;
 using CyriRen.Atlas6.Controls.MVM.VirtualColumnBuilder.Selection;
 using CyriRen.Atlas6.Controls.MVM.VirtualColumnBuilder.Variables;
-using CyriRen.Atlas6.Controls.MVM.VirtualColumnBuilder.Visitor.Tree;
 
 namespace CyriRen.Atlas6.Controls.MVM.VirtualColumnBuilder.Operations
 {

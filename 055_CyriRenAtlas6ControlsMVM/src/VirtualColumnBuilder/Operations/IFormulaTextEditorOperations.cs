@@ -13,7 +13,7 @@ namespace CyriRen.Atlas6.Controls.MVM.VirtualColumnBuilder.Operations
         /// <summary>
         /// Syntax checking happens only when the flag asks for it.
         /// </summary>
-        void SetEditorText(FormulaTextEditor editor, string text, bool isCheckSyntax);
+        void SetEditorText(FormulaTextEditor editor, string text, bool isCheckSyntax = true);
 
         void SetEditorSyntax(FormulaTextEditor editor, EditorSyntax syntax);
 

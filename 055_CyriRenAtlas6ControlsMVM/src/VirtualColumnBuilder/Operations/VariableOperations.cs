@@ -6,7 +6,6 @@ using CyriRen.Atlas6.Controls.MVM.VirtualColumnBuilder.Editor;
 using CyriRen.Atlas6.Controls.MVM.VirtualColumnBuilder.FormulaBuilder;
 using CyriRen.Atlas6.Controls.MVM.VirtualColumnBuilder.Variables;
 using CyriRen.Atlas6.Controls.MVM.VirtualColumnBuilder.Visitor;
-using CyriRen.Atlas6.Controls.MVM.VirtualColumnBuilder.Visitor.Tree;
 
 namespace CyriRen.Atlas6.Controls.MVM.VirtualColumnBuilder.Operations
 {
@@ -77,9 +76,9 @@ namespace CyriRen.Atlas6.Controls.MVM.VirtualColumnBuilder.Operations
                 {
                     variableType = ColumnVariableType.Variable;
                     ColumnVariableNode node = token.Variable;
-                    // The "@" operator maps to Format, and every other variable operator maps to
-                    // FormatJustified.
-                    textOperator = node.Op == "@" ? TextOperator.Format : TextOperator.FormatJustified;
+                    // The "@" operator maps to Label, and every other variable operator maps to
+                    // Value.
+                    textOperator = node.Op == "@" ? TextOperator.Label : TextOperator.Value;
                     columnIndex = node.ColumnIndex;
                 }
                 else if (token.IsColumn)

@@ -80,7 +80,7 @@ namespace CyriRen.Atlas6.Controls.MVM.VirtualColumnBuilder.Variables
             set { Service.ChangeVariableField(this, value); }
         }
         
-        public RelayCommand ToggleTextOperatorCommand => new RelayCommand(() => Operator = Operator == TextOperator.And ? TextOperator.Or : TextOperator.And);
+        public RelayCommand ToggleTextOperatorCommand => new RelayCommand(() => Operator = Operator == TextOperator.Label ? TextOperator.Value : TextOperator.Label);
 
         /// <summary>
         /// Error and visibility are re-raised because they are derived from Field and the editor's

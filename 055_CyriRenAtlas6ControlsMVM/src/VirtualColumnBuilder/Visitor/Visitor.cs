@@ -49,7 +49,7 @@ namespace CyriRen.Atlas6.Controls.MVM.VirtualColumnBuilder.Visitor
 
     public class VisitorToken
     {
-        public VisitorToken(AstNode node, AstNode formatNode)
+        public VisitorToken(AstNode node, AstNode formatNode = null)
         {
             Node       = node;
             FormatNode = formatNode;

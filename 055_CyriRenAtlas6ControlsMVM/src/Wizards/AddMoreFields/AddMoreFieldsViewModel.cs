@@ -10,7 +10,6 @@ using GalaSoft.MvvmLight.Command;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.Metadata;
 using CyriRen.Atlas6.Common.PCL;
-using CyriRen.Atlas6.Common.PCL.QueryExecution;
 using CyriRen.Atlas6.Common.PCL.ServiceType;
 using CyriRen.Atlas6.CommonClient.WPF;
 using CyriRen.Atlas6.Contracts;
@@ -146,7 +145,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.AddMoreFields
             {
                 try
                 {
-                    var model = new AddMoreFieldsViewModel("localhost", DataPlatform.MicrosoftSqlServer, null, new List<TableInfo>());
+                    var model = new AddMoreFieldsViewModel("localhost", DataPlatform.MsSql, null, new List<TableInfo>());
                     // Each pair is a table name and its display label.
                     foreach (var sample in new[] { new[] { "CustTrans", "Customer Transactions" }, new[] { "CustTable", "Customers" }, new[] { "CustGroup", "Customer Groups" } })
                     {

@@ -607,6 +607,13 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.AddMoreFields
 
 	public partial class FieldNode : ViewModelBase
 	{
+		private bool _isBusy;
+		public bool IsBusy
+		{
+			get { return _isBusy; }
+			set { Set(() => IsBusy, ref _isBusy, value); }
+		}
+
 		public FieldInfo FieldInfo { get; set; }
 
 		public bool IsAutoReport { get; set; }

@@ -6,8 +6,6 @@ using System.Windows;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using CyriRen.Atlas6.Client;
-using CyriRen.Atlas6.Common.PCL.Contracts;
-using CyriRen.Atlas6.Entity;
 
 namespace CyriRen.Atlas6.Controls.MVM.Wizards.CacheSelector
 {

@@ -6,6 +6,9 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Common
     public enum CommonViewState
     {
         Normal,
-        Search
+        Search,
+        // Used by CyriRen.Atlas6.Controls (054) ViewExt: a view being edited, or screened while it validates.
+        Editing,
+        Validating
     }
 }

@@ -4,28 +4,13 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using CyriRen.Atlas6.Common.Extensions;
 using CyriRen.Atlas6.Common.Metadata;
-using CyriRen.Atlas6.Common.ORM;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.Client;
 using CyriRen.Atlas6.Common.PCL.Query;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Query;
-using CyriRen.Atlas6.Entity;
-using CyriRen.Atlas6.Query;
 
 namespace CyriRen.Atlas6.Controls.MVM.Wizards.Common
 {
-    /// <summary>
-    /// Implemented by the wizard that owns the field nodes; every command on a node forwards to it,
-    /// so a node built without a callback throws when any of those commands runs.
-    /// </summary>
-    public interface IFieldNodeCallback
-    {
-        void OnBrowseMainTable(FieldNode node);
-        void OnAddField(FieldNode node);
-        void OnRemoveField(FieldNode node);
-        void OnEditProperties(FieldNode node);
-        IAtlasController Atlas { get; }
-    }
     /// <summary>
     /// One output column of the query being built, wrapping the field's metadata and its NewField
     /// settings for binding.

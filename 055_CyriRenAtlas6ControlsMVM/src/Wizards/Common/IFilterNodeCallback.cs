@@ -1,3 +1,5 @@
+using CyriRen.Atlas6.Controls.MVM.Wizards.Query;
+
 namespace CyriRen.Atlas6.Controls.MVM.Wizards.Common
 {
     /// <summary>

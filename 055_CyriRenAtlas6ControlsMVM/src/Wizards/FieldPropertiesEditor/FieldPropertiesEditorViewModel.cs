@@ -11,6 +11,7 @@ using System.Linq;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Query;
 using CyriRen.Atlas6.Controls.MVM.Wizards.SnippetsLibrary;
 using CyriRen.Atlas6.Controls.MVM.Panes.Builders.FieldLookup;
+using CyriRen.Atlas6.Common.PCL;
 
 namespace CyriRen.Atlas6.Controls.MVM.Wizards.FieldPropertiesEditor
 {

@@ -89,7 +89,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FieldSelector
                     var fieldJoin = item as FieldJoinViewModel;
                     if (fieldJoin != null)
                     {
-                        PropertyChangedEventManager.RemoveHandler(fieldJoin, OnSourceFieldChanged, this.GetPropertyName(() => fieldJoin.SourceField));
+                        PropertyChangedEventManager.RemoveHandler(fieldJoin, OnSourceFieldChanged, GetPropertyName(() => fieldJoin.SourceField));
                     }
                 }
             }
@@ -99,7 +99,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FieldSelector
             {
                 if (fieldJoinItem != null)
                 {
-                    var sourceFieldName = this.GetPropertyName(() => fieldJoinItem.SourceField);
+                    var sourceFieldName = GetPropertyName(() => fieldJoinItem.SourceField);
 
                     PropertyChangedEventManager.RemoveHandler(fieldJoinItem, OnSourceFieldChanged, sourceFieldName);
                     PropertyChangedEventManager.AddHandler(fieldJoinItem, OnSourceFieldChanged, sourceFieldName);
@@ -272,7 +272,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FieldSelector
         {
             var selectedQuery = new NewQuery();
             selectedQuery.Connection = NewDataConnection.Create(
-                ServiceViewModel.CreateSample(DataPlatform.AX_2012_R3,
+                ServiceViewModel.CreateSample(DataPlatform.AX2012_R3,
                 "AX2012"));
             selectedQuery.AddDataSource(NewDataSource.CreateSample("CustTrans", "Customer Transactions"));
 

@@ -14,13 +14,14 @@ using CyriRen.Atlas6.Controls.MVM.FieldEditors;
 using CyriRen.Atlas6.Controls.MVM.QueryPropertiesEditor;
 using CyriRen.Atlas6.Controls.MVM.Wizards.AddMoreFields;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Common;
+using FieldNode = CyriRen.Atlas6.Controls.MVM.Wizards.Common.FieldNode;
+using IFieldNodeCallback = CyriRen.Atlas6.Controls.MVM.Wizards.Common.IFieldNodeCallback;
 using CyriRen.Atlas6.Controls.MVM.Wizards.FieldPropertiesEditor;
 using CyriRen.Atlas6.Controls.MVM.Wizards.FieldPropertiesEditor.CompositeField;
 using CyriRen.Atlas6.Controls.MVM.Wizards.FieldPropertiesEditor.DataField;
 using CyriRen.Atlas6.Controls.MVM.Wizards.FieldPropertiesEditor.Filter;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Query;
 using CyriRen.Atlas6.Controls.MVM.Wizards.SnippetsLibrary;
-using CyriRen.Atlas6.Common.PCL.Extensions;
 using AtlasExtensions = CyriRen.Atlas6.Common.Extensions.AtlasExtensions;
 
 namespace CyriRen.Atlas6.Controls.MVM.Wizards.FieldSelector

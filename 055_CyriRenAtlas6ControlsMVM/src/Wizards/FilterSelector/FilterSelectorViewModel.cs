@@ -18,11 +18,8 @@ using CyriRen.Atlas6.Controls.MVM.Wizards.Query;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.Metadata;
 using CyriRen.Atlas6.Common.PCL;
-using CyriRen.Atlas6.Common.PCL.Services;
-using CyriRen.Atlas6.Common.Tasks;
 using static CyriRen.Atlas6.Controls.MVM.HelpFeatureCodes.ReportWizard;
 using static CyriRen.Atlas6.Common.PCL.Constants;
-using CyriRen.Atlas6.Common.Testability;
 namespace CyriRen.Atlas6.Controls.MVM.Wizards.FilterSelector
 {
     /// <summary>

@@ -10,7 +10,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.PCL;
-using CyriRen.Atlas6.Common.PCL.Communication.Primitives;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Controls.MVM.Common;

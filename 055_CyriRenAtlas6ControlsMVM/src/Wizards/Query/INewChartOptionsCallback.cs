@@ -1,4 +1,3 @@
-using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query.Presentation.PlotChart;
 
 namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
 {

@@ -10,9 +10,7 @@ using GalaSoft.MvvmLight.Command;
 using CyriRen.Atlas6.Client.Shared;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Controls.MVM.Panes.Builders.Common;
-using CyriRen.Atlas6.Controls.MVM.Panes.Builders.Query;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Query.Presentation;
-using CyriRen.Atlas6.Server.Shared.Client;
 
 
 namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query

@@ -1,11 +1,6 @@
 using CyriRen.Atlas6.Common.PCL;
-using CyriRen.Atlas6.Common.PCL.Converters;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer;
 using CyriRen.Atlas6.Common.PCL.Query;
-using CyriRen.Atlas6.Controls.MVM.Wizards.Model.DataTransforms;
-using CyriRen.Atlas6.Controls.MVM.Wizards.Query.DataMember;
-using CyriRen.Atlas6.Controls.MVM.Wizards.Query.Output;
-using CyriRen.Atlas6.Controls.Server;
 using System;
 
 namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query

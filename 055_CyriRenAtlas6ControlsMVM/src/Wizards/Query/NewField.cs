@@ -27,7 +27,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
         /// With a null entity field, Name, SystemLabel and Type stay unset until the caller fills
         /// them, as the samples and Duplicate do.
         /// </summary>
-        public NewField(NewDataSource dataSource, EntityField entityField)
+        public NewField(NewDataSource dataSource, EntityField entityField = null)
         {
             StyleProperties = new StyleFieldProperties();
             

@@ -13,7 +13,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
         private string _criteria;
         private bool _isPassThrough;
 
-        public NewFilter(NewDataSource dataSource, EntityField entityField)
+        public NewFilter(NewDataSource dataSource, EntityField entityField = null)
         {
             DataSource = dataSource;
 

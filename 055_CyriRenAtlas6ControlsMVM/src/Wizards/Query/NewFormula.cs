@@ -127,7 +127,7 @@
                 {
                     // Numeric formulas join terms with "+"; an empty formula becomes just the
                     // token.
-                    case QueryPresentationType.Formula:
+                    case QueryPresentationType.Balance:
                         if (Formula.Length == 0)
                         {
                             Formula = string.Format(subFormula);

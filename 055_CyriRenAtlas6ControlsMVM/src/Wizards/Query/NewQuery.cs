@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.PCL;
-using CyriRen.Atlas6.Common.PCL.Charts;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Controls.MVM.Panes.Builders.Common;
 using CyriRen.Atlas6.Common.Metadata;
@@ -100,11 +99,11 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
             QueryPresentationType type;
             if (report != null)
             {
-                type = report.Type == ReportType.Grid ? QueryPresentationType.Table : QueryPresentationType.ReportElement;
+                type = report.Type == ReportType.Table ? QueryPresentationType.Table : QueryPresentationType.ReportList;
             }
             else if (pivot != null)
             {
-                type = pivot.Type == PivotType.Table ? QueryPresentationType.Pivot : QueryPresentationType.ReportSummary;
+                type = pivot.Type == PivotType.Pivot ? QueryPresentationType.ReportPivotTable : QueryPresentationType.ReportSummary;
             }
             else if (lookup != null)
             {
@@ -112,7 +111,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
             }
             else if (formula != null)
             {
-                type = formula.Type == FormulaType.Table ? QueryPresentationType.Formula : QueryPresentationType.Balance;
+                type = formula.Type == FormulaType.Table ? QueryPresentationType.Table : QueryPresentationType.Balance;
             }
             else if (chart != null)
             {
@@ -149,7 +148,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
         /// <summary>
         /// Table counts as a formula type here as well as Formula.
         /// </summary>
-        public bool IsFormula => Type == QueryPresentationType.Formula || Type == QueryPresentationType.Table;
+        public bool IsFormula => Type == QueryPresentationType.Table || Type == QueryPresentationType.Table;
 
         ////////////////////////////////////
         /// <summary>
@@ -176,7 +175,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
                 case QueryPresentationType.Cache:
                     if (field.IsNumeric)
                     {
-                        field.DataProperties.Aggregation = Aggregation.SUM;
+                        field.DataProperties.Aggregation = Aggregation.Sum;
                     }
                     break;
             }

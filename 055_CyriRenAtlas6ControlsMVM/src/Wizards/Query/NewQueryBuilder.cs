@@ -2,7 +2,6 @@ using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.Metadata;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.Query;
-using PCL;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -152,13 +151,13 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
                 case QueryPresentationType.Table:
                     return ClientQuery.CreateFormula(FormulaType.Table);
                 case QueryPresentationType.ReportSummary:
-                    return ClientQuery.CreateReport(ReportType.Summary);
+                    return ClientQuery.CreateReport(ReportType.ReportSummary);
                 case QueryPresentationType.ReportList:
-                    return ClientQuery.CreateReport(ReportType.List);
+                    return ClientQuery.CreateReport(ReportType.ReportList);
                 case QueryPresentationType.ReportMatrix:
                     return ClientQuery.CreatePivot(PivotType.Matrix);
                 case QueryPresentationType.ReportPivotTable:
-                    return ClientQuery.CreatePivot(PivotType.Table);
+                    return ClientQuery.CreatePivot(PivotType.Pivot);
                 case QueryPresentationType.Lookup:
                     return ClientQuery.CreateLookup();
                 case QueryPresentationType.ChartBar:
@@ -523,11 +522,11 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
                 reportModel.Style.Layout = reportViewModel.Properties.Layout;
                 if (reportViewModel.Properties.IsRowInsert)
                 {
-                    reportModel.Style.ReportInsertMethod = ReportInsertType.Row;
+                    reportModel.Style.ReportInsertMethod = ReportInsertType.Rows;
                 }
                 else
                 {
-                    reportModel.Style.ReportInsertMethod = ReportInsertType.Column;
+                    reportModel.Style.ReportInsertMethod = ReportInsertType.Columns;
                 }
                 reportModel.Style.IsShowColumnHeadings = reportViewModel.IsShowHeaders;
 
@@ -610,11 +609,11 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
 
                 if (matrix.Properties.IsRowInsert)
                 {
-                    matrixModel.Style.ReportInsertMethod = ReportInsertType.Row;
+                    matrixModel.Style.ReportInsertMethod = ReportInsertType.Rows;
                 }
                 else
                 {
-                    matrixModel.Style.ReportInsertMethod = ReportInsertType.Column;
+                    matrixModel.Style.ReportInsertMethod = ReportInsertType.Columns;
                 }
 
                 matrixModel.Style.Layout = matrix.Properties.Layout;

@@ -1,9 +1,4 @@
-using CyriRen.Atlas6.Controls.MVM.Wizards.Query.DataMember;
-using CyriRen.Atlas6.Controls.MVM.Wizards.Query.Output;
-using CyriRen.Atlas6.Controls.MVM.Wizards.Model.NewModelMetadata;
-using CyriRen.Atlas6.Controls.MVM.Wizards.Model.DataTransforms;
 using CyriRen.Atlas6.Common.PCL.Query;
-using CyriRen.Atlas6.Controls.MVM.Wizards.Query.QueryModel;
 
 namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
 {

@@ -26,7 +26,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
 
         protected NewClientQuery Query { get; set; }
 
-        protected abstract NewFilter CreateFilter(Common.PCL.Query.FieldString filterModel, NewDataSource ds);
+        protected abstract NewFilter CreateFilter(CyriRen.Atlas6.Common.PCL.Query.FieldString filterModel, NewDataSource ds);
 
         protected abstract NewField CreateOutputField(NewDataSource ds, FieldOutputField outputModel);
 
@@ -508,7 +508,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
         /// </summary>
         private static void LoadMasterRelations(NewClientQuery clientQuery, IMasterQuery master, List<NewQuery> serverQueries)
         {
-            foreach (Common.PCL.Query.ServerQueryRelation sqr in master.ServerQueryRelations)
+            foreach (CyriRen.Atlas6.Common.PCL.Query.ServerQueryRelation sqr in master.ServerQueryRelations)
             {
                 int sourceServerQueryIndex = sqr.PrimaryServerQueryIndex;
                 int targetServerQueryIndex = sqr.SecondaryServerQueryIndex;
@@ -527,8 +527,8 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
                 // the same length.
                 for (int x = 0; x < sqr.PrimaryKeyRelation.Count; x++)
                 {
-                    Common.PCL.Query.Field sourceModelField = sqr.PrimaryKeyRelation[x];
-                    Common.PCL.Query.Field targetModelField = sqr.ForeignKeyRelation[x];
+                    CyriRen.Atlas6.Common.PCL.Query.Field sourceModelField = sqr.PrimaryKeyRelation[x];
+                    CyriRen.Atlas6.Common.PCL.Query.Field targetModelField = sqr.ForeignKeyRelation[x];
 
                     var field = linkFields.FirstOrDefault(item => item.Field.Key.Equals(sourceModelField.Key));
                     // A target field is matched by data source key and name among the selected
@@ -589,7 +589,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
             {
                 NewDataSource newDataSource = lookup[dataSourceModel];
 
-                foreach (Common.PCL.Query.FieldString filterModel in dataSourceModel.RangeFields.Values.OfType<FieldString>())
+                foreach (CyriRen.Atlas6.Common.PCL.Query.FieldString filterModel in dataSourceModel.RangeFields.Values.OfType<FieldString>())
                 {
                     NewFilter filter = CreateFilter(filterModel, newDataSource);
                     // A filter that refers to something keeps that reference as its criteria;

@@ -1,7 +1,4 @@
 using System.Security.Principal;
-using CyriRen.Atlas6.Common.PCL.Contracts.Connections;
-using CyriRen.Atlas6.Common.PCL.Interfaces.Contexts;
-using CyriRen.Atlas6.Common.PCL.Presentation;
 using CyriRen.Atlas6.Common.PCL.Query;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer;
 

@@ -1,20 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CyriRen.Atlas6.Common.PCL.Apis;
-using CyriRen.Atlas6.Common.PCL.Api.Atlas;
-using CyriRen.Atlas6.Common.PCL.Api.Presentation;
-using CyriRen.Atlas6.Common.PCL.Model.Presentation.Chart;
 using CyriRen.Atlas6.Controls.MVM.Common;
 using CyriRen.Atlas6.Controls.MVM.Uploads;
-using CyriRen.Atlas6.Controls.MVM.ExcelNavigation;
-using CyriRen.Atlas6.Controls.MVM.BasicControls;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Common;
-using CyriRen.Atlas6.Controls.MVM.MessageBox;
 using System.Windows;
-using CyriRen.Atlas6.Common.PCL.Apis.UploadQuery;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
-using CyriRen.Atlas6.Controls.MVM.MyConnections;
 using NewFilter = CyriRen.Atlas6.Controls.MVM.Wizards.Query.NewFilter;
 
 namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query

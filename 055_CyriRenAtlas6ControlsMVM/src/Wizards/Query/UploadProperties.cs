@@ -115,7 +115,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
             {
                 foreach (var valueItem in e.OldItems.OfType<UploadValueViewModel>())
                 {
-                    PropertyChangedEventManager.RemoveHandler(valueItem, OnValueChanged, this.GetPropertyName(() => valueItem.Value));
+                    PropertyChangedEventManager.RemoveHandler(valueItem, OnValueChanged, GetPropertyName(() => valueItem.Value));
                 }
             }
 
@@ -125,8 +125,8 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
             // items cannot be listed.
             foreach (var valueItem in Values)
             {
-                PropertyChangedEventManager.RemoveHandler(valueItem, OnValueChanged, this.GetPropertyName(() => valueItem.Value));
-                PropertyChangedEventManager.AddHandler(valueItem, OnValueChanged, this.GetPropertyName(() => valueItem.Value));
+                PropertyChangedEventManager.RemoveHandler(valueItem, OnValueChanged, GetPropertyName(() => valueItem.Value));
+                PropertyChangedEventManager.AddHandler(valueItem, OnValueChanged, GetPropertyName(() => valueItem.Value));
             }
             // Raised on every collection change, because Value, ValueSummary and IsValueError all
             // read from Values.

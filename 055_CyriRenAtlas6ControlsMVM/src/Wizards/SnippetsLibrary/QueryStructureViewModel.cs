@@ -122,31 +122,31 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.SnippetsLibrary
             }
         }
 
-        public void LoadBatchTask(Common.PCL.PresentationLayer.Projects.BatchTask batchTask)
+        public void LoadBatchTask(CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects.BatchTask batchTask)
         {
             // The whole batch task becomes a single root node whose steps are one title each, in
             // the order GetAllStatements returns them.
             var root = new BatchRootNode(batchTask.GetAllStatements().Select(stat =>
             {
                 var title = "";
-                if (stat is Common.PCL.PresentationLayer.Projects.UploadStatement)
-                    title = "Upload: " + ((Common.PCL.PresentationLayer.Projects.UploadStatement)stat).Title;
-                else if (stat is Common.PCL.PresentationLayer.Projects.RefreshStatement)
+                if (stat is CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects.UploadStatement)
+                    title = "Upload: " + ((CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects.UploadStatement)stat).Title;
+                else if (stat is CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects.RefreshStatement)
                 {
-                    var controlName = ((Common.PCL.PresentationLayer.Projects.RefreshStatement)stat).ControlName;
+                    var controlName = ((CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects.RefreshStatement)stat).ControlName;
                     // A refresh with no control name is shown as "Refresh all".
                     if (string.IsNullOrEmpty(controlName))
                         controlName = "all";
                     title = "Refresh " + controlName;
                 }
-                else if (stat is Common.PCL.PresentationLayer.Projects.SetTextStatement)
+                else if (stat is CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects.SetTextStatement)
                 {
-                    var set = (Common.PCL.PresentationLayer.Projects.SetTextStatement)stat;
+                    var set = (CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects.SetTextStatement)stat;
                     title = string.Format("Set '{0}' in '{1}'", set.Text, set.ControlName);
                 }
-                else if (stat is Common.PCL.PresentationLayer.Projects.ShowMessageStatement)
+                else if (stat is CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects.ShowMessageStatement)
                 {
-                    var message = (Common.PCL.PresentationLayer.Projects.ShowMessageStatement)stat;
+                    var message = (CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects.ShowMessageStatement)stat;
                     title = string.Format("Display '{0}' ", message.Message);
                 }
                 else title = "Step " + stat.GetType().Name;

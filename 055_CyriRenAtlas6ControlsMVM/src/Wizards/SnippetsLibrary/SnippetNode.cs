@@ -145,18 +145,18 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.SnippetsLibrary
             if (query.Presentation is ReportPresentation)
             {
                 // List_Totals maps to ReportList; every other report type counts as ReportTotals.
-                presentation = ((ReportPresentation)query.Presentation).Type == ReportType.List_Totals ? SnippetPresentationType.ReportList : SnippetPresentationType.ReportTotals;
+                presentation = ((ReportPresentation)query.Presentation).Type == ReportType.List_Totals ? SnippetPresentationType.ReportList : SnippetPresentationType.ReportSummary;
             }
             else if (query.Presentation is PivotPresentation)
             {
                 presentation = ((PivotPresentation)query.Presentation).Type == PivotType.Pivot
-                   ? SnippetPresentationType.PivotList
-                   : SnippetPresentationType.PivotTotals;
+                   ? SnippetPresentationType.ReportPivotTable
+                   : SnippetPresentationType.ReportMatrix;
             }
             // Formulas
             else if (query.Presentation is FormulaPresentation)
             {
-                presentation = ((FormulaPresentation)query.Presentation).Type == FormulaType.Labels ? SnippetPresentationType.FormulaLabels : SnippetPresentationType.FormulaNumbers;
+                presentation = ((FormulaPresentation)query.Presentation).Type == FormulaType.Table ? SnippetPresentationType.Table : SnippetPresentationType.Balance;
             }
             // Lookup
             else if (query.Presentation is LookupPresentation)
@@ -185,14 +185,14 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.SnippetsLibrary
             SnippetPresentationType presentation;
             switch (upload.QueryType)
             {
-                case QueryType.AppendData:
+                case QueryType.Insert:
                     presentation = SnippetPresentationType.Append;
                     break;
-                case QueryType.DeleteData:
+                case QueryType.Delete:
                     // A delete-data upload is shown as a Replace snippet.
                     presentation = SnippetPresentationType.Replace;
                     break;
-                case QueryType.UpdateData:
+                case QueryType.Update:
                     presentation = SnippetPresentationType.Update;
                     break;
                 case QueryType.FormulaBasedReverseReversals:

@@ -92,7 +92,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.SnippetsLibrary
                 var template = new UploadTemplate(custQuery);
                 foreach (var column in custTransDataSource.OutputFields.Values)
                 {
-                    var uploadcolumn = new UploadColumn(column);
+                    var uploadcolumn = new UploadColumn(column, 0);
                     // Each upload value is the column name prefixed with "=", for example
                     // "=AccountNum".
                     uploadcolumn.UploadValue = "=" + column.Name;
@@ -145,7 +145,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.SnippetsLibrary
 
         private static ClientQuery CreateSampleQuery()
         {
-            var query = ClientQuery.CreateReport(ReportType.Summary);
+            var query = ClientQuery.CreateReport(ReportType.ReportSummary);
             var report = query.Report as ReportPresentation;
 
             var client = new MasterQuery(false);

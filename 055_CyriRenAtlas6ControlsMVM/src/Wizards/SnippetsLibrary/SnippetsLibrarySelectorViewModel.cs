@@ -10,8 +10,6 @@ using GalaSoft.MvvmLight.Command;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer;
 using CyriRen.Atlas6.CommonClient;
-using CyriRen.Atlas6.Contracts.PresentationLayer;
-using CyriRen.Atlas6.Contracts.PresentationLayer.Snippets;
 using CyriRen.Atlas6.Controls.MVM.Common;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Common;
 using CyriRen.Atlas6.Controls.MVM.Wizards.SnippetsManager;
@@ -686,7 +684,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.SnippetsLibrary
         /// switch to the report views. Every report, lookup or chart type can switch among all of
         /// those and back to Cache. Balance and Table map only to themselves. Unknown values throw.
         /// </summary>
-        public static SnippetPresentationType[] GetSwitchableTypes(CyriRen.Atlas6.Common.PCL.QueryPresentationType type)
+        public static SnippetPresentationType[] GetSwitchableTypes(CyriRen.Atlas6.Controls.MVM.QueryPresentationType type)
         {
             switch (type)
             {

@@ -1,15 +1,9 @@
 using System.Collections.Generic;
 using System.Windows;
-using CyriRen.Atlas6.Common.PCL.Converters;
-using CyriRen.Atlas6.Common.PCL.DataTransforms;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer;
 using CyriRen.Atlas6.Controls.MVM.Common;
-using CyriRen.Atlas6.Controls.MVM.Wizards.ModelMetadata.Main;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Query;
 using CyriRen.Atlas6.Controls.MVM.Wizards.SnippetsManager;
-using CyriRen.Atlas6.Controls.MVM.Wizards.Viewers;
-using CyriRen.Atlas6.Data.EventArgs;
-using Telerik.Windows.Data;
 
 
 namespace CyriRen.Atlas6.Controls.MVM.Wizards.SnippetsLibrary

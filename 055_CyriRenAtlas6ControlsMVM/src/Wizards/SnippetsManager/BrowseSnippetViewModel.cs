@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using Globe.Atlas6.Controls.MVM.MVM.Common;
+using CyriRen.Atlas6.Controls.MVM.Common;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer;
 using CyriRen.Atlas6.Controls.MVM.Common;
 using CyriRen.Atlas6.Controls.MVM.Wizards.SnippetsLibrary;

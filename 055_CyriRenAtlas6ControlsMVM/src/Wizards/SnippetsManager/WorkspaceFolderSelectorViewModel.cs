@@ -331,7 +331,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.SnippetsManager
             }
         }
 
-        public override bool IsValid
+        public bool IsValid
         {
             get
             {

@@ -418,7 +418,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.SuggestionsManager
         private IAtlasController Atlas { get; set; }
         public string Connection { get; set; }
         public DataPlatform Platform { get; set; }
-        private Common.Wizard Wizard { get; set; }
+        private CyriRen.Atlas6.Controls.MVM.Common.Wizard Wizard { get; set; }
         public Navigation Navigation { get; set; }
 
 
@@ -429,7 +429,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.SuggestionsManager
             Connection = connection;
             Platform = platform;
             Navigation = new Navigation();
-            Wizard = new Common.Wizard();
+            Wizard = new CyriRen.Atlas6.Controls.MVM.Common.Wizard();
             SuggestionList = new SuggestionsListSelectorViewModel(Atlas, this);
             ShowSuggestionListSelector();
         }
@@ -558,7 +558,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.SuggestionsManager
             list.Connection = Connection;/* Overwritten by selected connection */
             list.DataPlatform = Platform;
             var activeStep = Navigation.Active;
-            var chooseTables = new ImportTablesViewModel(Atlas, oldConnection, suggestionTitle, list, onSave: (newTitle, nodes) =>
+            var chooseTables = new ImportTablesViewModel(Atlas, oldConnection, suggestionTitle, list, importTables: (newTitle, nodes) =>
             {
                 /* Update suggestion node list */
                 var newList = new AtlasDataSourceList(Connection, Platform);
@@ -616,7 +616,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.SuggestionsManager
                 WorkingSuggestion,
                 Connection,
                 Platform,
-                onSave: OnSaveSuggestion,
+                onSaveCallback: OnSaveSuggestion,
                 Navigation,
                 Atlas.EntityByName,
                 Atlas.EntityList)

@@ -10,20 +10,17 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using CyriRen.Atlas6.Checkpoint;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.Metadata;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.ServiceType;
 using CyriRen.Atlas6.CommonClient;
 using CyriRen.Atlas6.Contracts;
-using CyriRen.Atlas6.Contracts.Odata;
 using CyriRen.Atlas6.Controls.MVM.Common;
 using CyriRen.Atlas6.Controls.MVM.Panes.Builders.DataSourceBrowser;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Query;
 using CyriRen.Atlas6.Controls.MVM.Wizards.SnippetsLibrary;
 using CyriRen.Atlas6.Controls.MVM.Wizards.SuggestionsManager;
-using CyriRen.ErrorHandling;
 
 #endregion
 
@@ -31,6 +28,13 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.TableSelector
 {
     public class DataSourceBuilderViewModel : ViewModelBase
     {
+        private bool _isBusy;
+        public bool IsBusy
+        {
+            get { return _isBusy; }
+            set { Set(() => IsBusy, ref _isBusy, value); }
+        }
+
 
         #region Members
 

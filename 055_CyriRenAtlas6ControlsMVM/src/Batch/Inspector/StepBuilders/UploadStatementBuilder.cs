@@ -176,7 +176,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Batch.Inspector.StepBuilders
             Atlas = atlas;
             if (atlas != null)
             {
-                Help = Common.HelpViewModel.CreateFeatureHelp(atlas, Builder.HelpFeatureCodes.Batch.UploadStep);
+                Help = Common.HelpViewModel.CreateFeatureHelp(atlas, HelpFeatureCodes.Batch.UploadStep);
             }
             Statement = statement;
             IsEditing = isEditing;

@@ -117,7 +117,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Panes.Builders.DataSourceBrowser
 
                 var ds = DataSource.Create(entity.DsType, entity.GetName());
                 sq.AddDataSource(ds);
-                sq.QueryType = QueryType.Data;
+                sq.QueryType = QueryType.DataOnly;
 
                 foreach (var field in queryFields)
                 {
@@ -144,7 +144,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Panes.Builders.DataSourceBrowser
 
         private void ShowResult(IQueryResult result)
         {
-            var data = result.BuildDataTable();
+            var data = DataTableHelper.BuildDataTable(result);
             Data = data;
         }
         

@@ -7,9 +7,8 @@ namespace CyriRen.Atlas6.Controls.MVM.Panes.Builders.FieldLookup
 {
     using System.Collections.Generic;
     using System.Data;
-    using Common.Metadata;
-    using Common.PCL;
-    using Common.PCL.Query;
+    using CyriRen.Atlas6.Common.Metadata;
+    using CyriRen.Atlas6.Common.PCL;
 
     /// <summary>
     /// Serves the data-area field on Ax7 through the LegalEntities entity, but only when that

@@ -3,9 +3,9 @@ namespace CyriRen.Atlas6.Controls.MVM.Panes.Builders.FieldLookup
     using System.Collections.Generic;
     using System.Data;
     using System.Linq;
-    using Common.Metadata;
-    using Common.PCL;
-    using Common.PCL.Query;
+    using CyriRen.Atlas6.Common.Metadata;
+    using CyriRen.Atlas6.Common.PCL;
+    using CyriRen.Atlas6.Common.PCL.Query;
 
     /// <summary>
     /// Serves the data-area field on the platforms listed below by listing companies from the
@@ -19,7 +19,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Panes.Builders.FieldLookup
             {
                 switch (context.Platform.Value)
                 {
-                    case DataPlatform.Ax40:
+                    case DataPlatform.Ax4:
                     case DataPlatform.Ax2009:
                     case DataPlatform.Ax2012:
                     case DataPlatform.Ax2012Memory:
@@ -47,7 +47,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Panes.Builders.FieldLookup
 
             var entity = new Entity
             {
-                DsType = DataSourceType.Regular,
+                DsType = DataSourceType.Table,
                 Attributes =
                     {
                         {"Name", "dataArea"}

@@ -1,7 +1,7 @@
 namespace CyriRen.Atlas6.Controls.MVM.Panes.Builders.FieldLookup
 {
     using System.Data;
-    using Common.Extensions;
+    using CyriRen.Atlas6.Common.Extensions;
 
     /// <summary>
     /// Applies to fields of type Enum; lists each enum value's name with its label as the second

@@ -12,12 +12,10 @@ namespace CyriRen.Atlas6.Controls.MVM.Panes.Builders.FieldLookup
     using System.Linq;
     using System.Threading;
     using System.Threading.Tasks;
-    using Common;
-    using Common.Metadata;
-	using Atlas6.Common.PCL.Query.Dynamic;
+    using CyriRen.Atlas6.Common;
+    using CyriRen.Atlas6.Common.Metadata;
 	using CyriRen.Atlas6.Common.PCL.Query;
 	using CyriRen.Atlas6.Common.PCL;
-	using CyriRen.Atlas6.Common.PCL.Qualification;
 	using CyriRen.Atlas6.CommonClient.WPF;
 	using CyriRen.Atlas6.Contracts.Contract;
 
@@ -38,6 +36,13 @@ namespace CyriRen.Atlas6.Controls.MVM.Panes.Builders.FieldLookup
 
         private readonly List<ILookupRule> _rules = new List<ILookupRule>();
         private readonly ObservableCollection<LookupRow> _dataRows = new ObservableCollection<LookupRow>();
+
+        private bool _isBusy;
+        public bool IsBusy
+        {
+            get { return _isBusy; }
+            set { Set(() => IsBusy, ref _isBusy, value); }
+        }
 
         public FieldLookupViewModel(IAtlasController atlas, string company, string connection, string tableName, string fieldName, Action<string> callback)
         {
@@ -245,7 +250,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Panes.Builders.FieldLookup
 			{
 				switch (this._platform.Value)
 				{
-					case DataPlatform.Ax40:
+					case DataPlatform.Ax4:
 					case DataPlatform.Ax2009:
 					case DataPlatform.Ax2012:
 					case DataPlatform.Ax2012Memory:

@@ -4,8 +4,8 @@ namespace CyriRen.Atlas6.Controls.MVM.Panes.Builders.FieldLookup
     using System.Data;
     using System.Linq;
     using System.Text.RegularExpressions;
-    using Common.Metadata;
-    using Common.PCL.Query;
+    using CyriRen.Atlas6.Common.Metadata;
+    using CyriRen.Atlas6.Common.PCL.Query;
 
     /// <summary>
     /// Applies when the field has a main table; lists rows of that table and applies fixed relation

@@ -12,7 +12,6 @@ using System.Xml;
 using GalaSoft.MvvmLight;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
-using CyriRen.Atlas6.Common.PCL.PresentationLayer.Selections;
 using CyriRen.Atlas6.Controls.MVM.Common;
 using CyriRen.Atlas6.Controls.MVM.Panes.Builders.Common;
 

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
-using Content = CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects.Content;
 
 namespace CyriRen.Atlas6.Controls.MVM.Projects.Pages.Layouts
 {

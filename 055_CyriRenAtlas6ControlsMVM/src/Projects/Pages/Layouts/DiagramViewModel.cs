@@ -9,7 +9,6 @@ using System.Linq;
 using System.Windows;
 using GalaSoft.MvvmLight.Command;
 using Telerik.Windows.Controls.Diagrams.Extensions.ViewModels;
-using Content = CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects.Content;
 
 namespace CyriRen.Atlas6.Controls.MVM.Projects.Pages.Layouts
 {

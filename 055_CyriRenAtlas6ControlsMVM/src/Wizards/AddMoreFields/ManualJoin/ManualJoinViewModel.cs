@@ -21,6 +21,13 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.AddMoreFields.ManualJoin
     /// </summary>
     public class ManualJoinViewModel : ViewModelBase, IHelpSource
     {
+        private bool _isBusy;
+        public bool IsBusy
+        {
+            get { return _isBusy; }
+            set { Set(() => IsBusy, ref _isBusy, value); }
+        }
+
         private bool _isEntityListLoaded;
         private EntityNode _targetTable;
         private bool _isError;
@@ -352,6 +359,13 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.AddMoreFields.ManualJoin
 
     public abstract class NameLabelBase : ViewModelBase
     {
+        private bool _isBusy;
+        public bool IsBusy
+        {
+            get { return _isBusy; }
+            set { Set(() => IsBusy, ref _isBusy, value); }
+        }
+
         private string _label;
 
         public string Name { get; set; }

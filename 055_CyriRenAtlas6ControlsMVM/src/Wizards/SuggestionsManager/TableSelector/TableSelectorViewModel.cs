@@ -8,7 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using Globe.Atlas6.Controls.MVM.MVM.Common;
+using CyriRen.Atlas6.Controls.MVM.Common;
 using CyriRen.Atlas6.Common.Extensions;
 using CyriRen.Atlas6.Common.Metadata;
 using CyriRen.Atlas6.Common.PCL;

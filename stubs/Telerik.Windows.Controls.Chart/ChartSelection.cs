@@ -1,0 +1,48 @@
+// Stand-in for Telerik UI for WPF charting (Telerik.Windows.Controls.Chart): chart behaviours; the
+// selection behaviour tells which data points were selected and deselected.
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using Telerik.Charting;
+
+namespace Telerik.Windows.Controls.ChartView
+{
+    public abstract class ChartBehavior : DependencyObject
+    {
+    }
+
+    public class ChartSelectionBehavior : ChartBehavior
+    {
+        public event EventHandler<ChartSelectionChangedEventArgs> SelectionChanged;
+
+        public void OnSelectionChanged(ChartSelectionChangedEventArgs e)
+        {
+            var handler = SelectionChanged;
+            if (handler != null)
+                handler(this, e);
+        }
+    }
+
+    public class ChartSelectionChangedEventArgs : EventArgs
+    {
+        public ChartSelectionChangedEventArgs(IList<DataPoint> addedPoints, IList<DataPoint> removedPoints)
+        {
+            AddedPoints = addedPoints;
+            RemovedPoints = removedPoints;
+        }
+
+        public IList<DataPoint> AddedPoints { get; private set; }
+
+        public IList<DataPoint> RemovedPoints { get; private set; }
+    }
+}
+
+namespace Telerik.Charting
+{
+    public class DataPoint
+    {
+        public object DataItem { get; set; }
+
+        public object Presenter { get; set; }
+    }
+}
