@@ -37,7 +37,8 @@ namespace CyriRen.Atlas6.Common
             AddInForExcel = 18,   //used by Atlas6.Formulas (025)
             Designer = 19,   //app name; used by CyriRen.Atlas6.ManagementStudio (065)
             ClientService = 20,   //app name; used by CyriRen.Atlas6.Client.MVM (046), the Atlas 6 Client
-            Client = 21   //used by CyriRen.Atlas6.DesktopClient.MVM (060)
+            Client = 21,   //used by CyriRen.Atlas6.DesktopClient.MVM (060)
+            AAMExcel = 22   //used by CyriRen.Atlas6.AddIn.Excel (040)
         }
 
         public static string Name

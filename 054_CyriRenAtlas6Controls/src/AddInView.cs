@@ -5,7 +5,7 @@ using CyriRen.Atlas6.Controls.MVM.Common;
 using CyriRen.Atlas6.Controls.MVM.Panes;
 using CyriRen.Atlas6.Controls.MVM.Projects;
 using CyriRen.Atlas6.Controls.Projects;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -30,7 +30,7 @@ namespace CyriRen.Atlas6.Controls
             // Sets the Telerik theme application-wide, so every Telerik control created after this
             // view picks it up.
             Telerik.Windows.Controls.StyleManager.ApplicationTheme = new Windows8Theme();
-            Title = $"Atlas {Common.PCL.AtlasVersion.VersionNumber()}";
+            Title = $"Atlas {CyriRen.Atlas6.Common.PCL.AtlasVersion.VersionNumber()}";
         }
 
         public string Title { get; set; }
@@ -199,7 +199,7 @@ namespace CyriRen.Atlas6.Controls
             dialog.ShowDialog();
         }
 
-        public Common.PCL.PresentationLayer.Projects.Image RenderProject(Project project)
+        public CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects.Image RenderProject(Project project)
         {
             return new ProjectRenderer().Render(project);
         }

@@ -1,4 +1,3 @@
-using CyriRen.Atlas6.Controls.MVM.ViewSettings;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;

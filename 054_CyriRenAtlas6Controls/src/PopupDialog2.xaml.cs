@@ -4,7 +4,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace CyriRen.Atlas6.Controls
 {

@@ -22,7 +22,7 @@ namespace CyriRen.Atlas6.Controls
     /// </summary>
     public class ProjectRenderer : INode
     {
-        public Common.PCL.PresentationLayer.Projects.Image Render(Project projectModel)
+        public CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects.Image Render(Project projectModel)
         {
             var projectViewModel = ToViewModel(projectModel);
 
@@ -75,7 +75,7 @@ namespace CyriRen.Atlas6.Controls
                         stream.Flush();
                         stream.Position = 0;
 
-                        return new Common.PCL.PresentationLayer.Projects.Image(stream.ToArray(), (int)desiredSize.Width, (int)desiredSize.Height);
+                        return new CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects.Image(stream.ToArray(), (int)desiredSize.Width, (int)desiredSize.Height);
 
                     }
                 }

@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace CyriRen.Atlas6.Scheduler.Common {
+namespace CyriRen.Atlas6.Controls {
     /// <summary>
     /// Chooses a view for a view model by its exact runtime type, using views marked with
     /// ViewModelDataTypeAttribute. Base types and interfaces are not matched.
@@ -14,7 +14,7 @@ namespace CyriRen.Atlas6.Scheduler.Common {
         static ViewModelDataTemplateSelector() {
             LoadedAssemblies = new List<Assembly>();
             DataTemplateLookup = new Dictionary<Type, Type>();
-            // The static constructor registers the scheduler's own assembly. Other assemblies must
+            // The static constructor registers this controls assembly. Other assemblies must
             // call RegisterAssembly before their view models are shown.
             RegisterAssembly(Assembly.GetExecutingAssembly());
         }

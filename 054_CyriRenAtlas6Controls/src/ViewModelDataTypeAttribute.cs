@@ -1,6 +1,6 @@
 using System;
 
-namespace CyriRen.Atlas6.Scheduler.Common {
+namespace CyriRen.Atlas6.Controls {
     /// <summary>
     /// Several attributes on one view let it serve several view model types.
     /// </summary>

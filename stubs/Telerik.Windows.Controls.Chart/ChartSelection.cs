@@ -1,5 +1,5 @@
 // Stand-in for Telerik UI for WPF charting (Telerik.Windows.Controls.Chart): chart behaviours; the
-// selection behaviour tells which data points were selected and deselected.
+// selection behaviour tells which data points were selected.
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -14,26 +14,16 @@ namespace Telerik.Windows.Controls.ChartView
     public class ChartSelectionBehavior : ChartBehavior
     {
         public event EventHandler<ChartSelectionChangedEventArgs> SelectionChanged;
-
-        public void OnSelectionChanged(ChartSelectionChangedEventArgs e)
-        {
-            var handler = SelectionChanged;
-            if (handler != null)
-                handler(this, e);
-        }
     }
 
     public class ChartSelectionChangedEventArgs : EventArgs
     {
-        public ChartSelectionChangedEventArgs(IList<DataPoint> addedPoints, IList<DataPoint> removedPoints)
+        public ChartSelectionChangedEventArgs(IList<DataPoint> addedPoints)
         {
             AddedPoints = addedPoints;
-            RemovedPoints = removedPoints;
         }
 
         public IList<DataPoint> AddedPoints { get; private set; }
-
-        public IList<DataPoint> RemovedPoints { get; private set; }
     }
 }
 

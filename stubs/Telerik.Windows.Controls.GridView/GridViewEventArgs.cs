@@ -10,8 +10,7 @@ namespace Telerik.Windows.Controls
     {
         Place,
         Remove,
-        Move,
-        Sort
+        Move
     }
 
     public enum ExportFormat
@@ -68,8 +67,6 @@ namespace Telerik.Windows.Controls.GridView
 
     public class GridViewCurrentCellChangedEventArgs : EventArgs
     {
-        public GridViewCellBase OldCell { get; set; }
-
         public GridViewCellBase NewCell { get; set; }
     }
 }

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Markup;
-using CyriRen.Atlas6.Controls.Styles;
 
 namespace CyriRen.Atlas6.Controls.Common
 {

@@ -2,6 +2,7 @@ using CyriRen.Atlas6.Controls.MVM.Panes;
 
 namespace CyriRen.Atlas6.Controls.Common
 {
+    [ViewModelDataType(typeof(PaneItemViewModel))]
     public partial class PaneItemView
     {
         /// <summary>

@@ -4,7 +4,6 @@ using System.Windows.Automation;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using Telerik.Windows;
 using Telerik.Windows.Controls;
 using Telerik.Windows.DragDrop;
 

@@ -1,6 +1,5 @@
 using CyriRen.Atlas6.Controls.MVM.Common;
 using CyriRen.Atlas6.Controls.Panes.Inspectors;
-using CyriRen.Atlas6.Controls.Panes.Pivot;
 using Telerik.Windows.Controls;
 using Telerik.Windows.DragDrop;
 using Telerik.Windows.Input.Touch;

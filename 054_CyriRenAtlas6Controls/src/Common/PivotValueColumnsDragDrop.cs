@@ -4,7 +4,7 @@ using System.Windows.Input;
 using System.Windows.Shapes;
 using Telerik.Windows.Controls;
 using Telerik.Windows.DragDrop;
-using Telerik.Windows.Input;
+using DragEventArgs = Telerik.Windows.DragDrop.DragEventArgs;
 using Telerik.Windows.Input.Touch;
 using CyriRen.Atlas6.Controls.Panes.Inspectors;
 using CyriRen.Atlas6.Controls.MVM.Common;

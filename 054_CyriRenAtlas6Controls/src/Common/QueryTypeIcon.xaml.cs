@@ -1,4 +1,3 @@
-using CyriRen.Atlas6.Metadata;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -6,7 +6,6 @@ using CyriRen.Atlas6.Controls.MVM.Common;
 using CyriRen.Atlas6.Controls.Panes.Inspectors;
 using Telerik.Windows.Controls;
 using Telerik.Windows.DragDrop;
-using Telerik.Windows.DragDrop.Behaviors;
 using Telerik.Windows.Input.Touch;
 using DragEventArgs = Telerik.Windows.DragDrop.DragEventArgs;
 

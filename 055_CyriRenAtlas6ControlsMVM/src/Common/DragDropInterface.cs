@@ -60,7 +60,9 @@ namespace CyriRen.Atlas6.Controls.MVM.Common
         // Used by CyriRen.Atlas6.Controls (054) WizardView2: a last step that applies.
         Apply,
         // Used by CyriRen.Atlas6.DesktopClient.MVM (060) page wizards: a step that goes on or finishes.
-        NextOrFinish
+        NextOrFinish,
+        // Used by CyriRen.Atlas6.Scheduler.MVM (069) NewScheduleWizardViewModel: the last step, which creates.
+        Finish
     }
 
     public enum DocumentationIcon

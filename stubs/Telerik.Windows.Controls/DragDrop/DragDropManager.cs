@@ -28,11 +28,6 @@ namespace Telerik.Windows.DragDrop
             element.SetValue(AllowDragProperty, value);
         }
 
-        public static bool GetAllowDrag(DependencyObject element)
-        {
-            return (bool)element.GetValue(AllowDragProperty);
-        }
-
         public static void SetAllowCapturedDrag(DependencyObject element, bool value)
         {
             element.SetValue(AllowCapturedDragProperty, value);

@@ -13,10 +13,5 @@ namespace Telerik.Windows.Input.Touch
         {
             element.SetValue(IsTouchHitTestVisibleProperty, value);
         }
-
-        public static bool GetIsTouchHitTestVisible(DependencyObject element)
-        {
-            return (bool)element.GetValue(IsTouchHitTestVisibleProperty);
-        }
     }
 }

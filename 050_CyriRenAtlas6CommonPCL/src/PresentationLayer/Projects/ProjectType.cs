@@ -46,6 +46,8 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects
         // Used by CyriRen.Atlas6.Controls.MVM (055) projects: kinds of project.
         Presentation, InformationWall, Poster, Template,
         // Used by CyriRen.Atlas6.DesktopClient.MVM (060): kinds of project the desktop client creates.
-        Document, Dashboard, Diagram, Infographic, FlexFilmFlyer, FlexFilmFlyerStory, FlyerStory, Widget
+        Document, Dashboard, Diagram, Infographic, FlexFilmFlyer, FlexFilmFlyerStory, FlyerStory, Widget,
+        // Used by CyriRen.Atlas6.DesktopClient.Shared (005): the new-page view's sample project type.
+        Rich
     }
 }

@@ -7,6 +7,7 @@ using System.Windows.Input;
 using Telerik.Windows.Controls;
 using Telerik.Windows.DragDrop;
 using Telerik.Windows.Input.Touch;
+using DragEventArgs = Telerik.Windows.DragDrop.DragEventArgs;
 
 namespace CyriRen.Atlas6.Controls.Common.AttachedProperties
 {

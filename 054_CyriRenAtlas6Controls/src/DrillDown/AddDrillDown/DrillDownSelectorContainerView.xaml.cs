@@ -1,7 +1,6 @@
 using System.Windows.Controls;
 using CyriRen.Atlas6.Controls.MVM;
 using CyriRen.Atlas6.Controls.MVM.DrillDown.AddDrillDown;
-using CyriRen.Atlas6.Controls.MVM.Inspectors.Data;
 
 namespace CyriRen.Atlas6.Controls.DrillDown.AddDrillDown
 {

@@ -38,18 +38,18 @@ namespace CyriRen.Atlas6.Controls.Inspectors.DataInspector
             {
                 switch (presentation)
                 {
-                    case QueryPresentationType.Value: return "Value";
-                    case QueryPresentationType.Matrix: return "Matrix";
-                    case QueryPresentationType.List: return "List";
-                    case QueryPresentationType.Pivot: return "Pivot";
-                    case QueryPresentationType.Summary: return "Summary";
+                    case QueryPresentationType.Balance: return "Value";
+                    case QueryPresentationType.ReportMatrix: return "Matrix";
+                    case QueryPresentationType.ReportList: return "List";
+                    case QueryPresentationType.ReportPivotTable: return "Pivot";
+                    case QueryPresentationType.ReportSummary: return "Summary";
                     case QueryPresentationType.Text: return "Text";
                     case QueryPresentationType.Lookup: return "Lookup";
-                    case QueryPresentationType.Column: return "Column";
-                    case QueryPresentationType.Line: return "Line";
-                    case QueryPresentationType.Area: return "Area";
-                    case QueryPresentationType.Pie: return "Pie";
-                    case QueryPresentationType.Scatter: return "Scatter";
+                    case QueryPresentationType.ChartBar: return "Column";
+                    case QueryPresentationType.ChartLine: return "Line";
+                    case QueryPresentationType.ChartArea: return "Area";
+                    case QueryPresentationType.ChartPie: return "Pie";
+                    case QueryPresentationType.ChartScatter: return "Scatter";
                     case QueryPresentationType.Cache: return "Cache";
                     default:
                         throw new ArgumentOutOfRangeException();

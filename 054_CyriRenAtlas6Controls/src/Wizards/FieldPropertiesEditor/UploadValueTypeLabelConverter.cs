@@ -42,11 +42,11 @@ namespace CyriRen.Atlas6.Controls.Wizards.FieldPropertiesEditor
                         return AtlasLabel.Instance.Value;
                     case UploadValueType.Incremental:
                         return AtlasLabel.Instance.Incremental;
-                    case UploadValueType.MultiColumn:
+                    case UploadValueType.MultiColumns:
                         return AtlasLabel.Instance.MultiColumn;
-                    case UploadValueType.ParentFieldList:
+                    case UploadValueType.ParentField:
                         return AtlasLabel.Instance.ParentFieldList;
-                    case UploadValueType.ChildFieldList:
+                    case UploadValueType.ChildField:
                         return AtlasLabel.Instance.ChildFieldList;
                     case UploadValueType.ReferenceField:
                         return AtlasLabel.Instance.ReferenceField;

@@ -136,11 +136,11 @@ namespace CyriRen.Atlas6.Controls.Projects.Pages.Contents {
         /// </summary>
         private static Telerik.Windows.Documents.Fixed.UI.ScaleMode ToViewScaleMode(ScaleMode value) {
             switch (value) {
-                case ScaleMode.Fit:
+                case ScaleMode.FitToPage:
                     return Telerik.Windows.Documents.Fixed.UI.ScaleMode.FitToPage;
-                case ScaleMode.Actual:
+                case ScaleMode.Normal:
                     return Telerik.Windows.Documents.Fixed.UI.ScaleMode.Normal;
-                case ScaleMode.Width:
+                case ScaleMode.FitToWidth:
                     return Telerik.Windows.Documents.Fixed.UI.ScaleMode.FitToWidth;
                 default:
                     throw new ArgumentOutOfRangeException("value", value, null);
@@ -149,7 +149,7 @@ namespace CyriRen.Atlas6.Controls.Projects.Pages.Contents {
 
         private static Telerik.Windows.Documents.Fixed.UI.FixedDocumentViewerMode ToViewSelectionMode(SelectionMode value) {
             switch (value) {
-                case SelectionMode.SelectObject:
+                case SelectionMode.None:
                     return Telerik.Windows.Documents.Fixed.UI.FixedDocumentViewerMode.None;
                 case SelectionMode.TextSelection:
                     return Telerik.Windows.Documents.Fixed.UI.FixedDocumentViewerMode.TextSelection;
@@ -167,11 +167,11 @@ namespace CyriRen.Atlas6.Controls.Projects.Pages.Contents {
         private static ScaleMode ToViewModelScaleMode(Telerik.Windows.Documents.Fixed.UI.ScaleMode value) {
             switch (value) {
                 case Telerik.Windows.Documents.Fixed.UI.ScaleMode.FitToPage:
-                    return ScaleMode.Fit;
+                    return ScaleMode.FitToPage;
                 case Telerik.Windows.Documents.Fixed.UI.ScaleMode.Normal:
-                    return ScaleMode.Actual;
+                    return ScaleMode.Normal;
                 case Telerik.Windows.Documents.Fixed.UI.ScaleMode.FitToWidth:
-                    return ScaleMode.Width;
+                    return ScaleMode.FitToWidth;
                 default:
                     throw new ArgumentOutOfRangeException("value", value, null);
             }
@@ -180,7 +180,7 @@ namespace CyriRen.Atlas6.Controls.Projects.Pages.Contents {
         private static SelectionMode ToViewModelSelectionMode(Telerik.Windows.Documents.Fixed.UI.FixedDocumentViewerMode value) {
             switch (value) {
                 case Telerik.Windows.Documents.Fixed.UI.FixedDocumentViewerMode.None:
-                    return SelectionMode.SelectObject;
+                    return SelectionMode.None;
                 case Telerik.Windows.Documents.Fixed.UI.FixedDocumentViewerMode.TextSelection:
                     return SelectionMode.TextSelection;
                 case Telerik.Windows.Documents.Fixed.UI.FixedDocumentViewerMode.Pan:

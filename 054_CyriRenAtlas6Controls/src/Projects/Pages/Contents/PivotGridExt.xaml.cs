@@ -7,8 +7,8 @@ using CyriRen.Atlas6.Controls.MVM.Projects.Pages.Contents;
 using Telerik.Pivot.Core;
 using Telerik.Pivot.Core.Fields;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.PivotFieldList;
 using Telerik.Windows.Data;
+using SortOrder = CyriRen.Atlas6.Common.PCL.SortOrder;
 
 namespace CyriRen.Atlas6.Controls.Projects.Pages.Contents
 {
@@ -121,7 +121,7 @@ namespace CyriRen.Atlas6.Controls.Projects.Pages.Contents
             var result = new FormatPropertyGroupDescription { PropertyName = col.Name };
             switch (col.SortOrder)
             {
-                case SortOrder.Unordered:
+                case SortOrder.None:
                     result.SortOrder = Telerik.Pivot.Core.SortOrder.None;
                     break;
 

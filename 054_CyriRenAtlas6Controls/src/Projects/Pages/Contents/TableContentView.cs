@@ -387,10 +387,10 @@ namespace CyriRen.Atlas6.Controls.Projects.Pages.Contents
                         case Aggregation.Count:
                             func = new CountFunction();
                             break;
-                        case Aggregation.Min:
+                        case Aggregation.Minimum:
                             func = new MinFunction();
                             break;
-                        case Aggregation.Max:
+                        case Aggregation.Maximum:
                             func = new MaxFunction();
                             break;
                     }
