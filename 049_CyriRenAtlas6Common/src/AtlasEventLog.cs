@@ -38,7 +38,8 @@ namespace CyriRen.Atlas6.Common
             Designer = 19,   //app name; used by CyriRen.Atlas6.ManagementStudio (065)
             ClientService = 20,   //app name; used by CyriRen.Atlas6.Client.MVM (046), the Atlas 6 Client
             Client = 21,   //used by CyriRen.Atlas6.DesktopClient.MVM (060)
-            AAMExcel = 22   //used by CyriRen.Atlas6.AddIn.Excel (040)
+            AAMExcel = 22,   //used by CyriRen.Atlas6.AddIn.Excel (040)
+            Ignorable = 23   //used by CyriRen.Atlas6.AddIn.PowerPoint (042)
         }
 
         public static string Name

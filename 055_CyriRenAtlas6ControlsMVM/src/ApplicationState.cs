@@ -178,6 +178,10 @@ namespace CyriRen.Atlas6.Controls.MVM
                     IsStyleInspectorChartsSupported = true;
                     IsSparkLineReportSupported = true;
                     break;
+                // The desktop client's own host (CyriRen.Atlas6.DesktopClient.MVM, 060) keeps the
+                // defaults above.
+                case HostAppType.FifthClient:
+                    break;
                 default:
                     // An unlisted host type throws here, after the defaults have already been
                     // written.

@@ -8,7 +8,7 @@ using CyriRen.Atlas6.DesktopClient.MVM.ViewModel;
 using CyriRen.Atlas6.DesktopClient.Shared;
 using CyriRen.Atlas6.DesktopClient.Shared.Services;
 using CyriRen.Atlas6.DesktopClient.Shared.View;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Diagnostics;
 using System.Globalization;

@@ -11,9 +11,12 @@ namespace Telerik.Windows.Documents.FormatProviders.Rtf
     {
         private static readonly string[] SkippedDestinations = { "fonttbl", "colortbl", "stylesheet", "info", "pict", "header", "footer" };
 
+        // RTF is 7-bit text; \'hh escapes are bytes of the ANSI code page (1252, RTF's default).
+        private static readonly Encoding Ansi = Encoding.GetEncoding(1252);
+
         public RadDocument Import(Stream input)
         {
-            string rtf = new StreamReader(input, Encoding.Default).ReadToEnd();
+            string rtf = new StreamReader(input, Ansi).ReadToEnd();
             var document = new RadDocument();
             var paragraph = new StringBuilder();
             int depth = 0;
@@ -45,7 +48,7 @@ namespace Telerik.Windows.Documents.FormatProviders.Rtf
                     else if (next == '\'' && i + 3 < rtf.Length)
                     {
                         if (skipFrom < 0)
-                            paragraph.Append(Encoding.Default.GetString(new[] { System.Convert.ToByte(rtf.Substring(i + 2, 2), 16) }));
+                            paragraph.Append(Ansi.GetString(new[] { System.Convert.ToByte(rtf.Substring(i + 2, 2), 16) }));
                         i += 3;
                     }
                     else

@@ -19,7 +19,7 @@ using CyriRen.Atlas6.Controls.MVM.Projects.Pages.Containers;
 using CyriRen.Atlas6.Controls.MVM.Projects.Pages.Contents;
 using CyriRen.Atlas6.Controls.MVM.RefreshLogic;
 using CyriRen.Atlas6.DesktopClient.MVM.ViewModel;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Telerik.Windows.Controls.Diagrams.Extensions.ViewModels;
 
 namespace CyriRen.Atlas6.DesktopClient.MVM.AddInImpl
@@ -144,7 +144,7 @@ namespace CyriRen.Atlas6.DesktopClient.MVM.AddInImpl
                     })
                 .ToDictionary(c => c.Ds, c => c.Query)
                 .Select(pair => new { Cache = pair.Key, CacheQuery = pair.Value })
-                .Select(i => new CacheDefinition(i.CacheQuery, i.Cache.Name, i.Cache))
+                .Select(i => new CacheDefinition(i.CacheQuery, i.Cache.Name, i.Cache, null))
                 .ToList();
 
             // Document caches take priority: an in-memory cache with an already-used name is

@@ -1,4 +1,3 @@
-using CyriRen.Atlas6.Common.PCL.Presentation.Control.Chart;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Common.Query;
 

@@ -40,8 +40,8 @@ using CyriRen.Atlas6.DesktopClient.MVM.ViewModel.PaneContent;
 using CyriRen.Atlas6.DesktopClient.MVM.ViewModel.Tabs;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Contract;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Proxy;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
+using Unity;
 
 namespace CyriRen.Atlas6.DesktopClient.MVM.ViewModel
 {
@@ -247,6 +247,36 @@ namespace CyriRen.Atlas6.DesktopClient.MVM.ViewModel
         {
             var project = Workspace.LoadPresentation(fileName);
             return ImportProjectModel(project, isVerifyConnection);
+        }
+
+        /// <summary>
+        /// Saves the project into the current workspace and opens it. When asked, its reports,
+        /// uploads and batch tasks are first checked against the user's data sources, and the fix
+        /// dialog shows only for connections that match none. False when there is no project or
+        /// no workspace to hold it.
+        /// </summary>
+        private bool ImportProjectModel(CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects.Project project, bool isVerifyConnection)
+        {
+            if (project == null || CurrentWorkspace == null)
+            {
+                return false;
+            }
+            if (isVerifyConnection)
+            {
+                var queries = new IQuery[0].Concat(project.ContentIdToPresentationQueryDict.Values).Concat(project.UploadQueries.Values).Concat(project.BatchTasks.Values).ToArray();
+                new VerifyConnectionViewModel(Controller).VerifyConnections(new VerifyConnectionParameter(queries).OnNeedToFixConnection(ShowVerifyConnectionDialog));
+            }
+            SaveProjectWorkspace(CurrentWorkspace.Workspace, project);
+            LoadProjectModel(project);
+            return true;
+        }
+
+        private bool _isBusy;
+
+        public bool IsBusy
+        {
+            get { return _isBusy; }
+            set { Set(() => IsBusy, ref _isBusy, value); }
         }
 
         private void LoadProjectModel(CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects.Project project)

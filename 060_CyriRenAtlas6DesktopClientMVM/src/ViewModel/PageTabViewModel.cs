@@ -6,7 +6,7 @@ using CyriRen.Atlas6.Controls.MVM.Projects;
 using CyriRen.Atlas6.Controls.MVM.Projects.Pages;
 using CyriRen.Atlas6.DesktopClient.MVM.ViewModel;
 using CyriRen.Atlas6.DesktopClient.MVM.ViewModel.Tabs;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 
 namespace CyriRen.Atlas6.DesktopClient.MVM.ViewModel

@@ -4,7 +4,7 @@ using CyriRen.Atlas6.Common.PCL.PresentationLayer;
 using CyriRen.Atlas6.Contracts;
 using CyriRen.Atlas6.DesktopClient.MVM.AddInImpl;
 using CyriRen.Atlas6.DesktopClient.MVM.ViewModel.Tabs;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Collections.ObjectModel;
 

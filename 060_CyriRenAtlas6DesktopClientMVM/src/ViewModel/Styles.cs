@@ -3,13 +3,10 @@ using System.Windows;
 using System.Windows.Media;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using CyriRen.Atlas6.Common.PCL.Projects.Styles;
 using CyriRen.Atlas6.Controls.MVM;
 using CyriRen.Atlas6.Controls.MVM.Projects.Pages.Contents;
 using CyriRen.Atlas6.Controls.MVM.Projects.Pages.Layouts;
-using CyriRen.Atlas6.DesktopClient.MVM.ViewModel.Conventions;
 using CyriRen.Atlas6.DesktopClient.MVM.ViewModel.Tabs;
-using CyriRen.Atlas6.DesktopClient.MVM.ViewModel.Tabs.Styles;
 
 namespace CyriRen.Atlas6.DesktopClient.MVM.ViewModel
 {

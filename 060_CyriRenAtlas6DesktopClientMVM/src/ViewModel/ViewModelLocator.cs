@@ -1,5 +1,5 @@
 using CyriRen.Atlas6.DesktopClient.MVM.ViewModel;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace CyriRen.Atlas6.DesktopClient.MVM.ViewModel
 {

@@ -14,6 +14,8 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Query
         // Used by CyriRen.Atlas6.Controls.MVM (055): a value formula computes a number, a select formula fills text.
         ValueFormula = Balance, SelectFormula = Table,
         // Used by CyriRen.Atlas6.Controls.MVM (055) field editors: a formula whose fields are fixed.
-        Integrated
+        Integrated,
+        // Used by CyriRen.Atlas6.AddIn.Word (043): fields of a table formula's merged union are looked up by name.
+        MERGE_UNION = Table
     }
 }

@@ -34,6 +34,11 @@ namespace CyriRen.Atlas6.DesktopClient.MVM.ViewModel.PaneContent
             set { Set(() => Content, ref _content, value); }
         }
 
+        public bool IsWrapperFor(object pane)
+        {
+            return pane == this;
+        }
+
         public void SetViewModel(object viewModel)
         {
             // The cast throws if the object is not a ViewModelBase.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Controls.MVM;
 

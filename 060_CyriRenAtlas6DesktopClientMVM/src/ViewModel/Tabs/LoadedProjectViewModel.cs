@@ -5,7 +5,7 @@ using System.Windows;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using CyriRen.Atlas6.CommonClient.WPF;
 using CyriRen.Atlas6.Controls.MVM.Common;
 using CyriRen.Atlas6.Controls.MVM.Projects;

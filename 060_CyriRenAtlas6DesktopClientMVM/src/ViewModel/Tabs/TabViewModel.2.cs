@@ -1,8 +1,6 @@
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects;
 using CyriRen.Atlas6.CommonClient;
-using CyriRen.Atlas6.CommonClient.UI;
 using CyriRen.Atlas6.DesktopClient.MVM.ViewModel.Dialog.PageManagement;
-using CyriRen.Atlas6.DesktopClient.MVM.ViewModel.ListingManagement;
 using GalaSoft.MvvmLight;
 
 namespace CyriRen.Atlas6.DesktopClient.MVM.ViewModel.Tabs

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
-using CyriRen.Atlas6.Contracts.ViewModel.ProductSpecific.ProjectManagement;
 using CyriRen.Atlas6.CommonClient;
 using CyriRen.Atlas6.Controls.MVM;
 

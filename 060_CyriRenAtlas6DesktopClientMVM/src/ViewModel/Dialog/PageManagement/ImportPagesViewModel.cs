@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using CyriRen.Atlas6.Common.PCL.Impl.FolderArtifact;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.CommonClient;
-using CyriRen.Atlas6.Contracts.ViewModel.ProductSpecific.ProjectManagement;
-using CyriRen.Atlas6.Contracts.ViewModel.ProductSpecific.Query;
 using CyriRen.Atlas6.Controls.MVM;
 using CyriRen.Atlas6.DesktopClient.MVM.AddInImpl;
 

@@ -71,7 +71,7 @@ namespace CyriRen.Atlas6.DesktopClient.MVM.ViewModel.Dialog.PageManagement
                 NextCommand = contentsToCopyViewModel.ApplyCommand,
             };
             Wizard.Items.Add(wizardItem);
-            Wizard.SetActive(wizardItem);
+            Wizard.SetActive(wizardItem, true);
         }
 
         /// <summary>
@@ -99,7 +99,7 @@ namespace CyriRen.Atlas6.DesktopClient.MVM.ViewModel.Dialog.PageManagement
                 BackCommand = Wizard.PreviousItemCommand,
             };
             Wizard.Items.Add(wizardItem);
-            Wizard.SetActive(wizardItem);
+            Wizard.SetActive(wizardItem, true);
         }
         #endregion
 
@@ -562,7 +562,7 @@ namespace CyriRen.Atlas6.DesktopClient.MVM.ViewModel.Dialog.PageManagement
                                                                             NextLabel = FIX_CONNECTION_APPLY_LABEL
                                                                         };
                                                    Wizard.Items.Add(wizardItem);
-                                                   Wizard.SetActive(wizardItem);
+                                                   Wizard.SetActive(wizardItem, true);
                                                });
                 verify.VerifyConnections(param);
             }

@@ -1,0 +1,102 @@
+using System.Collections.Generic;
+using System.Linq;
+using CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects;
+using CyriRen.Atlas6.CommonClient;
+using CyriRen.Atlas6.DesktopClient.MVM.ViewModel.Dialog.PageManagement;
+using Xunit;
+
+namespace DesktopClient.Tests
+{
+    /// <summary>
+    /// The page wizards MainViewModel's page commands open (DuplicatePageCommand, CopyToCommand,
+    /// ImportPagesCommand), run on the controller as the desktop client builds it. The save given to
+    /// them is MainViewModel's SaveProjectWorkspace less its thumbnail (rendered by the view).
+    /// </summary>
+    [Collection(DesktopHost.Collection)]
+    public class PageTests
+    {
+        private readonly DesktopHost _host;
+
+        public PageTests(DesktopHost host)
+        {
+            _host = host;
+        }
+
+        private static void Save(IWorkspace workspace, Project project)
+        {
+            workspace.SavePresentation(project);
+        }
+
+        private static void CheckAllAndApply(WizardViewModelBase wizard)
+        {
+            var contents = (ContentsToCopyViewModel)wizard.Wizard.Active.Content;
+            foreach (var node in contents.NodeList)
+            {
+                node.IsChecked = true;
+            }
+            wizard.Wizard.NextCommand.Execute(null);
+        }
+
+        [Fact]
+        public void DuplicatingAPageAddsACopyWithItsReportUnderFreeNamesAndSavesTheProject()
+        {
+            var parts = new DesktopParts(_host.Folder);
+            var project = DesktopParts.SalesProject("Quarter");
+            parts.Workspace.SavePresentation(project);
+            Project completed = null;
+
+            var duplicate = new DuplicatePageViewModel(parts.Controller, parts.Workspace, project, project.Pages[0], (w, p) => completed = p, Save);
+            CheckAllAndApply(duplicate);
+
+            Assert.NotNull(completed);
+            Assert.Equal(new[] { "Sales_Copy", "Sales" }, completed.Pages.Select(p => p.Title));
+            var copiedContent = completed.Pages[0].Layout.GetContents().Single().Title;
+            Assert.NotEqual("Vouchers", copiedContent);
+            Assert.Equal(copiedContent, completed.ContentIdToPresentationQueryDict[copiedContent].ContentControlTitle);
+            var saved = Workspace.LoadPresentation(parts.Workspace.GetPresentationFileList().Single().FileName);
+            Assert.Equal(2, saved.Pages.Count);
+            Assert.Single(project.Pages);
+        }
+    
+        [Fact]
+        public void CopyingAPageToAnotherPresentationPutsItFirstWithItsReportAndSavesThatPresentation()
+        {
+            var parts = new DesktopParts(_host.Folder);
+            var source = DesktopParts.SalesProject("North");
+            var target = DesktopParts.SalesProject("South");
+            parts.Workspace.SavePresentation(source);
+            parts.Workspace.SavePresentation(target);
+            Project completed = null;
+
+            var copy = new CopyPageWizardViewModel(parts.Controller, parts.AddInCore, parts.Workspace, source, source.Pages[0], (w, p) => completed = p, parts.Ioc, Save);
+            var listing = (ProjectListingViewModel)copy.Wizard.Active.Content;
+            Assert.Equal(new[] { "South" }, listing.ProjectViewModels.Select(p => p.Name));
+            listing.SelectedItem = listing.ProjectViewModels.Single();
+            copy.Wizard.NextCommand.Execute(null);
+            CheckAllAndApply(copy);
+
+            Assert.Equal("South", completed.Name);
+            Assert.Equal(new[] { "Sales_Copy", "Sales" }, completed.Pages.Select(p => p.Title));
+            var saved = Workspace.LoadPresentation(parts.Workspace.GetPresentationFileList().Single(f => System.IO.Path.GetFileNameWithoutExtension(f.FileName) == "South").FileName);
+            Assert.Equal(2, saved.ContentIdToPresentationQueryDict.Count);
+        }
+
+        [Fact]
+        public void ImportingPagesCopiesTheChosenPagesOfAnExportedPresentationIntoTheLoadedOne()
+        {
+            var parts = new DesktopParts(_host.Folder);
+            var exported = DesktopParts.SalesProject("Exported");
+            exported.Pages[0].Title = "Costs";
+            var loaded = DesktopParts.SalesProject("Loaded");
+            Project completed = null;
+
+            var import = new ImportPagesViewModel(parts.Controller, parts.AddInCore, exported, parts.Workspace, loaded, (w, p) => completed = p, Save);
+            CheckAllAndApply(import);
+            CheckAllAndApply(import);
+
+            Assert.Same(loaded, completed);
+            Assert.Equal(new[] { "Costs_Copy", "Sales" }, loaded.Pages.Select(p => p.Title));
+            Assert.True(parts.Workspace.IsProjectFileExists("Loaded"));
+        }
+    }
+}
