@@ -22,7 +22,7 @@ using CyriRen.Atlas6.Controls.MVM;
 using CyriRen.Atlas6.Controls.MVM.DocumentQueryManager;
 using CyriRen.Atlas6.Controls.MVM.RefreshLogic;
 using Microsoft.Office.Core;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Application = System.Windows.Application;
 using MessageBox = System.Windows.Forms.MessageBox;
 using Tablet = System.Windows.Input.Tablet;
@@ -338,8 +338,8 @@ namespace CyriRen.Atlas6.AddIn.Base
             return
                 CachedFormulas().Select(pair => new
                 {
-                    CacheQuery = pair.Key,
-                    Cache = pair.Value
+                    Cache = pair.Key,
+                    CacheQuery = pair.Value
                 })
                     .Select(i => new CacheDefinition(i.CacheQuery, i.Cache.Name, i.Cache, null)).ToList();
         }

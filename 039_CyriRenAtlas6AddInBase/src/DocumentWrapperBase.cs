@@ -73,18 +73,18 @@ namespace CyriRen.Atlas6.AddIn.Base
         }
 
         /// <summary>
-        /// Only Linker and Log panes are created; any other id returns null without registering
+        /// Only the left (linker) and right (log) panes are created; any other id returns null without registering
         /// anything.
         /// </summary>
         public IAtlasTaskPane CreatePane(TaskPaneId id)
         {
             try
             {
-                bool isLinker = id == TaskPaneId.Linker;
-                bool isLog = id == TaskPaneId.Log;
+                bool isLinker = id == TaskPaneId.Left;
+                bool isLog = id == TaskPaneId.Right;
                 if (isLinker || isLog)
                 {
-                    var host = new AtlasUserControlHost(id.ToString());
+                    var host = new AtlasUserControlHost(id.ToString(), GetPaneWindow());
                     host.ElementHost.Child = new AtlasPaneView();
                     var pane = new AddInCustomTaskPane(CustomTaskPanes.Add(host, AtlasTaskPaneTitle, GetPaneWindow()));
                     // 355 device pixels converted to logical units so the pane keeps the same

@@ -12,9 +12,6 @@ using System.Windows;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Controls.MVM;
-using CyriRen.Atlas6.Contracts;
-using CyriRen.Atlas6.Contracts.DataContracts;
-using CyriRen.Atlas6.Contracts.ServiceModel;
 using MessageBox = System.Windows.MessageBox;
 
 namespace CyriRen.Atlas6.AddIn.Base
@@ -693,6 +690,8 @@ namespace CyriRen.Atlas6.AddIn.Base
         }
 
         private IRibbonUI _ribbon;
+
+        private readonly AddInBase _addIn;
 
         /// <summary>
         /// Gets or sets the Ribbon0 which is the Atlas ribbong interface.

@@ -1,5 +1,6 @@
 using CyriRen.Atlas6.AddIn.Base;
 using CyriRen.Atlas6.AddIn.Excel.Common;
+using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.Extensions;
 using CyriRen.Atlas6.Common.Metadata;
 using CyriRen.Atlas6.Common.PCL;

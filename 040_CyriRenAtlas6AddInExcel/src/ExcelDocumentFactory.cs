@@ -54,6 +54,30 @@ namespace CyriRen.Atlas6.AddIn.Excel
         protected override string ApplicationVersion => Application.Version;
 
         /// <summary>
+        /// Tracks the workbooks already open and those Excel opens or creates from now on.
+        /// </summary>
+        public override void Enable()
+        {
+            foreach (excel.Workbook workbook in Application.Workbooks)
+            {
+                Add(workbook, CreateWorkbookWrapper(workbook));
+            }
+            Application.WorkbookOpen += OnOpenWorkbook;
+            Application.NewWorkbook += OnNewWorkbook;
+            Application.WorkbookBeforeClose += OnClosingWorkbook;
+            Application.WindowActivate += OnWindowActivated;
+        }
+
+        public override void Disable()
+        {
+            Application.WorkbookOpen -= OnOpenWorkbook;
+            Application.NewWorkbook -= OnNewWorkbook;
+            Application.WorkbookBeforeClose -= OnClosingWorkbook;
+            Application.WindowActivate -= OnWindowActivated;
+            CloseAndDisposeDocuments();
+        }
+
+        /// <summary>
         /// Errors are logged, not rethrown, so an Excel event handler never raises back into Excel.
         /// </summary>
         private void OnWindowActivated(excel.Workbook workbook, Window window)

@@ -1,23 +1,14 @@
 using CyriRen.Atlas6.AddIn.Excel.Common;
-using CyriRen.Atlas6.CommonClient.ClientExtensions;
-using CyriRen.Atlas6.CommonClient.ContractExtensions;
 using CyriRen.Atlas6.Controls.MVM;
 using System.Windows;
 using Microsoft.Office.Interop.Excel;
 using Application = Microsoft.Office.Interop.Excel.Application;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer;
-using CyriRen.Atlas6.Common.PCL.PresentationLayer.Queries;
-using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query.QueryComposer;
-using CyriRen.Atlas6.CommonClient.OBDS;
 using CyriRen.Atlas6.Common.PCL;
-using CyriRen.Atlas6.Common.PCL.PresentationLayer.Parameters;
-using CyriRen.Atlas6.Common.PCL.PresentationLayer.CustomCalculations;
-using CyriRen.Atlas6.Common.PCL.Query.PowerStudio;
 using CyriRen.Atlas6.AddIn.Base;
 using CyriRen.Atlas6.AddIn.Excel.Publish;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects;
-using CyriRen.Atlas6.Controls.ToolWindow;
 
 namespace CyriRen.Atlas6.AddIn.Excel
 {

@@ -20,6 +20,18 @@ namespace CyriRen.Atlas6.AddIn.Excel
         private Application Application { get; set; }
         public bool Enabled { get; set; }
 
+        public ExcelEvents(Application application)
+        {
+            Application = application;
+            Enabled = true;
+            Application.SheetChange += OnSheetChanged;
+            Application.SheetSelectionChange += OnSelectionChanged;
+            Application.WorkbookOpen += OnWorkbookOpen;
+            Application.WorkbookBeforeSave += OnWorkbookBeforeSave;
+            Application.WorkbookActivate += OnWorkbookActivated;
+            Application.AfterCalculate += OnValueChanged;
+        }
+
         /// <summary>
         /// A single cell whose text is the marker "AtlasSnippet" is cleared before DropSnippet is
         /// raised, so the marker text never stays on the sheet. Any exception is swallowed so

@@ -198,13 +198,13 @@ namespace CyriRen.Atlas6.AddIn.Excel
                     case SchedulerStatus.Initializing:
                         message = AUTOMATION_STATUS_INITIALIZING;
                         break;
-                    case SchedulerStatus.None:
+                    case SchedulerStatus.ClientError:
                         message = AUTOMATION_STATUS_CLIENT_ERROR;
                         break;
-                    case SchedulerStatus.UnInitialized:
+                    case SchedulerStatus.Unlicensed:
                         message = AUTOMATION_STATUS_UNLICENSED;
                         break;
-                    case SchedulerStatus.Running:
+                    case SchedulerStatus.Licensed:
                         canUse = true;
                         message = "";
                         break;

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using CyriRen.Atlas6.AddIn.Base;
-using CyriRen.Atlas6.AddIn.Base.AddIn;
 
 namespace CyriRen.Atlas6.AddIn.Excel
 {

@@ -30,10 +30,8 @@ namespace CyriRen.Atlas6.AddIn.Excel
     using CyriRen.Atlas6.CommonClient.AddIn.Excel.Parser;
     using CyriRen.Atlas6.CommonClient.AddIn.Excel.Reporting;
     using CyriRen.Atlas6.CommonClient.AddIn.Common;
-    using CyriRen.Atlas6.Common.PCL.Extensions;
     using CyriRen.Atlas6.Common.PCL.PresentationLayer.Office;
     using CyriRen.Atlas6.CommonClient.AddIn;
-    using CyriRen.Atlas6.CommonClient.AddIn.PublishedFormula;
     using System.Windows.Forms;
 
     public sealed partial class ThisAddIn
@@ -148,6 +146,56 @@ namespace CyriRen.Atlas6.AddIn.Excel
             }
 
             WorkbookProcess(process, workbook);
+        }
+
+        /// <summary>
+        /// Publish replaces each Atlas formula of the workbook with its value and keeps the
+        /// workbook as published; unpublish writes the published formulas back into their cells.
+        /// </summary>
+        private void WorkbookProcess(Process process, Microsoft.Office.Interop.Excel._Workbook workbook)
+        {
+            var mode = ModeCurrent(workbook);
+            try
+            {
+                ModeBusy(workbook);
+
+                var source = process == Process.Publish ? Workbook : Workbook.PublishedWorkbook;
+                using (var comMan = new ComManager())
+                {
+                    foreach (var sheet in source.Worksheets)
+                    {
+                        var worksheet = comMan.Add((Microsoft.Office.Interop.Excel.Worksheet)workbook.Worksheets[sheet.Name]);
+                        foreach (var item in sheet.Formulas)
+                        {
+                            var cell = comMan.Add(worksheet.get_Range(item.Address));
+                            if (process == Process.Publish)
+                            {
+                                cell.Value2 = item.Value2;
+                            }
+                            else
+                            {
+                                AtlasFormulas.ExcelCore.SetFormula(cell, item.Formula);
+                            }
+                        }
+                    }
+                }
+
+                if (process == Process.Publish)
+                {
+                    // The cell names of the formulas now gone go with them.
+                    CleanUpAtlasCellNames();
+                    Workbook.PublishedDateTime = DateTime.Now;
+                    PublishedWorkbook = Workbook;
+                }
+                else
+                {
+                    _publishedWorkbook = null;
+                }
+            }
+            finally
+            {
+                ModeRestore(workbook, mode);
+            }
         }
 
         private void CleanUpAtlasCellNames()
@@ -912,7 +960,7 @@ namespace CyriRen.Atlas6.AddIn.Excel
                 refersTo = AtlasFormulas.ExcelCore.ExcelAddressToString(cacheRange, false);
             }
 
-            var ds = DataSource.Create(DataSourceType.QueryCache, cacheName, cacheName);
+            var ds = DataSource.Create(DataSourceType.Cache, cacheName, cacheName);
 
             ds.RefersTo = refersTo;
             return ds;
@@ -1310,8 +1358,8 @@ namespace CyriRen.Atlas6.AddIn.Excel
             // both conversions.
             if (range1 != null && range2 != null)
             {
-                var r1 = AtlasFormulas.ExcelCore.ExcelAddressToString(range1, ref sheet, ref localAddress);
-                var r2 = AtlasFormulas.ExcelCore.ExcelAddressToString(range2, ref sheet, ref localAddress);
+                var r1 = AtlasFormulas.ExcelCore.ExcelAddressToString(range1, out sheet, out localAddress);
+                var r2 = AtlasFormulas.ExcelCore.ExcelAddressToString(range2, out sheet, out localAddress);
                 
                 return r1.Equals(r2);
             }
@@ -1422,8 +1470,8 @@ namespace CyriRen.Atlas6.AddIn.Excel
                         // Formula projects and report projects are saved through different save
                         // methods.
                         SaveProjectDelegate saveProjectAction = formulaProjects.Key ?
-                           (SaveProjectDelegate)(project => AddInQueryManager.SaveFormulaProject(project, false))
-                           : project => AddInQueryManager.SaveReportProject(project);
+                           (SaveProjectDelegate)((name, project) => AddInQueryManager.SaveFormulaProject(name, project))
+                           : (name, project) => AddInQueryManager.SaveProject(name, project);
 
                         return formulaProjects.Select(
                             entry =>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CyriRen.Atlas6.AddIn.Base;
-using CyriRen.Atlas6.AddIn.Base.Document;
 using CyriRen.Atlas6.AddIn.Outlook.ThisAddIn;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.PCL;
@@ -15,6 +14,7 @@ using CyriRen.Atlas6.Controls.MVM;
 using Microsoft.Office.Tools;
 using Microsoft.Office.Tools.Outlook;
 using Application = Microsoft.Office.Interop.Outlook.Application;
+using AddInBase = CyriRen.Atlas6.AddIn.Base.AddInBase;
 
 namespace CyriRen.Atlas6.AddIn.Outlook
 {
@@ -23,7 +23,7 @@ namespace CyriRen.Atlas6.AddIn.Outlook
 	/// body through its Word editor; refresh, charts, lookups and document controls are stubbed out
 	/// or throw.
 	/// </summary>
-	public class OutlookAddInSupport : AddInBase, IWordReport, IRunQuery
+	public partial class OutlookAddInSupport : AddInBase, IWordReport, IRunQuery
 	{
 		public OutlookAddInSupport(Factory factory, IServiceProvider serviceProvider)
 			: base(factory, serviceProvider)
@@ -36,6 +36,7 @@ namespace CyriRen.Atlas6.AddIn.Outlook
 		{
 			Application = application;
 			_taskPanes = taskPanes;
+			ThisAddIn.Globals.ThisAddIn = this;
 			OnAddinStartup();
 		}
 
@@ -371,12 +372,12 @@ namespace CyriRen.Atlas6.AddIn.Outlook
             // Table types other than the three listed keep Word's default table style.
             switch (tableType)
             {
-                case WordTableType.Normal: //normal table
+                case WordTableType.DataTable: //normal table
                     object styleName1 = Microsoft.Office.Interop.Word.WdBuiltinStyle.wdStyleTableMediumShading1Accent1;
                     table.set_Style(ref styleName1);
                     break;
-                case WordTableType.JumpNumber: //Jump Number
-                case WordTableType.JumpPercentChange: //Jump Percent Change
+                case WordTableType.SubTotal: //Jump Number
+                case WordTableType.GrandTotal: //Jump Percent Change
                     styleName1 = "Plain Table 2";
                     table.set_Style(ref styleName1);
                     break;

@@ -2,6 +2,7 @@ using GalaSoft.MvvmLight;
 using CyriRen.Atlas6.Common;
 
 using System;
+using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -10,7 +10,7 @@ using Microsoft.Office.Core;
 namespace Microsoft.Office.Interop.Excel
 {
     [ComImport, Guid("000208D5-0000-0000-C000-000000000046"), CoClass(typeof(ApplicationClass))]
-    public interface Application
+    public interface Application : AppEvents_Event
     {
         Workbooks Workbooks { get; }
         Workbook ActiveWorkbook { get; }
@@ -60,7 +60,7 @@ namespace Microsoft.Office.Interop.Excel
         public bool AutoFillFormulasInLists { get; set; } = true;
     }
 
-    public class ApplicationClass : Application
+    public partial class ApplicationClass : Application
     {
         private readonly WorkbooksClass _workbooks;
         private Range _selection;

@@ -132,7 +132,11 @@ namespace Microsoft.Office.Interop.Excel
         public dynamic Value2
         {
             get { return Values(c => c == null ? null : c.Value); }
-            set { Assign((object)value, (c, v) => { c.Value = v; c.Formula = null; }); }
+            set
+            {
+                Assign((object)value, (c, v) => { c.Value = v; c.Formula = null; });
+                Sheet.Workbook.App.OnSheetChange(Sheet, this);
+            }
         }
 
         public dynamic Value
@@ -350,6 +354,7 @@ namespace Microsoft.Office.Interop.Excel
         {
             Sheet.Select();
             Sheet.Workbook.App.Select(this);
+            Sheet.Workbook.App.OnSheetSelectionChange(Sheet, this);
             return true;
         }
 
@@ -531,7 +536,8 @@ namespace Microsoft.Office.Interop.Excel
             string text = Convert.ToString(value, CultureInfo.InvariantCulture);
             bool isFormula = text.StartsWith("=");
             cell.Formula = isFormula ? text : null;
-            cell.Value = isFormula ? null : value;
+            // With no calculation engine, a formula cell keeps the value it had until one is written.
+            if (!isFormula) cell.Value = value;
         }
 
         private void PasteFrom(RangeClass source, XlPasteType paste)

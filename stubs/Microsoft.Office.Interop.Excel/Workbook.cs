@@ -92,6 +92,7 @@ namespace Microsoft.Office.Interop.Excel
             var workbook = new WorkbookClass(_application, "Book" + (_workbooks.Count + 1));
             _workbooks.Add(workbook);
             Active = workbook;
+            _application.OnNewWorkbook(workbook);
             return workbook;
         }
 
@@ -142,12 +143,14 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>The in-memory host keeps the workbook in memory: saving marks it saved.</summary>
         public void Save()
         {
+            if (_application.OnWorkbookBeforeSave(this)) return;
             Saved = true;
         }
 
         /// <summary>Closes the workbook (what it holds is gone; the in-memory host writes no file).</summary>
         public void Close(object SaveChanges = null, object Filename = null, object RouteWorkbook = null)
         {
+            if (_application.OnWorkbookBeforeClose(this)) return;
             ((WorkbooksClass)_application.Workbooks).Remove(this);
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for the Outlook primary interop assembly: the application and its item windows
 // (inspectors); an inspector edits its item's body in a Word document (WordEditor), as Outlook's
-// mail editor does, here the in-memory Word. Outlook starts with no item window open.
+// mail editor does, here the in-memory Word. Outlook starts with no item window open; opening one
+// raises NewInspector.
 // The interfaces marked ComImport (so callers may leave out "ref" or create the application with "new")
 // carry GUIDs made from the type's name (UUID v5); nothing reads them, as no COM is involved.
 using System.Collections;
@@ -14,11 +15,16 @@ namespace Microsoft.Office.Interop.Outlook
     public interface Application
     {
         Inspectors Inspectors { get; }
+        string Version { get; }
         Inspector ActiveInspector();
     }
 
+    /// <summary>Raised when an item window opens.</summary>
+    public delegate void InspectorsEvents_NewInspectorEventHandler(Inspector Inspector);
+
     public interface Inspectors : IEnumerable
     {
+        event InspectorsEvents_NewInspectorEventHandler NewInspector;
         int Count { get; }
         Inspector Add(object Item);
     }
@@ -26,7 +32,7 @@ namespace Microsoft.Office.Interop.Outlook
     public interface Inspector
     {
         object CurrentItem { get; }
-        object WordEditor { get; }
+        dynamic WordEditor { get; }
     }
 
     public class ApplicationClass : Application
@@ -34,6 +40,8 @@ namespace Microsoft.Office.Interop.Outlook
         private readonly InspectorsClass _inspectors = new InspectorsClass();
 
         public Inspectors Inspectors { get { return _inspectors; } }
+
+        public string Version { get { return "16.0"; } }
 
         /// <summary>The item window opened last, or null when none is open.</summary>
         public Inspector ActiveInspector()
@@ -46,6 +54,8 @@ namespace Microsoft.Office.Interop.Outlook
     {
         private readonly List<Inspector> _inspectors = new List<Inspector>();
 
+        public event InspectorsEvents_NewInspectorEventHandler NewInspector;
+
         public int Count { get { return _inspectors.Count; } }
 
         /// <summary>Opens a window for the item, with an empty body to edit.</summary>
@@ -53,6 +63,7 @@ namespace Microsoft.Office.Interop.Outlook
         {
             var inspector = new InspectorClass(Item);
             _inspectors.Add(inspector);
+            NewInspector?.Invoke(inspector);
             return inspector;
         }
 
@@ -71,6 +82,6 @@ namespace Microsoft.Office.Interop.Outlook
         }
 
         public object CurrentItem { get; }
-        public object WordEditor { get; }
+        public dynamic WordEditor { get; }
     }
 }

@@ -13,7 +13,7 @@ using Microsoft.Office.Core;
 namespace Microsoft.Office.Interop.PowerPoint
 {
     [ComImport, Guid("5D36B9E7-341D-5D21-8E72-989E0AD8DA7E"), CoClass(typeof(ApplicationClass))]
-    public interface Application
+    public interface Application : EApplication_Event
     {
         Presentations Presentations { get; }
         Presentation ActivePresentation { get; }
@@ -60,7 +60,7 @@ namespace Microsoft.Office.Interop.PowerPoint
         SlideRange SlideRange { get; }
     }
 
-    public class ApplicationClass : Application
+    public partial class ApplicationClass : Application
     {
         private readonly PresentationsClass _presentations;
 
@@ -97,6 +97,7 @@ namespace Microsoft.Office.Interop.PowerPoint
             var presentation = new PresentationClass(_application, "Presentation" + (_presentations.Count + 1));
             _presentations.Add(presentation);
             Active = presentation;
+            _application.OnNewPresentation(presentation);
             return presentation;
         }
 

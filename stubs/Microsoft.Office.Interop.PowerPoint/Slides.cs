@@ -129,6 +129,7 @@ namespace Microsoft.Office.Interop.PowerPoint
         {
             Presentation.Window.CurrentSlide = this;
             Presentation.Window.SelectedShapes = new List<Shape>();
+            ((ApplicationClass)Presentation.Application).OnWindowSelectionChange(Presentation.Window);
         }
     }
 
@@ -252,6 +253,7 @@ namespace Microsoft.Office.Interop.PowerPoint
             window.CurrentSlide = _slide;
             window.SelectedShapes = Replace == MsoTriState.msoFalse ? window.SelectedShapes.Concat(new[] { this }).ToList() : new List<Shape> { this };
             window.TextSelected = false;
+            ((ApplicationClass)_slide.Presentation.Application).OnWindowSelectionChange(window);
         }
 
         public void Delete()

@@ -12,7 +12,7 @@ using System.Runtime.InteropServices;
 namespace Microsoft.Office.Interop.Word
 {
     [ComImport, Guid("FBB74CFC-4CB2-5DD6-A631-1E1B21ADD489"), CoClass(typeof(ApplicationClass))]
-    public interface Application
+    public interface Application : ApplicationEvents4_Event
     {
         Documents Documents { get; }
         Document ActiveDocument { get; }
@@ -50,7 +50,7 @@ namespace Microsoft.Office.Interop.Word
         bool Pagination { get; set; }
     }
 
-    public class ApplicationClass : Application
+    public partial class ApplicationClass : Application
     {
         private readonly DocumentsClass _documents;
 
@@ -92,6 +92,7 @@ namespace Microsoft.Office.Interop.Word
             var document = new DocumentClass(_application, "Document" + (_documents.Count + 1));
             _documents.Add(document);
             Active = document;
+            _application.OnNewDocument(document);
             return document;
         }
 

@@ -57,6 +57,7 @@ namespace Microsoft.Office.Interop.Word
             var range = (RangeClass)(DocumentClass.IsMissing(Range) ? _document.SelectionOf.Range : Range);
             var control = _document.Track(new ContentControlClass(_document, this, Type) { Start = range.Start, End = range.End });
             _controls.Add(control);
+            _document.OnContentControlAfterAdd(control);
             return control;
         }
 

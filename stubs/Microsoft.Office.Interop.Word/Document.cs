@@ -23,7 +23,7 @@ namespace Microsoft.Office.Interop.Word
         Range Range([Optional] ref object Start, [Optional] ref object End);
     }
 
-    public interface Document : _Document
+    public interface Document : _Document, DocumentEvents2_Event
     {
     }
 
@@ -50,7 +50,7 @@ namespace Microsoft.Office.Interop.Word
         internal int Start, End;
     }
 
-    public class DocumentClass : Document
+    public partial class DocumentClass : Document
     {
         private readonly StringBuilder _story = new StringBuilder("\r");
         private readonly List<TextSpan> _spans = new List<TextSpan>();

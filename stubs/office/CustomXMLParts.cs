@@ -74,6 +74,7 @@ namespace Microsoft.Office.Core
             _owner = owner;
             _document.LoadXml(xml);
             _namespaces = new CustomXMLPrefixMappingsClass(_document.NameTable);
+            _namespaces.AddDeclared(_document);
             Id = "{" + Guid.NewGuid().ToString().ToUpperInvariant() + "}";
         }
 
@@ -147,6 +148,24 @@ namespace Microsoft.Office.Core
         }
 
         internal XmlNamespaceManager Manager { get; }
+
+        /// <summary>
+        /// As Office does when it loads a part: every namespace the part declares is mapped, under
+        /// its own prefix, or under "ns0", "ns1", ... when it is declared as a default namespace.
+        /// </summary>
+        internal void AddDeclared(XmlDocument document)
+        {
+            int generated = 0;
+            foreach (XmlElement element in document.GetElementsByTagName("*"))
+            {
+                foreach (XmlAttribute declaration in element.Attributes)
+                {
+                    string uri = declaration.Value;
+                    if (declaration.NamespaceURI != "http://www.w3.org/2000/xmlns/" || string.IsNullOrEmpty(uri) || Manager.LookupPrefix(uri) != null) continue;
+                    Manager.AddNamespace(declaration.Prefix == "xmlns" ? declaration.LocalName : "ns" + generated++, uri);
+                }
+            }
+        }
 
         public void AddNamespace(string Prefix, string NamespaceURI)
         {

@@ -43,6 +43,7 @@ namespace ClientApp.Tests
         {
             string clientPath = ClientServiceIO.GetClientInstallationFolder();
             string manifest = clientPath + @"\AddIns\Excel\CyriRen.Atlas6.AddIn.Excel.vsto";
+            Directory.CreateDirectory(Path.Combine(clientPath, "AddIns", "Excel"));
             File.WriteAllText(manifest, "<manifest />");
             var clientConfig = new ClientConfig { AddInExcel = true, AddInWord = false };
             try

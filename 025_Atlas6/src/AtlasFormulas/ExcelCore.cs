@@ -271,7 +271,7 @@ namespace AtlasFormulas
         /// <param name="rangeAddress">Out parameter for range address</param>
         /// <returns>String representing absolute path of a range.</returns>
         [DebuggerStepThrough]
-        public static string ExcelAddressToString(Range range, out string sheetName, out string rangeAddress, bool isRelativeAddress)
+        public static string ExcelAddressToString(this Range range, out string sheetName, out string rangeAddress, bool isRelativeAddress)
         {
             sheetName = rangeAddress = string.Empty;
             string address = string.Empty;
@@ -312,7 +312,7 @@ namespace AtlasFormulas
         /// <param name="sheetName">Out parameter for sheetname</param>
         /// <param name="rangeAddress">Out parameter for range address</param>
         /// <returns>String representing absolute path of a range.</returns>
-        public static string ExcelAddressToString(Range range, out string sheetName, out string rangeAddress)
+        public static string ExcelAddressToString(this Range range, out string sheetName, out string rangeAddress)
         {
             return ExcelAddressToString(range, out sheetName, out rangeAddress, true);
         }
@@ -324,7 +324,7 @@ namespace AtlasFormulas
         /// </summary>
         /// <param name="range">Excel range</param>
         /// <returns>String representing absolute path of a range.</returns>
-        public static string ExcelAddressToString(Range range)
+        public static string ExcelAddressToString(this Range range)
         {
             string sheetName;
             string rangeAddress;
@@ -339,7 +339,7 @@ namespace AtlasFormulas
         /// <param name="range">Excel range (must not be null)</param>
         /// <param name="isRelativeAddress">Signal if resulting string must be relative address of excel range</param>
         /// <returns>String representing absolute path of a range.</returns>
-        public static string ExcelAddressToString(Range range, bool isRelativeAddress)
+        public static string ExcelAddressToString(this Range range, bool isRelativeAddress)
         {
             string sheetName;
             string rangeAddress;
@@ -453,7 +453,7 @@ namespace AtlasFormulas
         /// <param name="namedRange"></param>
         /// <returns></returns>
         [DebuggerStepThrough]
-        public static Range GetNamedRange(Name namedRange)
+        public static Range GetNamedRange(this Name namedRange)
         {
             try
             {
@@ -471,7 +471,7 @@ namespace AtlasFormulas
         /// <param name="workbook"></param>
         /// <param name="name"></param>
         /// <returns></returns>
-        public static Range GetNamedRange(Workbook workbook, string name)
+        public static Range GetNamedRange(this Workbook workbook, string name)
         {
             Range resultRange = null;
             try
@@ -871,7 +871,7 @@ namespace AtlasFormulas
         /// <param name="range1"></param>
         /// <param name="range2"></param>
         /// <returns></returns>
-        public static bool CellsIntersect(Range range1, Range range2, Microsoft.Office.Interop.Excel.Application excelApplication)
+        public static bool CellsIntersect(this Range range1, Range range2, Microsoft.Office.Interop.Excel.Application excelApplication)
         {
             return GetCellsIntersection(range1, range2, excelApplication) != null;
         }
@@ -1044,7 +1044,7 @@ namespace AtlasFormulas
         /// <param name="columnName"></param>
         /// <returns></returns>
         [DebuggerStepThrough]
-        public static ListColumn GetListObjectColumnByName(ListObject listObject, string columnName)
+        public static ListColumn GetListObjectColumnByName(this ListObject listObject, string columnName)
         {
             ListColumn ret = null;
 
@@ -1098,7 +1098,7 @@ namespace AtlasFormulas
         /// </summary>
         /// <returns></returns>
         [DebuggerStepThrough]
-        public static bool IsRunningInAutomation(Microsoft.Office.Interop.Excel.Application application)
+        public static bool IsRunningInAutomation(this Microsoft.Office.Interop.Excel.Application application)
         {
             try
             {
@@ -1198,7 +1198,7 @@ namespace AtlasFormulas
         /// </summary>
         /// <param name="cell"></param>
         /// <returns></returns>
-        public static Workbook GetWorkbook(Range cell)
+        public static Workbook GetWorkbook(this Range cell)
         {
             Worksheet workSheet = cell.Worksheet;
             Workbook workBook = (Workbook)workSheet.Parent;
@@ -1211,7 +1211,7 @@ namespace AtlasFormulas
         /// <param name="range"></param>
         /// <returns></returns>
         [DebuggerStepThrough]
-        public static ListObject GetListObject(Range range)
+        public static ListObject GetListObject(this Range range)
         {
             try
             {
@@ -1230,7 +1230,7 @@ namespace AtlasFormulas
         /// <param name="name">Local name</param>
         /// <returns></returns>
         [DebuggerStepThrough]
-        public static Name GetName(Microsoft.Office.Interop.Excel.Application app, string name)
+        public static Name GetName(this Microsoft.Office.Interop.Excel.Application app, string name)
         {
             try
             {
@@ -1291,7 +1291,7 @@ namespace AtlasFormulas
         /// Get selection from main application
         /// </summary>
         /// <returns></returns>
-        public static Range GetSelection(Microsoft.Office.Interop.Excel.Application application)
+        public static Range GetSelection(this Microsoft.Office.Interop.Excel.Application application)
         {
             try
             {
@@ -1309,7 +1309,7 @@ namespace AtlasFormulas
         /// </summary>
         /// <param name="range"></param>
         /// <returns></returns>
-        public static IEnumerable<object> ExtractRangeValues(Range range, bool isFormatted)
+        public static IEnumerable<object> ExtractRangeValues(this Range range, bool isFormatted)
         {
             var valuesObject = isFormatted ?
                 range.get_Value(XlRangeValueDataType.xlRangeValueDefault) :
@@ -1333,13 +1333,13 @@ namespace AtlasFormulas
         /// <param name="listObject"></param>
         /// <param name="columnIndex">0-based</param>
         /// <returns></returns>
-        public static ListColumn GetListObjectColumnByIndex(ListObject listObject, int columnIndex)
+        public static ListColumn GetListObjectColumnByIndex(this ListObject listObject, int columnIndex)
         {
             // columnIndex is 0-based, and ListColumns is 1-based.
             return listObject.ListColumns[columnIndex + 1];
         }
 
-        public static void ClearListObjectFilters(ListObject list)
+        public static void ClearListObjectFilters(this ListObject list)
         {
             try
             {
@@ -1358,7 +1358,7 @@ namespace AtlasFormulas
         /// Wraps the text in cell.
         /// </summary>
         /// <param name="range"></param>
-        public static void SetWrapText(Range range, bool isWrap)
+        public static void SetWrapText(this Range range, bool isWrap)
         {
             try
             {
@@ -1375,7 +1375,7 @@ namespace AtlasFormulas
         /// </summary>
         /// <param name="application"></param>
         /// <returns></returns>
-        public static Workbook GetActiveWorkbook(Microsoft.Office.Interop.Excel.Application application)
+        public static Workbook GetActiveWorkbook(this Microsoft.Office.Interop.Excel.Application application)
         {
             try
             {
@@ -1394,7 +1394,7 @@ namespace AtlasFormulas
         /// <param name="wb"></param>
         /// <param name="range"></param>
         /// <returns></returns> 
-        public static Name[] GetNamesInRange(Workbook wb, Range range)
+        public static Name[] GetNamesInRange(this Workbook wb, Range range)
         {
             try
             {
@@ -1462,7 +1462,7 @@ namespace AtlasFormulas
         /// <param name="message"></param>
         /// <param name="title"></param>
         /// <returns></returns>
-        public static Microsoft.Office.Interop.Excel.Range RefEditRange(Microsoft.Office.Interop.Excel.Application application, string message, string title)
+        public static Microsoft.Office.Interop.Excel.Range RefEditRange(this Microsoft.Office.Interop.Excel.Application application, string message, string title)
         {
             Microsoft.Office.Interop.Excel.Range range = null;
 
@@ -1615,7 +1615,7 @@ namespace AtlasFormulas
         /// <param name="application"></param>
         /// <returns><see cref="XlCalculation"/> value</returns>
         [DebuggerStepThrough]
-        public static XlCalculation GetCalculation(Microsoft.Office.Interop.Excel.Application application)
+        public static XlCalculation GetCalculation(this Microsoft.Office.Interop.Excel.Application application)
         {
             try
             {
@@ -1635,7 +1635,7 @@ namespace AtlasFormulas
         /// <param name="application"></param>
         /// <param name="mode"></param>
         [DebuggerStepThrough]
-        public static void SetCalculation(Microsoft.Office.Interop.Excel.Application application, XlCalculation mode)
+        public static void SetCalculation(this Microsoft.Office.Interop.Excel.Application application, XlCalculation mode)
         {
             try
             {
@@ -1777,7 +1777,7 @@ namespace AtlasFormulas
         /// Gets whether Excel event processing is enabled
         /// </summary>
         /// <param name="application"></param>
-        public static bool GetEventsEnabled(Microsoft.Office.Interop.Excel.Application application)
+        public static bool GetEventsEnabled(this Microsoft.Office.Interop.Excel.Application application)
         {
             try
             {
@@ -1794,7 +1794,7 @@ namespace AtlasFormulas
         /// </summary>
         /// <param name="application"></param>
         /// <param name="enable"></param>
-        public static void SetEventsEnabled(Microsoft.Office.Interop.Excel.Application application, bool enable)
+        public static void SetEventsEnabled(this Microsoft.Office.Interop.Excel.Application application, bool enable)
         {
             try
             {
@@ -1905,7 +1905,7 @@ namespace AtlasFormulas
         /// </summary>
         /// <param name="worksheet"></param>
         /// <param name="summaryRow"></param>
-        public static void SetOutlineSummaryRow(Worksheet worksheet, XlSummaryRow summaryRow)
+        public static void SetOutlineSummaryRow(this Worksheet worksheet, XlSummaryRow summaryRow)
         {
             try
             {
@@ -1942,7 +1942,7 @@ namespace AtlasFormulas
         /// Groups rows in range, one level only.
         /// </summary>
         /// <param name="range"></param>
-        public static void GroupRows(Range range)
+        public static void GroupRows(this Range range)
         {
             try
             {

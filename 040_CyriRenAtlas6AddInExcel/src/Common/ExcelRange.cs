@@ -292,7 +292,7 @@ namespace CyriRen.Atlas6.AddIn.Excel.Common
 
         IFormulaListColumn IFormulaRange.GetListColumn()
         {
-            var result = Range.GetListColumnInRange();
+            var result = RangeHelper.GetListColumnInRange(Range);
             if (result != null)
             {
                 return ExcelListColumn.Create(result.ListObject, result.Column);

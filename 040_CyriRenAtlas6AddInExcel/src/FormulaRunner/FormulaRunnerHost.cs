@@ -2,6 +2,7 @@ using CyriRen.Atlas6.AddIn.Excel.Common;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using Microsoft.Office.Interop.Excel;
 using System;
+using System.Linq;
 using CyriRen.Atlas6.AddIn.Base;
 using CyriRen.Atlas6.CommonClient.AddIn.Excel.ControlResolver;
 using CyriRen.Atlas6.CommonClient.AddIn.Excel.Formula;
@@ -84,6 +85,18 @@ namespace CyriRen.Atlas6.AddIn.Excel.FormulaRunner
         {
             // Returns null when the range is not an ExcelRange.
             return range as ExcelRange;
+        }
+
+        /// <summary>
+        /// The query the formula stands for, built as the add-in builds the queries at a selection,
+        /// or null when none can be built.
+        /// </summary>
+        public ClientQuery BuildQueryFromFormula(IAtlasFormulaParseResult formula)
+        {
+            return AddIn.FormulaToQueryBuilder
+                .BuildAtlasFormulaQuery(new[] { formula }, AddIn.EvaluateParameter, DocumentQueryManager.GetQuery)
+                .Select(item => item.Query)
+                .FirstOrDefault(query => query != null);
         }
 
       

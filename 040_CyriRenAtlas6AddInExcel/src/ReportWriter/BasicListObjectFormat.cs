@@ -1,15 +1,8 @@
 using AtlasFormulas;
 using CyriRen.Atlas6.AddIn.Base;
-using CyriRen.Atlas6.AddIn.Base.Formatting;
 using CyriRen.Atlas6.AddIn.Excel.Common;
-using CyriRen.Atlas6.AddIn.Excel.ExcelGallery;
-using CyriRen.Atlas6.Common.PCL.CommonServiceLayer.Entities.Attributes;
-using CyriRen.Atlas6.Common.PCL.CommonServiceLayer.Entities.Data.Presentation;
-using CyriRen.Atlas6.Common.PCL.CommonServiceLayer.Entities.Metadata;
-using CyriRen.Atlas6.Common.PCL.CommonServiceLayer.Entities.Presentation.ResultColumns;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.CommonClient.AddIn.Excel.Reporting;
-using CyriRen.Atlas6.Contracts.ServiceContracts.AtlasServices;
 using CyriRen.Atlas6.Controls.MVM;
 using System;
 using System.Collections.Generic;

@@ -448,6 +448,16 @@ namespace CyriRen.Atlas6.AddIn.Excel.ReportWriter
         }
 
         /// <summary>
+        /// The address of the current selection, for SelectAddress to restore; empty when nothing
+        /// is selected.
+        /// </summary>
+        private static string GetSelectionAddress(Excel.Application application)
+        {
+            var selection = ExcelCore.GetSelection(application);
+            return selection != null ? ExcelCore.ExcelAddressToString(selection) : string.Empty;
+        }
+
+        /// <summary>
         /// Any failure to resolve or select the saved address is swallowed, since losing the
         /// selection is not worth failing the report.
         /// </summary>

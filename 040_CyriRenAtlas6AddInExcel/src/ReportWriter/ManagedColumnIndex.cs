@@ -1,4 +1,3 @@
-using CyriRen.Atlas6.Common.PCL.CommonServiceLayer.Entities.Attributes;
 
 namespace CyriRen.Atlas6.AddIn.Excel.ReportWriter
 {

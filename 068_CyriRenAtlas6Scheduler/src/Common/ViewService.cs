@@ -13,7 +13,6 @@ using System.Windows.Shell;
 using System.Windows.Threading;
 using CyriRen.Atlas6.CommonClient.Common;
 using CyriRen.Atlas6.Controls.MVM;
-using CyriRen.Atlas6.CommonClient.Common.Services;
 using CyriRen.Atlas6.Scheduler.MVM;
 using CyriRen.Atlas6.Scheduler.MVM.DataModels;
 using CyriRen.Atlas6.Scheduler.MVM.Scheduler;

@@ -1,9 +1,7 @@
 using GalaSoft.MvvmLight.Command;
 using System;
 using CyriRen.Atlas6.Common;
-using CyriRen.Atlas6.Scheduler.MVM.Controls;
 using CyriRen.Atlas6.Scheduler.MVM.DataModels;
-using CyriRen.Atlas6.Scheduler.MVM.Utils;
 using CyriRen.Atlas6.Controls.MVM;
 
 namespace CyriRen.Atlas6.Scheduler.MVM.MVM

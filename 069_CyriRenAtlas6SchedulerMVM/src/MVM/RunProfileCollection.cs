@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections.ObjectModel;
 using CyriRen.Atlas6.Common;
-using CyriRen.Atlas6.Scheduler.MVM.Controls;
 using CyriRen.Atlas6.Controls.MVM;
 
 namespace CyriRen.Atlas6.Scheduler.MVM.MVM

@@ -287,6 +287,8 @@ namespace CyriRen.Atlas6.Scheduler.MVM.MVM
 
         #region Validation
 
+        private System.Collections.Generic.Dictionary<string, string> Errors { get; } = new System.Collections.Generic.Dictionary<string, string>();
+
         public string this[string columnName]
         {
             get

@@ -111,7 +111,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Reporter
         private IEnumerable<CustomXmlPart> FindParts(List<CustomXmlPart> xmlParts, string xpath)
         {
             var nsm = new XmlNamespaceManager(new NameTable());
-            nsm.AddNamespace("g", "http://schemas.vendor.example/reports");
+            nsm.AddNamespace("g", "http://www.cyriren.com.au/Atlas6");
 
             foreach (var part in xmlParts)
             {

@@ -9,7 +9,6 @@ using Aspose.Cells;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.Metadata;
 using CyriRen.Atlas6.Common.PCL;
-using CyriRen.Atlas6.Common.PCL.Common;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects;
 using CyriRen.Atlas6.Common.PCL.Query;
@@ -23,7 +22,6 @@ using CyriRen.Atlas6.Scheduler.MVM.Reporter.API;
 using CyriRen.Atlas6.Scheduler.MVM.Reporter.Hosts.FormulaRunner;
 using CyriRen.Atlas6.Scheduler.MVM.Reporter.Hosts.Reporting;
 using CyriRen.Atlas6.Scheduler.MVM.Reporter.Listeners;
-using Atlas6.CommonClient.AddIn.Excel.Parser;
 using CyriRen.Atlas6.WebExtensions;
 using AtlasReporting = CyriRen.Atlas6.CommonClient.AddIn.Excel.Reporting.Reporting;
 
@@ -115,7 +113,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Reporter
             /// </summary>
             private Entity EntityByName(IAtlasClientService client, string connectionName, string tableName)
             {
-                var entityByNameCacheKey = "{0}_{1}".F2(connectionName, tableName);
+                var entityByNameCacheKey = string.Format("{0}_{1}", connectionName, tableName);
                 if (EntitiesByNameCache.TryGetValue(entityByNameCacheKey, out var resolvedEntity)) return resolvedEntity;
 
                 resolvedEntity = client.EntityByName(connectionName, tableName);
@@ -493,7 +491,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Reporter
                 Workbook.SetActiveSheet(cache.Worksheet);
 
             var referenceResolver = Workbook.GetReferenceResolver(DocumentManager);
-            var resolveResult = referenceResolver.ResolveQuery(query);
+            var resolveResult = referenceResolver.ResolveQuery(query, false);
 
             // The reference resolve above still runs for local caches, but its result is used only
             // for the remote path.
@@ -562,7 +560,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Reporter
             // passed on, so the report is still written with the error.
             if (!resolveResult.MissingReferences.Any())
             {
-                queryResult = Client.RunUnionQuery(query.UnionQuery);
+                queryResult = Client.RunUnionQuery(query.UnionQuery, true);
             }
             else
             {

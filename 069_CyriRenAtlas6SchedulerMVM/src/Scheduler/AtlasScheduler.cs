@@ -101,7 +101,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
 
         private void Start()
         {
-            QuartzScheduler.Start();
+            QuartzScheduler.Start().GetAwaiter().GetResult();
             EventListenerManager.OnStart();
         }
 
@@ -376,7 +376,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
                 // wait event twice.
                 if (!IsShutdown)
                 {
-                    QuartzScheduler.Shutdown();
+                    QuartzScheduler.Shutdown().GetAwaiter().GetResult();
                     EventListenerManager.OnShutdown();
                     IsShutdown = true;
                     // Releases the service monitor task, which then closes the WCF host.
@@ -868,7 +868,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
             {
                 if (!QuartzScheduler.InStandbyMode)
                 {
-                    QuartzScheduler.Standby();
+                    QuartzScheduler.Standby().GetAwaiter().GetResult();
                 }
                 EventListenerManager.OnPause();
             }
@@ -880,7 +880,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
             {
                 if (QuartzScheduler.InStandbyMode)
                 {
-                    QuartzScheduler.Start();
+                    QuartzScheduler.Start().GetAwaiter().GetResult();
                 }
                 EventListenerManager.OnResume();
             }
@@ -890,7 +890,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
         {
             if (!IsShutdown)
             {
-                QuartzScheduler.ResumeJob(job.QuartzActions.CreateQuartzJobKey());
+                QuartzScheduler.ResumeJob(job.QuartzActions.CreateQuartzJobKey()).GetAwaiter().GetResult();
                 EventListenerManager.OnResumeJob(job);
             }
         }
@@ -899,7 +899,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
         {
             if (!IsShutdown)
             {
-                QuartzScheduler.PauseJob(job.QuartzActions.CreateQuartzJobKey());
+                QuartzScheduler.PauseJob(job.QuartzActions.CreateQuartzJobKey()).GetAwaiter().GetResult();
                 EventListenerManager.OnPauseJob(job);
             }
         }
@@ -930,7 +930,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
                     {
                         // The trigger is unscheduled by its key; removing its last trigger also
                         // removes the job from Quartz.
-                        QuartzScheduler.UnscheduleJob(job.QuartzActions.CreateQuartzTriggerKey());
+                        QuartzScheduler.UnscheduleJob(job.QuartzActions.CreateQuartzTriggerKey()).GetAwaiter().GetResult();
                         ScheduledJobs.Remove(job);
                         job.OnRemovedFromScheduler();
                         EventListenerManager.OnDeleteJob(job);
@@ -1081,7 +1081,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
                 {
                     return CustomNextFire(job);
                 }
-                ITrigger trigger = QuartzScheduler.GetTrigger(job.QuartzActions.CreateQuartzTriggerKey());
+                ITrigger trigger = QuartzScheduler.GetTrigger(job.QuartzActions.CreateQuartzTriggerKey()).GetAwaiter().GetResult();
                 if (trigger != null)
                 {
                     // GetFireTimeAfter returns a UTC offset. It is converted to local time and its
@@ -1162,7 +1162,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
             // The name reads inverted: this is true when Quartz has no triggers for the job key,
             // so the job is new and ScheduleJob is used; otherwise the existing trigger is swapped
             // in place with RescheduleJob.
-            bool jobExists = QuartzScheduler.GetTriggersOfJob(jobKey).ToList().Count == 0;
+            bool jobExists = QuartzScheduler.GetTriggersOfJob(jobKey).GetAwaiter().GetResult().ToList().Count == 0;
             ITrigger trigger = job.QuartzActions.BuildQuartzTrigger();
             // A null trigger leaves Quartz untouched for this job, but it is still added to
             // ScheduledJobs and its paused state and Quartz state are still applied.
@@ -1171,11 +1171,11 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
                 if (jobExists)
                 {
                     IJobDetail quartzJob = job.QuartzActions.BuildQuartzJob();
-                    QuartzScheduler.ScheduleJob(quartzJob, trigger);
+                    QuartzScheduler.ScheduleJob(quartzJob, trigger).GetAwaiter().GetResult();
                 }
                 else
                 {
-                    QuartzScheduler.RescheduleJob(triggerKey, trigger);
+                    QuartzScheduler.RescheduleJob(triggerKey, trigger).GetAwaiter().GetResult();
                 }
             }
             if (job.IsPaused)
@@ -1316,7 +1316,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
 
         private void UpdateJobQuartzState(RefreshJobViewModel job)
         {
-            TriggerState triggerState = QuartzScheduler.GetTriggerState(job.QuartzActions.CreateQuartzTriggerKey());
+            TriggerState triggerState = QuartzScheduler.GetTriggerState(job.QuartzActions.CreateQuartzTriggerKey()).GetAwaiter().GetResult();
             job.QuartzJobState = triggerState;
             EventListenerManager.OnJobStatusUpdated(job);
         }
@@ -1360,7 +1360,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
                 ["quartz.jobStore.misfireThreshold"] = MISFIRE_THRESHOLD_MS.ToString()
             };
             StdSchedulerFactory factory = new StdSchedulerFactory(properties);
-            QuartzScheduler = factory.GetScheduler();
+            QuartzScheduler = factory.GetScheduler().GetAwaiter().GetResult();
             QuartzScheduler.ListenerManager.AddSchedulerListener(new QuartzSchedulerListener(this));
         }
 

@@ -6,7 +6,7 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Office
     /// <summary>
     /// IsReference keeps shared BatchTask instances as a single serialized object.
     /// </summary>
-    [DataContract(IsReference = true, Namespace = "http://www.atlasreports.example/Atlas6")]
+    [DataContract(IsReference = true, Namespace = "http://www.cyriren.com.au/Atlas6")]
     public class AtlasBatchQueryEntry
     {
         [DataMember]

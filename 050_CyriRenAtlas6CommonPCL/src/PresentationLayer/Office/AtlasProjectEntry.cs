@@ -6,7 +6,7 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Office
     /// <summary>
     /// Pairs a project with its metadata; IsReference keeps shared objects shared.
     /// </summary>
-    [DataContract(IsReference = true, Namespace = "http://www.atlasreports.example/Atlas6")]
+    [DataContract(IsReference = true, Namespace = "http://www.cyriren.com.au/Atlas6")]
     public class AtlasProjectEntry
     {
         [DataMember]

@@ -6,7 +6,7 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Office
     /// <summary>
     /// Project metadata; an empty Id is refused.
     /// </summary>
-    [DataContract(IsReference = false, Namespace = "http://www.atlasreports.example/Atlas6")]
+    [DataContract(IsReference = false, Namespace = "http://www.cyriren.com.au/Atlas6")]
     public class ProjectDetails
     {
         private string _id;

@@ -5,7 +5,7 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects
     /// <summary>
     /// Named parameter of a project, stored in Project.Parameters under a string key.
     /// </summary>
-    [DataContract(Namespace = "http://www.atlasreports.example/Atlas6")]
+    [DataContract(Namespace = "http://www.cyriren.com.au/Atlas6")]
     public class DocumentParameter
     {
         [DataMember]

@@ -9,7 +9,6 @@ using GalaSoft.MvvmLight.Command;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Controls.MVM;
 using CyriRen.Atlas6.Controls.MVM.Common;
-using CyriRen.Atlas6.Controls.MVM.ParameterEditor;
 using CyriRen.Atlas6.Scheduler.MVM.DataModels;
 using CyriRen.Atlas6.Scheduler.MVM.MVM.SaveLocationEditor;
 using CyriRen.Atlas6.Scheduler.MVM.Scheduler;

@@ -229,8 +229,8 @@ namespace CyriRen.Atlas6.Scheduler.MVM.MVM.ScheduleEditor
                 {
                     var editor = new Editors.NewScheduleWizardViewModel(JobEditor);
                     // WizardStep indexes Items directly, so it must stay within the wizard's step
-                    // count; addToHistory false keeps back navigation empty in the sample.
-                    editor.Wizard.SetActive(editor.Wizard.Items[WizardStep], addToHistory: false);
+                    // count; false leaves the wizard un-updated in the sample.
+                    editor.Wizard.SetActive(editor.Wizard.Items[WizardStep], false);
                     BuildErrors(editor.Step1.ErrorInfo);
                     BuildErrors(editor.Step2.ErrorInfo);
                     return editor;

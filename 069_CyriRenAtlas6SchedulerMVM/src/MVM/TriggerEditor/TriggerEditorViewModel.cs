@@ -109,7 +109,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.MVM.TriggerEditor
                     case IntervalUnit.Month:
                         switch (dayMode)
                         {
-                            case DayMode.AnyDay:
+                            case DayMode.DayOfMonth:
                                 repeatMode = RepeatIntervalMode.ByDayOfMonth;
                                 break;
                             case DayMode.DayOfWeek:
@@ -121,7 +121,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.MVM.TriggerEditor
                     case IntervalUnit.Year:
                         switch (dayMode)
                         {
-                            case DayMode.AnyDay:
+                            case DayMode.DayOfMonth:
                                 repeatMode = RepeatIntervalMode.ByDayOfYear;
                                 break;
                             case DayMode.DayOfWeek:

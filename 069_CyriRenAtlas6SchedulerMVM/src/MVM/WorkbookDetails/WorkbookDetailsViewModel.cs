@@ -9,7 +9,6 @@ using GalaSoft.MvvmLight.Command;
 using CyriRen.Atlas6.Scheduler.MVM.Scheduler;
 using Microsoft.Win32;
 using System.IO;
-using CyriRen.Atlas6.WebExtensions;
 using CyriRen.Atlas6.Controls.MVM;
 
 namespace CyriRen.Atlas6.Scheduler.MVM.MVM.WorkbookDetails

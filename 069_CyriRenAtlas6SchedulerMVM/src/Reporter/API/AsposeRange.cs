@@ -4,14 +4,11 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Reporter.API
     using System.Collections.Generic;
     using System.Linq;
     using Aspose.Cells;
-    using Aspose.Cells.Rendering;
     using Aspose.Cells.Tables;
-    using Contracts.UserInterface;
     using CommonClient.AddIn.Excel;
     using CommonClient.AddIn.Excel.Formula;
     using CommonClient.AddIn.Excel.Reporting;
     using CommonClient.AddIn.Excel.ControlResolver;
-    using Colors;
 
     /// <summary>
     /// Adapts one Aspose.Cells range to the report, formula and control interfaces. Row and Column

@@ -3,7 +3,6 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Reporter.API
     using System.Collections.Generic;
     using System.Linq;
     using Aspose.Cells;
-    using Aspose.Cells.Rendering;
     using Aspose.Cells.Tables;
     using CommonClient.AddIn.Excel;
     using CommonClient.AddIn.Excel.Reporting;

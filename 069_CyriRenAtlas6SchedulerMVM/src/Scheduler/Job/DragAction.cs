@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using GalaSoft.MvvmLight.Command;
 using CyriRen.Atlas6.Controls.MVM.Common;
-using CyriRen.Atlas6.Controls.MVM.Interfaces;
 using CyriRen.Atlas6.Scheduler.MVM.MVM;
 
 namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler.Job

@@ -16,7 +16,6 @@ using CyriRen.Atlas6.Controls.MVM.Panes;
 using CyriRen.Atlas6.Controls.MVM.Panes.Builders.Common;
 using CyriRen.Atlas6.Scheduler.MVM.DataModels;
 using CyriRen.Atlas6.Scheduler.MVM.MVM;
-using CyriRen.Atlas6.Scheduler.MVM.UI.ViewModels;
 using Humanizer;
 using Humanizer.Localisation;
 using Quartz;

@@ -1,14 +1,9 @@
 using GalaSoft.MvvmLight.Command;
-using CyriRen.Atlas6.Common.PCL.Client.Ticket;
 using CyriRen.Atlas6.Controls.MVM.Panes.Builders.Common;
-using CyriRen.Atlas6.Core.DataModels;
-using CyriRen.Atlas6.Core.V2.DataModels.Workbook;
 using CyriRen.Atlas6.Scheduler.MVM.DataModels;
 using CyriRen.Atlas6.Scheduler.MVM.MVM;
 using CyriRen.Atlas6.Scheduler.MVM.Scheduler;
 using CyriRen.Atlas6.Scheduler.MVM.Scheduler.OnDemand;
-using CyriRen.Atlas6.Scheduler.MVM.Scheduler.Views;
-using CyriRen.Atlas6.Scheduler.MVM.Scheduler.Views.Scheduler;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

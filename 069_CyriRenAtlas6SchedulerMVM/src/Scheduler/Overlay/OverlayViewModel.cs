@@ -121,7 +121,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler.Overlay
             Text = "";
             OverlayVisibility = Visibility.Collapsed;
             RetryCommandVisibility = Visibility.Collapsed;
-            Status = SchedulerStatus.Ready;
+            Status = SchedulerStatus.Licensed;
         }
 
         public Visibility OverlayVisibility

@@ -15,12 +15,13 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler.QuartzScheduler
     private const string SCHEDULER_KEY = "Scheduler";
 
 
-    public void Execute(IJobExecutionContext context)
+    public System.Threading.Tasks.Task Execute(IJobExecutionContext context)
     {
       // The job data map carries the live scheduler and job objects, set through SetJobData when
       // the job is registered.
       QuartzRefreshJobData data = GetJobData(context.JobDetail.JobDataMap);
       data.Scheduler.ProcessJobWorkbooks(data.Job, data.Job.Workbooks);
+      return System.Threading.Tasks.Task.CompletedTask;
     }
 
 

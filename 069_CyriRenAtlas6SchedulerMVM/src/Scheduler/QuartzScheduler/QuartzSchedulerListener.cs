@@ -22,27 +22,32 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler.QuartzScheduler
     /// <summary>
     /// Both starting and entering standby change the running state shown by the scheduler.
     /// </summary>
-    public override void SchedulerStarted()
+    public override System.Threading.Tasks.Task SchedulerStarted(System.Threading.CancellationToken cancellationToken = default)
     {
       Scheduler.OnScheduleStateChanged();
+      return System.Threading.Tasks.Task.CompletedTask;
     }
-    public override void SchedulerInStandbyMode()
+    public override System.Threading.Tasks.Task SchedulerInStandbyMode(System.Threading.CancellationToken cancellationToken = default)
     {
       Scheduler.OnScheduleStateChanged();
+      return System.Threading.Tasks.Task.CompletedTask;
     }
 
 
-    public override void JobPaused(JobKey jobKey)
+    public override System.Threading.Tasks.Task JobPaused(JobKey jobKey, System.Threading.CancellationToken cancellationToken = default)
     {
       Scheduler.OnJobPaused(jobKey);
+      return System.Threading.Tasks.Task.CompletedTask;
     }
-    public override void JobResumed(JobKey jobKey)
+    public override System.Threading.Tasks.Task JobResumed(JobKey jobKey, System.Threading.CancellationToken cancellationToken = default)
     {
       Scheduler.OnJobResumed(jobKey);
+      return System.Threading.Tasks.Task.CompletedTask;
     }
-    public override void JobDeleted(JobKey jobKey)
+    public override System.Threading.Tasks.Task JobDeleted(JobKey jobKey, System.Threading.CancellationToken cancellationToken = default)
     {
       Scheduler.OnJobDeleted(jobKey);
+      return System.Threading.Tasks.Task.CompletedTask;
     }
   }
 }

@@ -35,7 +35,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.MVM.ScheduleEditor.Editors
                 Content = Step1,
                 NextLabel = "Next",
                 NextCommand = Step1.NextCommand,
-                NextCommandType = WizardNextCommandType.MoveToNextStep
+                NextCommandType = WizardNextCommandType.Next
             });
 
             Wizard.Items.Add(new WizardItem(Wizard)

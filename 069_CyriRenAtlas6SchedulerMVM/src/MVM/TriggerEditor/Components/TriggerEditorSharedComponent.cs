@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using CyriRen.Atlas6.Scheduler.MVM.DataModels;
+using Trigger = CyriRen.Atlas6.Scheduler.MVM.DataModels.Trigger;
 using CyriRen.Atlas6.Scheduler.MVM.MVM.TriggerEditor.Common;
 using CyriRen.Atlas6.Scheduler.MVM.MVM.TriggerEditor.Systems;
 

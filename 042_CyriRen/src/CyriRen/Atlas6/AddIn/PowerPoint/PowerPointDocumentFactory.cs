@@ -28,6 +28,32 @@ namespace CyriRen.Atlas6.AddIn.PowerPoint
 
         #endregion
 
+        #region Public Methods
+
+        /// <summary>
+        /// Tracks the presentations already open and those PowerPoint opens or makes from now on.
+        /// </summary>
+        public override void Enable()
+        {
+            foreach (Presentation presentation in Application.Presentations)
+            {
+                Add(presentation, new PresentationDocumentWrapper(presentation, CustomTaskPanes));
+            }
+            Application.PresentationOpen += OnPresentationOpen;
+            Application.NewPresentation += OnNewPresentation;
+            Application.WindowActivate += OnWindowActivate;
+        }
+
+        public override void Disable()
+        {
+            Application.PresentationOpen -= OnPresentationOpen;
+            Application.NewPresentation -= OnNewPresentation;
+            Application.WindowActivate -= OnWindowActivate;
+            CloseAndDisposeDocuments();
+        }
+
+        #endregion
+
         #region Private Methods
 
         private bool IsMDI

@@ -6,6 +6,12 @@ namespace CyriRen.Atlas6.AddIn.PowerPoint
     {
         private Application Application { get; set; }
 
+        public PowerPointEvents(Application application)
+        {
+            Application = application;
+            Application.WindowSelectionChange += OnSelectionChanged;
+        }
+
         /// <summary>
         /// Tracks the single selected shape by id and keeps its text as it was on entry so an edit
         /// can be detected on leaving.

@@ -8,7 +8,6 @@ namespace CyriRen.Atlas6.AddIn.PowerPoint
     using CyriRen.Atlas6.Common.PCL.Report.Presentation;
     using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query; 
     using CyriRen.Atlas6.Common.PCL.Query;
-    using CyriRen.Atlas6.Common.PCL.Services;
     using CyriRen.Atlas6.Controls.MVM;
     using CyriRen.Atlas6.Controls.MVM.Panes;
     using CyriRen.Atlas6.CommonClient.Common;
@@ -76,6 +75,12 @@ namespace CyriRen.Atlas6.AddIn.PowerPoint
         {
             base.OnAtlasInitialized();
             DocumentFactory = new PowerPointDocumentFactory(Application, CustomTaskPanes);
+            DocumentFactory.Enable();
+
+            Events = new PowerPointEvents(Application);
+            Events.ValueChanged += OnValueChanged;
+            Events.SelectionChanged += OnSelectionChanged;
+            Application.AfterPresentationOpen += OnPresentationOpened;
         }
 
         /// <summary>
@@ -99,7 +104,7 @@ namespace CyriRen.Atlas6.AddIn.PowerPoint
 
         public override HostAppType HostApplicationType
         {
-            get { return HostAppType.PowerPoint; }
+            get { return HostAppType.Powerpoint; }
         }
 
         public override RunQueryBase GetQueryRunner()
@@ -157,6 +162,25 @@ namespace CyriRen.Atlas6.AddIn.PowerPoint
         }
 
         #endregion
+
+        /// <summary>
+        /// The caches the presentation's queries read are built again on the client service as
+        /// the presentation opens; one that fails is logged and the others still run.
+        /// </summary>
+        private void UpdatePresentationCaches(Microsoft.Office.Interop.PowerPoint.Presentation pres)
+        {
+            foreach (var query in AddInQueryManager.GetSavedQueries().Where(q => q.Presentation is CachePresentation).ToList())
+            {
+                try
+                {
+                    Controller.RunCacheSchemaOnly(query);
+                }
+                catch (Exception ex)
+                {
+                    AtlasEventLog.Write(string.Format("Failed to initialize cache '{0}' on presentation open", query.ContentControlTitle), ex, EventLogEntryType.Error);
+                }
+            }
+        }
 
         /// <summary>
         /// Called when PowerPoint opens a presentation.
@@ -252,7 +276,7 @@ namespace CyriRen.Atlas6.AddIn.PowerPoint
         protected override Dictionary<DataSource, ClientQuery> CachedFormulas()
         {
             var dictQueries = AddInQueryManager.GetSavedQueries().Where(q => q.Presentation is CachePresentation).ToArray()
-                .Select(c => new { Query = c, Ds = DataSource.Create(Common.PCL.DataSourceType.FormulaDataView, c.ContentControlTitle, c.ContentControlTitle) })
+                .Select(c => new { Query = c, Ds = DataSource.Create(Common.PCL.DataSourceType.Cache, c.ContentControlTitle, c.ContentControlTitle) })
                 .ToDictionary(c => c.Ds, c => c.Query);
             return dictQueries;
         }

@@ -12,12 +12,9 @@ using System.Security.Cryptography;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects;
-using CyriRen.Atlas6.Common.PCL.PresentationLayer.SecurityGroup;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Common.PCL.Report.Presentation;
-using CyriRen.Atlas6.Common.PCL.DataProvider;
 using CyriRen.Atlas6.Common.PCL.Query;
-using CyriRen.Atlas6.Common.PCL.ServiceProxy;
 using CyriRen.Atlas6.Controls.MVM;
 using System.Text.RegularExpressions;
 using CyriRen.Atlas6.Controls.MVM.Panes;
@@ -27,6 +24,7 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Runtime.CompilerServices;
 using CyriRen.Atlas6.AddIn.Word.Properties;
+using Microsoft.VisualStudio.Tools.Applications.Runtime;
 
 namespace CyriRen.Atlas6.AddIn.Word
 {
@@ -232,7 +230,7 @@ namespace CyriRen.Atlas6.AddIn.Word
 
                 switch (tableType)
                 {
-                    case WordTableType.ResultsTable:
+                    case WordTableType.DataTable:
                         {
                             ctx.NewTables.Add(new TableEntry { Table = table, OffsetInfo = offsetInfo });
                         }
@@ -369,6 +367,13 @@ namespace CyriRen.Atlas6.AddIn.Word
             base.OnAtlasInitialized();
 
             DocumentFactory = new WordDocumentFactory(Application, CustomTaskPanes);
+            DocumentFactory.Enable();
+
+            WordEvents = new WordEvents(Application);
+            WordEvents.ValueChanged += OnValueChanged;
+            WordEvents.SelectionChanged += OnSelectionChanged;
+            WordEvents.ContentControlAdded += OnContentControlAdded;
+            Application.DocumentOpen += OnWordDocumentOpened;
         }
 
         public override IAddInDocument ActiveDocument
@@ -389,7 +394,7 @@ namespace CyriRen.Atlas6.AddIn.Word
 
         public override HostAppType HostApplicationType
         {
-            get { return HostAppType.WordDocument; }
+            get { return HostAppType.Word; }
         }
 
         protected override CustomXMLParts GetActiveCustomXMLParts()
@@ -472,6 +477,25 @@ namespace CyriRen.Atlas6.AddIn.Word
             UpdateDocumentCaches(document);
 
             OnDocumentOpened();
+        }
+
+        /// <summary>
+        /// The caches the document's queries read are built again on the client service as the
+        /// document opens; one that fails is logged and the others still run.
+        /// </summary>
+        private void UpdateDocumentCaches(Word.Document document)
+        {
+            foreach (var query in AddInQueryManager.GetSavedQueries().Where(q => q.Presentation is CachePresentation).ToList())
+            {
+                try
+                {
+                    Controller.RunCacheSchemaOnly(query);
+                }
+                catch (Exception ex)
+                {
+                    AtlasEventLog.Write(string.Format("Failed to initialize cache '{0}' on document open", query.ContentControlTitle), ex, EventLogEntryType.Error);
+                }
+            }
         }
 
         private void OnValueChanged(Word.ContentControl content, string oldValue, string newValue)
@@ -570,7 +594,7 @@ namespace CyriRen.Atlas6.AddIn.Word
 
             // Prefer an aggregated field
             var prefix = fields
-                .Where(f => f.Aggregation != AggregationType.None)
+                .Where(f => f.Aggregation != Aggregation.None)
                 .Select(f => f.Name)
                 .FirstOrDefault();
 
@@ -768,7 +792,7 @@ namespace CyriRen.Atlas6.AddIn.Word
             // title. A title used twice would make ToDictionary throw.
             var cachedFormulas = AddInQueryManager.GetSavedQueries().ToList().Where(q => q.Presentation is CachePresentation).ToArray();
             return cachedFormulas
-                .Select(c => new { Ds = DataSource.Create(DataSourceType.CachedData, c.ContentControlTitle, c.ContentControlTitle, -1), Query = c })
+                .Select(c => new { Ds = DataSource.Create(DataSourceType.Cache, c.ContentControlTitle, c.ContentControlTitle, -1), Query = c })
                 .ToDictionary(c => c.Ds, c => c.Query);
         }
 
@@ -952,7 +976,7 @@ namespace CyriRen.Atlas6.AddIn.Word
                     var table = WordCore.GetTableInContent(content);
                     if (table != null)
                     {
-                        var tableItem = new TableContentItem(title, "=" + title);
+                        var tableItem = new TableContentItem(title, "=" + title, null);
 
                         var dt = new System.Data.DataTable();
                         var columns = new List<TableColumnItem>();
@@ -963,7 +987,7 @@ namespace CyriRen.Atlas6.AddIn.Word
                             // Row 1 is taken as the heading, and at most five data rows per column
                             // are used for the preview.
                             var data = column.Cells.Cast<Word.Cell>().Skip(1).Select(cell => WordCore.GetTableCellText(cell)).Take(5).ToArray();
-                            var columnItem = new TableColumnItem(columnHeading, "=" + title + "." + columnHeading);
+                            var columnItem = new TableColumnItem(columnHeading, "=" + title + "." + columnHeading, null);
                             columnItem.Data.AddRange(data);
                             columns.Add(columnItem);
 
@@ -987,7 +1011,7 @@ namespace CyriRen.Atlas6.AddIn.Word
                     else
                     {
                         var text = WordCore.GetRangeText(content.Range);
-                        contentItems.Add(new TextContentItem(text, title, "=" + title));
+                        contentItems.Add(new TextContentItem(text, title, "=" + title, null));
                     }
                 }
                 // Bind
@@ -998,7 +1022,7 @@ namespace CyriRen.Atlas6.AddIn.Word
             try
             {
                 var parameters = AddInQueryManager.GetParameters()
-                    .Select(paramItem => new TextContentItem(((paramItem.Value ?? string.Empty).ToString()), paramItem.Name, "=" + paramItem.Name))
+                    .Select(paramItem => new TextContentItem(((paramItem.Value ?? string.Empty).ToString()), paramItem.Name, "=" + paramItem.Name, null))
                     .ToArray();
 
                 if (parameters.Any())

@@ -318,7 +318,7 @@ namespace CyriRen.Atlas6.AddIn.Word
 			return null;
 		}
 
-		public static Column GetTableColumnByIndex(Table table, int columnIndex)
+		public static Column GetTableColumnByIndex(this Table table, int columnIndex)
 		{
 			return table.Columns[columnIndex + 1];
 		}

@@ -70,6 +70,33 @@ namespace CyriRen.Atlas6.AddIn.Word
 			OnActiveDocumentChanged();
 		}
 
+		private DocumentClosedMonitor ClosedMonitor { get; set; }
+
+		/// <summary>
+		/// Tracks the documents already open and those Word opens or makes from now on.
+		/// </summary>
+		public override void Enable()
+		{
+			foreach (Microsoft.Office.Interop.Word.Document document in Application.Documents)
+			{
+				Add(document, new WordDocumentWrapper(document, CustomTaskPanes));
+			}
+			Application.DocumentOpen += OnDocumentOpen;
+			Application.NewDocument += OnNewDocument;
+			Application.WindowActivate += OnWindowActivate;
+			ClosedMonitor = new DocumentClosedMonitor(Application);
+			ClosedMonitor.DocumentClosed += OnDocumentClosed;
+		}
+
+		public override void Disable()
+		{
+			Application.DocumentOpen -= OnDocumentOpen;
+			Application.NewDocument -= OnNewDocument;
+			Application.WindowActivate -= OnWindowActivate;
+			if (ClosedMonitor != null) ClosedMonitor.DocumentClosed -= OnDocumentClosed;
+			CloseAndDisposeDocuments();
+		}
+
 		protected override string ApplicationVersion
         {
 			get { return Application.Version; }

@@ -1,11 +1,9 @@
 using CyriRen.Atlas6.AddIn.Base;
-using CyriRen.Atlas6.AddIn.Base.Panes;
 using Microsoft.Office.Interop.Word;
 using System.Windows.Forms;
 using Microsoft.Office.Tools;
 using Application = Microsoft.Office.Interop.Word.Application;
 using CyriRen.Atlas6.Common;
-using CyriRen.Atlas6.AddIn.Base.Panes.Ribbon;
 
 namespace CyriRen.Atlas6.AddIn.Word
 {

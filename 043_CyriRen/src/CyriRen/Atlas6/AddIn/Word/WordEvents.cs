@@ -27,6 +27,45 @@ namespace CyriRen.Atlas6.AddIn.Word
 
 		public bool IsEventsEnabled { get; set; }
 
+		private Document _eventsDocument;
+
+		public WordEvents(Application application)
+		{
+			Application = application;
+			_openDocuments = new List<Document>();
+			IsEventsEnabled = true;
+			Application.DocumentOpen += OnDocumentOpened;
+			Application.NewDocument += OnDocumentCreated;
+			Application.WindowActivate += (document, window) => OnDocumentActivated(document);
+			Application.WindowSelectionChange += WindowSelectionChanged;
+			UpdateOpenDocuments();
+			UpdateDocumentEvents();
+		}
+
+		/// <summary>
+		/// Moves the content control events to the active document: the controls of the document
+		/// last handled no longer raise them.
+		/// </summary>
+		private void UpdateDocumentEvents()
+		{
+			var document = Application.ActiveDocument;
+			if (document == _eventsDocument) return;
+			if (_eventsDocument != null)
+			{
+				_eventsDocument.ContentControlOnEnter -= OnEnterContentControl;
+				_eventsDocument.ContentControlOnExit -= OnExitContentControl;
+				_eventsDocument.ContentControlAfterAdd -= OnContentControlAdded;
+			}
+			_eventsDocument = document;
+			if (document != null)
+			{
+				document.ContentControlOnEnter += OnEnterContentControl;
+				document.ContentControlOnExit += OnExitContentControl;
+				document.ContentControlAfterAdd += OnContentControlAdded;
+			}
+			ResetSelectionValue();
+		}
+
 		private void WindowSelectionChanged(Selection sel)
 		{
 			// Only a table inside a content control counts as a selection. Anything else raises
