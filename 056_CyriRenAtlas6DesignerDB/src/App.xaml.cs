@@ -21,7 +21,7 @@ namespace CyriRen.Atlas6.Designer.DB
                 try
                 {
                     // The constructor itself runs the job; no instance is kept.
-                    new CyriRen.Atlas6.Designer.DB.Views.CommandLineProcess(e.Args);
+                    new CyriRen.Atlas6.Designer.DB.MVM.CommandLineProcess(e.Args);
                 }
                 catch (System.Exception ex)
                 {

@@ -16,6 +16,7 @@ using Screen = System.Windows.Forms.Screen;
 using SystemInformation = System.Windows.Forms.SystemInformation;
 using Point = System.Drawing.Point;
 using MessageBox = System.Windows.MessageBox;
+using Constants = CyriRen.Atlas6.ManagementStudio.MVM.Constants;
 
 namespace CyriRen.Atlas6.ManagementStudio
 {
@@ -50,9 +51,9 @@ namespace CyriRen.Atlas6.ManagementStudio
         ViewModelLocator.Cleanup();
       };
 
-      Messenger.Default.Register<string>(this, Constants.MessageToken.REQUEST_EXIT_APPLICATION, msg => Close());
-      Messenger.Default.Register<string>(this, Constants.MessageToken.REQUEST_CURSOR_WAIT, SetWaitCursor);
-      Messenger.Default.Register<string>(this, Constants.MessageToken.REQUEST_RESTORE_CURSOR, RestoreCursor);
+      Messenger.Default.Register<string>(this, Constants.MessageToken.CloseApp, msg => Close());
+      Messenger.Default.Register<string>(this, Constants.MessageToken.SetWaitCursor, SetWaitCursor);
+      Messenger.Default.Register<string>(this, Constants.MessageToken.RestoreCursor, RestoreCursor);
     }
 
     internal static int CursorStackCount
@@ -196,7 +197,7 @@ namespace CyriRen.Atlas6.ManagementStudio
       if (e.Key == Key.F5)
       {
         // The empty payload is ignored. The token alone asks listeners to refresh.
-        Messenger.Default.Send(string.Empty, Constants.MessageToken.REQUEST_REFRESH);
+        Messenger.Default.Send(string.Empty, Constants.MessageToken.F5Refresh);
       }
     }
   }

@@ -46,6 +46,8 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary.Shared.Contract
         MobileMaxConcurrentUserLimitUpdated = MobileMaxConcurrentUserLimitChange,
         UpdateMobileLimit = MobileMaxConcurrentUserLimitChange,
         ValidateServerServiceLicense = ServicesLicenseUpdated,
-        LicenseRemovedFromPool = ForceDisconnectByOtherUser
+        LicenseRemovedFromPool = ForceDisconnectByOtherUser,
+        // Used by CyriRen.Atlas6.ManagementStudio.MVM (066): subscribe to every event.
+        All = (1 << 12) - 1
     }
 }

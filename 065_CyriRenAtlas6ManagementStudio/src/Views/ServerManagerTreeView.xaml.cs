@@ -114,34 +114,34 @@ namespace CyriRen.Atlas6.ManagementStudio.Views
             Messenger.Default.Register<ShowDialogWindowMsg<UserGroupViewModel>>(this,
                 Constants.MessageToken.ShowEditUserGroupSettingsWindow, ShowEditUserGroupSettingsWindow);
 
-            Messenger.Default.Register<ShowDialogWindowMsg<SelectUsersViewModel>>(this, Constants.MessageToken.Global_EditServerUsers,
+            Messenger.Default.Register<ShowDialogWindowMsg<SelectUsersViewModel>>(this, Constants.MessageToken.ShowSelectUsersWindow,
                 ShowSelectUsersWindow);
 
             Messenger.Default.Register<ShowDialogWindowMsg<SelectLicensedUsersViewModel>>(this,
-                Constants.MessageToken.Global_EditLicensedUsers, ShowSelectLicensedUsersWindow);
+                Constants.MessageToken.ShowSelectLicensedUsersWindow, ShowSelectLicensedUsersWindow);
 
             Messenger.Default.Register<ShowDialogWindowMsg<UnassignedServicesViewModel>>(this,
-                Constants.MessageToken.AssignServiceLicenses, ShowSelectServiceLicenseKeyWindow);
+                Constants.MessageToken.ShowSelectServiceLicenseKeyWindow, ShowSelectServiceLicenseKeyWindow);
 
             Messenger.Default.Register<AtlasNotificationMessage<ServerConfigArchiverViewModel>>(this,
-                Constants.MessageToken.ShowServerBackupWindow, ShowServerConfigArchiverWindow);
+                Constants.MessageToken.ShowServerConfigArchiverWindow, ShowServerConfigArchiverWindow);
 
             Messenger.Default.Register<AtlasNotificationMessage<SelectBackupFileViewModel>>(this,
-                Constants.MessageToken.SelectRestoreFile, ShowSelectBackupFileWindow);
+                Constants.MessageToken.ShowSelectBackupFileWindow, ShowSelectBackupFileWindow);
 
             Messenger.Default.Register<ShowDialogWindowMsg<EnterEmailViewModel>>(this,
-                Constants.MessageToken.EmailRequired, ShowEnterEmailWindow);
+                Constants.MessageToken.ShowEnterEmailWindow, ShowEnterEmailWindow);
 
             Messenger.Default.Register<ShowDialogWindowMsg<EditUsersEmailViewModel>>(this,
-                Constants.MessageToken.EditUserEmails, ShowEditUsersEmailWindow);
+                Constants.MessageToken.ShowEditUsersEmailWindow, ShowEditUsersEmailWindow);
 
             // Callback when the user clicks the "finish" button in the service wizard...
-            Messenger.Default.Register<bool>(this, Constants.MessageToken.FinishConfigureSvcMgr, WindowsManager.CloseWindow);
+            Messenger.Default.Register<bool>(this, Constants.MessageToken.CloseModalWindow, WindowsManager.CloseWindow);
             // Both registrations share one token, and MVVM Light routes by message type. Sending a
             // string opens an empty Add services window; sending an IServiceConfig prefills the
             // server name and port.
-            Messenger.Default.Register<string>(this, Constants.MessageToken.AddServiceButtonPress, ShowAddServicesWindow);
-            Messenger.Default.Register<IServiceConfig>(this, Constants.MessageToken.AddServiceButtonPress, ShowAddServicesWindow);
+            Messenger.Default.Register<string>(this, Constants.MessageToken.ShowAddServicesWindow, ShowAddServicesWindow);
+            Messenger.Default.Register<IServiceConfig>(this, Constants.MessageToken.ShowAddServicesWindow, ShowAddServicesWindow);
 
             // This registration has no token, so it receives only AtlasDialogMessage instances
             // sent without one. The result is discarded here; the sender learns the choice only
@@ -154,26 +154,26 @@ namespace CyriRen.Atlas6.ManagementStudio.Views
                 msg.DialogResult = ShowMessageBox(msg.ParamObject);
             });
 
-            Messenger.Default.Register<string>(this, Constants.MessageToken.Global_DisplayInfoMessage,
+            Messenger.Default.Register<string>(this, Constants.MessageToken.Info,
                 message =>
                 {
                     var msg = new AtlasDialogMessage(this, message, null)
                     {
                         Caption = "Alert",
-                        Button = MessageBoxButtonEnum.OkOnly,
-                        Icon = MessageBoxImageEnum.Alert
+                        Button = MessageBoxButtonEnum.OK,
+                        Icon = MessageBoxImageEnum.Warning
                     };
 
                     ShowMessageBox(msg);
                 });
 
-            Messenger.Default.Register<string>(this, Constants.MessageToken.Global_DisplayWarningMessage,
+            Messenger.Default.Register<string>(this, Constants.MessageToken.Alert,
                 message =>
                 {
                     var msg = new AtlasDialogMessage(this, message, null)
                     {
                         Caption = "Info",
-                        Button = MessageBoxButtonEnum.OkOnly,
+                        Button = MessageBoxButtonEnum.OK,
                         Icon = MessageBoxImageEnum.Information
                     };
 
@@ -183,17 +183,17 @@ namespace CyriRen.Atlas6.ManagementStudio.Views
             // Two registrations share this token and are told apart by content type. For an
             // Exception, the details pane gets Exception.ToString(), which includes the stack
             // trace and inner exceptions.
-            Messenger.Default.Register<NotificationMessage<Exception>>(this, Constants.MessageToken.GlobalDisplayMessage,
+            Messenger.Default.Register<NotificationMessage<Exception>>(this, Constants.MessageToken.Error,
                 msg => DisplayErrorMessage(msg.Notification, msg.Content.ToString()));
 
-            Messenger.Default.Register<NotificationMessage<string>>(this, Constants.MessageToken.GlobalDisplayMessage,
+            Messenger.Default.Register<NotificationMessage<string>>(this, Constants.MessageToken.Error,
                 msg => DisplayErrorMessage(msg.Notification, msg.Content));
 
             // The settings object travels both ways. Its fields seed the dialog, and on OK the
             // FileName, FileNames and FilterIndex are written back into the same object before the
             // callback runs. Cancel never runs the callback. If Content is null, the dialog opens
             // with defaults and the callback receives null.
-            Messenger.Default.Register<AtlasNotificationMessageAction<FileDialogSettings, FileDialogSettings>>(this, Constants.MessageToken.OpenFileDialog,
+            Messenger.Default.Register<AtlasNotificationMessageAction<FileDialogSettings, FileDialogSettings>>(this, Constants.MessageToken.ShowOpenFileDialog,
                                                                                                                callback =>
                                                                                                                {
                                                                                                                    var settings = callback.Content;
@@ -229,7 +229,7 @@ namespace CyriRen.Atlas6.ManagementStudio.Views
 
             // This is the same round trip as the open dialog, using the WPF save dialog; cancel
             // runs no callback.
-            Messenger.Default.Register<AtlasNotificationMessageAction<FileDialogSettings, FileDialogSettings>>(this, Constants.MessageToken.SaveFileDialog,
+            Messenger.Default.Register<AtlasNotificationMessageAction<FileDialogSettings, FileDialogSettings>>(this, Constants.MessageToken.ShowSaveFileDialog,
                                                            callback =>
                                                            {
                                                                var settings = callback.Content;
@@ -267,7 +267,7 @@ namespace CyriRen.Atlas6.ManagementStudio.Views
             // WPF has no folder picker, so the Windows Forms one is used. Its ShowDialog returns a
             // DialogResult instead of bool?, and only OK writes the path back and runs the
             // callback.
-            Messenger.Default.Register<AtlasNotificationMessageAction<FolderBrowserDialogSettings, FolderBrowserDialogSettings>>(this, Constants.MessageToken.FolderBrowserDialog,
+            Messenger.Default.Register<AtlasNotificationMessageAction<FolderBrowserDialogSettings, FolderBrowserDialogSettings>>(this, Constants.MessageToken.ShowFolderBrowserDialog,
                                                                                                                callback =>
                                                                                                                {
                                                                                                                    var settings = callback.Content;
@@ -294,14 +294,14 @@ namespace CyriRen.Atlas6.ManagementStudio.Views
                                                                                                                });
 
             // The bool payload is the modal flag passed to OnShowProgressDialog.
-            Messenger.Default.Register<bool>(this, Constants.MessageToken.ShowProgressPanel, OnShowProgressDialog);
+            Messenger.Default.Register<bool>(this, Constants.MessageToken.ShowProgressDialog, OnShowProgressDialog);
 
-            Messenger.Default.Register<string>(this, Constants.MessageToken.CloseProgressPanel, OnCloseProgressDialog);
+            Messenger.Default.Register<string>(this, Constants.MessageToken.CloseProgressDialog, OnCloseProgressDialog);
 
             Messenger.Default.Register<string>(this, Constants.MessageToken.ShowSvcMgrConfigWizard, ShowSvcMgrConfigWizard);
-            Messenger.Default.Register<ServerTreeNodeViewModel>(this, Constants.MessageToken.AddServiceToMachineButtonPress, ShowInstallServiceWizard);
+            Messenger.Default.Register<ServerTreeNodeViewModel>(this, Constants.MessageToken.ShowInstallServiceWizard, ShowInstallServiceWizard);
 
-            Messenger.Default.Register<string>(this, Constants.MessageToken.ConfigureServiceDb,
+            Messenger.Default.Register<string>(this, Constants.MessageToken.ShowDbConfigWizard,
                                                ShowDbConfigWizard);
         }
 
@@ -398,7 +398,8 @@ namespace CyriRen.Atlas6.ManagementStudio.Views
                 // no server name the title stays "Install Atlas Service".
                 title = string.Format("{0} to '{1}'", title, serverVm.ServerName);
             }
-            var window = WindowsManager.CreateWindow(title, wizardView, 750, 450, showInTaskBar: true, resizeMode: ResizeMode.CanResize);
+            var window = WindowsManager.CreateWindow(title, wizardView, 750, 450, resizeMode: ResizeMode.CanResize);
+            window.ShowInTaskbar = true;
             window.Icon = BitmapFrame.Create(new Uri(@"pack://application:,,,/CyriRen.Atlas6.ManagementStudio;component/Images/GeneratorsAdd.ico"));
 
             // Setting DialogResult on a window opened with ShowDialog closes it, so the wizard
@@ -504,7 +505,7 @@ namespace CyriRen.Atlas6.ManagementStudio.Views
                         imageSource = ERROR_IMAGE_SOURCE;
                         beepFlags = MessageBeepFlags.MB_ICONHAND;
                         break;
-                    case MessageBoxImageEnum.Alert:
+                    case MessageBoxImageEnum.Warning:
                         imageSource = ALERT_IMAGE_SOURCE;
                         beepFlags = MessageBeepFlags.MB_ICONEXCLAMATION;
                         break;
@@ -527,7 +528,7 @@ namespace CyriRen.Atlas6.ManagementStudio.Views
                 {
                     DataContext = vm
                 };
-                var window = WindowsManager.CreateWindow(top, atlasDialogMessage.Caption, dlg, resizeMode: ResizeMode.NoResize);
+                var window = WindowsManager.CreateWindow(top, atlasDialogMessage.Caption, dlg, 600, 600, resizeMode: ResizeMode.NoResize);
                 window.ResizeMode = ResizeMode.NoResize;
                 window.SizeToContent = SizeToContent.WidthAndHeight;
                 // These caps limit SizeToContent, so a long message stops growing the window at
@@ -582,7 +583,7 @@ namespace CyriRen.Atlas6.ManagementStudio.Views
                 if (string.IsNullOrEmpty(notification))
                     notification = "An error has occured. Please refer to the Event logs for more details.";
 
-                var vm = new MessageBoxViewModel(MessageBoxButtonEnum.OkOnly, ERROR_IMAGE_SOURCE)
+                var vm = new MessageBoxViewModel(MessageBoxButtonEnum.OK, ERROR_IMAGE_SOURCE)
                 {
                     Message = notification,
                     ShowDetails = true,
@@ -592,7 +593,7 @@ namespace CyriRen.Atlas6.ManagementStudio.Views
                 {
                     DataContext = vm
                 };
-                var window = WindowsManager.CreateWindow("Error", dlg, resizeMode: ResizeMode.NoResize);
+                var window = WindowsManager.CreateWindow("Error", dlg, 600, 600, resizeMode: ResizeMode.NoResize);
                 window.ResizeMode = ResizeMode.NoResize;
                 window.SizeToContent = SizeToContent.WidthAndHeight;
                 window.MaxWidth = 600;
@@ -651,7 +652,7 @@ namespace CyriRen.Atlas6.ManagementStudio.Views
             var connectionVm = ViewModelLocator.ConnectionDetailsViewModelStatic;
 
             var svcMgrSettings = new EditSvcMgrSettingsViewModel(connectionVm);
-            var svcActivation = new EditSvcMgrActivationViewModel(connectionVm, true);
+            var svcActivation = new EditSvcMgrActivationViewModel(connectionVm, true, false);
             var addtlSettings = new EditSvcMgrAdditionalSettingsViewModel(connectionVm.GetServiceConfig());
             var vm =
                 new EditAllSvcMgrSettingsViewModel(svcMgrSettings, svcActivation, addtlSettings, tabIndex);
@@ -689,7 +690,7 @@ namespace CyriRen.Atlas6.ManagementStudio.Views
             }
 
             var rows = new EditSvcMgrActivationView();
-            var vm = new EditSvcMgrActivationViewModel(ViewModelLocator.ConnectionDetailsViewModelStatic, true);
+            var vm = new EditSvcMgrActivationViewModel(ViewModelLocator.ConnectionDetailsViewModelStatic, true, false);
             rows.DataContext = vm;
             var window = WindowsManager.CreateWindow("Server License Activation Settings",
                                                      rows, (int)rows.Width, (int)rows.Height, true,

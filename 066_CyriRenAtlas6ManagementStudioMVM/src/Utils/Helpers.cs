@@ -63,19 +63,19 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.Utils
 				case LicenseCapabilities.Standard:
 				strLicCaps = "Standard";
 				break;
-				case LicenseCapabilities.ExportOne:
+				case LicenseCapabilities.ExcelOnly:
 				strLicCaps = "Excel Only";
 				break;
-				case LicenseCapabilities.Data:
+				case LicenseCapabilities.ManagementService:
 				strLicCaps = "Management Service";
 				break;
-				case LicenseCapabilities.AxData:
+				case LicenseCapabilities.DynamicsAx:
 				strLicCaps = "Dynamics AX";
 				break;
 				case LicenseCapabilities.Database:
 				strLicCaps = "Database";
 				break;
-				case LicenseCapabilities.AsCubes:
+				case LicenseCapabilities.Cubes:
 				strLicCaps = "OLAP Cubes";
 				break;
 				case LicenseCapabilities.CRM:
@@ -87,7 +87,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.Utils
 				case LicenseCapabilities.HubSpot:
 				strLicCaps = "HubSpot";
 				break;
-				case LicenseCapabilities.ODataData:
+				case LicenseCapabilities.OData:
 				strLicCaps = "OData";
 				break;
 			}

@@ -5,7 +5,6 @@ using CyriRen.Atlas6.Common.PCL.ServiceType;
 using CyriRen.Atlas6.Common.ServiceConfig;
 using CyriRen.Atlas6.CommonClient.WPF;
 using CyriRen.Atlas6.Contracts.Contract;
-using CyriRen.Atlas6.Contracts.Service.Wcf;
 using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager;
 using CyriRen.Atlas6.ManagementStudio.Shared;
 using CyriRen.Atlas6.ServerServiceLibrary.Resources;
@@ -29,7 +28,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel
     /// holds the ones queued for registration. An item sits in only one list at a time, because
     /// both move commands add it to one list and remove it from the other.
     /// </summary>
-    public class AddServicesViewModel : GalaSoft.MvvmLight.ViewModelBase
+    public class AddServicesViewModel : ViewModelBase
     {
         TaskCompletionSource<FindResponse> _tcs;
         DiscoveryClient _discoveryClient;
@@ -475,7 +474,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel
                         // A platform group with no case below leaves serviceObj null, and the next
                         // assignment throws NullReferenceException.
                         Service serviceObj = null;
-                        switch (wrapper.DataPlatform.DataPlatformGroup())
+                        switch (DataPlatforms.DataPlatformGroup(wrapper.DataPlatform))
                         {
                             case DataPlatformGroup.AX:
                                 {
@@ -529,7 +528,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel
                                 }
                                 break;
 
-                            case DataPlatformGroup.ODATA:
+                            case DataPlatformGroup.OData:
                                 {
                                     serviceObj = new ODataService
                                     {

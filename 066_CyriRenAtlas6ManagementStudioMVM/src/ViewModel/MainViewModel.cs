@@ -12,20 +12,16 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using CyriRen.Atlas6.Common;
-using CyriRen.Atlas6.Common.IO;
 using CyriRen.Atlas6.Common.LicensingUtilities;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.ServiceType;
-using CyriRen.Atlas6.Common.ServiceConfig;
-using CyriRen.Atlas6.Common.TomcatConfig;
-using CyriRen.Atlas6.Common.TomcatConfig.ConnectorDefinition;
 using CyriRen.Atlas6.CommonClient.WPF;
+using CyriRen.Atlas6.Common.ServiceConfig;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Contract;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Proxy;
 using CyriRen.Atlas6.ManagementStudio.MVM.Utils;
 using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties;
-using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ConnectorDefinition;
 using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager;
 using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig;
 using CyriRen.Atlas6.ManagementStudio.Shared;
@@ -33,7 +29,9 @@ using CyriRen.Atlas6.ServerServiceLibrary.DB.Resources;
 using CyriRen.Atlas6.ServerServiceLibrary.Resources;
 using CyriRen.Atlas6.ServerServiceUtils;
 using CyriRen.Atlas6.Contracts.Contract;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
+using Unity.Resolution;
 
 #pragma warning disable 1587
 
@@ -267,7 +265,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel
                 {
                     var error = string.Format("Unexpected exception");
                     AtlasEventLog.Write(error, e, EventLogEntryType.Error);
-                    MessengerInstance.Send<NotificationMessage<Exception>>(new NotificationMessage<Exception>(e, error), CyriRen.Atlas6.ManagementStudio.Shared.Constants.MessageToken.Error);
+                    MessengerInstance.Send<NotificationMessage<Exception>>(new NotificationMessage<Exception>(e, error), CyriRen.Atlas6.ManagementStudio.MVM.Constants.MessageToken.Error);
                 }
             })
             .ContinueWith((t) =>
@@ -336,7 +334,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel
             {
                 var error = string.Format("Unexpected exception");
                 AtlasEventLog.Write(error, e, EventLogEntryType.Error);
-                MessengerInstance.Send<NotificationMessage<Exception>>(new NotificationMessage<Exception>(e, error), CyriRen.Atlas6.ManagementStudio.Shared.Constants.MessageToken.Error);
+                MessengerInstance.Send<NotificationMessage<Exception>>(new NotificationMessage<Exception>(e, error), CyriRen.Atlas6.ManagementStudio.MVM.Constants.MessageToken.Error);
             }
             finally
             {
@@ -507,7 +505,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel
                 // Flags the error so later callback replies report it to the requesting controls.
                 _hadAdDownloadError = true;
 
-                AtlasEventLog.Write(e, AtlasEventLog.EventSource.QuadaniaManagementStudio);
+                AtlasEventLog.Write(e, AtlasEventLog.EventSource.ManagementStudio);
 
                 // let's send a message that controls can subscribe to
                 Messenger.Default.Send("Failed to retrieve Active Directory user accounts.  The most likely cause would " +

@@ -143,7 +143,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel
         /// </summary>
         public MessageBoxViewModel(MessageBoxButtonEnum btns, string imageSource)
         {
-            if (btns == MessageBoxButtonEnum.Ok)
+            if (btns == MessageBoxButtonEnum.OK)
             {
                 OkVisibility = true;
                 _messageBoxResult = MessageBoxResultEnum.None;

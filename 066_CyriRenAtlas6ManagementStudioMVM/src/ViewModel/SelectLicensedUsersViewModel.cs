@@ -158,11 +158,11 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel
                     bool hadErrGettingAdUserList = false;
                     MessengerInstance.Send(
                       new AtlasNotificationMessageWithCallback<IDictionary<string, UserViewModel>>(null, null,
-                          (users, hadError) =>
+                          new Action<IDictionary<string, UserViewModel>, bool>((users, hadError) =>
                           {
                               adUserMap = users;
                               hadErrGettingAdUserList = hadError;
-                          })
+                          }))
                       , Constants.MessageToken.GetActiveDirectoryUsers);
 
                     if (hadErrGettingAdUserList)

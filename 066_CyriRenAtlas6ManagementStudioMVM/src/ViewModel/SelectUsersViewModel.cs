@@ -17,7 +17,6 @@ using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties;
 using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.ManagementStudio.Shared;
-using CyriRen.Atlas6.ManagementStudio.Shared.LogonForm;
 
 namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel
 {

@@ -4,6 +4,7 @@ using System.Linq.Expressions;
 using GalaSoft.MvvmLight;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.PCL;
+using ServiceType = CyriRen.Atlas6.Common.PCL.ServiceType;
 using CyriRen.Atlas6.ManagementStudio.MVM.Utils;
 using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager;
 

@@ -4,7 +4,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel
     /// One page of a wizard. It holds a reference to its owning wizard and is told when it becomes
     /// the current page.
     /// </summary>
-    public abstract class WizardPageViewModelBase : GalaSoft.MvvmLight.ViewModelBase
+    public abstract class WizardPageViewModelBase : ViewModelBase
     {
         private bool _isCurrentPage;
         private readonly WizardViewModelBase _wizardVm;

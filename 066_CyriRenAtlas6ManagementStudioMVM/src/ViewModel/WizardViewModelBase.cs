@@ -7,7 +7,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel
     /// Drives a list of pages: moving back and forward, asking a page to validate before advancing,
     /// and raising RequestCloseWizard with true on finish and false on cancel.
     /// </summary>
-    public abstract class WizardViewModelBase : GalaSoft.MvvmLight.ViewModelBase
+    public abstract class WizardViewModelBase : ViewModelBase
     {
         public delegate void RequestWizardCloseHandler(bool result);
         public event RequestWizardCloseHandler RequestCloseWizard;

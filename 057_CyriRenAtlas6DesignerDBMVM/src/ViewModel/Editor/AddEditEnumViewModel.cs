@@ -53,7 +53,7 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Editor
             // _vmObjSelected before the request is sent.
             Messenger.Default.Send(new AtlasNotificationMessageAction<object, Label>(null,null, OnLabelSelected
             ),
-                Constants.MessageToken.Select_Label_Requested);
+                Constants.MessageToken.SelectLabel);
         }
 
         private void OnLabelSelected(Label label)
@@ -171,7 +171,7 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Editor
             if (!EditExistingEnum)
             {
                 Messenger.Default.Send(_enumViewModel,
-                           Constants.MessageToken.Add_New_Enum_Requested);
+                           Constants.MessageToken.AddEnumViewModel);
                 // The id is set in the reply callback after the add message has already been sent,
                 // so handlers of the add message see the enum before it has its id.
                 Messenger.Default.Send(

@@ -118,7 +118,7 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Editor
             {
                 InheritedTypeViewModel.Label = label;
             }
-            ),Constants.MessageToken.Select_Label_Requested);
+            ),Constants.MessageToken.SelectLabel);
         }
 
         private void OnCancel()
@@ -138,7 +138,7 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Editor
             if (!EditExistingInheritedType)
             {
                 Messenger.Default.Send(_inheritedTypeViewModel,
-                    Constants.MessageToken.Add_New_Inherited_Type_Requested);
+                    Constants.MessageToken.AddToTree);
                 // The id is set after the add message has been sent, so handlers of that message
                 // see the type without its id.
                 Messenger.Default.Send(

@@ -6,7 +6,7 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.ManagementStudio.Shared;
-using CyriRen.Atlas6.ServerServiceLibrary.DB.Resources.Constants;
+using static CyriRen.Atlas6.Designer.DB.MVM.Constants;
 using CyriRen.Atlas6.ServerServiceLibrary.DB.Resources.Model;
 using CyriRen.Atlas6.Designer.DB.MVM.ViewModel.ProjectExplorer;
 
@@ -43,7 +43,7 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Editor
             {
                 // The label editor answers through the callback; whatever label it returns
                 // replaces the current one, including null.
-                Messenger.Default.Send(new AtlasNotificationMessageAction<object, Label>(null, null, label => { EntityRelationshipViewModel.Label = label;}), MessageToken.ShowAddEditLabelWindow);
+                Messenger.Default.Send(new AtlasNotificationMessageAction<object, Label>(null, null, label => { EntityRelationshipViewModel.Label = label;}), MessageToken.SelectLabel);
             });
 
             ClearLabelCommand = new RelayCommand(() =>

@@ -5,7 +5,7 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using CyriRen.Atlas6.ManagementStudio.Shared;
-using CyriRen.Atlas6.ServerServiceLibrary.DB.Resources.Constants;
+using static CyriRen.Atlas6.Designer.DB.MVM.Constants;
 using CyriRen.Atlas6.ServerServiceLibrary.DB.Resources.Model;
 
 namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Editor

@@ -130,7 +130,7 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Editor
                                                                                       _projectProperties.
                                                                                         EntityDefinitionList =
                                                                                         entityDefinitionList),
-                                                                                        Constants.MessageToken.QueryEntityDefinitionList);
+                                                                                        Constants.MessageToken.BuildEntityDefinitionList);
 
         //load enum
         Messenger.Default.Send(new NotificationMessageAction<IList<EnumDefinition>>(string.Empty,
@@ -138,14 +138,14 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Editor
                                                                                     _projectProperties.
                                                                                       EnumDefinitionList =
                                                                                       enumDefinitionList),
-                               Constants.MessageToken.QueryEnumDefinitionList);
+                               Constants.MessageToken.BuildEnumDefinitionList);
 
         //load inherited types
         Messenger.Default.Send(new NotificationMessageAction<IList<InheritedType>>(string.Empty,
                                                                                    inheritedTypeList =>
                                                                                    _projectProperties.InheritedTypeList =
                                                                                      inheritedTypeList),
-                               Constants.MessageToken.QueryInheritedTypeList);
+                               Constants.MessageToken.BuildInheritedTypeList);
 
         // The original is updated only after the file is written, so a failed save leaves it as it
         // was.
@@ -243,7 +243,7 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Editor
       if (newTab == oldTab)
         return;
 
-      Messenger.Default.Send(string.Empty, Constants.MessageToken.ClearAllExceptFilter);
+      Messenger.Default.Send(string.Empty, Constants.MessageToken.CloseDisplayedPropertyTab);
       _curTab = newTab;
       switch (oldTab)
       {
@@ -368,7 +368,7 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Editor
 
     public void OnEvent(WindowEventsEnum e, object sender, params object[] paramList)
     {
-      if (e == WindowEventsEnum.OnSelectionChanged)
+      if (e == WindowEventsEnum.SelectionChanged)
       {
         // The view passes the new tab first and the old tab second.
         HandleTabsSelectionChanged((ProjectTabEnum) paramList[0], (ProjectTabEnum) paramList[1]);

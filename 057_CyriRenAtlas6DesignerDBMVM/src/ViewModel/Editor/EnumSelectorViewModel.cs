@@ -37,7 +37,7 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Editor
                                                                                      EnumList.Add(enumVm);
                                                                                    }
                                                                                  }),
-                             Constants.MessageToken.QueryEnumViewModelList);
+                             Constants.MessageToken.EnumViewModelList);
 
       ItemDoubleClickCommand = new RelayCommand(
         () => MessengerInstance.Send(true, Constants.MessageToken.CloseActiveDocument), () => ActiveEnum != null);

@@ -9,7 +9,7 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 
-using CyriRen.Atlas6.ServerServiceLibrary.DB.Resources.Constants;
+using static CyriRen.Atlas6.Designer.DB.MVM.Constants;
 using CyriRen.Atlas6.Designer.DB.MVM.ViewModel.ProjectExplorer;
 
 namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Editor
@@ -139,7 +139,7 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Editor
                     // with the fields of that entity.
                     Messenger.Default.Send(
                         new NotificationMessageAction<IList<FieldViewModel>>(_entityName,SetFieldList),
-                        MessageToken.ReturnEntityFieldList);
+                        MessageToken.FieldViewModelList);
                 }
             }
         }

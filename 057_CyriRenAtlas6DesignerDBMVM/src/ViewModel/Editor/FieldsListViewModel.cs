@@ -76,7 +76,7 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Editor
                                                                                                    fli);
                                                                                                }
                                                                                              }),
-                             Constants.MessageToken.QueryEntityViewModelList);
+                             Constants.MessageToken.EntityDefinitionViewModelList);
     }
   }
 }

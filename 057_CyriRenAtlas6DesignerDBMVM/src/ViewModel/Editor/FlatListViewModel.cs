@@ -99,7 +99,7 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Editor
 
     public void OnEvent(WindowEventsEnum e, object sender, params object[] paramList)
     {
-      if (e == WindowEventsEnum.OnSelectionChanged)
+      if (e == WindowEventsEnum.SelectionChanged)
       {
         HandleSelectionChanged((IList) paramList[0], (IList) paramList[1]);
       }
@@ -141,7 +141,7 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Editor
     {
       item.Entity.SetUnboundSelectedProperty(selected);
       if (_loadObjectProperties)
-        Messenger.Default.Send<BaseTreeNodeViewModel>(item.Entity, Constants.MessageToken.SelectionChanged);
+        Messenger.Default.Send<BaseTreeNodeViewModel>(item.Entity, Constants.MessageToken.PropertiesExplorerOpen);
     }
 
     protected void ReselectItems()

@@ -31,7 +31,7 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Editor
                 {
                     InheritedTypeList.Add(inheritedType);
                 }
-            }), Constants.MessageToken.DBCONFIG_LIST_REQ_INHERITED_TYPES_RSP);
+            }), Constants.MessageToken.InheritedTypeViewModelList);
 
             ItemDoubleClickCommand = new RelayCommand(() => MessengerInstance.Send(true, Constants.MessageToken.DIALOG_CLOSE), () => ActiveInheritedType != null);
         }

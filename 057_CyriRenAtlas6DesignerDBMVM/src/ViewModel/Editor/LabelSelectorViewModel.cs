@@ -49,7 +49,7 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Editor
                     _labelsList.Add(label);
                     _filteredLabelsList.Add(label);
                 }
-            }), Constants.MessageToken.DBCONFIG_LIST_REQ_LABELS_RSP);
+            }), Constants.MessageToken.QueryLabelsList);
 
             // Timer starts disabled; it is enabled only when the filter text changes, and its
             // Elapsed event fires on a thread-pool thread.

@@ -43,9 +43,9 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Editor
         {
             // The three requests must keep this order: LoadEntities clears both lists, and the
             // enum and inherited-type loads only append.
-            MessengerInstance.Send(new NotificationMessageAction<IList<EntityDefinitionViewModel>>(string.Empty, LoadEntities), Constants.MessageToken.DBCONFIG_LIST_REQ_DB_SCHEMA_RSP);
-            MessengerInstance.Send(new NotificationMessageAction<IList<EnumViewModel>>(string.Empty, LoadEnums), Constants.MessageToken.DBCONFIG_LIST_REQ_ENUMS_RSP);
-            MessengerInstance.Send(new NotificationMessageAction<IList<InheritedTypeViewModel>>(string.Empty, LoadInheritedTypes), Constants.MessageToken.DBCONFIG_LIST_REQ_INHERITED_TYPES_RSP);
+            MessengerInstance.Send(new NotificationMessageAction<IList<EntityDefinitionViewModel>>(string.Empty, LoadEntities), Constants.MessageToken.EntityDefinitionViewModelList);
+            MessengerInstance.Send(new NotificationMessageAction<IList<EnumViewModel>>(string.Empty, LoadEnums), Constants.MessageToken.EnumViewModelList);
+            MessengerInstance.Send(new NotificationMessageAction<IList<InheritedTypeViewModel>>(string.Empty, LoadInheritedTypes), Constants.MessageToken.InheritedTypeViewModelList);
         }
 
         private void LoadEntities(IList<EntityDefinitionViewModel> entityDefinitionViewModelList)

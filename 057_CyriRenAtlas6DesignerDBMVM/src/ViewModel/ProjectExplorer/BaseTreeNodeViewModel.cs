@@ -35,7 +35,7 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.ProjectExplorer
 
                     // Sent on both select and deselect, so a receiver must read IsSelected to tell
                     // them apart.
-                    Messenger.Default.Send(this, Constants.MessageToken.TreeNodeSelected);
+                    Messenger.Default.Send(this, Constants.MessageToken.PropertiesExplorerOpen);
                 }
             }
         }

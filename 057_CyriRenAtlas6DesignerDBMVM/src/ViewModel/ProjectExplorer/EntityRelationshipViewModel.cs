@@ -5,7 +5,7 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using CyriRen.Atlas6.ManagementStudio.Shared;
 using CyriRen.Atlas6.ServerServiceLibrary.DB.Resources;
-using CyriRen.Atlas6.ServerServiceLibrary.DB.Resources.Constants;
+using static CyriRen.Atlas6.Designer.DB.MVM.Constants;
 using CyriRen.Atlas6.ServerServiceLibrary.DB.Resources.Model;
 
 
@@ -48,7 +48,7 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.ProjectExplorer
 #pragma warning restore 618
                      {
                          this.Label = label;
-                     }), MessageToken.AddLabel);
+                     }), MessageToken.SelectLabel);
                 });
 
             this.ClearLabelCommand = new RelayCommand(
@@ -62,7 +62,7 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.ProjectExplorer
                 () => { Messenger.Default.Send(this, MessageToken.EditEntityRelationship); }
                 );
             this.RemoveRelationshipCommand = new RelayCommand(
-                () => { GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(this, MessageToken.RemoveEntityRelationship); }
+                () => { GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(this, MessageToken.EntityDef_Delete_Relationship_Requested); }
                 );
         }
         #endregion

@@ -8,7 +8,7 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using CyriRen.Atlas6.ManagementStudio.Shared;
 using CyriRen.Atlas6.ServerServiceLibrary.DB.Resources;
-using CyriRen.Atlas6.ServerServiceLibrary.DB.Resources.Constants;
+using static CyriRen.Atlas6.Designer.DB.MVM.Constants;
 using CyriRen.Atlas6.ServerServiceLibrary.DB.Resources.Model;
 
 namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.ProjectExplorer
@@ -64,7 +64,7 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.ProjectExplorer
 #pragma warning restore 618
                     {
                         this.Label = label;
-                    }), MessageToken.AddLabel);
+                    }), MessageToken.SelectLabel);
                 });
 
             this.ClearLabelCommand = new RelayCommand(

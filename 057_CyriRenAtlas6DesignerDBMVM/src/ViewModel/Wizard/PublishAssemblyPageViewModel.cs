@@ -17,6 +17,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using DbConstants = CyriRen.Atlas6.ServerServiceLibrary.DB.Resources.Constants;
+using Install = CyriRen.Atlas6.ServerServiceLibrary.DB.Resources.Install;
 
 namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Wizard
 {
@@ -33,9 +34,9 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Wizard
             DbServicesList = new ObservableCollection<IServiceConfig>();
             _selectedDbServices = new List<IServiceConfig>();
 
-            // Only a List of ServiceConfigBase is received on this token. The list is copied, so
-            // later changes by the sender do not reach the selection.
-            Messenger.Default.Register<List<ServiceConfigBase>>(this, DbConstants.MessageToken.UpdateServiceList,
+            // The list of service configs (as the command line sends it) is received on this token. The
+            // list is copied, so later changes by the sender do not reach the selection.
+            Messenger.Default.Register<List<IServiceConfig>>(this, DbConstants.MessageToken.UpdateServiceList,
                 servicesList => _selectedDbServices = new List<IServiceConfig>(servicesList));
 
             PublishAssemblyCommand = new RelayCommand(PublishAssembly, CanPublish);

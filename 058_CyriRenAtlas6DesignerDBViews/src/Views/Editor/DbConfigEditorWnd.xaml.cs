@@ -8,7 +8,6 @@ using GalaSoft.MvvmLight.Messaging;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.Interfaces;
 using CyriRen.Atlas6.Common.UserInterface;
-using CyriRen.Atlas6.CommonClient;
 using CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Editor;
 using CyriRen.Atlas6.Designer.DB.MVM.ViewModel.ProjectExplorer;
 using CyriRen.Atlas6.Designer.DB.Views.Classes;
@@ -16,6 +15,8 @@ using CyriRen.Atlas6.ManagementStudio.Shared;
 using CyriRen.Atlas6.ServerServiceLibrary.DB.Resources;
 using CyriRen.Atlas6.ServerServiceLibrary.DB.Resources.Model;
 using Label = CyriRen.Atlas6.ServerServiceLibrary.DB.Resources.Model.Label;
+using Constants = CyriRen.Atlas6.Designer.DB.MVM.Constants;
+using ViewModelBase = CyriRen.Atlas6.Designer.DB.MVM.ViewModel.ViewModelBase;
 
 namespace CyriRen.Atlas6.Designer.DB.Views.Views.Editor
 {
@@ -34,17 +35,17 @@ namespace CyriRen.Atlas6.Designer.DB.Views.Views.Editor
             InitializeComponent();
             _projectProperties = projectProperties;
 
-            Messenger.Default.Register<AtlasNotificationMessageAction<object, Label>>(this, Constants.MessageToken.SELECT_LABEL, ShowLabelSelectorWindow);
-            Messenger.Default.Register<AtlasNotificationMessageAction<IEnumerable<Label>, Label>>(this, Constants.MessageToken.OPEN_NEW_LABEL_MODAL_DIALOG, ShowCreateNewLabelWindow);
+            Messenger.Default.Register<AtlasNotificationMessageAction<object, Label>>(this, Constants.MessageToken.SelectLabel, ShowLabelSelectorWindow);
+            Messenger.Default.Register<AtlasNotificationMessageAction<IEnumerable<Label>, Label>>(this, Constants.MessageToken.DBCONFIG_REQ_NEW_LABEL, ShowCreateNewLabelWindow);
             // This token is registered twice, once for string and once for EnumViewModel. The
             // messenger picks the handler by message type, so a string opens an empty add dialog
             // and an EnumViewModel opens it for editing.
-            Messenger.Default.Register<string>(this, Constants.MessageToken.ADD_NEW_ENUM, s =>
+            Messenger.Default.Register<string>(this, Constants.MessageToken.NewEnum, s =>
             {
                 CreateAddEditEnumView("Add new Enum", null);
             });
 
-            Messenger.Default.Register<EnumViewModel>(this, Constants.MessageToken.ADD_NEW_ENUM, enumViewModel =>
+            Messenger.Default.Register<EnumViewModel>(this, Constants.MessageToken.NewEnum, enumViewModel =>
             {
                 CreateAddEditEnumView("Edit Enum", enumViewModel);
             });
@@ -52,21 +53,21 @@ namespace CyriRen.Atlas6.Designer.DB.Views.Views.Editor
             // The pre-increment hands out the new value and stores it, so a sequence at 4 gives
             // the caller 5 and is left at 5. Every request uses up a number, even if the caller
             // never keeps it.
-            Messenger.Default.Register<NotificationMessageAction<int>>(this, Constants.MessageToken.REQUEST_ENUM_SEQUENCE_NUMBER, callback => callback.Execute(++_projectProperties.EnumNumberSequence));
-            Messenger.Default.Register<NotificationMessageAction<int>>(this, Constants.MessageToken.REQUEST_INHERITED_TYPE_SEQUENCE_NUMBER, (callback) => callback.Execute(++_projectProperties.InheritedTypeNumberSequence));
-            Messenger.Default.Register<AtlasNotificationMessageAction<ViewModelBase, EnumViewModel>>(this, Constants.MessageToken.OPEN_ENUM_MODAL_DIALOG, ShowEnumSelectorWindow);
-            Messenger.Default.Register<AtlasNotificationMessageAction<ViewModelBase, InheritedTypeViewModel>>(this, Constants.MessageToken.OPEN_INHERITED_TYPE_MODAL_DIALOG, ShowInheritedTypeSelectorWindow);
+            Messenger.Default.Register<NotificationMessageAction<int>>(this, Constants.MessageToken.GenerateEnumIdentityRequested, callback => callback.Execute(++_projectProperties.EnumNumberSequence));
+            Messenger.Default.Register<NotificationMessageAction<int>>(this, Constants.MessageToken.GenerateInheritedTypeIdentityRequested, (callback) => callback.Execute(++_projectProperties.InheritedTypeNumberSequence));
+            Messenger.Default.Register<AtlasNotificationMessageAction<ViewModelBase, EnumViewModel>>(this, Constants.MessageToken.SelectEnumType, ShowEnumSelectorWindow);
+            Messenger.Default.Register<AtlasNotificationMessageAction<ViewModelBase, InheritedTypeViewModel>>(this, Constants.MessageToken.SelectInheritedType, ShowInheritedTypeSelectorWindow);
 
 
             // As with enums, a string message means add and an InheritedTypeViewModel message
             // means edit, both under one token.
-            Messenger.Default.Register<string>(this, Constants.MessageToken.ADD_NEW_INHERITED_TYPE, s => CreateAddEditInheritedTypeView("Add new Inherited type", null));
-            Messenger.Default.Register<InheritedTypeViewModel>(this, Constants.MessageToken.ADD_NEW_INHERITED_TYPE, inheritedTypeViewModel => CreateAddEditInheritedTypeView("Edit Inherited type", inheritedTypeViewModel));
+            Messenger.Default.Register<string>(this, Constants.MessageToken.OpenInheritedTypeEditor, s => CreateAddEditInheritedTypeView("Add new Inherited type", null));
+            Messenger.Default.Register<InheritedTypeViewModel>(this, Constants.MessageToken.OpenInheritedTypeEditor, inheritedTypeViewModel => CreateAddEditInheritedTypeView("Edit Inherited type", inheritedTypeViewModel));
             // A RelationsContainerViewModel message adds a relationship to that container, and an
             // EntityRelationshipViewModel message edits that relationship.
-            Messenger.Default.Register<RelationsContainerViewModel>(this, Constants.MessageToken.ADD_NEW_RELATIONSHIP, relationsContainerViewModel => ShowAddEditRelationshipWindow("Add new relationship", relationsContainerViewModel, null));
-            Messenger.Default.Register<EntityRelationshipViewModel>(this, Constants.MessageToken.ADD_NEW_RELATIONSHIP, entityRelationshipViewModel => ShowAddEditRelationshipWindow("Edit relationship", null, entityRelationshipViewModel));
-            Messenger.Default.Register<AtlasNotificationMessageAction<IList<FieldViewModel>, IList<FieldViewModel>>>(this, Constants.MessageToken.SELECT_MULTI_FIELD, ShowMultiFieldSelectorWindow);
+            Messenger.Default.Register<RelationsContainerViewModel>(this, Constants.MessageToken.EntityDef_Add_Relationship_Requested, relationsContainerViewModel => ShowAddEditRelationshipWindow("Add new relationship", relationsContainerViewModel, null));
+            Messenger.Default.Register<EntityRelationshipViewModel>(this, Constants.MessageToken.EditEntityRelationship, entityRelationshipViewModel => ShowAddEditRelationshipWindow("Edit relationship", null, entityRelationshipViewModel));
+            Messenger.Default.Register<AtlasNotificationMessageAction<IList<FieldViewModel>, IList<FieldViewModel>>>(this, Constants.MessageToken.AddRemoveDefaultReportFields, ShowMultiFieldSelectorWindow);
         }
 
         private void ShowLabelSelectorWindow(AtlasNotificationMessageAction<object, Label> msg)
@@ -297,20 +298,20 @@ namespace CyriRen.Atlas6.Designer.DB.Views.Views.Editor
                 if (e.AddedItems.Count > 0 && e.RemovedItems.Count > 0)
                 {
                     // Any item that is neither FieldsTab nor LabelsTab, including AllItemsTab,
-                    // maps to DB_CONFIG_TAB.
+                    // maps to TreeList.
                     var newTab = e.AddedItems[0].Equals(FieldsTab)
-                        ? DbConfigEditorViewModel.ProjectTabEnum.FIELDS_TAB
+                        ? DbConfigEditorViewModel.ProjectTabEnum.FieldsList
                         : (e.AddedItems[0].Equals(LabelsTab)
-                            ? DbConfigEditorViewModel.ProjectTabEnum.LABELS_TAB
-                            : DbConfigEditorViewModel.ProjectTabEnum.DB_CONFIG_TAB);
+                            ? DbConfigEditorViewModel.ProjectTabEnum.LabelsList
+                            : DbConfigEditorViewModel.ProjectTabEnum.TreeList);
 
                     var oldTab = e.RemovedItems[0].Equals(FieldsTab)
-                        ? DbConfigEditorViewModel.ProjectTabEnum.FIELDS_TAB
+                        ? DbConfigEditorViewModel.ProjectTabEnum.FieldsList
                         : (e.RemovedItems[0].Equals(LabelsTab)
-                            ? DbConfigEditorViewModel.ProjectTabEnum.LABELS_TAB
-                            : DbConfigEditorViewModel.ProjectTabEnum.DB_CONFIG_TAB);
+                            ? DbConfigEditorViewModel.ProjectTabEnum.LabelsList
+                            : DbConfigEditorViewModel.ProjectTabEnum.TreeList);
 
-                    windowSupport.OnEvent(WindowEventsEnum.BeforeLoad, sender, newTab, oldTab);
+                    windowSupport.OnEvent(WindowEventsEnum.SelectionChanged, sender, newTab, oldTab);
                 }
             }
            

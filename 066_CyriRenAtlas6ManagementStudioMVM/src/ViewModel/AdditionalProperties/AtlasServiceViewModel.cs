@@ -148,7 +148,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
                         var otherHubSpot = (ServiceConfigHubSpotViewModel)other.ServiceConfig;
                         thisHubSpot.AssignFrom(otherHubSpot);
                         break;
-                    case DataPlatformGroup.ODATA:
+                    case DataPlatformGroup.OData:
                         var thisODATA = (ServiceConfigODataViewModel)_serviceConfig;
                         var otherODATA = (ServiceConfigODataViewModel)other.ServiceConfig;
                         thisODATA.AssignFrom(otherODATA);
@@ -469,7 +469,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
                 return DataPlatformGroup == DataPlatformGroup.AX ||
                     DataPlatformGroup == DataPlatformGroup.CRM ||
                     DataPlatformGroup == DataPlatformGroup.DB  ||
-                    DataPlatformGroup == DataPlatformGroup.ODATA ||
+                    DataPlatformGroup == DataPlatformGroup.OData ||
                     DataPlatformGroup == DataPlatformGroup.HubSpot;
             }
         }

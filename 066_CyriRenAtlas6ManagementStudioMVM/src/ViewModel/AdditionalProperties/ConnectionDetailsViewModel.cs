@@ -8,17 +8,14 @@ using System.Diagnostics;
 using CyriRen.Atlas6.ManagementStudio.MVM.Properties;
 using System.Threading.Tasks;
 using System.Collections.Generic;
-using CyriRen.Atlas6.Contracts.DataStructures;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.ServerServiceUtils;
 using CyriRen.Atlas6.ServerServiceLibrary;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
+using Unity.Resolution;
 using System.Linq;
 using CyriRen.Atlas6.ManagementStudio.MVM.Utils;
-using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.Designers.AppFlowDesigner;
-using CyriRen.Atlas6.ManagementStudio.MVM.Model.AppFlowDesigner;
-using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.Operations;
-using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.Resources;
 using CyriRen.Atlas6.CommonClient.WPF;
 using System.ServiceModel.Discovery;
 using CyriRen.Atlas6.Designer.DB.MVM.Utils;
@@ -29,9 +26,9 @@ using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Contract;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Proxy;
 using CyriRen.Atlas6.Contracts.Proxy;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared;
+using User = CyriRen.Atlas6.Common.LicensingUtilities.User;
 using CyriRen.Atlas6.ManagementStudio.MVM.Model.LicenseManagement;
 using CyriRen.Atlas6.ManagementStudio.Shared;
-using CyriRen.Atlas6.ManagementStudio.MVM.Dialogs;
 using Microsoft.Win32;
 using CyriRen.Atlas6.Common.LicensingUtilities;
 
@@ -465,8 +462,8 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
                                 // The progress dialog is shown synchronously and always closed in
                                 // the finally, even when validation throws.
                                 ProgressDialogViewModel pdvm = ViewModelLocator.ProgressDialogViewModelStatic;
-                                pdvm.Init("Connecting", null, "Validating license...");
-                                pdvm.ShowDialog(synchronous: true);
+                                pdvm.Init("Connecting", null, "Validating license...", false, null);
+                                pdvm.ShowDialog(true);
 
                                 try
                                 {

@@ -5,7 +5,6 @@ using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.Interfaces;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Contract;
-using CyriRen.Atlas6.ManagementStudio.MVM.Util;
 using CyriRen.Atlas6.ManagementStudio.Shared;
 
 namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties

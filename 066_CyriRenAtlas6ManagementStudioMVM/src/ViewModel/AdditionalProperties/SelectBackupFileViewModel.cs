@@ -4,7 +4,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using CyriRen.Atlas6.Common;
-using CyriRen.Atlas6.ManagementStudio.MVM.Util;
 using CyriRen.Atlas6.ManagementStudio.Shared;
 using System.IO;
 

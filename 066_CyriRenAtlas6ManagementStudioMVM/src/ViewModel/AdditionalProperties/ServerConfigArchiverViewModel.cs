@@ -7,7 +7,6 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.Interfaces;
-using CyriRen.Atlas6.ManagementStudio.MVM.Util;
 using CyriRen.Atlas6.ManagementStudio.Shared;
 
 namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
@@ -101,10 +100,10 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
             {
                 // Only the ticked files are sent, in this fixed order.
                 List<ConfigFileEnum> filesToArchive = new List<ConfigFileEnum>(4);
-                if (ServersTicked) filesToArchive.Add(ConfigFileEnum.ServerConfig);
-                if (UserGroupsTicked) filesToArchive.Add(ConfigFileEnum.UserGroupConfig);
-                if (LicensePoolTicked) filesToArchive.Add(ConfigFileEnum.LicensePoolConfig);
-                if (UserLicenseAllocationsTicked) filesToArchive.Add(ConfigFileEnum.UserLicenseAllocationsConfig);
+                if (ServersTicked) filesToArchive.Add(ConfigFileEnum.ServersList);
+                if (UserGroupsTicked) filesToArchive.Add(ConfigFileEnum.UserGroups);
+                if (LicensePoolTicked) filesToArchive.Add(ConfigFileEnum.LicensePool);
+                if (UserLicenseAllocationsTicked) filesToArchive.Add(ConfigFileEnum.UserKeysAllocation);
 
                 _selectedFileSet.ConfigFileNames = filesToArchive.ToArray();
                 ViewModelLocator.MainStatic.Proxy.RestoreFileSet(_selectedFileSet);
@@ -311,16 +310,16 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
                             {
                                 switch (config)
                                 {
-                                    case ConfigFileEnum.ServerConfig:
+                                    case ConfigFileEnum.ServersList:
                                         ServersTicked = ServersEnabled = true;
                                         break;
-                                    case ConfigFileEnum.UserGroupConfig:
+                                    case ConfigFileEnum.UserGroups:
                                         UserGroupsTicked = UserGroupsEnabled = true;
                                         break;
-                                    case ConfigFileEnum.LicensePoolConfig:
+                                    case ConfigFileEnum.LicensePool:
                                         LicensePoolTicked = LicensePoolEnabled = true;
                                         break;
-                                    case ConfigFileEnum.UserLicenseAllocationsConfig:
+                                    case ConfigFileEnum.UserKeysAllocation:
                                         UserLicenseAllocationsTicked = UserLicenseAllocationsEnabled = true;
                                         break;
                                 }

@@ -10,6 +10,7 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.PCL;
+using ServiceType = CyriRen.Atlas6.Common.PCL.ServiceType;
 using CyriRen.Atlas6.Common.ServiceConfig;
 using CyriRen.Atlas6.CommonClient.WPF;
 using CyriRen.Atlas6.Contracts.Contract;
@@ -134,7 +135,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
         /// </summary>
         public bool ConfigureDatabaseVisibility
         {
-            get { return Service.DataPlatform.IsDataPlatformDB(); }
+            get { return DataPlatforms.IsDataPlatformDB(Service.DataPlatform); }
             set
             {
                 RaisePropertyChanged ( () => ConfigureDatabaseVisibility );
@@ -267,7 +268,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
                     string title = string.Format("{0} data cache cleared",_serviceSettingsVm.ServiceName);
                     // Only OData services ask for a restart after their cache is cleared. Other
                     // groups just get a confirmation.
-                    if (_serviceSettingsVm.DataPlatform.DataPlatformGroup() == DataPlatformGroup.OData)
+                    if (DataPlatforms.DataPlatformGroup(_serviceSettingsVm.DataPlatform) == DataPlatformGroup.OData)
                     {
                         string restartMsg;
                         var canRestart = GetCanRestartAndMsg(out restartMsg);
@@ -316,7 +317,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
                 {
                     // The proxy is null if creating it threw, so there is nothing to close in that
                     // case.
-                    if (proxy != null) proxy.CloseProxy();
+                    if (proxy != null) ((IResilientProxy)proxy).CloseProxy();
                 }
             }
         }
@@ -368,7 +369,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
             }
             finally
             {
-                if (proxy != null) proxy.CloseProxy();
+                if (proxy != null) ((IResilientProxy)proxy).CloseProxy();
             }
         }
 
@@ -404,7 +405,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
                         try
                         {
                             svcCfg = proxy2.GetServerConfig();
-                            proxy.CloseProxy();
+                            ((IResilientProxy)proxy).CloseProxy();
                             proxy = proxy2;
                             exception = null;
                             _origPort = serviceSettingsVm.Port;
@@ -420,7 +421,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
                     // the edited values.
                     var svcCfgVm = ServiceConfigFactory.Create(svcCfg, null);
                     serviceSettingsVm.ServiceConfig.ConnectionSettings = serviceSettingsVm.Service.ConnectionSettings;
-                    switch (serviceSettingsVm.DataPlatform.DataPlatformGroup())
+                    switch (DataPlatforms.DataPlatformGroup(serviceSettingsVm.DataPlatform))
                     {
                         case DataPlatformGroup.AX:
                             ((ServiceConfigAXViewModel)svcCfgVm).AssignFrom((ServiceConfigAXViewModel)serviceSettingsVm.ServiceConfig);
@@ -487,7 +488,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
             }
             finally
             {
-                if (proxy != null) proxy.CloseProxy();
+                if (proxy != null) ((IResilientProxy)proxy).CloseProxy();
             }
             // True only when neither the service update nor the management-service sync threw.
             return !hadErrors;

@@ -8,7 +8,7 @@ using CyriRen.Atlas6.ManagementStudio.MVM.Utils;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Contract;
 using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.LicensingManagement;
 using GalaSoft.MvvmLight.Messaging;
-using Constants = CyriRen.Atlas6.ManagementStudio.Shared.Constants;
+using Constants = CyriRen.Atlas6.ManagementStudio.MVM.Constants;
 using CyriRen.Atlas6.ManagementStudio.Shared;
 using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager;
 using CyriRen.Atlas6.Common;
@@ -65,7 +65,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
         private void OnSelectUsersCommand()
         {
             var dialogMsg = new ShowDialogWindowMsg<SelectLicensedUsersViewModel>(new SelectLicensedUsersViewModel(GetLicensedUsers(), 
-                UserGroupSettings.UserViewModelList, null, false, SaveUserSelectionCallback));
+                UserGroupSettings.UserViewModelList, null, false, SaveUserSelectionCallback, null));
 
             MessengerInstance.Send(dialogMsg, Constants.MessageToken.ShowSelectLicensedUsersWindow);
         }
@@ -154,7 +154,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
                 modifiedUg.Users.Add(newUser);
             }
 
-            var modifiedUgVm = new AtlasUserGroupViewModel(modifiedUg);
+            var modifiedUgVm = new AtlasUserGroupViewModel(modifiedUg, null);
             SaveSettings(modifiedUgVm);
             var pair = new NameValuePair<IList<UserViewModel>>(Name, modifiedUgVm.UserViewModelList);
             MessengerInstance.Send(pair, Constants.MessageToken.UserGroupUserListUpdated);
@@ -197,7 +197,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
                 }
             }
 
-            var modifiedUgVm = new AtlasUserGroupViewModel(modifiedUg);
+            var modifiedUgVm = new AtlasUserGroupViewModel(modifiedUg, null);
             SaveSettings(modifiedUgVm);
             var pair = new NameValuePair<IList<UserViewModel>>(Name, modifiedUgVm.UserViewModelList);
             MessengerInstance.Send(pair, Constants.MessageToken.UserGroupUserListUpdated);

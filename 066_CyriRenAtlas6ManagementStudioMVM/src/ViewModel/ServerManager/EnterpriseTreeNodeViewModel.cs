@@ -2,9 +2,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Contract;
 using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties;
-using CyriRen.Atlas6.ManagementStudio.Properties;
-using CyriRen.Atlas6.ManagementStudio.ViewHelper;
-using CyriRen.Atlas6.ManagementStudio.Views;
 
 
 namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager

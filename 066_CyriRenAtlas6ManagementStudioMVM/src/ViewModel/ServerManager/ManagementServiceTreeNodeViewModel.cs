@@ -8,7 +8,6 @@ using CyriRen.Atlas6.Common.ServiceConfig;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Contract;
 using CyriRen.Atlas6.ManagementStudio.MVM.Model.LicenseManagement;
 using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties;
-using CyriRen.Atlas6.ManagementStudio.ViewHelper;
 
 namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager
 {  

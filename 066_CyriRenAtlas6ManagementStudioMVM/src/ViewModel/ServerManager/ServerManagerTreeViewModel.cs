@@ -5,7 +5,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using CyriRen.Atlas6.Common.LicensingUtilities;
-using CyriRen.Atlas6.Common.Logging;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.CommonClient.WPF;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Contract;
@@ -244,10 +243,10 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager
 						"Connecting to Services...",
 						null,
 						$"Attempting to connect to {serviceCount} Atlas services...",
-						false);
+						false, null);
 					progressDialogVm.IsInDeterminate = true;
 
-					progressDialogVm.ShowDialog(TopMost: true);
+					progressDialogVm.ShowDialog(true);
 
 					// Servers and their services are refreshed in parallel, so Progress is
 					// incremented from several threads at once.

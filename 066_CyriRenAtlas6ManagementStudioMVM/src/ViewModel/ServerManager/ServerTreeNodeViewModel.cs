@@ -6,7 +6,7 @@ using CyriRen.Atlas6.Common.PCL.ServiceType;
 using CyriRen.Atlas6.CommonClient.WPF;
 using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties;
 using CyriRen.Atlas6.ManagementStudio.Shared;
-using Constants = CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.Constants;
+using Constants = CyriRen.Atlas6.ManagementStudio.MVM.Constants;
 
 namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager
 {
@@ -140,7 +140,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager
 						}).ContinueWith(t =>
 						{
 							ServerContainerViewModel.ServerViewModelList.Remove(this);
-							MessengerInstance.Send(Server, ViewModel.Constants.MessageToken.ServerRemoved);
+							MessengerInstance.Send(Server, CyriRen.Atlas6.ManagementStudio.MVM.Constants.MessageToken.ServerRemoved);
 							waitCursor.Dispose();
 
 							EventCompleted.Set();

@@ -19,5 +19,10 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager
         /// Service has responded, queried for access
         /// </summary>
         Online = 2,
+
+        /// <summary>
+        /// Service did not come back after a start or restart
+        /// </summary>
+        Offline = 3,
     }
 }

@@ -267,12 +267,12 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager
                     // The service is refreshed from the server's config first. Each platform
                     // branch below then copies the platform-specific settings into both the config
                     // view model and the service.
-                    service.AssignFrom(ServiceConfigFactory.Create(config, _serviceVm));
+                    service.AssignFrom((ServiceConfigViewModel)ServiceConfigFactory.Create(config, _serviceVm));
 
                     // Each cast below assumes the existing ServiceConfig and the service object
                     // match the platform group. A mismatch throws InvalidCastException, and the
                     // outer catch reports it as a connection failure.
-                    switch (service.DataPlatform.DataPlatformGroup())
+                    switch (DataPlatforms.DataPlatformGroup(service.DataPlatform))
                     {
                         case DataPlatformGroup.AX:
                             ((ServiceConfigAXViewModel)_serviceVm.ServiceSettings.ServiceConfig).AssignFrom((ServiceConfigAXViewModel)ServiceConfigFactory.Create(config, _serviceVm));

@@ -88,7 +88,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager
                     //so re-use the change view message. 
                     if (_isSelected)
                         MessengerInstance.Send<NotificationMessage<ViewModelBase>>(new NotificationMessage<ViewModelBase>(
-                            this, _userGroupVm), Constants.MessageToken.ChangeAdditionalPropertiesView);
+                            this, _userGroupVm, null), Constants.MessageToken.ChangeAdditionalPropertiesView);
                 }
             }
         }
@@ -192,7 +192,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager
 
                     if (_isSelected)
                         MessengerInstance.Send<NotificationMessage<ViewModelBase>>(
-                            new NotificationMessage<ViewModelBase>(this, _userGroupsVm),
+                            new NotificationMessage<ViewModelBase>(this, _userGroupsVm, null),
                             Constants.MessageToken.ChangeAdditionalPropertiesView);
                 }
             }
@@ -425,7 +425,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager
 
                     if (_isSelected)
                         MessengerInstance.Send<NotificationMessage<ViewModelBase>>(new NotificationMessage<ViewModelBase>(
-                            this, _userGroupVm), Constants.MessageToken.ChangeAdditionalPropertiesView);
+                            this, _userGroupVm, null), Constants.MessageToken.ChangeAdditionalPropertiesView);
                 }
             }
         }

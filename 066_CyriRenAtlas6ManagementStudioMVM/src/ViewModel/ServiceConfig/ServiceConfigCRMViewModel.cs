@@ -1,5 +1,5 @@
 using CyriRen.Atlas6.Common.ServiceConfig;
-using CyriRen.Atlas6.Common.ServiceType;
+using CyriRen.Atlas6.Common.PCL.ServiceType;
 using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties;
 using ServiceType = CyriRen.Atlas6.Common.PCL.ServiceType.Service;
 using CrmService = CyriRen.Atlas6.Common.PCL.ServiceType.CrmService;
@@ -19,7 +19,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig
         }
 
         public IServiceConfigCRM ServiceConfig { get; private set; }
-        public ServiceType Service
+        public override ServiceType Service
         {
             get
             {

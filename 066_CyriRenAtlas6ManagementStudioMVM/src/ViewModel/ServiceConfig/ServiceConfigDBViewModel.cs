@@ -2,7 +2,7 @@ using System.IO;
 using System.Windows;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.ServiceConfig;
-using CyriRen.Atlas6.Common.ServiceType;
+using CyriRen.Atlas6.Common.PCL.ServiceType;
 using CyriRen.Atlas6.Designer.DB.MVM.Utils;
 using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties;
 using GalaSoft.MvvmLight.Command;
@@ -31,7 +31,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig
         public IServiceConfigDB ServiceConfig { get; private set; }
         public RelayCommand SelectAtlasProjectFileCommand { get; set; }
 
-        public ServiceType Service
+        public override ServiceType Service
         {
             get
             {

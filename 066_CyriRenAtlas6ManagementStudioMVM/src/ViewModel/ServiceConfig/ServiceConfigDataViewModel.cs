@@ -1,7 +1,7 @@
 using System.Windows;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.ServiceConfig;
-using CyriRen.Atlas6.Common.ServiceType;
+using CyriRen.Atlas6.Common.PCL.ServiceType;
 using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties;
 using ServiceType = CyriRen.Atlas6.Common.PCL.ServiceType.Service;
 

@@ -3,12 +3,7 @@ using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.ServiceType;
 using CyriRen.Atlas6.Common.ServiceConfig;
-using CyriRen.Atlas6.CommonClient.Security;
 using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties;
-using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.ServiceInstallWizard.Install.AX;
-using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.ServiceInstallWizard.Install.CRM;
-using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.ServiceInstallWizard.Install.DB;
-using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.ServiceInstallWizard.Install.OLAP;
 using System.DirectoryServices;
 
 namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig

@@ -32,7 +32,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig
 		/// <summary>
 		/// Builds a new service on every read; LastRefreshDuration is not carried over.
 		/// </summary>
-		public Service Service
+		public override Service Service
 		{
 			get
 			{

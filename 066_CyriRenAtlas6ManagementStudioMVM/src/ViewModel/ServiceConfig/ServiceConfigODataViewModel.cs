@@ -1,7 +1,6 @@
 using CyriRen.Atlas6.Common.PCL.ServiceType;
 using CyriRen.Atlas6.Common.ServiceConfig;
 using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties;
-using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.ServiceInstallWizard.Install;
 
 namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig
 {
@@ -18,7 +17,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig
 
 		public IServiceConfigOData ServiceConfig { get; private set; }
 
-		public Service Service
+		public override Service Service
 		{
 			get
 			{

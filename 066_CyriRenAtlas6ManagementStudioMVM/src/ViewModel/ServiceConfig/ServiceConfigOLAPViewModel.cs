@@ -17,7 +17,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig
 
 		public IServiceConfigOLAP ServiceConfig { get; private set; }
 
-		public Service Service
+		public override Service Service
 		{
 			get
 			{

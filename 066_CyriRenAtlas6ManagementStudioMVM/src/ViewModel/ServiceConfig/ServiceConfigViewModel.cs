@@ -27,6 +27,8 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig
 
         public abstract bool IsServiceDetailsValid { get; }
 
+        public abstract CyriRen.Atlas6.Common.PCL.ServiceType.Service Service { get; }
+
         public ServiceViewModel ServiceViewModel { get; private set; }
         public RelayCommand<object> EditSettingsCommand { get; private set; }
 

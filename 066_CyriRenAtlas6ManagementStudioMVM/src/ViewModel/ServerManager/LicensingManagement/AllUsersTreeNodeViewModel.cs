@@ -2,7 +2,6 @@ using System.Timers;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ProcessLibrary;
 
 namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.LicensingManagement
 {

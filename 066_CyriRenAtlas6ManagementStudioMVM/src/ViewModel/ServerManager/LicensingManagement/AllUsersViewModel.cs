@@ -15,6 +15,7 @@ using CyriRen.Atlas6.ManagementServiceLibrary.Shared;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Contract;
 using CyriRen.Atlas6.ManagementStudio.MVM.Utils;
 using CyriRen.Atlas6.ManagementStudio.Shared;
+using User = CyriRen.Atlas6.Common.LicensingUtilities.User;
 
 
 namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.LicensingManagement

@@ -4,9 +4,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties;
-using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.PropertiesPageOne;
 using System.Windows.Threading;
-using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties.Server;
 
 namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.LicensingManagement
 {

@@ -8,13 +8,13 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using CyriRen.Atlas6.Common.LicensingUtilities;
 using CyriRen.Atlas6.Common;
+using CyriRen.Atlas6.Common.Utils;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared;
 using CyriRen.Atlas6.ManagementStudio.MVM.Utils;
 using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties;
 using System.Windows;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.ServiceType;
-using CyriRen.Atlas6.Common.Utils;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Contract;
 using User = CyriRen.Atlas6.Common.LicensingUtilities.User;
 

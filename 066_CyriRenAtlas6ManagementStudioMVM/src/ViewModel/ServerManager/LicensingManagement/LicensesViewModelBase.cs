@@ -1,3 +1,4 @@
+using LicensingUtilities = CyriRen.Atlas6.Common.LicensingUtilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
-using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.PropertiesPageOne;
 using System.Windows.Threading;
 
 namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.LicensingManagement

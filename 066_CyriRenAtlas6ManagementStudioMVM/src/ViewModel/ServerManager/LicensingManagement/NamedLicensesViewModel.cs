@@ -124,14 +124,14 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.LicensingM
         {
             MessengerInstance.Send(new ShowDialogWindowMsg<SelectUsersViewModel>(
                                         new SelectUsersViewModel(null, GetDesignerNamedLicenseUserList(),
-                                        MassAllocateLicensesCallback, true), Constants.MessageToken.ShowSelectUsersWindow));
+                                        MassAllocateLicensesCallback, true)), Constants.MessageToken.ShowSelectUsersWindow);
         }
 
         private void MassAllocateStandardLicenses()
         {
             MessengerInstance.Send(new ShowDialogWindowMsg<SelectUsersViewModel>(
                                         new SelectUsersViewModel(null, GetStandardNamedLicenseUserList(),
-                                        MassAllocateLicensesCallback, false), Constants.MessageToken.ShowSelectUsersWindow));
+                                        MassAllocateLicensesCallback, false)), Constants.MessageToken.ShowSelectUsersWindow);
         }
 
         /// <summary>
@@ -368,7 +368,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.LicensingM
 
                 var progressVm = ViewModelLocator.ProgressDialogViewModelStatic;
 
-                progressVm.Init("Activating licenses...", cancellationTokenSource: new CancellationTokenSource());
+                progressVm.Init("Activating licenses...", null, "", true, new CancellationTokenSource());
                 progressVm.ShowDialog(true);
                 try
                 {
@@ -503,7 +503,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.LicensingM
                     MessengerInstance.Send<UserViewModel>(releasedUser, Constants.MessageToken.RemoveAllocateLicense);
 
                     // remove user from its user groups
-                    var userGroups = Proxy.GetUserGroupsForUser(licenseVm.AllocatedTo);
+                    var userGroups = Proxy.GetUserGroupsForUser(licenseVm.AllocatedTo, null);
                     if (userGroups.Count > 0)
                     {
                         bool userListUpdated = false;
@@ -546,7 +546,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.LicensingM
 
             MessengerInstance.Send(new ShowDialogWindowMsg<SelectUsersViewModel>(
                 new SelectUsersViewModel(null, userVms,
-                    AllocateSingleLicenseCallback, licenseVm), Constants.MessageToken.ShowSelectUsersWindow));
+                    AllocateSingleLicenseCallback, licenseVm)), Constants.MessageToken.ShowSelectUsersWindow);
         }
 
         /// <summary>

@@ -11,9 +11,9 @@ using CyriRen.Atlas6.Common.LicensingUtilities;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.ServiceType;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared;
+using User = CyriRen.Atlas6.Common.LicensingUtilities.User;
 using CyriRen.Atlas6.ManagementServiceLibrary.Shared.Contract;
 using CyriRen.Atlas6.ManagementStudio.MVM.Utils;
-using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.PropertiesPageOne;
 
 namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.LicensingManagement
 {

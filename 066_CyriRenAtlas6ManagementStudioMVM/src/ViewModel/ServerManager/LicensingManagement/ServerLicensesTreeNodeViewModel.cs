@@ -47,8 +47,8 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.LicensingM
                     // additional properties view.
                     MessengerInstance.Send(
                         _isSelected
-                            ? new NotificationMessage<ViewModelBase>(this, _viewModel)
-                            : new NotificationMessage<ViewModelBase>(this, null)
+                            ? new NotificationMessage<ViewModelBase>(this, _viewModel, null)
+                            : new NotificationMessage<ViewModelBase>(this, null, null)
                         , Constants.MessageToken.ChangeAdditionalPropertiesView);
                 }
             }

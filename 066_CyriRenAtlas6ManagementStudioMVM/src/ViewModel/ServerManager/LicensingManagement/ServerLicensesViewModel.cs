@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ObjectBuilder2;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.ServiceType;
@@ -105,7 +104,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.LicensingM
 				{
 					_availableLicenses.Clear();
 					// Only server keys that are not yet allocated are offered.
-					licensePool.Where(l => l.Server && !l.Allocated).ForEach(
+					licensePool.Where(l => l.Server && !l.Allocated).ToList().ForEach(
 						license =>
 						{
 							_availableLicenses.Add(new LicenseWrapper(license));

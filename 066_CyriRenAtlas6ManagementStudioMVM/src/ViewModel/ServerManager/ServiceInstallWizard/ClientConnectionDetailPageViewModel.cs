@@ -106,7 +106,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.ServiceIns
                         MessengerInstance.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessageAction<List<ServerTreeNodeViewModel>>(
                                 null,
                                 (s) => allServers = s
-                            ), CyriRen.Atlas6.Common.PCL.Constants.MessageToken.GetAllServers);
+                            ), CyriRen.Atlas6.ManagementStudio.MVM.Constants.MessageToken.GetAllServers);
                         if (allServers != null && allServers.Count > 0)
                         {
                             var refSvr = allServers.FirstOrDefault(s => s.Server.ServerName == _serverTreeNodeVm.ServerName);

@@ -46,7 +46,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.ServiceIns
                     if (_dataPlatform != null)
                     {
                         MessengerInstance.Send<CyriRen.Atlas6.Common.PCL.DataPlatform>(_dataPlatform.DataPlatform, 
-                            CyriRen.Atlas6.Common.PCL.Constants.MessageToken.InstallServiceDataPlatformChanged);
+                            CyriRen.Atlas6.ManagementStudio.MVM.Constants.MessageToken.InstallServiceDataPlatformChanged);
                     }
                     else
                     {

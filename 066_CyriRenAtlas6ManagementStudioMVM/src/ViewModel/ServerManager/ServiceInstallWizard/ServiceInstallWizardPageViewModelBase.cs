@@ -35,7 +35,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.ServiceIns
             // the last handler to run leaves its instance on the wizard.
             MessengerInstance.Register(
                 this,
-                CyriRen.Atlas6.Common.PCL.Constants.MessageToken.InstallServiceDataPlatformChanged,
+                CyriRen.Atlas6.ManagementStudio.MVM.Constants.MessageToken.InstallServiceDataPlatformChanged,
                 (CyriRen.Atlas6.Common.PCL.DataPlatform dataPlatform) =>
                 {
                     ServiceConfigUpdate(dataPlatform);
@@ -57,7 +57,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.ServiceIns
             // and token is what clears the registration.
             MessengerInstance.Unregister(
                 this,
-                CyriRen.Atlas6.Common.PCL.Constants.MessageToken.InstallServiceDataPlatformChanged,
+                CyriRen.Atlas6.ManagementStudio.MVM.Constants.MessageToken.InstallServiceDataPlatformChanged,
                 (CyriRen.Atlas6.Common.PCL.DataPlatform dataPlatform) =>
                 {
                     ServiceConfigUpdate(dataPlatform);

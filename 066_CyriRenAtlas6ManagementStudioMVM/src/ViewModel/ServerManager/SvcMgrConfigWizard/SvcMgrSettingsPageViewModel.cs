@@ -1,5 +1,6 @@
 using GalaSoft.MvvmLight.CommandWpf;
 using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties;
+using CyriRen.Atlas6.ManagementStudio.MVM.Utils;
 
 namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.SvcMgrConfigWizard
 {
@@ -102,7 +103,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.SvcMgrConf
             : base(wizardVm)
         {
             _connDetailsVm = connDetailsVm;
-            ViewModel = new EditSvcMgrActivationViewModel(connDetailsVm, showKey: false, testConnectionOnly: true);
+            ViewModel = new EditSvcMgrActivationViewModel(connDetailsVm, false, false);
         }
 
         #endregion Constructors

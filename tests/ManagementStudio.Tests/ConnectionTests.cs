@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CyriRen.Atlas6.Common.PCL;
+using CyriRen.Atlas6.Common.PCL.ServiceType;
+using CyriRen.Atlas6.ManagementStudio.MVM.Model.LicenseManagement;
+using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel;
+using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties;
+using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager;
+using Management.Tests;
+using TestSupport;
+using Xunit;
+
+namespace ManagementStudio.Tests
+{
+    /// <summary>Management Studio connects to the running management service through its tree's connection view model.</summary>
+    [Collection("Management service")]
+    public class ConnectionTests
+    {
+        private readonly ManagementServiceHost _host;
+
+        public ConnectionTests(ManagementServiceHost host)
+        {
+            _host = host;
+        }
+
+        /// <summary>
+        /// Connects as the connection page's Connect command does (its worker overload; the command itself
+        /// first sets a flag through WPF's Dispatcher, which Mono's WindowsBase lacks).
+        /// </summary>
+        private static ConnectionDetailsViewModel Connect(int port)
+        {
+            var tree = ViewModelLocator.ServerManagerTreeViewModelStatic;
+            var connection = new ConnectionDetailsViewModel(new ConnectionDetails { ServerName = "localhost", Port = port });
+            connection.Connect(connection.ConnectionDetails, true, Studio.Main);
+            return connection;
+        }
+
+        [Fact]
+        public void ConnectingIsRefusedWhileTheManagementServiceIsNotActivated()
+        {
+            Studio.UseActivatedManagement(false);
+            var connection = Connect(_host.Port);
+
+            Assert.Contains("Please activate your management service license", Studio.Recorded());
+            Assert.False(connection.IsConnected);
+        }
+
+        [Fact]
+        public void ConnectedStudioListsServicesAndReachesADataServiceByAddress()
+        {
+            var ax = new AxService { Id = Guid.NewGuid(), Name = "Finance AX", DataPlatform = DataPlatform.Ax2012R3, BackendServerName = "aos", BackendPort = 2712, Port = Ports.Free() };
+            var server = new Server { ServerName = "finance-host", Services = new List<Service> { ax } };
+            ax.Server = server;
+            _host.Proxy().AddServices(new List<Server> { server });
+            Studio.UseActivatedManagement(true);
+            var connection = Connect(_host.Port);
+
+            Assert.True(connection.IsConnected, string.Join("\n", Studio.Recorded()));
+            Assert.True(Studio.WaitFor(() => Studio.Main.Proxy != null));
+            // The tree lists what the connected proxy returns (its server nodes need WPF's
+            // Dispatcher.Invoke(Action), which Mono's WindowsBase lacks, so the list is read from that proxy).
+            Assert.Contains(Studio.Main.Proxy.GetServices().Single(s => s.ServerName == "finance-host").Services, s => s.Id == ax.Id);
+
+            // A data service found by its address answers the studio's administrative client (the Add Services
+            // dialog's first call); its GetServerConfig reply does not arrive under Mono (time-out), so the dialog's
+            // connection test is not run here.
+            using (var db = System.Threading.Tasks.Task.Run(() => new DbDataService()).Result)
+            {
+                var proxy = Studio.Main.CreateServerServiceProxy("localhost", db.Port, null, null, null);
+                Assert.Equal("Atlas 6 DB studio test", proxy.GetServiceName());
+                ((CyriRen.Atlas6.Contracts.Contract.IResilientProxy)proxy).CloseProxy();
+            }
+            _host.Proxy().RemoveService(ax);
+        }
+    }
+}
