@@ -12,14 +12,9 @@ using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.UserControlsWPF;
 using CyriRen.Atlas40.AtlasCommon.Type;
-using CyriRen.Atlas40.AtlasClient.Service.Agent;
-using CyriRen.Atlas40.AtlasCommon.SSASWriteBack;
 using System.Runtime.Serialization.Formatters.Binary;
-using CyriRen.Atlas40.AtlasContracts.DataContract;
 using Microsoft.Office.Core;
 using Microsoft.Office.Tools.Excel;
-using CyriRen.Atlas40.AtlasCommon.FormulaTemplate;
-using CyriRen.Atlas40.UserControlsWPF.SnapshotDataview;
 using System.Reflection;
 
 using CyriRen.Atlas40.AtlasClientServiceAppShared;

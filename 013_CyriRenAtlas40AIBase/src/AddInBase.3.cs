@@ -716,7 +716,7 @@ namespace CyriRen.Atlas40.AIBase
                     Query query = Xml2Query(customXmlPart.XML);
                     foreach (DataSource ds in query.DataSources)
                     {
-                        IEnumerable<FieldString> fields = ds.RangeFields.Values;
+                        IEnumerable<FieldString> fields = ds.RangeFields.Values.Cast<FieldString>();
 
                         foreach (FieldString field in fields)
                         {

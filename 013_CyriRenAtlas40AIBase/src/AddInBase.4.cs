@@ -4,9 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Documents;
-using CyriRen.Atlas40.AIBase.BucketCalculator;
-using CyriRen.Atlas40.UserControlsWPF.Bucket;
 using CyriRen.Atlas40.AtlasCommon.Client;
+using DataConnection = CyriRen.Atlas40.AtlasCommon.Client.DataConnection;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommonClient.BatchUpload;
 using CyriRen.Atlas40.AtlasCommon;
@@ -63,7 +62,7 @@ namespace CyriRen.Atlas40.AIBase
                         // Only attributes with no aggregation, or ones not found among the query
                         // columns, are collected. Values are kept without duplicates and in the
                         // order first read.
-                        if (col == null || col.Aggregation == AtlasQueryAggregation.None)
+                        if (col == null || col.Aggregation == Aggregation.None)
                         {
 
                             if (!dicAttrVal.ContainsKey(attrName))
@@ -376,7 +375,7 @@ namespace CyriRen.Atlas40.AIBase
             return value.TrimStart().StartsWith("#Reference Error");
         }
 
-        protected Dictionary<string, AtlasDataSourceSettings> GenerateDataSources(bool isUpload)
+        protected Dictionary<string, AtlasDataSourceSettings> GenerateDataSources(bool isUpload = false)
         {
             var dataSourceList = new Dictionary<string, AtlasDataSourceSettings>();
             foreach (DataConnection dataConnection in Client(true).DataConnections())
@@ -577,7 +576,7 @@ namespace CyriRen.Atlas40.AIBase
                     break;
                 case QueryType.ReportListing:
                 case QueryType.ReportSummary:
-                case QueryType.ReportCrossTab:
+                case QueryType.ReportCrosstab:
                     // Report controls are the only ones that receive the host application type.
                     control = new AtlasUserControlReport(CurrentAIState(hostAppType), queryType);
                     break;
@@ -715,7 +714,7 @@ namespace CyriRen.Atlas40.AIBase
 
         public void ShowDesignQuery_ReportCrossTab(HostAppType hostAppType)
         {
-            ShowAtlasUserControlDesignQuery(QueryType.ReportCrossTab, hostAppType);
+            ShowAtlasUserControlDesignQuery(QueryType.ReportCrosstab, hostAppType);
         }
 
         public void ShowDesignQuery_ReportPivot(HostAppType hostAppType)

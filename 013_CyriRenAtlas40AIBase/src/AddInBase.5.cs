@@ -12,14 +12,12 @@ using Microsoft.Office.Tools;
 using stdole;
 
 using CyriRen.Atlas40.AtlasCommon;
-using CyriRen.Atlas40.AtlasCommon.BaseResource;
 using CyriRen.Atlas40.AtlasCommon.Client;
+using DataConnection = CyriRen.Atlas40.AtlasCommon.Client.DataConnection;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.AtlasCommonClient.BatchUpload;
-using CyriRen.Atlas40.AtlasCommonClient.DesignUi;
 using CyriRen.Atlas40.AtlasCommonClient.Report;
-using CyriRen.Atlas40.AtlasCommonClient.Type;
 using CyriRen.Atlas40.UserControlsWPF;
 #endregion
 
@@ -92,7 +90,7 @@ namespace CyriRen.Atlas40.AIBase
         {
             if (_ledgerPeriods == null)
             {
-                DataPlatform dataPlatform = this.Client().GetDataPlatform(connectionName);
+                DataPlatform dataPlatform = Client().GetDataPlatform(connectionName);
                 switch (dataPlatform)
                 {
                     case DataPlatform.AX4:
@@ -102,7 +100,7 @@ namespace CyriRen.Atlas40.AIBase
                     case DataPlatform.SQL:
                         {
                             _ledgerPeriods =
-                                new PeriodResult(this.Client()
+                                new PeriodResult(Client()
                                     .QueryGet(PeriodResult.LedgerQuery(connectionName, dataPlatform)), dataPlatform);
                             break;
                         }
@@ -281,7 +279,7 @@ namespace CyriRen.Atlas40.AIBase
             string snapShotCXPNameLegacy = string.Format("{0}_{1}_{2}", SnapShotCXPPrefix, dataview.Location, dataview.Name);
 
             CustomXMLPart cxpSnap;
-            Query snapQry = AtlasUserControlIO.LoadDataView(dataview, this.Client(), connection);
+            Query snapQry = AtlasUserControlIO.LoadDataView(dataview, Client(), connection);
             if (snapQry != null)
             {
                 // Have a field to deal with the possibility of the saved query being slightly different than 
@@ -592,7 +590,7 @@ namespace CyriRen.Atlas40.AIBase
                                        || queryType == QueryType.PieceTableUpload
                                        || queryType == QueryType.JournalUpload;
 
-                if (Mode != Atlas40.AIBase.AddInMode.Design && !isUploadAtlasQuery)
+                if (Mode != Atlas40.AIBase.AddInMode.Designer && !isUploadAtlasQuery)
                 {
                     Mode = AddInMode.Designer;
                 }
@@ -656,14 +654,14 @@ namespace CyriRen.Atlas40.AIBase
                         case QueryType.GetTableUpload:
                         case QueryType.MainTableUpload:
                         case QueryType.PieceTableUpload:
-                            if (Mode == Atlas40.AIBase.AddInMode.Design)
+                            if (Mode == Atlas40.AIBase.AddInMode.Designer)
                             { ShowMainTableUpload(HostApplicationType, queryType); }
                             else
                             { ShowMainTableUploadRuntime(HostApplicationType, queryType); }
                             break;
 
                         case QueryType.JournalUpload:
-                            if (Mode == Atlas40.AIBase.AddInMode.Design)
+                            if (Mode == Atlas40.AIBase.AddInMode.Designer)
                             { ShowJournalUpload(HostApplicationType); }
                             else
                             { ShowJournalUploadRuntime(HostApplicationType); }

@@ -8,6 +8,7 @@ using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.AtlasCommonClient.BatchUpload;
+using TransactionLogHelper = CyriRen.Atlas40.AtlasCommonClient.BatchUpload.TransactionLogHelper;
 using CyriRen.Atlas40.AtlasContracts.Contract;
 using CyriRen.Atlas40.UserControlsWPF;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl.Form;

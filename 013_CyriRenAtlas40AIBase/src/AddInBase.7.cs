@@ -159,15 +159,15 @@ namespace CyriRen.Atlas40.AIBase
 
             //add report title to each report
             string existingTitle;
-            query.Attributes.TryGetValue(AtlasQueryAttributeName.REPORT_TITLE, out existingTitle);
+            query.Attributes.TryGetValue(AtlasQueryAttributeName.ReportTitle, out existingTitle);
             if (string.IsNullOrEmpty(existingTitle)) //for the existing ones, didn't have a report title
             {
                 // Example: a Table query with a primary source labelled "Sales" gets the title
                 // "Table template to Sales". A missing or empty title is filled in before saving,
                 // so every saved template has a title to be found by.
-                query.Attributes[AtlasQueryAttributeName.REPORT_TITLE] = query.QueryType + " template to " + query.PrimaryDataSource.Label;
+                query.Attributes[AtlasQueryAttributeName.ReportTitle] = query.QueryType + " template to " + query.PrimaryDataSource.Label;
             }
-            string reportTitle = query.Attributes[AtlasQueryAttributeName.REPORT_TITLE];
+            string reportTitle = query.Attributes[AtlasQueryAttributeName.ReportTitle];
 
             // With no active custom XML parts nothing is written, and no error is raised.
             if (ActiveCustomXMLParts != null)
@@ -185,7 +185,7 @@ namespace CyriRen.Atlas40.AIBase
             bool deleted = true;
             // Throws if the template has no REPORT_TITLE entry. Matching is by title only, so
             // every stored template of a supported type with the same title is deleted.
-            String reportTitle = template.Attributes[AtlasQueryAttributeName.REPORT_TITLE];
+            String reportTitle = template.Attributes[AtlasQueryAttributeName.ReportTitle];
 
             foreach (CustomXMLPart customXMLPart in ActiveCustomXMLParts)
             {
@@ -198,7 +198,7 @@ namespace CyriRen.Atlas40.AIBase
                         || query.QueryType == QueryType.SimpleList
                         || query.QueryType == QueryType.SimpleSummary
                         || query.QueryType == QueryType.CacheFormula)
-                        && query.Attributes[AtlasQueryAttributeName.REPORT_TITLE].Equals(reportTitle))
+                        && query.Attributes[AtlasQueryAttributeName.ReportTitle].Equals(reportTitle))
                     {
                         // Batch tasks that use this title must be resolved first. If
                         // ResolveDeleteTemplateInBatchTasks returns false, this part is kept and
@@ -261,7 +261,7 @@ namespace CyriRen.Atlas40.AIBase
                         || query.QueryType == QueryType.SimpleList
                         || query.QueryType == QueryType.SimpleSummary
                         || query.QueryType == QueryType.CacheFormula)
-                        && query.Attributes[AtlasQueryAttributeName.REPORT_TITLE].Equals(templateTitle))
+                        && query.Attributes[AtlasQueryAttributeName.ReportTitle].Equals(templateTitle))
                     {
                         template = query;
                     }

@@ -8,7 +8,6 @@ using Microsoft.Office.Core;
 
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.Type;
-using CyriRen.Atlas40.AtlasCommon.Document;
 
 using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.AtlasCommonClient.BatchUpload;
@@ -598,7 +597,7 @@ namespace CyriRen.Atlas40.AIBase
                                 {
                                     // Only lookup queries are changed. The new return value is
                                     // written back to the custom XML part found by contentTitle.
-                                    query.Attributes[AtlasQueryAttributeName.QueryLookupReturnValue] = contentValue;
+                                    query.Attributes[AtlasQueryAttributeName.LookupReturnValue] = contentValue;
                                     UpdateCustomXmlParts(ActiveCustomXMLParts, query, contentTitle);
                                 }
                             }
@@ -673,15 +672,15 @@ namespace CyriRen.Atlas40.AIBase
                     {
                         // A column with no matching output column loses its output number, so a
                         // stale number is not kept.
-                        if (column.Attributes.ContainsKey(ColumnAttributes.ColumnOutputNo))
+                        if (column.Attributes.ContainsKey(ColumnAttributes.OutputColumnNo))
                         {
-                            column.Attributes.Remove(ColumnAttributes.ColumnOutputNo);
+                            column.Attributes.Remove(ColumnAttributes.OutputColumnNo);
                         }
                     }
                     else
                     {
                         // Stored as a string because column attributes hold text.
-                        column.Attributes[ColumnAttributes.ColumnOutputNo] = columnOut.OutputColumnNo.ToString();
+                        column.Attributes[ColumnAttributes.OutputColumnNo] = columnOut.OutputColumnNo.ToString();
                     }
                 }
         }

@@ -12,12 +12,8 @@ namespace CyriRen.Atlas40.AIBase
     using CyriRen.Atlas40.UserControlsWPF.ContentControl.Form;
 
 	using AtlasCommon;
-	using AtlasCommon.Entities;
 	using AtlasCommon.Type;
 	using AtlasCommonClient;
-	using AtlasCommonClient.QueryResult;
-	using AtlasCommonClient.Results;
-	using AtlasCommonClient.Entities;
 	using UserControlsWPF;
 
     public abstract partial class AddInBase :

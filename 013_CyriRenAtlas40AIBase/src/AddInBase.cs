@@ -8,7 +8,6 @@ using Microsoft.Office.Tools.Ribbon;
 using stdole;
 using CyriRen.Atlas40.AtlasClientServiceAppShared;
 using CyriRen.Atlas40.AtlasCommon;
-using CyriRen.Atlas40.AtlasCommon.Interface;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.AtlasCommonClient.BatchUpload;
@@ -213,7 +212,7 @@ namespace CyriRen.Atlas40.AIBase
         {
             try
             {
-                InitializeSavedQueryPaths(ClientService.GetUserSettings());
+                InitializeSavedQueryPaths(ClientService.GetSettings());
             }
             catch (Exception ex)
             {

@@ -646,7 +646,7 @@ namespace CyriRen.Atlas40.AIBase
 
 			public void AddProperties_OnAction(IRibbonControl control)
 			{
-				_addIn.ShowItemProperties();
+				_addIn.ShowAIControlProperties();
 			}
 
 
@@ -837,7 +837,7 @@ namespace CyriRen.Atlas40.AIBase
 
 			public void Matrix_OnAction(IRibbonControl control)
 			{
-				_addIn.ShowAtlasQueryDesigner(QueryType.ReportCrossTab);
+				_addIn.ShowAtlasQueryDesigner(QueryType.ReportCrosstab);
 				InvalidateAtlasModes();
 			}
 

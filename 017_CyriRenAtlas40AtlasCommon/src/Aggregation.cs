@@ -14,6 +14,11 @@ namespace CyriRen.Atlas40.AtlasCommon
         Average,
         Count,
         Min,
-        Max
+        Max,
+        Group,
+        ValueField,
+        Percentage,
+        Rank,
+        ALL
     }
 }

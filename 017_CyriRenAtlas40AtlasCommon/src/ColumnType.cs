@@ -13,6 +13,13 @@ namespace CyriRen.Atlas40.AtlasCommon
         CalculatedField,
         ManagedColumn,
         Expression,
-        Formula
+        Formula,
+        VisibleFields,
+        Special,
+        Structure,
+        MetaData,
+        DETAILTOTALS,
+        Output,
+        ClientPropertyBound
     }
 }

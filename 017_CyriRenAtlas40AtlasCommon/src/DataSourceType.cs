@@ -16,6 +16,8 @@ namespace CyriRen.Atlas40.AtlasCommon
         Group,
         SalesAnalytics,
         Cache,
-        Map
+        Map,
+        Range,
+        Postcache
     }
 }

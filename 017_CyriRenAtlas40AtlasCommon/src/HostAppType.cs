@@ -11,5 +11,10 @@ namespace CyriRen.Atlas40.AtlasCommon
     {
         Excel,
         Browser,
+        Word,
+        PowerPoint,
+        Visio,
+        AutoVault,
+        AutoBalance
     }
 }

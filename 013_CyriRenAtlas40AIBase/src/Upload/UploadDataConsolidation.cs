@@ -73,7 +73,7 @@ namespace CyriRen.Atlas40.AIBase.Upload
                 // Exactly one value list is added to stringValues for each column, in column
                 // order, unless the method returns early. The sequence handling below depends on
                 // that to find a column's values by its index.
-                if (column.ColumnType == ColumnType.CalculationColumn)
+                if (column.ColumnType == ColumnType.CalculatedField)
                 {
                     // Run calculation query
                     Query calculationQuery = column.CalculationQuery;
@@ -95,7 +95,7 @@ namespace CyriRen.Atlas40.AIBase.Upload
                     foreach (FieldString field in calculationQuery.GetRangeFields())
                     {
                         string refersTo = String.Empty;
-                        if (!field.Attributes.TryGetValue(FieldAttributes.RefersTo.ToString(), out refersTo))
+                        if (!field.Attributes.TryGetValue(AxConstants.AxFieldAttributeName.REFERS_TO, out refersTo))
                         {
                             // A field value that starts with "=" is read as a reference to a named
                             // control, for example "=Period" reads the control Period. An explicit
@@ -484,7 +484,7 @@ namespace CyriRen.Atlas40.AIBase.Upload
                     List<object> values = new List<object>();
                     switch (fieldType)
                     {
-                        case Atlas40.AtlasCommon.Type.Field.Types.Time:
+                        case AxConstants.AxType.AX_TIME:
                             int rowCounter = 0;
                             foreach (string value in stringValues[columnCounter])
                             {
@@ -505,8 +505,8 @@ namespace CyriRen.Atlas40.AIBase.Upload
                                 rowCounter++;
                             }
                             break;
-                        case Atlas40.AtlasCommon.Type.Field.Types.Date:
-                        case Atlas40.AtlasCommon.Type.Field.Types.DateTime:
+                        case AxConstants.AxType.AX_DATE:
+                        case AxConstants.AxType.AX_DATETIME:
                             rowCounter = 0;
 
                             foreach (String value in stringValues[columnCounter])
@@ -524,7 +524,7 @@ namespace CyriRen.Atlas40.AIBase.Upload
                                         // DateTime values are treated as local time and converted
                                         // to UTC. Date values are marked as UTC already, so their
                                         // calendar date is not shifted by the time zone.
-                                        if (fieldType.Equals(Atlas40.AtlasCommon.Type.Field.Types.DateTime))
+                                        if (fieldType.Equals(AxConstants.AxType.AX_DATETIME))
                                         {
                                             date = DateTime.SpecifyKind(date, DateTimeKind.Local);
                                         }
@@ -546,7 +546,7 @@ namespace CyriRen.Atlas40.AIBase.Upload
                                 rowCounter++;
                             }
                             break;
-                        case Atlas40.AtlasCommon.Type.Field.Types.Int64:
+                        case AxConstants.AxType.AX_INT64:
                             rowCounter = 0;
                             foreach (String value in stringValues[columnCounter])
                             {
@@ -571,7 +571,7 @@ namespace CyriRen.Atlas40.AIBase.Upload
                                 rowCounter++;
                             }
                             break;
-                        case Atlas40.AtlasCommon.Type.Field.Types.Integer:
+                        case AxConstants.AxType.AX_INTEGER:
                             rowCounter = 0;
                             foreach (String value in stringValues[columnCounter])
                             {
@@ -596,7 +596,7 @@ namespace CyriRen.Atlas40.AIBase.Upload
                                 rowCounter++;
                             }
                             break;
-                        case Atlas40.AtlasCommon.Type.Field.Types.Real:
+                        case AxConstants.AxType.AX_REAL:
                             rowCounter = 0;
                             foreach (string value in stringValues[columnCounter])
                             {
@@ -621,7 +621,7 @@ namespace CyriRen.Atlas40.AIBase.Upload
                                 rowCounter++;
                             }
                             break;
-                        case Atlas40.AtlasCommon.Type.Field.Types.Enum:
+                        case AxConstants.AxType.AX_ENUM:
                             FieldOutputField outputField = outputFields[columnCounter];
                             Aot aotTable = AddInBase.Client(true).AotTable(connectionName, outputField.DsName, false);
                             // Means dataset not existing
@@ -704,7 +704,7 @@ namespace CyriRen.Atlas40.AIBase.Upload
             int columnCounter = 0;
             DateTime firstMultiColumnDate;
             String keyOfDateColumnWithOffset = null;
-            MultiColumnPeriod offset = MultiColumnPeriod.Days;
+            MultiColumnPeriod offset = MultiColumnPeriod.Day;
             int multiplier = 1;
             List<int> columnsToBeRemoved = new List<int>();
             List<Column> datasourceColumnToBeRemoved = new List<Column>();
@@ -788,19 +788,19 @@ namespace CyriRen.Atlas40.AIBase.Upload
                                     firstMultiColumnDate = DateTime.Parse(values[0]);
                                     switch (offset)
                                     {
-                                        case MultiColumnPeriod.Days:
+                                        case MultiColumnPeriod.Day:
                                             firstMultiColumnDate = firstMultiColumnDate.AddDays(periodCounter * multiplier);
                                             break;
-                                        case MultiColumnPeriod.Weeks:
+                                        case MultiColumnPeriod.Week:
                                             firstMultiColumnDate = firstMultiColumnDate.AddDays(periodCounter * 7 * multiplier);
                                             break;
-                                        case MultiColumnPeriod.Months:
+                                        case MultiColumnPeriod.Month:
                                             firstMultiColumnDate = firstMultiColumnDate.AddMonths(periodCounter * multiplier);
                                             break;
-                                        case MultiColumnPeriod.Quarters:
+                                        case MultiColumnPeriod.Quarter:
                                             firstMultiColumnDate = firstMultiColumnDate.AddMonths(periodCounter * 3 * multiplier);
                                             break;
-                                        case MultiColumnPeriod.Years:
+                                        case MultiColumnPeriod.Year:
                                             firstMultiColumnDate = firstMultiColumnDate.AddYears(periodCounter * multiplier);
                                             break;
                                     }
@@ -918,7 +918,7 @@ namespace CyriRen.Atlas40.AIBase.Upload
                     strKeyFieldInView = false.ToString();
                 }
 
-                Boolean isCalculationColumn = column.ColumnType == ColumnType.CalculationColumn;
+                Boolean isCalculationColumn = column.ColumnType == ColumnType.CalculatedField;
                 Boolean isDefaultValueEmpty = String.IsNullOrEmpty(defaultValue);
                 // The name is inverted: this holds true when the column is hidden. A column is
                 // removed only when it is visible, has no default, is not a unique or mandatory
@@ -1042,11 +1042,11 @@ namespace CyriRen.Atlas40.AIBase.Upload
                     foreach (int index in indexColumnIndexes)
                     {
                         String value = stringValues[index][rowCounter];
-                        if (fieldTypes[index].Equals(Field.Types.Int64) || fieldTypes[index].Equals(Field.Types.Integer) || fieldTypes[index].Equals(Field.Types.Real))
+                        if (fieldTypes[index].Equals(AxConstants.AxType.AX_INT64) || fieldTypes[index].Equals(AxConstants.AxType.AX_INTEGER) || fieldTypes[index].Equals(AxConstants.AxType.AX_REAL))
                         {
                             switch (fieldTypes[index])
                             {
-                                case Field.Types.Int64:
+                                case AxConstants.AxType.AX_INT64:
                                     Int64 intValue;
                                     // A row with every append-key column empty, unparsable or zero
                                     // counts as having no key and is dropped. Any single non-zero
@@ -1056,14 +1056,14 @@ namespace CyriRen.Atlas40.AIBase.Upload
                                         indexValueFound = false;
                                     }
                                     break;
-                                case Field.Types.Integer:
+                                case AxConstants.AxType.AX_INTEGER:
                                     Int32 value32;
                                     if (Int32.TryParse(value, out value32) && !value32.Equals(0))
                                     {
                                         indexValueFound = false;
                                     }
                                     break;
-                                case Field.Types.Real:
+                                case AxConstants.AxType.AX_REAL:
                                     Double doubleValue;
                                     if (Double.TryParse(value, out doubleValue) && !doubleValue.Equals(0))
                                     {

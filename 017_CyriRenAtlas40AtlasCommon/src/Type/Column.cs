@@ -731,7 +731,9 @@ namespace CyriRen.Atlas40.AtlasCommon.Type
             Total,
             Page,
             Side,
-            Top
+            Top,
+            mainColumn,
+            regularCrossTab
         }
         #endregion Enums
 
@@ -747,7 +749,9 @@ namespace CyriRen.Atlas40.AtlasCommon.Type
             Quarter = 3,
             Year = 4,
             LedgerPeriod= 5,
-            None = 6
+            None = 6,
+            Undefined,
+            NoFilter
         }
 
         public enum BreakPosition

@@ -15,6 +15,11 @@ namespace CyriRen.Atlas40.AtlasCommon.UserInterface
             _routedCommand = new RoutedUICommand(text, text, typeof(CommandModel));
         }
 
+        protected CommandModel()
+        {
+            _routedCommand = new RoutedUICommand();
+        }
+
         public RoutedUICommand Command
         {
             get { return _routedCommand; }

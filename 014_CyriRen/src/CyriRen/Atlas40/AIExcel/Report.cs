@@ -74,7 +74,17 @@ namespace CyriRen.Atlas40.AIExcel {
       set { _name = value; }
     }
 
-    public Microsoft.Office.Interop.Excel.Name NameRange { get { return _namedRange; } }
+    /// <summary>
+    /// Assigning the name also takes the report's name and bounds from it.
+    /// </summary>
+    public Microsoft.Office.Interop.Excel.Name NameRange {
+      get { return _namedRange; }
+      private set {
+        _namedRange = value;
+        _name = ReportNameFromRange(value);
+        RefersTo(value.RefersToRange);
+      }
+    }
 
     /// <summary>
     /// Returns null when ThisAddIn.ValidRange rejects the name. Otherwise it returns the part after

@@ -77,7 +77,21 @@ namespace CyriRen.Atlas40.AIExcel {
       }
     }
 
-    public Microsoft.Office.Interop.Excel.Name NameRange { get { return _nameRange; } }
+    /// <summary>
+    /// Like ListObject, assigning the name captures its bounds and name at that moment.
+    /// </summary>
+    public Microsoft.Office.Interop.Excel.Name NameRange {
+      get { return _nameRange; }
+      private set {
+        _nameRange = value;
+        Microsoft.Office.Interop.Excel.Range range = _nameRange.RefersToRange;
+        _rowStart = range.Row;
+        _rowEnd = range.Rows.Count + _rowStart - 1;
+        _colStart = range.Column;
+        _colEnd = range.Columns.Count + _colStart - 1;
+        _name = _nameRange.Name;
+      }
+    }
 
     public Reference Reference { get { return _reference; } }
 

@@ -1,0 +1,65 @@
+using System.Globalization;
+using System.Linq;
+using CyriRen.Atlas40.AtlasCommon;
+using CyriRen.Atlas40.AtlasCommon.Type;
+using CyriRen.Atlas40.AtlasCommonClient.Report;
+using Microsoft.Office.Interop.Excel;
+using Xunit;
+
+namespace AddIn40.Tests
+{
+    /// <summary>
+    /// A list report as ThisAddIn.RefreshReport writes it (the add-in itself waits for 024 to build):
+    /// the report query runs on the client service, 018's report model (ReportData) lays it out, and
+    /// the layout goes into the sheet from the report's named range ("AtlasReport_n").
+    /// </summary>
+    public class ReportTests : IClassFixture<Server>
+    {
+        private readonly Server _server;
+
+        public ReportTests(Server server)
+        {
+            _server = server;
+        }
+
+        [Fact]
+        public void AListReportIsLaidOutByTheReportModelIntoTheReportRange()
+        {
+            var excel = new ApplicationClass();
+            excel.Workbooks.Add();
+            Name name = excel.ActiveWorkbook.Names.Add("AtlasReport_1", excel.get_Range("B2"));
+            Query query = List("1001");
+
+            var reportData = new ReportData(query, _server.Client.QueryGet(query), HostAppType.Excel, new PeriodResult(),
+                CultureInfo.InvariantCulture.DateTimeFormat.ShortDatePattern);
+            reportData.PopulateReportData();
+            Range output = name.RefersToRange.Resize[reportData.Rows, reportData.Columns];
+            output.Value2 = reportData.Data;
+
+            // Headings, then one row per transaction of the account; text is marked as text for Excel.
+            Assert.Equal("$B$2:$C$5", output.get_Address());
+            Assert.Equal(new object[] { "Voucher", "AmountMST", "'ARI-0001", 1200.0, "'ARI-0002", 845.25, "'ARP-0001", -1200.0 },
+                output.Cells.Cast<Range>().Select(cell => (object)cell.Value2).ToArray());
+        }
+
+        private static Query List(string account)
+        {
+            var query = new QueryImpl { QueryType = QueryType.Report, DataConnection = new DataConnection { Name = "AX" } };
+            query.DataAreaId = "dat";
+            var trans = new DataSource(DataSourceType.Table, "CustTrans");
+            query.AddDataSource(trans);
+            Add(query, trans, "Voucher", "String", Aggregation.None);
+            Add(query, trans, "AmountMST", "Real", Aggregation.None);
+            var range = new FieldString(account, trans, "AccountNum");
+            trans.RangeFields.Add(range.Key, range);
+            return query;
+        }
+
+        private static void Add(Query query, DataSource dataSource, string name, string type, Aggregation aggregation)
+        {
+            var field = new FieldOutputField(name, aggregation, false, type, name, dataSource);
+            dataSource.OutputFields.Add(field.Key, field);
+            query.Columns.Add(new Column(field, query.Columns.Count));
+        }
+    }
+}
