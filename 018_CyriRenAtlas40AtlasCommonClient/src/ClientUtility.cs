@@ -136,7 +136,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient
 
         public enum ImageSize { _16, _24 }
 
-        public enum ImageType { ico, png }
+        public enum ImageType { ico, png, Control, Query, Blue }
 
         /// <summary>
         /// Must be set before ResolveValue is called, because ResolveValue calls it without a null

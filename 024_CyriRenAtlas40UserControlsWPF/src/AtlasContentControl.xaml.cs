@@ -2,25 +2,16 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Generic;
-using DevComponents.WPF.Input;
-using DevComponents.WPF.Ribbon;
 using CyriRen.Atlas40.AtlasCommonClient;
 using System.ServiceModel;
 using Infragistics.Windows.Editors;
 using IG = Infragistics.Windows;
-using Infragistics.Documents.Report;
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasClientServiceApp;
 using CyriRen.Atlas40.AtlasClientServiceAppShared;
-using Infragistics.Documents.Report.Report;
-using DevComponents.WpfEditors;
 using Infragistics.Windows.DataPresenter;
-using Infragistics.Windows.Ribbon;
 using Microsoft.Win32;
-using Infragistics.Documents.Excel;
 using Excel = Microsoft.Office.Interop.Excel;
-using Infragistics.Windows.Reporting;
-using Performance40PPM;
 
 namespace CyriRen.Atlas40.UserControlsWPF
 {

@@ -13,9 +13,7 @@ using System.Windows.Markup;
 using DevComponents.WpfRibbon;
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.AxType;
-using CyriRen.Atlas40.AtlasCommon.Common;
 using CyriRen.Atlas40.AtlasCommon.Type;
-using CyriRen.Atlas40.AtlasCommon.Exception;
 using CyriRen.Atlas40.AtlasCommon.UserInterface;
 using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.UserControlsWPF.Common;
@@ -27,7 +25,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
     public delegate void AtlasUserContentControlBaseQueryUpdated(Query query);
     public delegate void AtlasUserContentControlBaseUpdateQuery(Query query); 
 
-    public class AtlasUserContentControlBase : UserControl, IAtlasUserContentControl
+    public class AtlasUserContentControlBase : System.Windows.Controls.UserControl, IAtlasUserContentControl
     {
         private const string ICON_FORMULA = "Formula";
 
@@ -216,10 +214,10 @@ namespace CyriRen.Atlas40.UserControlsWPF
         {
             // _paneItem must already be set. The listed query types share the Formula icon. Every
             // other type looks up an image named exactly as its enum value, for example "Select"
-            // for QueryType.Select, so each such image must exist.
+            // for QueryType.SELECT, so each such image must exist.
             switch (HostQueryType)
             {
-                case QueryType.Select:
+                case QueryType.SELECT:
                 case QueryType.Selfreference:
                 case QueryType.ParentChildLookup:
                 case QueryType.ReportUserConfigurationData:
@@ -229,12 +227,12 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 case QueryType.UploadValidateAccountsPayableBalance:
                 case QueryType.UploadValidateAccountsReceivableBalance:
                    
-                    NavigationPaneHelper.SetIcon(_paneItem, ClientUtility.ImageStringGet(ICON_FORMULA, ClientUtility.ImageSize.Large, ClientUtility.ImageType.Png));
-                    NavigationPaneHelper.SetSmallIcon(_paneItem, ClientUtility.ImageStringGet(ICON_FORMULA, ClientUtility.ImageSize.Small, ClientUtility.ImageType.Png));                   
+                    NavigationPaneHelper.SetIcon(_paneItem, ClientUtility.ImageStringGet(ICON_FORMULA, ClientUtility.ImageSize._24, ClientUtility.ImageType.png));
+                    NavigationPaneHelper.SetSmallIcon(_paneItem, ClientUtility.ImageStringGet(ICON_FORMULA, ClientUtility.ImageSize._16, ClientUtility.ImageType.png));                   
                     break;
                 default:
-                    NavigationPaneHelper.SetIcon(_paneItem, ClientUtility.ImageStringGet(HostQueryType.ToString(), ClientUtility.ImageSize.Large, ClientUtility.ImageType.Png));
-                    NavigationPaneHelper.SetSmallIcon(_paneItem, ClientUtility.ImageStringGet(HostQueryType.ToString(), ClientUtility.ImageSize.Small, ClientUtility.ImageType.Png)); 
+                    NavigationPaneHelper.SetIcon(_paneItem, ClientUtility.ImageStringGet(HostQueryType.ToString(), ClientUtility.ImageSize._24, ClientUtility.ImageType.png));
+                    NavigationPaneHelper.SetSmallIcon(_paneItem, ClientUtility.ImageStringGet(HostQueryType.ToString(), ClientUtility.ImageSize._16, ClientUtility.ImageType.png)); 
                     break;
             }
         }

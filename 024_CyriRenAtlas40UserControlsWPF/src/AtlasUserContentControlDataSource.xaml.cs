@@ -26,7 +26,6 @@ using DataConnection = CyriRen.Atlas40.AtlasCommon.Client.DataConnection;
 using System.Text;
 using System.Windows.Media.Animation;
 using System.Windows.Controls.Primitives;
-using CyriRen.Atlas40.AtlasCommon.Runtime;
 using System.Windows.Data;
 
 namespace CyriRen.Atlas40.UserControlsWPF

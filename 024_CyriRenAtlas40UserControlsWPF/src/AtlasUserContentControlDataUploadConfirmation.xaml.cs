@@ -10,7 +10,6 @@ namespace CyriRen.Atlas40.UserControlsWPF
     using System.ComponentModel;
     using System.Windows.Input;
 
-    using CyriRen.Atlas40.AtlasCommon.Type.Interface;
     using CyriRen.Atlas40.UserControlsWPF.StandAloneControl;
 
     /// <summary>

@@ -10,7 +10,6 @@ using CyriRen.Atlas40.AtlasCommon.AxType;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl.Form;
-using CyriRen.Atlas40.UserControlsWPF.Dialogs;
 using CyriRen.Atlas40.AtlasCommonClient.WPF;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;

@@ -91,7 +91,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
             _navHost = _host as AtlasUserControlBaseDesignNavigator;
 
             string STR_ALL = AtlasLabelResource.GetLabel("@SYS81101");
-            string STR_CROSSTAB = ClientHelper.GetQueryTypeLabel(QueryType.Crosstab);
+            string STR_CROSSTAB = ClientHelper.GetQueryTypeLabel(QueryType.CrossTab);
             string STR_EXCEL = ClientHelper.GetQueryTypeLabel(QueryType.Excel);
             string STR_REPORT = ClientHelper.GetQueryTypeLabel(QueryType.Report);
             string STR_WORD = ClientHelper.GetQueryTypeLabel(QueryType.Word);
@@ -99,7 +99,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
             // Keys are display labels, so two types that share a label would make Add throw a
             // duplicate-key error.
             filterQueryTypes.Add(STR_ALL, QueryType.Unknown);
-            filterQueryTypes.Add(STR_CROSSTAB, QueryType.Crosstab);
+            filterQueryTypes.Add(STR_CROSSTAB, QueryType.CrossTab);
             filterQueryTypes.Add(STR_EXCEL, QueryType.Excel);
             filterQueryTypes.Add(STR_REPORT, QueryType.Report);
             filterQueryTypes.Add(STR_WORD, QueryType.Word);

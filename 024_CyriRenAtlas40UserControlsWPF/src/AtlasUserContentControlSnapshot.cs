@@ -12,6 +12,7 @@ using CyriRen.Atlas40.AtlasCommon.Client;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommon.UserInterface;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl.Form;
+using DataConnection = CyriRen.Atlas40.AtlasCommon.Client.DataConnection;
 
 #endregion
 

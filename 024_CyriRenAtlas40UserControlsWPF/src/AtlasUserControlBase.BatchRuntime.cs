@@ -9,7 +9,7 @@ using DevComponents.WpfRibbon;
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl.BatchTasks;
-using CyriRen.Atlas40.UserControlsWPF.BatchTaskDesigner;
+using BatchTaskDesigner;
 using CyriRen.Atlas40.AtlasCommonClient.BatchUpload;
 
 #endregion

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using CyriRen.Atlas40.UserControlsWPF.StandAloneControl;
 using System.Linq;
 using System;
+using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using System.Diagnostics;
 using CyriRen.Atlas40.AtlasCommonClient;
@@ -19,7 +20,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
     /// <summary>
     /// The base class for user controls in  the Atlas WPF.
     /// </summary>
-    public class AtlasUserControlBase : UserControl
+    public class AtlasUserControlBase : System.Windows.Controls.UserControl
     {
         /// <summary>
         /// the label used to indicate that the formula was updated rather than inserted.
@@ -377,7 +378,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
             _contentControls = atlasUserContentControls;
             foreach (AtlasContentControlType k in _contentControls.Keys)
             {
-                DevComponents.WpfRibbon.PaneItem paneItem = CreatePaneItem(atlasUserContentControls[k].Title, atlasUserContentControls[k].Title, ClientUtility.ImageStringGet(atlasUserContentControls[k].ContentType.ToString(), ClientUtility.ImageSize.Large, ClientUtility.ImageType.Control), ClientUtility.ImageStringGet(atlasUserContentControls[k].ContentType.ToString(), ClientUtility.ImageSize.Small, ClientUtility.ImageType.Control), atlasUserContentControls[k]);
+                DevComponents.WpfRibbon.PaneItem paneItem = CreatePaneItem(atlasUserContentControls[k].Title, atlasUserContentControls[k].Title, ClientUtility.ImageStringGet(atlasUserContentControls[k].ContentType.ToString(), ClientUtility.ImageSize._24, ClientUtility.ImageType.Control), ClientUtility.ImageStringGet(atlasUserContentControls[k].ContentType.ToString(), ClientUtility.ImageSize._16, ClientUtility.ImageType.Control), atlasUserContentControls[k]);
                 // The index is read before the item is added, so it equals the position the pane
                 // item takes. NavigationPaneSet relies on this, which holds only while the items
                 // are not reordered or removed.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CyriRen.Atlas40.AtlasCommon.DataAccess;
 using System.Windows;
 using System.Windows.Input;
 using CyriRen.Atlas40.AtlasCommon;
@@ -9,7 +8,6 @@ using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommon.UserInterface;
 using CyriRen.Atlas40.UserControlsWPF.UserControl.Commands;
-using CyriRen.Atlas40.UserControlsWPF.Content;
 using System.Windows.Controls;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl.Form;

@@ -1,11 +1,9 @@
-using CyriRen.Atlas40.AtlasCommon.DataAccess;
 using System.Windows;
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommon.UserInterface;
 using CyriRen.Atlas40.UserControlsWPF.UserControl.Commands;
-using CyriRen.Atlas40.UserControlsWPF.Content;
 using System.Windows.Controls;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl.Form;

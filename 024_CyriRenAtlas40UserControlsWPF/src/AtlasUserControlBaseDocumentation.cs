@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using DevComponents.WpfRibbon;
-using CyriRen.Atlas40.AtlasCommon.Commands;
 using CyriRen.Atlas40.AtlasCommonClient;
-using CyriRen.Atlas40.UserControlsWPF.Commands;
 
 namespace CyriRen.Atlas40.UserControlsWPF
 {

@@ -5,13 +5,10 @@ using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommon.UserInterface;
 using CyriRen.Atlas40.AtlasCommonClient;
-using CyriRen.Atlas40.AtlasCommon.DataAccess;
 using CyriRen.Atlas40.UserControlsWPF;
-using CyriRen.Atlas40.UserControlsWPF.Content;
 using CyriRen.Atlas40.UserControlsWPF.StandAloneControl;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl.Form;
-using CopyUploadData;
 
 namespace CyriRen.Atlas40.UserControlsWPF
 {

@@ -6,14 +6,11 @@ using System.Windows.Controls;
 using System.Xml.Schema;
 using DevComponents.WpfRibbon;
 using CyriRen.Atlas40.AtlasCommon;
-using CyriRen.Atlas40.AtlasCommon.Builder;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommon.UserInterface;
 using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl;
-using CyriRen.Atlas40.UserControlsWPF.DynamicAction;
 using CyriRen.Atlas40.UserControlsWPF.StandAloneControl;
-using CyriRen.Atlas40.UserControlsWPF.StandAloneControl.ViewModel;
 
 namespace CyriRen.Atlas40.UserControlsWPF
 {
@@ -68,7 +65,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
         /// </summary>
         public void ChangeUploadMode(QueryType uploadQueryType)
         {
-            NavigationPaneHelper.SetIcon(_uploadPane, ClientUtility.ImageStringGet(uploadQueryType.ToString(), ClientUtility.ImageSize.Small_16, ClientUtility.ImageType.Blue));
+            NavigationPaneHelper.SetIcon(_uploadPane, ClientUtility.ImageStringGet(uploadQueryType.ToString(), ClientUtility.ImageSize._16, ClientUtility.ImageType.Blue));
       
             switch (uploadQueryType)
             {

@@ -13,7 +13,8 @@ using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl;
 using CyriRen.Atlas40.UserControlsWPF.StandAloneControl;
 using IC = System.ComponentModel;
-using CyriRen.Atlas40.UserControlsWPF.BatchTaskDesigner;
+using BatchTaskDesigner;
+using DataConnection = CyriRen.Atlas40.AtlasCommon.Client.DataConnection;
 
 #endregion
 
@@ -232,8 +233,8 @@ namespace CyriRen.Atlas40.UserControlsWPF
                     {
                         String label = ClientHelper.GetQueryTypeLabel(QueryType.AtlasLookup);
                         NavigationPaneHelper.SetHeaderText(newPaneItems[count], label);
-                        NavigationPaneHelper.SetIcon(newPaneItems[count], ((ClientUtility.ImageStringGet(label, ClientUtility.ImageSize.Large, ClientUtility.ImageType.Query))));
-                        NavigationPaneHelper.SetSmallIcon(newPaneItems[count], ((ClientUtility.ImageStringGet(label, ClientUtility.ImageSize.Small, ClientUtility.ImageType.Query))));
+                        NavigationPaneHelper.SetIcon(newPaneItems[count], ((ClientUtility.ImageStringGet(label, ClientUtility.ImageSize._24, ClientUtility.ImageType.Query))));
+                        NavigationPaneHelper.SetSmallIcon(newPaneItems[count], ((ClientUtility.ImageStringGet(label, ClientUtility.ImageSize._16, ClientUtility.ImageType.Query))));
                     }
                     else
                     {
@@ -251,9 +252,9 @@ namespace CyriRen.Atlas40.UserControlsWPF
                                 snapQueryAttributeLabel = String.IsNullOrEmpty(snapQueryAttributeLabel) ? null : snapQueryAttributeLabel;
                             }
                             String queryLabel = null;
-                            if (query.Attributes.TryGetValue(AtlasQueryAttributeName.LABEL, out queryLabel))
+                            if (query.Attributes.TryGetValue(AtlasQueryAttributeName.Label, out queryLabel))
                             {
-                                q.Attributes[AtlasQueryAttributeName.LABEL] = queryLabel;
+                                q.Attributes[AtlasQueryAttributeName.Label] = queryLabel;
                             }
 
 
@@ -268,7 +269,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                             // The small icon is always the 16 px one.
                             try
                             {
-                                NavigationPaneHelper.SetIcon(newPaneItems[count], ((ClientUtility.ImageStringGet(snapQueryType.ToString(), ClientUtility.ImageSize.Large, ClientUtility.ImageType.Query))));
+                                NavigationPaneHelper.SetIcon(newPaneItems[count], ((ClientUtility.ImageStringGet(snapQueryType.ToString(), ClientUtility.ImageSize._24, ClientUtility.ImageType.Query))));
                             }
                             catch
                             {

@@ -69,7 +69,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                  { QueryType.List.ToString(), string.Format("{0}{1}", AtlasExtension, "List") },
                 { QueryType.Summary.ToString(), string.Format("{0}{1}", AtlasExtension, "Summary") },
                 { QueryType.Lookup.ToString(), string.Format("{0}{1}", AtlasExtension, "Lookup") },
-                 { QueryType.Crosstab.ToString(), string.Format("{0}{1}", AtlasExtension, "CrossTab") },
+                 { QueryType.CrossTab.ToString(), string.Format("{0}{1}", AtlasExtension, "CrossTab") },
                 { QueryType.Pivot.ToString(), string.Format("{0}{1}", AtlasExtension, "Pivot") },
                  { QueryType.Cache.ToString(), string.Format("{0}{1}", AtlasExtension, "Cache") },
                  { QueryType.TopN.ToString(), string.Format("{0}{1}", AtlasExtension, "TopN") },

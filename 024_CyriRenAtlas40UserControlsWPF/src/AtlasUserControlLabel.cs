@@ -40,8 +40,8 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
                 switch (aotType)
                 {
-                    case AotType.AOT_ENUM:
-                    case AotType.AOT_INDIVIDUALOT:
+                    case AotType.Enum:
+                    case AotType.Table:
                         {
                             TreeView treeView = control.treeView;
 
@@ -71,10 +71,10 @@ namespace CyriRen.Atlas40.UserControlsWPF
                             item.Focus();
                             break;
                         }
-                    case AotType.AOT_FIELD:
-                    case AotType.AOT_METHOD:
-                    case AotType.AOT_DATATYPE:
-                    case AotType.AOT_PROPERTY:
+                    case AotType.MenuItemDisplay:
+                    case AotType.MenuItemOutput:
+                    case AotType.ExtendedDataType:
+                    case AotType.MenuItemAction:
                         {
                             int itemIndex = control.GridValuesList[id];
                             var xdg = control.xdgField;

@@ -8,10 +8,10 @@ using Microsoft.Win32;
 using CyriRen.Atlas40.AtlasClientServiceApp;
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.Type;
+using AxType = CyriRen.Atlas40.AtlasCommon.AxType;
 
 using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.UserControlsWPF.Common.ViewModel;
-using CyriRen.Atlas40.UserControlsWPF.UserControlForms;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl.QueryNavigation.View;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl.QueryNavigation.ViewModel;
 

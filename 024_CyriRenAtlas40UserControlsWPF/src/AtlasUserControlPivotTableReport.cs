@@ -5,8 +5,6 @@ using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.AtlasClientServiceAppShared;
 using CyriRen.Atlas40.UserControlsWPF.Common;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl.Commands;
-using CyriRen.Atlas40.UserControlsWPF.ContentControl.Commands.Report.ViewMode;
-using CyriRen.Atlas40.UserControlsWPF.ContentControl.Commands.Report;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl.Commands.ReportOutput;
 
 namespace CyriRen.Atlas40.UserControlsWPF

@@ -1,16 +1,12 @@
 using System.Windows.Controls;
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.Exceptions;
-using CyriRen.Atlas40.AtlasCommon.ReportDefinition;
-using CyriRen.Atlas40.AtlasCommon.Serialization;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommon.UserInterface;
 using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl.Commands;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl.Commands.ReportOutput;
-using DevComponents.Wpf.Bars;
-using DevComponents.Wpf.Editors;
 namespace CyriRen.Atlas40.UserControlsWPF
 {
     /// <summary>
@@ -52,7 +48,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
             this.DesignControl[AtlasContentControlType.ColumnSelection] = 
                 new AtlasUserContentControlCrossTabColumnSelection(this) { IPanel = this.DesignControl[AtlasContentControlType.ColumnSelection].IPanel };
             this.NavigationPaneSet(this.DesignControl[AtlasContentControlType.ColumnSelection]);
-            this.QueryType = AtlasCommon.QueryType.CROSSTAB;
+            this.QueryType = AtlasCommon.QueryType.CrossTab;
         }
     }
 

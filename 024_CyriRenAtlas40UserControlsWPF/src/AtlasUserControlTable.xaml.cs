@@ -9,13 +9,10 @@ using LabelItem = DevComponents.WpfRibbon.LabelItem;
 using ContainerControl = DevComponents.WpfRibbon.ContainerControl;
 using Infragistics.Windows.DockManager;
 using CyriRen.Atlas40.AtlasCommon;
-using CyriRen.Atlas40.AtlasCommon.QueryElement;
 using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.AtlasClientServiceAppShared;
-using CyriRen.Atlas40.AtlasCommonClient.WPFHelper;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
-using CyriRen.Atlas40.AtlasUserControlFunction;
 
 namespace CyriRen.Atlas40.UserControlsWPF
 {

@@ -2,7 +2,6 @@ namespace CyriRen.Atlas40.UserControlsWPF
 {
     using Infragistics.Windows.DataPresenter;
 
-    using CyriRen.Atlas40.AtlasCommon.Common;
     using CyriRen.Atlas40.AtlasCommon.Type;
     using System.Windows;
     using CyriRen.Atlas40.AtlasCommon;
@@ -16,10 +15,8 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
     using CyriRen.Atlas40.AtlasCommonClient.BatchUpload;
 
-    using CyriRen.Atlas40.AtlasCommonClient.Common;
     using CyriRen.Atlas40.AtlasClientServiceAppShared;
     using System.Data.SqlClient;
-    using CyriRen.Atlas40.AtlasCommon.Type.Interface;
     using System.Windows.Controls;
 
     /// <summary>

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using CyriRen.Atlas40.AtlasCommon.AxType;
 using CyriRen.Atlas40.AtlasCommon.Type;
+using Type = CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl;
 
 namespace CyriRen.Atlas40.UserControlsWPF

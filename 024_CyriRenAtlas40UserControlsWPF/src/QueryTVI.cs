@@ -14,6 +14,7 @@ using CyriRen.Atlas40.AtlasCommon.Client;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.AtlasClientServiceAppShared;
+using DataConnection = CyriRen.Atlas40.AtlasCommon.Client.DataConnection;
 
 #endregion
 

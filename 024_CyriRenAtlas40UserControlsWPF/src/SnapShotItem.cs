@@ -12,6 +12,7 @@ using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasClientServiceApp;
 using CyriRen.Atlas40.AtlasCommon.Client;
 using CyriRen.Atlas40.AtlasClientServiceAppShared;
+using DataConnection = CyriRen.Atlas40.AtlasCommon.Client.DataConnection;
 
 namespace CyriRen.Atlas40.UserControlsWPF
 {

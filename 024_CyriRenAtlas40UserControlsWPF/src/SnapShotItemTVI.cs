@@ -11,7 +11,6 @@ using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.AxType;
 using CyriRen.Atlas40.AtlasClientServiceApp;
-using CyriRen.Atlas40.AtlasCommon.UserControlWPF;
 
 
 namespace CyriRen.Atlas40.UserControlsWPF

@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using CyriRen.Atlas40.AtlasCommon.Type;
+using Type = CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl.Form;
 

@@ -9,7 +9,6 @@ using System.Text.RegularExpressions;
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.AxType;
 using CyriRen.Atlas40.AtlasCommon.UserInterface;
-using CyriRen.Atlas40.AtlasClientCommon;
 using CyriRen.Atlas40.AtlasClientServiceAppShared;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommonClient;
@@ -154,7 +153,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
         #region Fields
 
-        private static StandAloneControl.BooleanToVisibilityConverter _boolToVisibilityConverter = new StandAloneControl.BooleanToVisibilityConverter();
+        private static System.Windows.Controls.BooleanToVisibilityConverter _boolToVisibilityConverter = new System.Windows.Controls.BooleanToVisibilityConverter();
 
         private TreeViewItem _tviIncludeFields;
         private TreeViewItem _tviAvailableFields;
@@ -303,9 +302,9 @@ namespace CyriRen.Atlas40.UserControlsWPF
         /// </summary>
         private void PopulateAggregationList()
         {
-            IconedAggregationComboBoxItem sum = new IconedAggregationComboBoxItem(Aggregation.SUM);
-            IconedAggregationComboBoxItem avg = new IconedAggregationComboBoxItem(Aggregation.AVERAGE);
-            IconedAggregationComboBoxItem count = new IconedAggregationComboBoxItem(Aggregation.COUNT);
+            IconedAggregationComboBoxItem sum = new IconedAggregationComboBoxItem(Aggregation.Sum);
+            IconedAggregationComboBoxItem avg = new IconedAggregationComboBoxItem(Aggregation.Average);
+            IconedAggregationComboBoxItem count = new IconedAggregationComboBoxItem(Aggregation.Count);
 
             // Index 0 must stay Sum, because ShowAvailableAggregation keeps only that item for
             // multi-field formulas.

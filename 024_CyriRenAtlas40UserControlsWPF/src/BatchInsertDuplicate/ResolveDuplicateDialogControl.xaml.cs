@@ -122,7 +122,7 @@ namespace BatchInsertDuplicate
                 {
                     _template.ReportTitle = title;
 
-                    Result = ResolveDuplicateTemplateMethod.ApproveNew;
+                    Result = ResolveDuplicateTemplateMethod.Rename;
                     this.Close();
                 }
             }
@@ -141,13 +141,13 @@ namespace BatchInsertDuplicate
 
         private void Event_ReplaceWithOld(object sender, RoutedEventArgs e)
         {
-            Result = ResolveDuplicateTemplateMethod.ReplaceOld;
+            Result = ResolveDuplicateTemplateMethod.DoNotCopy;
             this.Close();
         }
 
         private void Event_ReplaceWithNew(object sender, RoutedEventArgs e)
         {
-            Result = ResolveDuplicateTemplateMethod.ReplaceNew;
+            Result = ResolveDuplicateTemplateMethod.Replace;
             this.Close();
         }
 

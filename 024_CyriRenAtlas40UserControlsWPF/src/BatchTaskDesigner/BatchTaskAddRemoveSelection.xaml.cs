@@ -17,12 +17,8 @@ using CyriRen.Atlas40.UserControlsWPF;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl.Form;
 using CyriRen.Atlas40.UserControlsWPF.StandAloneControl;
 
-using AtlasReport = CyriRen.Atlas40.AtlasCommon.Type.Report;
-using AtlasReportTask = CyriRen.Atlas40.AtlasCommonClient.BatchUpload.ReportTask;
-using AtlasUploadTemplate = CyriRen.Atlas40.AtlasCommon.Type.UploadTemplate;
 using AtlasCommon = CyriRen.Atlas40.AtlasCommon;
 using AtlasCommonClient = CyriRen.Atlas40.AtlasCommonClient;
-using CommonUtilities = CyriRen.Atlas40.AtlasCommon.CommonUtilities;
 #endregion
 
 namespace BatchTaskDesigner

@@ -6,6 +6,7 @@ using CyriRen.Atlas40.UserControlsWPF;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl.BatchTasks;
 using CyriRen.Atlas40.AtlasClientServiceAppShared;
 using CyriRen.Atlas40.UserControlsWPF.Common;
+using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommonClient;
 using System.IO;
 

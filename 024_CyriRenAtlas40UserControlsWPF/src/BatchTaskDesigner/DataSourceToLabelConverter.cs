@@ -46,7 +46,7 @@ namespace BatchTaskDesigner
                     if (_dataConnection != null)
                     {
                         // use the label from the AOT of the selected data connection
-                        var aot = AotLabelsCache.GetInstance(_client).GetAot(_dataConnection.ConnectionName, dataSource.Name);
+                        var aot = CyriRen.Atlas40.UserControlsWPF.StandAloneControl.AOTCache.GetAot(_client, _dataConnection.ConnectionName, dataSource.Name);
                         label = aot != null ? aot.Attributes["Label"] : dataSource.Name;
                     }
                     else

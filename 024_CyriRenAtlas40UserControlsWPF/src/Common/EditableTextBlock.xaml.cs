@@ -10,7 +10,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.Common
     /// <summary>
     /// Interaction logic for EditableTextBlock.xaml
     /// </summary>
-    public partial class EditableTextBlock : UserControl, INotifyPropertyChanged
+    public partial class EditableTextBlock : System.Windows.Controls.UserControl, INotifyPropertyChanged
     {
         #region properties
         public static readonly DependencyProperty IsInEditModeProperty = DependencyProperty.Register("IsInEditMode", typeof(bool), typeof(EditableTextBlock), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, new PropertyChangedCallback(IsInEditModeCallback)));

@@ -173,7 +173,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             UpdateAggregation(query);
             // Set after the base call so the base cannot override it. Cache formulas are always
             // Summary queries.
-            query.QueryType = QueryType.Summary;
+            query.QueryType = QueryType.ReportSummary;
         }
 
 

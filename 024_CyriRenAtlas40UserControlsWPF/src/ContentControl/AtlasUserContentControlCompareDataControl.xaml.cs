@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using CyriRen.Atlas40.AtlasCommon;
-using CyriRen.Atlas40.DataAccess;
-using CyriRen.Atlas40.UserControlsWPF.CoreControls;
 using System.Windows.Threading;
 using CyriRen.Atlas40.UserControlsWPF.Common;
 using CyriRen.Atlas40.UserControlsWPF.StandAloneControl;

@@ -66,7 +66,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
           foreach (ReportTreeViewItem columnBasisChildItem in ReportDetailNode.Items)
           {
             Column reportColumn = columnBasisChildItem.ReportColumn;
-            if (reportColumn.ColumnType == ColumnType.COLUMN && 
+            if (reportColumn.ColumnType == ColumnType.AXField && 
                 reportColumn.Fields[0].isNumeric() && reportColumn.Fields[0].RelatedDataSourceName == null)
             {
               // Marking these as regularCrossTab is what lets RefreshContentControl rebuild the
@@ -209,7 +209,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
 
           foreach (Column footerColumn in currentGroupNode.ReportGroupItem.ReportColumn.FooterColumns)
           {
-            if ((footerColumn.ColumnType.Equals(ColumnType.COLUMN) && footerColumn.Fields[0].isNumeric() && footerColumn.Fields[0].RelatedDataSourceName == null)
+            if ((footerColumn.ColumnType.Equals(ColumnType.AXField) && footerColumn.Fields[0].isNumeric() && footerColumn.Fields[0].RelatedDataSourceName == null)
                  || footerColumn.ColumnType.Equals(ColumnType.DETAILTOTALS))
             {
               SetColumnAggregation(footerColumn, sum);
@@ -247,7 +247,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
       foreach (ReportTreeViewItem numericNode in numericColumns)
       {
         Column column = numericNode.ReportColumn;
-        if (column.ColumnType == ColumnType.COLUMN && column.Fields[0].isNumeric() && column.Fields[0].RelatedDataSourceName == null)
+        if (column.ColumnType == ColumnType.AXField && column.Fields[0].isNumeric() && column.Fields[0].RelatedDataSourceName == null)
         {
           SetColumnAggregation(column, sum);
         }
@@ -350,7 +350,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             case "DateTime":
               // Rounding is disabled for date columns used as column basis, so each distinct value
               // keeps its own column.
-              columnBasisChild.ReportColumn.DataRounding = AtlasCommon.Type.Column.DataRoundingType.NONE;
+              columnBasisChild.ReportColumn.DataRounding = AtlasCommon.Type.Column.DataRoundingType.None;
               break;
             default:
               break;
@@ -534,7 +534,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
       List<ReportTreeViewItem> nonNumericNodes = new List<ReportTreeViewItem>();
       foreach (ReportTreeViewItem item in ReportDetailNode.Items)
       {
-        if (item.ReportColumn != null && item.ReportColumn.Fields.Count > 0 && item.ReportColumn.ColumnType == ColumnType.COLUMN)
+        if (item.ReportColumn != null && item.ReportColumn.Fields.Count > 0 && item.ReportColumn.ColumnType == ColumnType.AXField)
         {
           // Numeric fields from a related data source count as non-numeric here, matching how the
           // numeric list excludes them. For example, Region and Product give "Region, Product". An

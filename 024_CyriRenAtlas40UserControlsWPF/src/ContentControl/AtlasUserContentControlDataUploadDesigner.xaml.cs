@@ -3,7 +3,6 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
     using CyriRen.Atlas40.AtlasCommon;
     using CyriRen.Atlas40.AtlasCommon.Type;
     using CyriRen.Atlas40.AtlasCommon.UserInterface;
-    using CyriRen.Atlas40.AtlasCommon.Utility;
     using CyriRen.Atlas40.AtlasCommonClient;
     using CyriRen.Atlas40.UserControlsWPF.Common;
     using CyriRen.Atlas40.UserControlsWPF.ContentControl.Form;

@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using CyriRen.Atlas40.AtlasEnum;
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.AxType;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommon.UserInterface;
 using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.AtlasCommonClient.WPF;
-using CyriRen.Atlas40.AtlasUtility;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using CyriRen.Atlas40.UserControlsWPF.Common;
@@ -214,7 +212,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
 
                     // A missing OutputType falls back to the data grid. Chart, and any other
                     // value, leave the grid as it was.
-                    string output = _query.Attributes.ContainsKey(Atlas40.AtlasCommon.Type.AtlasQueryAttributeName.OutputType) ? _query.Attributes[Atlas40.AtlasCommon.Type.AtlasQueryAttributeName.OutputType] : SNAPSHOT_OUTPUT_DATAGRID;
+                    string output = _query.Attributes.ContainsKey(Atlas40.AtlasCommon.Type.AtlasQueryAttributeName.OUTPUT_TYPE) ? _query.Attributes[Atlas40.AtlasCommon.Type.AtlasQueryAttributeName.OUTPUT_TYPE] : SNAPSHOT_OUTPUT_DATAGRID;
                     switch (output)
                     {
                         case SNAPSHOT_OUTPUT_DATAGRID:

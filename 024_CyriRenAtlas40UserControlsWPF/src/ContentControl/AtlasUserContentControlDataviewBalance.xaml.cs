@@ -12,19 +12,10 @@ using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommonClient;
 
-using AtlasGroupByFunction = CyriRen.Atlas40.AtlasCommon.AtlasQuery.AtlasGroupBy.Function;
 using AtlasColumn = CyriRen.Atlas40.AtlasCommon.Type.Column;
 using AtlasDataView = CyriRen.Atlas40.AtlasCommon.Type.Dataview;
-using AtlasOutputSorting = CyriRen.Atlas40.AtlasCommon.Type.OutputSorting;
 using AtlasFieldString = CyriRen.Atlas40.AtlasCommon.Type.FieldString;
-using AtlasIO = CyriRen.Atlas40.AtlasCommonClient.IO;
 using AtlasQuery = CyriRen.Atlas40.AtlasCommon.Type.Query;
-using AtlasReport = CyriRen.Atlas40.AtlasCommon.Type.Report;
-using AtlasQueryColumnOrder = CyriRen.Atlas40.AtlasCommon.Type.QueryColumnOrder;
-using AtlasReportDisplayILength = CyriRen.Atlas40.AtlasCommon.Type.ReportDisplayILength;
-using AtlasQueryPrintOptionDetail = CyriRen.Atlas40.AtlasCommon.Type.QueryPrintOptionDetail;
-using AtlasWhere = CyriRen.Atlas40.AtlasCommon.AtlasQuery.AtlasWhere;
-using AtlasModifyFieldDate = CyriRen.Atlas40.AtlasCommon.AtlasQuery.AtlasModifyFieldDate;
 using UserControl = System.Windows.Controls.UserControl;
 
 namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
@@ -210,7 +201,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             // Takes the first calculation column, or null when there is none.
             return query.Columns.Find(column =>
             {
-                return column.ColumnType.Equals(ColumnType.Calculation);
+                return column.ColumnType.Equals(ColumnType.CalculatedField);
             });
         }
 
@@ -303,7 +294,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             {
                 // Setting a query builds a new dataview from it. That setter then refreshes, which
                 // replaces _query with a snapshot query built from the dataview.
-                this._query = value;
+                _query = value;
                 //Set dataview
                 this.Dataview = new AtlasDataView(_query);
             } 

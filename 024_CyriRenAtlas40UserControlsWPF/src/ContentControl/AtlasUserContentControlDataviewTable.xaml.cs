@@ -9,8 +9,8 @@ using System.Windows.Input;
 
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.Client;
-using CyriRen.Atlas40.AtlasCommon.Exception;
 using CyriRen.Atlas40.AtlasCommon.Type;
+using CyriRen.Atlas40.AtlasCommon.AxType;
 
 using CyriRen.Atlas40.AtlasClientServiceAppShared;
 using CyriRen.Atlas40.AtlasCommonClient;
@@ -100,7 +100,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
                     // one.
                     _query.PrimaryDataSource.RangeFields[rangeField.Key] = rangeField;
                 }
-                string designName = _query.Attributes[AtlasQueryAttributeName.Title];
+                string designName = _query.Attributes[AtlasQueryAttributeName.ReportTitle];
                 lblTitle.Content = string.Format("{0}: {1}", STR_TABLE_TITLE, designName);
                 string result = RunTable(_query);
 

@@ -3,13 +3,11 @@ using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.AxType;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.UserControlsWPF.Common;
-using Infragistics.Windows.Ribbon;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using CyriRen.Atlas40.UserControlsWPF.StandAloneControl;
 using System.Windows;
-using CyriRen.Atlas40.ClientNavigation;
 
 namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
 {
@@ -350,7 +348,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             try
             {
                 // _query is set first because the base handler and RefreshContent read it.
-                this._query = query;
+                _query = query;
                 base.AtlasUserContentControlColumnSelection_QueryUpdated(query);
 
                 string overwriteMethod;
@@ -364,7 +362,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
                 }
                 else
                 {
-                    lstOverwriteMethod.SelectedItem = AtlasCommon.Type.QueryInsertMethod.OverwriteAll;
+                    lstOverwriteMethod.SelectedItem = AtlasCommon.Type.QueryInsertMethod.Overwrite;
                 }
                 RefreshContent();
 

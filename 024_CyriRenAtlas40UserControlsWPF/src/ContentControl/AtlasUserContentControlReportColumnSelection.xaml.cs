@@ -16,7 +16,7 @@ using CyriRen.Atlas40.UserControlsWPF.ContentControl.Commands.ReportOutput;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl.Form;
 using CyriRen.Atlas40.UserControlsWPF.Common;
 using CyriRen.Atlas40.AtlasCommonClient;
-using Type = CyriRen.Atlas40.AtlasCommon.Type.Type;
+using Type = CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.UserControlsWPF.StandAloneControl;
 
 namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
@@ -118,7 +118,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
         public static string SIMPLE_LIST_STYLE = ClientHelper.GetQueryTypeLabel(QueryType.SimpleList);
         public static string SUMMARY_STYLE = ClientHelper.GetQueryTypeLabel(QueryType.ReportSummary);
         public static string CROSS_TAB_STYLE = ClientHelper.GetQueryTypeLabel(QueryType.CrossTab);
-        public static string PIVOT_STYLE = ClientHelper.GetQueryTypeLabel(QueryType.Pivot);
+        public static string PIVOT_STYLE = ClientHelper.GetQueryTypeLabel(QueryType.PivotTable);
 
         private static readonly CommandModel _transformQueryCmd = new ReportOutputTransformReportStyleCommand(SIMPLE_LIST_STYLE);
         private static readonly CommandModel _showSystemNameCmd = new ReportViewShowSystemNamesCommand(SHOW_SYSTEM_NAMES);
@@ -234,8 +234,8 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
 
             pivotStyle.Command = _transformQueryCmd.Command;
             pivotStyle.Header = PIVOT_STYLE;
-            pivotStyle.CommandParameter = new CommandParameter(pivotStyle, QueryType.Pivot);
-            pivotStyle.Icon = ClientUtility.IconGet(QueryType.Pivot.ToString());
+            pivotStyle.CommandParameter = new CommandParameter(pivotStyle, QueryType.PivotTable);
+            pivotStyle.Icon = ClientUtility.IconGet(QueryType.PivotTable.ToString());
             pivotStyle.CommandTarget = this;
             
             ascending.Command = _ascendingCmd.Command;
@@ -436,7 +436,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
 
                     foreach (Column column in query.Columns)
                     {
-                        column.CrossTab = Column.CrossTabColumnType.CrossTabNone;
+                        column.CrossTab = Column.CrossTabColumnType.None;
 
                         if (!column.Group)
                         {
@@ -458,12 +458,12 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
                     }
                     foreach (Column column in query.Columns)
                     {
-                        column.CrossTab = Column.CrossTabColumnType.CrossTabNone;
+                        column.CrossTab = Column.CrossTabColumnType.None;
                     }
                     break;
 
                 case QueryType.CrossTab:
-                case QueryType.Pivot:
+                case QueryType.PivotTable:
                     foreach (FieldOutputField fieldOutputField in query.PrimaryDataSource.OutputFields.Values)
                     {
                         if (fieldOutputField.Aggregation == Aggregation.None && fieldOutputField.isNumeric())
@@ -582,7 +582,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
                 {
                     // One aggregated field column among the report columns is enough to leave the
                     // simple list style.
-                    if (node.ReportColumn != null && node.ReportColumn.ColumnType == ColumnType.Field && (node.ReportColumn.Fields[0]).Aggregation != Aggregation.None)
+                    if (node.ReportColumn != null && node.ReportColumn.ColumnType == ColumnType.AXField && (node.ReportColumn.Fields[0]).Aggregation != Aggregation.None)
                     {
                         isCrossTab = true;
                         break;
@@ -613,9 +613,9 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
                     //cross tab
                     else
                     {
-                        if (query.QueryType == QueryType.Pivot)
+                        if (query.QueryType == QueryType.PivotTable)
                         {
-                            queryType = QueryType.Pivot;
+                            queryType = QueryType.PivotTable;
                         }
                         else
                         {
@@ -2175,7 +2175,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
                 switch (_host.QueryType)
                 {
                     case QueryType.CrossTab:
-                    case QueryType.Pivot:
+                    case QueryType.PivotTable:
                     case QueryType.ReportSummary:
                         aggregation = Aggregation.Sum;
                         nodeType = aggregation.ToString();
@@ -2435,7 +2435,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
                 // Direct children only. Columns without fields and non-field columns are skipped.
                 if (node.ReportColumn != null && node.ReportColumn.Fields.Count > 0 )
                 {
-                    if (node.ReportColumn.Fields[0].isNumeric() && node.ReportColumn.ColumnType == ColumnType.Field)
+                    if (node.ReportColumn.Fields[0].isNumeric() && node.ReportColumn.ColumnType == ColumnType.AXField)
                     {
                         if (!primaryDataSourceOnly || node.ReportColumn.Fields[0].RelatedDataSourceName == null)
                         {
@@ -2675,7 +2675,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
                 case SortOrder.None:
                     // Removing a sort falls back to the aggregation icon, then to the column's own
                     // icon.
-                    if (selectedNode.ReportColumn.ColumnType == ColumnType.Field && 
+                    if (selectedNode.ReportColumn.ColumnType == ColumnType.AXField && 
                         selectedNode.ReportColumn.Fields[0].Aggregation != Aggregation.None)
                     {
                         imageName = selectedNode.ReportColumn.Fields[0].Aggregation.ToString();
@@ -2773,7 +2773,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
                 {
                     foreach(ReportTreeViewItem node in ReportDetailNode.Items)
                     {
-                        if (node.ReportColumn != null && node.ReportColumn.ColumnType == ColumnType.Field 
+                        if (node.ReportColumn != null && node.ReportColumn.ColumnType == ColumnType.AXField 
                             && node.ReportColumn.Fields[0].isNumeric())
                         {
                             if (node.ReportColumn.Fields[0].RelatedDataSourceName == null)
@@ -2823,7 +2823,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
                 case QueryType.SimpleList: 
                 case QueryType.ReportSummary: 
                 case QueryType.CrossTab: 
-                case QueryType.Pivot:
+                case QueryType.PivotTable:
                     nodeImage = string.Format(@"{0}_{1}", nodeType, queryType);
                     break;
                 default:
@@ -3009,7 +3009,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             switch (_host.QueryType)
             {
                 case QueryType.CrossTab:
-                case QueryType.Pivot:
+                case QueryType.PivotTable:
                     this.UpdateCrossTabIcons();
                     break;
 

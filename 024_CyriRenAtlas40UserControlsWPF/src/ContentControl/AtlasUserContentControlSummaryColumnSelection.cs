@@ -2,14 +2,9 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-using CyriRen.Atlas40.UserControlsWPF.Run;
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommon.UserInterface;
-using CyriRen.Atlas40.Controls;
-using CyriRen.Atlas40.AtlasCommon.Data;
-using CyriRen.Atlas40.UserControlsWPF.ContentControl.SelectionForms;
-using CyriRen.Atlas40.UserControlsWPF.ContentControl.Commands.CommonCommands.CommonCommandHandlers;
 
 
 namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
@@ -58,7 +53,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
                         fieldOutputField.Type.Equals("Real") &&
                         (fieldOutputField.Aggregation == Aggregation.None))
                     {
-                        fieldOutputField.Aggregation = Aggregation.SUM;
+                        fieldOutputField.Aggregation = Aggregation.Sum;
                     }
                 }
             }

@@ -61,7 +61,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             }
             catch (Exception)
             {
-                Content = AtlasUserControlHelper.ImageText(Aggregation.NoAggregation.ToString(), AggregationLabel);
+                Content = AtlasUserControlHelper.ImageText(Aggregation.None.ToString(), AggregationLabel);
             }
         }
     }

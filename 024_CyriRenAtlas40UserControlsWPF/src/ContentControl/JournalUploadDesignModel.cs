@@ -6,7 +6,6 @@ using System.IO;
 using System.ComponentModel;
 using Type=CyriRen.Atlas40.AtlasCommon.Type;
 using AxType = CyriRen.Atlas40.AtlasCommon.AxType;
-using CyriRen.Atlas40.DataSourceGroupAndSystemName;
 using CyriRen.Atlas40.AtlasClientServiceAppShared;
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.Type;
@@ -20,7 +19,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Shapes;
-using CyriRen.Atlas40.UserControlsWPF.NumericTextBox;
 
 namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
 {
@@ -134,7 +132,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             // bool.Parse throws FormatException on anything but "True" or "False", ignoring case.
             IsBypassValidation = false;
             string strBypassValidation;
-            if (query.Attributes.TryGetValue(AtlasQueryAttributeName.IsBypassValidation,
+            if (query.Attributes.TryGetValue(AtlasQueryAttributeName.IGNORE_VALIDATION,
                                              out strBypassValidation))
                 IsBypassValidation = bool.Parse(strBypassValidation);
 
@@ -173,9 +171,9 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             UpdateReturnField(query, GetHeaderColumns());
             //Insert Method calls
             string success;
-            query.Attributes.TryGetValue(AtlasQueryAttributeName.SuccessMethodCall, out success);
+            query.Attributes.TryGetValue(AtlasQueryAttributeName.PostMethod, out success);
             string failure;
-            query.Attributes.TryGetValue(AtlasQueryAttributeName.FailureMethodCall, out failure);
+            query.Attributes.TryGetValue(AtlasQueryAttributeName.PostErrorMethod, out failure);
             SuccessMethodCall = success;
             FailureMethodCall = failure;
         }
@@ -185,7 +183,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             string indexField;
             // Without the attribute, ReturnField is left as it was; the same holds for
             // ReturnFieldLocation below.
-            if (query.Attributes.TryGetValue(AtlasQueryAttributeName.ReturnIndexField, out indexField))
+            if (query.Attributes.TryGetValue(AtlasQueryAttributeName.ReturnField, out indexField))
             {
                 bool existInHeader = false;
                 //Check to see if it exist in the existing Header Columns
@@ -231,7 +229,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             UploadType = uploadType;
 
             string title;
-            if (query.Attributes.TryGetValue(AtlasQueryAttributeName.Title, out title))
+            if (query.Attributes.TryGetValue(AtlasQueryAttributeName.ReportTitle, out title))
                 _titleNode.Title = title;
 
             if (_companyNode != null)
@@ -317,7 +315,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             if (selectedParent == null)
                 selectedParent = (UploadDetailsNode)GetParentNodeByColumn(((UploadColumnNode)selectedRootNode).Column);
 
-            foreach (var node in selectedParent.Items)
+            foreach (UploadColumnNode node in selectedParent.Items)
             {
                 if (node == _companyNode) continue;
                 Type.Column match = null;
@@ -498,16 +496,16 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
 
             //Update the index field
             if (!String.IsNullOrEmpty(ReturnField))
-                query.Attributes[AtlasQueryAttributeName.ReturnIndexField] = ReturnField;
+                query.Attributes[AtlasQueryAttributeName.ReturnField] = ReturnField;
             else
-                query.Attributes.Remove(AtlasQueryAttributeName.ReturnIndexField);
+                query.Attributes.Remove(AtlasQueryAttributeName.ReturnField);
 
             if (!String.IsNullOrEmpty(ReturnFieldLocation))
                 query.Attributes[AtlasQueryAttributeName.ReturnIndexFieldLocation] = ReturnFieldLocation;
             else
                 query.Attributes.Remove(AtlasQueryAttributeName.ReturnIndexFieldLocation);
 
-            query.Attributes[AtlasQueryAttributeName.Title] = _titleNode.Title;
+            query.Attributes[AtlasQueryAttributeName.ReportTitle] = _titleNode.Title;
 
             string sCompany;
             // Both company attributes are cleared first so that at most one survives. A default
@@ -539,12 +537,12 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             }
 
             // Removed first so that a cleared call also removes the saved attribute.
-            query.Attributes.Remove(AtlasQueryAttributeName.SuccessMethodCall);
+            query.Attributes.Remove(AtlasQueryAttributeName.PostMethod);
             if (!String.IsNullOrEmpty(SuccessMethodCall))
-                query.Attributes[AtlasQueryAttributeName.SuccessMethodCall] = SuccessMethodCall;
-            query.Attributes.Remove(AtlasQueryAttributeName.FailureMethodCall);
+                query.Attributes[AtlasQueryAttributeName.PostMethod] = SuccessMethodCall;
+            query.Attributes.Remove(AtlasQueryAttributeName.PostErrorMethod);
             if (!String.IsNullOrEmpty(FailureMethodCall))
-                query.Attributes[AtlasQueryAttributeName.FailureMethodCall] = FailureMethodCall;
+                query.Attributes[AtlasQueryAttributeName.PostErrorMethod] = FailureMethodCall;
 
             //Take the items of header and lines and add to header columns and lines
             foreach (UploadColumnNode columnNode in _journalHeaderNode.Items)
@@ -603,7 +601,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             AtlasUserContentControlReportColumnSelection.UpdateNewQueryDataSource(_query, query);
 
             UploadDesignerUtility.SetInstructions(query, Instructions);
-            query.Attributes [ AtlasQueryAttributeName.IsBypassValidation ] = IsBypassValidation.ToString();
+            query.Attributes [ AtlasQueryAttributeName.IGNORE_VALIDATION ] = IsBypassValidation.ToString();
             // Columns holds the line fields followed by the expanded multi-column groups; header
             // fields go to JournalHeaderColumns.
             query.Columns = lineColumns;
@@ -752,7 +750,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             // A null or other non-detail node falls back to the header.
             if (detailNode == null)
                 detailNode = _journalHeaderNode;
-            foreach (var child in detailNode.Items)
+            foreach (UploadColumnNode child in detailNode.Items)
             {
                 columnNodes.Add(child);
             }
@@ -783,7 +781,6 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             return dataSource;
         }
 
-        public override event PropertyChangedEventHandler PropertyChanged;
         
         public override List<UploadDataSourceRelation> GetDataSourcesRelations()
         {

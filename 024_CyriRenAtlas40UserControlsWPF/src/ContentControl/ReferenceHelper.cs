@@ -1,5 +1,4 @@
 using CyriRen.Atlas40.AtlasCommon;
-using CyriRen.Atlas40.AtlasCommon.Commands;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl.Form;
 
 namespace CyriRen.Atlas40.UserControlsWPF.ContentControl

@@ -6,7 +6,7 @@ using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.AxType;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl.Form;
-using Type = CyriRen.Atlas40.AtlasCommon.Type.Type;
+using Type = CyriRen.Atlas40.AtlasCommon.Type;
 
 namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
 {
@@ -75,7 +75,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             IsBypassValidation = false;
 
             string bypass;
-            if(query.Attributes.TryGetValue(AtlasQueryAttributeName.BypassUploadValidation, out bypass))
+            if(query.Attributes.TryGetValue(AtlasQueryAttributeName.IGNORE_VALIDATION, out bypass))
             {
                 // bool.Parse accepts only "True" or "False" (any case) and throws FormatException
                 // on anything else.
@@ -119,7 +119,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             _query = query;
             UploadType = uploadType;
             string title;
-            if (query.Attributes.TryGetValue(AtlasQueryAttributeName.Title, out title))
+            if (query.Attributes.TryGetValue(AtlasQueryAttributeName.ReportTitle, out title))
             {
                 _titleNode.Title = title;
             }
@@ -251,7 +251,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             // current IsMultiColumns flag.
             BuildHierarchy();
 
-            query.Attributes[AtlasQueryAttributeName.Title] = _titleNode.Title;
+            query.Attributes[AtlasQueryAttributeName.ReportTitle] = _titleNode.Title;
 
             if (UploadType.Equals(QueryType.Upload))
             {
@@ -322,7 +322,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             query.Columns = columns;
             UploadDesignerUtility.SetInstructions(query, Instructions);
 
-            query.Attributes[AtlasQueryAttributeName.BypassUploadValidation] = IsBypassValidation.ToString();
+            query.Attributes[AtlasQueryAttributeName.IGNORE_VALIDATION] = IsBypassValidation.ToString();
             base.UpdateQuery(query);
         }
 
@@ -416,7 +416,6 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             return DataSource;
         }
 
-        public override event PropertyChangedEventHandler PropertyChanged;
 
         public override List<UploadDataSourceRelation> GetDataSourcesRelations()
         {

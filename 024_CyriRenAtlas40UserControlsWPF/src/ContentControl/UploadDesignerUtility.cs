@@ -162,7 +162,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
         {
             string isMultiColumnString;
             bool isMultiColumn = false;
-            if (column.Attributes.TryGetValue(ColumnAttributes.MultiColumnIsMulti, out isMultiColumnString))
+            if (column.Attributes.TryGetValue(ColumnAttributes.MultiColumn, out isMultiColumnString))
             {
                 isMultiColumn = bool.Parse(isMultiColumnString);
             }
@@ -213,7 +213,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
         {
             int value = 0;
             string periodCountString;
-            if (column.Attributes.TryGetValue(ColumnAttributes.MultiColumnPeriodCount, out periodCountString))
+            if (column.Attributes.TryGetValue(ColumnAttributes.MultiColumnPeriodMultiplier, out periodCountString))
             {
                 int.TryParse(periodCountString, out value);
             }
@@ -366,20 +366,20 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
 
         public static void SetMultiColumn(this Column column, bool isMultiColumn)
         {
-            column.Attributes.Remove(ColumnAttributes.MultiColumnIsMulti);
+            column.Attributes.Remove(ColumnAttributes.MultiColumn);
             if (isMultiColumn)
             {
-                column.Attributes[ColumnAttributes.MultiColumnIsMulti] = true.ToString();
+                column.Attributes[ColumnAttributes.MultiColumn] = true.ToString();
             }
         }
 
         public static void SetMultiColumn(this Column column, bool isMultiColumn, int numColumns)
         {
-            column.Attributes.Remove(ColumnAttributes.MultiColumnIsMulti);
+            column.Attributes.Remove(ColumnAttributes.MultiColumn);
             column.Attributes.Remove(ColumnAttributes.MultiColumnNumColumns);
             if (isMultiColumn)
             {
-                column.Attributes[ColumnAttributes.MultiColumnIsMulti] = true.ToString();
+                column.Attributes[ColumnAttributes.MultiColumn] = true.ToString();
                 column.Attributes[ColumnAttributes.MultiColumnNumColumns] = numColumns.ToString();
             }
         }
@@ -402,7 +402,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
         /// </summary>
         public static void SetPeriod(this Column column, int periodCount, MultiColumnPeriod period)
         {
-            column.Attributes[ColumnAttributes.MultiColumnPeriodCount] = periodCount.ToString();
+            column.Attributes[ColumnAttributes.MultiColumnPeriodMultiplier] = periodCount.ToString();
             column.Attributes[ColumnAttributes.MultiColumnPeriod] = period.ToString();
         }
 
@@ -474,7 +474,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
         /// </summary>
         public static bool GetIsCalculation(this Column column)
         {
-            return column.ColumnType == ColumnType.Calculation && column.CalculationQuery != null;
+            return column.ColumnType == ColumnType.CalculatedField && column.CalculationQuery != null;
         }
 
         public static Query GetCalculationQuery(this Column column)
@@ -490,7 +490,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
         public static void SetCalculationQuery(Column column, Query query)
         {
             column.CalculationQuery = query;
-            column.ColumnType = ColumnType.Calculation;
+            column.ColumnType = ColumnType.CalculatedField;
         }
         /// <summary>
         /// The type is reset only if it is Calculation, so any other column type is kept.
@@ -498,8 +498,8 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
         public static void UnsetCalculationQuery(Column column)
         {
             column.CalculationQuery = null;
-            if(column.ColumnType == ColumnType.Calculation)
-                column.ColumnType = ColumnType.Standard;
+            if(column.ColumnType == ColumnType.CalculatedField)
+                column.ColumnType = ColumnType.AXField;
         }
 
         /// <summary>

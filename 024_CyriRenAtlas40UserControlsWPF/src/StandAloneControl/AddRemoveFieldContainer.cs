@@ -110,7 +110,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
                 };
                 // The node's column keeps the unsuffixed label, so converting back does not carry
                 // the related suffix.
-                FieldOutputField outputField = new FieldOutputField(filterField.Name, Aggregation.none, false, filterField.Attributes["Type"], item.Label, item.Ds);
+                FieldOutputField outputField = new FieldOutputField(filterField.Name, Aggregation.None, false, filterField.Attributes["Type"], item.Label, item.Ds);
                 lookupNode.ReportColumn = new Column(outputField, 0);
                 root.Items.Add(lookupNode);
             }

@@ -21,7 +21,6 @@ using CyriRen.Atlas40.UserControlsWPF.StandAloneControl.DataSourceDesigner.View;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
-using Infragistics.Windows.Editors.Events;
 
 namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
 {

@@ -15,7 +15,6 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
     using CyriRen.Atlas40.UserControlsWPF.Common;
     using CyriRen.Atlas40.UserControlsWPF.ContentControl;
     using CyriRen.Atlas40.UserControlsWPF.ContentControl.Form;
-    using CyriRen.Atlas40.UserControlsWPF.StandAloneControl.NavigationPaneGrids;
     
     using ContentControl = System.Windows.Controls.ContentControl;
     

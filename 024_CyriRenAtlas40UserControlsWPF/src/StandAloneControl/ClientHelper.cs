@@ -90,10 +90,10 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
             QueryTypeLabel[QueryType.outer_join] = "@LBL225";
             QueryTypeLabel[QueryType.inner_join] = "@LBL40";
             QueryTypeLabel[QueryType.nested] = "@LBL1";
-            QueryTypeLabel[QueryType.none] = "@LBL162";
+            QueryTypeLabel[QueryType.None] = "@LBL162";
             QueryTypeLabel[QueryType.minmax] = "@LBL353";
             QueryTypeLabel[QueryType.any] = "@LBL275";
-            QueryTypeLabel[QueryType.lookup] = "@LBL176";
+            QueryTypeLabel[QueryType.Lookup] = "@LBL176";
             QueryTypeLabel[QueryType.exists] = "@LBL342";
             QueryTypeLabel[QueryType.not_exists] = "@LBL90";
             QueryTypeLabel[QueryType.multi_selection] = "@LBL103";
@@ -101,10 +101,10 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
 
         private static void InitAggregationLabel()
         {
-            AggregationLabel[Aggregation.count] = "@LBL156";
-            AggregationLabel[Aggregation.sum] = "@LBL211";
-            AggregationLabel[Aggregation.avg] = "@LBL65";
-            AggregationLabel[Aggregation.none] = "@LBL291";
+            AggregationLabel[Aggregation.Count] = "@LBL156";
+            AggregationLabel[Aggregation.Sum] = "@LBL211";
+            AggregationLabel[Aggregation.Average] = "@LBL65";
+            AggregationLabel[Aggregation.None] = "@LBL291";
         }
 
         /// <summary>

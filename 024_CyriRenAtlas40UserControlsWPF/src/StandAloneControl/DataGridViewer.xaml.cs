@@ -14,9 +14,9 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
     using CyriRen.Atlas40.UserControlsWPF.Common;
     using CyriRen.Atlas40.UserControlsWPF.ContentControl;
     using CyriRen.Atlas40.UserControlsWPF.ContentControl.Form;
-    using Infragistics.Windows.Controls;
     using Infragistics.Windows.DataPresenter;
     using Infragistics.Windows.DataPresenter.Events;
+    using Record = Infragistics.Windows.DataPresenter.Record;
     using Infragistics.Windows.DockManager;
     using Infragistics.Windows.DockManager.Events;
     using System.Windows.Media;

@@ -2,11 +2,11 @@ using System.Collections.Generic;
 using System.Data;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommonClient.WPF;
-using CyriRen.Atlas40.UserControlsWPF.BQ;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.DockManager;
 using System;
+using Field = CyriRen.Atlas40.AtlasCommon.Type.Field;
 
 namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
 {

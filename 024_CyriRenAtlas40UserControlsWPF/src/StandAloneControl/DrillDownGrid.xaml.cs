@@ -17,7 +17,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
     /// <summary>
     /// Displays drill down results in a grid
     /// </summary>
-    public partial class DrillDownGrid : UserControl
+    public partial class DrillDownGrid : System.Windows.Controls.UserControl
     {
         #region private
 

@@ -4,6 +4,7 @@ using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommon.Client;
 using CyriRen.Atlas40.AtlasClientServiceAppShared;
 using CyriRen.Atlas40.AtlasCommonClient;
+using DataConnection = CyriRen.Atlas40.AtlasCommon.Client.DataConnection;
 
 namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
 {

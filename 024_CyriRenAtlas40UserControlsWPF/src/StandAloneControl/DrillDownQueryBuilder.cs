@@ -15,6 +15,7 @@ using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.AtlasClientServiceApp;
 using CyriRen.Atlas40.AtlasClientServiceAppShared;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl;
+using DataConnection = CyriRen.Atlas40.AtlasCommon.Client.DataConnection;
 
 
 namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl

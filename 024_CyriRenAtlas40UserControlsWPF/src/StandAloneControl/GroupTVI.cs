@@ -48,7 +48,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
 
         #region Rename
         static public BooleanToVisibilityConverter _boolVisibilityConverter = new BooleanToVisibilityConverter();
-        static public InverseBooleanToVisibilityConverter _invBoolVisibilityConverter = new InverseBooleanToVisibilityConverter();
+        static public BatchInsertDuplicate.InvertBoolToVisibilityConverter _invBoolVisibilityConverter = new BatchInsertDuplicate.InvertBoolToVisibilityConverter();
 
         private UIElement CreateHeader()
         {

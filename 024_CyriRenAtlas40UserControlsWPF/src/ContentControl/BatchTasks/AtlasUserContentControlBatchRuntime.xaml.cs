@@ -463,12 +463,12 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.BatchTasks
 					bool allFinished = true;
 					foreach (var task in tasks)
 					{
-						if (task.TaskStatus.TaskStatus != TaskStatus.Pending)
+						if (task.TaskStatus.TaskStatus != TaskStatus.Ready)
 						{
 							ResetButtonIsEnabled = true;
 						}
 
-						bool isFinished = task.TaskStatus.TaskStatus == TaskStatus.Completed ||
+						bool isFinished = task.TaskStatus.TaskStatus == TaskStatus.Success ||
 										  task.TaskStatus.TaskStatus == TaskStatus.Skipped;
 						if (isFinished == false)
 						{
@@ -482,14 +482,14 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.BatchTasks
 					// individual tasks.
 					switch (batchTask.TaskStatus.TaskStatus)
 					{
-						case TaskStatus.Pending:
-						case TaskStatus.Completed:
+						case TaskStatus.Ready:
+						case TaskStatus.Success:
 							RunResumeLabel = STR_RUN;
 							RestartButtonIsEnabled = false;
 							SkipButtonIsEnabled = false;
 							break;
 
-						case TaskStatus.Error:
+						case TaskStatus.Failure:
 						case TaskStatus.Skipped:
 							RunResumeLabel = STR_RESUME;
 							RestartButtonIsEnabled = true;

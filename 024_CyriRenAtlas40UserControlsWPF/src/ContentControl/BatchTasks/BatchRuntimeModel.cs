@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using AtlasUserContentControlBatchRuntime;
 using CyriRen.Atlas40.AtlasClientServiceAppShared;
 using CyriRen.Atlas40.AtlasCommonClient.BatchUpload;
 using BatchTaskDesigner;
@@ -37,9 +36,9 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.BatchTasks
             set { _BatchTask = value; }
         }
 
-        private BatchButtonsViewModel _ButtonsViewModel;
+        private AtlasUserContentControlBatchRuntime.BatchButtonsViewModel _ButtonsViewModel;
 
-        public BatchButtonsViewModel ButtonsViewModel
+        public AtlasUserContentControlBatchRuntime.BatchButtonsViewModel ButtonsViewModel
         {
             get { return _ButtonsViewModel; }
             set { _ButtonsViewModel = value; }

@@ -3,15 +3,14 @@ using System.Windows;
 using CyriRen.Atlas40.AtlasClientServiceApp;
 using System.ComponentModel;
 using CyriRen.Atlas40.UserControlsWPF.Common;
-using CyriRen.Atlas40.UserControlsWPF.Operations;
 using System.Collections.Generic;
+using CyriRen.Atlas40.AtlasClientServiceAppShared;
 using CyriRen.Atlas40.AtlasCommon.AxType;
 using System.Windows.Input;
 using System.Linq;
 using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.Type;
-using CyriRen.Atlas40.UserControlsWPF.Controls.Form;
 
 namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
 {

@@ -1,4 +1,5 @@
 using CyriRen.Atlas40.AtlasClientServiceApp;
+using CyriRen.Atlas40.AtlasClientServiceAppShared;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.UserControlsWPF.Common;
 using System.Windows.Controls;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using CyriRen.Atlas40.AtlasClientServiceApp;
+using CyriRen.Atlas40.AtlasClientServiceAppShared;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.UserControlsWPF.Common;
 

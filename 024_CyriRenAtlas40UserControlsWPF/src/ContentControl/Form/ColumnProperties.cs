@@ -68,7 +68,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
                 }
                 else
                 {
-                    var calculatedColumn = _calculationQuery.Columns.Find (c=>c.ColumnType == ColumnType.Calculated);
+                    var calculatedColumn = _calculationQuery.Columns.Find (c=>c.ColumnType == ColumnType.CalculatedField);
                     // The query stays stored, but DefaultValue keeps its old value.
                     if (calculatedColumn == null){
 
@@ -188,11 +188,11 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
             // Only Calculated fields keep a query on the column.
             if (FieldType == FieldType.Calculated)
             {
-                column.SetCalculationQuery(CalculationQuery);
+                UploadDesignerUtility.SetCalculationQuery(column, CalculationQuery);
             }
             else
             {
-                column.UnsetCalculationQuery();
+                UploadDesignerUtility.UnsetCalculationQuery(column);
             }
         }
 

@@ -5,7 +5,7 @@ using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.Client;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.UserControlsWPF.Common.ViewModel;
-using CyriRen.Atlas40.UserControlsWPF.ExportOptions;
+using DataConnection = CyriRen.Atlas40.AtlasCommon.Client.DataConnection;
 
 namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
 {

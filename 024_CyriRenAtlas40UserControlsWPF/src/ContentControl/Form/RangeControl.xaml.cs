@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using CyriRen.Atlas40.AtlasCommon;
-using CyriRen.Atlas40.DataAccess;
-using CyriRen.Atlas40.UserControlsWPF.CoreControls;
 using CyriRen.Atlas40.UserControlsWPF.Common;
 
 namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form

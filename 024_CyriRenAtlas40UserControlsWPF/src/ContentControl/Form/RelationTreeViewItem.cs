@@ -8,8 +8,6 @@ using CyriRen.Atlas40.AtlasCommon.AxType;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl.Form;
-using CyriRen.Atlas40.UserControlsWPF.Controls.Form;
-using CyriRen.Atlas40.UserControlsWPF.Operations;
 
 namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
 {

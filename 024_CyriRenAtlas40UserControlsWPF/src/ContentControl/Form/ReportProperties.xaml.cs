@@ -108,12 +108,12 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
             _reportTitleNode = reportTitleNode;
             _query = query;
 
-            txtReportHeading.Text = _query.Attributes[AtlasQueryAttributeName.ReportHeading];
+            txtReportHeading.Text = _query.Attributes[AtlasQueryAttributeName.ReportTitle];
 
             string str;
             // An absent key leaves the heading shown. A present value must be "True" or "False",
             // or bool.Parse throws.
-            if (_query.Attributes.TryGetValue(AtlasQueryAttributeName.ShowReportHeading, out str))
+            if (_query.Attributes.TryGetValue(AtlasQueryAttributeName.ShowReportTitle, out str))
             {
                 chkReportHeading.IsChecked = bool.Parse(str);
             }
@@ -122,15 +122,15 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
                 chkReportHeading.IsChecked = true;
             }
 
-            chkIncludeColumnHeadings.IsChecked = bool.Parse(_query.Attributes[AtlasQueryAttributeName.IncludeColumnHeadings]);
+            chkIncludeColumnHeadings.IsChecked = bool.Parse(_query.Attributes[AtlasQueryAttributeName.ColumnHeadings]);
             chkFormat.IsChecked = !bool.Parse(_query.Attributes[AtlasQueryAttributeName.SuppressFormatting]);
 
             // A null record limit means all records are shown. ApplyChanges writes null when "show
             // all" is checked.
-            if (_query.Attributes.ContainsKey(AtlasQueryAttributeName.RecordLimit) && _query.Attributes[AtlasQueryAttributeName.RecordLimit] != null)
+            if (_query.Attributes.ContainsKey(AtlasQueryAttributeName.MaxResults) && _query.Attributes[AtlasQueryAttributeName.MaxResults] != null)
             {
                 chkShowAllRecords.IsChecked = false;
-                SetRecordLimit(int.Parse(_query.Attributes[AtlasQueryAttributeName.RecordLimit]));
+                SetRecordLimit(int.Parse(_query.Attributes[AtlasQueryAttributeName.MaxResults]));
             }
             else
             {
@@ -140,7 +140,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
             // This relies on the enum value matching the position of its label in the list.
             lstInsertMethod.SelectedIndex = (int)query.ReportInsertMethod;
             // The insert method only applies to Excel, so the list is disabled in any other host.
-            lblInsertMethod.IsEnabled = lstInsertMethod.IsEnabled = host.AddInState.HostAppType.Equals(HostAppType.EXCEL);
+            lblInsertMethod.IsEnabled = lstInsertMethod.IsEnabled = host.AddInState.HostAppType.Equals(HostAppType.Excel);
 
             UpdateLabels();
 
@@ -170,17 +170,17 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
             if (!autoRefresh && !openDoc)
                 chkRefresh.IsChecked = false;
 
-            lstReportHeadingStyle.ItemsSource = dw.AddInState.Styles;
+            lstReportHeadingStyle.ItemsSource = MainWindow.AddInState.Styles;
             // This clears any selection first. If the stored style is not in Styles, assigning it
             // leaves no item selected.
             lstReportHeadingStyle.SelectedIndex = -1;
             string styleValue;
-            if (query.Attributes.TryGetValue(AtlasQueryAttributeName.ReportHeadingStyle, out styleValue) && !string.IsNullOrEmpty(styleValue))
+            if (query.Attributes.TryGetValue(AtlasQueryAttributeName.ReportTitleStyle, out styleValue) && !string.IsNullOrEmpty(styleValue))
             {
                 lstReportHeadingStyle.SelectedItem = styleValue;
             }
   
-            if (dw.Client.GetDataPlatform(query.DataConnection.Name) == DataPlatform.PROGRESS)
+            if (MainWindow.Client.GetDataPlatform(query.DataConnection.Name) == DataPlatform.PROGRESS)
             {
                 txtCompanyHeader.IsEnabled = false;
                 chkConsolidateCompany.IsEnabled = false;
@@ -245,9 +245,9 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
 
         private void ApplyChanges()
         {
-            _query.Attributes[AtlasQueryAttributeName.ShowReportHeading] = chkReportHeading.IsChecked.Value.ToString();
-            _query.Attributes[AtlasQueryAttributeName.ReportHeading] = txtReportHeading.Text;
-            _query.Attributes[AtlasQueryAttributeName.IncludeColumnHeadings] = chkIncludeColumnHeadings.IsChecked.ToString();
+            _query.Attributes[AtlasQueryAttributeName.ShowReportTitle] = chkReportHeading.IsChecked.Value.ToString();
+            _query.Attributes[AtlasQueryAttributeName.ReportTitle] = txtReportHeading.Text;
+            _query.Attributes[AtlasQueryAttributeName.ColumnHeadings] = chkIncludeColumnHeadings.IsChecked.ToString();
             _query.Attributes[AtlasQueryAttributeName.SuppressFormatting] = (!chkFormat.IsChecked).ToString();
 
             // chkRefresh gates both options. When it is unchecked, both are stored as False
@@ -257,11 +257,11 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
             // An unchecked "show all" stores the typed limit. An empty field stores 0.
             if (chkShowAllRecords.IsChecked.Value == false)
             {
-                _query.Attributes[AtlasQueryAttributeName.RecordLimit] = GetRecordLimit().ToString();
+                _query.Attributes[AtlasQueryAttributeName.MaxResults] = GetRecordLimit().ToString();
             }
             else
             {
-                _query.Attributes[AtlasQueryAttributeName.RecordLimit] = null;
+                _query.Attributes[AtlasQueryAttributeName.MaxResults] = null;
             }
             // The tree node header is updated at once, so it matches the saved heading.
             AtlasUserControlHelper.ExtractHeaderTextBlock(_reportTitleNode).Text = this.txtReportHeading.Text;
@@ -270,7 +270,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
             // cleared.
             string styleValue = lstReportHeadingStyle.SelectedItem as string;
             if (!string.IsNullOrEmpty(styleValue))
-                _query.Attributes[AtlasQueryAttributeName.ReportHeadingStyle] = styleValue;
+                _query.Attributes[AtlasQueryAttributeName.ReportTitleStyle] = styleValue;
 
             // With nothing selected, the method falls back to Update.
             if (lstInsertMethod.SelectedIndex.Equals(-1))
@@ -282,7 +282,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
                 _query.ReportInsertMethod = (ReportInsertType)lstInsertMethod.SelectedIndex;
             }
 
-            if (dw.Client.GetDataPlatform(_query.DataConnection.Name) == DataPlatform.PROGRESS)
+            if (MainWindow.Client.GetDataPlatform(_query.DataConnection.Name) == DataPlatform.PROGRESS)
             {
                 // The PROGRESS platform has no consolidation, so its key is removed rather than
                 // stored as False.

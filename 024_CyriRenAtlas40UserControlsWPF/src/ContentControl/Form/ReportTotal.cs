@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Infragistics.Documents.Report.Text;
 using System.Windows.Controls;
 using System.Windows.Input;
 using CyriRen.Atlas40.UserControlsWPF.Common;
@@ -26,7 +25,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
             {
                 // If a node is selected, enable command if the field is a numeric field or the column is calculated.
                 bool numericField = node.ReportColumn.Fields.Count > 0 ? node.ReportColumn.Fields[0].isNumeric() : false;
-                bool calculatedColumn = node.ReportColumn.ColumnType == AtlasCommon.ColumnType.Calculated;
+                bool calculatedColumn = node.ReportColumn.ColumnType == AtlasCommon.ColumnType.CalculatedField;
                 //enable on numeric field
                 e.CanExecute = numericField ? true : calculatedColumn;
             }

@@ -157,7 +157,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
             if (!SavedQuery.Attributes.TryGetValue(AtlasQueryAttributeName.RootDataArea, out dataAreaID))
             {
                 // For backward compatibility - have not treat this as an error though
-                SavedQuery.Attributes.TryGetValue(AtlasQueryAttributeName.DataArea, out dataAreaID);
+                SavedQuery.Attributes.TryGetValue(AtlasQueryAttributeName.DataAreaId, out dataAreaID);
             }
 
             if (!string.IsNullOrEmpty(dataAreaID))
@@ -317,7 +317,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
             // on".
             switch (query.QueryType)
             {
-                case QueryType.Select:
+                case QueryType.SELECT:
                 case QueryType.SelectConsolidated:
                     // Create dummy node for calculation where the number of outputs = 1
                     TreeViewItem formulaNode = CreateNode_ConfigFormula(query);
@@ -327,7 +327,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
                 case QueryType.CrossTabSummaryOnly:
                 case QueryType.CrossTabConsolidated:
                 case QueryType.CrossTabSummaryOnlyConsolidated:
-                case QueryType.Pivot:
+                case QueryType.PivotTable:
                     // The header is not set back to SUMMATION_ON_FIELDS for other types if this
                     // node is reused.
                     configNode.Header = REPORT_COLUMNS;
@@ -360,7 +360,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
         private static TreeViewItem CreateNode_ConfigColumn(FieldOutputField field)
         {
             // The icon follows the aggregation when there is one, otherwise the field type.
-            string dataType = field.Aggregation == Aggregation.NoAggregation ? 
+            string dataType = field.Aggregation == Aggregation.None ? 
                 field.Type : field.Aggregation.ToString();
             string label = field.Label;
             string name = field.Name;
@@ -395,7 +395,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
             Column calc = null;
             foreach (var column in query.Columns)
             {
-                if (column.ColumnType == ColumnType.Calculation)
+                if (column.ColumnType == ColumnType.CalculatedField)
                 {
                     calc = column;
                     break;
@@ -413,7 +413,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
                 {
                     content = AtlasUserControlHelper.CreateGridFromElements(fieldLabel);
                 }
-                else if (query.QueryType == QueryType.Select)
+                else if (query.QueryType == QueryType.SELECT)
                 {
                     // A calculation over several fields gets no aggregation icon. A single field
                     // shows its aggregation icon, and an empty Fields collection throws.

@@ -12,7 +12,7 @@ using CyriRen.Atlas40.UserControlsWPF.StandAloneControl;
 
 namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
 {
-    public partial class SavedQueryPropertiesControl : UserControl
+    public partial class SavedQueryPropertiesControl : System.Windows.Controls.UserControl
     {
         /// <summary>
         /// SavedQueryProperties uses this as its window title.

@@ -13,7 +13,6 @@ using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.AxType;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.UserControlsWPF.Common;
-using CyriRen.Atlas40.UserControlsWPF.Design.CustomControls;
 
 #endregion
 
@@ -480,7 +479,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
                 if (ColumnPropertiesModel.DraftColumnProperties.IsNumberSequence)
                 {
                     var ds = new DataSource(DataSourceType.Table, STR_DEFAULT_NUMBER_SEQUENCE_TABLE);
-                    field = new FieldOutputField(STR_DEFAULT_NUMBER_SEQUENCE_FIELD, Aggregation.Unknown, false, "Int64", ds);
+                    field = new FieldOutputField(STR_DEFAULT_NUMBER_SEQUENCE_FIELD, Aggregation.None, false, "Int64", ds);
                 }
                 else
                 {

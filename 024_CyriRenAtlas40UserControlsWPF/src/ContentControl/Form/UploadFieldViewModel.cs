@@ -3,12 +3,10 @@ using System.Windows.Controls;
 using CyriRen.Atlas40.AtlasClientServiceAppShared;
 using CyriRen.Atlas40.UserControlsWPF.Common;
 using CyriRen.Atlas40.UserControlsWPF.Common;
-using CyriRen.Atlas40.UserControlsWPF.ContentControl.Form.ViewModel;
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.UserControlsWPF.Common.ViewModel;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommon.AxType;
-using CyriRen.Atlas40.AtlasCommon.AxType.Form;
 
 
 namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form

@@ -287,7 +287,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
                 // An empty result keeps the current cell text. Focus returns to this dialog
                 // whether the pick returns or throws, and any exception is dropped so the dialog
                 // stays open.
-                string cellref = ReferenceHelper.PerformReferenceEdit(dw, "", STR_INSERT_INTO);
+                string cellref = ReferenceHelper.PerformReferenceEdit(MainWindow, "", STR_INSERT_INTO);
                 this.Focus();
 
                 if (!string.IsNullOrEmpty(cellref))

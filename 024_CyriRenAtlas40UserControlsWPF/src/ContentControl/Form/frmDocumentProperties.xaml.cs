@@ -12,7 +12,6 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form {
     using System.Text;
     using CyriRen.Atlas40.AtlasCommon;
     using AtlasCommon.AxType;
-    using AtlasCommon.Constants;
     using System.Collections.Generic;
     using System.ComponentModel;
     /// <summary>

@@ -14,7 +14,6 @@ using CyriRen.Atlas40.AtlasCommon.AxType;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommon.UserInterface;
 using CyriRen.Atlas40.AtlasCommonClient.WPF;
-using CyriRen.Atlas40.AtlasCommon.Utility;
 using CyriRen.Atlas40.AtlasClientServiceAppShared;
 using DataRecord = Infragistics.Windows.DataPresenter.DataRecord;
 
@@ -107,7 +106,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
                 // A COMPANY value that starts with "=" names a host control, and that control's
                 // value is used. Otherwise the ColCompany attribute is used. Company never returns
                 // null, so StartsWith later is safe.
-                if (_query.Attributes.TryGetValue(AtlasQueryAttributeName.COMPANY, out val))
+                if (_query.Attributes.TryGetValue(AtlasQueryAttributeName.Company, out val))
                 {
                     if (!string.IsNullOrEmpty(val) && val.StartsWith("="))
                     {
@@ -268,9 +267,9 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
 
             // The query asks for one row more than the page size. More pages are assumed whenever
             // at least a full page comes back.
-            q.Attributes[AtlasQueryAttributeName.ResultSize] = (_pageLimit + 1).ToString();
+            q.Attributes[AtlasQueryAttributeName.PageLimit] = (_pageLimit + 1).ToString();
             // StartIndex counts from 1. For example, the third page of 20 starts at 41.
-            q.Attributes[AtlasQueryAttributeName.StartIndex] = _pageStartIndex.ToString();
+            q.Attributes[AtlasQueryAttributeName.PageStartIndex] = _pageStartIndex.ToString();
 			
 			QueryResult qr = null;
 			try

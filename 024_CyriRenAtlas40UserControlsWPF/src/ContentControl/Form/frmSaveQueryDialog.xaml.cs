@@ -13,6 +13,7 @@ using CyriRen.Atlas40.AtlasCommonClient.BatchUpload;
 using CyriRen.Atlas40.UserControlsWPF.StandAloneControl;
 using Infragistics.Windows;
 using Infragistics.Windows.DataPresenter;
+using DataConnection = CyriRen.Atlas40.AtlasCommon.Client.DataConnection;
 
 namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
 {
@@ -393,8 +394,8 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
 
         public AtlasSavedQuery GetSavedQueryInfo(string file, bool isShared)
         {
-            // Batch entries carry QueryType.Undefined, since they are not queries.
-            return new AtlasSavedQuery(file, isShared, QueryType.Undefined);
+            // Batch entries carry QueryType.None, since they are not queries.
+            return new AtlasSavedQuery(file, isShared, QueryType.None);
         }
 
         public Dictionary<bool, List<AtlasSavedQuery>> GetSavedQueryList(ClientServiceResilientProxy client)
@@ -436,7 +437,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
             get
             {
                 string savedQueryTitle;
-                if (!_query.Attributes.TryGetValue(AtlasQueryAttributeName.Title,
+                if (!_query.Attributes.TryGetValue(AtlasQueryAttributeName.ReportTitle,
                                                   out savedQueryTitle))
                 {
                     try
@@ -454,7 +455,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
             }
             set
             {
-                _query.Attributes[AtlasQueryAttributeName.Title] = value;
+                _query.Attributes[AtlasQueryAttributeName.ReportTitle] = value;
             }
         }
 
@@ -504,7 +505,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
                 // No SaveLocation attribute counts as Local. Only the exact name of the Shared
                 // enum value counts as shared. There is no setter, so the dialog reads the
                 // location here but never writes it.
-                if (!_query.Attributes.TryGetValue(AtlasQueryAttributeName.SaveLocation,
+                if (!_query.Attributes.TryGetValue(AtlasQueryAttributeName.SAVEDQUERYLOCATION,
                                                    out savedQuerySaveLocation))
                 {
                     // If the query doesn't have any save information, assume that we're

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Input;
-using CyriRen.Atlas40.AtlasCommon.Commands;
 using CyriRen.Atlas40.AtlasCommon.UserInterface;
 
 namespace CyriRen.Atlas40.UserControlsWPF.UserControl.Commands

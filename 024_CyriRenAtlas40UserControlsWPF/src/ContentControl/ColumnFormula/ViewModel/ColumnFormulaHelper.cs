@@ -7,6 +7,7 @@ using CyriRen.Atlas40.AtlasCommon.AxType;
 using CyriRen.Atlas40.AtlasCommon.Client;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommonClient;
+using DataConnection = CyriRen.Atlas40.AtlasCommon.Client.DataConnection;
 using DataSource = CyriRen.Atlas40.AtlasCommon.Type.DataSource;
 using FieldOutputField = CyriRen.Atlas40.AtlasCommon.Type.FieldOutputField;
 
@@ -119,7 +120,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.ColumnFormula.ViewModel
 
         public static Column GetCalculationColumn(this Query query)
         {
-            return query.Columns.Where(col => col.ColumnType == ColumnType.Calculation).FirstOrDefault();
+            return query.Columns.Where(col => col.ColumnType == ColumnType.CalculatedField).FirstOrDefault();
         }
 
         /// <summary>
@@ -161,7 +162,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.ColumnFormula.ViewModel
             Column column = query.GetCalculationColumn();
             if (column == null)
             {
-                column = new Column(ColumnType.Calculation, "", 0);
+                column = new Column(ColumnType.CalculatedField, "", 0);
                 query.Columns.Add(column);
             }
             column.Calculation = calculation;

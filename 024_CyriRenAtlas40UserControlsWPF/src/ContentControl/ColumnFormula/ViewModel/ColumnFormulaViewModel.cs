@@ -8,6 +8,7 @@ using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.Client;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.UserControlsWPF.Common.ViewModel;
+using DataConnection = CyriRen.Atlas40.AtlasCommon.Client.DataConnection;
 using ViewModelBase = CyriRen.Atlas40.UserControlsWPF.Common.ViewModel.ViewModelBase;
 
 namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.ColumnFormula.ViewModel

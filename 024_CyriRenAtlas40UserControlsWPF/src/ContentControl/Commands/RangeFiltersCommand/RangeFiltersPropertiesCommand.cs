@@ -1,8 +1,6 @@
 using System;
 using System.Windows.Input;
-using CyriRen.Atlas40.AtlasClientServiceApp.ServiceAgents.ServiceQueries;
 using CyriRen.Atlas40.AtlasCommon.Exceptions;
-using CyriRen.Atlas40.AtlasCommon.TransferModel;
 using CyriRen.Atlas40.AtlasCommon.UserInterface;
 
 namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Commands.RangeFiltersCommand

@@ -81,7 +81,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Commands.ReportOutput
             {
                 ReportTreeViewItem item = userControl.SelectedNode;
 
-                if (item.ReportNodeType == NodeType.LeafNode && item.ReportColumn != null && item.ReportColumn.ColumnType == ColumnType.FIELD)
+                if (item.ReportNodeType == NodeType.LeafNode && item.ReportColumn != null && item.ReportColumn.ColumnType == ColumnType.AXField)
                 {
                     // Only the first field of the column is checked; a column with no fields would
                     // throw here.

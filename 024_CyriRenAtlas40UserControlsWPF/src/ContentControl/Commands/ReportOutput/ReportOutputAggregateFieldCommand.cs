@@ -5,7 +5,6 @@ using CyriRen.Atlas40.AtlasCommon.UserInterface;
 using CyriRen.Atlas40.UserControlsWPF.Common;
 using CyriRen.Atlas40.AtlasCommon;
 using System.Windows.Controls;
-using CyriRen.Atlas40.AtlasCommon.Metadata;
 namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Commands.ReportOutput
 {
     /// <summary>
@@ -27,7 +26,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Commands.ReportOutput
             AtlasUserContentControlReportColumnSelection ucScrColumnSelection = sender as AtlasUserContentControlReportColumnSelection;
             bool enable = false;
             CommandParameter parameter = e.Parameter as CommandParameter;
-            Aggregation fieldAggregation = Aggregation.NONE;
+            Aggregation fieldAggregation = Aggregation.None;
 
             if (ucScrColumnSelection != null && ucScrColumnSelection.SelectedNode != null)
             {
@@ -39,7 +38,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Commands.ReportOutput
                     // Only leaf nodes directly under a report detail node can be aggregated.
                     if (((ReportTreeViewItem)selectedNode.Parent).ReportNodeType == NodeType.ReportDetail)
                     {
-                        if( selectedNode.ReportColumn != null && selectedNode.ReportColumn.ColumnType ==  ColumnType.FIELD )
+                        if( selectedNode.ReportColumn != null && selectedNode.ReportColumn.ColumnType ==  ColumnType.AXField )
                         {
                             // ALL is only accepted for fields whose first field is numeric; every
                             // other aggregation is accepted for any FIELD column.

@@ -3,8 +3,6 @@ using System.Windows;
 
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.UserInterface;
-using CyriRen.Atlas40.AtlasCommonClient.DataProxies;
-using CyriRen.Atlas40.AtlasCommonClient.Reports;
 
 using CyriRen.Atlas40.UserControlsWPF.Common;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl;

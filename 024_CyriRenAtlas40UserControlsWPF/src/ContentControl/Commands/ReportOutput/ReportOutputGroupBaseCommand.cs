@@ -4,8 +4,6 @@ using CyriRen.Atlas40.AtlasCommon.UserInterface;
 using CyriRen.Atlas40.UserControlsWPF.Common;
 using CyriRen.Atlas40.AtlasCommon;
 using System.Windows.Controls;
-using CyriRen.Atlas40.AtlasCommon.Metadata;
-using CyriRen.Atlas40.AtlasCommon.Criterion;
 
 namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Commands.ReportOutput
 {

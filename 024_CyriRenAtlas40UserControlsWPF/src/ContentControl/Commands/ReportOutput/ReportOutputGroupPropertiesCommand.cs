@@ -4,7 +4,6 @@ using CyriRen.Atlas40.AtlasCommon.UserInterface;
 using CyriRen.Atlas40.UserControlsWPF.Common;
 using CyriRen.Atlas40.AtlasCommon;
 using System.Windows.Controls;
-using CyriRen.Atlas40.AtlasCommon.Metadata;
 
 namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Commands.ReportOutput
 {

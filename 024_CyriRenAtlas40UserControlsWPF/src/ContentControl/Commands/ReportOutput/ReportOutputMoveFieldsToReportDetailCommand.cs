@@ -1,12 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
-using CyriRen.Atlas40.AtlasClientServiceApp.Data;
-using CyriRen.Atlas40.AtlasClientServiceApp.ServiceAgents.ServiceQueries;
-using CyriRen.Atlas40.AtlasClientServiceApp.ServiceAgents.ServiceRequests;
 using CyriRen.Atlas40.AtlasCommon.Exceptions;
-using CyriRen.Atlas40.AtlasCommon.TransferModel;
-using CyriRen.Atlas40.AtlasCommon.TransferModel.Request;
-using CyriRen.Atlas40.UserControlsWPF.ContentControl.ContentTemplates;
 
 namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Commands.ReportOutput
 {

@@ -1,15 +1,12 @@
 using CyriRen.Atlas40.AtlasCommon;
-using CyriRen.Atlas40.AtlasCommon.Comms;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.UserControlsWPF.Common;
 using CyriRen.Atlas40.AtlasCommon.UserInterface;
-using IDEA.WPF.GUIHelpers;
 using System.Windows;
 using System.Windows.Input;
 using Mouse = System.Windows.Input.Mouse;
 using System.Windows.Forms;
 using System.Windows.Controls;
-using CyriRen.Atlas40.AtlasCommon.Auto_Code_Gen.WebService;
 using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl.Commands;
 

@@ -171,8 +171,8 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Commands.TableOutput
 
             // Properties are unavailable in the Word and PowerPoint add-in hosts. Every other host
             // also needs a selected field.
-            e.CanExecute = content.Host.AddInState.HostAppType != HostAppType.WinWordAddIn
-                && content.Host.AddInState.HostAppType != HostAppType.WinPowerPointAddIn
+            e.CanExecute = content.Host.AddInState.HostAppType != HostAppType.Word
+                && content.Host.AddInState.HostAppType != HostAppType.PowerPoint
                 && content.SelectedField != null;
 
             e.Handled = true;

@@ -19,9 +19,9 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.FieldSelector.View
         {
             switch ((DataSourceFetchMode)value)
             {
-                case DataSourceFetchMode.ONE_TO_ONE:
+                case DataSourceFetchMode.OneToOne:
                     return STR_ONE_TO_ONE;
-                case DataSourceFetchMode.ONE_TO_MANY:
+                case DataSourceFetchMode.OneToMany:
                     return STR_ONE_TO_MANY;
                 default:
                     throw new ArgumentOutOfRangeException(value.ToString());
@@ -35,9 +35,9 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.FieldSelector.View
             switch ((string)value)
             {
                 case STR_ONE_TO_ONE:
-                    return DataSourceFetchMode.ONE_TO_ONE;
+                    return DataSourceFetchMode.OneToOne;
                 case STR_ONE_TO_MANY:
-                    return DataSourceFetchMode.ONE_TO_MANY;
+                    return DataSourceFetchMode.OneToMany;
                 default:
                     return null;
             }

@@ -12,7 +12,6 @@ using CyriRen.Atlas40.UserControlsWPF.Common.ViewModel;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl.FieldSelector.ViewModel;
 using DataSource = CyriRen.Atlas40.AtlasCommon.Type.DataSource;
 using CyriRen.Atlas40.AtlasCommon;
-using CyriRen.Atlas40.AtlasCommonClient.Helper;
 
 #endregion
 

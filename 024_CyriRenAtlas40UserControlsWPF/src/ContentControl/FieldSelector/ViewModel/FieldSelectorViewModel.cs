@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Input;
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.Type;
-using CyriRen.Atlas40.AtlasCommon.Utilities;
 using CyriRen.Atlas40.UserControlsWPF.Common.ViewModel;
 
 namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.FieldSelector.ViewModel
@@ -658,7 +657,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.FieldSelector.ViewModel
         /// with the same key already exists, that one is returned and nothing is added.
         /// </summary>
         private DataSourceViewModel CreateDataSourceViewModel(
-            AxType.Aot aot, DataSourceViewModel parentDataSource, string parentFieldKey, string relatedFieldName)
+            AtlasCommon.AxType.Aot aot, DataSourceViewModel parentDataSource, string parentFieldKey, string relatedFieldName)
         {
             string label = CommonHelper.GetAotLabel(aot);
             string name = CommonHelper.GetAotName(aot);

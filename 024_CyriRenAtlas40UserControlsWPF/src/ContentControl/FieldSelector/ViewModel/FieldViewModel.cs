@@ -4,7 +4,6 @@ using System;
 using System.Linq;
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.AxType;
-using CyriRen.Atlas40.AtlasCommon.Metadata;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.UserControlsWPF.Common.ViewModel;
 
@@ -102,7 +101,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.FieldSelector.ViewModel
         /// </summary>
         public Column GetReportColumn()
         {
-            return ReportColumn ?? (ReportColumn = new Column(GetOutputField()));
+            return ReportColumn ?? (ReportColumn = new Column(GetOutputField(), 0));
         }
         
     }

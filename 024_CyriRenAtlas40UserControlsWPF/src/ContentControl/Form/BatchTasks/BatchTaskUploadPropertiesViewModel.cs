@@ -61,7 +61,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form.BatchTasks
             // This field is created here rather than read from the template, and it is tied to the
             // primary data source.
             FieldOutputField field = new FieldOutputField(null, "DataAreaId", "DataAreaId", query.PrimaryDataSource, "String");
-            Column column = new Column(field);
+            Column column = new Column(field, 0);
             ColumnViewModel child = new ColumnViewModel(column, _checkManager);
             _root.AddChild(child);
         }

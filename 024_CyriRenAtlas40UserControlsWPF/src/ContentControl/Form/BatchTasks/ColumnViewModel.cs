@@ -1,5 +1,5 @@
 using System;
-using CyriRen.Atlas40.UserControlsWPF.BatchTaskDesigner;
+using BatchTaskDesigner;
 using CyriRen.Atlas40.AtlasCommonClient.BatchUpload;
 using CyriRen.Atlas40.AtlasCommon.Type;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using DevComponents.WpfEditors;
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.Client;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl.BatchTasks;

@@ -8,6 +8,7 @@ using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.UserControlsWPF.ContentControl.Form;
 using CyriRen.Atlas40.UserControlsWPF.StandAloneControl.DataSourceDesigner.ViewModel;
+using DataConnection = CyriRen.Atlas40.AtlasCommon.Client.DataConnection;
 
 namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl.DataSourceDesigner.View
 {

@@ -1,0 +1,28 @@
+namespace CyriRen.Atlas40.UserControlsWPF
+{
+    /// <summary>
+    /// The kinds of node in a report layout tree (title, groups, details, totals, cross-tab
+    /// column basis, TopN basis) and in the field trees.
+    /// </summary>
+    public enum NodeType
+    {
+        // 0: the top-level "Totals" node; callers test (int)ReportNodeType == 0 for it.
+        Totals,
+        Blank,
+        Text,
+        LeafNode,
+        Managed,
+        ReportTitle,
+        ReportGroup,
+        NewGroup,
+        ReportDetail,
+        ReportGroupTotal,
+        ReportTotal,
+        Aggregation,
+        ColumnBasis,
+        ColumnBasisChild,
+        CrossTabReportGroupTotal,
+        CrossTabReportTotal,
+        TopNBasis
+    }
+}
