@@ -16,15 +16,14 @@ namespace Client.Tests
     /// <summary>
     /// The AX data service (071) in-process on its stand-in, at the address the client's server proxy
     /// calls (net.tcp://localhost:port/AtlasServerService), behind a management double that accepts the
-    /// session; and the client service hosted on its named pipe the way the client (046's
-    /// ServiceHostUtility.InitializeServiceHost) hosts it, on a pipe of its own: the client's pipe name
-    /// ends in MachineInfo.GenerateHash, which reads WMI, not there under Mono. Named-pipe client
-    /// channels don't work under Mono either, so the tests call the hosted service object itself.
+    /// session; and the client service object created as the client (046's
+    /// ServiceHostUtility.InitializeServiceHost) creates it. Its pipe name ends in MachineInfo.GenerateHash,
+    /// which reads WMI, and named-pipe client channels don't work under Mono (an open pipe host also
+    /// crashed Mono's test host at unload), so the tests call the service object itself.
     /// </summary>
     public sealed class ClientServiceHost : IDisposable
     {
         private readonly ServiceHost<AtlasServerService> _axHost;
-        private readonly ServiceHost<AtlasClientService> _clientHost;
 
         public int AxPort { get; }
         public AtlasClientService Client { get; }
@@ -39,16 +38,11 @@ namespace Client.Tests
 
             var connectionSettings = new ConnectionSettings();
             Client = new AtlasClientService(connectionSettings, Guid.NewGuid(), (License)null);
-            _clientHost = new ServiceHost<AtlasClientService>(Client, new Uri("net.pipe://localhost/Global/Atlas6/ClientService/_" + Guid.NewGuid().ToString("N")));
-            _clientHost.Description.ApplyMaxItemsInObjectGraphBehavior();
-            foreach (var ep in _clientHost.Description.Endpoints) ep.Binding = ClientService.NamedPipeBinding(connectionSettings);
-            _clientHost.AddErrrHandler(new ErrorHandler());
-            _clientHost.Open();
         }
 
         public void Dispose()
         {
-            Atlas6Service.Close(_clientHost, _axHost);
+            Atlas6Service.Close(_axHost);
         }
     }
 }
