@@ -19,9 +19,10 @@ namespace ClientApp.Tests
 {
     /// <summary>
     /// What the client's log-on sets up, as far as Mono lets it: the AX data service (071) in-process
-    /// on its stand-in behind a management double that accepts the session, and 048's client service.
-    /// The client's pipe name ends in MachineInfo.GenerateHash, which reads WMI, and named-pipe client
-    /// channels don't work under Mono, so the service is hosted on net.tcp, and
+    /// on its stand-in behind a management double that accepts the session, and 048's client service
+    /// hosted on its named pipe as ServiceHostUtility.InitializeServiceHost hosts it (on a pipe of its
+    /// own: the client's pipe name ends in MachineInfo.GenerateHash, which reads WMI, not there under
+    /// Mono). Named-pipe client channels don't work under Mono, so the host also serves net.tcp, and
     /// the client proxy the view models reach through 047's ClientService is handed in where 047
     /// resolves it, its Unity container: a ClientServiceResilientProxy whose channel is net.tcp (its
     /// constructor is skipped: it builds the pipe address from MachineInfo.GenerateHash).
@@ -46,6 +47,7 @@ namespace ClientApp.Tests
             Client = new AtlasClientService(connectionSettings, Guid.NewGuid(), (License)null);
             string tcp = string.Format("net.tcp://localhost:{0}/ClientService", Ports.Free());
             ClientHost = new ServiceHost<AtlasClientService>(Client);
+            ClientHost.AddServiceEndpoint(typeof(IAtlasClientService), ClientService.NamedPipeBinding(connectionSettings), "net.pipe://localhost/Global/Atlas6/ClientService/_" + Guid.NewGuid().ToString("N"));
             ClientHost.AddServiceEndpoint(typeof(IAtlasClientService), Atlas6Service.Binding(), tcp);
             ClientHost.Description.ApplyMaxItemsInObjectGraphBehavior();
             ClientHost.AddErrrHandler(new ErrorHandler());
