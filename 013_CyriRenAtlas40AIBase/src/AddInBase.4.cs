@@ -620,7 +620,7 @@ namespace CyriRen.Atlas40.AIBase
                 _l = AtlasUserControlIO.SavedQueryLocation.Local.ToString();
             }
 
-            bool isNetworkQuery = _l.Equals(AtlasUserControlIO.SavedQueryLocation.Network.ToString());
+            bool isNetworkQuery = _l.Equals(AtlasUserControlIO.SavedQueryLocation.Shared.ToString());
             query.Attributes.TryGetValue(AtlasQueryAttributeName.QUERYNAME, out var _s);
             // A query that already has a name is saved straight to that name. Otherwise a save
             // dialog docked to the active control asks for one.
@@ -666,7 +666,7 @@ namespace CyriRen.Atlas40.AIBase
                 {
                     control.Obc = SaveQuery;
                     control.Abc = SaveQuery;
-                    control.TaskPaneMode = AtlasUserControlBase.TaskPaneModes.Designer;
+                    control.TaskPaneMode = AtlasUserControlBase.TaskPaneModes.DesignMode;
 
                     // The designer pane is created on first use, before the control is hosted in
                     // it.

@@ -552,7 +552,7 @@ namespace CyriRen.Atlas40.AIBase
                 Query drillDownQuery = AtlasUserControlIO.GetDefaultDrillDownQuery(Client(), query);
                 if (drillDownQuery == null || ValidateQueryDataConnection(query))
                 {
-                    DrillDownViewer.ShowDrillDown(Client(), _userSettings, query, drillDownQuery);
+                    DrillDownViewer.ShowDrillDown(Client(), _userSettings, query, drillDownQuery, true);
                 }
                 // The wait cursor is restored only on normal completion; an exception from the
                 // lookup or the viewer leaves it unchanged.

@@ -20,6 +20,7 @@ namespace CyriRen.Atlas40.AtlasCommon
         MetaData,
         DETAILTOTALS,
         Output,
-        ClientPropertyBound
+        ClientPropertyBound,
+        Aggregate
     }
 }

@@ -18,6 +18,8 @@ namespace CyriRen.Atlas40.AtlasCommon
         Cache,
         Map,
         Range,
-        Postcache
+        Postcache,
+        External,
+        Temporary
     }
 }

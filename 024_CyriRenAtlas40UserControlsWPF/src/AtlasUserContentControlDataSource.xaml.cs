@@ -347,9 +347,9 @@ namespace CyriRen.Atlas40.UserControlsWPF
             // Include commands
             MENU_INCLUDE_PIVOTTABLE = STR_INCLUDE + ": " + ClientHelper.GetQueryTypeLabel(QueryType.PivotTable);
             MENU_INCLUDE_CROSSTAB = STR_INCLUDE + ": " + ClientHelper.GetQueryTypeLabel(QueryType.CrossTab);
-            MENU_INCLUDE_SUMMARY = STR_INCLUDE + ": " + ClientHelper.GetQueryTypeLabel(QueryType.Summary);
-            MENU_INCLUDE_LIST = STR_INCLUDE + ": " + ClientHelper.GetQueryTypeLabel(QueryType.List);
-            MENU_INCLUDE_APPEND = STR_INCLUDE + ":" + ClientHelper.GetQueryTypeLabel(QueryType.Append);
+            MENU_INCLUDE_SUMMARY = STR_INCLUDE + ": " + ClientHelper.GetQueryTypeLabel(QueryType.ReportSummary);
+            MENU_INCLUDE_LIST = STR_INCLUDE + ": " + ClientHelper.GetQueryTypeLabel(QueryType.ReportList);
+            MENU_INCLUDE_APPEND = STR_INCLUDE + ":" + ClientHelper.GetQueryTypeLabel(QueryType.Insert);
             MENU_INCLUDE_TABLE_COLUMNS = STR_INCLUDE + ":" + ClientHelper.GetQueryTypeLabel(QueryType.TableColumns);
             MENU_INCLUDE_FIND_REPLACE = STR_INCLUDE + ":" + ClientHelper.GetQueryTypeLabel(QueryType.FindReplace);
         }
@@ -568,8 +568,8 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
             // Set icon for include
             miView_IncludePivotTable.Icon = AtlasUserControlHelper.Icon(ClientUtility.ImageGet(((QueryType)QueryType.PivotTable).ToString()));
-            miView_IncludeSummary.Icon = AtlasUserControlHelper.Icon(ClientUtility.ImageGet(((QueryType)QueryType.Summary).ToString()));
-            miView_IncludeList.Icon = AtlasUserControlHelper.Icon(ClientUtility.ImageGet(((QueryType)QueryType.List).ToString()));
+            miView_IncludeSummary.Icon = AtlasUserControlHelper.Icon(ClientUtility.ImageGet(((QueryType)QueryType.ReportSummary).ToString()));
+            miView_IncludeList.Icon = AtlasUserControlHelper.Icon(ClientUtility.ImageGet(((QueryType)QueryType.ReportList).ToString()));
             miView_IncludeCrossTab.Icon = AtlasUserControlHelper.Icon(ClientUtility.ImageGet(((QueryType)QueryType.CrossTab).ToString()));
         }
 
@@ -663,7 +663,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
             // Append, TableColumns and FindReplace hosts open the pane in table-upload designer
             // mode, and every other query type opens in reporting mode.
-            if (_host.QueryType.Equals(QueryType.Append) ||
+            if (_host.QueryType.Equals(QueryType.Insert) ||
                 _host.QueryType.Equals(QueryType.TableColumns) ||
                 _host.QueryType.Equals(QueryType.FindReplace))
             {
@@ -1649,7 +1649,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                     if (mi != null)
                     {
                         Query query = savedQueryTvi.Query;
-                        if (query.QueryType == QueryType.List || query.QueryType == QueryType.Summary)
+                        if (query.QueryType == QueryType.ReportList || query.QueryType == QueryType.ReportSummary)
                         {
                             mi.Visibility = Visibility.Visible;
                             mi.IsChecked = savedQueryTvi.IsEqual(_userSettings.ReportSettings.GetDrillDownQuery(_host.Client.ConfigName(), query.DataConnection.Name, savedQueryTvi.DataSourceName));
@@ -2464,7 +2464,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 if (source != null)
                 {
                     Query query = source.Query;
-                    AtlasUserControlIO.SaveQuery(query, query.Attributes[AtlasQueryAttributeName.Title], ((QueryType)_host.QueryType).ToString(), true, DataConnectionSelected);
+                    AtlasUserControlIO.SaveQuery(query, query.Attributes[AtlasQueryAttributeName.ReportTitle], ((QueryType)_host.QueryType).ToString(), true, DataConnectionSelected);
                     RefreshList_SavedQueries();
                 }
             }
@@ -2484,7 +2484,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                     Query query = savedQuerySource.Query;
                     // Save comes before delete: if saving to the shared scope throws, the private
                     // file stays.
-                    AtlasUserControlIO.SaveQuery(query, query.Attributes[AtlasQueryAttributeName.Title], ((QueryType)_host.QueryType).ToString(), true, DataConnectionSelected);
+                    AtlasUserControlIO.SaveQuery(query, query.Attributes[AtlasQueryAttributeName.ReportTitle], ((QueryType)_host.QueryType).ToString(), true, DataConnectionSelected);
                     AtlasUserControlIO.DeleteSavedQuery(savedQuerySource.QueryFilename, false, DataConnectionSelected);
 
                     DataSourceTVI tvi = FindNode_DataSource(savedQuerySource.DataSourceName);
@@ -2513,7 +2513,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                     Query query = savedQuerySource.Query;
                     // Save comes before delete: if saving to the private scope throws, the shared
                     // file stays.
-                    AtlasUserControlIO.SaveQuery(query, query.Attributes[AtlasQueryAttributeName.Title], ((QueryType)_host.QueryType).ToString(), false, DataConnectionSelected);
+                    AtlasUserControlIO.SaveQuery(query, query.Attributes[AtlasQueryAttributeName.ReportTitle], ((QueryType)_host.QueryType).ToString(), false, DataConnectionSelected);
                     AtlasUserControlIO.DeleteSavedQuery(savedQuerySource.QueryFilename, true, DataConnectionSelected);
                     
                     DataSourceTVI tvi = FindNode_DataSource(savedQuerySource.DataSourceName);
@@ -2539,7 +2539,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 if (source != null)
                 {
                     Query query = source.Query;
-                    AtlasUserControlIO.SaveQuery(query, query.Attributes[AtlasQueryAttributeName.Title], ((QueryType)_host.QueryType).ToString(), false, DataConnectionSelected);
+                    AtlasUserControlIO.SaveQuery(query, query.Attributes[AtlasQueryAttributeName.ReportTitle], ((QueryType)_host.QueryType).ToString(), false, DataConnectionSelected);
                     RefreshList_SavedQueries();
                 }
             }
@@ -2603,8 +2603,8 @@ namespace CyriRen.Atlas40.UserControlsWPF
                     Query query = AtlasUserControlIO.LoadQuery(savedQuery.QueryFilename, savedQuery.IsShared, DataConnectionSelected);
                     if (query != null)
                     {
-                        query.Attributes[AtlasQueryAttributeName.Title] = query.Attributes[AtlasQueryAttributeName.Title] + " - Copy";
-                        AtlasUserControlIO.SaveQuery(query, query.Attributes[AtlasQueryAttributeName.Title], query.QueryType.ToString(), savedQuery.IsShared, DataConnectionSelected);
+                        query.Attributes[AtlasQueryAttributeName.ReportTitle] = query.Attributes[AtlasQueryAttributeName.ReportTitle] + " - Copy";
+                        AtlasUserControlIO.SaveQuery(query, query.Attributes[AtlasQueryAttributeName.ReportTitle], query.QueryType.ToString(), savedQuery.IsShared, DataConnectionSelected);
                     }
                     RefreshList_SavedQueries();
                 }
@@ -3194,8 +3194,8 @@ namespace CyriRen.Atlas40.UserControlsWPF
                         string oldFilename = savedQueryTVI.QueryFilename;
                         string queryName = tvEdit.Text;
                         Query q = AtlasUserControlIO.LoadQuery(oldFilename, savedQueryTVI.IsShared, DataConnectionSelected);
-                        q.Attributes[AtlasQueryAttributeName.Title] = queryName;
-                        AtlasUserControlIO.SaveQuery(q, q.Attributes[AtlasQueryAttributeName.Title], q.QueryType.ToString(), savedQueryTVI.IsShared, DataConnectionSelected);
+                        q.Attributes[AtlasQueryAttributeName.ReportTitle] = queryName;
+                        AtlasUserControlIO.SaveQuery(q, q.Attributes[AtlasQueryAttributeName.ReportTitle], q.QueryType.ToString(), savedQueryTVI.IsShared, DataConnectionSelected);
                         bool isShared = savedQueryTVI.IsShared;
                         AtlasUserControlIO.DeleteSavedQuery(oldFilename, isShared, DataConnectionSelected);
                     }
@@ -4039,7 +4039,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 if (savedQueryTvi != null && savedQueryTvi.Query != null)
                 {
                     Query query = savedQueryTvi.Query;
-                    if (query.QueryType == QueryType.List || query.QueryType == QueryType.Summary)
+                    if (query.QueryType == QueryType.ReportList || query.QueryType == QueryType.ReportSummary)
                     {
                         miQuery_DrillDownDefault.Visibility = Visibility.Visible;
                         miQuery_DrillDownDefault.IsChecked = savedQueryTvi.IsEqual(_userSettings.ReportSettings.GetDrillDownQuery(_host.Client.ConfigName(), query.DataConnection.Name, savedQueryTvi.DataSourceName));
@@ -4262,7 +4262,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
             Query queryAppend = new QueryImpl();
             queryAppend.AddDataSource(new DataSource(DataSourceType.Table, "CustTrans", "Customer Transactions", 0));
-            queryAppend.QueryType = QueryType.Append;
+            queryAppend.QueryType = QueryType.Insert;
             queryAppend.Attributes.Add(AtlasQueryAttributeName.ReportTitle, "Fake template append");
 
             FieldString fieldCompany = new FieldString("TestCompany", queryAppend.PrimaryDataSource, "AccountNum");

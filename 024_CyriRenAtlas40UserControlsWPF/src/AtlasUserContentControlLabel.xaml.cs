@@ -159,7 +159,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
             query.QueryType = QueryType.Label;
             query.DataConnection.Name = GetConnectionName();
             query.Attributes[AtlasQueryAttributeName.Label] = txtBoxCode.Text;
-            query.Attributes[AtlasQueryAttributeName.LabelLanguage] = txtBoxLanguage.Text;
+            query.Attributes[AtlasQueryAttributeName.Language] = txtBoxLanguage.Text;
         }
         /// <summary>
         /// _query is kept so that later GetConnectionName calls use this query's connection. An
@@ -168,7 +168,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
         public void LabelQueryUpdated(Query query)
         {
             String labelId = query.Attributes[AtlasQueryAttributeName.Label];
-            String language = query.Attributes[AtlasQueryAttributeName.LabelLanguage];
+            String language = query.Attributes[AtlasQueryAttributeName.Language];
             _query = query;
             txtBoxCode.Text = labelId;
             if (!String.IsNullOrEmpty(language))

@@ -98,7 +98,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
             // Keys are display labels, so two types that share a label would make Add throw a
             // duplicate-key error.
-            filterQueryTypes.Add(STR_ALL, QueryType.Unknown);
+            filterQueryTypes.Add(STR_ALL, QueryType.None);
             filterQueryTypes.Add(STR_CROSSTAB, QueryType.CrossTab);
             filterQueryTypes.Add(STR_EXCEL, QueryType.Excel);
             filterQueryTypes.Add(STR_REPORT, QueryType.Report);
@@ -145,7 +145,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
         {
             if (_contentGroup != null)
             {
-                AtlasContentGroup.GroupBy[] navList = { AtlasContentGroup.GroupBy.ContentGroup, AtlasContentGroup.GroupBy.Location, AtlasContentGroup.GroupBy.Category };
+                AtlasContentGroup.GroupBy[] navList = { AtlasContentGroup.GroupBy.DataSource, AtlasContentGroup.GroupBy.Location, AtlasContentGroup.GroupBy.QueryType };
 
                 // The order of navList must match the tab order of NavigationPane, since the
                 // selected index picks the grouping.
@@ -168,9 +168,9 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 string nodeName = _tviToNameMap[node].Name;
                 QueryType contentType = _tviToNameMap[node].QueryType;
 
-                // Unknown is the "show all" entry, so it matches every content type; any other
+                // None is the "show all" entry, so it matches every content type; any other
                 // value needs an exact match.
-                result = (filterType != QueryType.Unknown && (filterType == contentType)) || (filterType == QueryType.Unknown);
+                result = (filterType != QueryType.None && (filterType == contentType)) || (filterType == QueryType.None);
                 result &= filterText == string.Empty || nodeName.ToLower().Contains(filterText);
             }
             else
@@ -254,9 +254,9 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
                 string qType = _contentGroup.GetGroupValue(node.Name, AtlasContentGroup.GroupBy.QueryType);
 
-                // An empty type string maps to Unknown; any other value must be a QueryType member
+                // An empty type string maps to None; any other value must be a QueryType member
                 // name, or Enum.Parse throws.
-                QueryType contentType = qType == string.Empty ? QueryType.Unknown : (QueryType)Enum.Parse(typeof(QueryType), qType);
+                QueryType contentType = qType == string.Empty ? QueryType.None : (QueryType)Enum.Parse(typeof(QueryType), qType);
 
                 // Only content items are added to the map; Compare, filtering, double-click and
                 // delete all use this to tell content apart from groups.
@@ -304,11 +304,11 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 // unknown content type should come before everything else
                 if (t1Entry.QueryType != t2Entry.QueryType)
                 {
-                    if (t1Entry.QueryType == QueryType.Unknown)
+                    if (t1Entry.QueryType == QueryType.None)
                     {
                         return -1;
                     }
-                    if (t2Entry.QueryType == QueryType.Unknown)
+                    if (t2Entry.QueryType == QueryType.None)
                     {
                         return 1;
                     }
@@ -337,12 +337,12 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
             switch (GroupBy)
             {
-                case AtlasContentGroup.GroupBy.ContentGroup:
+                case AtlasContentGroup.GroupBy.DataSource:
                     // Group headers are labelled with the Label attribute of the table of the same
                     // name, e.g. "Customers (CustTable)".
                     if (!isContent && contentName != string.Empty)
                     {
-                        labelPrint = _host.Client.AotTable(contentName).Attributes["Label"];
+                        labelPrint = _host.Client.AotTable(_host.DataConnectionSelected.ConnectionName, contentName, false).Attributes["Label"];
                         formatText = "{0} ({1})"; // replace hyphen with parenthesis
                     }
                     else
@@ -353,7 +353,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 case AtlasContentGroup.GroupBy.Location:
                     labelPrint = _contentGroup.GetGroupValue(contentName, AtlasContentGroup.GroupBy.QueryType);
                     break;
-                case AtlasContentGroup.GroupBy.Category:
+                case AtlasContentGroup.GroupBy.QueryType:
                     labelPrint = _contentGroup.GetGroupValue(contentName, AtlasContentGroup.GroupBy.Location);
                     break;
             }

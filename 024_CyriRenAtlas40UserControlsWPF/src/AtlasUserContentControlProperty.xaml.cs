@@ -107,7 +107,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
         /// </summary>
         private void PropertyUpdateQuery(Query query)
         {
-            query.QueryType = QueryType.Properties;
+            query.QueryType = QueryType.Property;
 
             //Saving the property type
             query.Attributes[AtlasQueryAttributeName.PropertySource] = ((ComboBoxItem)comboBoxSource.SelectedItem).Tag.ToString();
@@ -147,7 +147,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
             // Stays empty for top-level tree items and for grid sources.
             query.Attributes[AtlasQueryAttributeName.PropertyParentTable] = parentTable;
             query.Attributes[AtlasQueryAttributeName.PropertyNameToReturn] = comboBoxProperty.Text;
-            query.Attributes[AtlasQueryAttributeName.PropertyLanguage] = txtBoxBoxLanguage.Text;
+            query.Attributes[AtlasQueryAttributeName.Language] = txtBoxBoxLanguage.Text;
         }
 
         #region UI EventHandlers
@@ -501,7 +501,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
             if (this.IsVisible)
             {
                 // Showing this panel switches the host to a properties query.
-                _host.QueryType = QueryType.Properties;
+                _host.QueryType = QueryType.Property;
             }
         }
         #endregion

@@ -738,7 +738,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
                     var child = new ReportTreeViewItem(iconName, label, NodeType.LeafNode);
                     child.Ds = filterItem.Ds;
-                    var outputField = new FieldOutputField(filterField.Name, Aggregation.Undefined, false, filterField.Attributes["Type"], label, filterItem.Ds);
+                    var outputField = new FieldOutputField(filterField.Name, Aggregation.None, false, filterField.Attributes["Type"], label, filterItem.Ds);
 
                     child.ReportColumn = new Column(outputField, 0);
                     root.Items.Add(child);
@@ -789,16 +789,16 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 PopulateRangeFiltersFromQuery(query);
             }
 
-            // Both attributes exist after this call. So AddDataAreaID always finds COMPANY_NAME on
+            // Both attributes exist after this call. So AddDataAreaID always finds CompanyName on
             // a query that has passed through here and does not fall back to FILTER.
             if (!query.Attributes.ContainsKey(AtlasQueryAttributeName.FILTER))
             {
                 query.Attributes.Add(AtlasQueryAttributeName.FILTER, string.Empty);
             }
 
-            if (!query.Attributes.ContainsKey(AtlasQueryAttributeName.COMPANY_NAME))
+            if (!query.Attributes.ContainsKey(AtlasQueryAttributeName.CompanyName))
             {
-                query.Attributes.Add(AtlasQueryAttributeName.COMPANY_NAME, string.Empty);
+                query.Attributes.Add(AtlasQueryAttributeName.CompanyName, string.Empty);
             }
 
             AtlasUserContentControlReportColumnSelection.UpdateNewQueryDataSource(_query, query);
@@ -812,7 +812,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 String criteria = tempField.Criteria;
                 Field curTempField = tempField.FilterField;
 
-                // DataAreaId is never stored as a range. Its criteria goes to COMPANY_NAME, with
+                // DataAreaId is never stored as a range. Its criteria goes to CompanyName, with
                 // null becoming empty. It goes to FILTER only when it is not a formula, so a
                 // formula leaves FILTER at its earlier value.
                 if (curTempField.Name.Equals("DataAreaId"))
@@ -821,7 +821,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                     {
                         criteria = string.Empty;
                     }
-                    query.Attributes[AtlasQueryAttributeName.COMPANY_NAME] = criteria;
+                    query.Attributes[AtlasQueryAttributeName.CompanyName] = criteria;
                     if (!criteria.StartsWith(CRITERIA_PREFIX))
                     {
 
@@ -1587,7 +1587,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
                 // The file name without its extension becomes the filter name shown in
                 // txtFileName.
-                tempQuery.Attributes[AtlasQueryAttributeName.NAME] = System.IO.Path.GetFileNameWithoutExtension(fileName);
+                tempQuery.Attributes[AtlasQueryAttributeName.Name] = System.IO.Path.GetFileNameWithoutExtension(fileName);
 
                 LoadSavedFilter(tempQuery);
                 UpdateSavedFiltersList();
@@ -1631,8 +1631,8 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 string title = name.Split('.')[0];
                 string desc = txtDescription.Text;
 
-                _query.Attributes[AtlasQueryAttributeName.NAME] = title;
-                _query.Attributes[AtlasQueryAttributeName.DESCRIPTION] = desc;
+                _query.Attributes[AtlasQueryAttributeName.Name] = title;
+                _query.Attributes[AtlasQueryAttributeName.Description] = desc;
 
                 SaveFilter(title, desc,
                     false, fileName);
@@ -1657,7 +1657,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
                 if (tempQuery != null)
                 {
-                    string desc = tempQuery.Attributes[AtlasQueryAttributeName.DESCRIPTION];
+                    string desc = tempQuery.Attributes[AtlasQueryAttributeName.Description];
 
                     // Save this file again to create a new one
                     string directoryName = System.IO.Path.GetDirectoryName(selectedFileName);
@@ -1744,11 +1744,11 @@ namespace CyriRen.Atlas40.UserControlsWPF
             //Are we not allowed to load for other datasource
             if (query.PrimaryDataSource.Name == _query.PrimaryDataSource.Name)
             {
-                txtFileName.Text = query.Attributes[AtlasQueryAttributeName.NAME];
+                txtFileName.Text = query.Attributes[AtlasQueryAttributeName.Name];
                 string desc = string.Empty;
-                if (query.Attributes.ContainsKey(AtlasQueryAttributeName.DESCRIPTION))
+                if (query.Attributes.ContainsKey(AtlasQueryAttributeName.Description))
                 {
-                    desc = query.Attributes[AtlasQueryAttributeName.DESCRIPTION];
+                    desc = query.Attributes[AtlasQueryAttributeName.Description];
                 }
                 txtDescription.Text = desc;
 
@@ -1825,11 +1825,11 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 fields.Insert(0, dataAreaIDField);
 
 
-                // COMPANY_NAME takes precedence over FILTER. When neither attribute exists, the
+                // CompanyName takes precedence over FILTER. When neither attribute exists, the
                 // row keeps its current criteria.
-                if (query.Attributes.ContainsKey(AtlasQueryAttributeName.COMPANY_NAME))
+                if (query.Attributes.ContainsKey(AtlasQueryAttributeName.CompanyName))
                 {
-                    dataAreaIDField.Criteria = query.Attributes[AtlasQueryAttributeName.COMPANY_NAME];
+                    dataAreaIDField.Criteria = query.Attributes[AtlasQueryAttributeName.CompanyName];
                 }
                 else if (query.Attributes.ContainsKey(AtlasQueryAttributeName.FILTER))
                 {
@@ -1875,8 +1875,8 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 // Passing true keeps fields without criteria in the saved query, so the same rows
                 // come back on load.
                 UpdateQueryRanges(true, _query);
-                _query.Attributes[AtlasQueryAttributeName.NAME] = title;
-                _query.Attributes[AtlasQueryAttributeName.DESCRIPTION] = desc;
+                _query.Attributes[AtlasQueryAttributeName.Name] = title;
+                _query.Attributes[AtlasQueryAttributeName.Description] = desc;
 
                 if (fileName != null && !fileName.Equals(string.Empty))
                 {
@@ -2026,7 +2026,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
             if (tempQuery != null)
             {
-                tempQuery.Attributes[AtlasQueryAttributeName.NAME] = System.IO.Path.GetFileNameWithoutExtension(fileName);
+                tempQuery.Attributes[AtlasQueryAttributeName.Name] = System.IO.Path.GetFileNameWithoutExtension(fileName);
                 // Cleared so that a later Save or Save Shared from the context menu opens the save
                 // dialog instead of writing to a file opened earlier.
                 CurrentFileName = string.Empty;

@@ -461,7 +461,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
             else
             {
                 mode = 1;
-                string table = _query.PrimaryDataSource;
+                string table = _query.PrimaryDataSource.Name;
             }
             // The dialog calls UpdateSelectedSnapShots, which applies the result to the list of
             // whichever root is selected at that moment.

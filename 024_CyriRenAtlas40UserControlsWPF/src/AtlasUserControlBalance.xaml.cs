@@ -35,7 +35,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
             // Content is set only after the design controls are rebuilt.
             this.Content = this.MainGrid;
-            this.QueryType = QueryType.BalanceQueryReport;
+            this.QueryType = QueryType.Balance;
         }
     }
 }

@@ -208,9 +208,9 @@ namespace CyriRen.Atlas40.UserControlsWPF
             HostWindowActivate += new AtlasUserControlBaseApplicationWindowActivate(ContentRefresh);
             // populate dictionary with labels for query types
             _queryTypeToLabel.Add(QueryType.SimpleList,ContentControl.AtlasUserContentControlReportColumnSelection.SIMPLE_LIST_STYLE);
-            _queryTypeToLabel.Add(QueryType.Summary, ContentControl.AtlasUserContentControlReportColumnSelection.SUMMARY_STYLE);
+            _queryTypeToLabel.Add(QueryType.ReportSummary, ContentControl.AtlasUserContentControlReportColumnSelection.SUMMARY_STYLE);
             _queryTypeToLabel.Add(QueryType.CrossTab, ContentControl.AtlasUserContentControlReportColumnSelection.CROSS_TAB_STYLE);
-            _queryTypeToLabel.Add(QueryType.Pivot, ContentControl.AtlasUserContentControlReportColumnSelection.PIVOT_STYLE);
+            _queryTypeToLabel.Add(QueryType.PivotTable, ContentControl.AtlasUserContentControlReportColumnSelection.PIVOT_STYLE);
             _queryTypeToLabel.Add(QueryType.Cache, STR_CACHE);
             _queryTypeToLabel.Add(QueryType.TopN, STR_TOPN);
             _queryTypeToLabel.Add(QueryType.Label, STR_LABEL);

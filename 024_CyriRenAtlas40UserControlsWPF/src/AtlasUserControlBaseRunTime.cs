@@ -120,7 +120,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
             this.DataConnectionSelected = dc;
             // index is the offset of the first snapshot pane. It is 1 when the lookup pane takes
             // pane 0.
-            Boolean isLookup = query.QueryType.Equals(QueryType.AtlasLookup);
+            Boolean isLookup = query.QueryType.Equals(QueryType.Lookup);
 
             //first case for lookup Dataview
             if (isLookup)
@@ -231,7 +231,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                     // first case
                     if (count.Equals(0) && index.Equals(1))
                     {
-                        String label = ClientHelper.GetQueryTypeLabel(QueryType.AtlasLookup);
+                        String label = ClientHelper.GetQueryTypeLabel(QueryType.Lookup);
                         NavigationPaneHelper.SetHeaderText(newPaneItems[count], label);
                         NavigationPaneHelper.SetIcon(newPaneItems[count], ((ClientUtility.ImageStringGet(label, ClientUtility.ImageSize._24, ClientUtility.ImageType.Query))));
                         NavigationPaneHelper.SetSmallIcon(newPaneItems[count], ((ClientUtility.ImageStringGet(label, ClientUtility.ImageSize._16, ClientUtility.ImageType.Query))));
@@ -245,7 +245,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                         {
                             QueryType snapQueryType = q.QueryType;
                             String snapQueryAttributeLabel = null;
-                            // Header falls back in order: a non-empty PANE_HEADER, then QNAME. The
+                            // Header falls back in order: a non-empty PANE_HEADER, then QUERYNAME. The
                             // outer query's LABEL is written onto the snapshot query first.
                             if (q.Attributes.TryGetValue(AtlasQueryAttributeName.PANE_HEADER, out snapQueryAttributeLabel))
                             {
@@ -260,7 +260,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
                             if (snapQueryAttributeLabel == null)
                             {
-                                q.Attributes.TryGetValue(AtlasQueryAttributeName.QNAME, out snapQueryAttributeLabel);
+                                q.Attributes.TryGetValue(AtlasQueryAttributeName.QUERYNAME, out snapQueryAttributeLabel);
                             }
 
                             NavigationPaneHelper.SetHeaderText(newPaneItems[count], snapQueryAttributeLabel);

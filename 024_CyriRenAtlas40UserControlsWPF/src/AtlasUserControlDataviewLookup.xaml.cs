@@ -41,7 +41,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
             ContentControlAdd(this.RunTimeControl);
             // Marks this panel as a lookup panel.
-            QueryType = QueryType.AtlasLookup;
+            QueryType = QueryType.Lookup;
         }
         #endregion
 

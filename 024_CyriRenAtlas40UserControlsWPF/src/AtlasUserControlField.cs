@@ -18,7 +18,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
             string name, string label, string type, int id)
         {
             _fieldOutputField = new FieldOutputField(name,
-                AtlasCommon.Aggregation.UGRD, false,
+                AtlasCommon.Aggregation.None, false,
                 type, label,
                 dataSource);
         }
@@ -117,7 +117,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
         public AtlasUserControlField(string label, string name, string value, string help, int id, string type)
         {
-            _fieldOutputField = new FieldOutputField(label,name, type, AtlasCommon.Aggregation.UGRD,
+            _fieldOutputField = new FieldOutputField(label,name, type, AtlasCommon.Aggregation.None,
                 false);
             _value = value;
             _helpText = help;

@@ -66,18 +66,18 @@ namespace CyriRen.Atlas40.UserControlsWPF
              {
                 { QueryType.Balance.ToString(), string.Format("{0}{1}", AtlasExtension, "Balance") },
                 { QueryType.Table.ToString(), string.Format("{0}{1}", AtlasExtension, "Table") },
-                 { QueryType.List.ToString(), string.Format("{0}{1}", AtlasExtension, "List") },
-                { QueryType.Summary.ToString(), string.Format("{0}{1}", AtlasExtension, "Summary") },
+                 { QueryType.ReportList.ToString(), string.Format("{0}{1}", AtlasExtension, "List") },
+                { QueryType.ReportSummary.ToString(), string.Format("{0}{1}", AtlasExtension, "Summary") },
                 { QueryType.Lookup.ToString(), string.Format("{0}{1}", AtlasExtension, "Lookup") },
                  { QueryType.CrossTab.ToString(), string.Format("{0}{1}", AtlasExtension, "CrossTab") },
-                { QueryType.Pivot.ToString(), string.Format("{0}{1}", AtlasExtension, "Pivot") },
+                { QueryType.PivotTable.ToString(), string.Format("{0}{1}", AtlasExtension, "Pivot") },
                  { QueryType.Cache.ToString(), string.Format("{0}{1}", AtlasExtension, "Cache") },
                  { QueryType.TopN.ToString(), string.Format("{0}{1}", AtlasExtension, "TopN") },
                  { QueryType.SumBalance.ToString(), string.Format("{0}{1}", AtlasExtension, QueryType.SumBalance) },
                  { QueryType.SumMovement.ToString(), string.Format("{0}{1}", AtlasExtension, QueryType.SumMovement) },
                  { QueryType.MissingRecords.ToString(), string.Format("{0}{1}", AtlasExtension, QueryType.MissingRecords) },
                  { QueryType.AGE.ToString(), string.Format("{0}{1}", AtlasExtension, QueryType.AGE) },
-                 { QueryType.Journal.ToString(), string.Format("{0}{1}", AtlasExtension, QueryType.Journal) },
+                 { QueryType.JournalUpload.ToString(), string.Format("{0}{1}", AtlasExtension, "Journal") },
                  { AtlasContentControlType.Snapshot.ToString(),  string.Format("{0}{1}", AtlasExtension, "Snapshot") },
                  { FiltersExtKey, string.Format("{0}{1}", AtlasExtension, "Filter") },
                  { BalanceFormulaExtKey, string.Format("{0}{1}", AtlasExtension, "CaclBalance") },
@@ -470,7 +470,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 DirectoryInfo dir = GetSavedBatchTaskDirectory(false, out filePath);
                 //Queries in the private directory
 
-                privateList.AddRange(GetFilesRecursive(string.Empty, dir, fileExtension).Select(file => new AtlasSavedQuery(file, false, QueryType.Unknown)));
+                privateList.AddRange(GetFilesRecursive(string.Empty, dir, fileExtension).Select(file => new AtlasSavedQuery(file, false, QueryType.None)));
 
                 #endregion Search for files in the local directory
 
@@ -481,7 +481,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 if (sharedDir != null && sharedDir.Exists)
                 {
 
-                    sharedList.AddRange(GetFilesRecursive(string.Empty, sharedDir, fileExtension).Select(file => new AtlasSavedQuery(file, true, QueryType.Unknown)));
+                    sharedList.AddRange(GetFilesRecursive(string.Empty, sharedDir, fileExtension).Select(file => new AtlasSavedQuery(file, true, QueryType.None)));
 
                 }
                 #endregion
@@ -623,7 +623,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
             string dataSource = newQuery.PrimaryDataSource.Name;
 
-            if (newQuery.QueryType.Equals(QueryType.Journal) && newQuery.JournalHeaderDataSource != null)
+            if (newQuery.QueryType.Equals(QueryType.JournalUpload) && newQuery.JournalHeaderDataSource != null)
             {
                 dataSource = newQuery.JournalHeaderDataSource.Name;
             }
@@ -922,7 +922,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                     QueryType queryType = t.QueryType;
                     if (dataViewName.Equals(dataView.Name, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        if (dvQueryType == QueryType.Unknown || dvQueryType.Equals(queryType))
+                        if (dvQueryType == QueryType.None || dvQueryType.Equals(queryType))
                         {
                             dataViewQuery = LoadQuery(t.QueryName, t.IsShared, dataConnection);
                             break;
@@ -945,7 +945,9 @@ namespace CyriRen.Atlas40.UserControlsWPF
             returnDict.Add(Dataview.SnapshotLocation.Shared, new List<AtlasSavedQuery>());
 
             List<string> dvNames = Enum.GetNames(typeof(Dataview.DataviewQueryType)).ToList();
-            dvNames.Remove(Dataview.DataviewQueryType.Unknown.ToString());
+            dvNames.Remove(Dataview.DataviewQueryType.None.ToString());
+            dvNames.Remove(Dataview.DataviewQueryType.Dataview.ToString());
+            dvNames.Remove(Dataview.DataviewQueryType.Olap.ToString());
 
             foreach (string name in dvNames)
             {
@@ -965,7 +967,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
             returnDict.Add(Dataview.SnapshotLocation.Local, privDict);
             returnDict.Add(Dataview.SnapshotLocation.Shared, shareDict);
 
-            List<QueryType> validQueryType = new List<QueryType>() { QueryType.Balance, QueryType.Table, QueryType.List, QueryType.Summary };
+            List<QueryType> validQueryType = new List<QueryType>() { QueryType.Balance, QueryType.Table, QueryType.ReportList, QueryType.ReportSummary };
 
             Dictionary<Dataview.SnapshotLocation, List<AtlasSavedQuery>> files = LoadSnapshotList(host.Client, dataConnection);
             foreach (var fileList in files)

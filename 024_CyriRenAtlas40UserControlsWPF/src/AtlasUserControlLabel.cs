@@ -16,21 +16,21 @@ namespace CyriRen.Atlas40.UserControlsWPF
         }
 
         /// <summary>
-        /// Selects the item named by the query's Id, ParentId, Type, PropertyCode and LanguageCode
-        /// attributes in the property control, then switches to the property pane.
+        /// Selects the item named by the query's PropertyNameOfTheSource, PropertyParentTable, PropertySource,
+        /// PropertyNameToReturn and Language attributes in the property control, then switches to the property pane.
         /// </summary>
         public void ShowPropertyPath(Query query)
         {
-            string id = query.Attributes[AtlasQueryAttributeName.Id];
-            string parentId = query.Attributes[AtlasQueryAttributeName.ParentId];
-            string typeName = query.Attributes[AtlasQueryAttributeName.Type];
-            string propertyCode = query.Attributes[AtlasQueryAttributeName.PropertyCode];
-            string languageCode = query.Attributes[AtlasQueryAttributeName.LanguageCode];
+            string id = query.Attributes[AtlasQueryAttributeName.PropertyNameOfTheSource];
+            string parentId = query.Attributes[AtlasQueryAttributeName.PropertyParentTable];
+            string typeName = query.Attributes[AtlasQueryAttributeName.PropertySource];
+            string propertyCode = query.Attributes[AtlasQueryAttributeName.PropertyNameToReturn];
+            string languageCode = query.Attributes[AtlasQueryAttributeName.Language];
 
             var control = DesignControl[AtlasContentControlType.Properties] as AtlasUserContentControlProperty;
             if (control != null)
             {
-                // Enum.Parse throws if the Type attribute is missing or names no AotType member,
+                // Enum.Parse throws if the PropertySource attribute is missing or names no AotType member,
                 // so the query must always carry a valid type.
                 AotType aotType = (AotType)Enum.Parse(typeof(AotType), typeName);
                 
@@ -47,7 +47,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
                             int itemIndex;
                             TreeViewItem item;
-                            // A null ParentId means a top-level tree item; otherwise the parent is
+                            // A null PropertyParentTable means a top-level tree item; otherwise the parent is
                             // expanded first and the item is looked up by index among that
                             // parent's children.
                             if (parentId == null)

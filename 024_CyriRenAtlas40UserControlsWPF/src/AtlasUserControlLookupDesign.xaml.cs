@@ -50,7 +50,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 this.Content = MainGrid;
 
                 // Set last, so it overrides any query type assigned earlier in construction.
-                QueryType = QueryType.ListReport;
+                QueryType = QueryType.ReportList;
             }
             catch (Exception ex)
             {

@@ -64,7 +64,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 NavigationPane.Items.Add(byTabletem);
                 NavigationPane.Items.Add(byLocationItem);
                 NavigationPane.Items.Add(byConnectionItem);
-                QueryType = QueryType.UNINITIALIZED;
+                QueryType = QueryType.None;
             }
             catch (Exception e)
             {

@@ -30,7 +30,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
             // The navigation pane must be pointed at the replacement, or it keeps showing the
             // panel built by the base.
             this.NavigationPaneSet(this.DesignControl[AtlasContentControlType.ColumnSelection]);
-            this.QueryType = AtlasCommon.QueryType.SIMPLE;
+            this.QueryType = AtlasCommon.QueryType.SimpleSummary;
         }
     }
 

@@ -394,11 +394,11 @@ namespace CyriRen.Atlas40.UserControlsWPF
 		}
 
 		/// <summary>
-		/// The query's FileName attribute is compared without an extension.
+		/// The query's SavedFileName attribute is compared without an extension.
 		/// </summary>
 		public bool IsEqual(Query query, bool isShared)
 		{
-			return (query.Attributes[AtlasQueryAttributeName.FileName] == GetFileName(false)) && (isShared == IsShared);
+			return (query.Attributes[AtlasQueryAttributeName.SavedFileName] == GetFileName(false)) && (isShared == IsShared);
 		}
 
 		/// <summary>
@@ -415,8 +415,8 @@ namespace CyriRen.Atlas40.UserControlsWPF
 			{
 				if (isShowQueryTitle)
 				{
-					bool hasTitle = savedTVI.Query.Attributes.TryGetValue(AtlasQueryAttributeName.Title, out headerLabel);
-					// A missing or empty Title counts as no title. The node then shows the
+					bool hasTitle = savedTVI.Query.Attributes.TryGetValue(AtlasQueryAttributeName.ReportTitle, out headerLabel);
+					// A missing or empty ReportTitle counts as no title. The node then shows the
 					// bracketed file name, for example "[Report]".
 					hasTitle &= !string.IsNullOrEmpty(headerLabel);
 
@@ -521,7 +521,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
 		public UploadTemplateTVI(Query query)
 		{
-			query.Attributes.TryGetValue(AtlasQueryAttributeName.Title, out _title);
+			query.Attributes.TryGetValue(AtlasQueryAttributeName.ReportTitle, out _title);
 
 			// Set through the property so DataSourceName comes from the query's primary data
 			// source.
@@ -601,7 +601,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
 		public bool IsEqual(Query query)
 		{
-			return query.Attributes[AtlasQueryAttributeName.FileName] == this.SavedQuery.Attributes[AtlasQueryAttributeName.FileName];
+			return query.Attributes[AtlasQueryAttributeName.SavedFileName] == this.SavedQuery.Attributes[AtlasQueryAttributeName.SavedFileName];
 		}
 
 		public bool IsCheckable { get; set; }

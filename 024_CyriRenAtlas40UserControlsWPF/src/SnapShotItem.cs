@@ -124,14 +124,14 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
         /// <summary>
         /// Produces "num|name", or "num|name|fields|values" with ';'-separated lists. Example: a
-        /// Permanent Report with ranges CustId=A and Region=B gives "12|Sales|CustId;Region|A;B".
+        /// Local Report with ranges CustId=A and Region=B gives "12|Sales|CustId;Region|A;B".
         /// </summary>
         public string toFormulaString()
         {
             StringBuilder snapshotViewParameter = new StringBuilder();
-            // Permanent starts at 10 and any other location at 20. ListPage and BudgetModel add 0,
+            // Local starts at 10 and any other location at 20. ListPage and BudgetModel add 0,
             // Tree adds the same 2 as Report, and unlisted types add 9.
-            int num = _snapshotLocation == Dataview.SnapshotLocation.Permanent ? 10 : 20;
+            int num = _snapshotLocation == Dataview.SnapshotLocation.Local ? 10 : 20;
             switch (_snapshotQuery.QueryType)
             {
                 case QueryType.ListPage:
@@ -164,8 +164,8 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 sbRangeFilter.AppendFormat("{0};", item.Value);
             }
 
-            // The query must carry ID_SnapShotName, because the indexer throws otherwise.
-            string query = _snapshotQuery.Attributes[AtlasQueryAttributeName.ID_SnapShotName];
+            // The query must carry DataViewName, because the indexer throws otherwise.
+            string query = _snapshotQuery.Attributes[AtlasQueryAttributeName.DataViewName];
             string sbRange = ";";
             string sbRangeVal = ";";
             if (sbRangeName.Length > 0)
@@ -234,7 +234,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
             get
             {
                 string ret;
-                _snapshotQuery.Attributes.TryGetValue(AtlasQueryAttributeName.ID_SnapShotName, out ret);
+                _snapshotQuery.Attributes.TryGetValue(AtlasQueryAttributeName.DataViewName, out ret);
                 return ret;
             }
         }
@@ -246,10 +246,10 @@ namespace CyriRen.Atlas40.UserControlsWPF
         public bool IsEqual(SnapShotItem snapShotItem)
         {
             string currTitle;
-            this._snapshotQuery.Attributes.TryGetValue(AtlasQueryAttributeName.ID_SnapShotName, out currTitle);
+            this._snapshotQuery.Attributes.TryGetValue(AtlasQueryAttributeName.DataViewName, out currTitle);
 
             string compTitle;
-            snapShotItem.GetQuery(false).Attributes.TryGetValue(AtlasQueryAttributeName.ID_SnapShotName, out compTitle);
+            snapShotItem.GetQuery(false).Attributes.TryGetValue(AtlasQueryAttributeName.DataViewName, out compTitle);
 
             bool isEqualName = currTitle.Equals(compTitle);
 

@@ -325,7 +325,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
         private static TreeViewItem CreateNode_ConfigColumn(FieldOutputField field)
         {
             // Aggregated columns get the aggregation icon, and plain ones get the field type icon.
-            string Type = field.Aggregation == Aggregation.UnDefine ? field.Type : field.Aggregation.ToString();
+            string Type = field.Aggregation == Aggregation.None ? field.Type : field.Aggregation.ToString();
             string Label = field.Label;
             string Name = field.Name;
 
@@ -354,7 +354,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
             Column outputColumn = null;
             foreach (Column c in query.Columns)
             {
-                if (c.ColumnType == ColumnType.Calculation)
+                if (c.ColumnType == ColumnType.CalculatedField)
                 {
                     outputColumn = c;
                     break;

@@ -254,17 +254,17 @@ namespace CyriRen.Atlas40.UserControlsWPF
         }
 
         /// <summary>
-        /// Returns the aggregation of the first output field that has one. It returns UNSPECIFIED
+        /// Returns the aggregation of the first output field that has one. It returns None
         /// for a null query, a missing primary data source, or no aggregated field.
         /// </summary>
         public static Aggregation GetQueryAggregation(Query query)
         {
-            Aggregation aggregation = Aggregation.UNSPECIFIED;
+            Aggregation aggregation = Aggregation.None;
             if (query != null && query.PrimaryDataSource != null)
             {
                 foreach (FieldOutputField f in query.PrimaryDataSource.OutputFields.Values)
                 {
-                    if (f.Aggregation != Aggregation.UNSPECIFIED)
+                    if (f.Aggregation != Aggregation.None)
                     {
                         aggregation = f.Aggregation;
                         break;
@@ -283,7 +283,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
             Aggregation agg = GetQueryAggregation(query);
             // Only attempted with at most one field, because with more fields
             // ShowAvailableAggregation leaves only Sum available.
-            if (_selectedFields.Count <= 1 && agg != Aggregation.UNSPECIFIED)
+            if (_selectedFields.Count <= 1 && agg != Aggregation.None)
             { 
                 foreach (ComboBoxItem item in lstAction.Items)
                 {
@@ -437,7 +437,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
             // The query ends up with exactly one Calculation column. It holds every output field
             // of the primary data source plus the raw formula text, and it replaces all existing
             // columns.
-            Column calcCol = new Column(ColumnType.Calculation, string.Empty, 0);
+            Column calcCol = new Column(ColumnType.CalculatedField, string.Empty, 0);
             foreach (FieldOutputField field in query.PrimaryDataSource.OutputFields.Values)
             {
                 calcCol.Fields.Add(field);
@@ -471,7 +471,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
         {
             // Returns the first Calculation column, or null when there is none, in which case an
             // empty formula is loaded.
-            return query.Columns.Find(column => (column as Column).ColumnType == ColumnType.Calculation);
+            return query.Columns.Find(column => (column as Column).ColumnType == ColumnType.CalculatedField);
         }
 
         private static void SetBoldTreeViewItem(TreeViewItem tvi, bool highlight)
@@ -580,7 +580,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                     {
                         FieldOutputField field = new FieldOutputField(
                             aotfPair.Value.Attributes["Name"],
-                            Aggregation.UNSPECIFIED,
+                            Aggregation.None,
                             false, // is invert, (Query.PrimaryDataSource.OutputFields -> Set at QueryXmlSerializer)
                             aotfPair.Value.Attributes["Type"],
                             aotfPair.Value.Attributes["Label"],
@@ -1009,7 +1009,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
             string filenameWithoutExtension = fileNameWithExtension.Split('.')[0];
 
             string desc = string.Empty;
-            _query.Attributes[AtlasQueryAttributeName.CalcName] = filenameWithoutExtension;
+            _query.Attributes[AtlasQueryAttributeName.Name] = filenameWithoutExtension;
             SaveCalculation(filenameWithoutExtension, desc, fullFilename, false);
             CurrentFileName = fullFilename;
 
@@ -1087,8 +1087,8 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 // The query is rebuilt from the panel before the name and description attributes
                 // are written and the query is stored.
                 OutputOptionBalanceUpdateQuery(_query);
-                _query.Attributes[AtlasQueryAttributeName.CalcName] = title;
-                _query.Attributes[AtlasQueryAttributeName.Desc] = desc;
+                _query.Attributes[AtlasQueryAttributeName.Name] = title;
+                _query.Attributes[AtlasQueryAttributeName.Description] = desc;
 
                 // A non-empty file name writes to that file. Otherwise the query goes to the
                 // saved-query store under "SavedCalcBalance", either local or shared.
@@ -1184,10 +1184,10 @@ namespace CyriRen.Atlas40.UserControlsWPF
             // primary data source has the same name. _query itself is not replaced.
             if (query.PrimaryDataSource.Name == _query.PrimaryDataSource.Name)
             {
-                txtFileName.Text = query.Attributes[AtlasQueryAttributeName.CalcName];
+                txtFileName.Text = query.Attributes[AtlasQueryAttributeName.Name];
                 string desc = string.Empty;
-                if (query.Attributes.ContainsKey(AtlasQueryAttributeName.Desc))
-                    desc = query.Attributes[AtlasQueryAttributeName.Desc];
+                if (query.Attributes.ContainsKey(AtlasQueryAttributeName.Description))
+                    desc = query.Attributes[AtlasQueryAttributeName.Description];
 
                 LoadCalculationFromQuery(query);
             }

@@ -942,6 +942,64 @@ namespace CyriRen.Atlas40.AtlasClientServiceAppShared
             }
         }
 
+        /// <summary>
+        /// The reverse of the enum labels the results show: range values of enum fields that are
+        /// labels of the enum's elements become the elements' names (matched ignoring case, each of
+        /// several comma-separated values, a leading "!" kept). Other values are left as they are.
+        /// </summary>
+        public void LabelToName(Query query)
+        {
+            string connectionName = query.DataConnection.Name;
+            foreach (DataSource dataSource in query.DataSources)
+            {
+                AtlasCommon.AxType.Aot table = null;
+                foreach (Field range in dataSource.RangeFields.Values)
+                {
+                    string value = range.Value as string;
+                    if (string.IsNullOrEmpty(value))
+                    {
+                        continue;
+                    }
+                    if (table == null)
+                    {
+                        table = AotByName(connectionName, dataSource.Name);
+                    }
+
+                    AtlasCommon.AxType.AxField field;
+                    string type, enumType;
+                    if (table == null || !table.Fields.TryGetValue(range.Name, out field)
+                        || !field.Attributes.TryGetValue("Type", out type) || type != "Enum"
+                        || !field.Attributes.TryGetValue("EnumType", out enumType))
+                    {
+                        continue;
+                    }
+
+                    var names = new Dictionary<string, string>(StringComparer.CurrentCultureIgnoreCase);
+                    foreach (var element in AotEnum(connectionName, EnumNameToId(connectionName, enumType)).Fields.Values)
+                    {
+                        string label, name;
+                        if (element.Attributes.TryGetValue("Label", out label) && element.Attributes.TryGetValue("Name", out name) && !names.ContainsKey(label))
+                        {
+                            names.Add(label, name);
+                        }
+                    }
+
+                    string[] values = value.Split(',');
+                    for (int i = 0; i < values.Length; i++)
+                    {
+                        string item = values[i].Trim();
+                        string prefix = item.StartsWith("!") ? "!" : string.Empty;
+                        string name;
+                        if (names.TryGetValue(item.Substring(prefix.Length), out name))
+                        {
+                            values[i] = prefix + name;
+                        }
+                    }
+                    range.Value = string.Join(",", values);
+                }
+            }
+        }
+
         public Dictionary<string, string> LabelSearch(string connectionName, string language, string searchCriteria)
         {
             try

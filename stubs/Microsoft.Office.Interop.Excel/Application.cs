@@ -28,6 +28,7 @@ namespace Microsoft.Office.Interop.Excel
         bool ShowWindowsInTaskbar { get; set; }
         bool ScreenUpdating { get; set; }
         bool EditDirectlyInCell { get; set; }
+        bool Visible { get; set; }
         bool Ready { get; }
         int Hwnd { get; }
         string Version { get; }
@@ -117,6 +118,9 @@ namespace Microsoft.Office.Interop.Excel
         public bool ScreenUpdating { get; set; }
         public bool EditDirectlyInCell { get; set; }
         public XlMousePointer Cursor { get; set; }
+
+        /// <summary>Whether the user can see the application; the in-memory host only keeps the setting.</summary>
+        public bool Visible { get; set; }
 
         /// <summary>The status bar text, or false when Excel shows its own.</summary>
         public dynamic StatusBar { get; set; } = false;

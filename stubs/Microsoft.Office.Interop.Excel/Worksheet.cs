@@ -30,6 +30,7 @@ namespace Microsoft.Office.Interop.Excel
         void Calculate();
         void Select(object Replace = null);
         void Activate();
+        void Paste(object Destination = null, object Link = null);
     }
 
     public interface Worksheet : _Worksheet
@@ -160,6 +161,54 @@ namespace Microsoft.Office.Interop.Excel
         public void Activate()
         {
             Workbook.Activate(this);
+        }
+
+        /// <summary>
+        /// Pastes the system clipboard's text (cells split by tabs, rows by lines) or, when it has
+        /// none, what Range.Copy copied last: at Destination, else at the sheet's active cell.
+        /// </summary>
+        public void Paste(object Destination = null, object Link = null)
+        {
+            RangeClass target;
+            if (!CellAddress.IsMissing(Destination)) target = (RangeClass)Destination;
+            else
+            {
+                var active = Workbook.App.ActiveCell as RangeClass;
+                target = active != null && active.Sheet == this ? active : (RangeClass)get_Range("A1");
+            }
+
+            string text = null;
+            try
+            {
+                if (System.Windows.Forms.Clipboard.ContainsText()) text = System.Windows.Forms.Clipboard.GetText();
+            }
+            catch (Exception)
+            {
+                // No system clipboard to read (no desktop session).
+            }
+
+            if (string.IsNullOrEmpty(text))
+            {
+                target.PasteSpecial();
+                return;
+            }
+
+            string[] lines = text.Replace("\r\n", "\n").TrimEnd('\n').Split('\n');
+            int columns = lines.Max(l => l.Split('\t').Length);
+            var values = new object[lines.Length, columns];
+            for (int row = 0; row < lines.Length; row++)
+            {
+                string[] cells = lines[row].Split('\t');
+                for (int column = 0; column < cells.Length; column++)
+                {
+                    double number;
+                    // Like Excel, text that reads as a number becomes one; empty cells stay empty.
+                    if (double.TryParse(cells[column], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number)) values[row, column] = number;
+                    else if (cells[column].Length > 0) values[row, column] = cells[column];
+                }
+            }
+            var block = new RangeClass(this, new List<Area> { new Area(target.Row, target.Column, target.Row + lines.Length - 1, target.Column + columns - 1) });
+            block.Value2 = values;
         }
 
         internal static long Key(int row, int column)

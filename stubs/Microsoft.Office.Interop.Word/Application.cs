@@ -22,6 +22,7 @@ namespace Microsoft.Office.Interop.Word
         bool ScreenUpdating { get; set; }
         bool DisplayScrollBars { get; set; }
         bool ShowWindowsInTaskbar { get; set; }
+        bool Visible { get; set; }
         string Version { get; }
     }
 
@@ -69,6 +70,9 @@ namespace Microsoft.Office.Interop.Word
         public bool ScreenUpdating { get; set; } = true;
         public bool DisplayScrollBars { get; set; } = true;
         public bool ShowWindowsInTaskbar { get; set; } = true;
+
+        /// <summary>Whether the user can see the application; the in-memory host only keeps the setting.</summary>
+        public bool Visible { get; set; }
         public string Version { get { return "16.0"; } }
     }
 

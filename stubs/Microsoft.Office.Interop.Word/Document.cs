@@ -20,6 +20,7 @@ namespace Microsoft.Office.Interop.Word
         ContentControls ContentControls { get; }
         Hyperlinks Hyperlinks { get; }
         CustomXMLParts CustomXMLParts { get; }
+        Characters Characters { get; }
         Range Range([Optional] ref object Start, [Optional] ref object End);
     }
 
@@ -38,6 +39,24 @@ namespace Microsoft.Office.Interop.Word
     {
         string Address { get; }
         Range Range { get; }
+    }
+
+    public interface Characters
+    {
+        int Count { get; }
+    }
+
+    public class CharactersClass : Characters
+    {
+        private readonly DocumentClass _document;
+
+        internal CharactersClass(DocumentClass document)
+        {
+            _document = document;
+        }
+
+        /// <summary>The characters of the main story, its last paragraph mark included (1 for a blank document).</summary>
+        public int Count { get { return _document.Length; } }
     }
 
     /// <summary>The in-memory host's span of a document's text, which moves with edits before it.</summary>
@@ -73,6 +92,7 @@ namespace Microsoft.Office.Interop.Word
         public ContentControls ContentControls { get; }
         public Hyperlinks Hyperlinks { get; }
         public CustomXMLParts CustomXMLParts { get; } = new CustomXMLPartsClass();
+        public Characters Characters { get { return new CharactersClass(this); } }
 
         /// <summary>The text from Start to End (the whole story when they are left out).</summary>
         public Range Range([Optional] ref object Start, [Optional] ref object End)

@@ -41,6 +41,11 @@ namespace Microsoft.Office.Interop.Word
         wdReplaceAll = 2
     }
 
+    public enum WdRecoveryType
+    {
+        wdPasteDefault = 0
+    }
+
     public enum WdTableFieldSeparator
     {
         wdSeparateByParagraphs = 0,

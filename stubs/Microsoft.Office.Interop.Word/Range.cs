@@ -34,6 +34,7 @@ namespace Microsoft.Office.Interop.Word
 
         void SetRange(int Start, int End);
         void InsertAfter(string Text);
+        void PasteAndFormat(WdRecoveryType Type);
         void InsertParagraphAfter();
         void InsertParagraph();
         void Select();
@@ -190,6 +191,29 @@ namespace Microsoft.Office.Interop.Word
         {
             _document.Edit(End, End, Text);
             End += Text.Length;
+        }
+
+        /// <summary>
+        /// Puts the system clipboard's text (lines as paragraphs) in place of the range, which then
+        /// spans it; the document's last paragraph mark stays, as in Word.
+        /// </summary>
+        public void PasteAndFormat(WdRecoveryType Type)
+        {
+            string text = null;
+            try
+            {
+                if (System.Windows.Forms.Clipboard.ContainsText()) text = System.Windows.Forms.Clipboard.GetText();
+            }
+            catch (Exception)
+            {
+                // No system clipboard to read (no desktop session).
+            }
+            if (text == null) throw new COMException("The clipboard is empty.", unchecked((int)0x800A1066));
+
+            text = text.Replace("\r\n", "\r").Replace('\n', '\r');
+            int end = Math.Max(Start, Math.Min(End, _document.Length - 1));
+            _document.Edit(Start, end, text);
+            End = Start + text.Length;
         }
 
         public void InsertParagraphAfter()

@@ -9,9 +9,10 @@ using Xunit;
 namespace AddIn40.Tests
 {
     /// <summary>
-    /// A list report as ThisAddIn.RefreshReport writes it (the add-in itself waits for 024 to build):
-    /// the report query runs on the client service, 018's report model (ReportData) lays it out, and
-    /// the layout goes into the sheet from the report's named range ("AtlasReport_n").
+    /// List and cross-tab reports as ThisAddIn.RefreshReport writes them (the add-in itself can't
+    /// load without WPF): the report query runs on the client service, 018's report model
+    /// (ReportData) lays it out, and the layout goes into the sheet from the report's named range
+    /// ("AtlasReport_n").
     /// </summary>
     public class ReportTests : IClassFixture<Server>
     {
@@ -42,6 +43,33 @@ namespace AddIn40.Tests
                 output.Cells.Cast<Range>().Select(cell => (object)cell.Value2).ToArray());
         }
 
+        [Fact]
+        public void ACrossTabReportHasAColumnPerLabelValueWithItsSumAndARowTotal()
+        {
+            var excel = new ApplicationClass();
+            excel.Workbooks.Add();
+            Name name = excel.ActiveWorkbook.Names.Add("AtlasReport_2", excel.get_Range("B2"));
+            Query query = CrossTab();
+
+            var reportData = new ReportData(query, _server.Client.QueryGet(query), HostAppType.Excel, new PeriodResult(),
+                CultureInfo.InvariantCulture.DateTimeFormat.ShortDatePattern);
+            reportData.PopulateReportData();
+            Range output = name.RefersToRange.Resize[reportData.Rows, reportData.Columns];
+            output.Value2 = reportData.Data;
+
+            // A row per currency, a column per account with its sum, then the row total as an R1C1
+            // formula over the account columns; the last row is left for the table's total row.
+            Assert.Equal(new object[] { "1001", "1002" }, reportData.CrossTabLabels.ToArray());
+            Assert.Equal("$B$2:$E$4", output.get_Address());
+            Assert.Equal(new object[]
+                {
+                    "CurrencyCode", "'1001", "'1002", "Total - AmountMST",
+                    "'USD", 845.25, 310.4, "=RC[-2]+RC[-1]",
+                    "", "", "", ""
+                },
+                output.Cells.Cast<Range>().Select(cell => (object)cell.Value2).ToArray());
+        }
+
         private static Query List(string account)
         {
             var query = new QueryImpl { QueryType = QueryType.Report, DataConnection = new DataConnection { Name = "AX" } };
@@ -52,6 +80,24 @@ namespace AddIn40.Tests
             Add(query, trans, "AmountMST", "Real", Aggregation.None);
             var range = new FieldString(account, trans, "AccountNum");
             trans.RangeFields.Add(range.Key, range);
+            return query;
+        }
+
+        /// <summary>
+        /// A cross-tab query: the row column first, then the label column whose values become the
+        /// report's columns, then the value column summed into them.
+        /// </summary>
+        private static Query CrossTab()
+        {
+            var query = new QueryImpl { QueryType = QueryType.ReportCrosstab, DataConnection = new DataConnection { Name = "AX" } };
+            query.DataAreaId = "dat";
+            var trans = new DataSource(DataSourceType.Table, "CustTrans");
+            query.AddDataSource(trans);
+            Add(query, trans, "CurrencyCode", "String", Aggregation.None);
+            Add(query, trans, "AccountNum", "String", Aggregation.None);
+            Add(query, trans, "AmountMST", "Real", Aggregation.Sum);
+            query.Columns[1].CrossTab = Column.CrossTabColumnType.Label;
+            query.Columns[2].CrossTab = Column.CrossTabColumnType.Value;
             return query;
         }
 

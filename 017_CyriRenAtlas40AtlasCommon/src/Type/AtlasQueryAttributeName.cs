@@ -110,6 +110,23 @@ namespace CyriRen.Atlas40.AtlasCommon.Type
         WsrRowOffset,
         SuppressFormatting,
         Name,
-        contextField
+        contextField,
+        AccessGroupID,
+        ViewAccessGroupID,
+        FILTER,
+        DataAreaIdQuery,
+        DataConnectionLocation,
+        DataViewName,
+        ID_DataFilter,
+        ID_SnapShotDataFilter,
+        JournalUploadOption,
+        PANE_HEADER,
+        PropertySource,
+        PropertyNameOfTheSource,
+        PropertyNameToReturn,
+        PropertyParentTable,
+        QueryGroupName,
+        SnapshotSourceName,
+        UniqueName
     }
 }

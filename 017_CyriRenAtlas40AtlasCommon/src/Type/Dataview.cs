@@ -34,7 +34,7 @@ namespace CyriRen.Atlas40.AtlasCommon.Type
 		}
 
 		/// <summary>
-		/// Written as the second digit of FormulaString. TopN is never parsed back.
+		/// Written as the second digit of FormulaString. TopN, Dataview and Olap are never parsed back.
 		/// </summary>
 		public enum DataviewQueryType
 		{
@@ -43,7 +43,9 @@ namespace CyriRen.Atlas40.AtlasCommon.Type
 			Table = 1,
 			ReportList = 2,
 			ReportSummary = 3,
-			TopN = 4
+			TopN = 4,
+			Dataview = 5,
+			Olap = 6
 		}
 
 		private enum DataviewParameter

@@ -59,7 +59,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.Common
 
                 foreach (Column i in query.Columns)
                 {
-                    if (i.ColumnType == ColumnType.Data && i.Fields.Count > 0)
+                    if (i.ColumnType == ColumnType.AXField && i.Fields.Count > 0)
                     {
                         // Only the first field of a data column sets its label. An empty alias
                         // keeps the table label, "@" marks a label resource key, and any other
@@ -68,7 +68,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.Common
                         string label = table.Fields[i.Fields[0].Name].Attributes["Label"];
                         string colLabel = label;
                         string columnAlias;
-                        if (i.Attributes.TryGetValue(ColumnAttributes.Alias, out columnAlias))
+                        if (i.Attributes.TryGetValue(ColumnAttributes.CustomLabel, out columnAlias))
                         {
                             if (string.IsNullOrEmpty(columnAlias))
                             {
@@ -85,17 +85,17 @@ namespace CyriRen.Atlas40.UserControlsWPF.Common
                         }
                         i.Label = colLabel;
                     }
-                    else if (i.ColumnType == ColumnType.Aggregation)
+                    else if (i.ColumnType == ColumnType.Aggregate)
                     {
                         // An aggregation column with a missing or empty alias gets its current
                         // label written back as the alias. Its label changes only when the alias
                         // is non-empty.
                         string val;
-                        if (i.Attributes.TryGetValue(ColumnAttributes.Alias, out val))
+                        if (i.Attributes.TryGetValue(ColumnAttributes.CustomLabel, out val))
                         {
                             if (string.IsNullOrEmpty(val))
                             {
-                                i.Attributes[ColumnAttributes.Alias] = i.Label;
+                                i.Attributes[ColumnAttributes.CustomLabel] = i.Label;
                             }
                             else if (val.StartsWith("@"))
                             {
@@ -108,7 +108,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.Common
                         }
                         else
                         {
-                            i.Attributes[ColumnAttributes.Alias] = i.Label;
+                            i.Attributes[ColumnAttributes.CustomLabel] = i.Label;
                         }
                     }
                 }
@@ -159,7 +159,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.Common
             string alias;
             // Unlike UpdateColumnLabels, this leaves the column unchanged. "@" aliases are trimmed
             // and resolved by the service with a null language.
-            if (column.Attributes.TryGetValue(ColumnAttributes.Alias, out alias) && !string.IsNullOrEmpty(alias))
+            if (column.Attributes.TryGetValue(ColumnAttributes.CustomLabel, out alias) && !string.IsNullOrEmpty(alias))
             {
                 if (alias.StartsWith("@"))
                 {

@@ -240,8 +240,8 @@ namespace CyriRen.Atlas40.UserControlsWPF.Common
                 SetFieldKey(gridColumn, column);
                 switch (column.ColumnType)
                 {
-                    case ColumnType.Measure: gridColumn.Settings.EditAsType = typeof(double); break;
-                    case ColumnType.Basic:
+                    case ColumnType.Aggregate: gridColumn.Settings.EditAsType = typeof(double); break;
+                    case ColumnType.AXField:
                         // Only the first field of a basic column picks the type. Type names other
                         // than these leave EditAsType unset. Fields must not be empty.
                         switch (column.Fields[0].Type)

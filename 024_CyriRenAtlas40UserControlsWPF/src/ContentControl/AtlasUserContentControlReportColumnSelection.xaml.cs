@@ -178,7 +178,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             UpdateQuery += AtlasUserContentControlColumnSelection_UpdateQuery;
 
             // The title and query type display follow the host's query type.
-            _host.QueryTypeChanged += new AtlasUserControlBaseQueryTypeChanged(Host_QueryTypeChanged);
+            _host.QueryTypeChanged += new AtlasUserControlBase.AtlasUserControlBaseQueryTypeChanged(Host_QueryTypeChanged);
 
             treeView.SelectedItemChanged += new RoutedPropertyChangedEventHandler<object>(TreeView_SelectedItemChanged);
 

@@ -61,5 +61,33 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
         {
             
         }        
+
+        /// <summary>
+        /// Uses the running PowerPoint or starts a new instance; returns null when neither is
+        /// available. The presentation opens in a window, which shows PowerPoint.
+        /// </summary>
+        public static Microsoft.Office.Interop.PowerPoint.Presentation InsertNewPresentation()
+        {
+            Microsoft.Office.Interop.PowerPoint.Application pptApplication = GetPowerPointApplication();
+            if (pptApplication == null)
+            {
+                try
+                {
+                    pptApplication = new Microsoft.Office.Interop.PowerPoint.ApplicationClass();
+                }
+                catch (Exception err)
+                {
+                    MessageBox.Show(err.Message);
+                }
+            }
+
+            Microsoft.Office.Interop.PowerPoint.Presentation dummyPresentation = null;
+            if (pptApplication != null)
+            {
+                dummyPresentation = pptApplication.Presentations.Add(Microsoft.Office.Core.MsoTriState.msoTrue);
+            }
+
+            return dummyPresentation;
+        }
     }
 }

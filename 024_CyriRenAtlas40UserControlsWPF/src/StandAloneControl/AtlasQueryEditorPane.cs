@@ -82,7 +82,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
 
                 ReportTreeViewItem riNode = new ReportTreeViewItem(null, label, NodeType.LeafNode);
                 riNode.Ds = query.PrimaryDataSource;
-                FieldOutputField column = new FieldOutputField(field2.Name, Aggregation.GroupBy, false, field2.Attributes["Type"], label, query.PrimaryDataSource);
+                FieldOutputField column = new FieldOutputField(field2.Name, Aggregation.Group, false, field2.Attributes["Type"], label, query.PrimaryDataSource);
                 riNode.ReportColumn = new Column(column, 0);
 
                 root.Items.Add(riNode);
@@ -103,7 +103,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
 
             foreach (Column column in query.Columns)
             {
-                if (column.ColumnType == ColumnType.Implicit)
+                if (column.ColumnType == ColumnType.AXField)
                 {
                     var field = column.Fields[0];
 
@@ -404,7 +404,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
                 if (!ds.OutputFields.ContainsKey(dataStoreKey))
                 {
                     var field = _client.AotByName(query.DataConnection.Name, ds.Name).Fields[ds.RelatedFieldName];
-                    var column = new FieldOutputField(field.Attributes["Name"], Aggregation.GroupBy, false, field.Attributes["Type"],
+                    var column = new FieldOutputField(field.Attributes["Name"], Aggregation.Group, false, field.Attributes["Type"],
                                                       field.Attributes["Label"], ds);
                     ds.OutputFields.Add(column.Key, column);
                 }

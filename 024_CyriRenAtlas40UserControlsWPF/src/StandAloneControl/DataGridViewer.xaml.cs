@@ -135,6 +135,11 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
         public XamDataGridEx ActiveDrilldownGrid { get; set; }
 
         /// <summary>
+        /// The query shown; ActiveQuery sets it and opens its drilldown tab.
+        /// </summary>
+        private Query CurrentQuery { get; set; }
+
+        /// <summary>
         /// Accessor for the active query, any modifications to this value (including sub-fields) will immediate reflect in any drilldown grid or query modifications
         /// </summary>
         private Query ActiveQuery
@@ -153,7 +158,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
                     this.queryContent.QueryUpdated(value);
 
                     string label;
-                    if (!this.CurrentQuery.Attributes.TryGetValue(AtlasQueryAttributeName.QueryLabel, out label))
+                    if (!this.CurrentQuery.Attributes.TryGetValue(AtlasQueryAttributeName.Label, out label))
                     {
                         // The count is taken before the new grid is added, so the first untitled
                         // tab reads "Drilldown results 0".
@@ -211,7 +216,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
             }
 
             // We only apply the range fields if they don't already exist in the FieldFields
-            foreach (AtlasCommon.Type.Field f in ds.RangeFields.Values)
+            foreach (CyriRen.Atlas40.AtlasCommon.Type.Field f in ds.RangeFields.Values)
             {
                 if (!aot.Groups["AutoReport"].Fields.ContainsKey(f.Name))
                 {
@@ -329,7 +334,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
             // We only use the columns of the user column query
             foreach (Column column in query.Columns)
             {
-                if (column.ColumnType != ColumnType.Calculated)
+                if (column.ColumnType != ColumnType.CalculatedField)
                 {
                     // Calculated columns are never merged. With isMergeNumericOnly set, only
                     // columns whose first field is numeric are merged. Matching uses only the key
@@ -432,6 +437,14 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
             this.queryContent.QueryUpdated(query);
 
             RestoreSettings();
+        }
+
+        /// <summary>
+        /// Puts the window where the drill-down viewers were last closed (position and size).
+        /// </summary>
+        private void RestoreSettings()
+        {
+            DrillDownViewerSettings.RestoreSettings(this);
         }
 
         /// <summary>

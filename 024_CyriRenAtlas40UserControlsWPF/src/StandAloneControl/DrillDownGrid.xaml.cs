@@ -56,7 +56,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
 
             // The box is prefilled only when the query carries a limit attribute; otherwise it
             // stays empty.
-            if (drillDownQuery.Query.Attributes.TryGetValue(AtlasQueryAttributeName.QueryLimit,out limit))
+            if (drillDownQuery.Query.Attributes.TryGetValue(AtlasQueryAttributeName.PageLimit,out limit))
                 txtPageLimit.Text = limit;
         }
 
@@ -150,7 +150,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
                         field.Settings.EditAsType = typeof(double);
                         break;
 
-                    case ColumnType.Field:
+                    case ColumnType.AXField:
                         switch (col.Fields[0].Type)
                         {
                             case "Int64":
@@ -162,7 +162,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
                                 // A sum total is shown only for numeric fields that have an
                                 // aggregation. With "C02" it renders, for example, 1234.5 as
                                 // "Balance = $1,234.50" under an en-US culture.
-                                if (col.Aggregation != AtlasCommon.Aggregation.Unknown)
+                                if (col.Aggregation != AtlasCommon.Aggregation.None)
                                 {
                                     SummaryDefinition summDef = new SummaryDefinition();
                                     summDef.SourceFieldName = field.Name;

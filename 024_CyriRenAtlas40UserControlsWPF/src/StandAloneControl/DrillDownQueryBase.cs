@@ -42,7 +42,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
             get 
             {
                 string startingIndex;
-                if (Query.Attributes.TryGetValue(AtlasQueryAttributeName.AqtAttribute_PagingStartingIndex, out startingIndex))
+                if (Query.Attributes.TryGetValue(AtlasQueryAttributeName.PageStartIndex, out startingIndex))
                 {
                     int startingIndexNumber;
                     if( int.TryParse(startingIndex, out startingIndexNumber) )
@@ -111,8 +111,8 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
             if (resolved)
             {
                 string limitString, startString;
-                bool hasStart = newQuery.Attributes.TryGetValue(AtlasQueryAttributeName.AqtAttribute_PagingStartingIndex, out startString);
-                bool hasLimit = newQuery.Attributes.TryGetValue(AtlasQueryAttributeName.AqtAttribute_PagingRecordCount, out limitString);
+                bool hasStart = newQuery.Attributes.TryGetValue(AtlasQueryAttributeName.PageStartIndex, out startString);
+                bool hasLimit = newQuery.Attributes.TryGetValue(AtlasQueryAttributeName.PageLimit, out limitString);
                 bool hasPaging = hasStart && hasLimit;
                 int start = -1;
                 int limit = -1;
@@ -123,7 +123,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
                     // Asks for one row more than a page to detect a following page. For example,
                     // limit 20 requests 21; if 21 come back, HasNextPage is true and the 21st row
                     // is dropped.
-                    newQuery.Attributes[AtlasQueryAttributeName.AqtAttribute_PagingRecordCount] = (limit + 1).ToString();
+                    newQuery.Attributes[AtlasQueryAttributeName.PageLimit] = (limit + 1).ToString();
                     System.Diagnostics.Trace.WriteLine(start + " for limit of " + limit);
                 }
 
@@ -189,8 +189,8 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
         public void PaginateQuery(int startIndex, int pageLimit)
         {
             //Pagination
-            Query.Attributes[AtlasQueryAttributeName.AqtAttribute_PagingStartingIndex] = startIndex.ToString();
-            Query.Attributes[AtlasQueryAttributeName.AqtAttribute_PagingRecordCount] = pageLimit.ToString();
+            Query.Attributes[AtlasQueryAttributeName.PageStartIndex] = startIndex.ToString();
+            Query.Attributes[AtlasQueryAttributeName.PageLimit] = pageLimit.ToString();
             System.Diagnostics.Trace.WriteLine("Pagination:: " + startIndex + " for limit of " + pageLimit);
             RequireQueryResultUpdate = true;
             
@@ -200,14 +200,14 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
         {
             Trace.WriteLine("Next page");
             string limitString;
-            if (Query.Attributes.TryGetValue(AtlasQueryAttributeName.AqtAttribute_PagingRecordCount, out limitString))
+            if (Query.Attributes.TryGetValue(AtlasQueryAttributeName.PageLimit, out limitString))
             {
                 int limit = int.Parse(limitString);
 
                 //Check Query Results number of rows, if < limit, hide next button
                 if (QueryResult.Rows.Count == limit)
                 {
-                    int currentStart = int.Parse(Query.Attributes[AtlasQueryAttributeName.AqtAttribute_PagingStartingIndex]);
+                    int currentStart = int.Parse(Query.Attributes[AtlasQueryAttributeName.PageStartIndex]);
                     int start = currentStart + limit;
                     PaginateQuery(start, limit);
                 }
@@ -217,8 +217,8 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
         public void PreviousPage()
         {
             Trace.WriteLine("Previous page");
-            int limit = int.Parse(Query.Attributes[AtlasQueryAttributeName.AqtAttribute_PagingRecordCount]);
-            int currentStart = int.Parse(Query.Attributes[AtlasQueryAttributeName.AqtAttribute_PagingStartingIndex]);
+            int limit = int.Parse(Query.Attributes[AtlasQueryAttributeName.PageLimit]);
+            int currentStart = int.Parse(Query.Attributes[AtlasQueryAttributeName.PageStartIndex]);
             // For example, start 21 with limit 20 goes back to start 1.
             int start = currentStart - limit;
             if (start >= 0)
@@ -234,8 +234,8 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
         public void UnpaginateQuery()
         {
             Trace.WriteLine("Unpaginate Query");
-            Query.Attributes.Remove(AtlasQueryAttributeName.AqtAttribute_PagingStartingIndex);
-            Query.Attributes.Remove(AtlasQueryAttributeName.AqtAttribute_PagingRecordCount);
+            Query.Attributes.Remove(AtlasQueryAttributeName.PageStartIndex);
+            Query.Attributes.Remove(AtlasQueryAttributeName.PageLimit);
             RequireQueryResultUpdate = true;
         }
 

@@ -47,7 +47,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
 
                 //for drill down queries we never want to hide non-numeric data fields otherwise we would cause
                 //blank reports to be shown in many cases when the query just contains a few non-numeric data fields.
-                if (query.QueryType == QueryType.DrillDownQuery)
+                if (query.QueryType == QueryType.DrillDown)
                 {
                     mergeQueriesNumericOnly = false;
                 }
@@ -98,9 +98,9 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
 
         public static bool IsReportQuery(Query query)
         {
-            return (query.QueryType == QueryType.CustomReportQuery
-                    || query.QueryType == QueryType.DetailsReportQuery
-                    || query.QueryType == QueryType.SummaryReportQuery
+            return (query.QueryType == QueryType.CustomReport
+                    || query.QueryType == QueryType.Detail
+                    || query.QueryType == QueryType.ReportSummary
                     || query.QueryType == QueryType.IndicatorReportQuery);
 
         }
@@ -112,7 +112,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
         private static Query CreateAutoReportQuery(Query query, ClientServiceResilientProxy client)
         {
             Query defaultQuery = new QueryImpl();
-            defaultQuery.QueryType = QueryType.DetailsReportQuery;
+            defaultQuery.QueryType = QueryType.Detail;
             defaultQuery.Attributes = ObjectCopier.Clone(query.Attributes);
             defaultQuery.DataConnection = query.DataConnection;
 
@@ -237,7 +237,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
             List<Column> columns = new List<Column>(returnQuery.Columns);
             foreach (Column sourceColumn in sourceQuery.Columns)
             {
-                if (sourceColumn.ColumnType != ColumnType.ApplicationManaged)
+                if (sourceColumn.ColumnType != ColumnType.ManagedColumn)
                 {  
                     bool hasMatchingColumn = false;
                     Column targetColumn = null;
@@ -246,7 +246,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
                     {
                         // Columns match on their first field's key. Application-managed columns
                         // are ignored on both sides.
-                        if (targetChildColumn.ColumnType != ColumnType.ApplicationManaged && targetChildColumn.Fields[0].Key.Equals(sourceColumn.Fields[0].Key))
+                        if (targetChildColumn.ColumnType != ColumnType.ManagedColumn && targetChildColumn.Fields[0].Key.Equals(sourceColumn.Fields[0].Key))
                         {
                             targetColumn = targetChildColumn;
                             hasMatchingColumn = true;
@@ -276,7 +276,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
 
             // Details reports show rows unaggregated, so every output field's aggregation is reset
             // after the merge.
-            if (returnQuery.QueryType == QueryType.DetailsReportQuery)
+            if (returnQuery.QueryType == QueryType.Detail)
             {
                 foreach (DataSource ds in returnQuery.DataSources)
                 {
@@ -294,7 +294,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
         {
             // Only select and drill-down queries get their columns rebuilt; other query types keep
             // theirs.
-            if (query.QueryType.Equals(QueryType.SelectQuery) || query.QueryType.Equals(QueryType.DrillDownQuery))
+            if (query.QueryType.Equals(QueryType.SELECT) || query.QueryType.Equals(QueryType.DrillDown))
             {
                 ClientHelper.ResolveLabelsAndTypes(query);
 
@@ -475,7 +475,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
 
             foreach (Column c in query.Columns)
             {
-                if (c.ColumnType == ColumnType.ApplicationManaged)
+                if (c.ColumnType == ColumnType.ManagedColumn)
                 {
                     columnsToRemove.Add(c);
                 }

@@ -223,7 +223,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
 
         public bool Control_RunTimeClientLic()
         {
-            if (GetLicenseCapability() != (int)CapabilityType.RunTime)
+            if (GetLicenseCapability() != (int)AtlasClientServiceApp.Library.Common.Enum_LicCapabilities.RuntimeClientOnly)
             {
                 return false;
             }
@@ -232,7 +232,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
 
         public bool Control_ExcelClientLic()
         {
-            if (GetLicenseCapability() != (int)CapabilityType.Excel)
+            if (GetLicenseCapability() != (int)AtlasClientServiceApp.Library.Common.Enum_LicCapabilities.ExcelClientOnly)
             {
                 return false;
             }
