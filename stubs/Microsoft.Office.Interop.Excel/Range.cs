@@ -170,7 +170,7 @@ namespace Microsoft.Office.Interop.Excel
         public dynamic FormulaR1C1
         {
             get { return Values((row, column, c) => c == null ? "" : c.Formula != null ? CellAddress.ToR1C1(c.Formula, row, column) : Convert.ToString(c.Value, CultureInfo.InvariantCulture)); }
-            set { Assign((object)value, (row, column, c, v) => SetFormula(c, CellAddress.FromR1C1(Convert.ToString(v, CultureInfo.InvariantCulture), row, column))); }
+            set { Assign((object)value, (row, column, c, v) => SetFormula(c, v is string text && text.StartsWith("=") ? CellAddress.FromR1C1(text, row, column) : v)); }
         }
 
         /// <summary>True when every cell holds a formula, false when none does, null when some do.</summary>

@@ -35,7 +35,7 @@ namespace AddIn40.Tests
                 CultureInfo.InvariantCulture.DateTimeFormat.ShortDatePattern);
             reportData.PopulateReportData();
             Range output = name.RefersToRange.Resize[reportData.Rows, reportData.Columns];
-            output.Value2 = reportData.Data;
+            output.FormulaR1C1 = reportData.Data;
 
             // Headings, then one row per transaction of the account; text is marked as text for Excel.
             Assert.Equal("$B$2:$C$5", output.get_Address());
@@ -55,19 +55,20 @@ namespace AddIn40.Tests
                 CultureInfo.InvariantCulture.DateTimeFormat.ShortDatePattern);
             reportData.PopulateReportData();
             Range output = name.RefersToRange.Resize[reportData.Rows, reportData.Columns];
-            output.Value2 = reportData.Data;
+            output.FormulaR1C1 = reportData.Data;
 
-            // A row per currency, a column per account with its sum, then the row total as an R1C1
-            // formula over the account columns; the last row is left for the table's total row.
+            // A row per currency, a column per account with its sum, then the row total as a formula
+            // over the account columns; the last row is left for the table's total row.
             Assert.Equal(new object[] { "1001", "1002" }, reportData.CrossTabLabels.ToArray());
             Assert.Equal("$B$2:$E$4", output.get_Address());
             Assert.Equal(new object[]
                 {
                     "CurrencyCode", "'1001", "'1002", "Total - AmountMST",
-                    "'USD", 845.25, 310.4, "=RC[-2]+RC[-1]",
+                    "'USD", 845.25, 310.4, null,
                     "", "", "", ""
                 },
                 output.Cells.Cast<Range>().Select(cell => (object)cell.Value2).ToArray());
+            Assert.Equal("=C3+D3", excel.get_Range("E3").Formula);
         }
 
         private static Query List(string account)

@@ -731,9 +731,7 @@ namespace CyriRen.Atlas40.AtlasCommon.Type
             Total,
             Page,
             Side,
-            Top,
-            mainColumn,
-            regularCrossTab
+            Top
         }
         #endregion Enums
 

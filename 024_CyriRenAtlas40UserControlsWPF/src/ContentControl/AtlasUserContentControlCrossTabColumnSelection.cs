@@ -58,7 +58,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
       base.UpdateControlQuery(query);
       if (!treeView.Items.Count.Equals(0))
       {
-        Column columnBasisColumn = query.Columns.FirstOrDefault(column => column.CrossTab.Equals(Column.CrossTabColumnType.mainColumn));
+        Column columnBasisColumn = query.Columns.FirstOrDefault(column => column.CrossTab.Equals(Column.CrossTabColumnType.Label));
         if (columnBasisColumn != null)
         {
           #region Update all other columns to be crosstab
@@ -69,10 +69,10 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             if (reportColumn.ColumnType == ColumnType.AXField && 
                 reportColumn.Fields[0].isNumeric() && reportColumn.Fields[0].RelatedDataSourceName == null)
             {
-              // Marking these as regularCrossTab is what lets RefreshContentControl rebuild the
-              // Column Basis node. It only rebuilds when both a mainColumn and a regularCrossTab
+              // Marking these as Value columns is what lets RefreshContentControl rebuild the
+              // Column Basis node. It only rebuilds when both a Label and a Value
               // column exist.
-              reportColumn.CrossTab = Column.CrossTabColumnType.regularCrossTab;
+              reportColumn.CrossTab = Column.CrossTabColumnType.Value;
             }
           }
 
@@ -262,14 +262,14 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
     protected override void RefreshContentControl(Query query)
     {
       base.RefreshContentControl(query);
-      if (_query != null && _query.HasCrossTabColumn(Column.CrossTabColumnType.mainColumn) && _query.HasCrossTabColumn(Column.CrossTabColumnType.regularCrossTab))
+      if (_query != null && _query.HasCrossTabColumn(Column.CrossTabColumnType.Label) && _query.HasCrossTabColumn(Column.CrossTabColumnType.Value))
       {
         ReportTreeViewItem columnBasis = new ReportTreeViewItem(COLUMN_BASIS_ICON, COLUMN_BASIS, NodeType.ColumnBasis);
         AttachEvents(columnBasis, null, null, null);
 
         foreach (ReportTreeViewItem reportDetailChild in ReportDetailNode.Items)
         {
-          if (reportDetailChild.ReportColumn.CrossTab == Column.CrossTabColumnType.mainColumn)
+          if (reportDetailChild.ReportColumn.CrossTab == Column.CrossTabColumnType.Label)
           {
             ReportTreeViewItem columnBasisChild = new ReportTreeViewItem(reportDetailChild.ImageStr, reportDetailChild.Text, NodeType.ColumnBasisChild);
             AttachEvents(columnBasisChild, null, reportDetailChild.ReportColumn, reportDetailChild.Ds);
@@ -335,7 +335,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
 
         // Must be set before totals are generated and before the query is transformed.
         // UpdateControlQuery finds the basis through this flag.
-        columnBasisChild.ReportColumn.CrossTab = Column.CrossTabColumnType.mainColumn;
+        columnBasisChild.ReportColumn.CrossTab = Column.CrossTabColumnType.Label;
 
         // Removal must come before GenerateCrossTabTotals so the basis column is not counted among
         // the numeric columns being totalled.

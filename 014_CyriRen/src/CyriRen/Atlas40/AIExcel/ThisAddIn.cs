@@ -95,8 +95,8 @@ namespace CyriRen.Atlas40.AIExcel
         }
 
         /// <summary>
-        /// Runs the report's query and writes the report data from its named range's first cell on,
-        /// then points the name at the written cells.
+        /// Runs the report's query and writes the report data from its named range's first cell on
+        /// (the model's totals are R1C1 formulas), then points the name at the written cells.
         /// </summary>
         public override bool RefreshReport(Query query)
         {
@@ -111,7 +111,7 @@ namespace CyriRen.Atlas40.AIExcel
                 LedgerPeriods(query.DataConnection.Name), CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern);
             reportData.PopulateReportData();
             Excel.Range output = name.RefersToRange.Worksheet.Cells[report.RowStart, report.ColStart].Resize[reportData.Rows, reportData.Columns];
-            output.Value2 = reportData.Data;
+            output.FormulaR1C1 = reportData.Data;
             Application.ActiveWorkbook.Names.Add(name.Name, output);
             return true;
         }
@@ -153,6 +153,21 @@ namespace CyriRen.Atlas40.AIExcel
                 }
             }
             return caches;
+        }
+
+        /// <summary>
+        /// A control is a workbook name; its values are its cells', as shown or as stored.
+        /// </summary>
+        public override string[] GetControlValues(string controlName, string attribute, bool isFormatted)
+        {
+            Excel.Name name = Application.ActiveWorkbook.Names.Cast<Excel.Name>()
+                .FirstOrDefault(n => n.Name.Equals(controlName, StringComparison.OrdinalIgnoreCase));
+            if (name == null || !ValidRange(name))
+            {
+                return null;
+            }
+            return name.RefersToRange.Cells.Cast<Excel.Range>()
+                .Select(cell => Convert.ToString((object)(isFormatted ? cell.Text : cell.Value2), CultureInfo.CurrentCulture)).ToArray();
         }
 
         public override string RefEditSelection(string prompt, string title)
