@@ -53,7 +53,9 @@ namespace CyriRen.Atlas6.Common.Query
 
             tableName = "T" + 0;
 
-            var sqLiteConnection = new SQLiteConnection("Data Source=:memory:");
+            // Enlist=False: Mono leaves a completed TransactionScope as Transaction.Current on a thread
+            // that has opened a WCF channel, and an enlisting connection then fails to open.
+            var sqLiteConnection = new SQLiteConnection("Data Source=:memory:;Enlist=False");
             sqLiteConnection.Open();
 
             var createTable = DBQuery.Create.Table(tableName);
