@@ -69,11 +69,18 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
         /// </summary>
         private void OnApplyFieldChanges(List<FieldViewModel> selected, List<DataSource> dataSources)
         {
+            var selectedTreeItems = SelectedTreeItems(selected, _originalFields);
+            if (null != FieldsUpdated)
+                FieldsUpdated(selectedTreeItems, _reportDetailNode);
+        }
+
+        internal static List<ReportTreeViewItem> SelectedTreeItems(List<FieldViewModel> selected, List<ReportTreeViewItem> originalFields)
+        {
             var selectedTreeItems = new List<ReportTreeViewItem>();
             foreach (var fieldViewModel in selected)
             {
                 var outputField = fieldViewModel.GetReportColumn();
-                var treeItem = _originalFields.Find(tvi => tvi.ReportColumn == outputField);
+                var treeItem = originalFields.Find(tvi => tvi.ReportColumn == outputField);
                 if (null == treeItem)
                 {
                     treeItem = new ReportTreeViewItem(outputField.Icon, fieldViewModel.Label, NodeType.LeafNode);
@@ -82,8 +89,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
                 }
                 selectedTreeItems.Add(treeItem);
             }
-            if (null != FieldsUpdated)
-                FieldsUpdated(selectedTreeItems, _reportDetailNode);
+            return selectedTreeItems;
         }
 
         public string FormTitle

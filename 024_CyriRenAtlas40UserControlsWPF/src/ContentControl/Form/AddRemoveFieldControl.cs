@@ -33,21 +33,8 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
 
         private void OnApplyFieldChanges(List<FieldViewModel> selected, List<AtlasCommon.Type.DataSource> dataSources)
         {
-            var selectedTreeItems = new List<ReportTreeViewItem>();
-            foreach (var fieldViewModel in selected)
-            {
-                var outputField = fieldViewModel.GetReportColumn();
-                var treeItem = _originalFields.Find(tvi => tvi.ReportColumn == outputField);
-                if (null == treeItem)
-                {
-                    treeItem = new ReportTreeViewItem(outputField.Icon, fieldViewModel.Label, NodeType.LeafNode);
-                    treeItem.ReportColumn = outputField;
-                    treeItem.Ds = fieldViewModel.DataSource.DataSource;
-                }
-                selectedTreeItems.Add(treeItem);
-            }
             if (null != FieldsUpdated)
-                FieldsUpdated(selectedTreeItems, _reportDetailNode);
+                FieldsUpdated(AddRemoveField.SelectedTreeItems(selected, _originalFields), _reportDetailNode);
         }
     }
 }
