@@ -164,19 +164,12 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>
-        /// Pastes the system clipboard's text (cells split by tabs, rows by lines) or, when it has
-        /// none, what Range.Copy copied last: at Destination, else at the sheet's active cell.
+        /// Pastes the system clipboard's text (cells split by tabs, rows by lines) at Destination, else
+        /// from A1 (a sheet's selection until one is made); an empty clipboard throws, as in Excel.
         /// </summary>
         public void Paste(object Destination = null, object Link = null)
         {
-            RangeClass target;
-            if (!CellAddress.IsMissing(Destination)) target = (RangeClass)Destination;
-            else
-            {
-                var active = Workbook.App.ActiveCell as RangeClass;
-                target = active != null && active.Sheet == this ? active : (RangeClass)get_Range("A1");
-            }
-
+            var target = (RangeClass)(CellAddress.IsMissing(Destination) ? get_Range("A1") : Destination);
             string text = null;
             try
             {
@@ -186,12 +179,7 @@ namespace Microsoft.Office.Interop.Excel
             {
                 // No system clipboard to read (no desktop session).
             }
-
-            if (string.IsNullOrEmpty(text))
-            {
-                target.PasteSpecial();
-                return;
-            }
+            if (string.IsNullOrEmpty(text)) throw new System.Runtime.InteropServices.COMException("Paste method of Worksheet class failed", unchecked((int)0x800A03EC));
 
             string[] lines = text.Replace("\r\n", "\n").TrimEnd('\n').Split('\n');
             int columns = lines.Max(l => l.Split('\t').Length);
