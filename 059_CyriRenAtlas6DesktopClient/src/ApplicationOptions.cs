@@ -21,13 +21,13 @@ namespace CyriRen.Atlas6.DesktopClient
 					switch (arg)
 					{
 						case "/p":
-							if (i + 1 >= args.Length)
+							uint page;
+							if (i + 1 >= args.Length || !uint.TryParse(args[++i], out page))
 								throw new ArgumentException("Page index expected for '/p'");
 
 							// Converts the 1-based page given by the user to a 0-based index, e.g.
-							// "/p 3" gives 2. A non-numeric value throws FormatException, and "0"
-							// underflows the unsigned value to uint.MaxValue.
-							var pageNumber = uint.Parse(args[++i]) - 1;
+							// "/p 3" gives 2; "0" underflows the unsigned value to uint.MaxValue.
+							var pageNumber = page - 1;
 							ShowPage = pageNumber;
 							break;
 

@@ -1,7 +1,16 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects;
 using CyriRen.Atlas6.CommonClient;
+using CyriRen.Atlas6.Controls.MVM;
+using CyriRen.Atlas6.Controls.MVM.Common;
+using CyriRen.Atlas6.Controls.MVM.Projects;
+using CyriRen.Atlas6.DesktopClient.MVM;
+using CyriRen.Atlas6.DesktopClient.MVM.ViewModel;
+using CyriRen.Atlas6.DesktopClient.MVM.ViewModel.Dialog;
 using CyriRen.Atlas6.DesktopClient.MVM.ViewModel.Dialog.PageManagement;
 using Xunit;
 
@@ -35,6 +44,26 @@ namespace DesktopClient.Tests
                 node.IsChecked = true;
             }
             wizard.Wizard.NextCommand.Execute(null);
+        }
+
+        [Fact]
+        public void NewPageFromTheMenuOpensTheNewPageDialogOnTheLoadedPresentation()
+        {
+            // Under Mono neither MainViewModel's constructor (it installs a DispatcherSynchronizationContext,
+            // which Mono's WindowsBase doesn't implement, before it takes the dialog service from the
+            // container) nor ProjectViewModel's (its thumbnail holds a PresentationCore ImageSource) can run:
+            // the bare MainViewModel is given the service as that constructor sets it, and the project is
+            // loaded and linked as LoadProjectViewModel does.
+            var project = (ProjectViewModel)FormatterServices.GetUninitializedObject(typeof(ProjectViewModel));
+            var dialogs = new Dialogs();
+            var main = new MainViewModel { LoadedProject = project };
+            typeof(MainViewModel).GetProperty("DialogService", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(main, dialogs);
+            NodeHelper.LinkLogicalParent(project, main);
+            main.ViewState = ViewState.LoadedProject;
+
+            main.ApplicationNewCommand.Execute(null);
+
+            Assert.Same(project, dialogs.NewPageProject);
         }
 
         [Fact]
@@ -97,6 +126,31 @@ namespace DesktopClient.Tests
             Assert.Same(loaded, completed);
             Assert.Equal(new[] { "Costs_Copy", "Sales" }, loaded.Pages.Select(p => p.Title));
             Assert.True(parts.Workspace.IsProjectFileExists("Loaded"));
+        }
+
+        /// <summary>The desktop client's dialogs as far as the new page needs them: the project its dialog opens on.</summary>
+        private sealed class Dialogs : IDialogService
+        {
+            public ProjectViewModel NewPageProject { get; private set; }
+            public void ShowNewPageDialog(ProjectViewModel projectViewModel) => NewPageProject = projectViewModel;
+            public void CloseModalWindow() => throw new NotSupportedException();
+            public void ShowErrorMessage(string error, Exception exception = null) => throw new NotSupportedException();
+            public void ShowNewProjectDialog(IWorkspace currentWorkspace) => throw new NotSupportedException();
+            public string ShowFolderBrowserDialog() => throw new NotSupportedException();
+            public string ShowOpenFileDialog() => throw new NotSupportedException();
+            public void ShowErrorMessageAndExit(string error) => throw new NotSupportedException();
+            public void StartDesktopClient(DesktopClientStartOptions options) => throw new NotSupportedException();
+            public void ShowSaveAsDialog(ProjectSaveAsViewModel saveAs) => throw new NotSupportedException();
+            public void ShowPublishDialog(PublishProjectViewModel publishProjectViewModel) => throw new NotSupportedException();
+            public void ShowRenameDialog(RenameProjectViewModel viewModel) => throw new NotSupportedException();
+            public void ShowNewProjectVersionDialog(Action<NewProjectVersionViewModel> applyCallback) => throw new NotSupportedException();
+            public void ShowRevertToVersionDialog(IEnumerable<ProjectVersion> projectVersions, Action<ProjectVersion> applyCallback) => throw new NotSupportedException();
+            public void ShowManageVersionsDialog(IEnumerable<ProjectVersion> projectVersions, Action<IEnumerable<ProjectVersion>> applyCallback, Action<ProjectVersion> exportCallback) => throw new NotSupportedException();
+            public void ShowCopyPageDialog(CopyPageWizardViewModel copyPageWizardViewModel) => throw new NotSupportedException();
+            public void ShowExportPagesDialog(ExportPagesViewModel exportPagesViewModel) => throw new NotSupportedException();
+            public void ShowImportPagesDialog(ImportPagesViewModel importPagesViewModel) => throw new NotSupportedException();
+            public void ShowDuplicatePageDialog(DuplicatePageViewModel duplicatePageViewModel) => throw new NotSupportedException();
+            public void ShowDialog(object viewModel, ShowDialogInfo info) => throw new NotSupportedException();
         }
     }
 }

@@ -28,10 +28,12 @@ namespace DesktopClient.Tests
             }
         }
 
-        [Fact]
-        public void APageSwitchWithoutItsNumberIsRejected()
+        [Theory]
+        [InlineData(new object[] { new[] { "/p" } })]
+        [InlineData(new object[] { new[] { "/p", "x" } })]
+        public void APageSwitchWithoutItsNumberIsRejected(string[] args)
         {
-            var error = Assert.Throws<ArgumentException>(() => new ApplicationOptions(new[] { "/p" }));
+            var error = Assert.Throws<ArgumentException>(() => new ApplicationOptions(args));
 
             Assert.Equal("Page index expected for '/p'", error.Message);
         }

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Controls=CyriRen.Atlas6.Controls;
 
 using MVM=CyriRen.Atlas6.DesktopClient.MVM;
 
@@ -8,6 +9,7 @@ namespace CyriRen.Atlas6.DesktopClient.Shared.View
     /// <summary>
     /// Interaction logic for PageStyleInspectorView.xaml
     /// </summary>
+    [Controls.ViewModelDataType(typeof(MVM.ViewModel.PageStyleInspectorViewModel))]
     public partial class PageStyleInspectorView : UserControl
     {
         public PageStyleInspectorView()

@@ -33,6 +33,7 @@ using CyriRen.Atlas6.Controls.MVM.Projects;
 using CyriRen.Atlas6.Controls.MVM.Projects.Pages;
 using CyriRen.Atlas6.Controls.MVM.Projects.Pages.Containers;
 using CyriRen.Atlas6.Controls.MVM.Projects.Pages.Contents;
+using CyriRen.Atlas6.Controls.MVM.Projects.Pages.Layouts;
 using CyriRen.Atlas6.DesktopClient.MVM.AddInImpl;
 using CyriRen.Atlas6.DesktopClient.MVM.ViewModel.Dialog;
 using CyriRen.Atlas6.DesktopClient.MVM.ViewModel.Dialog.PageManagement;
@@ -1283,6 +1284,25 @@ namespace CyriRen.Atlas6.DesktopClient.MVM.ViewModel
         private void OnAddNewPageExecuteCommand(ProjectViewModel project)
         {
             DialogService.ShowNewPageDialog(project);
+        }
+
+        public override void Handle(INodeMessage message)
+        {
+            if (message is ProjectAddNewPageWizardMessage newPage)
+                OnAddNewPageExecuteCommand(newPage.Project);
+            else if (message is ProjectAddedPageMessage added)
+                OnAddNewPage(added.Project);
+            else if (message is ProjectRemovedPageMessage removed)
+                OnRemovePage(removed.Project);
+            else if (message is ProjectClosedPageMessage closed)
+                OnClosePage(closed.Project);
+            else if (message is DropContainerMessage drop)
+            {
+                OnDropContainer(drop.Container);
+                drop.DropHandled = true;
+            }
+            else
+                base.Handle(message);
         }
 
         public void AddNewProject(string projectName, CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects.ProjectType projectType)
