@@ -245,7 +245,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                         {
                             QueryType snapQueryType = q.QueryType;
                             String snapQueryAttributeLabel = null;
-                            // Header falls back in order: a non-empty PANE_HEADER, then QUERYNAME. The
+                            // Header falls back in order: a non-empty PANE_HEADER, then QNAME. The
                             // outer query's LABEL is written onto the snapshot query first.
                             if (q.Attributes.TryGetValue(AtlasQueryAttributeName.PANE_HEADER, out snapQueryAttributeLabel))
                             {

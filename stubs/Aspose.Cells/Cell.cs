@@ -86,7 +86,7 @@ namespace Aspose.Cells
 
         public string StringValue => Convert.ToString(Value, CultureInfo.InvariantCulture) ?? string.Empty;
 
-        public void PutValue(object value)
+        internal void PutValue(object value)
         {
             Xl.Value = ToCellValue(value);
         }

@@ -168,27 +168,6 @@ namespace Infragistics.Windows.DockManager
         public event System.EventHandler<Events.PaneClosingEventArgs> Closing;
 
         public event System.EventHandler<Events.PaneClosedEventArgs> Closed;
-
-        /// <summary>
-        /// Closes the pane as CloseAction says, unless a Closing handler cancels.
-        /// </summary>
-        public void ExecuteClose()
-        {
-            Events.PaneClosingEventArgs closing = new Events.PaneClosingEventArgs();
-            if (Closing != null) Closing(this, closing);
-            if (closing.Cancel)
-                return;
-            if (CloseAction == PaneCloseAction.HidePane)
-            {
-                Visibility = Visibility.Collapsed;
-            }
-            else
-            {
-                ItemsControl owner = ItemsControl.ItemsControlFromItemContainer(this);
-                if (owner != null) owner.Items.Remove(this);
-            }
-            if (Closed != null) Closed(this, new Events.PaneClosedEventArgs());
-        }
     }
 
     public enum PaneCloseAction

@@ -271,7 +271,7 @@ namespace AtlasFormulas
         /// <param name="rangeAddress">Out parameter for range address</param>
         /// <returns>String representing absolute path of a range.</returns>
         [DebuggerStepThrough]
-        public static string ExcelAddressToString(this Range range, out string sheetName, out string rangeAddress, bool isRelativeAddress)
+        public static string ExcelAddressToString(Range range, out string sheetName, out string rangeAddress, bool isRelativeAddress)
         {
             sheetName = rangeAddress = string.Empty;
             string address = string.Empty;
@@ -312,7 +312,7 @@ namespace AtlasFormulas
         /// <param name="sheetName">Out parameter for sheetname</param>
         /// <param name="rangeAddress">Out parameter for range address</param>
         /// <returns>String representing absolute path of a range.</returns>
-        public static string ExcelAddressToString(this Range range, out string sheetName, out string rangeAddress)
+        public static string ExcelAddressToString(Range range, out string sheetName, out string rangeAddress)
         {
             return ExcelAddressToString(range, out sheetName, out rangeAddress, true);
         }
@@ -339,7 +339,7 @@ namespace AtlasFormulas
         /// <param name="range">Excel range (must not be null)</param>
         /// <param name="isRelativeAddress">Signal if resulting string must be relative address of excel range</param>
         /// <returns>String representing absolute path of a range.</returns>
-        public static string ExcelAddressToString(this Range range, bool isRelativeAddress)
+        public static string ExcelAddressToString(Range range, bool isRelativeAddress)
         {
             string sheetName;
             string rangeAddress;

@@ -5,6 +5,7 @@ using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Controls.MVM.Wizards.AddMoreFields;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Common;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Query;
+using IFilterNodeCallback = CyriRen.Atlas6.Controls.MVM.Wizards.Query.IFilterNodeCallback;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -308,6 +309,8 @@ namespace CyriRen.Atlas6.Controls.MVM.Inspectors
 
 		public override bool IsNumericOnly => false;
 
+
+		FilterCriteriaState IFilterNodeCallback.UnresolvedFilterState => State.UnresolvedFilterState;
 
 		void IFilterNodeCallback.OnPickFilter(FilterNode node)
 		{

@@ -12,6 +12,18 @@ using CyriRen.Atlas6.Controls.MVM.Wizards.Query;
 namespace CyriRen.Atlas6.Controls.MVM.Wizards.Common
 {
     /// <summary>
+    /// Implemented by the wizard that owns the field nodes; every command on a node forwards to it,
+    /// so a node built without a callback throws when any of those commands runs.
+    /// </summary>
+    public interface IFieldNodeCallback
+    {
+        void OnBrowseMainTable(FieldNode node);
+        void OnAddField(FieldNode node);
+        void OnRemoveField(FieldNode node);
+        void OnEditProperties(FieldNode node);
+        IAtlasController Atlas { get; }
+    }
+    /// <summary>
     /// One output column of the query being built, wrapping the field's metadata and its NewField
     /// settings for binding.
     /// </summary>

@@ -15,6 +15,7 @@ using CyriRen.Atlas6.Controls.MVM.Wizards.FieldPropertiesEditor;
 using CyriRen.Atlas6.Controls.MVM.Wizards.FieldPropertiesEditor.DataField;
 using CyriRen.Atlas6.Controls.MVM.Wizards.FieldPropertiesEditor.Filter;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Query;
+using IFilterNodeCallback = CyriRen.Atlas6.Controls.MVM.Wizards.Query.IFilterNodeCallback;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.Metadata;
 using CyriRen.Atlas6.Common.PCL;
@@ -417,6 +418,8 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FilterSelector
 
         public IAtlasController Atlas { get; set; }
         public ApplicationState State { get; set; }
+
+        FilterCriteriaState IFilterNodeCallback.UnresolvedFilterState => State.UnresolvedFilterState;
 
         public void OnAddField(FilterNode filterNode)
         {

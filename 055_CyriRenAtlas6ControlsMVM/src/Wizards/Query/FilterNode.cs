@@ -7,9 +7,27 @@ using GalaSoft.MvvmLight.Command;
 using CyriRen.Atlas6.Common.Extensions;
 using CyriRen.Atlas6.Common.Metadata;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Common;
+using FilterState = CyriRen.Atlas6.Controls.MVM.ApplicationState;
 
 namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
 {
+    public interface IFilterNodeCallback
+    {
+        void OnBrowseMainTable(FilterNode node);
+        void OnAddField(FilterNode node);
+        void OnRemoveField(FilterNode node);
+        void OnPickFilter(FilterNode node);
+        void OnEditProperties(FilterNode node);
+        FilterCriteriaState UnresolvedFilterState { get;}
+        /// <summary>
+        /// Reference to <see cref="IAtlasController"/>
+        /// </summary>
+        IAtlasController Atlas { get; }
+        /// <summary>
+        /// Reference to filter node state of <see cref="FilterState"/>
+        /// </summary>
+        FilterState State { get; }
+    }
     /// <summary>
     /// One filter of the query, tracking whether its criteria text is empty, a literal, or a
     /// reference that cannot be resolved.
@@ -163,6 +181,8 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
                         }
                         else
                         {
+                            // This reads State.UnresolvedFilterState, not the callback's own
+                            // UnresolvedFilterState member.
                             CriteriaState = Callback.State.UnresolvedFilterState;
                         }
                     }
