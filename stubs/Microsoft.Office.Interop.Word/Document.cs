@@ -1,6 +1,6 @@
 // Stand-in for the Word primary interop assembly: a document. Its text (the main story) is held in
-// memory as one string, with "\r" ending each paragraph; content controls, tables and hyperlinks
-// are spans of that text, which move with every edit before them. A table's text is its cells,
+// memory as one string, with "\r" ending each paragraph; content controls, tables, hyperlinks and
+// ranges are spans of that text, which move with every edit before them. A table's text is its cells,
 // each ending with "\r\a", and each row ends with a further "\r\a", as Word gives it.
 using System;
 using System.Collections;

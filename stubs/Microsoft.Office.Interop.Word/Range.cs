@@ -1,5 +1,6 @@
-// Stand-in for the Word primary interop assembly: a range (Start..End) of a document's text, with
-// its paragraphs, tables, style, find-and-replace and conversion to a table; and the selection.
+// Stand-in for the Word primary interop assembly: a range (Start..End) of a document's text, which
+// moves with edits before and in it as Word's live ranges do, with its paragraphs, tables, style,
+// find-and-replace and conversion to a table; and the selection.
 // The selection keeps the formatting set on it; the text holds none (the in-memory host lays out nothing, so
 // everything is on page 1).
 using System;
@@ -113,16 +114,16 @@ namespace Microsoft.Office.Interop.Word
     public class RangeClass : Range
     {
         private readonly DocumentClass _document;
+        private readonly TextSpan _span;
 
         internal RangeClass(DocumentClass document, int start, int end)
         {
             _document = document;
-            Start = start;
-            End = end;
+            _span = document.Track(new TextSpan { Start = start, End = end });
         }
 
-        public int Start { get; set; }
-        public int End { get; set; }
+        public int Start { get { return _span.Start; } set { _span.Start = value; } }
+        public int End { get { return _span.End; } set { _span.End = value; } }
         public Document Document { get { return _document; } }
         public Range Duplicate { get { return new RangeClass(_document, Start, End); } }
         public bool SpellingChecked { get; set; }
@@ -138,7 +139,6 @@ namespace Microsoft.Office.Interop.Word
             {
                 int end = _document.Text(End - 2, End) == "\r\a" && _document.Tables.Any(t => t.Start <= Start && End <= t.End) ? End - 2 : End;
                 _document.Edit(Start, end, value);
-                End = Start + (value ?? string.Empty).Length + (End - end);
             }
         }
 
@@ -190,7 +190,6 @@ namespace Microsoft.Office.Interop.Word
         public void InsertAfter(string Text)
         {
             _document.Edit(End, End, Text);
-            End += Text.Length;
         }
 
         /// <summary>
@@ -245,8 +244,9 @@ namespace Microsoft.Office.Interop.Word
         }
 
         /// <summary>
-        /// Turns the range's paragraphs into a table: each paragraph a row, its text split into cells by
-        /// the separator (tabs by default); NumColumns (or the widest row) gives the columns.
+        /// Turns the range's paragraphs into a table: each paragraph's text split into cells by the
+        /// separator (tabs by default), wrapped into rows of NumColumns cells (without NumColumns, each
+        /// paragraph is a row and the widest gives the columns).
         /// </summary>
         public Table ConvertToTable([Optional] ref object Separator, [Optional] ref object NumRows, [Optional] ref object NumColumns, [Optional] ref object InitialColumnWidth,
             [Optional] ref object Format, [Optional] ref object ApplyBorders, [Optional] ref object ApplyShading, [Optional] ref object ApplyFont, [Optional] ref object ApplyColor,
@@ -259,6 +259,7 @@ namespace Microsoft.Office.Interop.Word
                 separator == WdTableFieldSeparator.wdSeparateByTabs ? line.Split('\t') :
                 separator == WdTableFieldSeparator.wdSeparateByCommas ? line.Split(',') : new[] { line }).ToList();
             int columns = DocumentClass.IsMissing(NumColumns) ? rows.Max(r => r.Length) : Convert.ToInt32(NumColumns);
+            rows = rows.SelectMany(r => Enumerable.Range(0, Math.Max(1, (r.Length + columns - 1) / columns)).Select(i => r.Skip(i * columns).ToArray())).ToList();
             var table = new StringBuilder();
             foreach (var row in rows)
             {
