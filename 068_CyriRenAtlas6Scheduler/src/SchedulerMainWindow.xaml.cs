@@ -5,6 +5,7 @@ using CyriRen.Atlas6.Client.Shared.Proxy;
 using CyriRen.Atlas6.Common.UserInterface.NotifyIconWpf;
 using CyriRen.Atlas6.CommonClient.Common.Controls.Window;
 using CyriRen.Atlas6.CommonClient.Scheduler;
+using CyriRen.Atlas6.Controls;
 using CyriRen.Atlas6.Scheduler.Common;
 using CyriRen.Atlas6.Scheduler.MVM.Scheduler;
 
@@ -21,6 +22,8 @@ namespace CyriRen.Atlas6.Scheduler
 
         public SchedulerMainWindow(IList<string> commandArgs)
         {
+            // The screens' and dialogs' views (Views/) are found by their view model's type.
+            ViewModelDataTemplateSelector.RegisterAssembly(typeof(SchedulerMainWindow).Assembly);
             var viewService = new ViewService(this);
             Scheduler = new AtlasScheduler(viewService, this, () => ClientService.Client(), CommandLineOptions.Parse(commandArgs));
             DataContext = Scheduler;
