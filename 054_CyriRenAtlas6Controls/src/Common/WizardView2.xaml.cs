@@ -11,6 +11,7 @@ namespace CyriRen.Atlas6.Controls.Common
     /// Display for <see cref="Wizard"/>.
     /// </summary>
     [ViewModelDataType(typeof(Wizard))]
+    [ViewModelDataType(typeof(MVM.Wizards.QueryPaneWizard))]
     public partial class WizardView2 : UserControl
     {
         /// <summary>

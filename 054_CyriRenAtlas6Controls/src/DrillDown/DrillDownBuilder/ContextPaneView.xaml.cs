@@ -8,6 +8,7 @@ namespace CyriRen.Atlas6.Controls.DrillDown.DrillDownBuilder
     /// <summary>
     /// Interaction logic for ContextPaneView.xaml
     /// </summary>
+    [ViewModelDataType(typeof(ContextPaneViewModel))]
     public partial class ContextPaneView : UserControl
     {
         public ContextPaneView()

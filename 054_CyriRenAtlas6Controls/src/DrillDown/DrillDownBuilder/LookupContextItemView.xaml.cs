@@ -11,6 +11,7 @@ namespace CyriRen.Atlas6.Controls.DrillDown.DrillDownBuilder
     /// <summary>
     /// Interaction logic for LookupContextItemView.xaml
     /// </summary>
+    [ViewModelDataType(typeof(LookupContextItemViewModel))]
     public partial class LookupContextItemView : UserControl
     {
 

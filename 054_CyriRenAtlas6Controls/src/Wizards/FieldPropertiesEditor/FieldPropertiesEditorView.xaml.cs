@@ -7,6 +7,7 @@ namespace CyriRen.Atlas6.Controls.Wizards.FieldPropertiesEditor
 	/// <summary>
 	/// Interaction logic for FieldPropertiesEditorView.xaml
 	/// </summary>
+	[ViewModelDataType(typeof(MVM.Wizards.FieldPropertiesEditor.FieldPropertiesEditorViewModel))]
 	public partial class FieldPropertiesEditorView : UserControl
 	{
         public FieldPropertiesEditorView()
