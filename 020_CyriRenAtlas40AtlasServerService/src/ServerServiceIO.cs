@@ -239,6 +239,11 @@ namespace CyriRen.Atlas40.AtlasServerServiceApp
                 // The trace file name is appended to LogPath, or to the instance folder when
                 // LogPath is null.
                 serverNode.Attributes["initializeData"].Value = config.LogPath == null ? config.ServicePath + @"\Atlas40.Server.tracelog.svclog" : config.LogPath + @"\Atlas40.Server.tracelog.svclog";
+                serverNode = axDoc.SelectSingleNode("/configuration/appSettings/add[@key=\"DataPlatform\"]");
+                if (serverNode != null)
+                {
+                    serverNode.Attributes["value"].Value = config.DataPlatform;
+                }
                 // The old bindings and service entry must be removed before new ones are added.
                 // Otherwise the file would hold both transports, or two service entries with the
                 // same name.

@@ -92,23 +92,18 @@ namespace AtlasAdmin40.Tests
             Directory.CreateDirectory(servicePath);
             try
             {
-                File.WriteAllText(Path.Combine(servicePath, "config.xml"), "<AtlasConfiguration><ConnectionString>Data Source=db;Initial Catalog=AtlasDB</ConnectionString><LabelsLocation>Labels</LabelsLocation></AtlasConfiguration>");
-                File.WriteAllText(Path.Combine(servicePath, "CyriRen.Atlas.DBWindowsService.exe.config"),
-                    "<configuration><appSettings><add key=\"InstanceName\" value=\"" + instance + "\" /><add key=\"DataPlatform\" value=\"SqlServer\" /></appSettings>" +
-                    "<system.diagnostics><sources><source name=\"System.ServiceModel\" switchValue=\"Off\" /></sources>" +
-                    "<sharedListeners><add name=\"ServiceModelTraceListener\" initializeData=\"trace.svclog\" /></sharedListeners></system.diagnostics>" +
-                    "<system.serviceModel><services><service name=\"CyriRen.Atlas.DBServiceLibrary.AtlasDBService\"><host><baseAddresses>" +
-                    "<add baseAddress=\"net.tcp://localhost:8741/AtlasServerService\" /></baseAddresses></host></service></services></system.serviceModel></configuration>");
+                // Laid out from 033's output: its settings file names the platform the publish lists.
+                File.Copy(Path.Combine(ServiceUtils.CurrentPath(), "Hosts", "033", "CyriRen.Atlas.DBWindowsService.exe.config"), Path.Combine(servicePath, "CyriRen.Atlas.DBWindowsService.exe.config"));
                 var output = new List<string>();
                 Messenger.Default.Register<string>(this, Constants.MessageToken.AppendToOutput, output.Add);
                 PublishViewModel publish = ViewModelLocator.PublishViewModelStatic;
-                ServerConfig service = publish.DBServices.Single(config => config.InstanceName == instance);
+                ServerConfig service = publish.DBServices.Single(config => config.ServicePath == servicePath);
                 Messenger.Default.Register<NotificationMessageAction<IList<object>>>(this, Constants.MessageToken.GetSelectedDBServices,
                     callback => callback.Execute(new List<object> { service }));
 
                 publish.PublishCommand.Execute(null);
 
-                Assert.Contains(output, line => line.EndsWith(string.Format("updating service '{0}'", instance)));
+                Assert.Contains(output, line => line.EndsWith("updating service 'Default'"));
                 Assert.IsType<NotImplementedException>(Assert.Single(_errors));
             }
             finally

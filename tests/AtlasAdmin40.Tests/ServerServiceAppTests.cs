@@ -55,7 +55,20 @@ namespace AtlasAdmin40.Tests
             Assert.True(config.LicensingServerEnabled);
             Assert.Equal("localhost", config.LicensingServerName);
             Assert.Equal("9010", config.LicensingServerPort);
-            Assert.Equal("Ax2012", Install.DataPlatform("ax2012"));
+            Assert.Equal("Ax2012", config.DataPlatform);
+        }
+
+        [Fact]
+        public void AnInstanceLaidOutFromTheAxServiceOutputIsListed()
+        {
+            // 010's settings files; 020 reads config.xml, 010 ships Config.xml (one file on Windows).
+            string host = Path.Combine(ServerServiceIO.CurrentPath(), "Hosts", "010");
+            File.Copy(Path.Combine(host, "CyriRen.Atlas40.AtlasServerWindowsService.exe.config"), Path.Combine(_servicePath, "CyriRen.Atlas40.AtlasServerWindowsService.exe.config"), true);
+            File.Copy(Path.Combine(host, "Config.xml"), Path.Combine(_servicePath, "config.xml"), true);
+
+            ServerConfig config = ServerServiceIO.ServerInstances(ServerServiceIO.CurrentPath()).Single(c => c.ServicePath == _servicePath);
+            Assert.Equal("main", config.InstanceName);
+            Assert.Equal("9000", config.ServicePort);
         }
 
         [Fact]

@@ -65,9 +65,7 @@ namespace ManagementStudio.Tests
             olap.DatabaseName = "AtlasSales";
             olap.CubeName = "Sales";
 
-            // The OLAP page's check (ServiceConfigDataViewModel) accepts only the relational platforms it lists.
-            Assert.False(olap.IsServiceDetailsValid);
-            foreach (ServiceConfigViewModel vm in new ServiceConfigViewModel[] { ax, crm, db, hubSpot, odata })
+            foreach (ServiceConfigViewModel vm in new ServiceConfigViewModel[] { ax, crm, db, hubSpot, odata, olap })
             {
                 Assert.True(vm.IsServiceDetailsValid, vm.DataPlatform.ToString());
             }
@@ -79,6 +77,18 @@ namespace ManagementStudio.Tests
             db.AtlasProjectName = atlasProject + ".missing";
             Assert.False(ax.IsServiceDetailsValid);
             Assert.False(db.IsServiceDetailsValid);
+        }
+
+        [Fact]
+        public void OlapSettingsAreSavedOnlyWithADatabaseName()
+        {
+            var olap = new CyriRen.Atlas6.Common.PCL.ServiceType.OlapService { Id = Guid.NewGuid(), Name = "OLAP", DataPlatform = DataPlatform.OlapSS2_2016, Port = 9611,
+                BackendServerName = "http://localhost:9621/olap/msmdpump.dll", BackendDatabaseName = "AtlasSales", BackendCubeName = "Sales" };
+            var edit = new EditServiceSettingsViewModel(new ServiceViewModel(olap), 1);
+
+            Assert.True(edit.OkCommand.CanExecute(null));
+            ((ServiceConfigOLAPViewModel)edit.ServiceSettings.ServiceConfig).DatabaseName = "";
+            Assert.False(edit.OkCommand.CanExecute(null));
         }
 
         [Fact]

@@ -107,7 +107,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
                     case DataPlatformGroup.OData:
                         valid = ((ServiceConfigODataViewModel)ServiceSettings.ServiceConfig).IsServiceDetailsValid;
                         break;
-                    case DataPlatformGroup.SSAS:
+                    case DataPlatformGroup.OLAP:
                         valid = ((ServiceConfigOLAPViewModel)ServiceSettings.ServiceConfig).IsServiceDetailsValid;
                         break;
                     // A platform group with no case throws instead of returning false, so adding a

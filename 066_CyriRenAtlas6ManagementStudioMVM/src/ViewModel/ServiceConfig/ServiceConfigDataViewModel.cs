@@ -43,6 +43,14 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig
                     case DataPlatform.FaDb:
                     case DataPlatform.SapHana:
                     case DataPlatform.PostgreSql:
+                    case DataPlatform.OlapSS:
+                    case DataPlatform.OlapSS2:
+                    case DataPlatform.OlapSS2_2014:
+                    case DataPlatform.OlapSS2_2016:
+                    case DataPlatform.OLAP2008:
+                    case DataPlatform.OLAP2012:
+                    case DataPlatform.OLAP2014:
+                    case DataPlatform.OLAP2016:
                         dbNameRequired = !string.IsNullOrEmpty(DatabaseName);
                         break;
                     case DataPlatform.MsOle:
@@ -54,8 +62,9 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig
                         dbNameRequired = true;
                         break;
                     case DataPlatform.HiveMetaStore:
-                        // Platforms that fall through leave the flag false, so the settings never
-                        // count as valid for them.
+                        // Platforms that fall through (these and any not named above) leave the flag
+                        // false, so the settings never count as valid for them; the OLAP platforms,
+                        // like the SQL ones, need a database name.
                         break;
                     case DataPlatform.OracleNetManaged:
                         break;
