@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Diagnostics;
 using System.Linq;
+using System.Transactions;
 using CyriRen.Atlas6.Common;
 using System.Data.Common;
 using System.Data;
@@ -103,7 +104,12 @@ namespace CyriRen.Atlas6.CacheManager
         private AtlasCacheManager(DbConnection connection)
         {
             _connection = connection;
-            _connection.Open();
+            // Opened with no ambient transaction: under Mono the WCF thread this runs on may hold a
+            // completed TransactionScope as Transaction.Current, which SQLite's Open reads.
+            using (new TransactionScope(TransactionScopeOption.Suppress))
+            {
+                _connection.Open();
+            }
             this.Entities.Initialize(_connection);
         }
 

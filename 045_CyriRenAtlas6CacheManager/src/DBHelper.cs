@@ -39,11 +39,9 @@ namespace CyriRen.Atlas6.CacheManager
             return value.Contains(" ");
         }
 
-        // Enlist=False (both connections): Mono leaves a completed TransactionScope as Transaction.Current
-        // on a thread that has opened a WCF channel, and an enlisting connection then fails to open.
         public static DbConnection CreateMemoryDbConnection()
         {
-            return new SQLiteConnection("Data Source=:memory:;Enlist=False");
+            return new SQLiteConnection("Data Source=:memory:");
         }
 
         public static DbConnection CreateFileDbConnection(string filename)
@@ -53,8 +51,7 @@ namespace CyriRen.Atlas6.CacheManager
             {
                 DataSource = filename,
                 SyncMode = SynchronizationModes.Normal,
-                CacheSize = 10 * 1024 * 1024,
-                Enlist = false
+                CacheSize = 10 * 1024 * 1024
             };
             return new SQLiteConnection(string.Format("{0};PRAGMA mmap_size={1}", connectionStringBuilder, 5 * 1024 * 1024));
         }

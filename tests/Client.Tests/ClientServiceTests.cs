@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.ServiceModel;
 using CyriRen.Atlas6.ClientServiceLibrary;
 using CyriRen.Atlas6.Common;
 using CyriRen.Atlas6.Common.Client;
@@ -10,6 +11,7 @@ using CyriRen.Atlas6.Common.Config;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.Query;
 using CyriRen.Atlas6.Common.PCL.ServiceType;
+using CyriRen.Atlas6.Contracts.Contract;
 using TestSupport;
 using Xunit;
 
@@ -113,6 +115,36 @@ namespace Client.Tests
                 client.Logoff();
                 AtlasFile.Delete(string.Format(@"Cache\{0}.cache", service.Id));
                 File.Delete(labelFile);
+            }
+        }
+
+        /// <summary>
+        /// Under Mono a thread keeps the TransactionScope of the last channel it opened as
+        /// Transaction.Current, completed once that channel closes (the client service's WCF threads
+        /// open and close server proxies), and SQLite's Open reads Transaction.Current: a query's
+        /// in-memory tables still open on such a thread.
+        /// </summary>
+        [Fact]
+        public void AQueryRunsOnAThreadWhoseLastChannelHasClosed()
+        {
+            AtlasClientService client = _host.Client;
+            Service service = Service();
+            try
+            {
+                client.Logon(CultureInfo.GetCultureInfo("en-US"), new ApplicationConfig(), Config(service, "axpass"));
+                var factory = new ChannelFactory<IAtlasClientService>(Atlas6Service.Binding(), new EndpointAddress("net.tcp://localhost:1/"));
+                factory.Open();
+                factory.Close();
+
+                IQueryResult result = client.RunQuery(CustomerTransactions("C-100"), false);
+                result.InitReader();
+                Assert.True(result.Read());
+                Assert.Equal("INV-1001", result.GetValue("0"));
+            }
+            finally
+            {
+                client.Logoff();
+                AtlasFile.Delete(string.Format(@"Cache\{0}.cache", service.Id));
             }
         }
 

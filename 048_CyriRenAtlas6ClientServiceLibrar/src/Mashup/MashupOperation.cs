@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
+using System.Transactions;
 using CyriRen.Atlas6.Common.PCL.Query;
 using CyriRen.Atlas6.CommonClient.Compiler;
 using CyriRen.Atlas6.CommonClient.Compiler.Visitors;
@@ -47,7 +48,12 @@ namespace CyriRen.Atlas6.ClientServiceLibrary.Mashup
             // The in-memory database exists only while this connection is open, so the tables
             // created in CreateTables live exactly as long as _connection.
             _connection = DBHelper.CreateMemoryDbConnection();
-            _connection.Open();
+            // Opened with no ambient transaction: under Mono the WCF thread this runs on may hold a
+            // completed TransactionScope as Transaction.Current, which SQLite's Open reads.
+            using (new TransactionScope(TransactionScopeOption.Suppress))
+            {
+                _connection.Open();
+            }
         }
 
         public IQueryResult PerformMashup(IMasterQuery masterQuery, List<IQueryResult> queryResultList)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Data.SQLite;
+using System.Transactions;
 using Perceiveit.Data.Query;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.Query;
@@ -53,10 +54,14 @@ namespace CyriRen.Atlas6.Common.Query
 
             tableName = "T" + 0;
 
-            // Enlist=False: Mono leaves a completed TransactionScope as Transaction.Current on a thread
-            // that has opened a WCF channel, and an enlisting connection then fails to open.
-            var sqLiteConnection = new SQLiteConnection("Data Source=:memory:;Enlist=False");
-            sqLiteConnection.Open();
+            var sqLiteConnection = new SQLiteConnection("Data Source=:memory:");
+            // Opened with no ambient transaction: under Mono a thread that opened a WCF channel keeps its
+            // TransactionScope as Transaction.Current, completed once the channel closes, and Open reads
+            // Transaction.Current whatever Enlist says ("The current TransactionScope is already complete").
+            using (new TransactionScope(TransactionScopeOption.Suppress))
+            {
+                sqLiteConnection.Open();
+            }
 
             var createTable = DBQuery.Create.Table(tableName);
 
