@@ -10,10 +10,10 @@ using Xunit;
 namespace AddIn40.Tests
 {
     /// <summary>
-    /// Balance and Table formulas as the Excel add-in inserts them (ThisAddIn.InsertBalanceFormula /
-    /// InsertTableFormula write 001's formula into the active cell) on an in-memory sheet, their
-    /// values from the client service, and the add-in reading a formula cell back into its query
-    /// type and arguments (014's ExcelFormulaQueryBuilder) when the cell is designed again.
+    /// Balance and Table formulas as 001's FormulaBuilder builds them for the Excel add-in to insert
+    /// (ThisAddIn.InsertBalanceFormula / InsertTableFormula write them into the active cell), their
+    /// values from the client service, and the add-in reading a formula back into its query type
+    /// and arguments (014's ExcelFormulaQueryBuilder) when the cell is designed again.
     /// </summary>
     public class FormulaTests : IClassFixture<Server>
     {
@@ -34,11 +34,8 @@ namespace AddIn40.Tests
                 Enumerable.Repeat(string.Empty, 5).ToList(), "AccountNum", new List<string> { "=B1" }, null, excel);
             Query table = Table("ARP-0001");
 
-            Range balanceCell = excel.get_Range("C1");
-            balanceCell.Formula = FormulaBuilder.BuildBalanceFormula(balance, false);
-
-            Range tableCell = excel.get_Range("C2");
-            tableCell.Formula = FormulaBuilder.BuildTableFormula(table, false);
+            string balanceFormula = FormulaBuilder.BuildBalanceFormula(balance, false);
+            string tableFormula = FormulaBuilder.BuildTableFormula(table, false);
             QueryResult result = _server.Client.QueryGet(table);
             result.InitReader();
             result.Read();
@@ -46,9 +43,9 @@ namespace AddIn40.Tests
             // The in-memory sheet has no calculation engine: the values are what the formulas' queries return.
             Assert.Equal(845.25, _server.Client.Balance(balance), 2);
             Assert.Equal("ARP-0001", result.GetValue("Table.CustTrans.Voucher"));
-            Assert.Equal(QueryType.Balance, ExcelFormulaQueryBuilder.QueryTypeFromFormula((string)balanceCell.Formula));
-            Assert.Equal(QueryType.Table, ExcelFormulaQueryBuilder.QueryTypeFromFormula((string)tableCell.Formula));
-            string[] arguments = ExcelFormulaQueryBuilder.FormulaSplit((string)balanceCell.Formula, QueryType.Balance);
+            Assert.Equal(QueryType.Balance, ExcelFormulaQueryBuilder.QueryTypeFromFormula(balanceFormula));
+            Assert.Equal(QueryType.Table, ExcelFormulaQueryBuilder.QueryTypeFromFormula(tableFormula));
+            string[] arguments = ExcelFormulaQueryBuilder.FormulaSplit(balanceFormula, QueryType.Balance);
             Assert.Equal(new[] { "AX", "dat", "T.CustTrans", "Sum|AmountMST|0" }, arguments.Take(4).ToArray());
             Assert.Equal(new[] { "AccountNum", "=B1" }, arguments.Skip(arguments.Length - 2).ToArray());
         }

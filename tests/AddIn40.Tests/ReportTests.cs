@@ -9,10 +9,10 @@ using Xunit;
 namespace AddIn40.Tests
 {
     /// <summary>
-    /// List and cross-tab reports as ThisAddIn.RefreshReport writes them (the add-in itself can't
-    /// load without WPF): the report query runs on the client service, 018's report model
-    /// (ReportData) lays it out, and the layout goes into the sheet from the report's named range
-    /// ("AtlasReport_n").
+    /// List and cross-tab reports as ThisAddIn.RefreshReport lays them out (the add-in itself can't
+    /// load without WPF): the report query runs on the client service and 018's report model
+    /// (ReportData) gives the cells, as R1C1 formulas, that the add-in writes from the report's
+    /// named range ("AtlasReport_n") on.
     /// </summary>
     public class ReportTests : IClassFixture<Server>
     {
@@ -26,49 +26,38 @@ namespace AddIn40.Tests
         [Fact]
         public void AListReportIsLaidOutByTheReportModelIntoTheReportRange()
         {
-            var excel = new ApplicationClass();
-            excel.Workbooks.Add();
-            Name name = excel.ActiveWorkbook.Names.Add("AtlasReport_1", excel.get_Range("B2"));
             Query query = List("1001");
 
             var reportData = new ReportData(query, _server.Client.QueryGet(query), HostAppType.Excel, new PeriodResult(),
                 CultureInfo.InvariantCulture.DateTimeFormat.ShortDatePattern);
             reportData.PopulateReportData();
-            Range output = name.RefersToRange.Resize[reportData.Rows, reportData.Columns];
-            output.FormulaR1C1 = reportData.Data;
 
             // Headings, then one row per transaction of the account; text is marked as text for Excel.
-            Assert.Equal("$B$2:$C$5", output.get_Address());
+            Assert.Equal(new[] { 4, 2 }, new[] { reportData.Rows, reportData.Columns });
             Assert.Equal(new object[] { "Voucher", "AmountMST", "'ARI-0001", 1200.0, "'ARI-0002", 845.25, "'ARP-0001", -1200.0 },
-                output.Cells.Cast<Range>().Select(cell => (object)cell.Value2).ToArray());
+                reportData.Data.Cast<object>().ToArray());
         }
 
         [Fact]
         public void ACrossTabReportHasAColumnPerLabelValueWithItsSumAndARowTotal()
         {
-            var excel = new ApplicationClass();
-            excel.Workbooks.Add();
-            Name name = excel.ActiveWorkbook.Names.Add("AtlasReport_2", excel.get_Range("B2"));
             Query query = CrossTab();
 
             var reportData = new ReportData(query, _server.Client.QueryGet(query), HostAppType.Excel, new PeriodResult(),
                 CultureInfo.InvariantCulture.DateTimeFormat.ShortDatePattern);
             reportData.PopulateReportData();
-            Range output = name.RefersToRange.Resize[reportData.Rows, reportData.Columns];
-            output.FormulaR1C1 = reportData.Data;
 
-            // A row per currency, a column per account with its sum, then the row total as a formula
-            // over the account columns; the last row is left for the table's total row.
+            // A row per currency, a column per account with its sum, then the row total as an R1C1
+            // formula over the account columns; the last row is left for the table's total row.
             Assert.Equal(new object[] { "1001", "1002" }, reportData.CrossTabLabels.ToArray());
-            Assert.Equal("$B$2:$E$4", output.get_Address());
+            Assert.Equal(new[] { 3, 4 }, new[] { reportData.Rows, reportData.Columns });
             Assert.Equal(new object[]
                 {
                     "CurrencyCode", "'1001", "'1002", "Total - AmountMST",
-                    "'USD", 845.25, 310.4, null,
+                    "'USD", 845.25, 310.4, "=RC[-2]+RC[-1]",
                     "", "", "", ""
                 },
-                output.Cells.Cast<Range>().Select(cell => (object)cell.Value2).ToArray());
-            Assert.Equal("=C3+D3", excel.get_Range("E3").Formula);
+                reportData.Data.Cast<object>().ToArray());
         }
 
         private static Query List(string account)
