@@ -15,12 +15,13 @@ namespace CyriRen.Atlas40.AtlasCommon
         Expression,
         Formula,
         VisibleFields,
-        Special,
         Structure,
         MetaData,
         DETAILTOTALS,
         Output,
         ClientPropertyBound,
-        Aggregate
+        Aggregate,
+        // The designer's name for a managed column (024).
+        Special = ManagedColumn
     }
 }

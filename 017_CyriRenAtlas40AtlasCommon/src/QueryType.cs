@@ -79,7 +79,6 @@ namespace CyriRen.Atlas40.AtlasCommon
         CalculatedValue,
         ClientFileLinkCall,
         ClientFileLinkList,
-        CrossTab,
         CrossTabReport,
         DB_Cache,
         FieldNode,
@@ -110,7 +109,6 @@ namespace CyriRen.Atlas40.AtlasCommon
         Property,
         ReportAggregate,
         ReportList,
-        ReportListing,
         ReportPivot,
         ReportRanking,
         ReportSummary,
@@ -143,7 +141,6 @@ namespace CyriRen.Atlas40.AtlasCommon
         Multidimensional_CrossTab,
         SalesJournal,
         PurchaseJournal,
-        XTB,
         Write,
         Utility,
         Utility_FindReplace,
@@ -218,6 +215,10 @@ namespace CyriRen.Atlas40.AtlasCommon
         any,
         exists,
         not_exists,
-        multi_selection
+        multi_selection,
+        // The add-in's other names for a list report (013) and a cross-tab (the style menu, 024's designer).
+        ReportListing = ReportList,
+        CrossTab = ReportCrosstab,
+        XTB = ReportCrosstab
     }
 }

@@ -17,6 +17,8 @@ namespace CyriRen.Atlas6.Common.PCL
         // Used by CyriRen.Atlas6.CommonClient (051).
         Values,
         // Used by CyriRen.Atlas6.Controls.MVM (055) wizards.
-        Custom, NotApplicable, Total, Unknown
+        NotApplicable, Total, Unknown,
+        // The wizards' aggregation of a field left as it is (DataFieldProperties): no aggregation, as the services read it.
+        Custom = None
     }
 }

@@ -9,11 +9,10 @@ namespace CyriRen.Atlas6.Common.PCL
         Ax2009 = 0, MsSql, Ax2012, Ax2012R2, Ax2012R3, Ax7, OLAP2008, OLAP2012, OLAP2014, CRM2011, CRM2013, CRM2015,  Mobile, HubSpot, OData, Oracle, MySql, OtherDb, Management, CRM2016, Ax4, OLAP2016, CRM365,
         // Names used by CyriRen.Atlas6.Common (DataPlatforms, AtlasCommon, ClientConfig, LicUtil...), appended so no
         // existing ordinal moves.
-        Ax, Ax365, CrmSoap, CrmWebProxy, CrmSoap_2015, CrmWebProxy_2016, SqlServerDatabase, OracleDatabase, MySqlDatabase, OtherDatabase,
-        OlapSS, OlapSS2, OlapSS2_2014, OlapSS2_2016, WebService, AxODataServer,
-        Axapta2012, Axapta2012R2, Axapta2012Rq, D365, FinOps, Sql, CRMOnline, XOrgCloudServices, XOrgAXr2C5, XOrgAXr2R6,
+        WebService, AxODataServer,
+        Sql, CRMOnline, XOrgCloudServices, XOrgAXr2C5, XOrgAXr2R6,
         // Used by CyriRen.Atlas6.ServerServiceLibrary.AX (071).
-        NavSp1U2R2, AX2009, AX2012, AX2012R2, AX2012_R2, AX2012_R3, AX4, AX4Express, AX_Metadata,
+        NavSp1U2R2, AX4Express, AX_Metadata,
         // Used by CyriRen.Atlas6.ServerServiceLibrary.OLAP (079).
         Olap,
         // Used by CyriRen.Atlas6.ManagementServiceLibrary (063).
@@ -32,6 +31,14 @@ namespace CyriRen.Atlas6.Common.PCL
         // Used by CyriRen.Atlas6.Controls.MVM (055) field lookups.
         Ax2012Memory, Ax6CU4, DesktopFlatFile, DesktopBelvorN, DesktopOdbc, DesktopTrailBalance,
         // Used by CyriRen.Atlas6.Controls (054): the icon of Atlas itself, a data platform icon's default.
-        Atlas
+        Atlas,
+        // The platforms above under the names CyriRen.Atlas6.Common (049) and 071 use: one value per platform.
+        Ax = Ax2009, AX2009 = Ax2009,
+        Axapta2012 = Ax2012, AX2012 = Ax2012, Axapta2012R2 = Ax2012R2, AX2012R2 = Ax2012R2, AX2012_R2 = Ax2012R2,
+        Axapta2012Rq = Ax2012R3, AX2012_R3 = Ax2012R3, AX4 = Ax4,
+        Ax365 = Ax7, D365 = Ax7, FinOps = Ax7,
+        CrmSoap = CRM2011, CrmWebProxy = CRM2013, CrmSoap_2015 = CRM2015, CrmWebProxy_2016 = CRM2016,
+        SqlServerDatabase = MsSql, OracleDatabase = Oracle, MySqlDatabase = MySql, OtherDatabase = OtherDb,
+        OlapSS = OLAP2008, OlapSS2 = OLAP2012, OlapSS2_2014 = OLAP2014, OlapSS2_2016 = OLAP2016
     }
 }

@@ -6,10 +6,12 @@ namespace CyriRen.Atlas6.Common.PCL
         /// Starts at AX = 0; the order fixes each group's numeric value.
         /// </summary>
         AX = 0, CRM, DB, OLAP, Mobile, HubSpot, OData, Management,
-        Relational, Financial, Web, MSDynamicsCRM, XOrg, BC,
+        Financial, Web, MSDynamicsCRM, XOrg, BC,
         // Used by CyriRen.Atlas6.ServerServiceUtils (082).
         Generic,
         // Used by CyriRen.Atlas6.ManagementStudio.MVM (066).
-        SSAS, AtlasV3Family, AtlasV4Family
+        SSAS, AtlasV3Family, AtlasV4Family,
+        // CyriRen.Atlas6.Common's (049) name for the database group.
+        Relational = DB
     }
 }

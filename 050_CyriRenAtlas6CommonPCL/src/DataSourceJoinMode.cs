@@ -6,8 +6,8 @@ namespace CyriRen.Atlas6.Common.PCL
         /// Outer joins keep parent rows that have no match.
         /// </summary>
         InnerJoin, OuterJoin,
-        // Used by CyriRen.Atlas6.CommonClient (051): join on the relation ("=") or on named fields ("~").
-        Relation, Field, EqualTo = Relation, Like = Field,
+        // Used by CyriRen.Atlas6.CommonClient (051): a formula's "=" join is an inner join, its "~" join an outer join.
+        Relation = InnerJoin, Field = OuterJoin, EqualTo = InnerJoin, Like = OuterJoin,
         // Used by CyriRen.Atlas6.ClientServiceLibrary (048) and Controls.MVM (055): the same joins under short names.
         Inner = InnerJoin, Outer = OuterJoin, Left = OuterJoin
     }

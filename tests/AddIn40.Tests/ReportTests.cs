@@ -3,6 +3,7 @@ using System.Linq;
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommonClient.Report;
+using CyriRen.Atlas40.UserControlsWPF;
 using Microsoft.Office.Interop.Excel;
 using Xunit;
 
@@ -71,6 +72,17 @@ namespace AddIn40.Tests
             Assert.Equal("=C3+D3", excel.get_Range("E3").Formula);
         }
 
+        [Fact]
+        public void AListReportCreatedByTheAddInIsSavedAndReopenedAsAList()
+        {
+            // The add-in creates a list report as ReportListing (AddInBase.ShowDesignQuery_ReportList); the
+            // designer saves it under its query type's name, and reopening reads the type back from the extension.
+            string extension = AtlasUserControlIO.GetFileExtension(QueryType.ReportListing.ToString());
+
+            Assert.Equal("Atlas4List", extension);
+            Assert.Equal(QueryType.ReportList, AtlasUserControlIO.GetQueryTypeFromExtension(extension));
+        }
+
         private static Query List(string account)
         {
             var query = new QueryImpl { QueryType = QueryType.Report, DataConnection = new DataConnection { Name = "AX" } };
@@ -85,12 +97,12 @@ namespace AddIn40.Tests
         }
 
         /// <summary>
-        /// A cross-tab query: the row column first, then the label column whose values become the
+        /// A cross-tab query as the cross-tab designer sets it (XTB): the row column first, then the label column whose values become the
         /// report's columns, then the value column summed into them.
         /// </summary>
         private static Query CrossTab()
         {
-            var query = new QueryImpl { QueryType = QueryType.ReportCrosstab, DataConnection = new DataConnection { Name = "AX" } };
+            var query = new QueryImpl { QueryType = QueryType.XTB, DataConnection = new DataConnection { Name = "AX" } };
             query.DataAreaId = "dat";
             var trans = new DataSource(DataSourceType.Table, "CustTrans");
             query.AddDataSource(trans);

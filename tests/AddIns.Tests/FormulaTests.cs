@@ -38,6 +38,17 @@ namespace AddIns.Tests
         }
 
         [Fact]
+        public void Atlas6SumsTheJoinedTableOverTheFilteredParent()
+        {
+            _excel.Range["B1"].Value2 = "C-300";
+
+            // "=" joins CustTrans to CustTable as an inner join (AX join mode 0).
+            object result = _functions.Atlas6(ClientServiceFixture.Connection, "T.[CustTable],T.[CustTrans]", "AccountNum=1.AccountNum", "Sum(1.AmountMST)", "[C0] * 2", "", "AccountNum", "=B1");
+
+            Assert.Equal(1960.5, result);
+        }
+
+        [Fact]
         public void Atlas6RejectsFilterFieldsWithoutCriteria()
         {
             _excel.Range["A1"].Value2 = "AccountNum";

@@ -1,8 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using CyriRen.Atlas6.Common.Metadata;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
+using CyriRen.Atlas6.Common.PCL.Query;
+using CyriRen.Atlas6.Common.PCL.ServiceType;
 using CyriRen.Atlas6.Controls.MVM;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Query;
 using Xunit;
@@ -14,7 +17,8 @@ namespace ControlsMVM.Tests
     /// (DataSourceBuilderViewModel, FieldSelectorViewModel, FilterSelectorViewModel, QueryWizard) and
     /// the builder behind the finish step (NewQueryBuilder, whose chart options hold a WPF Dock, over
     /// NewClientQuery's weak-event subscription) don't load under Mono, so the test makes the steps'
-    /// calls on the query model and checks it with the finish step's validation.
+    /// calls on the query model and checks it with the finish step's validation; the server query is
+    /// made by the builder's own BuildServerQuery step, which loads without them.
     /// </summary>
     public class WizardsQueryTests : IClassFixture<AxClientFixture>
     {
@@ -50,6 +54,54 @@ namespace ControlsMVM.Tests
             Assert.Equal(Aggregation.Sum, amount.DataProperties.Aggregation);
             Assert.NotEqual(Aggregation.Sum, account.DataProperties.Aggregation);
             Assert.Equal(new[] { account, amount }, query.SelectedFields);
+        }
+
+        /// <summary>The connection step's record of each shipped data service, by the platform its App.config names.</summary>
+        [Theory]
+        [InlineData("Ax2009", "Microsoft Dynamics - AX 2009")]
+        [InlineData("MsSql", "Microsoft SQL Database")]
+        [InlineData("Ax7", "Microsoft Dynamics 365 for Operations")]
+        [InlineData("CRM2015", "Microsoft Dynamics - CRM 2015")]
+        [InlineData("HubSpot", "HubSpot")]
+        [InlineData("OLAP2014", "Sales")]
+        public void AConnectionShowsItsServicePlatformLabel(string platform, string label)
+        {
+            var service = new OlapService { InstanceName = "Atlas", BackendCubeName = "Sales", DataPlatform = (DataPlatform)System.Enum.Parse(typeof(DataPlatform), platform) };
+
+            Assert.Equal(label, new ServiceViewModel(service).DataPlatformLabel);
+        }
+
+        [Fact]
+        public void AListBuiltByTheWizardOnCustTableReturnsItsRows()
+        {
+            IAtlasController atlas = _ax.Atlas();
+            Entity custTable = atlas.EntityByName(AxClientFixture.Connection, "CustTable");
+            var table = new NewDataSource { Name = custTable.GetName(), SystemLabel = custTable.GetLabel(), DsType = custTable.DsType };
+            var query = new NewQuery { Title = "Customers", Type = QueryPresentationType.ReportList };
+            query.Connection = NewDataConnection.Create(new ServiceViewModel(_ax.Service));
+            query.SetDataSource(table);
+            var account = new NewField(table, custTable.Fields["AccountNum"]);
+            query.AddField(account);
+            query.AddField(new NewField(table, custTable.Fields["CreditMax"]));
+            account.DataProperties.SortOrder = SortOrder.Ascending;
+
+            // The finish step's server query, as BuildClientQuery has BuildServerQuery make it (every field at its
+            // default Aggregation.Custom), run at the AX service.
+            var server = new ServerQuery { DataConnection = query.Connection.BuildModel(), QueryType = QueryType.Value };
+            var outputs = new Dictionary<NewField, FieldOutputField>();
+            typeof(NewQueryBuilder).GetMethod("BuildServerQuery", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(new NewQueryBuilder(atlas), new object[] { server, query, outputs, new Dictionary<FieldOutputField, ServerQuery>() });
+            var master = new MasterQuery();
+            master.AddServerQuery(server);
+            IQueryResult result = _ax.Client.RunQuery(master, false, true);
+
+            var rows = new List<string>();
+            result.InitReader();
+            while (result.Read())
+            {
+                rows.Add(string.Join(" ", query.SelectedFields.Select(field => result.GetValue(outputs[field].Key))));
+            }
+            Assert.Equal(new[] { "C-100 40000", "C-200 5000", "C-300 15000" }, rows);
         }
     }
 }

@@ -747,9 +747,7 @@ namespace CyriRen.Atlas40.AtlasCommon.Type
             Quarter = 3,
             Year = 4,
             LedgerPeriod= 5,
-            None = 6,
-            Undefined,
-            NoFilter
+            None = 6
         }
 
         public enum BreakPosition

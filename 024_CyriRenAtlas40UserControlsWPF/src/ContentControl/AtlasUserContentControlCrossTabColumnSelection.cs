@@ -681,7 +681,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
         column.CrossTab = Column.CrossTabColumnType.None;
         ReportDetailNode.Items.Add(GenerateReportDetailOrGroupChild(column, columnBasisChild.Ds));
         // Undoes the rounding override applied to date columns when they became the basis.
-        column.DataRounding = Column.DataRoundingType.Undefined;
+        column.DataRounding = Column.DataRoundingType.None;
       }
 
       UpdateTotals(column, ReportDetailNode.ReportTotalItem, GetReportGroupTotals());

@@ -441,7 +441,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
                         if (!column.Group)
                         {
                             // Rounding is cleared on non-group columns only.
-                            column.DataRounding = Column.DataRoundingType.NoFilter;
+                            column.DataRounding = Column.DataRoundingType.None;
                         }
                     }
                     break;

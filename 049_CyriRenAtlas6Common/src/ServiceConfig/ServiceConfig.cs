@@ -29,7 +29,6 @@ namespace CyriRen.Atlas6.Common.ServiceConfig
                 case DataPlatformGroup.MSDynamicsCRM:
                     return new ServiceConfigCRM(properties, dataPlatform);
                 case DataPlatformGroup.DB:
-                case DataPlatformGroup.Relational:
                     return new ServiceConfigDB(properties, dataPlatform);
                 case DataPlatformGroup.OLAP:
                     return new ServiceConfigOLAP(properties, dataPlatform);

@@ -80,7 +80,6 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.Resources
         case DataPlatformGroup.MSDynamicsCRM:
           return DataPlatformConfig(dataPlatform, "ServerWindowsService.CRM", "ServerServiceLibrary.CRM.CrmService");
         case DataPlatformGroup.DB:
-        case DataPlatformGroup.Relational:
           return DataPlatformConfig(dataPlatform, "ServerWindowsService.DB", "ServerServiceLibrary.DB.DbService");
         case DataPlatformGroup.OLAP:
           return DataPlatformConfig(dataPlatform, "ServerWindowsService.OLAP", "ServerServiceLibrary.OLAP.OLAPService");
