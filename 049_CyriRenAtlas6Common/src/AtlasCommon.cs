@@ -12,7 +12,7 @@ namespace CyriRen.Atlas6.Common
         /// </summary>
         private static DataPlatform[] _ax2012Platforms = new[]
         {
-            DataPlatform.Axapta2012, DataPlatform.Axapta2012R2, DataPlatform.D365, DataPlatform.FinOps, DataPlatform.Sql, DataPlatform.Axapta2012Rq
+            DataPlatform.Ax2012, DataPlatform.Ax2012R2, DataPlatform.Ax7, DataPlatform.Sql, DataPlatform.Ax2012R3
         };
         public static bool DataPlatformAx2012(DataPlatform dataPlatform)
         {

@@ -21,25 +21,25 @@ namespace CyriRen.Atlas6.Common
         private static readonly List<System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>> DataPlatformGroups =
     new List<System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup> >
         {
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax365, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.OData),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax7, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.OData),
             new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax2012R3, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.AX),
             new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax2012R2, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.AX),
             new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax2012, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.AX),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.AX),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax2009, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.AX),
             new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax4, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.AX),
             new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.CRM365, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.CRM),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.CrmWebProxy_2016, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.CRM),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.CrmSoap_2015, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.CRM),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.CrmWebProxy, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.CRM),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.CrmSoap, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.CRM),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.SqlServerDatabase, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Relational),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OracleDatabase, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Relational),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.MySqlDatabase, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Relational),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OtherDatabase, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Relational),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OlapSS2_2016, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.OLAP),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OlapSS2_2014, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.OLAP),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OlapSS2, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.OLAP),
-            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OlapSS, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.OLAP),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.CRM2016, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.CRM),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.CRM2015, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.CRM),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.CRM2013, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.CRM),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.CRM2011, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.CRM),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.MsSql, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.DB),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Oracle, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.DB),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.MySql, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.DB),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OtherDb, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.DB),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OLAP2016, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.OLAP),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OLAP2014, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.OLAP),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OLAP2012, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.OLAP),
+            new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.OLAP2008, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.OLAP),
             new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.Mobile, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Financial),
             new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.HubSpot, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.HubSpot),
             new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformGroup>(CyriRen.Atlas6.Common.PCL.DataPlatform.WebService, CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Web),
@@ -68,31 +68,31 @@ namespace CyriRen.Atlas6.Common
                 {
                         
                     //Ax
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax365,                (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.AX),               _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax7,                (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.AX),               _displayOrder++),
                     new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax2012R3,             (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.AX),               _displayOrder++),
                     new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax2012R2,             (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.AX),               _displayOrder++),
                     new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax2012,             (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.AX),               _displayOrder++),
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax,                 (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.AX),               _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax2009,                 (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.AX),               _displayOrder++),
                     new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.Ax4,                (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.AX),               _displayOrder++),
 
                     //Crm
                     new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.CRM365,               (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.CRM),              _displayOrder++),
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.CrmWebProxy_2016,       (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.CRM),              _displayOrder++),
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.CrmSoap_2015,         (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.CRM),              _displayOrder++),
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.CrmWebProxy,          (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.CRM),              _displayOrder++),
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.CrmSoap,              (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.CRM),              _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.CRM2016,       (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.CRM),              _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.CRM2015,         (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.CRM),              _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.CRM2013,          (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.CRM),              _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.CRM2011,              (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.CRM),              _displayOrder++),
 
                     //Relational
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.SqlServerDatabase,        (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Relational),       _displayOrder++),
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.OracleDatabase,          (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Relational),       _displayOrder++),
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.MySqlDatabase,           (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Relational),       _displayOrder++),
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.OtherDatabase,          (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Relational),       _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.MsSql,        (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Relational),       _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.Oracle,          (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Relational),       _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.MySql,           (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Relational),       _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.OtherDb,          (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.Relational),       _displayOrder++),
                     
                     //Olap
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.OlapSS2_2016,          (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.OLAP),             _displayOrder++),
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.OlapSS2_2014,          (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.OLAP),             _displayOrder++),
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.OlapSS2,               (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.OLAP),             _displayOrder++),
-                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.OlapSS,                (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.OLAP),             _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.OLAP2016,          (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.OLAP),             _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.OLAP2014,          (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.OLAP),             _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.OLAP2012,               (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.OLAP),             _displayOrder++),
+                    new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.OLAP2008,                (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.OLAP),             _displayOrder++),
 
                     //OData
                     new System.Tuple<CyriRen.Atlas6.Common.PCL.DataPlatform, CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup, int>(CyriRen.Atlas6.Common.PCL.DataPlatform.OData,                 (CyriRen.Atlas6.Common.PCL.DataPlatformDisplayGroup.OData),            _displayOrder++),
@@ -157,25 +157,25 @@ namespace CyriRen.Atlas6.Common
             new Dictionary<DataPlatform, string>
                 {
                     {DataPlatform.Ax4, "Dynamics AX 4"},
-                    {DataPlatform.Ax, "Dynamics AX 2009"},
+                    {DataPlatform.Ax2009, "Dynamics AX 2009"},
                     {DataPlatform.Ax2012, "Dynamics AX 2012"},
                     {DataPlatform.Ax2012R2, "Dynamics AX 2012 R2"},
                     {DataPlatform.Ax2012R3, "Dynamics AX 2012 R3"},
-                    {DataPlatform.Ax365, "Dynamics 365 for Operations"},
-                    {DataPlatform.CrmSoap, "Dynamics CRM 2011"},
-                    {DataPlatform.CrmWebProxy, "Dynamics CRM 2013"},
-                    {DataPlatform.CrmSoap_2015, "Dynamics CRM 2015"},
-                    {DataPlatform.CrmWebProxy_2016, "Dynamics CRM 2016"},
+                    {DataPlatform.Ax7, "Dynamics 365 for Operations"},
+                    {DataPlatform.CRM2011, "Dynamics CRM 2011"},
+                    {DataPlatform.CRM2013, "Dynamics CRM 2013"},
+                    {DataPlatform.CRM2015, "Dynamics CRM 2015"},
+                    {DataPlatform.CRM2016, "Dynamics CRM 2016"},
                     {DataPlatform.CRM365, "Dynamics 365"},
-                    {DataPlatform.SqlServerDatabase, "Microsoft SQL Database"},
-                    {DataPlatform.OracleDatabase, "Oracle Database"},
-                    {DataPlatform.MySqlDatabase, "MySql Database"},
-                    {DataPlatform.OtherDatabase, "Other Database"},
+                    {DataPlatform.MsSql, "Microsoft SQL Database"},
+                    {DataPlatform.Oracle, "Oracle Database"},
+                    {DataPlatform.MySql, "MySql Database"},
+                    {DataPlatform.OtherDb, "Other Database"},
                     {DataPlatform.Mobile, "Mobile"},
-                    {DataPlatform.OlapSS, "SQL Server OLAP 2008"},
-                    {DataPlatform.OlapSS2, "SQL Server OLAP 2012"},
-                    {DataPlatform.OlapSS2_2014, "SQL Server OLAP 2014"},
-                    {DataPlatform.OlapSS2_2016, "SQL Server OLAP 2016"},
+                    {DataPlatform.OLAP2008, "SQL Server OLAP 2008"},
+                    {DataPlatform.OLAP2012, "SQL Server OLAP 2012"},
+                    {DataPlatform.OLAP2014, "SQL Server OLAP 2014"},
+                    {DataPlatform.OLAP2016, "SQL Server OLAP 2016"},
                     {DataPlatform.HubSpot, "Hubspot"},
                     {DataPlatform.OData, "OData"},
                 };
@@ -188,25 +188,25 @@ namespace CyriRen.Atlas6.Common
             new Dictionary<DataPlatform, string>
                 {
                     {DataPlatform.Ax4, "Microsoft Dynamics - AX 4"},
-                    {DataPlatform.Ax, "Microsoft Dynamics - AX 2009"},
+                    {DataPlatform.Ax2009, "Microsoft Dynamics - AX 2009"},
                     {DataPlatform.Ax2012, "Microsoft Dynamics - AX 2012"},
                     {DataPlatform.Ax2012R2, "Microsoft Dynamics - AX 2012 R2"},
                     {DataPlatform.Ax2012R3, "Microsoft Dynamics - AX 2012 R3"},
-                    {DataPlatform.Ax365, "Microsoft Dynamics 365 for Operations"},
-                    {DataPlatform.CrmSoap, "Microsoft Dynamics - CRM 2011"},
-                    {DataPlatform.CrmWebProxy, "Microsoft Dynamics - CRM 2013"},
-                    {DataPlatform.CrmSoap_2015, "Microsoft Dynamics - CRM 2015"},
-                    {DataPlatform.CrmWebProxy_2016, "Microsoft Dynamics - CRM 2016"},
+                    {DataPlatform.Ax7, "Microsoft Dynamics 365 for Operations"},
+                    {DataPlatform.CRM2011, "Microsoft Dynamics - CRM 2011"},
+                    {DataPlatform.CRM2013, "Microsoft Dynamics - CRM 2013"},
+                    {DataPlatform.CRM2015, "Microsoft Dynamics - CRM 2015"},
+                    {DataPlatform.CRM2016, "Microsoft Dynamics - CRM 2016"},
                     {DataPlatform.CRM365, "Microsoft Dynamics 365 (Sales, Customer Service, Field Services and Project Service Automation)."},
-                    {DataPlatform.SqlServerDatabase, "Microsoft SQL Database"},
-                    {DataPlatform.OracleDatabase, "Oracle Database"},
-                    {DataPlatform.MySqlDatabase, "MySQL Database"},
-                    {DataPlatform.OtherDatabase, "Other Database"},
+                    {DataPlatform.MsSql, "Microsoft SQL Database"},
+                    {DataPlatform.Oracle, "Oracle Database"},
+                    {DataPlatform.MySql, "MySQL Database"},
+                    {DataPlatform.OtherDb, "Other Database"},
                     {DataPlatform.Mobile, "Mobile"},
-                    {DataPlatform.OlapSS, "Microsoft SQL Server OLAP 2008"},
-                    {DataPlatform.OlapSS2, "Microsoft SQL Server OLAP 2012"},
-                    {DataPlatform.OlapSS2_2014, "Microsoft SQL Server OLAP 2014"},
-                    {DataPlatform.OlapSS2_2016, "Microsoft SQL Server OLAP 2016"},
+                    {DataPlatform.OLAP2008, "Microsoft SQL Server OLAP 2008"},
+                    {DataPlatform.OLAP2012, "Microsoft SQL Server OLAP 2012"},
+                    {DataPlatform.OLAP2014, "Microsoft SQL Server OLAP 2014"},
+                    {DataPlatform.OLAP2016, "Microsoft SQL Server OLAP 2016"},
                     {DataPlatform.HubSpot, "HubSpot"},
                     {DataPlatform.OData, "OData"},
                 };
@@ -217,7 +217,7 @@ namespace CyriRen.Atlas6.Common
         public static IEnumerable<DataPlatform> DataPlatformsDontUpdate =
             new List<DataPlatform>
                 {
-                    DataPlatform.OtherDatabase
+                    DataPlatform.OtherDb
                 };
 
 
@@ -298,7 +298,7 @@ namespace CyriRen.Atlas6.Common
         /// </summary>
         public static bool IsDataPlatformDB(DataPlatform dataPlatform)
         {
-            return DataPlatformList(CyriRen.Atlas6.Common.PCL.DataPlatformGroup.Relational).Contains(dataPlatform);
+            return DataPlatformList(CyriRen.Atlas6.Common.PCL.DataPlatformGroup.DB).Contains(dataPlatform);
         }
 
         /// <summary>

@@ -31,14 +31,6 @@ namespace CyriRen.Atlas6.Common.PCL
         // Used by CyriRen.Atlas6.Controls.MVM (055) field lookups.
         Ax2012Memory, Ax6CU4, DesktopFlatFile, DesktopBelvorN, DesktopOdbc, DesktopTrailBalance,
         // Used by CyriRen.Atlas6.Controls (054): the icon of Atlas itself, a data platform icon's default.
-        Atlas,
-        // The platforms above under the names CyriRen.Atlas6.Common (049) and 071 use: one value per platform.
-        Ax = Ax2009, AX2009 = Ax2009,
-        Axapta2012 = Ax2012, AX2012 = Ax2012, Axapta2012R2 = Ax2012R2, AX2012R2 = Ax2012R2, AX2012_R2 = Ax2012R2,
-        Axapta2012Rq = Ax2012R3, AX2012_R3 = Ax2012R3, AX4 = Ax4,
-        Ax365 = Ax7, D365 = Ax7, FinOps = Ax7,
-        CrmSoap = CRM2011, CrmWebProxy = CRM2013, CrmSoap_2015 = CRM2015, CrmWebProxy_2016 = CRM2016,
-        SqlServerDatabase = MsSql, OracleDatabase = Oracle, MySqlDatabase = MySql, OtherDatabase = OtherDb,
-        OlapSS = OLAP2008, OlapSS2 = OLAP2012, OlapSS2_2014 = OLAP2014, OlapSS2_2016 = OLAP2016
+        Atlas
     }
 }

@@ -10,8 +10,6 @@ namespace CyriRen.Atlas6.Common.PCL
         // Used by CyriRen.Atlas6.ServerServiceUtils (082).
         Generic,
         // Used by CyriRen.Atlas6.ManagementStudio.MVM (066).
-        SSAS, AtlasV3Family, AtlasV4Family,
-        // CyriRen.Atlas6.Common's (049) name for the database group.
-        Relational = DB
+        SSAS, AtlasV3Family, AtlasV4Family
     }
 }

@@ -1182,7 +1182,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
                         // sorted or not.
                         if (!hasAggregation && field.SortOrder != SortOrder.None)
                         {
-                            axQueryBuilderDataSource.Call(AtlasServerService.Version().Equals(DataPlatform.AX2012) ? "addSortField" : "addOrderByField",
+                            axQueryBuilderDataSource.Call(AtlasServerService.Version().Equals(DataPlatform.Ax2012) ? "addSortField" : "addOrderByField",
                                                           field.Id, (int)field.SortOrder);
                         }
                         else if (hasAggregation)
@@ -1191,7 +1191,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
                             // even when the results do not have to be sorted
                             if (field.Aggregation.Equals(Aggregation.None))
                             {
-                                if (AtlasServerService.Version().Equals(DataPlatform.AX2012))
+                                if (AtlasServerService.Version().Equals(DataPlatform.Ax2012))
                                 {
                                     axQueryBuilderDataSource.Call("addSortField", field.Id, (int)field.SortOrder);
 
@@ -1276,7 +1276,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
                         }
                     }
 
-                    if (AtlasServerService.Version().Equals(DataPlatform.AX2012) || AtlasServerService.Version().Equals(DataPlatform.AX2009))
+                    if (AtlasServerService.Version().Equals(DataPlatform.Ax2012) || AtlasServerService.Version().Equals(DataPlatform.Ax2009))
                     {
                         AddDimensionArrayFilters(axapta, parentDataSource, axChildQuerybuildDataSource, childDataSource);
                     }

@@ -216,7 +216,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
 
             // AX4 and AX4 Express use the total account rule from the client library; the AX2012
             // releases apply three rules in turn. Other platforms get no rule.
-            if (AtlasServerService.Version() == DataPlatform.AX4 || AtlasServerService.Version() == DataPlatform.AX4Express)
+            if (AtlasServerService.Version() == DataPlatform.Ax4 || AtlasServerService.Version() == DataPlatform.AX4Express)
             {
                 ax2009TotalAccountRule = new CyriRen.Atlas6.ClientServiceLibrary.Ax2009TotalAccountRule(AtlasServerService, sessionId, companyId);
                 if (ax2009TotalAccountRule.IsApplyRule(query))
@@ -224,8 +224,8 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
                     ax2009TotalAccountRule.ApplyRule(query);
                 }
             }
-            else if (AtlasServerService.Version()== DataPlatform.AX2012 ||
-                AtlasServerService.Version() == DataPlatform.AX2012_R2 || AtlasServerService.Version()==DataPlatform.AX2012_R3)
+            else if (AtlasServerService.Version()== DataPlatform.Ax2012 ||
+                AtlasServerService.Version() == DataPlatform.Ax2012R2 || AtlasServerService.Version()==DataPlatform.Ax2012R3)
             {
                 ax2012TotalAccountRule = new Ax2012TotalAccountRule(AtlasServerService, sessionId, companyId);
                 genJrnAccountCompanyRule = new GenJrnAccountCompanyRule(userId, companyId);

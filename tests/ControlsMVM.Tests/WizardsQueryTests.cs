@@ -84,6 +84,7 @@ namespace ControlsMVM.Tests
             query.AddField(account);
             query.AddField(new NewField(table, custTable.Fields["CreditMax"]));
             account.DataProperties.SortOrder = SortOrder.Ascending;
+            table.AddFilter(new NewFilter(table, custTable.Fields["AccountNum"]) { Criteria = "C-*" });
 
             // The finish step's server query, as BuildClientQuery has BuildServerQuery make it (every field at its
             // default Aggregation.Custom), run at the AX service.

@@ -60,7 +60,7 @@ namespace ManagementStudio.Tests
             odata.ClientId = "client";
             odata.Authority = "https://login.example/tenant";
             odata.Resource = "http://localhost:5078/";
-            var olap = (ServiceConfigOLAPViewModel)ServiceConfigFactory.Create(DataPlatform.OlapSS2_2016);
+            var olap = (ServiceConfigOLAPViewModel)ServiceConfigFactory.Create(DataPlatform.OLAP2016);
             olap.DBServerName = "http://localhost:9621/olap/msmdpump.dll";
             olap.DatabaseName = "AtlasSales";
             olap.CubeName = "Sales";

@@ -165,7 +165,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX.AotGenerator
                                     table.Attributes.Add("Label", (string)tableObj.Call(AtlasCommon.DataPlatformAx2012(AtlasServerService.Version()) ? "labelDefined" : "labelLabelId"));
                                     // DeveloperDocumentation is left null on AX2012R2 and read on
                                     // every other version.
-                                    table.Attributes.Add("DeveloperDocumentation", (AtlasServerService.Version()== DataPlatform.AX2012R2 ? null : (string)tableObj.Call("developerDocumentationLabelId")));
+                                    table.Attributes.Add("DeveloperDocumentation", (AtlasServerService.Version()== DataPlatform.Ax2012R2 ? null : (string)tableObj.Call("developerDocumentationLabelId")));
                                     tableList.Add(table);
                                 }
                             }  

@@ -272,7 +272,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FieldSelector
         {
             var selectedQuery = new NewQuery();
             selectedQuery.Connection = NewDataConnection.Create(
-                ServiceViewModel.CreateSample(DataPlatform.AX2012_R3,
+                ServiceViewModel.CreateSample(DataPlatform.Ax2012R3,
                 "AX2012"));
             selectedQuery.AddDataSource(NewDataSource.CreateSample("CustTrans", "Customer Transactions"));
 

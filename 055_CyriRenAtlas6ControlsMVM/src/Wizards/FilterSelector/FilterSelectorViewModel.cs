@@ -581,7 +581,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FilterSelector
 
             var vm = new FilterSelectorViewModel(null, null, false);
             vm.PrimaryDataSource = primaryDataSource;
-            vm.Connection = ServiceViewModel.CreateSample(DataPlatform.AX2012, @"AX2012");
+            vm.Connection = ServiceViewModel.CreateSample(DataPlatform.Ax2012, @"AX2012");
             vm.State = new ApplicationState();
 
             IEnumerable<FilterNode> nodes = filters.Select(info =>

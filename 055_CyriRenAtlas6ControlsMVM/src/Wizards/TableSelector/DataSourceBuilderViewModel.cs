@@ -893,7 +893,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.TableSelector
                 var vm = new DataSourceBuilderViewModel(null, null, null, null);
                 var entityList = new TableSuggestionList("Suggestions")
                 {
-                    new AtlasDataSourceList("LocalHost", DataPlatform.Axapta2012)
+                    new AtlasDataSourceList("LocalHost", DataPlatform.Ax2012)
                 };
                 var testGroup = new SuggestionGroup(entityList);
 
