@@ -82,7 +82,7 @@ namespace ManagementStudio.Tests
         [Fact]
         public void OlapSettingsAreSavedOnlyWithADatabaseName()
         {
-            var olap = new CyriRen.Atlas6.Common.PCL.ServiceType.OlapService { Id = Guid.NewGuid(), Name = "OLAP", DataPlatform = DataPlatform.OlapSS2_2016, Port = 9611,
+            var olap = new CyriRen.Atlas6.Common.PCL.ServiceType.OlapService { Id = Guid.NewGuid(), Name = "OLAP", DataPlatform = DataPlatform.OLAP2016, Port = 9611,
                 BackendServerName = "http://localhost:9621/olap/msmdpump.dll", BackendDatabaseName = "AtlasSales", BackendCubeName = "Sales" };
             var edit = new EditServiceSettingsViewModel(new ServiceViewModel(olap), 1);
 

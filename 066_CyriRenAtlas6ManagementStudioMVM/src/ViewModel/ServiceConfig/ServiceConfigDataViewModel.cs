@@ -43,10 +43,6 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig
                     case DataPlatform.FaDb:
                     case DataPlatform.SapHana:
                     case DataPlatform.PostgreSql:
-                    case DataPlatform.OlapSS:
-                    case DataPlatform.OlapSS2:
-                    case DataPlatform.OlapSS2_2014:
-                    case DataPlatform.OlapSS2_2016:
                     case DataPlatform.OLAP2008:
                     case DataPlatform.OLAP2012:
                     case DataPlatform.OLAP2014:
