@@ -51,7 +51,7 @@ namespace AtlasClient40.Tests
             string cacheFile = string.Format(AtlasClientService.CACHE_FILENAME, active.Title, active.DataConnections[0].ConnectionName, "_en-us");
             string otherFile = string.Format(AtlasClientService.CACHE_FILENAME, "Other config", active.DataConnections[0].ConnectionName, string.Empty);
             string folder = AtlasFile.GetPath(AtlasFile.AtlasIOLocation.AppData);
-            Directory.CreateDirectory(folder);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, cacheFile)));
             File.WriteAllText(Path.Combine(folder, cacheFile), "cache");
             File.WriteAllText(Path.Combine(folder, otherFile), "cache");
 
