@@ -235,7 +235,7 @@ namespace AtlasFormulas
 
         /// <summary>Regex indexer that splits balance formulas into operations.</summary>
         private static readonly Regex _regexBalanceOpSplitter = new Regex(
-            @"[+-/*]", RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace | RegexOptions.CultureInvariant);
+            @"[+\-/*]", RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace | RegexOptions.CultureInvariant);
 
         [SuppressMessage("StyleCop.CSharp.ReadabilityRules", "SA1118:ParameterMustNotSpanMultipleLines", Justification = "Matching regexes look better when they read like normal strings.")]
         [SuppressMessage("StyleCop.CSharp.DocumentationRules", "SA1625:ElementDocumentationMustNotBeCopiedAndPasted", Justification = "Already documented.")]
