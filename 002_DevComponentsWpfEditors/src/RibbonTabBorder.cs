@@ -176,16 +176,28 @@ namespace  DevComponents.WpfEditors
             // CornerSize from the top, and loses 2 × CornerSize of height. For example, 62x26 with
             // CornerSize 3 gives the rect (6, 3, 50, 20), which undoes the padding added in
             // MeasureOverride.
-            if( tabStripPlacement == Dock.Top )
+            if( tabStripPlacement == Dock.Top || tabStripPlacement == Dock.Bottom )
             {
                 rect.Width = Math.Max( 0, arrangeSize.Width - ( cornerSize * 4 ) );
                 rect.Height = Math.Max( 0, arrangeSize.Height - ( cornerSize * 2 ) );
 
                 rect.X += cornerSize * 2;
                 rect.Y += cornerSize;
+            }
+            else
+            {
+                rect.Width = Math.Max( 0, arrangeSize.Width - ( cornerSize * 2 ) );
+                rect.Height = Math.Max( 0, arrangeSize.Height - ( cornerSize * 4 ) );
+
+                rect.X += cornerSize;
+                rect.Y += cornerSize * 2;
+            }
 
                 if( Child != null )
                     Child.Arrange( rect );
+
+                Size shapeSize = ( tabStripPlacement == Dock.Top || tabStripPlacement == Dock.Bottom )
+                    ? arrangeSize : new Size( arrangeSize.Height, arrangeSize.Width );
 
                 // now build the geometry for the border
                 _BorderGeometry = new PathGeometry();
@@ -193,29 +205,35 @@ namespace  DevComponents.WpfEditors
                 // The outline runs from the bottom-left corner, up the line x = CornerSize, across
                 // y = 0 and down x = Width - CornerSize. The figure is left open, so no stroke is
                 // drawn along y = arrangeSize.Height.
-                _BorderGeometry.Figures.Add( new PathFigure( new Point( 0, arrangeSize.Height ),
+                _BorderGeometry.Figures.Add( new PathFigure( new Point( 0, shapeSize.Height ),
                                                             new PathSegment[]
                                                               {
-                                                                new ArcSegment(new Point(0, arrangeSize.Height), 
+                                                                new ArcSegment(new Point(cornerSize, shapeSize.Height - cornerSize), 
                                                                     new Size( cornerSize, cornerSize), 0, false, 
                                                                     SweepDirection.Counterclockwise, true),
-                                                                new LineSegment( new Point( cornerSize, arrangeSize.Height - cornerSize ), true ),
+                                                                new LineSegment( new Point( cornerSize, shapeSize.Height - cornerSize ), true ),
                                                                 new LineSegment( new Point( cornerSize, cornerSize ), true ), 
-                                                                new ArcSegment(new Point(cornerSize, cornerSize), 
+                                                                new ArcSegment(new Point(cornerSize * 2, 0), 
                                                                     new Size( cornerSize, cornerSize), 0, false, 
                                                                     SweepDirection.Clockwise, true),
-                                                                new LineSegment( new Point( cornerSize, 0 ), true ),
-                                                                new LineSegment( new Point( arrangeSize.Width - ( cornerSize * 2 ), 0 ), true ),
-                                                                new ArcSegment(new Point(arrangeSize.Width - ( cornerSize * 2 ), 0), 
+                                                                new LineSegment( new Point( cornerSize * 2, 0 ), true ),
+                                                                new LineSegment( new Point( shapeSize.Width - ( cornerSize * 2 ), 0 ), true ),
+                                                                new ArcSegment(new Point(shapeSize.Width - cornerSize, cornerSize), 
                                                                     new Size( cornerSize, cornerSize), 0, false,
                                                                     SweepDirection.Clockwise, true),
-                                                                new LineSegment( new Point( arrangeSize.Width - cornerSize, cornerSize ), true ),
-                                                                new LineSegment( new Point( arrangeSize.Width - cornerSize, arrangeSize.Height - cornerSize ), true ),
-                                                                new ArcSegment(new Point(arrangeSize.Width - cornerSize, arrangeSize.Height - cornerSize), 
+                                                                new LineSegment( new Point( shapeSize.Width - cornerSize, cornerSize ), true ),
+                                                                new LineSegment( new Point( shapeSize.Width - cornerSize, shapeSize.Height - cornerSize ), true ),
+                                                                new ArcSegment(new Point(shapeSize.Width, shapeSize.Height), 
                                                                     new Size( cornerSize, cornerSize), 0, false,
                                                                     SweepDirection.Counterclockwise, true)
                                                               }, false ) );
-            }
+
+                if( tabStripPlacement == Dock.Bottom )
+                    _BorderGeometry.Transform = new MatrixTransform( 1, 0, 0, -1, 0, arrangeSize.Height );
+                else if( tabStripPlacement == Dock.Left )
+                    _BorderGeometry.Transform = new MatrixTransform( 0, -1, 1, 0, 0, arrangeSize.Height );
+                else if( tabStripPlacement == Dock.Right )
+                    _BorderGeometry.Transform = new MatrixTransform( 0, 1, -1, 0, arrangeSize.Width, 0 );
 
             return( arrangeSize );
         }
@@ -244,7 +262,7 @@ namespace  DevComponents.WpfEditors
                 borderPen = new Pen( BorderBrush, 1.0 );
 
             if( _BorderGeometry != null
-                && borderPen != null )
+                && ( borderPen != null || Background != null ) )
             {
                 drawingContext.DrawGeometry( Background, borderPen, _BorderGeometry ); 
             }
