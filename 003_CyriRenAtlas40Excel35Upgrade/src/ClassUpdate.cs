@@ -16,7 +16,7 @@ namespace CyriRen.Atlas40.Excel35Upgrade
             string strRe = "";
             // The output group keeps its trailing comma, so "AmountMST,0" splits into output
             // "AmountMST," and inversion "0".
-            Regex reg = new Regex(@"((?<prejunk>[^']*)(?<ref>[^!]*!))?AxaptaBalance\(""(?<Version>[^""]*)"",(?<company>[^,]*),""(?<datasource>[^""]*)"",""(?<output>[^,]*,)(?<inversion>[^""]*)"",((?<breakout>""[^""]*""))?,""((?<filterfields>[^""]*)"",(?<filtervalues>[^\)]*))?\)(?<postjunk>[^']*)?");
+            Regex reg = new Regex(@"(?<prejunk>[^']*?)((?<ref>('[^']*'|[\w.]*)!))?AxaptaBalance\(""(?<Version>[^""]*)"",(?<company>[^,]*),""(?<datasource>[^""]*)"",""(?<output>[^,]*,)(?<inversion>[^""]*)"",((?<breakout>""[^""]*""))?,""((?<filterfields>[^""]*)"",(?<filtervalues>[^\)]*))?\)(?<postjunk>(?:(?!AxaptaBalance)[^'])*$)?");
             MatchCollection matches = reg.Matches(formula);
             // Each match in the formula is rewritten and the results are joined in order. If
             // nothing matches, an empty string is returned rather than the input.
