@@ -17,28 +17,28 @@ namespace CyriRen.Atlas6.DesktopClient.Shared.View
         }
         /// <summary>
         /// Times are dropped, so only calendar days are compared. The week start is today minus
-        /// (DayOfWeek - FirstDayOfWeek) days. For example, with Sunday as the first day and today a
-        /// Wednesday, it is the Sunday three days back. Distances are absolute, so up to 6 days
-        /// either side of it is "This week" and up to 13 days is "Last week".
+        /// (DayOfWeek - FirstDayOfWeek + 7) % 7 days, so never after today. For example, with
+        /// Sunday as the first day and today a Wednesday, it is the Sunday three days back. The 7
+        /// days from it on are "This week" and the 7 days before it are "Last week".
         /// </summary>
         private static object GroupItem(DateTime dateTime)
         {
             var now = DateTime.Now;
             var d = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day);
             var n = new DateTime(now.Year, now.Month, now.Day);
-            var fdow = n.Subtract(new TimeSpan((int) n.DayOfWeek -
+            var fdow = n.Subtract(new TimeSpan(((int) n.DayOfWeek -
                 (int) System.Globalization.CultureInfo.CurrentCulture.
-                DateTimeFormat.FirstDayOfWeek, 0, 0, 0));
+                DateTimeFormat.FirstDayOfWeek + 7) % 7, 0, 0, 0));
             // Checked first, so today never falls into "This week".
             if (d.Equals(n))
             {
                 return new DateGroupNode("Today");
             }
-            if (Math.Abs(d.Subtract(fdow).TotalDays) < 7)
+            if (d.Subtract(fdow).TotalDays >= 0 && d.Subtract(fdow).TotalDays < 7)
             {
                 return new DateGroupNode("This week ");
             }
-            if (Math.Abs(d.Subtract(fdow).TotalDays) < 14)
+            if (d.Subtract(fdow).TotalDays >= -7 && d.Subtract(fdow).TotalDays < 0)
             {
                 return new DateGroupNode("Last week ");
             }
