@@ -295,7 +295,10 @@ namespace CyriRen.Atlas40.AIBase
         {
             string aot = string.Empty;
             XmlDocument aotListDoc = new XmlDocument();
-            aotListDoc.LoadXml(aot);
+            if (!string.IsNullOrEmpty(aot))
+            {
+                aotListDoc.LoadXml(aot);
+            }
             return aotListDoc;
         }
         #endregion
