@@ -157,9 +157,9 @@ namespace CyriRen.Atlas40.AIBase
             // objects, not the XML parts. Those are changed only by DataConnectionNameReplaceAll.
             var reportQueries = ReportQuerys(refreshGroupName);
 
-            // Both callbacks are created on the first refreshable query and then reused. The
-            // select callback therefore always points at that first query's connection, even while
-            // later queries are being validated.
+            // The replace-all callback is created on the first refreshable query and then reused.
+            // The select callback is created again for each query, so it points at the query
+            // being validated.
             DataConnectionSelectUpdate dataConnectionSelectUpdate = null;
             DataConnectionReplaceAll dataConnectionReplaceAll = null;
 
@@ -184,7 +184,7 @@ namespace CyriRen.Atlas40.AIBase
                 if (dataConnectionSelectUpdate == null)
                 {
                     // A local function captures the loop variable. Each foreach iteration gets its
-                    // own variable, so this holds the first query only.
+                    // own variable, so this holds the current query only.
                     void dataConnSelUpd(string connectionName)
                     {
                         query.DataConnection.Name = connectionName;
@@ -193,6 +193,7 @@ namespace CyriRen.Atlas40.AIBase
                 }
 
                 var dataConnectionSelectUpdateChange = dataConnectionSelectUpdate;
+                dataConnectionSelectUpdate = null;
 
                 // Renames the connection on every query in this refresh batch whose name matches
                 // exactly (case-sensitive). It then hands the rename on so it can also be stored
@@ -728,10 +729,10 @@ namespace CyriRen.Atlas40.AIBase
                                 // part of a RefersTo such as "=Old.Attr" case-sensitively.
                                 if (refersTo.Substring(1).Split('.')[0].Equals(oldTitle))
                                 {
-                                    // Replace changes every occurrence of the old title in the
-                                    // string, including any inside the attribute part.
-                                    field.Attributes["RefersTo"] = field.Attributes["RefersTo"].Replace(oldTitle,
-                                                                                                        newName);
+                                    // Only the control part is replaced; the attribute part is
+                                    // kept as it is.
+                                    field.Attributes["RefersTo"] = refersTo.Substring(0, 1) + newName +
+                                                                   refersTo.Substring(1 + oldTitle.Length);
                                     refresh = true;
                                 }
                             }
