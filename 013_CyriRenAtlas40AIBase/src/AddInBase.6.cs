@@ -301,11 +301,10 @@ namespace CyriRen.Atlas40.AIBase
 
             #endregion
 
-            // After the upload, a log fails the result only when it holds both errors and
-            // warnings; a log with errors but no warnings leaves the result true.
+            // After the upload, any log that holds errors fails the result.
             foreach (TransactionLog log in logList)
             {
-                if (log.ErrorMessages.Count > 0 && log.WarningMessages.Count > 0)
+                if (log.ErrorMessages.Count > 0)
                 {
                     uploadDataResult = false;
                     break;
