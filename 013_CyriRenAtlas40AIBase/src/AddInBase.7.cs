@@ -62,12 +62,9 @@ namespace CyriRen.Atlas40.AIBase
                                     break;
                                 case QueryType.SimpleList:
                                 case QueryType.SimpleSummary:
-                                    if (uploadType != UploadTypeInDocu.Journal)
-                                    {
-                                        query.Attributes[AtlasQueryAttributeName.OUTPUT_TYPE] =
-                                        "InDocument";
-                                        foundTemplates.Add(query);
-                                    }
+                                    query.Attributes[AtlasQueryAttributeName.OUTPUT_TYPE] =
+                                    "InDocument";
+                                    foundTemplates.Add(query);
                                     break;
                                 default:
                                     break;
