@@ -39,6 +39,8 @@ namespace CyriRen.Atlas40.AIBase
                 return false;
             }
             _validatingConnection = true;
+            try
+            {
             
             // This list is read before any "=" reference is resolved, so the choice offered never
             // depends on the resolved name.
@@ -71,10 +73,12 @@ namespace CyriRen.Atlas40.AIBase
                 if (dataConnections.Count == 1)
                 {
                     // With exactly one connection the reference is repointed to it silently.
-                    // updateAction is not null-checked here, so a null callback throws at this
-                    // point.
-                    updateAction(dataConnections.First().ConnectionName);
-					isValidOrHandled = true;
+                    // Without an update callback nothing is changed and the result stays false.
+                    if (updateAction != null)
+                    {
+                        updateAction(dataConnections.First().ConnectionName);
+					    isValidOrHandled = true;
+                    }
                 }
                 else if (dataConnections.Count > 1)
                 {
@@ -109,10 +113,13 @@ namespace CyriRen.Atlas40.AIBase
                     dataConnectionSelect.ShowDialog();
                 }
             }
-            // The guard is not cleared if something above throws, which leaves later calls
-            // returning false.
-            _validatingConnection = false;
 			return isValidOrHandled;
+            }
+            finally
+            {
+                // The guard is cleared even if something above throws.
+                _validatingConnection = false;
+            }
 	    }
 
 		/// <summary>
