@@ -68,7 +68,7 @@ namespace CyriRen.Atlas40.AIBase.BatchTasks
             var splitData = GetSplitData();
             // Zero or one split value, including a column that yields none, keeps the whole upload
             // as a single task with the original template.
-            if (splitData.Length <= 1)
+            if (splitData == null || splitData.Length <= 1)
             {
                 var newTemplate = new UploadTask(_template)
                     {
