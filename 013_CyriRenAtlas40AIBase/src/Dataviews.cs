@@ -1,3 +1,4 @@
+using System;
 using CyriRen.Atlas40.AtlasCommon.Type;
 using CyriRen.Atlas40.AtlasCommon;
 
@@ -27,8 +28,9 @@ namespace CyriRen.Atlas40.AIBase
 
             foreach (var snapshot in query.Snapshots)
             {
-                // Throws IndexOutOfRangeException when there are more snapshots than slots: five,
+                // Grows the array when there are more snapshots than slots: five,
                 // or five after the ledger view.
+                if (i == _dataviews.Length) Array.Resize(ref _dataviews, i + 1);
                 _dataviews[i++] = snapshot;
             }
         }
