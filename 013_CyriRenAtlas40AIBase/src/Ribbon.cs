@@ -411,6 +411,7 @@ namespace CyriRen.Atlas40.AIBase
 				}
 				else
 				{
+					_ribbonLabels = new Dictionary<string, string>();
 					PopulateRibbonLabelsWithEnglishLabels();
 				}
 			}
