@@ -29,8 +29,8 @@ namespace CyriRen.Atlas40.AIExcel
         /// <returns></returns>
         public static string[] FormulaSplit(string formula, QueryType queryType)
         {
-            // Every occurrence is removed, including one inside argument text.
-            formula = formula.Replace(STR_XLL_SUFFIX, string.Empty);
+            // Only the suffix on the function name is removed; argument text is left as entered.
+            formula = formula.Replace(string.Format("=Atlas{0}{1}(", queryType, STR_XLL_SUFFIX), string.Format("=Atlas{0}(", queryType));
             // Depth starts at 1 because the opening bracket of the call has already been removed
             // with the prefix.
             string queryFormula = formula.Replace(string.Format("=Atlas{0}(", queryType), string.Empty);
