@@ -62,9 +62,12 @@ namespace CyriRen.Atlas40.AIExcel
                 {
                     MaxReportNo = reportNo;
                 }
-                // Unlike the other overloads there is no ContainsKey check, so a duplicate number
-                // makes Dictionary.Add throw ArgumentException.
-                _reports.Add(reportNo, new Report(reportNo, pivotTable));
+                // As in the other overloads, the first report seen for a number is kept and later
+                // duplicates are dropped.
+                if (!(_reports.ContainsKey(reportNo)))
+                {
+                    _reports.Add(reportNo, new Report(reportNo, pivotTable));
+                }
             }
         }
 
