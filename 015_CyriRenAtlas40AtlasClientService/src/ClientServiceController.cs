@@ -45,6 +45,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp {
             // InvalidOperationException, which is reported as not running.
             try {
                 // check the service status
+                _myServiceController.Refresh();
                 serviceStarted = (_myServiceController.Status.Equals(ServiceControllerStatus.Running));
             }
             catch (InvalidOperationException) {
