@@ -298,15 +298,14 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp
             AtlasUserConfigurations sharedConfigurations = GetSharedConnectionSettings();
             if (sharedConfigurations != null)
             {
-                // SingleOrDefault throws when two entries share the title ignoring case, and a
-                // null Title throws here, unlike the filtered lookup in
-                // SelectActiveConnectionConfig. The shared folder is also read a second time.
-                clientConfig = GetSharedConnectionSettings().AtlasUserConfigs.Where(c => c.Title.ToLower().Equals(title.ToLower())).SingleOrDefault();
+                // Entries without a title are skipped and the first match ignoring case is taken,
+                // as in the filtered lookup in SelectActiveConnectionConfig.
+                clientConfig = sharedConfigurations.AtlasUserConfigs.Where(c => (c != null) && string.IsNullOrEmpty(c.Title) == false && c.Title.ToLower().Equals(title.ToLower())).FirstOrDefault();
             }
 
             if (clientConfig == null)
             {
-                clientConfig = GetLocalConnectionSettings().AtlasUserConfigs.Where(c => c.Title.ToLower().Equals(title.ToLower())).SingleOrDefault();
+                clientConfig = GetLocalConnectionSettings().AtlasUserConfigs.Where(c => (c != null) && string.IsNullOrEmpty(c.Title) == false && c.Title.ToLower().Equals(title.ToLower())).FirstOrDefault();
             }
 
             if (clientConfig == null)
