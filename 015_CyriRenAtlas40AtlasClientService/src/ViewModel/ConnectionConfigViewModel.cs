@@ -87,6 +87,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp.ViewModel
             // The shared entries are appended first, so any local entry with the same name loads
             // disabled.
             _preferencesViewModel = login;
+            SetActiveConnectionConfig(null);
             ConnectionConfigurations.Clear();
             if (sharedConnectionConfigs != null)
             {
