@@ -978,11 +978,12 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
 
         public Aot AotDisplayMenuItem(string connectionName, string menuItemName)
         {
-            if (!_displayMenuItems.ContainsKey(menuItemName))
+            var key = string.Concat(connectionName, ".", menuItemName);
+            if (!_displayMenuItems.ContainsKey(key))
             {
-                _displayMenuItems.Add(menuItemName, DataServiceConnections[connectionName].ServerService.AotDisplayMenuItem(DataServiceConnections[connectionName].ClientSession.Id, menuItemName));
+                _displayMenuItems.Add(key, DataServiceConnections[connectionName].ServerService.AotDisplayMenuItem(DataServiceConnections[connectionName].ClientSession.Id, menuItemName));
             }
-            return _displayMenuItems[menuItemName];
+            return _displayMenuItems[key];
         }
 
         public List<Aot> AotOutputMenuItemsList(string connectionName)
@@ -996,11 +997,12 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
 
         public Aot AotOutputMenuItem(string connectionName, string menuItemName)
         {
-            if (!_outputMenuItems.ContainsKey(menuItemName))
+            var key = string.Concat(connectionName, ".", menuItemName);
+            if (!_outputMenuItems.ContainsKey(key))
             {
-                _outputMenuItems.Add(menuItemName, DataServiceConnections[connectionName].ServerService.AotOutputMenuItem(DataServiceConnections[connectionName].ClientSession.Id, menuItemName));
+                _outputMenuItems.Add(key, DataServiceConnections[connectionName].ServerService.AotOutputMenuItem(DataServiceConnections[connectionName].ClientSession.Id, menuItemName));
             }
-            return _outputMenuItems[menuItemName];
+            return _outputMenuItems[key];
         }
 
         public List<Aot> AotActionMenuItemsList(string connectionName)
@@ -1014,25 +1016,27 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
 
         public Aot AotActionMenuItem(string connectionName, string menuItemName)
         {
-            if (!_actionMenuItems.ContainsKey(menuItemName))
+            var key = string.Concat(connectionName, ".", menuItemName);
+            if (!_actionMenuItems.ContainsKey(key))
             {
-                _actionMenuItems.Add(menuItemName, DataServiceConnections[connectionName].ServerService.AotActionMenuItem(DataServiceConnections[connectionName].ClientSession.Id, menuItemName));
+                _actionMenuItems.Add(key, DataServiceConnections[connectionName].ServerService.AotActionMenuItem(DataServiceConnections[connectionName].ClientSession.Id, menuItemName));
             }
-            return _actionMenuItems[menuItemName];
+            return _actionMenuItems[key];
         }
 
         public int EnumNameToId(string connectionName, string enumName)
         {
-            if (!_enumNameToId.ContainsKey(enumName))
+            var key = string.Concat(connectionName, ".", enumName);
+            if (!_enumNameToId.ContainsKey(key))
             {
-                _enumNameToId.Add(enumName, DataServiceConnections[connectionName].ServerService.EnumNameToId(DataServiceConnections[connectionName].ClientSession.Id, enumName));
+                _enumNameToId.Add(key, DataServiceConnections[connectionName].ServerService.EnumNameToId(DataServiceConnections[connectionName].ClientSession.Id, enumName));
             }
-            return _enumNameToId[enumName];
+            return _enumNameToId[key];
         }
 
         public int EnumValueNameToId(string connectionName, string enumName, string enumValueName)
         {
-            var key = string.Concat(enumName, ".", enumValueName);
+            var key = string.Concat(connectionName, ".", enumName, ".", enumValueName);
             if (!_enumValueNameToId.ContainsKey(key))
             {
                 _enumValueNameToId.Add(key, DataServiceConnections[connectionName].ServerService.EnumValueNameToId(DataServiceConnections[connectionName].ClientSession.Id, enumName, enumValueName));
@@ -1042,11 +1046,12 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
 
         public int TypeNameToId(string connectionName, string typeName)
         {
-            if (!_typeNameToId.ContainsKey(typeName))
+            var key = string.Concat(connectionName, ".", typeName);
+            if (!_typeNameToId.ContainsKey(key))
             {
-                _typeNameToId.Add(typeName, DataServiceConnections[connectionName].ServerService.TypeNameToId(DataServiceConnections[connectionName].ClientSession.Id, typeName));
+                _typeNameToId.Add(key, DataServiceConnections[connectionName].ServerService.TypeNameToId(DataServiceConnections[connectionName].ClientSession.Id, typeName));
             }
-            return _typeNameToId[typeName];
+            return _typeNameToId[key];
         }
 
         public Dictionary<string, string> LabelSearch(string connectionName, string language, string searchCriteria)
@@ -1270,7 +1275,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
         public QueryResult GetDateInterval(string connectionName, string dataareaId)
         {
             var dataServiceConnection = DataServiceConnections[connectionName];
-            var defaultCompany = GetDefaultCompany(connectionName);
+            var defaultCompany = string.IsNullOrEmpty(dataareaId) ? GetDefaultCompany(connectionName) : dataareaId;
             var dateInterval = GetDateIntervals(connectionName);
             if (!dateInterval.ContainsKey(defaultCompany))
             {
