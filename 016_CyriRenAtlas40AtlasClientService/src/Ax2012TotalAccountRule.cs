@@ -219,8 +219,12 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
 
         private static IQueryResult GetTotalAccounts(IAtlasClientService client, string connectionName, string company)
         {
-            _totalAccountRecords[company] = (IQueryResult)client.QueryGetOverload(GenerateMainAccountQuery(connectionName, company), false);
-            return _totalAccountRecords[company];
+            var result = (IQueryResult)client.QueryGetOverload(GenerateMainAccountQuery(connectionName, company), false);
+            lock (_totalAccountRecords)
+            {
+                _totalAccountRecords[company] = result;
+            }
+            return result;
         }
 
         public static void ConvertMainAccountFilter(Query query, IAtlasClientService client)
