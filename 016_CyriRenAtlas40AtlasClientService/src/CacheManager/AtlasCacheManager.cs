@@ -336,9 +336,9 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary.CacheManager
 
                 TraceSqlLog(_sqlTraceSwitch.TraceVerbose, "Select", sql, sqlParams);
 
-                // The reader is never disposed here; it is left open until the command is
-                // disposed.
-                var reader = cmd.ExecuteReader();
+                // The reader is disposed when the result has been built.
+                using (var reader = cmd.ExecuteReader())
+                {
                 var rows = new List<Dictionary<string, object>>();
                 // An empty result still returns a QueryResult, with no rows.
                 if (reader.HasRows)
@@ -380,6 +380,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary.CacheManager
                     }
                 }
                 return new QueryResultImpl(query, rows);
+                }
             }
         }
 
