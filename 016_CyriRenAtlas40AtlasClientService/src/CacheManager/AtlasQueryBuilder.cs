@@ -272,7 +272,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary.CacheManager
 
                 // Field names are resolved lazily when the loop below runs, so the exception is
                 // thrown there and lists every cached name and its database name to aid diagnosis.
-                var sortFields = column.Fields.Select(field =>
+                var sortFields = column.Fields.Where(field => field != null).Select(field =>
                 {
                     var descriptor = fields.FindByName(field.Name);
                     if (descriptor == null)
