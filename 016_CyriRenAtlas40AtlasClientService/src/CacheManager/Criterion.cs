@@ -218,13 +218,18 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary.CacheManager
         /// <returns>Returns a Criterion for storing expression.</returns>
         public static Criterion Between(FieldDescription field, string min, string max, Dictionary<string, string> paramsList)
         {
+            string fieldFunctionMin;
             string fieldFunction;
-            var paramNameMin = AddSelectFilterParameter(field, paramsList, min, out fieldFunction);
-            // Both bounds use the same field type, so the function from the max bound also applies
-            // to min; they differ only when one bound has a time and the other does not.
+            var paramNameMin = AddSelectFilterParameter(field, paramsList, min, out fieldFunctionMin);
+            // The column function applies to both bounds, so it is used only when both bounds
+            // agree; when one bound has a time and the other does not, the full value is compared
+            // and a date-only maximum is moved to the end of its day.
             var paramNameMax = AddSelectFilterParameter(field, paramsList, max, out fieldFunction);
+            DateTime maxDate;
+            if (fieldFunctionMin != fieldFunction && fieldFunction == DBHelper.Functions.DATE && DateTime.TryParse(max, Culture, DateTimeStyles.None, out maxDate))
+                paramsList[paramNameMax] = DBHelper.FormatDateTime(maxDate.Date.AddDays(1).AddTicks(-1));
             var criterion = new Criterion(field, CompareOperation.Between, paramNameMin, paramNameMax);
-            criterion.FieldFunction = fieldFunction;
+            criterion.FieldFunction = fieldFunctionMin == fieldFunction ? fieldFunction : string.Empty;
             return criterion;
         }
 
