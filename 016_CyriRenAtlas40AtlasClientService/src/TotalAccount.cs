@@ -35,6 +35,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
         /// are never refreshed or removed.
         /// </summary>
         private static readonly Dictionary<string, IQueryResult> _totalAccountRecords = new Dictionary<string, IQueryResult>();
+        private static readonly object _totalAccountRecordsLock = new object();
 
 
         public static bool HasAccountTypeFilter(IQuery query)
@@ -122,11 +123,14 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
 
         private static IQueryResult GetTotalAccounts(IAtlasClientService client, string company)
         {
-            if (!_totalAccountRecords.ContainsKey(company))
+            lock (_totalAccountRecordsLock)
             {
-                _totalAccountRecords[company] = client.QueryGetOverload(GenerateLedgerTableQuery(company), false);
+                if (!_totalAccountRecords.ContainsKey(company))
+                {
+                    _totalAccountRecords[company] = client.QueryGetOverload(GenerateLedgerTableQuery(company), false);
+                }
+                return _totalAccountRecords[company];
             }
-            return _totalAccountRecords[company];
         }
 
         /// <summary>
