@@ -61,7 +61,7 @@ namespace CyriRen.Atlas40.AtlasCommon.AxType
             {
                 if (_firstField == null && !_fields.Count.Equals(0))
                 {
-                    foreach (AxField axField in _fields.Values) { _firstField = axField; }
+                    foreach (AxField axField in _fields.Values) { _firstField = axField; break; }
                 }
                 return _firstField;
             }
@@ -82,6 +82,7 @@ namespace CyriRen.Atlas40.AtlasCommon.AxType
                         if (axField.Attributes["Type"] == "Real")
                         {
                             _firstRealField = axField;
+                            break;
                         }
                     }
                 }
