@@ -287,7 +287,7 @@ namespace CyriRen.Atlas40.AtlasCommon
             }
         }
 
-        private List<object> _variables;
+        private List<object> _variables = new List<object>();
 
         public QueryResult FilterResult(QueryResult result, Query query)
         {
@@ -525,7 +525,8 @@ namespace CyriRen.Atlas40.AtlasCommon
                                 defaultFormat = string.Format("G");
                                 // DateTime values are read as UTC and shown in local time with the
                                 // general "G" format.
-                                fieldValue = DateTime.SpecifyKind((DateTime)fieldValue, DateTimeKind.Utc).ToLocalTime();
+                                if (fieldValue is DateTime)
+                                    fieldValue = DateTime.SpecifyKind((DateTime)fieldValue, DateTimeKind.Utc).ToLocalTime();
                                 break;
                             case "Real":
                                 defaultFormat = "N2";
