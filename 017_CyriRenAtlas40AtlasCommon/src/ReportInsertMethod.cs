@@ -31,7 +31,7 @@ namespace CyriRen.Atlas40.AtlasCommon
 
         public void SysLabelUpdate(string[] values)
         {
-            _label = values.ToString();
+            _label = String.Concat(values);
         }
 
         public string[] Labels
