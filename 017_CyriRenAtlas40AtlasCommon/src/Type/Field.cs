@@ -217,7 +217,7 @@ namespace CyriRen.Atlas40.AtlasCommon.Type
 
         public virtual void toXml(XmlDocument xmlDoc, XmlElement parent)
         {
-            parent.InnerText = _value.ToString();
+            parent.InnerText = _value != null ? _value.ToString() : string.Empty;
         }
 
         /// <summary>
