@@ -3,6 +3,7 @@ namespace CyriRen.Atlas40.AtlasCommon.Type
     using System;
     using System.Runtime.Serialization;
     using System.Collections.Generic;
+    using System.Linq;
 
     /// <summary>
     /// This class represents a period in a ledger
@@ -89,8 +90,8 @@ namespace CyriRen.Atlas40.AtlasCommon.Type
         [DataMember] private List<long> _startDateList;
         [DataMember] private List<long> _endDateList;
         /// <summary>
-        /// Taken from the first start and the last end, so this bound assumes the list is ordered
-        /// by date.
+        /// Taken from the earliest start and the latest end, so this bound holds in any list
+        /// order.
         /// </summary>
         [DataMember] private long _minDate;
         [DataMember] private long _maxDate;
@@ -160,8 +161,8 @@ namespace CyriRen.Atlas40.AtlasCommon.Type
         public PeriodResult(IQueryResult queryResult, DataPlatform version)
         {
             _periodList = new List<Period>();
-            // Each row becomes one Period in read order; GetPeriod's range check relies on that
-            // order being chronological.
+            // Each row becomes one Period in read order; GetPeriod's range check does not rely on
+            // that order being chronological.
             queryResult.InitReader();
             while (queryResult.Read())
             {
@@ -203,8 +204,8 @@ namespace CyriRen.Atlas40.AtlasCommon.Type
                     _endDateList.Add(period.EndDate.ToBinary());
                 }
 
-                _minDate = _startDateList[0];
-                _maxDate = _endDateList[_endDateList.Count - 1];
+                _minDate = _startDateList.Min();
+                _maxDate = _endDateList.Max();
             }
         }
 
