@@ -482,9 +482,11 @@ namespace CyriRen.Atlas40.AtlasCommon.Type
         {
             foreach (string dataSourceKey in dataSourceToRemove)
             {
-                // A key that is not present is ignored. Only _dataSources is changed here; the
-                // short-key map and the cached primary data source are not.
+                // A key that is not present is ignored. Short keys that point to the removed key
+                // are dropped, and a cached primary data source with that key is reset.
                 _dataSources.Remove(dataSourceKey);
+                foreach (var shortKey in _dsShortKey.Where(p => dataSourceKey.Equals(p.Value)).Select(p => p.Key).ToList()) _dsShortKey.Remove(shortKey);
+                if (_primaryDataSource != null && dataSourceKey.Equals(_primaryDataSource.Key)) _primaryDataSource = null;
             }
         }
 
