@@ -273,6 +273,7 @@ namespace CyriRen.Atlas40.AtlasCommon.Type {
             if (sortProperties.Count > 0) {
 
                 //sort using DataView
+                _dataTable = null;
                 DataTable resultTable = ToDataTable();
 
                 String dataViewSortExp = string.Empty;
@@ -651,7 +652,7 @@ namespace CyriRen.Atlas40.AtlasCommon.Type {
                     values.RemoveAt(index);
                 }
                 //if current index have been removed -> set to beginning
-                if (_currentIndex < 0) _currentIndex = 0;
+                if (_currentIndex < -1) _currentIndex = -1;
                 int count = Count();
                 //if current index is out of range -> set to last
                 if (_currentIndex >= count) _currentIndex = count - 1;
@@ -666,7 +667,7 @@ namespace CyriRen.Atlas40.AtlasCommon.Type {
                     values.RemoveRange(startIndex, count);
                 }
                 //if current index have been removed -> set to beginning
-                if (_currentIndex < 0) _currentIndex = 0;
+                if (_currentIndex < -1) _currentIndex = -1;
                 int num = Count();
                 //if current index is out of range -> set to last
                 if (_currentIndex >= num) _currentIndex = num - 1;
