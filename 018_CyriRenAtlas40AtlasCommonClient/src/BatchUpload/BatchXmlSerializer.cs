@@ -45,7 +45,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.BatchUpload
             Title = task.Title;
             using (MemoryStream stream = new MemoryStream())
             {
-                task.ExportToStream(stream, parameter);
+                if (!task.ExportToStream(stream, parameter)) throw new Exception("Failed to serialize batch.");
                 // Rewinds before reading, because ExportToStream leaves the position at the end of
                 // what it wrote.
                 stream.Position = 0;
