@@ -178,13 +178,13 @@ namespace CyriRen.Atlas40.AtlasCommonClient
         public static string ResolveValue(string controlName, bool isResolveFromSelection)
         {
             // For example, "=Grid.Cell1" gives the control reference "Grid.Cell1" and the cell
-            // name "Cell1". The full dotted text, not only "Grid", is passed as the control name.
+            // name "Cell1". Only "Grid" is passed as the control name.
             controlName = Regex.Replace(controlName, "^=(.*?)$", "$1"); // Remove '=' character if it exist
             string[] splitControlReference = controlName.Split('.');
             string cellName = (splitControlReference.Length > 1) ? splitControlReference[1] : string.Empty;
 
             string referenceValue;
-            GetReferenceValue(controlName, cellName, isResolveFromSelection, out referenceValue);
+            GetReferenceValue(splitControlReference[0], cellName, isResolveFromSelection, out referenceValue);
 
             return referenceValue;
         }
