@@ -158,6 +158,12 @@ namespace CyriRen.Atlas40.AtlasCommonClient
                 end = dataRounding.NextValue(objectValue, parentDataGroupingType);
             }
 
+            if (begin == null)
+            {
+                _values = list;
+                return;
+            }
+
             T initValue = (T)begin;
             // The loop only stops if repeated NextValue calls eventually reach end; if begin is
             // already past end, the list is empty.
