@@ -56,21 +56,21 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
         }
 
         /// <summary>
-        /// Ascending order. A null y always sorts x after it (1), even when x is also null. A null
+        /// Ascending order. A null y sorts x after it (1), or level with it (0) when x is also null. A null
         /// x with a non-null y sorts first (-1).
         /// </summary>
         public static int GroupItemCompare(GroupItem x, GroupItem y)
         {
-            int breakdown = -1;
+            int breakdown = x.Value == null ? -1 : 0;
 
             if (y.Value == null)
             {
-                breakdown = 1;
+                breakdown = x.Value == null ? 0 : 1;
             }
             else if (x.Value != null)
             {
                 // Both values are cast to x's runtime type, so x and y must hold the same type or
-                // the cast throws. Any type not listed leaves the result at -1.
+                // the cast throws. Any type not listed leaves the result at 0.
                 switch (x.Value.GetType().ToString())
                 {
                     case "System.String":
@@ -94,16 +94,16 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
         }
 
         /// <summary>
-        /// Descending order, done by swapping the roles of x and y. A null x always sorts last (1).
-        /// The switch uses y's runtime type.
+        /// Descending order, done by swapping the roles of x and y. A null x sorts last (1), or level
+        /// with a null y (0). The switch uses y's runtime type; any type not listed gives 0.
         /// </summary>
         public static int GroupItemCompareDesc(GroupItem x, GroupItem y)
         {
-            int breakdown = -1;
+            int breakdown = y.Value == null ? -1 : 0;
 
             if (x.Value == null)
             {
-                breakdown = 1;
+                breakdown = y.Value == null ? 0 : 1;
             }
             else if (y.Value != null)
             {
