@@ -47,7 +47,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
             {
                 for (int i = 0; i < _reference.Length; i++)
                 {
-                    refStr.Append(JOIN_CHAR + _reference[i]);
+                    refStr.Append(JOIN_CHAR).Append(_reference[i]);
                 }
             }
 
@@ -63,7 +63,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
             StringBuilder refStr = new StringBuilder();
             for (int i = 0; i <= length; i++)
             {
-                refStr.Append(JOIN_CHAR + _reference[i]);
+                refStr.Append(JOIN_CHAR).Append(_reference[i]);
             }
 
             return refStr.ToString();
