@@ -286,7 +286,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient
         /// </summary>
         public void AddMostRecent(QueryType queryType, string dsName)
         {
-            if (!_mostRecent.ContainsKey(queryType))
+            if (!MostRecent.ContainsKey(queryType))
             {
                 _mostRecent.Add(queryType, new List<string>());
             }
@@ -313,7 +313,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient
 
                 if (savedQuery != null && !string.IsNullOrEmpty(savedQuery.QueryName))
                 {
-                    if (!_defaultSavedQueries.ContainsKey(queryType))
+                    if (!DefaultSavedQueries.ContainsKey(queryType))
                     {
                         _defaultSavedQueries[queryType] = new Dictionary<string, AtlasSavedQuery>();
                     }
@@ -321,7 +321,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient
                     _defaultSavedQueries[queryType][dataSourceKey] = savedQuery;
 
                 }
-                else if (_defaultSavedQueries.ContainsKey(queryType))
+                else if (DefaultSavedQueries.ContainsKey(queryType))
                 {
                     _defaultSavedQueries[queryType][dataSourceKey] = null;
                 }
