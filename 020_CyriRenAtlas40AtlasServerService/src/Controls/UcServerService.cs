@@ -23,6 +23,8 @@ namespace CyriRen.Atlas40.AtlasServerServiceApp.Controls {
         
         private string errorMsg = "Error communicating with service '{0}'\n\n{1}";
         
+        private bool _isAdministrator = true;
+        
         /// <summary>
         /// ucServerService
         /// </summary>
@@ -56,6 +58,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceApp.Controls {
         public ucServerService(Atlas40.ServerServiceResource.ServerConfig config, bool isAdministrator) {
             this.InitializeComponent();
             _config = config;
+            _isAdministrator = isAdministrator;
             System.Collections.Generic.List<string> dataPlatformList;
             // An empty ServicePath marks a new, not yet installed instance; the control then shows
             // the name box and Save/Cancel instead of status and start/stop controls. A null
@@ -142,13 +145,13 @@ namespace CyriRen.Atlas40.AtlasServerServiceApp.Controls {
                             if (_serverServiceController.IsRunning()) {
                                 cmdStartStopService.Running();
                                 txtStartStop.Text = "Stop Service";
-                                cmdStartStopService.IsEnabled = true;
+                                cmdStartStopService.IsEnabled = _isAdministrator;
                             }
                             else {
                                 if (_serverServiceController.IsStopped()) {
                                     cmdStartStopService.Stopped();
                                     txtStartStop.Text = "Start Service";
-                                    cmdStartStopService.IsEnabled = true;
+                                    cmdStartStopService.IsEnabled = _isAdministrator;
                                 }
                             }
                         }
@@ -421,9 +424,9 @@ namespace CyriRen.Atlas40.AtlasServerServiceApp.Controls {
         /// SEvice Name textbox key up state
         /// </summary>
         private void txtServiceName_KeyUp(object sender, System.Windows.Input.KeyEventArgs e) {
-            // Save is enabled only while a service name is entered; it is not checked against the
-            // isAdministrator setting from the constructor.
-            cmdServiceNew.IsEnabled = !txtServiceName.Text.Length.Equals(0);
+            // Save is enabled only while a service name is entered and only for administrators,
+            // as set in the constructor.
+            cmdServiceNew.IsEnabled = _isAdministrator && !txtServiceName.Text.Length.Equals(0);
         }
         
         /// <summary>
