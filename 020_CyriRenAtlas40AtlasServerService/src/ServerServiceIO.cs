@@ -236,9 +236,9 @@ namespace CyriRen.Atlas40.AtlasServerServiceApp
                 serverNode = axDoc.SelectSingleNode(@"//system.diagnostics/sources/source[@name=""System.ServiceModel""]");
                 serverNode.Attributes["switchValue"].Value = config.LoggingEnabled ? "Error" : "Off";
                 serverNode = axDoc.SelectSingleNode(@"//system.diagnostics/sharedListeners/add[@name=""ServiceModelTraceListener""]");
-                // The trace file name is appended to LogPath, or to the instance folder when
-                // LogPath is null.
-                serverNode.Attributes["initializeData"].Value = config.LogPath == null ? config.ServicePath + @"\Atlas40.Server.tracelog.svclog" : config.LogPath + @"\Atlas40.Server.tracelog.svclog";
+                // LogPath already holds the full trace file path, as ConfigLoad reads it; the trace
+                // file name is appended to the instance folder only when LogPath is null.
+                serverNode.Attributes["initializeData"].Value = config.LogPath == null ? config.ServicePath + @"\Atlas40.Server.tracelog.svclog" : config.LogPath;
                 serverNode = axDoc.SelectSingleNode("/configuration/appSettings/add[@key=\"DataPlatform\"]");
                 if (serverNode != null)
                 {
