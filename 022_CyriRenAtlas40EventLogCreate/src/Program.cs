@@ -34,9 +34,9 @@ namespace CyriRen.Atlas40.EventLogCreate
 
                 //add key
                 Console.WriteLine(string.Format("{0} {1}", oStartInfo.FileName, oStartInfo.Arguments));
-                // Process.Start is not awaited, so the following reg.exe calls may run before or
-                // alongside this one; no exit code is checked.
+                // Each reg.exe call is awaited before the next one runs; no exit code is checked.
                 oProcess.Start();
+                oProcess.WaitForExit();
                 // end add keys
 
                 // HKLM\SYSTEM\CurrentControlSet\Services\EventLog\{Log Name}\{Source} 
@@ -44,6 +44,7 @@ namespace CyriRen.Atlas40.EventLogCreate
                                         ,path);
                 Console.WriteLine(string.Format("{0} {1}", oStartInfo.FileName, oStartInfo.Arguments));
                 oProcess.Start();
+                oProcess.WaitForExit();
 
                 // HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\EventLog\CyriRen - Atlas :: Retention
                 path = string.Format("{0}{1}"
@@ -55,18 +56,21 @@ namespace CyriRen.Atlas40.EventLogCreate
                                         ,path);
                 System.Console.WriteLine(string.Format("{0} {1}", oStartInfo.FileName, oStartInfo.Arguments));
                 oProcess.Start();
+                oProcess.WaitForExit();
 
                 // HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\EventLog\CyriRen - Atlas :: MaxSize
                 oStartInfo.Arguments = string.Format("add \"HKLM\\{0}\"  /v MaxSize /t REG_DWORD /d 524288 /f"
                                          , path);
                 System.Console.WriteLine(string.Format("{0} {1}", oStartInfo.FileName, oStartInfo.Arguments));
                 oProcess.Start();
+                oProcess.WaitForExit();
 
                 // HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\EventLog\CyriRen - Atlas :: AutoBackupLogFiles
                 oStartInfo.Arguments = string.Format("add \"HKLM\\{0}\"  /v AutoBackupLogFiles /t REG_DWORD /d 0 /f"
                                          , path);
                 System.Console.WriteLine(string.Format("{0} {1}", oStartInfo.FileName, oStartInfo.Arguments));
                 oProcess.Start();
+                oProcess.WaitForExit();
             }
 
             // Reached whether or not setup ran; a write failure, such as an unregistered source or
