@@ -169,15 +169,16 @@ namespace CyriRen.Atlas40.ServerServiceResource
         
         public bool IsRunning()
         {
-            // No Refresh happens here, so the result reflects the status as last refreshed by the
-            // constructor, ServiceStatus or StopService.
+            // The status is refreshed first, so the result reflects the current state.
+            if (_serviceController != null) _serviceController.Refresh();
             return ( (_serviceController != null) ? _serviceController.Status.Equals(ServiceControllerStatus.Running) : false);
         }
 
         public bool IsStopped()
         {
-            // This also uses the cached status. A pending state counts as neither running nor
+            // This also refreshes the status first. A pending state counts as neither running nor
             // stopped.
+            if (_serviceController != null) _serviceController.Refresh();
             return ( (_serviceController != null) ? _serviceController.Status.Equals(ServiceControllerStatus.Stopped) : false );
         }
 
