@@ -101,10 +101,9 @@ namespace CyriRen.Atlas40.ServerServiceResource
                 const int MAX_LOOP_COUNT = 10;
                 int loopCount = 0;
 
-                // This name is built without upper-casing and without the double-space collapse,
-                // so it only matches the installed service when the stored values already fit that
-                // form.
-                var controller = new ServerServiceController(string.Format("Atlas {0} {1} {2} Service", AtlasVersion.VersionNumber(), serverConfig.DataPlatform, serverConfig.InstanceName));
+                // This name is built by DataServiceServiceName, the same way as the installed
+                // service name.
+                var controller = new ServerServiceController(DataServiceServiceName(serverConfig.InstanceName, serverConfig.DataPlatform));
 
                 if (!controller.IsStopped())
                     controller.StopService();
@@ -130,7 +129,7 @@ namespace CyriRen.Atlas40.ServerServiceResource
 
             // Double quotes are stripped from the name so they cannot break the quoting around the
             // sc.exe argument.
-            startInfo.Arguments = string.Format("{0} \"{1}\"", command, string.Format("Atlas {0} {1} {2} Service", AtlasVersion.VersionNumber(), serverConfig.DataPlatform, serverConfig.InstanceName).Replace("\"", string.Empty));
+            startInfo.Arguments = string.Format("{0} \"{1}\"", command, DataServiceServiceName(serverConfig.InstanceName, serverConfig.DataPlatform).Replace("\"", string.Empty));
             startInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
             process.StartInfo = startInfo;
@@ -201,9 +200,16 @@ namespace CyriRen.Atlas40.ServerServiceResource
 
                 // Load the XML from the installation file
                 var xmlDocument = new XmlDocument();
-                // A malformed data platform file throws here, because this Load is outside the try
-                // below.
-                xmlDocument.Load(sXmlFileDataPlatform);
+                // A malformed data platform file is logged and the method returns null.
+                try
+                {
+                    xmlDocument.Load(sXmlFileDataPlatform);
+                }
+                catch (Exception ex)
+                {
+                    AtlasEventLog.Write(string.Format("ServerServiceIO: Invalid config file: '{0}' \n\r {1}", sXmlFileDataPlatform, ex.Message), EventLogEntryType.Error);
+                    return null;
+                }
 
                 XmlNode xmlNode;
 
@@ -256,11 +262,10 @@ namespace CyriRen.Atlas40.ServerServiceResource
                 // Load the XML from the Atlas server configuration file
                 if (File.Exists(sXmlFileAtlas))
                 {
-                    xmlDocument.Load(sXmlFileAtlas);
-
                     // load atlas config based information
                     try
                     {
+                        xmlDocument.Load(sXmlFileAtlas);
                         if (AxConfig(config))
                         {
                             // Ax database name
