@@ -122,6 +122,8 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
         private void cmdRefEdit_Click(object sender, RoutedEventArgs e)
         {
+            if (UploadRuntimeModel.ActiveSelection == null)
+                return;
             string result = ReferenceHelper.PerformReferenceEdit(_host, UploadRuntimeModel.ActiveSelection.Value ?? string.Empty, UploadRuntimeModel.ActiveSelection.Label);
             UploadRuntimeModel.ActiveSelection.Value = result;
         }
@@ -306,7 +308,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
             xdgUploadColumns.SelectedItems.Cells.Clear();
             xdgUploadColumns.SelectedItems.Records.Clear();
 
-            if(xdgUploadColumns.Records.Count > 1)
+            if(xdgUploadColumns.ActiveRecord == null && xdgUploadColumns.Records.Count > 1)
                 xdgUploadColumns.ActiveRecord = xdgUploadColumns.Records[1];
         }
 
