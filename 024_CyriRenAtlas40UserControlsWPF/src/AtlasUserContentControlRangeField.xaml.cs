@@ -1672,7 +1672,12 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
                     string name = System.IO.Path.GetFileNameWithoutExtension(path);
 
-                    SaveFilter(name, desc, savedItem.IsShared(), null);
+                    tempQuery.Attributes[AtlasQueryAttributeName.Name] = name;
+                    tempQuery.Attributes[AtlasQueryAttributeName.Description] = desc;
+                    if (!AtlasUserControlIO.SaveQuery(tempQuery, name, "SavedFilters", savedItem.IsShared(), _host.DataConnectionSelected))
+                    {
+                        MessageBox.Show("Failed to save filter");
+                    }
                     UpdateSavedFiltersList();
                 }
             }
@@ -1869,7 +1874,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 // We of have ".Atlas_4_Filter" at the end of the filename save it.
                 if (title.EndsWith("Atlas_4_Filter"))
                 {
-                    title = title.Substring(0, title.Length - "Atlas_4_Filter".Length + 1);
+                    title = title.Substring(0, title.Length - "Atlas_4_Filter".Length).TrimEnd('.');
                 }
 
                 // Passing true keeps fields without criteria in the saved query, so the same rows
