@@ -342,8 +342,9 @@ namespace CyriRen.Atlas40.UserControlsWPF
             // the query's whole snapshot list.
             Dataview[] updatedsnapshots = new Dataview[5];
             SnapShotItem item;
-            // Each pass overwrites DefaultDrillDown, so the last node wins. An empty list leaves
-            // the query's existing drill-down untouched rather than clearing it.
+            // Each pass overwrites DefaultDrillDown, so the last node wins. An empty list clears
+            // the query's existing drill-down.
+            query.DefaultDrillDown = null;
             foreach (SnapShotItemTVI node in SelectedDrillDownTVI)
             {
                 item = node.SnapShot;
