@@ -479,11 +479,12 @@ namespace CyriRen.Atlas40.UserControlsWPF
             }
 
             // update the UI state if the cell has been changed or it has been removed.
-            if (query.Attributes.ContainsKey(AtlasCommon.Type.AtlasQueryAttributeName.Id) || string.IsNullOrEmpty(this._queryId) || query.Attributes.ContainsKey(AtlasCommon.Type.AtlasQueryAttributeName.Id) && !query.Attributes[AtlasCommon.Type.AtlasQueryAttributeName.Id].Equals(this._queryId))
+            if (string.IsNullOrEmpty(this._queryId) || !query.Attributes.ContainsKey(AtlasCommon.Type.AtlasQueryAttributeName.Id) || !query.Attributes[AtlasCommon.Type.AtlasQueryAttributeName.Id].Equals(this._queryId))
             {
-                // Content controls are refreshed whenever the query carries an Id attribute or no
-                // query id is recorded yet. A query without an Id that arrives after one was
-                // recorded skips both loops, but RefreshControlEvent is still raised below.
+                // Content controls are refreshed when no query id is recorded yet, when the query
+                // carries no Id attribute, or when its Id differs from the recorded one. A query
+                // whose Id matches the recorded one skips both loops, but RefreshControlEvent is
+                // still raised below.
                 foreach (var key in _contentControls.Keys)
                 {
                     _contentControls[key].QueryUpdated(query);
