@@ -366,6 +366,15 @@ namespace CyriRen.Atlas40.UserControlsWPF
                         sorted.Add(node);
                     }
             }
+
+            // Reorder the list in place to the save order; contents left out of the order keep their relative place at the end.
+            var ordered = contents.OrderBy(c =>
+            {
+                int index = nosuccessors.IndexOf(c.Name);
+                return index < 0 ? int.MaxValue : index;
+            }).ToList();
+            contents.Clear();
+            contents.AddRange(ordered);
         }
     }
 }
