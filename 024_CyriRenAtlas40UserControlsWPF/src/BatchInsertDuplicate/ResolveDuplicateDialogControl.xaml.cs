@@ -185,7 +185,10 @@ namespace BatchInsertDuplicate
             }
             else
             {
-                this.Height = _lastHeight;
+                if (_lastHeight > 0)
+                {
+                    this.Height = _lastHeight;
+                }
                 this.ResizeMode = ResizeMode.CanResize;
             }
         }
