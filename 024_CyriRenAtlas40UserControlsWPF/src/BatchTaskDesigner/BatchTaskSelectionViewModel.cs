@@ -331,7 +331,7 @@ namespace BatchTaskDesigner
             }
             else
             {
-                if (_taskCheckSelection.Selection != null)
+                if (_taskCheckSelection.Selection != null && _taskCheckSelection.Selection != _newNodeViewModel)
                 {
                     BatchTaskViewModel selectedItem = (_taskCheckSelection.Selection as BatchTaskViewModel);
                     if (selectedItem != null)
