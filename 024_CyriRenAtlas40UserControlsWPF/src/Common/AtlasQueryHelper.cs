@@ -65,6 +65,10 @@ namespace CyriRen.Atlas40.UserControlsWPF.Common
                         // keeps the table label, "@" marks a label resource key, and any other
                         // alias is used as is, so "Total" shows as "Total".
                         Aot table = client.AotByName(query.DataConnection.Name, query.GetDataSource(i.Fields[0].DataSourceKey).Name);
+                        if (table == null)
+                        {
+                            continue;
+                        }
                         string label = table.Fields[i.Fields[0].Name].Attributes["Label"];
                         string colLabel = label;
                         string columnAlias;
