@@ -83,9 +83,14 @@ namespace CyriRen.Atlas40.UserControlsWPF.Common
 
         private void AotTableList_SelectedItemsChanging(object sender, SelectedItemsChangingEventArgs e)
         {
-             // The active record is mapped to the list by position, so grid record order must
-             // match _searchDataSourceResult.
-             TableSearchResults _activeTable = _searchDataSourceResult[gridSelectedDataSources.ActiveRecord.Index];
+             // The active record's own data item is used, so grid sorting does not change which
+             // result is shown.
+             var activeRecord = gridSelectedDataSources.ActiveRecord as DataRecord;
+             TableSearchResults _activeTable = activeRecord == null ? null : activeRecord.DataItem as TableSearchResults;
+             if (_activeTable == null)
+             {
+                 return;
+             }
              this.DevDocText.Text = _activeTable._devDoc;
              this.DevDocText.TextWrapping = TextWrapping.Wrap;
         }
@@ -224,6 +229,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.Common
                             // In single-select mode, unchecking the current item checks it again
                             // and sends no notification.
                             _currentSelection.IsSelected = true;
+                            IsNothingSelected = false;
                         }
                     }
                     else
