@@ -297,9 +297,9 @@ namespace CyriRen.Atlas40.UserControlsWPF.Common
                 DataRow row = table.NewRow();
                 foreach (Column column in queryResult.Query.Columns)
                 {
-                    value = string.Empty;
-                    // If a key is missing from FieldKeys, the cell gets an empty string. Only
-                    // string-typed columns accept that; for other types the assignment throws.
+                    value = table.Columns[idx].DataType == typeof(string) ? (object)string.Empty : System.DBNull.Value;
+                    // If a key is missing from FieldKeys, a string-typed cell gets an empty string
+                    // and a cell of any other type gets DBNull.
                     if (queryResult.FieldKeys.Contains(column.Fields[0].Key))
                     {
                         value = queryResult.GetValue(column.Fields[0].Key);
