@@ -445,10 +445,11 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
 
     private static ReportTreeViewItem GenerateCrossTabGroupTotalNode(ReportTreeViewItem groupTotalNode)
     {
-      // Takes the group's first numeric column. The group must have at least one, or indexing
-      // fails.
-      Column column = GetNumericColumnsFromChildren(groupTotalNode, true)[0].ReportColumn;
-      return new ReportTreeViewItem("Sum", "Sum", NodeType.Aggregation, column, column.Aggregation == Aggregation.ValueField)
+      // Takes the group's first numeric column. Without one the node has no column and is
+      // unchecked.
+      List<ReportTreeViewItem> numericNodeList = GetNumericColumnsFromChildren(groupTotalNode, true);
+      Column column = numericNodeList.Count > 0 ? numericNodeList[0].ReportColumn : null;
+      return new ReportTreeViewItem("Sum", "Sum", NodeType.Aggregation, column, column != null && column.Aggregation == Aggregation.ValueField)
                {
                  NodeTextBlock =
                      {
@@ -459,9 +460,10 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
 
     private static ReportTreeViewItem GenerateGrandTotalNode(List<ReportTreeViewItem> numericNodeList)
     {
-      // numericNodeList must not be empty. The checkbox reflects whether the first numeric column
-      // is already summed.
-      return new ReportTreeViewItem("Sum", "Sum", NodeType.Aggregation, numericNodeList[0].ReportColumn, numericNodeList[0].ReportColumn.Aggregation == Aggregation.ValueField)
+      // With an empty numericNodeList the node has no column and is unchecked. Otherwise the
+      // checkbox reflects whether the first numeric column is already summed.
+      Column column = numericNodeList.Count > 0 ? numericNodeList[0].ReportColumn : null;
+      return new ReportTreeViewItem("Sum", "Sum", NodeType.Aggregation, column, column != null && column.Aggregation == Aggregation.ValueField)
       {
         NodeTextBlock =
                   {
@@ -652,8 +654,14 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
     {
       // SelectedNode is taken to be the Column Basis node, since this handler comes from that
       // node's context menu.
+      Column column = ((ReportTreeViewItem)SelectedNode.Items[0]).ReportColumn;
+      if (column != null)
+      {
+        column.CrossTab = Column.CrossTabColumnType.None;
+      }
       treeView.Items.Remove(SelectedNode);
       RemoveCrossTabTotals();
+      PerformQueryTransformation(QueryType.QBE);
     }
 
     private void MoveColumnBasisToReportDetail_Clicked(object sender, RoutedEventArgs e)
