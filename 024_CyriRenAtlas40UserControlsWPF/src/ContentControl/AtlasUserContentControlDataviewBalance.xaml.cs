@@ -244,9 +244,16 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
                 {
                     string value = this.Dataview.RangeValues[i] as string;
                     var newRange = new AtlasFieldString(value, query.PrimaryDataSource, this.Dataview.RangeFields[i]);
-                    // Here every range value is stored as RefersTo, whether or not it starts with
-                    // "=".
-                    newRange.Attributes["RefersTo"] = value; //Formula
+                    // Only a range value that starts with "=" is stored as RefersTo; others are
+                    // stored as the value.
+                    if (value.StartsWith("="))
+                    {
+                        newRange.Attributes["RefersTo"] = value; //Formula
+                    }
+                    else
+                    {
+                        newRange.Value = value;
+                    }
                     ((DataSource)query.PrimaryDataSource).RangeFields[newRange.Key] = newRange;
                 }
                 
