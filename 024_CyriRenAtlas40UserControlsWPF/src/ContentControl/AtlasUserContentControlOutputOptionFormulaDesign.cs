@@ -76,7 +76,8 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
                 base.AtlasUserContentControlBase_IsVisibleChanged(sender, e);
                 // The return field list is rebuilt on every visibility change so it follows the
                 // current query columns.
-                UpdateReturnFieldList(_query.Columns);
+                if (_query != null)
+                    UpdateReturnFieldList(_query.Columns);
                 SetLookupReportTitle();
             }
             catch (Exception ex)
