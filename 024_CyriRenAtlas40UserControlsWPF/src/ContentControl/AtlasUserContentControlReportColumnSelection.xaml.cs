@@ -1592,10 +1592,13 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
 
         public void RestoreNode()
         {
-            // Does nothing unless a rename is pending. It restores the first field's label.
-            if (_previousSelectedItem.UndoText != null)
+            // Does nothing unless a rename is pending. It restores the first field's label, or the
+            // text kept before the rename when the column has no fields.
+            if (_previousSelectedItem != null && _previousSelectedItem.UndoText != null)
             {
-                UpdateColumnLabel(_previousSelectedItem.ReportColumn.Fields[0].Label, _previousSelectedItem, _host.Client);
+                string restoreLabel = _previousSelectedItem.ReportColumn.Fields.Count > 0
+                    ? _previousSelectedItem.ReportColumn.Fields[0].Label : _previousSelectedItem.UndoText;
+                UpdateColumnLabel(restoreLabel, _previousSelectedItem, _host.Client);
                 _previousSelectedItem.UndoText = null;
             }
         }
