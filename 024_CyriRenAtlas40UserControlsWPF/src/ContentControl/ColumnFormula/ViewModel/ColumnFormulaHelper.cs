@@ -180,16 +180,25 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.ColumnFormula.ViewModel
         }
 
         /// <summary>
-        /// Appends a new visible-fields column on each call.
+        /// Replaces the fields of the first visible-fields column, or appends a new one when the query has none.
         /// </summary>
         public static void SetVisibleFields(this Query query, IEnumerable<FieldOutputField> visibleFields)
         {
-            Column visibleColumn = new Column(ColumnType.VisibleFields, "", 0);
-            foreach (FieldOutputField visibleField in visibleFields)
+            List<FieldOutputField> newFields = visibleFields.ToList();
+            Column visibleColumn = query.Columns.Where(c => c.ColumnType == ColumnType.VisibleFields).FirstOrDefault();
+            if (visibleColumn == null)
+            {
+                visibleColumn = new Column(ColumnType.VisibleFields, "", 0);
+                query.Columns.Add(visibleColumn);
+            }
+            else
+            {
+                visibleColumn.Fields.Clear();
+            }
+            foreach (FieldOutputField visibleField in newFields)
             {
                 visibleColumn.Fields.Add(visibleField);  
             }
-            query.Columns.Add(visibleColumn);
         }
 
         /// <summary>
