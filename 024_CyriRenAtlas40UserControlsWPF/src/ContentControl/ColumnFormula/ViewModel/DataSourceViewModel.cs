@@ -47,6 +47,11 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.ColumnFormula.ViewModel
         public void LoadAot(string connection)
         {
             _aot = CommonHelper.GetAot(connection, _dataSource.Name);
+            if (_aot == null)
+            {
+                IsValidDataSource = false;
+                return;
+            }
 
             List<AxField> aotFields = _aot.Fields.Select(s => s.Value).ToList();            
             List<FieldViewModel> availableFields = new List<FieldViewModel>();
