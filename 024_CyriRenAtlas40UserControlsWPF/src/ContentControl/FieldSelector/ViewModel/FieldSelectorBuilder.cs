@@ -96,7 +96,6 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.FieldSelector.ViewModel
             foreach (FieldViewModel field in dataSource.SelectedFields) {
                 dataSource.AddChild(BuildField(field));
             }
-            dataSource.AddChildrenRange(dataSource.SelectedFields.Where(field => _supportedFieldTypes.Contains(field.Type)));
 
             // A forced rebuild collapses the available-field and relation groups.
             if (forceRebuild && availableFieldNode != null) availableFieldNode.IsExpanded = false;
