@@ -273,7 +273,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
         {
             // A null result leaves the list empty, so the next expand retries the load; the cursor
             // and enabled state are restored either way.
-            if (e.Result != null)
+            if (e.Error == null && !e.Cancelled && e.Result != null)
             {
                 List<Aot> dataSources = (List<Aot>)e.Result;
 
