@@ -116,6 +116,10 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form.BatchTasks
         static void Initialize(IActionTaskFactory actionsFactory, ObservableCollection<ActionTaskTemplateViewModel> supportedTasks)
         {
             supportedTasks.Clear();
+            if (actionsFactory == null)
+            {
+                return;
+            }
             List<ActionTaskTemplate> actionTemplates = actionsFactory.GetSupportedTasks();
             foreach (var actionTemplate in actionTemplates)
             {
