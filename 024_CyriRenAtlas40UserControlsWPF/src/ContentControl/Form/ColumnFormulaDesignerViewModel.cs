@@ -201,9 +201,14 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
                             });
                         Tables.AddRange(aotViewModels);
 
-                        BuildBindingSource();
-
-                        IsBusy = false;
+                        try
+                        {
+                            BuildBindingSource();
+                        }
+                        finally
+                        {
+                            IsBusy = false;
+                        }
                     });
         }
 
