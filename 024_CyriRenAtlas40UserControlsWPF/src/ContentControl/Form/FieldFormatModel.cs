@@ -30,7 +30,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
             var formatString = _field.FormatString;
             if (!string.IsNullOrEmpty(formatString))
             {
-                if (FieldType.Equals("Date") || FieldType.Equals("DateTime"))
+                if (IsDateField)
                 {
                     DateFormat = formatString;
                 }
