@@ -130,6 +130,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
             // The dialog shows new tree items built from the level's nodes. The level's own item
             // list is only replaced in ApplyChanges.
             treeView.Items.Clear();
+            SelectedNode = null;
 
             var reportTotalTreeViewItem = new ReportTreeViewItem(reportTotalNode.ImageStr, reportTotalNode.Text, NodeType.ReportTotal);
 
