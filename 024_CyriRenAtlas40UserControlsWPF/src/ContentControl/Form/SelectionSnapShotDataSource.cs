@@ -12,7 +12,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
     public class SelectionSnapShotDataSource : INotifyPropertyChanged
     {
         private readonly AtlasBindingList<SelectionSnapShotGroup> _snapshotGroups;
-        private bool _isEmpty;
+        private bool _isEmpty = true;
 
         public DataSource DataSource { get; set; }
         private readonly Dictionary<QueryType, SelectionSnapShotGroup> _snapshotGroupsDictionary = new Dictionary<QueryType, SelectionSnapShotGroup>();
