@@ -85,13 +85,26 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
                     }
                 }
 
-                // Error keys are taken as row positions in data, with no range check as there is
+                // Error keys are taken as row positions in data, with the same range check as
                 // for warnings.
                 foreach (var kvp in log.ErrorMessages)
                 {
-                    data.MoveTo(kvp.Key);
                     var item = new AtlasBindingList<Item>();
-                    _errors.Add(new Item(data.ToString(), item));
+                    if (kvp.Key >= 0 && kvp.Key < data.Count())
+                    {
+                        data.MoveTo(kvp.Key);
+                        _errors.Add(new Item(data.ToString(), item));
+                    }
+                    else
+                    {
+                        var val = string.Empty;
+                        foreach (var source in kvp.Value)
+                        {
+                            val = val + Environment.NewLine + source;
+                            break;
+                        }
+                        _errors.Add(new Item(val, item));
+                    }
                     foreach (var value in kvp.Value)
                     {
                         item.Add(new Item(value, null));
