@@ -36,9 +36,10 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
             // query.
             uploadDataTreeViewer.BuildHierarchy();
 
-            // ItemsSource cannot be set while Items still holds entries, so the items are cleared
-            // first.
-            treeView.Items.Clear();
+            // ItemsSource cannot be set while Items still holds entries, so directly added items
+            // are cleared first.
+            if (treeView.ItemsSource == null)
+                treeView.Items.Clear();
             // Set up the binding for your tree.
             treeView.ItemsSource = uploadDataTreeViewer.DataItems;
 
