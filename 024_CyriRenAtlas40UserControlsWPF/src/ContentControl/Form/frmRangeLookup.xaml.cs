@@ -265,8 +265,8 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
                 dataTable.Columns.Add(field.Name);
 			}
 
-            // The query asks for one row more than the page size. More pages are assumed whenever
-            // at least a full page comes back.
+            // The query asks for one row more than the page size. More pages are assumed only
+            // when that extra row comes back, and the extra row is not shown.
             q.Attributes[AtlasQueryAttributeName.PageLimit] = (_pageLimit + 1).ToString();
             // StartIndex counts from 1. For example, the third page of 20 starts at 41.
             q.Attributes[AtlasQueryAttributeName.PageStartIndex] = _pageStartIndex.ToString();
@@ -275,14 +275,16 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
 			try
 			{
 				qr = _host.Client.QueryGet(q);
-                this._hasMoreData = qr.Count() >= _pageLimit;
+                this._hasMoreData = qr.Count() > _pageLimit;
 				qr.Sort();
 
                 DataRow newRow;
 
+                int rowCount = 0;
                 qr.InitReader();
-                while (qr.Read())
+                while (rowCount < _pageLimit && qr.Read())
 				{
+				    rowCount++;
 				    newRow = dataTable.NewRow();
                     newRow[ISSELECTED_COLUMN] = false;
                     foreach (string key in qr.FieldKeys)
@@ -605,7 +607,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
 				{
 					_lookupFields.Add(new LookupColumn(titleField2, string.Empty));
 				}
-				isTitleFieldSet = true;
+				isTitleFieldSet = _lookupFields.Count > 0;
 			}
 			return isTitleFieldSet;
 		}
@@ -833,6 +835,10 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
                     else if(totalSelected == 1)
                     {
                         newCriteria += start;
+                    }
+                    else if (_hasMoreData || HasPreviousPage)
+                    {
+                        newCriteria += start + ".." + end;
                     }
                     else
                     {
