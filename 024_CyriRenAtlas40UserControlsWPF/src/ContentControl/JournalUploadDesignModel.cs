@@ -261,9 +261,9 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
                 List<Type.Column> columns = columnList[i];
                 AxType.Aot aot = _client.AotByName(query.DataConnection.Name, dataSource.Name);
                 List<Type.Column> selectedColumns;
-                // Both passes test the line columns. When the query has none, header and lines are
-                // both filled from their AOT columns, and any saved header columns are not used.
-                if (query.Columns.Count == 0)
+                // Each pass tests its own saved columns. When a pass has none, it is filled from
+                // its AOT columns.
+                if (columns == null || columns.Count == 0)
                     selectedColumns = GetColumnsFromAOT(aot, dataSource);
                 else
                     selectedColumns = columns;
