@@ -43,7 +43,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
 
         /// <summary>
         /// Parent is checked before Child, and an empty attribute counts as absent. Only then does
-        /// it fall back to UploadValue, which is reported with source None rather than Normal.
+        /// it fall back to UploadValue, which is reported with source Normal when it is not empty.
         /// </summary>
         public static string GetDefaultValue(this Column column, out UploadDefaultValueSource uploadDefaultValueSource)
         {
@@ -61,6 +61,8 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             else
             {
                 uploadValue = column.UploadValue;
+                if (!string.IsNullOrEmpty(uploadValue))
+                    uploadDefaultValueSource = UploadDefaultValueSource.Normal;
             }
 
             return uploadValue;
@@ -170,16 +172,18 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
         }
 
         /// <summary>
-        /// When the multi flag is set, the count attribute must also exist or the indexer throws.
+        /// When the multi flag is set but no count attribute exists, the count stays 1.
         /// The one-argument SetMultiColumn sets the flag without writing a count. A count that
-        /// isn't an integer also throws.
+        /// isn't an integer throws.
         /// </summary>
         public static int GetNumColumns(this Column column)
         {
             int value = 1;
             if (column.GetIsMultiColumn())
             {
-                value = int.Parse(column.Attributes[ColumnAttributes.MultiColumnNumColumns]);
+                string numColumnsString;
+                if (column.Attributes.TryGetValue(ColumnAttributes.MultiColumnNumColumns, out numColumnsString))
+                    value = int.Parse(numColumnsString);
             }
             return value;
         }
