@@ -86,6 +86,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
 			_query = query;
 			UploadColumnsCollection.Clear();
 			UploadColumnsCollectionView.Refresh();
+			_companyEntry = null;
 
 			string paramCompany;
 			// CompanyRange wins. DataAreaId is read only when the range is missing or empty, and
