@@ -58,7 +58,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
 			}
 			set
 			{
-				_uiElement = this.Header;
+				_uiElement = value;
 			}
 		}
 
