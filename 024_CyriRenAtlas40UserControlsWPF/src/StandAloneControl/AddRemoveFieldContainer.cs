@@ -343,6 +343,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
                     else
                     {
                         query.Attributes[AtlasQueryAttributeName.DataAreaId] = criteria;
+                        query.Attributes.Remove(AtlasQueryAttributeName.DataAreaIdQuery);
                     }
                     continue;
                 }
