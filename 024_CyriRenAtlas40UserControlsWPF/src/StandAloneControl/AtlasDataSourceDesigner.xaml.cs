@@ -964,6 +964,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
                     bool resultSave = true;
                     DataSourceSettings = _dsModel.GenerateDataSourceSettings();
                     SaveDataSourceSettings(DataSourceSettings);
+                    resultSave = !_dsModel.IsModified;
 
                     if (resultSave == false)
                     {
