@@ -298,7 +298,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
             {
                 ClientHelper.ResolveLabelsAndTypes(query);
 
-                List<Column> columns = new List<Column>();
+                List<Column> columns = new List<Column>(query.Columns);
                 foreach (DataSource source in query.DataSources)
                 {
                     foreach (FieldOutputField fieldOutput in source.OutputFields.Values)
