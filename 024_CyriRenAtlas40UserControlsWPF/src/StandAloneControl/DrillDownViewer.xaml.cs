@@ -421,9 +421,9 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
 
                 foreach (EDTColumnMap map in query.EDTNames)
                 {
-                    // The "as" cast yields null for DBNull or any non-string column value, and
-                    // that null is passed on as the EDT value.
-                    string value = row[map.ColumnName] as string;
+                    // A DBNull column value yields null, which is passed on as the EDT value;
+                    // any other value is passed on as its text.
+                    string value = row[map.ColumnName] is DBNull ? null : Convert.ToString(row[map.ColumnName]);
                     _drillDownModel.SetEDTDrillDownQueryValue(map.EDTName,
                                                               value, query, _dataConnection);
                 }
@@ -1022,15 +1022,15 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
             if (sourceUrl != null)
                 text.AppendFormat("SourceURL:{0}", sourceUrl);
 
-            var startHtml = text.Length;
+            var startHtml = Encoding.UTF8.GetByteCount(text.ToString());
             text.Append(htmlPreamble);
-            var startFragment = text.Length;
+            var startFragment = Encoding.UTF8.GetByteCount(text.ToString());
 
             text.Append(htmlFragment);
-            var endFragment = text.Length;
+            var endFragment = Encoding.UTF8.GetByteCount(text.ToString());
 
             text.Append(htmlPostamble);
-            var endHtml = text.Length;
+            var endHtml = Encoding.UTF8.GetByteCount(text.ToString());
 
             // Replace substitutes every occurrence, so "<<<<<<<3" fills StartFragment,
             // StartSelection and EndSelection with the same start-of-fragment value.
