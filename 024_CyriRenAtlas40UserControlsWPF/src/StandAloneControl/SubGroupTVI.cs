@@ -22,7 +22,12 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
         }
 
         public string GroupName { get; set; }
-        public string SubGroupName { get; set; }
+        private string _subGroupName;
+        public string SubGroupName
+        {
+            get { return _subGroupName; }
+            set { _subGroupName = value; NotifyPropertyChanged("SubGroupName"); }
+        }
 
         TextBox _txtRename = new TextBox();
         public CanRenameSubGroupDelegate CanRename = null;
@@ -32,8 +37,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
         #region Constructor 
         public SubGroupTVI(string groupName, string subGroupName, CanRenameSubGroupDelegate canRenameDelegate)
         {
-            // These values are set before CreateHeader because SubGroupName raises no change
-            // notice, so the bindings only see what is already set.
+            // These values are set before CreateHeader so the bindings see them from the start.
             GroupName = groupName;
             SubGroupName = subGroupName;
             CanRename = canRenameDelegate;
