@@ -40,8 +40,9 @@ namespace CyriRen.Atlas.DBDesigner.MVM.ViewModel
                 if(_entityName != value)
                 {
                     _entityName = value;
-                    // The list is never cleared, so switching to another entity appends its fields
-                    // to those already shown.
+                    // The list is cleared first, so switching to another entity shows only its own
+                    // fields.
+                    FieldViewModelList.Clear();
                     Messenger.Default.Send(
                         new NotificationMessageAction<IList<FieldViewModel>>(
                             _entityName,
