@@ -28,10 +28,10 @@ namespace CyriRen.Atlas.DBDesigner.MVM.ViewModel.ProjectExplorer
                     {
                         if (enumViewModelList.Count > 0)
                         {
-                            // First() throws if no enum has a matching name. Assigning through
+                            // EnumType stays null if no enum has a matching name. Assigning through
                             // EnumType also registers this field in that enum's
                             // FieldViewModelList.
-                            EnumType = enumViewModelList.Where ( enumViewModel => enumViewModel.Name.Equals(_field.EnumType)).First();
+                            EnumType = enumViewModelList.Where ( enumViewModel => enumViewModel.Name.Equals(_field.EnumType)).FirstOrDefault();
                         }
                     }),
                     Constants.MessageToken.GetEnumViewModelList);
@@ -45,8 +45,8 @@ namespace CyriRen.Atlas.DBDesigner.MVM.ViewModel.ProjectExplorer
                         if (inheritedTypeViewModelList.Count > 0)
                         {
                             // Same lookup as for enums: the match is exact and case-sensitive, and
-                            // a missing name throws.
-                            InheritedType = inheritedTypeViewModelList.Where(inheritedTypeViewModel => inheritedTypeViewModel.Name.Equals(_field.InheritedType)).First();
+                            // a missing name leaves InheritedType null.
+                            InheritedType = inheritedTypeViewModelList.Where(inheritedTypeViewModel => inheritedTypeViewModel.Name.Equals(_field.InheritedType)).FirstOrDefault();
                         }
                     }),
                     Constants.MessageToken.GetInheritedTypeViewModelList);
