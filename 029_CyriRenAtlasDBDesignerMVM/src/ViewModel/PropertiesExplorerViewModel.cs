@@ -118,9 +118,8 @@ namespace CyriRen.Atlas.DBDesigner.MVM.ViewModel
                                 InheritedTypeViewModel.Add(inheritedTypeViewModel);
                                 DisplayType = PropertiesExplorerType.InheritedTypeViewModel;
                             });
-            // A new entity list makes every earlier selection stale. DisplayType is not reset
-            // here, so it can still name a kind whose collection is now empty. SetLabel or
-            // SetEnumType would then throw on [0].
+            // A new entity list makes every earlier selection stale. DisplayType is reset to None
+            // unless it names the relationship kind, whose collection is kept.
             Messenger.Default.Register<string>(
                 this,
                 Constants.MessageToken.LoadEntityList,
@@ -131,6 +130,8 @@ namespace CyriRen.Atlas.DBDesigner.MVM.ViewModel
                                 EnumDefViewModel.Clear();
                                 EnumValueViewModel.Clear();
                                 InheritedTypeViewModel.Clear();
+                                if (DisplayType != PropertiesExplorerType.EntityRelationshipViewModel)
+                                    DisplayType = PropertiesExplorerType.None;
                             });
             // The entity relationship collection is not cleared by LoadEntityList above.
             Messenger.Default.Register<EntityRelationshipViewModel>(
