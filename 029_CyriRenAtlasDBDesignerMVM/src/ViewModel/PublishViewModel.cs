@@ -55,9 +55,15 @@ namespace CyriRen.Atlas.DBDesigner.MVM.ViewModel
                     {
                         PublishMessage(string.Format("CyriRen.Atlas.DBDesigner.MVM.PublishProject: updating service '{0}'", dbService.InstanceName));
                         ServiceUtils.ServiceStop(dbService, true);
-                        ServiceUtils.CacheDelete(dbService);
-                        ServiceUpdate(dbService);
-                        ServiceUtils.ServiceStart(dbService);
+                        try
+                        {
+                            ServiceUtils.CacheDelete(dbService);
+                            ServiceUpdate(dbService);
+                        }
+                        finally
+                        {
+                            ServiceUtils.ServiceStart(dbService);
+                        }
                         appendLogList.Add(string.Format("Service '{0}' has been updated", dbService.InstanceName));
                         PublishMessage(appendLogList[appendLogList.Count - 1]);
                     }
