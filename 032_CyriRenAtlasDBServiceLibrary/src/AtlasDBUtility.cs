@@ -88,8 +88,8 @@ namespace CyriRen.Atlas.DBServiceLibrary
                     else if (range.StartsWith("!"))
                     { // Exclusive
                         // Every "!" is removed, not only the leading one, and the value is
-                        // compared as a string without type conversion.
-                        fieldFilter.AddWithOr(entityField != (object)range.Replace("!", string.Empty));
+                        // converted through the field type.
+                        fieldFilter.AddWithOr(entityField != ConvertToObjectValue(table, field, range.Replace("!", string.Empty), enums, enumNameToId));
                     }
                     else if (range.Contains(".."))
                     { // Interval
