@@ -595,7 +595,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
         }
 
         /// <summary>
-        /// The node is not checked for null before generation, unlike the table and view lookups.
+        /// The node is checked for null before generation, like the table and view lookups.
         /// </summary>
         internal static Aot AotDisplayMenuItem(Axapta axapta, string menuItemName)
         {
@@ -604,6 +604,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
             {
                 using (AxaptaObject aotMenuItem = (AxaptaObject)axapta.CallStaticClassMethod("TreeNode", "findNode", string.Format(@"\Menu Items\Display\{0}", menuItemName)))
                 {
+                    if (aotMenuItem == null) return null;
                     result = new Aot();
 
                     IAotGenerator generator = new MenuItemGenerator();
@@ -678,6 +679,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
             {
                 using (AxaptaObject aotMenuItem = (AxaptaObject)axapta.CallStaticClassMethod("TreeNode", "findNode", string.Format(@"\Menu Items\Output\{0}", menuItemName)))
                 {
+                    if (aotMenuItem == null) return null;
                     result = new Aot();
 
                     IAotGenerator generator = new MenuItemGenerator();
@@ -752,6 +754,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
             {
                 using (AxaptaObject aotMenuItem = (AxaptaObject)axapta.CallStaticClassMethod("TreeNode", "findNode", string.Format(@"\Menu Items\Action\{0}", menuItemName)))
                 {
+                    if (aotMenuItem == null) return null;
                     result = new Aot();
 
                     IAotGenerator generator = new MenuItemGenerator();
