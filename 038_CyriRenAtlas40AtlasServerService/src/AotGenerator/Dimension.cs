@@ -315,14 +315,14 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
             // that empty list is still cached.
             if (_dimensionAttributes == null)
             {
-                _dimensionAttributes = new List<DimensionAttribute>();
+                List<DimensionAttribute> dimensionAttributes = new List<DimensionAttribute>();
                 IQueryResult dimensionAttribute = GetDimensionAttributeList(axapta);
                 // InitReader resets the cached result's cursor, so it can be read again after an
                 // earlier pass.
                 dimensionAttribute.InitReader();
                 while (dimensionAttribute.Read())
                 {
-                    _dimensionAttributes.Add(new DimensionAttribute
+                    dimensionAttributes.Add(new DimensionAttribute
                     {
                         Name = dimensionAttribute.GetStringValue(DIMENSION_ATTRIBUTE_NAME_KEY),
                         BackingEntityType = dimensionAttribute.GetStringValue(DIMENSION_ATTRIBUTE_BACKING_ENTITY_TYPE_KEY),
@@ -330,6 +330,8 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
                         RecId = dimensionAttribute.GetValue(DIMENSION_ATTRIBUTE_REC_ID_KEY).ToString(),
                     });
                 }
+
+                _dimensionAttributes = dimensionAttributes;
             }
 
             return _dimensionAttributes;
@@ -472,6 +474,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
                             }
                         }
 
+                        try
                         {
                             // The default dimension is built first because its id is an input to
                             // the ledger dimension combination built on the next line.
@@ -480,7 +483,9 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
                             // companyDefault. The two are equal here, because companyDefault was
                             // reassigned when the company was switched.
                             record.set_Field(ledgerJournalTransAot.Fields[Dimension.LEDGER_DIMENSION].Id, Dimension.GetLedgerDimensionIdForLedgerJournalTrans(axapta, data, dataSource, defaultDimensionId, Dimension.LEDGER_DIMENSION, accountType, Dimension.GetLedgerChartofAccountsRecId(axapta, dimensionCompany), log));
-
+                        }
+                        finally
+                        {
                             // The session company must be restored before the
                             // OffsetLedgerDimension block runs. That block reads CompanyDefaultGet
                             // as its baseline, so leaving the switch in place would make it treat
@@ -540,12 +545,15 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
                                 }
                             }
 
+                            try
                             {
                                 // This mirrors the LedgerDimension steps, using OffsetAccountType,
                                 // OffsetCompany and OffsetDefaultDimension.
                                 long offsetDefaultDimensionId = Dimension.SetDefaultDimensionForLedgerJournalTrans(axapta, record, data, dataSource, ledgerDimensionFieldsByLedgerDimensionFieldName, defaultDimensionFieldsByDefaultDimensionFieldName, offsetAccountType, ledgerJournalTransAot, Dimension.OFFSET_LEDGER_DIMENSION, Dimension.OFFSET_DEFAULT_DIMENSION, log);
                                 record.set_Field(ledgerJournalTransAot.Fields[Dimension.OFFSET_LEDGER_DIMENSION].Id, Dimension.GetLedgerDimensionIdForLedgerJournalTrans(axapta, data, dataSource, offsetDefaultDimensionId, Dimension.OFFSET_LEDGER_DIMENSION, offsetAccountType, Dimension.GetLedgerChartofAccountsRecId(axapta, offsetDimensionCompany), log));
-
+                            }
+                            finally
+                            {
                                 // comapanyHasBeenSwitched is shared with the LedgerDimension
                                 // block. That block always resets it to false after switching
                                 // back, so at this point it is true only when the offset block
@@ -884,6 +892,8 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
                             appl.Call("setDefaultCompany", dataareaId);
                         }
 
+                        try
+                        {
                         ledgerChartOfAccountsRecId = long.Parse(axapta.CallStaticRecordMethod(Dimension.LEDGER_CHART_OF_ACCOUNTS_TABLE, Dimension.CURRENT_METHOD).ToString());
                         // Only a non-zero RecId is cached. A company with no chart of accounts is
                         // queried again on every call instead of being remembered as 0.
@@ -892,9 +902,13 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
                             _companyLedgerChartOfAccounts.Add(dataareaId, ledgerChartOfAccountsRecId);
                         }
 
-                        if (companyDefault != dataareaId)
+                        }
+                        finally
                         {
-                            appl.Call("setDefaultCompany", companyDefault);
+                            if (companyDefault != dataareaId)
+                            {
+                                appl.Call("setDefaultCompany", companyDefault);
+                            }
                         }
                     }
                 }
