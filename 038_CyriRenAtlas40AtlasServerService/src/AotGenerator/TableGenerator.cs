@@ -468,7 +468,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
             {
                 fieldToAdd.Attributes.Add("Type", "DateTime");
             }
-            else if (attributeName == "CreatedTime")
+            else if (attributeName == "ModifiedTime" || attributeName == "CreatedTime")
             {
                 fieldToAdd.Attributes.Add("Type", "Time");
             }
