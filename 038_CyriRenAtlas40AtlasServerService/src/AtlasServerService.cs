@@ -613,16 +613,17 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
 
         private void CompanyLoad(Guid session)
         {
-            _companiesList = new List<string>();
+            List<string> companiesList = new List<string>();
             QueryResult companiesResult = CompanyListGet(session);
             companiesResult.InitReader();
             while (companiesResult.Read())
             {
                 if (!Convert.ToBoolean(companiesResult.GetValue("Table.DataArea.isVirtual")))
                 {
-                    _companiesList.Add(companiesResult.GetValue("Table.DataArea.id").ToString().ToUpper());
+                    companiesList.Add(companiesResult.GetValue("Table.DataArea.id").ToString().ToUpper());
                 }
             }
+            _companiesList = companiesList;
         }
 
         public override void Logoff(Guid sessionId)
@@ -1098,6 +1099,8 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
                                                 // The rollback is here because we need to prevent the previous failed update from affecting the next one
                                                 axapta.TTSAbort();
                                                 axapta.TTSBegin();
+                                                if (transactionLogList.Count > 0)
+                                                    transactionLog.AddErrorMessage(0, "Earlier records of the batch were rolled back after a connector error.");
                                             }
                                             AxaptaOperations.DeleteRecordAccurate(axapta, queryResult, transactionLog, isDelayCommit);
                                         }
@@ -1127,6 +1130,8 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
                                                 // The rollback is here because we need to prevent the previous failed update from affecting the next one
                                                 axapta.TTSAbort();
                                                 axapta.TTSBegin();
+                                                if (transactionLogList.Count > 0)
+                                                    transactionLog.AddErrorMessage(0, "Earlier records of the batch were rolled back after a connector error.");
                                             }
 
                                             AxaptaOperations.DeleteRecordAccurate(axapta, queryResult, transactionLog, isDelayCommit);
@@ -1159,6 +1164,8 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
                                                 // The rollback is here because we need to prevent the previous failed update from affecting the next one
                                                 axapta.TTSAbort();
                                                 axapta.TTSBegin();
+                                                if (transactionLogList.Count > 0)
+                                                    transactionLog.AddErrorMessage(0, "Earlier records of the batch were rolled back after a connector error.");
                                             }
 
                                             AxaptaOperations.UpdateRecord(axapta, queryResult, transactionLog, false, isDelayCommit, true);
@@ -1189,6 +1196,8 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
                                                 // The rollback is here because we need to prevent the previous failed update from affecting the next one
                                                 axapta.TTSAbort();
                                                 axapta.TTSBegin();
+                                                if (transactionLogList.Count > 0)
+                                                    transactionLog.AddErrorMessage(0, "Earlier records of the batch were rolled back after a connector error.");
                                             }
 
                                             AxaptaOperations.UpdateRecord(axapta, queryResult, transactionLog, true, isDelayCommit, true);
@@ -1455,15 +1464,21 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
 
             // objects to do summations with
             List<string> fieldsToBeSummarized = new List<string>();
+            List<string> fieldsToBeAveraged = new List<string>();
             foreach (FieldOutputField oField in dataSource.OutputFields.Values)
             {
                 if (oField.Aggregation.Equals(Aggregation.Average) || oField.Aggregation.Equals(Aggregation.Sum))
                 {
                     fieldsToBeSummarized.Add(oField.Key);
                 }
+                if (oField.Aggregation.Equals(Aggregation.Average))
+                {
+                    fieldsToBeAveraged.Add(oField.Key);
+                }
             }
 
             Dictionary<string, Dictionary<string, object>> queryResultList = new Dictionary<string, Dictionary<string, object>>();
+            Dictionary<string, int> groupCounts = new Dictionary<string, int>();
             queryResult.InitReader();
 
             while (queryResult.Read())
@@ -1481,6 +1496,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
                 {
                     // Key exists, add to existing values
                     Dictionary<string, object> values = queryResultList[concatenatedKey];
+                    groupCounts[concatenatedKey]++;
 
                     // objects to do summations with
                     foreach (String key in fieldsToBeSummarized)
@@ -1510,6 +1526,24 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
                         result.Add(resultKey, queryResult.GetValue(resultKey));
                     }
                     queryResultList.Add(concatenatedKey, result);
+                    groupCounts.Add(concatenatedKey, 1);
+                }
+            }
+
+            foreach (KeyValuePair<string, Dictionary<string, object>> entry in queryResultList)
+            {
+                int count = groupCounts[entry.Key];
+                if (count <= 1)
+                    continue;
+                foreach (string key in fieldsToBeAveraged)
+                {
+                    object value = entry.Value[key];
+                    if (value.GetType().Equals(typeof(double)))
+                        entry.Value[key] = (double)value / count;
+                    else if (value.GetType().Equals(typeof(int)))
+                        entry.Value[key] = (int)value / count;
+                    else if (value.GetType().Equals(typeof(long)))
+                        entry.Value[key] = (long)value / count;
                 }
             }
 
