@@ -436,7 +436,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
 
                 // Time values are stored as an integer, so the Time object is cast to int before
                 // writing.
-                if (outputField.Type != null && outputField.Type.Equals("Time"))
+                if (outputField.Type != null && outputField.Type.Equals("Time") && !value.Equals(string.Empty))
                 {
                     value = (int) ((Time) value);
                     fieldValueChanged = true;
