@@ -39,6 +39,7 @@ internal static class QueryResultExtractor
         bool hasStart = query.Attributes.TryGetValue(AtlasQueryAttributeName.PagesStart, out tempStart) && !AtlasServerService.Version().Equals(DataPlatform.AX40);
         string tempEnd;
         query.Attributes.TryGetValue(AtlasQueryAttributeName.PagesEnd, out tempEnd);
+        hasStart = hasStart && tempEnd != null;
         string tempMax;
         bool hasMax = query.Attributes.TryGetValue(AtlasQueryAttributeName.MaxResults, out tempMax);
 
@@ -57,8 +58,8 @@ internal static class QueryResultExtractor
         }
         else
         {
-            // The page range goes on the QueryRun before the first Next, and PagesEnd is parsed
-            // whenever PagesStart is present.
+            // The page range goes on the QueryRun before the first Next, and is set only when
+            // both PagesStart and PagesEnd are present.
             if (!summaryReport && hasStart)
             {
                 // Enable PositionPaging
