@@ -392,13 +392,12 @@ namespace CyriRen.Atlas6.AddIn.Base
             return FindXmlParts(cxps, string.Format("/g:AtlasQueryEntry[g:QueryDetails/g:Id={0}]", XPathLiteral(id)));
         }
         /// <summary>
-        /// The XPath puts the id inside a predicate on g:Id, so it selects any part of that root
-        /// type that has a g:Id element at all, not only the one whose Id equals the given id. Get,
-        /// Set and Delete all match through this overload.
+        /// The XPath selects only parts of that root type whose g:Id element equals the given id.
+        /// Get, Set and Delete all match through this overload.
         /// </summary>
         public List<CustomXMLPart> FindQueriesById(CustomXMLParts? xmlParts, string id, Type type)
         {
-            return FindXmlParts(xmlParts, string.Format("/g:{0}/g:Id[{1}]", TypeClassName(type), XPathLiteral(id)));
+            return FindXmlParts(xmlParts, string.Format("/g:{0}[g:Id={1}]", TypeClassName(type), XPathLiteral(id)));
         }
 
         /// <summary>
