@@ -22,6 +22,7 @@ namespace Microsoft.Office.Core
             [return: MarshalAs(UnmanagedType.BStr)]
             get;
         }
+        void _VtblGap1_1();
         [DispId(3)]
         string Tag
         {
