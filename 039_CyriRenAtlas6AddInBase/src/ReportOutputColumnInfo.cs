@@ -81,7 +81,7 @@ namespace CyriRen.Atlas6.AddIn.Base
                             int repeatCount = tableColumnsCount - sideColumnsCount - matrixTotalCount;
                             // If the remaining count does not divide evenly, the layout is not
                             // recognised and an empty list is returned.
-                            if (repeatCount % valueColumnsCount == 0)
+                            if (repeatCount >= 0 && repeatCount % valueColumnsCount == 0)
                             {
                                 repeatCount = repeatCount / valueColumnsCount;
                             var repeatableValueColumns =
