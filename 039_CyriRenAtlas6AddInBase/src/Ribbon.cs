@@ -542,10 +542,10 @@ namespace CyriRen.Atlas6.AddIn.Base
             };
             _cmdOpenScheduler.Clicked += () => GetSchedulerAddIn()?.ShowScheduler();
             // The scheduler entries are shown only when the host application is Excel.
-            _cmdOpenScheduler.IsVisible = _addIn.HostApplicationType == HostAppType.Excel;
+            _cmdOpenScheduler.IsVisible = _addIn?.HostApplicationType == HostAppType.Excel;
 
             _cmdsplitButtonScheduler = new ButtonControl("splitButtonScheduler");
-            _cmdsplitButtonScheduler.IsVisible = _addIn.HostApplicationType == HostAppType.Excel;
+            _cmdsplitButtonScheduler.IsVisible = _addIn?.HostApplicationType == HostAppType.Excel;
 
             _cmdEditOptions = new ButtonControl("cmdEditOptions")
             {
