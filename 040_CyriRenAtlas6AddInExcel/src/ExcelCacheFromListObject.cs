@@ -114,6 +114,10 @@ public class ExcelCacheFromListObject : ICacheFromLocalTable
         var result = new List<object[]>();
 
         var bodyRange = com.Add(com.Add(listObject).DataBodyRange);
+        if (bodyRange == null)
+        {
+            return result;
+        }
         var rowCount = com.Add(bodyRange.Rows).Count;
 
         var fields = entity.Fields.Values.ToList();
