@@ -51,10 +51,11 @@ namespace CyriRen.Atlas6.AddIn.Excel.Publish
                 }
                 catch( COMException ex )
                 {
-                    // Only the no-cells case is swallowed, by matching the message text. Any other
-                    // COM error propagates.
+                    // Only the no-cells case is swallowed, recognised by the message text or by the
+                    // used range holding no formulas. Any other COM error propagates.
                     const string c_noCellFoundMessage = "No cells were found.";
-                    if (ex.Message != c_noCellFoundMessage )
+                    object hasFormula = manager.Add( worksheet.UsedRange ).HasFormula;
+                    if (ex.Message != c_noCellFoundMessage && !( hasFormula is bool && !(bool)hasFormula ) )
                     {
                         throw;
                     }
