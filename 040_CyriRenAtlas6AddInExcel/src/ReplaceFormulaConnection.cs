@@ -43,7 +43,7 @@ namespace CyriRen.Atlas6.AddIn.Excel
                         // Word boundaries stop a name matching inside a longer identifier, so old
                         // name Sales leaves SalesBudget alone. Replacements run in order, and each
                         // one works on the result of the earlier ones.
-                        formula = Regex.Replace( formula, string.Format( @"\b{0}\b", replacement.OldName ), replacement.NewName );
+                        formula = Regex.Replace( formula, string.Format( @"\b{0}\b", Regex.Escape( replacement.OldName ) ), replacement.NewName.Replace( "$", "$$" ) );
                     }
 
                     AtlasFormulas.ExcelCore.SetFormula( Range, formula );
