@@ -60,7 +60,7 @@ namespace CyriRen.Atlas6.AddIn.Excel.ReportWriter
                             var listColumn = excelListObject.ListObject.ListColumns[c + 1];
 
                             // Only store the formula if the table has data
-                            if (listColumn.DataBodyRange.Count > 0)
+                            if (listColumn.DataBodyRange != null && listColumn.DataBodyRange.Count > 0)
                             {
                                 // Only the first data cell's R1C1 formula is kept. Restore writes
                                 // it back to the top cell and fills it down, so R1C1 keeps
@@ -131,6 +131,11 @@ namespace CyriRen.Atlas6.AddIn.Excel.ReportWriter
                         // ColumnIndex is 0-based, so index 2 becomes ListColumns[3].
                         int listColumnIndex = formula.ColumnIndex + 1; /* Per ListColumn (indexed by 1) is array (indexed by 0) offsetted.*/
                         Microsoft.Office.Interop.Excel.ListColumn listColumn = ((ExcelListObject)listObject).ListObject.ListColumns[listColumnIndex];
+                        if (listColumn.DataBodyRange == null)
+                        {
+                            continue;
+                        }
+
                         Microsoft.Office.Interop.Excel.Range dataBodyRange = listColumn.DataBodyRange.Resize[1, 1];
                         // An empty saved formula leaves the column untouched.
                         if (!string.IsNullOrEmpty(formula.Formula))
