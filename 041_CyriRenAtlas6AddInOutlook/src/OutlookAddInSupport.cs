@@ -308,7 +308,7 @@ namespace CyriRen.Atlas6.AddIn.Outlook
             // ConvertToTable then relies on the explicit column count to wrap cells into rows, so
             // every row must have exactly outputColumns.Count values. For example, 2 rows of 3
             // values give 6 tab-separated cells, which become a 2×3 table.
-            var tableText = string.Join("\t", data.Select(row => string.Join("\t", row)));
+            var tableText = string.Join("\t", data.Select(row => string.Join("\t", row.Select(value => value == null ? string.Empty : value.ToString()))));
             // The text goes in at the end the range had before the paragraph mark was added, so
             // the table text sits ahead of that new paragraph.
             tableTextRange.SetRange(currentEnd, currentEnd);
