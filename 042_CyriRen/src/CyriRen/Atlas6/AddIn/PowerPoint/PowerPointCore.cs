@@ -241,9 +241,11 @@ namespace CyriRen.Atlas6.AddIn.PowerPoint
         public static IEnumerable<object> GetRowValuesFromSelection(Shape shape)
         {
             int selectedRow, selectedCol;
-            // GetSelectedCell returns null when no cell is selected, and EnumerateTableRow would
-            // then throw.
+            // GetSelectedCell returns null when no cell is selected, and an empty sequence is
+            // then returned.
             var row = GetSelectedCell(shape, out selectedRow, out selectedCol);
+            if (row == null)
+                return Enumerable.Empty<object>();
             return EnumerateTableRow(row);
         }
 
