@@ -386,13 +386,14 @@ namespace CyriRen.Atlas6.AddIn.PowerPoint
                         if (index < 0 && contextQuery?.Presentation is ReportPresentation)
                         {
                             // get control names
-                            var columns = ((ReportPresentation)contextQuery.Report).OutputColumns;
+                            var columns = ((ReportPresentation)contextQuery.Report).OutputColumns.Where(col => col.IsVisible).ToList();
                             ReportColumn column = columns.FirstOrDefault(c => c.Name.Equals(parameter.ControlName, StringComparison.InvariantCultureIgnoreCase));
                             index = columns.IndexOf(column);
                         }
-                        if (index >= 0)
+                        var rowValues = index >= 0 ? PowerPointCore.GetRowValuesFromSelection(shape).ToArray() : new object[0];
+                        if (index >= 0 && index < rowValues.Length)
                         {
-                            result.Values.Add(PowerPointCore.GetRowValuesFromSelection(shape).ToArray()[index]);
+                            result.Values.Add(rowValues[index]);
                             isResolved = true;
                         }
                     }
