@@ -141,12 +141,12 @@ namespace CyriRen.Atlas6.AddIn.Word
                         var width = column.Width;
 
                         // With a heading row, row 1 is the header and row 2 is the first data row,
-                        // so the table needs at least two rows here. Without one, row 1 holds
+                        // so row 2 is read only when it exists. Without one, row 1 holds
                         // data.
                         if (HasHeader)
                         {
                             headerActionFormat = CreateCellFormatAction(column.Cells[1]);
-                            dataActionFormat = CreateCellFormatAction(column.Cells[2]);
+                            dataActionFormat = column.Cells.Count > 1 ? CreateCellFormatAction(column.Cells[2]) : () => { };
                         }
                         else
                         {
