@@ -109,7 +109,7 @@ namespace CyriRen.Atlas6.AddIn.Word
             trailerRange.SetRange(contentControl.Range.End, paragraph.Range.End);
 
             // Header has text?
-            var headerHasText = headerRange.Text != null;
+            var headerHasText = !string.IsNullOrEmpty(headerRange.Text);
 
             // Trailer has text?
             var trailerHasText = trailerRange.Text.Length > 1;
@@ -184,7 +184,7 @@ namespace CyriRen.Atlas6.AddIn.Word
                 // tab-separated run; ConvertToTable with NumColumns equal to the column count
                 // splits that run back into rows. For example, 2 rows of 3 values give 6
                 // tab-separated cells, which become a 2 by 3 table.
-                var firstRowString = data.Select(row => string.Join("\t", row));
+                var firstRowString = data.Select(row => string.Join("\t", row.Select(value => value == null ? string.Empty : value.ToString())));
                 string strData = string.Join("\t", firstRowString);
 
                 // Start and end are taken around InsertAfter so that only the inserted text is
@@ -765,7 +765,7 @@ namespace CyriRen.Atlas6.AddIn.Word
 
         private static void OnInsertingNewQuery(ClientQuery query)
         {
-            if (query != null && query.Presentation is ReportPresentationBase)
+            if (query != null && query.Presentation is ReportPresentationBase && query.Report.Style != null)
             {
                 // A report inserted for the first time is forced to be interactive, so
                 // InsertReportData leaves its control unlocked.
