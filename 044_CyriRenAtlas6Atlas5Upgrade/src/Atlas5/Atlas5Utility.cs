@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
@@ -34,11 +35,37 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
         public static readonly Regex TableFormulaRegex = new Regex(
             RegexMatchPattern, RegexOptions.Compiled);
 
+        private sealed class AtlasTypeBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !IsAllowed(type))
+                    throw new SerializationException("Type not permitted: " + typeName);
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                    return IsAllowed(type.GetElementType());
+                if (type.IsGenericType && !type.IsGenericTypeDefinition)
+                    return IsAllowed(type.GetGenericTypeDefinition()) && type.GetGenericArguments().All(IsAllowed);
+                if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) ||
+                    type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(DateTimeOffset) ||
+                    type == typeof(Guid) || type == typeof(Nullable<>) || type == typeof(object))
+                    return true;
+                if (type.Namespace == "System.Collections" || type.Namespace == "System.Collections.Generic")
+                    return true;
+                return type.Namespace != null && type.Namespace.StartsWith("CyriRen.", StringComparison.Ordinal);
+            }
+        }
+
         public static QueryImpl DeserializeQuery(XElement query)
         {
             using (var ms = new MemoryStream(Convert.FromBase64String(query.Value)))
             {
-                var formatter = new BinaryFormatter();
+                var formatter = new BinaryFormatter { Binder = new AtlasTypeBinder() };
                 return formatter.Deserialize(ms) as QueryImpl;
             }
         }
@@ -68,7 +95,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
             {
                 var stream = File.OpenRead(fileName);
 
-                var formatter = new BinaryFormatter();
+                var formatter = new BinaryFormatter { Binder = new AtlasTypeBinder() };
 
                 var old = formatter.Deserialize(stream) as QueryImpl;
                 return old;
@@ -86,7 +113,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
             {
                 using (var ms = new MemoryStream(Convert.FromBase64String(base64)))
                 {
-                    var formatter = new BinaryFormatter();
+                    var formatter = new BinaryFormatter { Binder = new AtlasTypeBinder() };
                     return formatter.Deserialize(ms) as BatchTaskDetails;
                 }
             }
