@@ -41,7 +41,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM
             var dataSheetName = $"{pivotTitle}_Data";
 
             // Search from definedNames, find the one pointing to the pivot's data sheet
-            foreach (DefinedName item in DocumentPart.Workbook.DefinedNames)
+            foreach (DefinedName item in DocumentPart.Workbook.DefinedNames?.Elements<DefinedName>() ?? Enumerable.Empty<DefinedName>())
             {
                 string sheetName, col, row;
                 ExcelUtility.ParseSheetNameFromAddress(item.Text, out sheetName, out col, out row);
