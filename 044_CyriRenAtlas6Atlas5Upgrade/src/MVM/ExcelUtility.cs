@@ -51,7 +51,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM
         /// </summary>
         static void ParseA1Address(string address, out string column, out string row)
         {
-            var match = System.Text.RegularExpressions.Regex.Match(address, @"(?<Col>[A-Z]+)(?<Row>[0-9]+)");
+            var match = System.Text.RegularExpressions.Regex.Match(address, @"\$?(?<Col>[A-Z]+)\$?(?<Row>[0-9]+)");
 
             column = match.Groups["Col"].Value;
             row = match.Groups["Row"].Value;
