@@ -6,10 +6,13 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Structures
     [DataContract(Namespace = "")]
     public class ExceptionLog
     {
+        [DataMember]
         public string Message { get; set; }
 
+        [DataMember]
         public string ExceptionType { get; set; }
 
+        [DataMember]
         public string StackTrace { get; set; }
 
         public ExceptionLog(){}
