@@ -145,9 +145,9 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
                     // When the query type is not listed, no file is written and nothing is logged.
                     if (snippet.Queries.Any())
                     {
-                        // OpenWrite does not truncate, so if an existing target file is longer
-                        // than the new content, its old trailing bytes remain.
-                        using (var targetStream = File.OpenWrite(targetFile))
+                        // Create truncates an existing target file, so no old trailing bytes
+                        // remain after the new content.
+                        using (var targetStream = File.Create(targetFile))
                         {
                             CommonClient.AtlasIO.Serialize(snippet, targetStream);
                             UpgradedFileLog.UpgradedItems.Add(queryUpgrader.CurrentQueryLog);
@@ -308,6 +308,10 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
                                                 string uploadQueryXml = QuerySerializer.SaveUploadQuery(uploadQuery.Title, uploadQuery);
                                                 docPart.AddCustomXmlPart(uploadQueryXml);
                                                 UpgradedFileLog.UpgradedItems.Add(queryUpgrader.CurrentQueryLog);
+                                            }
+                                            else
+                                            {
+                                                UpgradedFileLog.IgnoredItems.Add(queryUpgrader.CurrentQueryLog);
                                             }
                                             break;
                                     }
