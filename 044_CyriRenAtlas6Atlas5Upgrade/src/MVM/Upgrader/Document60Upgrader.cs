@@ -420,6 +420,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
 						// A failed upgrade produces no pair, so the original part stays unchanged.
 						xml = string.Empty;
 						log.Error = e.Message;
+						this.UpgradedFileLog.IgnoredItems.Add(log);
 					}
 
 					if (!string.IsNullOrEmpty(xml))
