@@ -481,7 +481,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
                         return String.Format("[C{0}]", colIndex);
                     });
 
-            string javascript = calculationColumn.Calculation;
+            string javascript = calculationColumn.Calculation ?? string.Empty;
 
             // Every line break form becomes a literal backslash-n, so the formula holds on one
             // line. CRLF is replaced first so it turns into a single "\n" and not two.
