@@ -149,16 +149,30 @@ namespace CyriRen.Atlas6.CacheManager
         }
 
         /// <summary>
-        /// Both bounds share one field function, and the value set by the second call is the one
-        /// kept.
+        /// Both bounds share one field function; when only one bound has a time part, the column is
+        /// compared as a full date-time and a date-only bound covers its whole day.
         /// </summary>
         public static Criterion Between(FieldString filterField, EntityField field, string min, string max, Dictionary<string, string> paramsList)
         {
-            string fieldFunction;
+            string minFunction, maxFunction;
             // The minimum is added first, so it gets the lower parameter number and comes first in
             // ParameterNames.
-            var paramMin = AddSelectFilterParameter(field, paramsList, min, out fieldFunction);
-            var paramMax = AddSelectFilterParameter(field, paramsList, max, out fieldFunction);
+            var paramMin = AddSelectFilterParameter(field, paramsList, min, out minFunction);
+            var paramMax = AddSelectFilterParameter(field, paramsList, max, out maxFunction);
+            var fieldFunction = minFunction;
+            if (minFunction != maxFunction)
+            {
+                fieldFunction = string.Empty;
+                DateTime dt;
+                if (minFunction == DBHelper.Functions.DATE && DateTime.TryParse(min, Culture, DateTimeStyles.None, out dt))
+                {
+                    paramsList[paramMin] = SQLiteUtility.FormatDateTime(dt.Date);
+                }
+                if (maxFunction == DBHelper.Functions.DATE && DateTime.TryParse(max, Culture, DateTimeStyles.None, out dt))
+                {
+                    paramsList[paramMax] = SQLiteUtility.FormatDateTime(dt.Date.AddDays(1).AddTicks(-1));
+                }
+            }
             return new Criterion(filterField, field, CompareOperation.Between, paramMin, paramMax) { FieldFunction = fieldFunction };
         }
     }
