@@ -58,11 +58,11 @@ namespace CyriRen.Atlas6.CacheManager
             //load the entities
             try
             {
-                foreach (var item in LoadDbEntities())
+                foreach (var item in LoadDbEntityRows())
                 {
-                    // Keys come from the entity's own name, while AddEntity stores under the table
-                    // name, so the two should agree for lookups to survive a reload.
-                    Add(item.GetName(), item);
+                    // Keys come from the stored table name, as AddEntity stores them, so lookups
+                    // survive a reload.
+                    Add(item.Key, item.Value);
                 }
             }
             catch (Exception ex)
@@ -130,6 +130,24 @@ namespace CyriRen.Atlas6.CacheManager
             {
                 throw new Exception(string.Format("Failed to add entity entry '{0}'.\r\n" +
                                                       "Command: {1}", tableName, cmd.CommandText), ex);
+            }
+        }
+
+        private IEnumerable<KeyValuePair<string, Entity>> LoadDbEntityRows()
+        {
+            DbCommand cmd = _connection.CreateCommand();
+            cmd.CommandText = SQLiteUtility.ToSQL(DBQuery.Select(DBField.Field(EntitiesNameColumn), DBField.Field(EntitiesXmlColumn)).From(EntitiesTableName));
+            using (var reader = cmd.ExecuteReader())
+            {
+                while (reader.Read())
+                {
+                    var name = reader[0] as string;
+                    var entityXml = reader[1] as string;
+                    if (name != null && entityXml != null)
+                    {
+                        yield return new KeyValuePair<string, Entity>(name, Deserialize<Entity>(entityXml));
+                    }
+                }
             }
         }
 
