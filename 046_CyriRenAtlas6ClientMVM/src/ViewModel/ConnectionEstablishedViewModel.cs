@@ -67,8 +67,8 @@ namespace CyriRen.Atlas6.Client.MVM.ViewModel
 
                 service.LoginError = logonResult.ErrorMsg != null;
 
-                // The old error text is kept when there is no new error, so a later non-logon log
-                // message can repeat a stale message.
+                // The old error text is kept when there is no new error; the log message below only
+                // uses it when there is a new error.
                 if (logonResult.ErrorMsg != null)
                 {
                     service.LoginErrorMessage = logonResult.ErrorToString;
@@ -76,8 +76,10 @@ namespace CyriRen.Atlas6.Client.MVM.ViewModel
 
                 var logMessage = logonResult.LogonState == LogonState.Logon
                     ? $"[{DateTime.Now.ToString(Thread.CurrentThread.CurrentCulture.DateTimeFormat)} {service.ServiceName}] - LoggedIn"
-                    : service.LoginErrorMessage;
-                Messenger.Default.Send(new SystemNotificationLog(logMessage, logonResult.LogonState != LogonState.Logon), Constants.MessageToken.ClientEventMessages);
+                    : logonResult.ErrorMsg != null
+                        ? service.LoginErrorMessage
+                        : $"[{DateTime.Now.ToString(Thread.CurrentThread.CurrentCulture.DateTimeFormat)} {service.ServiceName}] - LoggedOut";
+                Messenger.Default.Send(new SystemNotificationLog(logMessage, logonResult.LogonState != LogonState.Logon && logonResult.ErrorMsg != null), Constants.MessageToken.ClientEventMessages);
             }
         }
 
