@@ -181,7 +181,7 @@ namespace CyriRen.Atlas6.Client.MVM.ViewModel
 
             bool isLogin = Shared.Proxy.ClientService.IsLoggedIn();
 
-            Messenger.Default.Send(ServiceConnectionState.Connected, Constants.MessageToken.LogonStateChanged);
+            Messenger.Default.Send(isLogin ? ServiceConnectionState.Connected : ServiceConnectionState.Disconnected, Constants.MessageToken.LogonStateChanged);
 
             return isLogin;
         }
@@ -390,9 +390,9 @@ namespace CyriRen.Atlas6.Client.MVM.ViewModel
                                 // The user's language is sent to the client service before login.
                                 Shared.Proxy.ClientService.Client(false).UserLanguage(ClientConfig.UserLanguage);
 
-                                // Login sends Connected on LogonStateChanged whether or not
-                                // IsLoggedIn returns true. On failure, the states are set back to
-                                // Disconnected only through the properties below.
+                                // Login sends Connected or Disconnected on LogonStateChanged to
+                                // match IsLoggedIn. On failure, the states are also set back to
+                                // Disconnected through the properties below.
                                 IsLogon = Login();
 
                                 if (IsLogon)
@@ -437,6 +437,8 @@ namespace CyriRen.Atlas6.Client.MVM.ViewModel
                                 }
                                 else
                                 {
+                                    _logonResults = null;
+                                    serviceHost = ServiceHostUtility.DisposeServiceHost(serviceHost);
                                     AdLogon.ServiceConnectionState = ServiceConnectionState.Disconnected;
                                     MainServiceConnectionState = ServiceConnectionState.Disconnected;
                                 }
