@@ -240,7 +240,7 @@ namespace CyriRen.Atlas6.Client.MVM.ViewModel
                         string username;
                         string domain;
 
-                        if (UserName.Contains("\\"))
+                        if (!string.IsNullOrEmpty(UserName) && UserName.Contains("\\"))
                         {
                             domain = UserName.Split('\\')[0];
                             username = UserName.Split('\\')[1];
