@@ -59,7 +59,7 @@ namespace CyriRen.Atlas6.Client.MVM.ViewModel
             // The notification list is filled from whatever thread sends the message, so WPF must
             // lock on _syncRoot when reading it for binding.
             BindingOperations.EnableCollectionSynchronization(SystemNotificationMessageList, _syncRoot);
-            Messenger.Default.Register<SystemNotificationLog>(this, Constants.MessageToken.ClientEventMessages, (newMessage) => { SystemNotificationMessageList.Add(newMessage); });
+            Messenger.Default.Register<SystemNotificationLog>(this, Constants.MessageToken.ClientEventMessages, (newMessage) => { lock (_syncRoot) { SystemNotificationMessageList.Add(newMessage); } });
 
             // receive notification on logon status for all services
             Messenger.Default.Register<ServiceConnectionState>(this, Constants.MessageToken.LogonStateChanged, (connectionStatus) =>
