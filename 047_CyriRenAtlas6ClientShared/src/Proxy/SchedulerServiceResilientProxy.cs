@@ -67,6 +67,7 @@ namespace CyriRen.Atlas6.Client.Shared.Proxy
             }
             catch (Exception)
             {
+                CloseProxy();
                 InitClient();
                 return action.Invoke();
             }
@@ -80,6 +81,7 @@ namespace CyriRen.Atlas6.Client.Shared.Proxy
             }
             catch (Exception)
             {
+                CloseProxy();
                 InitClient();
                 action.Invoke();
             }
