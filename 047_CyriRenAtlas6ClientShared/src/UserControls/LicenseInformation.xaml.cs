@@ -276,9 +276,8 @@ namespace CyriRen.Atlas6.Client.Shared.UserControls
 
 
         /// <summary>
-        /// Unmatched platforms or versions, including Windows 8 and later which report major
-        /// version 6 or 10, fall through to the placeholder or to "Windows Vista" for 6.x other
-        /// than 6.1.
+        /// Unmatched platforms or versions fall through to the placeholder; Windows 10 and later
+        /// reporting 6.2 without a manifest are recognised from the registry.
         /// </summary>
         static string GetOSName()
         {
@@ -322,10 +321,19 @@ namespace CyriRen.Atlas6.Client.Shared.UserControls
                                 osext = "Windows XP";
                             break;
                         case 6:
-                            if (os.Version.Minor == 1)
-                                osext = "Windows 7";
-                            else
+                            if (os.Version.Minor == 0)
                                 osext = "Windows Vista";
+                            else if (os.Version.Minor == 1)
+                                osext = "Windows 7";
+                            else if (Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentMajorVersionNumber", null) is int)
+                                osext = "Windows 10";
+                            else if (os.Version.Minor == 2)
+                                osext = "Windows 8";
+                            else
+                                osext = "Windows 8.1";
+                            break;
+                        case 10:
+                            osext = "Windows 10";
                             break;
                     }
                     break;
