@@ -83,8 +83,8 @@ namespace CyriRen.Atlas6.ClientServiceLibrary
 
         /// <summary>
         /// Replaces the cache stored under this name, or installs an empty one when clientCache is
-        /// null. The result is read after the lock is released, so a concurrent clear can make that
-        /// read fail.
+        /// null. The result is read under the same lock that stores it, so a concurrent clear cannot
+        /// make that read fail.
         /// </summary>
         public static ClientCache Instance(string name, ClientCache clientCache)
         {
@@ -99,12 +99,19 @@ namespace CyriRen.Atlas6.ClientServiceLibrary
                 }
             }
 
+            ClientCache result;
             lock (_syncRoot)
             {
+                if (_instance == null)
+                {
+                    _instance = new Dictionary<string, ClientCache>(System.StringComparer.OrdinalIgnoreCase);
+                }
+
                 _instance[name] = clientCache ?? new ClientCache();
+                result = _instance[name];
             }
 
-            return _instance[name];
+            return result;
         }
 
 
@@ -118,8 +125,11 @@ namespace CyriRen.Atlas6.ClientServiceLibrary
             {
                 lock (_syncRoot)
                 {
-                    _instance.Clear();
-                    _instance = null;
+                    if (_instance != null)
+                    {
+                        _instance.Clear();
+                        _instance = null;
+                    }
                 }
             }
         }
@@ -130,9 +140,9 @@ namespace CyriRen.Atlas6.ClientServiceLibrary
         /// </summary>
         public static void ClearClientServiceMemoryCache(string instanceName)
         {
-            if (_instance != null && _instance.ContainsKey(instanceName) == true)
-            {   
-                lock (_syncRoot)
+            lock (_syncRoot)
+            {
+                if (_instance != null && _instance.ContainsKey(instanceName) == true)
                 {
                     _instance.Remove(instanceName);
                 }
