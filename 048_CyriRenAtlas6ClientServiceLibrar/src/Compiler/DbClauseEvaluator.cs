@@ -305,13 +305,12 @@ namespace CyriRen.Atlas6.ClientServiceLibrary.Compiler
                 };
 
         /// <summary>
-        /// String "+" is mapped to Or, so whether it concatenates depends on how the statement
-        /// builder renders Or.
+        /// String "+" is mapped to Concat, so it joins the two values as text.
         /// </summary>
         private static readonly Dictionary<Operation, Func<DBClause, DBClause, DBClause>> StringOps =
             new Dictionary<Operation, Func<DBClause, DBClause, DBClause>>
             {
-                {Operation.Plus, (x, y) => x.Or(y)}
+                {Operation.Plus, (x, y) => Concat(x, y)}
             };
 
         private static readonly
@@ -341,7 +340,7 @@ namespace CyriRen.Atlas6.ClientServiceLibrary.Compiler
             {
                 {
                     "today", func => new DbEvalResult(
-                        DBHelper.Call(DBFunction.Function(), "date").WithParameters(DBConst.String("now")), "DateTime")
+                        DBHelper.Call(DBFunction.Function(), "date").WithParameters(DBConst.String("now")), "Date")
                 }
             };
     }
