@@ -117,7 +117,7 @@ namespace CyriRen.Atlas6.ClientServiceLibrary
             {
                 using (var cacheFileStream = AtlasFile.OpenStream(cacheFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
-                    var serializer = new NetDataContractSerializer();
+                    var serializer = new NetDataContractSerializer { Binder = new ClientCacheBinder() };
 
                     ClientCache cache = (ClientCache)serializer.ReadObject(cacheFileStream);
 
@@ -125,6 +125,37 @@ namespace CyriRen.Atlas6.ClientServiceLibrary
 
                     cacheFileStream.Close();
                 }
+            }
+        }
+
+        /// <summary>
+        /// The cache file names the types it holds: only Atlas types, collections and plain values
+        /// are created from it.
+        /// </summary>
+        private sealed class ClientCacheBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = Type.GetType(typeName + ", " + assemblyName) ?? Type.GetType(typeName);
+                if (type == null || !IsAllowed(type))
+                    throw new SerializationException("Type not permitted: " + typeName);
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                    return IsAllowed(type.GetElementType());
+                if (type.IsGenericType && !type.IsGenericTypeDefinition)
+                    return IsAllowed(type.GetGenericTypeDefinition()) && Array.TrueForAll(type.GetGenericArguments(), IsAllowed);
+                if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) ||
+                    type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(DateTimeOffset) ||
+                    type == typeof(Guid) || type == typeof(Nullable<>) || type == typeof(object) ||
+                    typeof(StringComparer).IsAssignableFrom(type))
+                    return true;
+                if (type.Namespace == "System.Collections" || type.Namespace == "System.Collections.Generic")
+                    return true;
+                return type.Namespace != null && type.Namespace.StartsWith("CyriRen.", StringComparison.Ordinal);
             }
         }
 
