@@ -524,7 +524,7 @@ namespace CyriRen.Atlas6.ClientServiceLibrary.Mashup
                         foreach (var row in rows)
                         {
                             var value = (decimal)row[percentageColumn.ValueColumn.ColumnIndex];
-                            row[percentageColumn.ColumnIndex] = value/totalValue;
+                            row[percentageColumn.ColumnIndex] = totalValue == 0 ? 0m : value/totalValue;
                         }
                     }
                 }
