@@ -49,27 +49,23 @@ namespace CyriRen.Atlas6.ClientServiceLibrary
                             Name = serverQuery.DataConnection.Name
                         };
 
-                        DataSource mainTableDataSource = DataSource.Create(DataSourceType.Table, serverQuery.PrimaryDataSource.Name);
+                        DataSource mainTableDataSource = DataSource.Create(DataSourceType.Table, mainTables[col].Attributes["Name"].ToString());
                         mainTableQuery.AddDataSource(mainTableDataSource);
+                        // The main table is read on its own key field, which its RelatedField attribute names.
+                        string relatedField = mainTables[col].Attributes["RelatedField"];
                         FieldOutputField moms =
                             FieldOutputField.Create(
-                                (
-                                    (Field)
-                                        serverQuery.PrimaryDataSource.OutputFields
-                                            [serverQuery.PrimaryDataSource.OutputFieldKey0])
-                                    .Name,
+                                relatedField,
                                 Aggregation.None,
                                 false,
-                                type:
-                                    serverQuery.PrimaryDataSource.OutputFields[
-                                        serverQuery.PrimaryDataSource.OutputFieldKey0].Type,
+                                type: serverQuery.GetField(columnName).Type,
                                 dataSource: mainTableDataSource);
                         mainTableDataSource.OutputFields.Add(moms.Key, moms);
 
                         mq.Columns.Add(Column.CreateFieldColumn(mainTableQuery, moms));
 
                         FieldString fs = new FieldString(data.GetStringValue(columnName, Thread.CurrentThread.CurrentCulture),
-                                dataSource: mainTableDataSource, name: serverQuery.GetField(columnName).Name);
+                                dataSource: mainTableDataSource, name: relatedField);
                         mainTableDataSource.RangeFields.Add(fs.Key, fs);
                         if (client.RunQuery(mq, smallDataSet: true).Count() == 0)
                         {
