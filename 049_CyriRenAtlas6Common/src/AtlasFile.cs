@@ -300,7 +300,7 @@ namespace CyriRen.Atlas6.Common
                 }
                 catch (IOException)
                 {
-                    if (retry < RetryLimit)
+                    if (retry < RetryLimit - 1)
                     {
                         RetrySleep(retry++);
                         continue;
@@ -314,8 +314,8 @@ namespace CyriRen.Atlas6.Common
         }
 
         /// <summary>
-        /// Attempt n waits n*100 ms, so the first retry is immediate and ten retries wait
-        /// 0+100+...+900 = 4500 ms in all.
+        /// Attempt n waits n*100 ms, so the first retry is immediate and the nine retries wait
+        /// 0+100+...+800 = 3600 ms in all.
         /// </summary>
         private static void RetrySleep(int retry)
         {
@@ -346,7 +346,7 @@ namespace CyriRen.Atlas6.Common
                 }
                 catch (IOException)
                 {
-                    if (retry < RetryLimit)
+                    if (retry < RetryLimit - 1)
                     {
                         RetrySleep(retry++);
                         continue;
