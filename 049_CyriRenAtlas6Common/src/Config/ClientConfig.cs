@@ -89,6 +89,9 @@ namespace CyriRen.Atlas6.Common.Config
             var userNameBak = ServiceLogonDetails.UserName;
             var passwordBak = ServiceLogonDetails.Password;
             var passwordDictionaryBak = new Dictionary<Guid, string>();
+            var userNameDictionaryBak = new Dictionary<Guid, string>();
+            var domainDictionaryBak = new Dictionary<Guid, string>();
+            var cloudPasswordDictionaryBak = new Dictionary<Guid, string>();
             
             ServiceLogonDetails.UserName = !RememberUserName ? "" : ServiceLogonDetails.UserName;
             // An empty password is saved as empty and is never encrypted.
@@ -103,14 +106,25 @@ namespace CyriRen.Atlas6.Common.Config
                 // Each entry's key must therefore equal its ServiceId, and a repeated ServiceId
                 // throws here.
                 passwordDictionaryBak.Add(logonCredential.ServiceId, logonCredential.Password);
+                userNameDictionaryBak.Add(logonCredential.ServiceId, logonCredential.UserName);
+                domainDictionaryBak.Add(logonCredential.ServiceId, logonCredential.Domain);
                 // A credential's user name and domain are blanked when not remembered, and the
-                // restore below does not bring them back.
+                // restore below brings them back.
                 logonCredential.UserName = !logonCredential.RememberUserName ? "" : logonCredential.UserName;
                 logonCredential.Domain = !logonCredential.RememberUserName ? "" : logonCredential.Domain;
                 
                 if (false == string.IsNullOrEmpty(logonCredential.Password))
                 {
                     logonCredential.Password = !logonCredential.RememberPassword ? "" : DPAPI.Encrypt(DPAPI.KeyType.UserKey, logonCredential.Password, STR_DPAPI_ENTROPY);
+                }
+            }
+
+            foreach (var serviceIdAndCredential in ServiceLogonDetails.CloudStorageCredentialsDictionary)
+            {
+                cloudPasswordDictionaryBak.Add(serviceIdAndCredential.Key, serviceIdAndCredential.Value.Password);
+                if (false == string.IsNullOrEmpty(serviceIdAndCredential.Value.Password))
+                {
+                    serviceIdAndCredential.Value.Password = DPAPI.Encrypt(DPAPI.KeyType.UserKey, serviceIdAndCredential.Value.Password, STR_DPAPI_ENTROPY);
                 }
             }
 
@@ -126,6 +140,12 @@ namespace CyriRen.Atlas6.Common.Config
                 foreach (var serviceIdAndPassword in ServiceLogonDetails.LogonCredentialsDictionary)
                 {
                     serviceIdAndPassword.Value.Password = passwordDictionaryBak[serviceIdAndPassword.Key];
+                    serviceIdAndPassword.Value.UserName = userNameDictionaryBak[serviceIdAndPassword.Key];
+                    serviceIdAndPassword.Value.Domain = domainDictionaryBak[serviceIdAndPassword.Key];
+                }
+                foreach (var serviceIdAndCredential in ServiceLogonDetails.CloudStorageCredentialsDictionary)
+                {
+                    serviceIdAndCredential.Value.Password = cloudPasswordDictionaryBak[serviceIdAndCredential.Key];
                 }
             }
         }
