@@ -215,9 +215,9 @@ namespace CyriRen.Atlas6.Common
 
                 case DataRoundingType.Period:
 
-                    // Returns the day after the current period's EndDate, or MaxValue when value
-                    // is already within a day of that end.
-                    reply = (DateTime)value < _periodResult.GetPeriod((DateTime)value).EndDate.AddDays(-1) ? _periodResult.GetPeriod((DateTime)value).EndDate.AddDays(1) : DateTime.MaxValue;
+                    // Returns the day after the current period's EndDate, or MaxValue when that
+                    // end is near the top of the range.
+                    reply = _periodResult.GetPeriod((DateTime)value).EndDate < DateTime.MaxValue.AddDays(-1) ? _periodResult.GetPeriod((DateTime)value).EndDate.AddDays(1) : DateTime.MaxValue;
 
                     break;
             }
