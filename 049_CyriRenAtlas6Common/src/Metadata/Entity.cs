@@ -216,6 +216,7 @@ namespace CyriRen.Atlas6.Common.Metadata
               if (field.Attributes["Type"] == "Real")
               {
                 _firstRealField = field;
+                break;
               }
             }
           }
