@@ -226,7 +226,7 @@ namespace CyriRen.Atlas6.Common.Query
         {
             int index = 0;
             bool found = false;
-            for (; !found && index < _periodList.Count - 1; index++)
+            for (; !found && index < _startDateList.Count; index++)
             {
                 // Both ends are inclusive, so a date equal to one period's end and the next
                 // period's start matches the earlier period.
