@@ -258,7 +258,7 @@ namespace CyriRen.Atlas6.Common.Query
 
 
                 //take less the number skipped
-                queryResult.RemoveRange(0, skip);
+                queryResult.RemoveRange(0, Math.Min(skip, queryResult.Count()));
                 start = end;
                 endRecord = queryResult.Count() - start;
                 if (endRecord > 0)
@@ -394,11 +394,11 @@ namespace CyriRen.Atlas6.Common.Query
                             decimal sum = Convert.ToDecimal(queryResult.GetValue(sumColumnKey));
                             summary[sumColumnKey] = Convert.ToDecimal(summaryValue) + sum;
                         }
-                        else if (summaryValue.GetType().Equals(typeof(int)))
+                        else if (summaryValue is int)
                         {
                             summary[sumColumnKey] = (int)summaryValue + (int)queryResult.GetValue(sumColumnKey);
                         }
-                        else if (summaryValue.GetType().Equals(typeof(long)))
+                        else if (summaryValue is long)
                         {
                             summary[sumColumnKey] = (long)summaryValue + (long)queryResult.GetValue(sumColumnKey);
                         }
