@@ -41,7 +41,7 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Office
 					{
 						// The same query id can be added twice, once from the cache source and
 						// once here.
-						var refersTo = serverQuery.PrimaryDataSource.RefersTo;
+						var refersTo = dataSource?.RefersTo;
 						if (!string.IsNullOrWhiteSpace(refersTo))
 						{
 							dependencies.Add(new QueryDependency
