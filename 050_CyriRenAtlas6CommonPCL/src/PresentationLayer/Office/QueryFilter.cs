@@ -19,6 +19,8 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Office
 
 		public static List<QueryFilter> GetQueryFilters(ClientQuery query)
 		{
+			if (query.UnionQuery == null)
+				return new List<QueryFilter>();
 			return GetServerQueryFilters(query.UnionQuery.MasterQueries.SelectMany(master => master.ServerQueries));
 		}
 
