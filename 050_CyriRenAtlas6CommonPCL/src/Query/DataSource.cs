@@ -81,7 +81,7 @@ namespace CyriRen.Atlas6.Common.PCL.Query
         // for label only -> for AX extensions which does not match dataSource ID
         public static DataSource CreateByFieldJoin(DataSourceType type, string name, string label, DataSource parentDs, IField parentField, string relatedFieldName)
         {
-            return new DataSource(type, name, parentField.Key, parentField.Name, parentDs.Key, parentDs.Name, relatedFieldName);
+            return new DataSource(type, name, parentField.Key, parentField.Name, parentDs.Key, parentDs.Name, relatedFieldName) { Label = label };
         }
 
         // Create By RelationUse
@@ -101,7 +101,7 @@ namespace CyriRen.Atlas6.Common.PCL.Query
         // for label only -> for AX extensions which does not match dataSource ID
         public static DataSource CreateByRelationJoin(DataSourceType type, string name, string label, DataSource parentDs, IField relationField)
         {
-            return new DataSource(type, name, relationField.Key, relationField.Name, parentDs.Key, parentDs.Name, "");
+            return new DataSource(type, name, relationField.Key, relationField.Name, parentDs.Key, parentDs.Name, "") { Label = label };
         }
 
         //--------------------------------------------
