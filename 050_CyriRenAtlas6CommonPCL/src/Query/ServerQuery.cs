@@ -295,9 +295,27 @@ namespace CyriRen.Atlas6.Common.PCL.Query
 		{
 			foreach (String s in dataSourceToRemove)
 			{
-				// Only _dataSources changes; short keys and the cached primary source may still
-				// refer to removed keys.
+				// Short keys are rebuilt and a removed cached primary source is dropped afterwards.
 				_dataSources.Remove(s);
+			}
+			if (_primaryDataSource != null && !_dataSources.ContainsValue(_primaryDataSource))
+			{
+				_primaryDataSource = null;
+			}
+			RebuildShortKeys();
+		}
+
+		private void RebuildShortKeys()
+		{
+			_dsShortKey.Clear();
+			foreach (String key in _dataSources.Keys)
+			{
+				int dashIndex = key.IndexOf('~');
+				String shortSourceKey = dashIndex.Equals(-1) ? key : key.Substring(dashIndex + 1);
+				if (!_dsShortKey.ContainsKey(shortSourceKey))
+				{
+					_dsShortKey.Add(shortSourceKey, key);
+				}
 			}
 		}
 
@@ -483,7 +501,7 @@ namespace CyriRen.Atlas6.Common.PCL.Query
         public void RenameDataSource(String oldName, String newName)
         {
             var dataSources = this._dataSources.Values.ToList();
-            // Keys change with the rename, so the dictionary is rebuilt; short keys and occurrence
+            // Keys change with the rename, so the dictionary and short keys are rebuilt; occurrence
             // counts are not updated.
             this._dataSources.Clear();
             foreach (var ds in dataSources)
@@ -491,6 +509,7 @@ namespace CyriRen.Atlas6.Common.PCL.Query
                 ds.Rename(oldName, newName);
                 this._dataSources.Add(ds.Key, ds);
             }
+            RebuildShortKeys();
         }
 
         #endregion
