@@ -83,7 +83,7 @@ namespace CyriRen.Atlas6.Common.PCL.Report
         }
 
         /// <summary>
-        /// A null y sorts x after it; a null x with a non-null y sorts x first. Both values must
+        /// A null y sorts a non-null x after it and two nulls compare equal; a null x with a non-null y sorts x first. Both values must
         /// have the same runtime type or the cast throws, and an unlisted type always returns -1.
         /// </summary>
         private static int GroupItemCompare(GroupItem x, GroupItem y)
@@ -91,7 +91,7 @@ namespace CyriRen.Atlas6.Common.PCL.Report
             var tReturn = -1;
             if (y.Value == null)
             {
-                tReturn = 1;
+                tReturn = x.Value == null ? 0 : 1;
             }
             else if (x.Value != null)
             {
