@@ -33,6 +33,7 @@ namespace CyriRen.Atlas6.Common.PCL.Report.Presentation
                 // Index pairs are worked out once per node, not once per row.
                 var dataColumnIndexPairs = walker.OutputColumns
                     .Select(columnDefinition => new { ColumnDataIndex = columnDefinition.ColumnDataIndex, OutputColumnIndex = walker.OutputColumns.IndexOf(columnDefinition) })
+                    .Where(pair => pair.ColumnDataIndex >= 0)
                     .ToArray();
 
                 if (parentNode.DataRows.Any())
