@@ -301,9 +301,9 @@ namespace CyriRen.Atlas6.Common.PCL.Report.Presentation
                         }
                         else
                         {
-                            // headerIndex is passed unchanged; the next group gets a fresh buffer
+                            // headerIndex restarts at 0; the next group gets a fresh buffer
                             // sized to its own header count.
-                            BuildReportGroup(child, nodeDepth + 1, groupIndex + 1, headerIndex);
+                            BuildReportGroup(child, nodeDepth + 1, groupIndex + 1, 0);
                             //build the group totals
                             if (reportGroup.ColumnTotals.Any(total => total.IsShowTotal))
                             {
