@@ -263,8 +263,22 @@ namespace CyriRen.Atlas6.Common.PCL.Report
 				parentRowNode.DataRows = dataRows.ToArray();
 				parentRowNode.NumRows = parentRowNode.DataRows.Count;
 
-				//We only have to add a row count here.
+				//Add the row count here.
 				parentColumnNode.NumRows += parentRowNode.NumRows;
+
+				// With no side or top columns, values are aggregated at the row leaf itself
+				if (columns.Length == 0 && parentRowNode.NumRows > 0)
+				{
+					foreach (ValueColumnGroup valueColumn in ValueColumns)
+					{
+						parentRowNode.Values[valueColumn] = AggregateLeafNode(parentRowNode, valueColumn);
+
+						if (!parentColumnNode.Values.ContainsKey(valueColumn))
+						{
+							parentColumnNode.Values.Add(valueColumn, new ValueResult());
+						}
+					}
+				}
 			}
 		}
 
