@@ -40,10 +40,10 @@ namespace CyriRen.Atlas6.Common.PCL.Report
             ValueResult r = new ValueResult(this);
             r.Sum += other.Sum;
             r.Count += other.Count;
-            // An all-zero default has Min and Max of 0, so merging into it pulls Min up to at most
-            // 0 and Max down to at least 0.
-            r.Min = Math.Min(r.Min, other.Min);
-            r.Max = Math.Max(r.Max, other.Max);
+            // An all-zero default has Min and Max of 0 but a Count of 0, so its Min and Max are
+            // skipped when merging.
+            r.Min = Count == 0 ? other.Min : other.Count == 0 ? r.Min : Math.Min(r.Min, other.Min);
+            r.Max = Count == 0 ? other.Max : other.Count == 0 ? r.Max : Math.Max(r.Max, other.Max);
 
             return r;
         }
