@@ -292,7 +292,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceAppShared
 
         /// <summary>
         /// Titles are compared without regard to case, shared profiles first and then local ones.
-        /// SingleOrDefault throws if more than one profile in a list has the same title.
+        /// Profiles without a title are skipped and the first match is taken.
         /// </summary>
         public static bool ConnectionConfigExist(string title)
         {
@@ -300,18 +300,16 @@ namespace CyriRen.Atlas40.AtlasClientServiceAppShared
             var shared = GetSharedConnectionSettings();
             if (shared != null)
             {
-                // This reads the shared folder a second time instead of reusing the result held in
-                // shared.
                 config =
-                    GetSharedConnectionSettings().AtlasUserConfigs.Where(
-                        c => c.Title.ToLower().Equals(title.ToLower())).SingleOrDefault();
+                    shared.AtlasUserConfigs.Where(
+                        c => c != null && !string.IsNullOrEmpty(c.Title) && c.Title.ToLower().Equals(title.ToLower())).FirstOrDefault();
             }
 
             if (config == null)
             {
                 config =
                    GetLocalConnectionSettings().AtlasUserConfigs.Where(
-                       c => c.Title.ToLower().Equals(title.ToLower())).SingleOrDefault();
+                       c => c != null && !string.IsNullOrEmpty(c.Title) && c.Title.ToLower().Equals(title.ToLower())).FirstOrDefault();
             }
 
             return config != null;
