@@ -181,10 +181,9 @@ namespace CyriRen.Atlas40.AtlasCommon
                     reply = ((DateTime)value) < DateTime.MaxValue.AddYears(-1) ? (((DateTime)value).AddYears(1)) : DateTime.MaxValue;
                     break;
                 case DataRoundingType.LedgerPeriod:
-                    // Returns one day after the EndDate of the period holding value. When value is
-                    // not earlier than one day before that EndDate, DateTime.MaxValue is returned
-                    // instead.
-                    reply = ((DateTime)value) < this._periodResult.GetPeriod((DateTime)value).EndDate.AddDays(-1) ? (this._periodResult.GetPeriod((DateTime)value).EndDate.AddDays(1)) : DateTime.MaxValue;
+                    // Returns one day after the EndDate of the period holding value, or
+                    // DateTime.MaxValue when that EndDate is near the top of the range.
+                    reply = this._periodResult.GetPeriod((DateTime)value).EndDate < DateTime.MaxValue.AddDays(-1) ? (this._periodResult.GetPeriod((DateTime)value).EndDate.AddDays(1)) : DateTime.MaxValue;
                     break;
             }
             return reply;
