@@ -254,8 +254,8 @@ namespace CyriRen.Atlas40.AtlasCommon.Type
         {
             XmlElement xmlRngField = xmlDoc.CreateElement("RangeField");
             xmlRngField.SetAttribute("FieldName", field.Name);
-            // A range field with a null Value throws here.
-            xmlRngField.SetAttribute("Value", field.Value.ToString());
+            // A range field with a null Value is written with an empty value.
+            xmlRngField.SetAttribute("Value", field.Value != null ? field.Value.ToString() : string.Empty);
             return xmlRngField;
         }
 
