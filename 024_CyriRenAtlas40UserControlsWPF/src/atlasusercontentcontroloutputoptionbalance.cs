@@ -40,7 +40,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
         public const string AGG_AVERAGE = "Average";
 
         // regex operator cal
-        public const string STRING_REGEXPATTERN_OPERATORS = @"[+-/*]";
+        public const string STRING_REGEXPATTERN_OPERATORS = @"[+\-/*]";
 
         // error
         public const string STRING_ERROR_NO_SELECTED_FIELDS = "...Must select a field...";
@@ -801,8 +801,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
             string line = text;
             line = line.Replace(" ", string.Empty);
 
-            // Inside the brackets, +-/ is a character range, so besides + - * / the class also
-            // matches comma and dot. Any of these splits the formula into field names.
+            // Any of + - * / splits the formula into field names.
             Regex regExOperator = new Regex(STRING_REGEXPATTERN_OPERATORS);
             List<string> fieldList = new List<string>(regExOperator.Split(line));
 

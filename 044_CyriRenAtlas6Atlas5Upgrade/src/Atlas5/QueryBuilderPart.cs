@@ -68,7 +68,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
         /// </summary>
         static readonly Regex _regexBalanceFormulaParser = new Regex($@"(?<{RegexFieldParserAggregation}>^[^|]+)\|(?<{RegexBalanceParserFormula}>[^|]+)\|(?<{RegexBalanceParserInvert}>[01])$",
             RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace | RegexOptions.CultureInvariant);
-        static readonly Regex _regexBalanceOpSplitter = new Regex(@"[+-/*]",
+        static readonly Regex _regexBalanceOpSplitter = new Regex(@"[+\-/*]",
             RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace | RegexOptions.CultureInvariant);
 
         /// <summary>
