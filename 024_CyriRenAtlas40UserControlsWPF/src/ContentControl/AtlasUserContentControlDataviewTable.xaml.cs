@@ -116,13 +116,20 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             string result = String.Empty;
             if (query != null && Dataview != null)
             {
-                // Rewrites the same ranges, this time putting every value, literal or not, into
-                // RefersTo.
+                // Rewrites the same ranges. Values starting with "=" become a RefersTo reference;
+                // anything else is a literal value.
                 for (int i = 0; i < _dataview.RangeFields.Length; i++)
                 {     
                     string rangeValue = Dataview.RangeValues[i];
                     FieldString rangeField = new FieldString(rangeValue, query.PrimaryDataSource, Dataview.RangeFields[i]);
-                    rangeField.Attributes["RefersTo"] = rangeValue;
+                    if (rangeValue.StartsWith("="))
+                    {
+                        rangeField.Attributes["RefersTo"] = rangeValue;
+                    }
+                    else
+                    {
+                        rangeField.Value = rangeValue;
+                    }
                     query.PrimaryDataSource.RangeFields[rangeField.Key] = rangeField;
                 }
                 //Get AOT for DataSourceType
