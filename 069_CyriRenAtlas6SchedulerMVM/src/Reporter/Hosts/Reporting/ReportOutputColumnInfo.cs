@@ -95,7 +95,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Reporter.Hosts.Reporting
                             int matrixColumnCount = tableColumnsCount - (sideColumnCount + valueMatrixColumnCount);
                             // If the remaining width is not a whole number of value blocks, the
                             // table does not match this pivot and the list stays empty.
-                            if (matrixColumnCount % valueColumnCount == 0)
+                            if (matrixColumnCount >= 0 && matrixColumnCount % valueColumnCount == 0)
                             {
                                 int repetitions = matrixColumnCount / valueColumnCount;
                                 var matrixColumns = Enumerable.Repeat(valueColumns, repetitions).SelectMany(repeat => repeat.Select(column => column));
