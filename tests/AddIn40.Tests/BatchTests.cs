@@ -55,6 +55,18 @@ namespace AddIn40.Tests
             Assert.Equal(new[] { "4001|Hotel Hardware|20|100", "4002|India Imports|20|200" }, UploadTests.Customers(_server.Client, "400"));
         }
 
+        [Fact]
+        public void ASplitColumnMissingFromTheTemplateLeavesTheUploadAsOneTask()
+        {
+            Query template = UploadTests.CustTableTemplate();
+            var task = new UploadTask(template) { SplitByColumn = "CustTable.Region" };
+            var data = new List<QueryResult> { new QueryResultImpl(template) };
+            var split = new List<UploadTask>();
+
+            Assert.True(UploadTaskSplitter.Create(task, template, data, split).SplitTask());
+            Assert.Same(data, Assert.Single(split).UploadData);
+        }
+
         /// <summary>
         /// The document host: templates and batch XML kept as the workbook's parts would keep them,
         /// the add-in's "Inserts" action (a value into a named cell), uploads as AddInBase.UploadData.

@@ -59,6 +59,15 @@ namespace AddIn40.Tests
             Assert.Equal(QueryType.Invalid, ExcelFormulaQueryBuilder.QueryTypeFromFormula("=AtlasNothing(1)"));
         }
 
+        [Fact]
+        public void AnArgumentHoldingTheSuffixLettersIsReadBackAsEntered()
+        {
+            string[] arguments = ExcelFormulaQueryBuilder.FormulaSplit(
+                "=AtlasBalanceIM(\"AX\",\"dat\",\"T.CustTrans\",\"Sum|AmountMST|0\",\"CustGroup\",\"IMPORT\")", QueryType.Balance);
+
+            Assert.Equal(new[] { "AX", "dat", "T.CustTrans", "Sum|AmountMST|0", "CustGroup", "IMPORT" }, arguments);
+        }
+
         private static Query Table(string voucher)
         {
             var query = new QueryImpl { QueryType = QueryType.Table, DataConnection = new DataConnection { Name = "AX" } };

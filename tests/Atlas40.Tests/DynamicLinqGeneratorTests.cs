@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
@@ -59,6 +60,33 @@ namespace Atlas40.Tests
 
             // Balance: sum(AmountMST) - sum(SettleAmountMST) over every row.
             Assert.Equal(435.0 - 120.0, generator.RunBalance(data, query));
+        }
+
+        [Fact]
+        public void ATableFormulaIsFilledWhenADateTimeFieldOfTheRowIsEmpty()
+        {
+            Query query = new QueryImpl();
+            DataSource custTrans = new DataSource(DataSourceType.Table, "CustTrans");
+            query.AddDataSource(custTrans);
+            var amount = new FieldOutputField("AmountMST", Aggregation.None, false, "Real", custTrans);
+            var created = new FieldOutputField("CreatedDateTime", Aggregation.None, false, "DateTime", custTrans);
+            custTrans.OutputFields.Add(amount.Key, amount);
+            custTrans.OutputFields.Add(created.Key, created);
+            query.Columns = new List<Column> { new Column(ColumnType.CalculatedField, "Amount", 0) { Calculation = "%AmountMST" } };
+            var aot = new CyriRen.Atlas40.AtlasCommon.AxType.Aot();
+            aot.Attributes["Name"] = "CustTrans";
+            foreach (var field in new[] { amount, created })
+            {
+                var axField = new CyriRen.Atlas40.AtlasCommon.AxType.AxField();
+                axField.Attributes["Name"] = field.Name;
+                axField.Attributes["Type"] = field.Type;
+                aot.Fields.Add(field.Name, axField);
+            }
+            // AX's empty date (1900-01-01) is read as no value.
+            var row = new Dictionary<string, object> { { amount.Key, 120.5 }, { created.Key, new DateTime(1900, 1, 1) } };
+            QueryResult data = new QueryResultImpl(query, new[] { row });
+
+            Assert.Equal(new[] { string.Format("{0:N2}", 120.5) }, new DynamicLinqGenerator().RunTable(data, query, new List<CyriRen.Atlas40.AtlasCommon.AxType.Aot> { aot }));
         }
     }
 }

@@ -39,8 +39,8 @@ namespace AtlasAdmin40.Tests
             Directory.Delete(_folder, true);
         }
 
-        /// <summary>An Atlas 5 lookup query as the Atlas 5 add-in stores it in a custom XML part.</summary>
-        private static string LookupQueryPart()
+        /// <summary>An Atlas 5 lookup query.</summary>
+        private static QueryImpl LookupQuery()
         {
             var query = new QueryImpl { QueryType = QueryType.Lookup };
             query.OutputObjects.Add("Customers");
@@ -49,10 +49,16 @@ namespace AtlasAdmin40.Tests
             var field = new FieldOutputField("AccountNum", Aggregation.None, false, "String", dataSource);
             dataSource.OutputFields.Add(field.Key, field);
             query.Columns.Add(new CyriRen.Atlas40.AtlasCommon.Type.Column(field, 0));
+            return query;
+        }
+
+        /// <summary>An Atlas 5 lookup query as the Atlas 5 add-in stores it in a custom XML part.</summary>
+        private static string LookupQueryPart()
+        {
             string data;
             using (var stream = new MemoryStream())
             {
-                new BinaryFormatter().Serialize(stream, query);
+                new BinaryFormatter().Serialize(stream, LookupQuery());
                 data = Convert.ToBase64String(stream.ToArray());
             }
             return "<Atlas><Query>" + data + "<Output><OutputObject name=\"Customers\" /></Output></Query></Atlas>";
@@ -155,6 +161,40 @@ namespace AtlasAdmin40.Tests
 
             Assert.Single(log.Exceptions);
             Assert.False(log.IsUpgraded);
+        }
+
+        [Fact]
+        public void TheSavedLogKeepsTheMessageOfAnExceptionTheUpgradeMet()
+        {
+            string file = Path.Combine(_folder, "notes.xlsx");
+            File.WriteAllText(file, "not a workbook");
+            var log = new DocumentLogViewModel { SourceFile = file };
+
+            new DocumentUpgrader(new Upgrader(), new FileInfo(file), log.Log).UpgradeWorkbook();
+
+            var message = log.Exceptions.Single().Message;
+            Assert.False(string.IsNullOrEmpty(message));
+            XmlDocument xml = new XmlDocument();
+            xml.LoadXml(LogOf(log));
+            Assert.Equal(message, xml.SelectSingleNode("//Exceptions/ExceptionLog/Message")?.InnerText);
+        }
+
+        [Fact]
+        public void AnAtlas5SnippetUpgradedOverALongerTargetFileLeavesNoneOfTheOldBytes()
+        {
+            string source = Path.Combine(_folder, "Customers.aqy");
+            using (var stream = File.Create(source))
+                new BinaryFormatter().Serialize(stream, LookupQuery());
+            string target = Path.Combine(_folder, "Customers.snippet");
+            File.WriteAllText(target, new string('x', 1000000));
+            var log = new DocumentLogViewModel { SourceFile = source };
+
+            new DocumentUpgrader(new Upgrader(), new FileInfo(source), log.Log).Upgrade50Snippet(target);
+
+            Assert.Equal("Customers", log.UpgradedItems.Single().Name);
+            XmlDocument xml = new XmlDocument();
+            xml.Load(target);
+            Assert.Contains("LookupPresentation", xml.OuterXml);
         }
     }
 }

@@ -59,6 +59,15 @@ namespace AtlasAdmin40.Tests
         }
 
         [Fact]
+        public void ACommandLineChangeKeepsTheInstanceTraceLogPath()
+        {
+            new CommandLineProcess(new[] { "servicepath=" + _servicePath, "axservername=axhost" });
+
+            Assert.Equal("axhost", Instance().DataServerName);
+            Assert.Equal("trace.svclog", Instance().LogPath);
+        }
+
+        [Fact]
         public void AnInstanceLaidOutFromTheAxServiceOutputIsListed()
         {
             // 010's settings files; 020 reads config.xml, 010 ships Config.xml (one file on Windows).

@@ -141,6 +141,40 @@ namespace AtlasClient40.Tests
         }
 
         [Fact]
+        public void ACacheRangeFromADateTimeToADateTakesBothWholeEnds()
+        {
+            var query = new QueryImpl { QueryType = QueryType.Table };
+            var trans = new DataSource(DataSourceType.Table, "CustTrans");
+            query.AddDataSource(trans);
+            FieldOutputField voucher = Output(trans, "Voucher", "String");
+            FieldOutputField created = Output(trans, "CreatedDateTime", "DateTime");
+            query.Columns.Add(new Column(voucher, 0));
+            query.Columns.Add(new Column(created, 1));
+            var aot = new Aot();
+            aot.Attributes["Name"] = "CustTrans";
+            foreach (var field in new[] { voucher, created })
+            {
+                var axField = new AxField();
+                axField.Attributes["Name"] = field.Name;
+                axField.Attributes["Type"] = field.Type;
+                aot.Fields.Add(field.Name, axField);
+            }
+            var rows = new[] { new DateTime(2020, 1, 1, 8, 0, 0), new DateTime(2020, 1, 1, 12, 0, 0), new DateTime(2020, 1, 5, 9, 0, 0), new DateTime(2020, 1, 6, 9, 0, 0) }
+                .Select((date, i) => new Dictionary<string, object> { { voucher.Key, "V" + (i + 1) }, { created.Key, date } });
+            using (var cacheManager = new CyriRen.Atlas40.AtlasClientServiceLibrary.CacheManager.AtlasCacheManager())
+            {
+                string cacheName = cacheManager.AddCache("Created", query, new QueryResultImpl(query, rows), new Dictionary<string, Aot> { { "CustTrans", aot } });
+                Query cached = Cached(cacheName);
+                FieldOutputField cachedVoucher = Output(cached.PrimaryDataSource, "Voucher", "String");
+                cached.Columns.Add(new Column(cachedVoucher, 0));
+                // From 10:00 on the first day to the end of the fifth day.
+                Range(cached.PrimaryDataSource, "CreatedDateTime", "2020-01-01 10:00..2020-01-05");
+
+                Assert.Equal(new[] { "V2", "V3" }, Column(cacheManager.RunQuery(cached), cachedVoucher.Key).OrderBy(v => v).ToArray());
+            }
+        }
+
+        [Fact]
         public void UploadDataIsWrittenByTheDataService()
         {
             var query = new QueryImpl { QueryType = QueryType.Insert, DataConnection = new CyriRen.Atlas40.AtlasCommon.Type.DataConnection { Name = "AX" } };

@@ -145,6 +145,23 @@ namespace AtlasDB.Tests
         }
 
         [Fact]
+        public void AnExclusionRangeOnAnEnumFieldTakesTheElementName()
+        {
+            Query query = new QueryImpl();
+            var customers = new DataSource(DataSourceType.Table, "Custtable");
+            query.AddDataSource(customers);
+            query.Columns = new List<Column> { FieldColumn(customers, "Accountnum", "String", SortOrder.Ascending, Aggregation.None, 0) };
+            // Every customer but those blocked for invoicing.
+            var blocked = new FieldString("!Invoice", customers, "Blocked");
+            blocked.Attributes["Type"] = "Enum";
+            customers.RangeFields.Add(blocked.Key, blocked);
+
+            QueryResult result = _client.QueryGet(_sessionId, query);
+
+            Assert.Equal(new[] { "4000", "4002" }, Rows(result, "Table.Custtable.Accountnum"));
+        }
+
+        [Fact]
         public void QueryGroupsByTheFieldsItDoesNotSum()
         {
             Query query = new QueryImpl();

@@ -30,13 +30,18 @@ namespace CyriRen.Atlas6.CacheManager.Tests
         /// </summary>
         private static QueryResult SourceResult(out UnionQuery union, params object[][] rows)
         {
+            return SourceResult(Constants.SupportedTypes.DATE, out union, rows);
+        }
+
+        private static QueryResult SourceResult(string dateType, out UnionQuery union, params object[][] rows)
+        {
             var query = new ServerQuery { DataConnection = new DataConnection { Name = Connection } };
             var invoices = DataSource.Create(DataSourceType.Table, Table);
             query.AddDataSource(invoices);
             var fields = new[]
             {
                 FieldOutputField.Create(invoices, "InvoiceId", "Invoice", Constants.SupportedTypes.STRING),
-                FieldOutputField.Create(invoices, "InvoiceDate", "Date", Constants.SupportedTypes.DATE),
+                FieldOutputField.Create(invoices, "InvoiceDate", "Date", dateType),
                 FieldOutputField.Create(invoices, "Amount", "Amount", Constants.SupportedTypes.REAL),
             };
             union = new UnionQuery();
@@ -126,6 +131,36 @@ namespace CyriRen.Atlas6.CacheManager.Tests
                 Assert.Equal(new DateTime(2024, 2, 1), result.GetValue(month.Key));
                 Assert.Equal(20d, Convert.ToDouble(result.GetValue(total.Key)));
                 Assert.False(result.Read());
+            }
+        }
+
+        [Fact]
+        public void DateTimeRangeWithATimeOnlyOnItsLowerBoundKeepsTheWholeUpperDay()
+        {
+            using (var cache = AtlasCacheManager.CreateMemoryCache())
+            {
+                UnionQuery union;
+                var data = SourceResult(Constants.SupportedTypes.DATETIME, out union,
+                    new object[] { "INV-1", new DateTime(2024, 1, 5, 9, 0, 0), 1m },
+                    new object[] { "INV-2", new DateTime(2024, 1, 5, 18, 0, 0), 2m },
+                    new object[] { "INV-3", new DateTime(2024, 1, 6, 8, 0, 0), 3m },
+                    new object[] { "INV-4", new DateTime(2024, 1, 7, 10, 0, 0), 4m });
+                cache.AddTable(CacheName, union, data, SourceEntities());
+
+                var query = new ServerQuery();
+                var ds = DataSource.Create(DataSourceType.Cache, CacheName);
+                query.AddDataSource(ds);
+                var id = FieldOutputField.Create("InvoiceId", SortOrder.Ascending, ds, Constants.SupportedTypes.STRING);
+                ds.OutputFields.Add(id.Key, id);
+                var filter = new FieldString(ds, "InvoiceDate", "2024-01-05 12:00..2024-01-06");
+                ds.RangeFields.Add(filter.Key, filter);
+
+                var result = cache.RunQuery(query);
+                result.InitReader();
+                var ids = new List<object>();
+                while (result.Read())
+                    ids.Add(result.GetValue(id.Key));
+                Assert.Equal(new object[] { "INV-2", "INV-3" }, ids.ToArray());
             }
         }
     }

@@ -230,6 +230,40 @@ namespace Client.Tests
             }
         }
 
+        [Fact]
+        public void AnUploadedCustomersGroupIsCheckedAgainstTheGroupTable()
+        {
+            AtlasClientService client = _host.Client;
+            Service service = Service();
+            try
+            {
+                client.Logon(CultureInfo.GetCultureInfo("en-US"), new ApplicationConfig(), Config(service, "axpass"));
+                // A group no customer uses yet.
+                Assert.Equal(1, client.UploadData(new List<IQueryResult> { CustomerGroup("VAL", "Validation group") }).Single().InsertedRecords);
+                var query = new ServerQuery { QueryType = QueryType.Insert, DataConnection = new DataConnection { Name = Connection } };
+                var customers = DataSource.Create(DataSourceType.Table, "CustTable");
+                query.AddDataSource(customers);
+                var account = Queries.Output(customers, "AccountNum", "String");
+                var group = Queries.Output(customers, "CustGroup", "String");
+                var data = new QueryResult(query);
+                foreach (string[] row in new[] { new[] { "C-900", "VAL" }, new[] { "C-901", "ZZZ" } })
+                {
+                    data.Next();
+                    data.Add(account.Key, row[0]);
+                    data.Add(group.Key, row[1]);
+                }
+
+                TransactionLog log = client.PerformClientSideValidation(data);
+
+                Assert.StartsWith("ZZZ does not exist in ", log.ErrorMessages.SelectMany(m => m.Value).Single());
+            }
+            finally
+            {
+                client.Logoff();
+                AtlasFile.Delete(string.Format(@"Cache\{0}.cache", service.Id));
+            }
+        }
+
         private static IQueryResult CustomerGroup(string group, string name)
         {
             var query = new ServerQuery { QueryType = QueryType.Insert, DataConnection = new DataConnection { Name = Connection } };

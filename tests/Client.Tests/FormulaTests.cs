@@ -38,5 +38,11 @@ namespace Client.Tests
         {
             Assert.Equal(9L, Convert.ToInt64(Evaluate("[C0] - [C1]", new[] { "Date", "Date" }, new[] { "'2024-03-10 18:00:00'", "'2024-03-01 09:00:00'" })));
         }
+
+        [Fact]
+        public void TextPlusTextJoinsTheTexts()
+        {
+            Assert.Equal("Alder Hardware", Evaluate("[C0] + [C1]", new[] { "String", "String" }, new[] { "'Alder'", "' Hardware'" }));
+        }
     }
 }

@@ -37,6 +37,21 @@ namespace CyriRen.Atlas6.Common.Tests
         }
 
         [Fact]
+        public void ClientConfigSavesCloudStoragePasswordEncryptedAndLoadsItBack()
+        {
+            var config = new ClientConfig();
+            var cloud = new LogonCredential { ServiceDataPlatform = DataPlatform.XOrgCloudServices, ServiceId = Guid.NewGuid(), Password = "cl0ud" };
+            config.ServiceLogonDetails.CloudStorageCredentialsDictionary.Add(cloud.ServiceId, cloud);
+
+            config.Save();
+
+            var file = Directory.GetFiles(AtlasFile.GetPath(AtlasFile.AtlasIOLocation.AppData), "ClientConfig*")[0];
+            Assert.DoesNotContain("cl0ud", File.ReadAllText(file));
+            Assert.Equal("cl0ud", cloud.Password);
+            Assert.Equal("cl0ud", ClientConfig.Load().ServiceLogonDetails.CloudStorageCredentialsDictionary[cloud.ServiceId].Password);
+        }
+
+        [Fact]
         public void DatabaseServiceConfigRoundTripsAndBuildsConnectionString()
         {
             // Settings as the service utility's "install" command line gives them.

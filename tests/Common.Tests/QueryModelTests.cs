@@ -1,8 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
 using CyriRen.Atlas6.Common.PCL;
+using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Common.PCL.Query;
+using CyriRen.Atlas6.Common.PCL.Report.Presentation;
+using ReportType = CyriRen.Atlas6.Common.PCL.PresentationLayer.Query.ReportType;
 using Xunit;
 
 namespace CyriRen.Atlas6.Common.Tests
@@ -48,6 +53,67 @@ namespace CyriRen.Atlas6.Common.Tests
             Assert.Equal("C-002", read.GetValue(account.Key));
             Assert.Null(read.GetValue(balance.Key));
             Assert.False(read.Read());
+        }
+
+        private sealed class HeaderRecorder : ReportWriterBase
+        {
+            public readonly List<string> Headers = new List<string>();
+            public override void WriteStartReport(List<ColumnDefinition> outputColumns) { }
+            public override void WriteEndReport() { }
+            public override void WriteReportTitle(string title) { }
+            public override void WriteStartGroup(ReportGroup reportGroup) { }
+            public override void WriteGroupHeader(ReportGroup reportGroup, object[] headerRow, int groupIndex) { Headers.Add(groupIndex + ":" + string.Join("/", headerRow)); }
+            public override void WriteGroupTotal(ReportGroup reportGroup, object[] groupHeader, object[] groupTotals, int groupNestedIndex) { }
+            public override void WriteEndGroup(ReportGroup reportGroup) { }
+            public override void WriteStartTable() { }
+            public override void WriteTableColumnHeaders(List<ColumnDefinition> columnHeaders) { }
+            public override void WriteEndTable() { }
+            public override void WriteDataRow(object[] row) { }
+            public override void WriteTableTotals(object[] total) { }
+            public override void WriteGrandTotal(ReportGroup topMostGroup, object[] totals) { }
+        }
+
+        [Fact]
+        public void ListReportWritesTheHeadersOfAGroupNestedInATwoHeaderGroup()
+        {
+            var query = new ServerQuery();
+            var sales = DataSource.Create(DataSourceType.Table, "SalesTable", "Sales");
+            query.AddDataSource(sales);
+            var master = new MasterQuery(false);
+            master.AddServerQuery(query);
+            var clientQuery = ClientQuery.CreateReport(ReportType.ReportList);
+            clientQuery.UnionQuery = new UnionQuery();
+            clientQuery.UnionQuery.AddMasterQuery(master);
+            var report = (ReportPresentation)clientQuery.Presentation;
+            var columns = new List<ReportColumn>();
+            foreach (var name in new[] { "Region", "City", "Customer", "Amount" })
+            {
+                var field = FieldOutputField.Create(sales, name, name, name == "Amount" ? Constants.SupportedTypes.REAL : Constants.SupportedTypes.STRING);
+                sales.OutputFields.Add(field.Key, field);
+                var column = Column.CreateFieldColumn(query, field);
+                clientQuery.UnionQuery.Columns.Add(column);
+                columns.Add(ReportColumn.CreateReportColumn(column));
+            }
+            // Region and City head the outer group, Customer the inner one.
+            var outer = new ReportGroup();
+            outer.HeaderColumns.AddRange(columns.Take(2));
+            var inner = new ReportGroup();
+            inner.HeaderColumns.Add(columns[2]);
+            report.Groups.Add(outer);
+            report.Groups.Add(inner);
+            report.OutputColumns.Add(columns[3]);
+
+            var result = new QueryResult(query);
+            result.Next();
+            result.Add(sales.OutputFields.Keys.ElementAt(0), "North");
+            result.Add(sales.OutputFields.Keys.ElementAt(1), "Oslo");
+            result.Add(sales.OutputFields.Keys.ElementAt(2), "C-001");
+            result.Add(sales.OutputFields.Keys.ElementAt(3), 10m);
+
+            var writer = new HeaderRecorder();
+            writer.Write(clientQuery, result);
+
+            Assert.Equal(new[] { "0:North/Oslo", "1:C-001" }, writer.Headers);
         }
     }
 }
