@@ -58,7 +58,7 @@ namespace CyriRen.Atlas6.CacheManager
             //load the entities
             try
             {
-                foreach (var item in LoadDbEntityRows())
+                foreach (var item in LoadDbEntities())
                 {
                     // Keys come from the stored table name, as AddEntity stores them, so lookups
                     // survive a reload.
@@ -133,37 +133,20 @@ namespace CyriRen.Atlas6.CacheManager
             }
         }
 
-        private IEnumerable<KeyValuePair<string, Entity>> LoadDbEntityRows()
+        private IEnumerable<KeyValuePair<string, Entity>> LoadDbEntities()
         {
             DbCommand cmd = _connection.CreateCommand();
-            cmd.CommandText = SQLiteUtility.ToSQL(DBQuery.Select(DBField.Field(EntitiesNameColumn), DBField.Field(EntitiesXmlColumn)).From(EntitiesTableName));
-            using (var reader = cmd.ExecuteReader())
-            {
-                while (reader.Read())
-                {
-                    var name = reader[0] as string;
-                    var entityXml = reader[1] as string;
-                    if (name != null && entityXml != null)
-                    {
-                        yield return new KeyValuePair<string, Entity>(name, Deserialize<Entity>(entityXml));
-                    }
-                }
-            }
-        }
-
-        private IEnumerable<Entity> LoadDbEntities()
-        {
-            DbCommand cmd = _connection.CreateCommand();
-            var selectQuery = DBQuery.Select(DBField.Field(EntitiesXmlColumn)).From(EntitiesTableName);
+            var selectQuery = DBQuery.Select(DBField.Field(EntitiesNameColumn), DBField.Field(EntitiesXmlColumn)).From(EntitiesTableName);
             cmd.CommandText = SQLiteUtility.ToSQL(selectQuery);
             var reader = cmd.ExecuteReader();
             while (reader.Read())
             {
-                var entityXml = reader[0] as string;
-                if (entityXml != null)
+                var name = reader[0] as string;
+                var entityXml = reader[1] as string;
+                if (name != null && entityXml != null)
                 {
                     // Rows whose xml is NULL are skipped.
-                    yield return Deserialize<Entity>(entityXml);
+                    yield return new KeyValuePair<string, Entity>(name, Deserialize<Entity>(entityXml));
                 }
             }
         }
