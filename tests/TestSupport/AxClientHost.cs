@@ -86,11 +86,10 @@ namespace TestSupport
         }
 
         /// <summary>Hosts Client on net.tcp (and on the endpoints <paramref name="endpoints"/> adds) for 047's ClientService.</summary>
-        protected void HostClient(Action<ServiceHost> endpoints = null)
+        protected void HostClient()
         {
             string tcp = string.Format("net.tcp://localhost:{0}/ClientService", Ports.Free());
             ClientHost = new ServiceHost<AtlasClientService>(Client);
-            endpoints?.Invoke(ClientHost);
             ClientHost.AddServiceEndpoint(typeof(IAtlasClientService), Atlas6Service.Binding(), tcp);
             ClientHost.Description.ApplyMaxItemsInObjectGraphBehavior();
             ClientHost.AddErrrHandler(new ErrorHandler());
