@@ -115,10 +115,9 @@ namespace CyriRen.Atlas6.Common.PCL
           break;
         case DataRoundingType.Week:
           var firstDay = CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek;
-          // Steps back to the culture's first day of the week. The day difference can be negative,
-          // which moves the date forward, e.g. Sunday with a Monday first day moves ahead six
-          // days. The time of day is kept.
-          date = date.AddDays(-((int)date.DayOfWeek - (int)firstDay));
+          // Steps back to the culture's first day of the week, e.g. Sunday with a Monday first day
+          // moves back six days. The time of day is dropped.
+          date = date.Date.AddDays(-((7 + (int)date.DayOfWeek - (int)firstDay) % 7));
           break;
         case DataRoundingType.Month:
           date = new DateTime(date.Year, date.Month, 1);
