@@ -32,7 +32,7 @@ namespace CyriRen.Atlas6.CommonClient.AddIn.Common
 		/// patterns.
 		/// </summary>
 		private static readonly Regex NameRegex = new Regex(@"^=?(?<Name>.+)$", RegexOptions.Compiled);
-		private static readonly Regex ExcelRelativeColumnRegex = new Regex(@"^=?(\[@\[(?<ColumnName>[^\]]+)\]\])|(\[@(?<ColumnName>[^\]]+)\])$", RegexOptions.Compiled);
+		private static readonly Regex ExcelRelativeColumnRegex = new Regex(@"^=?(?:(\[@\[(?<ColumnName>[^\]]+)\]\])|(\[@(?<ColumnName>[^\]]+)\]))$", RegexOptions.Compiled);
 
 		public static AtlasReference CreateName(string refersTo, string controlName)
 		{
