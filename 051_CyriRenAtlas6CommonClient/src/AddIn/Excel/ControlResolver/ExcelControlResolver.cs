@@ -135,7 +135,7 @@ namespace CyriRen.Atlas6.CommonClient.AddIn.Excel.ControlResolver
                         // This is the reference cell's offset from the first data row, so the same
                         // row is read from the named column. For example, a cell in row 12 of a
                         // table whose data starts at row 5 reads row offset 7.
-                        int row = activeCell.Row - column.DataBodyRange.Row;
+                        int row = activeCell.Row - (column.DataBodyRange?.Row ?? 0);
                         var columnCell = column.DataBodyRange?.Offset(row)?.Resize(1, 1);
                         if (columnCell != null)
                         {
