@@ -1,6 +1,7 @@
 using System;
 using CyriRen.Atlas6.CommonClient.AddIn.Excel.Parser;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -65,7 +66,7 @@ namespace CyriRen.Atlas6.CommonClient.AddIn.Excel.Parser
             }
             else
             {
-                cellValueString = (cellValue ?? 0).ToString();
+                cellValueString = Convert.ToString(cellValue ?? 0, CultureInfo.InvariantCulture);
             }
             return cellValueString;
         }
