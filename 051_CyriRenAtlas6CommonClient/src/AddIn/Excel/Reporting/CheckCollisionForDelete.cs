@@ -39,11 +39,12 @@ namespace CyriRen.Atlas6.CommonClient.AddIn.Excel.Reporting
             {
 
                 // A bound lying strictly inside the target, with neither of the target's edges
-                // inside it, is not flagged here.
+                // inside it, is flagged as spanned.
                 var isLeftCollide = CurrentTarget.Left >= rangeRect.Left && !(CurrentTarget.Left > rangeRect.Right);
                 var isRightCollide = CurrentTarget.Right <= rangeRect.Right && !(CurrentTarget.Right < rangeRect.Left);
                 var isInside = CurrentTarget.Left >= rangeRect.Left && !(CurrentTarget.Right > rangeRect.Right);
-                if (isLeftCollide || isRightCollide || isInside)
+                var isSpanned = rangeRect.Left >= CurrentTarget.Left && rangeRect.Right <= CurrentTarget.Right;
+                if (isLeftCollide || isRightCollide || isInside || isSpanned)
                 {
                     result.Add(CurrentTarget, rangeRect);
                 }
