@@ -113,6 +113,7 @@ namespace CyriRen.Atlas6.CommonClient.AddIn.Excel.Reporting
             }
 
             // Report columns, then matrix columns, then matrix total columns
+            CompactOutputColumns.Clear();
             CompactOutputColumns.AddRange(new[] { reportCompactOutputColumn }.Concat(matrixColumns).Concat(matrixTotalColumns));
 
             // Maps each output column to its position in OutputColumns; the formatter and
@@ -120,6 +121,7 @@ namespace CyriRen.Atlas6.CommonClient.AddIn.Excel.Reporting
             _outputColumnIndexLookup = OutputColumns.ToDictionary(col => col, col => OutputColumns.IndexOf(col));
 
             OutputColumnFormatters.Clear();
+            OutputColumnHyperlinks.Clear();
             foreach (ColumnDefinition col in OutputColumns)
             {
                 Formatter formatter = GetColumnFormatter(col.OutputColumn);
