@@ -96,7 +96,7 @@ namespace CyriRen.Atlas6.CommonClient.AddIn.Excel.Reporting
                 if (previousQuery != null)
                 {
                     string previousReportId = previousQuery.ContentControlTitle;
-                    IReportRange startRange = Host.GetExcelRange(previousReportId);
+                    IReportRange startRange = Host.GetExcelRange(previousReportId) ?? Host.GetActiveSelectionRange();
 
                     // The existing table is reused only when the selection already holds this same
                     // query. A different query at the selection is overwritten, not reused.
