@@ -394,9 +394,9 @@ namespace CyriRen.Atlas6.CommonClient
 		{
 			var root = GetDataSourceSuggestionsDirectory();
 			var dirInfo = root.CreateSubdirectory(suggestionTitle);
-			// The file is named after the connection string, so one file per connection per list;
-			// saving again replaces it.
-			var filename = list.Connection;
+			// The file is named after the connection string, with characters not allowed in file
+			// names replaced, so one file per connection per list; saving again replaces it.
+			var filename = string.Join("_", (list.Connection ?? string.Empty).Split(Path.GetInvalidFileNameChars()));
 			var fileDestination = string.Format("{0}.{1}", filename, DataSourceListExtension);
 			var fileInfo = new FileInfo(Path.Combine(dirInfo.FullName, fileDestination));
 
