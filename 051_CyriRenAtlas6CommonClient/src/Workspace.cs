@@ -443,8 +443,7 @@ namespace CyriRen.Atlas6.CommonClient
             var fileInfo = GetSnippetFile(subDirectoryName, fileTitle);
             var isExistedFile = fileInfo.Exists;
 
-            // Without overwrite an existing file is opened and written over from the start; a
-            // shorter snippet leaves old bytes after its end.
+            // Without overwrite an existing file is opened and truncated before it is written.
             if(isExistedFile && isOverwrite) fileInfo.Delete();
 
             var subDir = fileInfo.Directory;
@@ -454,7 +453,7 @@ namespace CyriRen.Atlas6.CommonClient
                 subDir.Refresh();
             }
 
-            using (var fs = fileInfo.OpenWrite())
+            using (var fs = fileInfo.Open(FileMode.Create, FileAccess.Write))
             {
                 AtlasIO.Serialize(snippet, fs);
             }
