@@ -102,7 +102,7 @@ namespace CyriRen.Atlas6.Contracts.Contract
         /// <summary>
         /// Task-based call for the job list.
         /// </summary>
-        [OperationContract]
+        [OperationContract(Name = "GetJobTitles")]
         Task<List<string>> GetJobsAsync();
 
         /// <summary>
