@@ -25,7 +25,7 @@ namespace CyriRen.Atlas6.Controls
             if (_dirty)
             {
                 // Arrange children from left to right, top to bottom
-                var colCount = ColumnDefinitions.Count;
+                var colCount = Math.Max(1, ColumnDefinitions.Count);
                 // Calculate minimum row count to organize children
                 Math.Ceiling((double)Children.Count / (double)colCount);
                 // Rows are rebuilt from scratch, so any RowDefinitions declared on the grid are
