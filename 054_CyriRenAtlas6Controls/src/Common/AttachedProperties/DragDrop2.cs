@@ -91,8 +91,8 @@ namespace CyriRen.Atlas6.Controls.Common.AttachedProperties
         }
 
         /// <summary>
-        /// Only ListBoxItems are accepted. Drag is switched back on whatever the new value is, so
-        /// setting false does not disable dragging.
+        /// Only ListBoxItems are accepted. Drag is switched back on only when the new value is true,
+        /// so setting false disables dragging.
         /// </summary>
         private static void OnDragEnabled(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -113,6 +113,10 @@ namespace CyriRen.Atlas6.Controls.Common.AttachedProperties
             DragDropManager.SetAllowCapturedDrag(item, false);
             item.AllowDrop = false;
             DragDropManager.RemoveDragInitializeHandler(item, OnDragInitialized);
+            if (!(bool)e.NewValue)
+            {
+                return;
+            }
             DragDropManager.SetAllowDrag(item, true);
             DragDropManager.SetAllowCapturedDrag(item, true);
             item.AllowDrop = true;
