@@ -263,6 +263,11 @@ namespace CyriRen.Atlas6.Controls.Common
                     e.Handled = true;
                     return;
                 }
+                var dragMoveCommand = GetDragMoveCommand(info.ListBox);
+                e.Effects = dragMoveCommand != null && dragMoveCommand.CanExecute(
+                    new DragMoveParameter { From = info.SourceIndex, To = info.ListBox.ItemContainerGenerator.IndexFromContainer(lbItem) }) ?
+                    DragDropEffects.Move : DragDropEffects.None;
+                e.Handled = true;
             }
             else if (listBox != null)
             {
