@@ -46,6 +46,8 @@ namespace CyriRen.Atlas6.Controls.Common
             DragDropManager.AddDropHandler(item, OnDropItem);
 
             list.AllowDrop = true;
+            DragDropManager.RemoveDragOverHandler(list, OnDragOverListBox);
+            DragDropManager.RemoveDropHandler(list, OnListBoxDrop);
             DragDropManager.AddDragOverHandler(list, OnDragOverListBox);
             DragDropManager.AddDropHandler(list, OnListBoxDrop);
         }
@@ -84,6 +86,7 @@ namespace CyriRen.Atlas6.Controls.Common
                     if (parentListbox != null)
                     {
                         DragInfo dragInfo = (DragInfo)data.GetData(ColumnDragDataFormats.SideColumn);
+                        e.Handled = true;
 
                         // Columns from the side or top lists are resolved against the list that
                         // owns the target item, not the source list. From is the index in the
@@ -105,6 +108,7 @@ namespace CyriRen.Atlas6.Controls.Common
                     if (parentListbox != null)
                     {
                         DragInfo dragInfo = (DragInfo)data.GetData(ColumnDragDataFormats.TopColumn);
+                        e.Handled = true;
 
                         var cmd = GetMoveFromTopCommand(parentListbox);
                         if (cmd != null)
