@@ -205,8 +205,8 @@ namespace CyriRen.Atlas6.Controls.Common
         }
 
         /// <summary>
-        /// Dropping an item onto itself is refused, and group fields always move. For other column
-        /// items no effect is set here.
+        /// Dropping an item onto itself is refused, and group fields always move. Other column
+        /// items move as well.
         /// </summary>
         private static void OnDragOverItem(object sender, DragEventArgs e)
         {
@@ -221,6 +221,9 @@ namespace CyriRen.Atlas6.Controls.Common
                     e.Handled = true;
                     return;
                 }
+                e.Effects = DragDropEffects.Move;
+                e.Handled = true;
+                return;
             }
             else if (dataObject.GetDataPresent(ColumnDragDataFormats.GroupColumn))
             {
