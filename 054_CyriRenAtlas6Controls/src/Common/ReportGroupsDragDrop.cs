@@ -78,6 +78,7 @@ namespace CyriRen.Atlas6.Controls.Common
             DragDropManager.AddDropHandler(listBoxItem, OnItemDrop);
 
             listbox.AllowDrop = true;
+            DragDropManager.RemoveDropHandler(listbox, OnListBoxDrop);
             DragDropManager.AddDropHandler(listbox, OnListBoxDrop);
         }
 
