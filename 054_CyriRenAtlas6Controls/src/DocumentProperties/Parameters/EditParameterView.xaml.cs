@@ -21,7 +21,7 @@ namespace CyriRen.Atlas6.Controls.DocumentProperties.Parameters
 
         /// <summary>
         /// Page Up/Page Down step to the previous or next parameter when allowed. A step skips the
-        /// base handler but leaves e.Handled false, so the key still tunnels to children.
+        /// base handler and marks the key handled, so it does not reach children.
         /// </summary>
         protected override void OnPreviewKeyDown(KeyEventArgs e)
         {
@@ -47,6 +47,10 @@ namespace CyriRen.Atlas6.Controls.DocumentProperties.Parameters
             if (!handled)
             {
                 base.OnPreviewKeyDown(e);
+            }
+            else
+            {
+                e.Handled = true;
             }
         }
 
