@@ -65,6 +65,11 @@ namespace CyriRen.Atlas6.Controls.Projects.Pages.Contents
             obj.SetValue(ColumnTotalFormatProperty, value);
         }
 
+        public static void SetColumnTotalFormat(DependencyObject obj, string value)
+        {
+            obj.SetValue(ColumnTotalFormatProperty, value);
+        }
+
         private static void OnColumnTotalFormatStringChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var column = d as GridViewDataColumn;
