@@ -73,6 +73,7 @@ namespace CyriRen.Atlas6.Controls.Projects.Pages.Layouts
 
             _radDocking.LayoutChangeEnded += RadDockingOnLayoutChangeEnded;
 
+            Loaded += OnLoaded;
             Unloaded += OnUnloaded;
             DataContextChanged += DashboardViewOnDataContextChanged;
 
@@ -125,8 +126,21 @@ namespace CyriRen.Atlas6.Controls.Projects.Pages.Layouts
         }
 
         /// <summary>
-        /// Detaches from the pane collection so the collection no longer holds this view. Nothing
-        /// subscribes again if the view is loaded again; only a new PanesSource value does that.
+        /// Attaches to the pane collection again when the view is loaded again.
+        /// </summary>
+        private void OnLoaded(object sender, RoutedEventArgs routedEventArgs)
+        {
+            var paneList = PanesSource as INotifyCollectionChanged;
+            if (paneList != null)
+            {
+                paneList.CollectionChanged -= OnPanesSourceCollectionChanged;
+                paneList.CollectionChanged += OnPanesSourceCollectionChanged;
+            }
+        }
+
+        /// <summary>
+        /// Detaches from the pane collection so the collection no longer holds this view. OnLoaded
+        /// subscribes again if the view is loaded again.
         /// </summary>
         private void OnUnloaded(object sender, RoutedEventArgs routedEventArgs)
         {
@@ -310,8 +324,8 @@ namespace CyriRen.Atlas6.Controls.Projects.Pages.Layouts
         }
 
         /// <summary>
-        /// Only Add and Remove are handled; Replace, Move and Reset throw. After each handled
-        /// change the arrangement is saved back to Layout.
+        /// Add, Remove, Replace, Move and Reset are handled. After each handled change the
+        /// arrangement is saved back to Layout.
         /// </summary>
         private void OnPanesSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -327,6 +341,28 @@ namespace CyriRen.Atlas6.Controls.Projects.Pages.Layouts
                 case NotifyCollectionChangedAction.Remove:
                     {
                         RemovePanes(e.OldItems.Cast<DashboardPaneViewModel>());
+
+                        break;
+                    }
+
+                case NotifyCollectionChangedAction.Replace:
+                    {
+                        RemovePanes(e.OldItems.Cast<DashboardPaneViewModel>());
+                        AddPanes(e.NewItems.Cast<DashboardPaneViewModel>());
+
+                        break;
+                    }
+
+                case NotifyCollectionChangedAction.Move:
+                    {
+                        break;
+                    }
+
+                case NotifyCollectionChangedAction.Reset:
+                    {
+                        var currentPanes = _radDocking.Panes.Select(pane => pane.DataContext)
+                                                            .OfType<DashboardPaneViewModel>().ToList();
+                        RebuildPanes(currentPanes, sender as IEnumerable);
 
                         break;
                     }
