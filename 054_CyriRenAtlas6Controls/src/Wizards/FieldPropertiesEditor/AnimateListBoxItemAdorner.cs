@@ -63,7 +63,7 @@ namespace CyriRen.Atlas6.Controls.Wizards.FieldPropertiesEditor
         private void OnAdornerLoaded(object sender, RoutedEventArgs e)
         {
             //calculate movement duration depending on the movement distance
-            var duration = 2 * -MoveVector.Y;
+            var duration = 2 * Math.Abs(MoveVector.Y);
 
             Duration = TimeSpan.FromMilliseconds(duration);
 
@@ -138,12 +138,12 @@ namespace CyriRen.Atlas6.Controls.Wizards.FieldPropertiesEditor
             return MoveVisual;
         }
         /// <summary>
-        /// The snapshot is drawn at its own rendered size, placed at the source item's position
+        /// The snapshot is drawn at its own desired size, placed at the source item's position
         /// within the root element.
         /// </summary>
         protected override Size ArrangeOverride(Size finalSize)
         {
-            var size = MoveVisual.RenderSize;
+            var size = MoveVisual.DesiredSize;
             //set position to start position
             MoveVisual.Arrange(new Rect(StartPosition, new Size(size.Width, size.Height)));
             return base.ArrangeOverride(finalSize);
