@@ -18,6 +18,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Batch.Inspector.StepBuilders
     public class UploadStatementBuilder : StatementBuilderBase, IUploadQueryItemCallback
     {
         private UploadQueryItem _selectedUpload;
+        private UploadQueryItem _previewedUpload;
 
         private SnippetPreviewViewModel Preview { get; set; }
         public PopupViewModel PreviewPopup { get; set; }
@@ -135,8 +136,9 @@ namespace CyriRen.Atlas6.Controls.MVM.Batch.Inspector.StepBuilders
                         {
                             // The preview moves by setting IsSelected on the neighbouring item and
                             // does not assign SelectedUpload here.
-                            int index = UploadQueries.IndexOf(SelectedUpload);
+                            int index = UploadQueries.IndexOf(_previewedUpload);
                             UploadQueryItem uploadQuery = UploadQueries[index + 1];
+                            _previewedUpload = uploadQuery;
                             uploadQuery.IsSelected = true;
                             Preview.LoadUploadQuery(uploadQuery.UploadQuery);
                         }
@@ -145,7 +147,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Batch.Inspector.StepBuilders
                             Atlas.ShowErrorMessage("Unexpected error when navigating to next upload template", exception);
                         }
                     },
-                    () => SelectedUpload != null && UploadQueries.Contains(SelectedUpload) && Object.ReferenceEquals(UploadQueries.Last(), SelectedUpload) == false);
+                    () => _previewedUpload != null && UploadQueries.Contains(_previewedUpload) && Object.ReferenceEquals(UploadQueries.Last(), _previewedUpload) == false);
             }
         }
         private RelayCommand PreviewPreviousCommand
@@ -157,8 +159,9 @@ namespace CyriRen.Atlas6.Controls.MVM.Batch.Inspector.StepBuilders
                     {
                         try
                         {
-                            int index = UploadQueries.IndexOf(SelectedUpload);
+                            int index = UploadQueries.IndexOf(_previewedUpload);
                             UploadQueryItem uploadQuery = UploadQueries[index - 1];
+                            _previewedUpload = uploadQuery;
                             uploadQuery.IsSelected = true;
                             Preview.LoadUploadQuery(uploadQuery.UploadQuery);
                         }
@@ -167,7 +170,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Batch.Inspector.StepBuilders
                             Atlas.ShowErrorMessage("Unexpected error when navigating to previous upload template", exception);
                         }
                     },
-                    () => SelectedUpload != null && UploadQueries.Contains(SelectedUpload) && Object.ReferenceEquals(UploadQueries.First(), SelectedUpload) == false);
+                    () => _previewedUpload != null && UploadQueries.Contains(_previewedUpload) && Object.ReferenceEquals(UploadQueries.First(), _previewedUpload) == false);
             }
         }
 
@@ -256,6 +259,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Batch.Inspector.StepBuilders
 
         public void OnPreviewQuery(UploadQueryItem item)
         {
+            _previewedUpload = item;
             Preview.LoadUploadQuery(item.UploadQuery);
             PreviewPopup.IsOpen = true;
         }
