@@ -131,6 +131,11 @@ namespace CyriRen.Atlas6.Controls.MVM.Batch.Runtime
                        
                         RunSplitUpload(uploadStatement);
 
+                        if (uploadStatement.Status.State == ExecutionState.Error)
+                        {
+                            return;
+                        }
+
                         await PauseForUI();
 
                         // The split creates new Active children, so copying the remembered status
@@ -181,6 +186,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Batch.Runtime
             catch (Exception e)
             {
                 SetStatus(statement, ExecutionState.Error);
+                StackFrame.IsError = true;
 
                 statement.Status.ErrorMessages.Add(e.Message);
             }
@@ -388,12 +394,13 @@ namespace CyriRen.Atlas6.Controls.MVM.Batch.Runtime
             }
             catch (Exception e)
             {
-                // Unlike a resolve error, an exception here does not set StackFrame.IsError, so
-                // the batch goes on after a failed split.
+                // Like a resolve error, an exception here sets StackFrame.IsError, so the batch
+                // stops after a failed split.
                 CaughtExceptions.Add(e);
 
                 uploadStatement.Status.ErrorMessages.Add(e.Message);
                 uploadStatement.Status.State = ExecutionState.Error;
+                StackFrame.IsError = true;
             }
         }
 
