@@ -46,8 +46,9 @@ namespace CyriRen.Atlas6.Controls.MVM.Common
 
         public override bool Equals(object obj)
         {
-            // Compares only hash codes, and throws NullReferenceException when obj is null.
-            return obj.GetHashCode().Equals(GetHashCode());
+            // Equal when obj is a view model with the same Value.
+            var other = obj as DataSourceJoinModeViewModel;
+            return other != null && other.Value.Equals(Value);
         }
 
         public override string ToString()
