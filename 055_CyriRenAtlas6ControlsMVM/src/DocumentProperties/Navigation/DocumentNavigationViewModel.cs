@@ -96,17 +96,22 @@ namespace CyriRen.Atlas6.Controls.MVM.DocumentProperties.Navigation
 
          this._isUpdating = true;
 
-         // Skipped while a control is being selected, so the list is not rebuilt under the
-         // selection in progress.
-         if (!this._isSelectingControl)
+         try
          {
-            this.ReloadControls();
-            this.RebuildPages();
+            // Skipped while a control is being selected, so the list is not rebuilt under the
+            // selection in progress.
+            if (!this._isSelectingControl)
+            {
+               this.ReloadControls();
+               this.RebuildPages();
 
-            this.MarkSelectedControl();
+               this.MarkSelectedControl();
+            }
          }
-
-         this._isUpdating = false;
+         finally
+         {
+            this._isUpdating = false;
+         }
       }
 
       /// <summary>
