@@ -99,6 +99,7 @@ namespace CyriRen.Atlas6.Controls.MVM.DocumentProperties.PropertiesContainer
                 if (Set(() => ActiveItem, ref _activeItem, value))
                 {
                     RaisePropertyChanged(() => Help);
+                    RaisePropertyChanged(() => IsCacheTabActive);
                 }
                 Update();
             }
