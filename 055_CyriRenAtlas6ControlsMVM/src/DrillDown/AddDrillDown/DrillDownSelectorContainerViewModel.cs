@@ -60,7 +60,10 @@ namespace CyriRen.Atlas6.Controls.MVM.DrillDown.AddDrillDown
                     if (isValid)
                     {
                         var project = CreateProjectFromSnippet(snippet);
-                        OnProjectSelected(project);
+                        if (project != null)
+                        {
+                            OnProjectSelected(project);
+                        }
                     }
                 });
             vm.VerifyConnections(param);
