@@ -369,7 +369,7 @@ namespace CyriRen.Atlas6.Controls.MVM.DrillDown.ContextPane
                             {
                                 // Values from all chosen rows are joined with commas, the same
                                 // format Load splits on, so a later reload preselects them again.
-                                string values = string.Join(",", selectedRows.Select(row => row[dataColumn])); 
+                                string values = string.Join(",", selectedRows.Select(row => row[dataColumn.Ordinal])); 
                                 var insert = InsertAction.AtLocation(location, values);
                                 inserts.Add(insert);
                             }
@@ -579,9 +579,12 @@ namespace CyriRen.Atlas6.Controls.MVM.DrillDown.ContextPane
         {
             try
             {
-                // The row is built but never added to the table, so inserting "*" or a blank
-                // leaves the grid and its selection untouched.
-                var row = _data.NewRow();
+                // The row is built on an untyped copy of the table's columns and never added to
+                // the table, so inserting "*" or a blank leaves the grid and its selection untouched.
+                var lookupTable = new DataTable();
+                foreach (DataColumn dataColumn in _data.Columns)
+                    lookupTable.Columns.Add(dataColumn.ColumnName, typeof(object));
+                var row = lookupTable.NewRow();
                 var columsCount = _data.Columns.Count;
                 // Every data column gets the same value, so whichever column is written out,
                 // whether at a location or at the selection, carries it.
