@@ -79,9 +79,10 @@ namespace CyriRen.Atlas6.Controls.MVM.DrillDown.ContextPane
         }
         static private bool IsSameUnionQuery(UnionQuery left, UnionQuery right)
         {
-            // The union column count must match before its master queries are compared pairwise in
-            // order.
-            if (left.Columns.Count.Equals(right.Columns.Count))
+            // The union column count and the number of master queries must match before the
+            // master queries are compared pairwise in order.
+            if (left.Columns.Count.Equals(right.Columns.Count) &&
+                left.MasterQueries.Count().Equals(right.MasterQueries.Count()))
             {
                return left.MasterQueries.Zip(right.MasterQueries, (a, b) => new { a, b })
                                         .All(pair => IsSameMasterQueries(pair.a, pair.b));
