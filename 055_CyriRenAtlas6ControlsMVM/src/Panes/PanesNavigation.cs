@@ -621,6 +621,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Panes
 				bool isExecuteSnippet = false;
 				if (snippet != null)
 				{
+					snippet = ObjectCopier.Clone(snippet);
 					var query = snippet.Queries.OfType<ClientQuery>().FirstOrDefault();
 					if (query != null && query.Presentation is ReportPresentationBase)
 					{
