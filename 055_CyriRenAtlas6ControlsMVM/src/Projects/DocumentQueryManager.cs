@@ -166,8 +166,8 @@ namespace CyriRen.Atlas6.Controls.MVM.Projects
             if (query != null)
             {
                 QueryHelper.RenameAndUpdateReference(query, newName);
-                // Add throws if newName is already used by another query.
-                ContentIdToQueryLookup.Add(newName, query);
+                // Like SaveQuery, overwrites any query already stored under newName.
+                ContentIdToQueryLookup[newName] = query;
             }
         }
 
