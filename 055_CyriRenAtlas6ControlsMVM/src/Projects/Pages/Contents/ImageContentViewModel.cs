@@ -16,6 +16,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Projects.Pages.Contents
         private string _errorMessage;
         private string _sourceFileName;
         private BitmapImage _imageSource;
+        private byte[] _imageData;
 
         public BitmapImage ImageSource
         {
@@ -38,6 +39,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Projects.Pages.Contents
 
         private void Load(byte[] data)
         {
+            _imageData = data;
             try
             {
                 // Cleared first so a successful load removes an earlier error.
@@ -139,7 +141,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Projects.Pages.Contents
             }
             catch
             {
-                data = null;
+                data = _imageData;
             }
 
             return new ImageContent
