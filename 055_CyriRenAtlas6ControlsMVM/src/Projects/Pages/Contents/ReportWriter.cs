@@ -48,6 +48,8 @@ namespace CyriRen.Atlas6.Controls.MVM.Projects.Pages.Contents
         {
             // Build the column
             AllColumns.Clear();
+            Groups.Clear();
+            ReportColumns.Clear();
             ColumnHyperlinkBitFlags.Clear();
 
             // This column array accumulate all columns are potentially visible in the UI at this moment
