@@ -277,8 +277,11 @@ namespace CyriRen.Atlas6.Controls.MVM.Projects
         internal void RemovePage(PageViewModel pageViewModel)
         {
             // Queries of the page's active layout are removed before the page leaves the project;
-            // a page without an active layout fails here.
-            pageViewModel.ActiveLayout.CleanupQueries();
+            // a page without an active layout has none to remove.
+            if (pageViewModel.ActiveLayout != null)
+            {
+                pageViewModel.ActiveLayout.CleanupQueries();
+            }
 
             // Removing from Pages also unlinks its logical parent through the collection change
             // handler.
