@@ -17,8 +17,8 @@ namespace CyriRen.Atlas6.Controls.MVM
     public class ReferenceOperations
     {
         /// <summary>
-        /// Lookup return locations are rewritten, but only server query changes set the result, so
-        /// a rename touching only lookup columns returns false and the caller does not save.
+        /// Lookup return locations and server query references are rewritten; the result is true
+        /// if any of them changed, so the caller saves.
         /// </summary>
         public static bool UpdateReferencesInClientQuery(string oldName, string newName, ClientQuery query)
         {
@@ -29,11 +29,12 @@ namespace CyriRen.Atlas6.Controls.MVM
                 {
                     if (!string.IsNullOrEmpty(col.LookupReturnLocation))
                     {
-                        // The regex is rebuilt for each column; the name is inserted unescaped, so
-                        // regex metacharacters in it act as pattern syntax.
+                        // The regex is rebuilt for each column; the name is escaped, so regex
+                        // metacharacters in it are matched literally.
                         Match filterMatch = MatchReferenceRegex(oldName).Match(col.LookupReturnLocation);
                         if (filterMatch.Success)
                         {
+                            isChanged = true;
                             col.LookupReturnLocation = RenameRefMatch(newName, filterMatch);
                         }
                     }
@@ -159,7 +160,7 @@ namespace CyriRen.Atlas6.Controls.MVM
         private static Regex MatchReferenceRegex(string name)
         {
             string equalsRemoved = (name ?? string.Empty).Replace("=", string.Empty);
-            return new Regex(string.Format("^=(?<name>{0})(?<column>\\..+)?$", equalsRemoved), RegexOptions.IgnoreCase);
+            return new Regex(string.Format("^=(?<name>{0})(?<column>\\..+)?$", Regex.Escape(equalsRemoved)), RegexOptions.IgnoreCase);
         }
         private static bool UpdateReferencesInBatch(BatchTask batch, string oldName, string newName)
         {
