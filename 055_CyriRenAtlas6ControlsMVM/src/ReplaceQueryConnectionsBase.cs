@@ -94,9 +94,10 @@ namespace CyriRen.Atlas6.Controls.MVM
                 yield return connectionItem;
             }
 
-            // Context queries pull in every connection of their whole project, so a project that
-            // contains this query can be reached again.
-            foreach (var quey in query.ContextQueries)
+            // Context queries pull in every connection of their whole project, except a project
+            // that contains this query.
+            foreach (var quey in query.ContextQueries
+                .Where(q => !q.Project.ContentIdToPresentationQueryDict.Values.Contains(query)))
             {
                 var connections = GetProjectConnections(quey.Project);
                 foreach (var conn in connections)
