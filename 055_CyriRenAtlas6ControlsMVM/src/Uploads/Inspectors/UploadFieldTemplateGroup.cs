@@ -227,7 +227,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Uploads.Inspectors
                     {
                         Callback.Atlas.ShowErrorMessage("Failed to add more fields for upload", ex);
                     }
-                },()=>!DataSource.IsMissing);
+                },()=>DataSource != null && !DataSource.IsMissing);
             }   
         }
 
