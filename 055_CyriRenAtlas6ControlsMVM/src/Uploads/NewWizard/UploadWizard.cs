@@ -457,6 +457,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Uploads.NewWizard
 				!service.EqualsConnection(Query.Connection.Name))
 			{
 				Query.Connection = NewDataConnection.Create(service);
+				Query.UploadTemplates.Clear();
 			}
 			
 			ShowTemplate1Tables();
