@@ -194,7 +194,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Uploads
 
         /// <summary>
         /// A new batch opens in non-inspector mode, and its save-and-run callback saves and then
-        /// rebuilds the hub instead of opening the batch runtime.
+        /// opens the batch runtime.
         /// </summary>
         public void CreateNewBatch(string title)
         {
@@ -228,7 +228,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Uploads
         private void OnSaveAndRunBatch(BatchTask batchTask)
         {
             Atlas.SaveBatchTask(batchTask);
-            ShowUploadHub();
+            ShowBatchRuntime(batchTask);
         }
 
         private void OnInspectBatchCompleted(BatchTask batchTask)
