@@ -26,9 +26,8 @@ namespace CyriRen.Atlas6.Controls.MVM.VirtualColumnBuilder.Operations
             var navigationHost = variable.Editor.Navigation.Host;
             var columnIndex = navigationHost.GetFieldIndex(field);
             variable.SetField(field, columnIndex);
-            // After a field change, the editor that is invalidated is the one the host currently
-            // has focused, which may not be the editor that owns the variable.
-            var editor = navigationHost.FocusedEditor;
+            // After a field change, the editor that is invalidated is the one that owns the variable.
+            var editor = variable.Editor;
             InvalidateAtlasFormula(editor);
         }
 
