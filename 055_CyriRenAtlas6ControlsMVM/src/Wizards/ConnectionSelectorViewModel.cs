@@ -46,9 +46,9 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards
             IsCacheSupported = isCacheSupported;
             OtherDataSources = new List<ConnectionViewModel>();
 
-            // Atlas is only touched when caching is supported, so a null controller works as long
-            // as isCacheSupported is false.
-            if (isCacheSupported && atlas.GetAvailableCaches().Any())
+            // Atlas is only touched when caching is supported and a controller is given, so a null
+            // controller skips the cache entry.
+            if (isCacheSupported && atlas != null && atlas.GetAvailableCaches().Any())
             {
                 OtherDataSources.Add(ConnectionViewModel.CreateCache(this));
             }
