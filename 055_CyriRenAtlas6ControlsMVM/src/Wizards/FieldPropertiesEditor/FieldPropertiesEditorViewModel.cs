@@ -121,7 +121,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FieldPropertiesEditor
 
         /// <summary>
         /// The host window is hidden while the user picks a range and shown again afterwards. If
-        /// picking or the callback throws, UnhideAction is skipped and the window stays hidden.
+        /// picking or the callback throws, the window is still shown again.
         /// </summary>
         public void OnPick(string title, Action<string> pickCallback)
         {
@@ -136,15 +136,17 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FieldPropertiesEditor
                 // unchanged, even if empty.
                 string value = Atlas.Core.PickRange(title);
                 pickCallback(value);
-
-                if (UnhideAction != null)
-                {
-                    UnhideAction();
-                }
             }
             catch (Exception ex)
             {
                 Atlas.ShowErrorMessage("Failed to show pick for filter", ex);
+            }
+            finally
+            {
+                if (UnhideAction != null)
+                {
+                    UnhideAction();
+                }
             }
         }
 
