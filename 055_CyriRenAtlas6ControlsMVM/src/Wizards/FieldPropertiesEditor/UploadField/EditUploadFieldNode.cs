@@ -94,6 +94,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FieldPropertiesEditor.UploadField
             {
                 ValueEditors.Add(new UploadValueEditor(Field, vm, Atlas, PickAction, LookupFieldValue));
             }
+            RaisePropertyChanged(() => PrimaryValueEditor);
         }
         private void LookupFieldValue(UploadValueEditor valueEditor)
         {
