@@ -72,9 +72,9 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FieldSelector
             SourceFields.AddRange(sources.Select((field) => new LinkFieldViewModel(field)));
 
             Atlas = atlas;
-            TargetQuery = targetQuery;
-
             CollectionChangedEventManager.AddHandler(FieldJoins, OnFieldJoinsCollectionChanged);
+
+            TargetQuery = targetQuery;
         }
         /// <summary>
         /// Re-subscribes every remaining join on each change. Remove-then-add keeps exactly one
@@ -167,6 +167,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FieldSelector
         private void OnSourceFieldChanged(object sender, PropertyChangedEventArgs e)
         {
             UpdateActiveSourceFields();
+            RaisePropertyChanged(() => AreLinksValid);
         }
 
         /// <summary>
@@ -462,6 +463,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FieldSelector
                 FieldJoins.Remove(fieldJoin);
                 TargetQuery.Relation.RemoveFieldJoin(fieldJoin.FieldJoin);
                 UpdateActiveSourceFields();
+                RaisePropertyChanged(() => AreLinksValid);
             }
         }
 
