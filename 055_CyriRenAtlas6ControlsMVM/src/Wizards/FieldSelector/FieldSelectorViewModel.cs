@@ -154,7 +154,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FieldSelector
             foreach (var fieldInfo in Query.SelectedFields)
             {
                 FieldNode node;
-                if (fieldInfo.DataSource.Name.Equals(PrimaryDataSource.Name))
+                if (fieldInfo.DataSource.Key.Equals(PrimaryDataSource.Key))
                 {
                     if (PrimaryFieldsLookup.ContainsKey(fieldInfo.Name))
                     {
@@ -827,7 +827,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FieldSelector
                 {
                     try
                     {
-                        foreach (FieldNode node in AllFields)
+                        foreach (FieldNode node in SelectedFields.ToList())
                         {
                             OnRemoveField(node);
                         }
