@@ -276,7 +276,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FilterSelector
             SelectedFields.Clear();
             SelectedFields.AddRange(selectedNodes);
 
-            var filterNodes = SelectedFields.Concat(AllFields);
+            var filterNodes = SelectedFields.Concat(AllFields).ToList();
 
             // Main-table lookups run off the UI thread so loading the selection is not blocked.
             // One failure stops the remaining nodes and is reported once.
@@ -735,7 +735,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FilterSelector
                     {
                         // Each node goes through OnRemoveField, so the query's filters are removed
                         // along with the selection.
-                        foreach (var node in AllFields)
+                        foreach (var node in AllFields.Concat(SelectedFields).ToList())
                         {
                             OnRemoveField(node);
                         }
