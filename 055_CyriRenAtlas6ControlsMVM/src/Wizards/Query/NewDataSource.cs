@@ -187,6 +187,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
             dataSourceNew.JoinMode = JoinMode;
             dataSourceNew.FetchMode = FetchMode;
             dataSourceNew.IsMissing = IsMissing;
+            dataSourceNew.RefersTo = RefersTo;
 
             // Registered before the children are copied, so each child can find this copy as its
             // parent.
