@@ -22,8 +22,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
             // not because of circular references, now we mark also true - but it also could be faster
             if (IsProcessed(other)) return PROCESSED_TRUE(other);
             // Marking happens before the null checks, so a null "other" is added to Processed as
-            // well. After that, every later null "other" passed to a marked method returns true at
-            // the IsProcessed check, even when its source is not null.
+            // well. IsProcessed ignores null, so a later null "other" is still compared with its source.
             MarkProcessed(other);
 
             // AreNullEqual only answers whether both sides, or neither, are null. The next line
@@ -467,15 +466,15 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
 
             if (!Equals(source.IsLimitRecord, other.IsLimitRecord)) return FALSE(other);
 
-            // Record limit, refresh settings and metadata are compared only when limiting is on.
-            // With IsLimitRecord false on both sides, differences in those settings are ignored.
+            // The record limit is compared only when limiting is on.
+            // With IsLimitRecord false on both sides, differences in the limit are ignored.
             if (source.IsLimitRecord)
             {
                 if (!Equals(source.RecordLimit, other.RecordLimit)) return FALSE(other);
-                if (!Equals(source.IsManualRefresh, other.IsManualRefresh)) return FALSE(other);
-                if (!Equals(source.IsRefreshOnDocumentOpen, other.IsRefreshOnDocumentOpen)) return FALSE(other);
-                if (!AreEqual(source.MetaData, other.MetaData)) return FALSE(other);
             }
+            if (!Equals(source.IsManualRefresh, other.IsManualRefresh)) return FALSE(other);
+            if (!Equals(source.IsRefreshOnDocumentOpen, other.IsRefreshOnDocumentOpen)) return FALSE(other);
+            if (!AreEqual(source.MetaData, other.MetaData)) return FALSE(other);
 
             return TRUE(other);
         }
@@ -631,7 +630,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
         /// so a type that overrides Equals can match a different instance that looks the same. The
         /// lookup is linear, so a large definition makes each step slower.
         /// </summary>
-        private bool IsProcessed(object obj) { return Processed.Contains(obj); }
+        private bool IsProcessed(object obj) { return obj != null && Processed.Contains(obj); }
         private void MarkProcessed(object obj) { Processed.Add(obj); }
 
 
