@@ -740,7 +740,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
                 // new role.
                 if (isUnique)
                 {
-                    anchor = UploadFields.LastOrDefault(item => item.UploadProperties.IsUnique);
+                    anchor = UploadFields.LastOrDefault(item => item != field && item.UploadProperties.IsUnique) ?? field;
                 }
                 else
                 {
