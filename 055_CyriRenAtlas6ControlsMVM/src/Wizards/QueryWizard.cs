@@ -80,6 +80,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards
             Query = null;
             MergeQuery = null;
             LinkFields = null;
+            FiltersWizardPage = null;
 
             State = WizardState.New;
             Navigation.Clear();
