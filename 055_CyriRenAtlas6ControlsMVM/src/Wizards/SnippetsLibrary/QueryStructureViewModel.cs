@@ -112,6 +112,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.SnippetsLibrary
             var newQuery = new NewUploadQueryStructureLoader().Load(uploadQuery);
 
             _nodes.Clear();
+            Presentation = null;
             // Each upload template adds its own connection node, with no grouping, so two
             // templates on the same connection give two nodes.
             foreach (var uploadTemplateQuery in newQuery.UploadTemplates)
@@ -155,6 +156,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.SnippetsLibrary
             // Nodes is cleared only after all titles are built, so an exception while building
             // leaves the previous tree in place.
             _nodes.Clear();
+            Presentation = null;
             _nodes.Add(root);
         }
     }
