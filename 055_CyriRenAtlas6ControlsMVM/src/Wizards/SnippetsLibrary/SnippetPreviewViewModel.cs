@@ -323,6 +323,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.SnippetsLibrary
         public void LoadBatchTask(BatchTask batchTask)
         {
             this.Title = string.Empty;
+            this.Snippet = null;
             if (batchTask != null)
             {
                 this.Title = batchTask.Title;
@@ -330,6 +331,13 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.SnippetsLibrary
 
                    this.MetaData.Load(batchTask.MetaData ?? new MetaData());
                    this.QueryStructure.LoadBatchTask(batchTask);
+
+                if (this.ActiveTabIndex == 0 && !this.HasExternalLink && string.IsNullOrEmpty(this.MetaData.Instructions))
+                {
+                    this.ActiveTabIndex = 1;
+                }
+
+                this.RaisePropertyChanged(string.Empty);
         
             }
         }
