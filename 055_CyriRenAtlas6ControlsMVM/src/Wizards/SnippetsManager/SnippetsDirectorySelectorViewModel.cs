@@ -157,9 +157,8 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.SnippetsManager
                 DirectoryInfo dir = dirNode.Dir;
                 if (dir != null && dir.Exists)
                 {
-                    // Only files directly in the folder are counted; subfolders do not trigger the
-                    // prompt.
-                    int count = dir.GetFiles().Length;
+                    // Files in the folder and all its subfolders are counted.
+                    int count = dir.GetFiles("*", SearchOption.AllDirectories).Length;
                     bool delete = false;
                     if (count > 0)
                     {
