@@ -163,9 +163,13 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.SnippetsManager
                 // level.
                 if (dirName.Equals(workspaceName)) { dirName = string.Empty; }
                 // Workspace lookup ignores case; Find returns null when no title matches, and
-                // unlike the SnippetOperations path this one does not check for that before
-                // saving.
+                // like the SnippetOperations path this one reports that instead of saving.
                 IWorkspace workspace = Atlas.Workspaces.Find(ws => ws.Title.Equals(workspaceName, StringComparison.InvariantCultureIgnoreCase));
+                if (workspace == null)
+                {
+                    Atlas.ShowErrorMessage("Failed to save snippet", new InvalidOperationException(string.Format("Snippet's workspace '{0}' not found", workspaceName)));
+                    return;
+                }
                 // The last argument is passed as true on every save path in this file.
                 workspace.SaveSnippet(edited, dirName, snippet.Title, true);
             });
