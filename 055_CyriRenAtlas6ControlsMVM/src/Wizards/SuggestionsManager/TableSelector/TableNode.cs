@@ -48,6 +48,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.SuggestionsManager.TableSelector
             {
                 this.Name = entity.GetName();
                 this.SystemLabel = entity.GetLabel();
+                _label = entry.Label;
             }
         }
 
