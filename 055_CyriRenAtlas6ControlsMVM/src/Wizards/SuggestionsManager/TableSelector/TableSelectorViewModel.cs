@@ -312,7 +312,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.SuggestionsManager.TableSelector
         {
             try
             {
-                if (IsNewTableList)
+                if (IsNewTableList && !Suggestion.List.Contains(TableList))
                     Suggestion.List.Add(TableList);
                 Atlas.IO.SaveDataSourceList(Suggestion.Title, TableList);
                 IsDirty = false;
