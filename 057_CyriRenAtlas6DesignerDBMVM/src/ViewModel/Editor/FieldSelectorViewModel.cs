@@ -92,14 +92,19 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Editor
 
         private void SetFieldList(IList<FieldViewModel> fieldList)
         {
+            _fieldList.Clear();
+            _filteredFieldList.Clear();
             foreach (var f in fieldList)
             {
                 // Wraps a new FieldViewModel for each field so the selector's state stays apart
-                // from the caller's objects. Fields are appended, so a second call adds
-                // duplicates.
+                // from the caller's objects. Both lists are rebuilt on each call.
                 var fieldVm = new FieldViewModelWrapper(new FieldViewModel(f.EntityDefViewModel,f.Field));
                 _fieldList.Add(fieldVm);
                 _filteredFieldList.Add(fieldVm);
+            }
+            if (!string.IsNullOrEmpty(_filterText))
+            {
+                GetFilteredList(_filterText);
             }
         }
 
