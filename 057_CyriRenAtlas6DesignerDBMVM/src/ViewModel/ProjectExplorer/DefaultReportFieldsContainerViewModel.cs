@@ -31,11 +31,11 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.ProjectExplorer
 
         private void OnAddRemoveFields()
         {
-            // Only the filtered subset is sent for editing. The entity name goes in Tag so the
+            // A copy of every field is sent for editing. The entity name goes in Tag so the
             // receiver knows which entity it belongs to.
             Messenger.Default.Send(
                 new AtlasNotificationMessageAction<IList<FieldViewModel>, IList<FieldViewModel>>(
-                    _filteredFieldVmList, null, OnSetSelectedFields) {Tag = EntityDefinitionViewModel.Name},
+                    _allFieldVmList.ToList(), null, OnSetSelectedFields) {Tag = EntityDefinitionViewModel.Name},
                 Constants.MessageToken.AddRemoveDefaultReportFields);
         }
 
@@ -86,7 +86,7 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.ProjectExplorer
             // An empty or whitespace filter matches every field. Otherwise the match is a
             // substring test against the lower-cased name.
             var result = string.IsNullOrWhiteSpace(_filterText);
-            if (!result) result = vm.Name.ToLower().Contains(_filterText);
+            if (!result) result = vm.Name.ToLower().Contains(_filterText.ToLower());
 
             return result;
         }
