@@ -58,11 +58,11 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.ProjectExplorer
                     new NotificationMessageAction<IList<InheritedTypeViewModel>>(null,
                         inheritedTypeViewModelList =>
                         {
-                            // First, unlike the enum lookup, throws if the list has no entry with
-                            // a matching name.
+                            // FirstOrDefault, like the enum lookup, leaves InheritedType null if
+                            // the list has no entry with a matching name.
                             if (inheritedTypeViewModelList.Count > 0)
                                 InheritedType =
-                                    inheritedTypeViewModelList.First(
+                                    inheritedTypeViewModelList.FirstOrDefault(
                                         inheritedTypeViewModel =>
                                             inheritedTypeViewModel.Name.Equals(_field.InheritedType));
                         }),
