@@ -143,7 +143,7 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.ProjectExplorer
             var passes = string.IsNullOrWhiteSpace(_filterText);
             if (!passes)
             {
-                passes = vm.Name.ToLower().Contains(_filterText);
+                passes = vm.Name.ToLower().Contains(_filterText.ToLower());
             }
             return passes;
         }
