@@ -111,8 +111,13 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Wizard
         /// </summary>
         internal override void PageActivated()
         {
-            AtlasLabelsFilename = (WizardVm as DbConfigWizardViewModel).ProjectProperties.LabelsLocation;
-            GeneratedCodeLocation = (WizardVm as DbConfigWizardViewModel).ProjectProperties.GeneratedCodeLocation;
+            var projectProperties = (WizardVm as DbConfigWizardViewModel).ProjectProperties;
+            if (projectProperties == null)
+            {
+                return;
+            }
+            AtlasLabelsFilename = projectProperties.LabelsLocation;
+            GeneratedCodeLocation = projectProperties.GeneratedCodeLocation;
         }
 
         /// <summary>
