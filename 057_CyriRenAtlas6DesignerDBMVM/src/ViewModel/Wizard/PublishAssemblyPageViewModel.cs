@@ -56,6 +56,8 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Wizard
             // Wait handle to be set on closing this tab
             EventCompleted.Reset();
             
+            var servicesToPublish = new List<IServiceConfig>(SelectedDbServices);
+
             // Run on a different thread or UI will block
             Task.Factory.StartNew(() =>
             {
@@ -64,11 +66,11 @@ namespace CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Wizard
                     var serviceResults = new List<string>();
 
                     PublishMessage(string.Format("CyriRen.Atlas6.Designer.DB.MVM.PublishProject: updating {0} service(s)",
-                        SelectedDbServices.Count));
+                        servicesToPublish.Count));
 
-                    // The list is read from the worker thread while selection changes on the UI
-                    // thread still write to it.
-                    foreach (var dbService in SelectedDbServices)
+                    // A copy of the list is read from the worker thread, so selection changes on
+                    // the UI thread do not reach it.
+                    foreach (var dbService in servicesToPublish)
                     {
                         ((ServiceConfigDB)dbService).AtlasProjectName = ProjectProperties.AtlasProjectFileName;
 
