@@ -191,10 +191,9 @@ namespace CyriRen.Atlas6.DesktopClient.MVM.AddInImpl
 									}
 									else
 									{
-										// Values from all rows are added here but isResolved stays
-										// false, so later steps still run and may append more
-										// values to the same result.
+										// With no rows selected, values from all rows are added.
 										result.Values.AddRange(tableContent.DataTable.AsEnumerable().Select(row => row[columnIndex]));
+										isResolved = true;
 									}
 								}
 							}
