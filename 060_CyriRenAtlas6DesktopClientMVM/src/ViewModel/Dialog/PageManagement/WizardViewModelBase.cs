@@ -205,10 +205,11 @@ namespace CyriRen.Atlas6.DesktopClient.MVM.ViewModel.Dialog.PageManagement
                 var pageNode = new NodeViewModel { Name = page.Title, Content = page };
                 nodeList.Add(pageNode);
                 var reportNode = new NodeViewModel { Name = REPORTS_NODE, Parent = pageNode };
-                GenerateReportChildrenNodes(reportNode, contentIdList);
+                GenerateReportChildrenNodes(reportNode, GetContentIds(new[] { page }));
                 pageNode.Children.Add(reportNode);
                 pageNode.VerifyCheckState();
             }
+            _relatedReportQueries = GetRelatedReportQueries(contentIdList);
         }
 
         private void GenerateBatchTasksChildrenNodes(NodeViewModel batchTaskNode, IList<string> contentIdList)
@@ -273,11 +274,9 @@ namespace CyriRen.Atlas6.DesktopClient.MVM.ViewModel.Dialog.PageManagement
 
         private void GenerateReportChildrenNodes(NodeViewModel reportNode, IEnumerable<string> contentIdList)
         {
-            // Each page overwrites this field with queries for the full content id list of all
-            // pages, not just this page. Every page's Reports node therefore lists the same
-            // queries.
-            _relatedReportQueries = GetRelatedReportQueries(contentIdList);
-            foreach (var clientQuery in _relatedReportQueries)
+            // Each page's Reports node lists only the queries for that page's own content ids.
+            var reportQueries = GetRelatedReportQueries(contentIdList);
+            foreach (var clientQuery in reportQueries)
             {
                 // Reports belonging to the selected pages always start checked.
                 var node = new NodeViewModel { Name = clientQuery.ContentControlTitle, IsChecked = true, Parent = reportNode, Content = clientQuery };
