@@ -594,6 +594,7 @@ namespace CyriRen.Atlas6.DocumentationBuilder.ViewModels
             catch (Exception)
             {
                 onError();
+                throw;
             }
 
         }
