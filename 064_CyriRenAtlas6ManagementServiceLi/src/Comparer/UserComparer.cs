@@ -12,9 +12,8 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary.Shared.Comparer
         // Users are equal if their names with domain are equal, ignoring case.
         public bool Equals(User x, User y)
         {
-            // Throws when x or x.UserNameWithDomain is null, while GetHashCode treats a null name
-            // as empty.
-            return x.UserNameWithDomain.Equals(y.UserNameWithDomain, StringComparison.InvariantCultureIgnoreCase);
+            // Throws when x or y is null; a null name is treated as empty, as in GetHashCode.
+            return string.Equals(x.UserNameWithDomain ?? string.Empty, y.UserNameWithDomain ?? string.Empty, StringComparison.InvariantCultureIgnoreCase);
         }
 
         // If Equals() returns true for a pair of objects 
