@@ -284,9 +284,12 @@ namespace CyriRen.Atlas6.ManagementStudio.Views
                                                                                                                    if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                                                                                                                    {
                                                                                                                         // set return values...
-                                                                                                                       settings.SelectedPath = dlg.SelectedPath;
-                                                                                                                       settings.Description = dlg.Description;
-                                                                                                                       settings.ShowNewFolderButton = dlg.ShowNewFolderButton;
+                                                                                                                       if (settings != null)
+                                                                                                                       {
+                                                                                                                           settings.SelectedPath = dlg.SelectedPath;
+                                                                                                                           settings.Description = dlg.Description;
+                                                                                                                           settings.ShowNewFolderButton = dlg.ShowNewFolderButton;
+                                                                                                                       }
 
                                                                                                                         // .. and execute callback...
                                                                                                                        callback.Execute(settings);
@@ -559,10 +562,10 @@ namespace CyriRen.Atlas6.ManagementStudio.Views
                 // message can read DefaultResult after a synchronous send.
                 atlasDialogMessage.DefaultResult = vm.MessageBoxResult;
                 vm.Cleanup();
-            }
 
-            if (atlasDialogMessage.Callback != null)
-                atlasDialogMessage.Callback(atlasDialogMessage.DefaultResult);
+                if (atlasDialogMessage.Callback != null)
+                    atlasDialogMessage.Callback(atlasDialogMessage.DefaultResult);
+            }
 
             return atlasDialogMessage.DefaultResult;
         }
