@@ -75,10 +75,11 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.Comparer
 
 		internal static void AssignFrom(this AxService thisService, ServiceConfigAXViewModel serviceConfigAXViewModel)
 		{
-			thisService.BackendServerName = serviceConfigAXViewModel.AXServerName;
 			// The port is text from the view model; a non-numeric or empty value makes int.Parse
-			// throw before the port is set, with the server name already changed.
-			thisService.BackendPort = int.Parse(serviceConfigAXViewModel.AXPortNumber);
+			// throw. It is parsed first so that nothing is changed when it throws.
+			int port = int.Parse(serviceConfigAXViewModel.AXPortNumber);
+			thisService.BackendServerName = serviceConfigAXViewModel.AXServerName;
+			thisService.BackendPort = port;
 		}
 
 		internal static void AssignFrom(this CrmService thisService, ServiceConfigCRMViewModel serviceConfigCRMViewModel)
