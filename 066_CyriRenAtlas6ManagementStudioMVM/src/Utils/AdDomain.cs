@@ -106,9 +106,9 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.Utils
 			}
 			catch (Exception ex)
 			{
-				// This logging call queries the current domain again and can itself throw inside
-				// the catch.
-				AtlasEventLog.Write($"Fail to get GetAllTrustRelationships for domain {System.DirectoryServices.ActiveDirectory.Domain.GetCurrentDomain().Name}", ex);
+				// This logging call names the user's domain without querying the current domain
+				// again.
+				AtlasEventLog.Write($"Fail to get GetAllTrustRelationships for domain {Environment.UserDomainName}", ex);
 			}
 
 			try
