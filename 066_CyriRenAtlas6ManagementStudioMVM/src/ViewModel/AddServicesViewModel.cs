@@ -119,36 +119,41 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel
                 // up to that point.
                 discoveryTask.ContinueWith(t =>
                 {
-                    // Both lists are cleared, so a new discovery also throws away services queued
-                    // manually.
-                    _discoveredServicesList.Clear();
-                    _servicesToAddList.Clear();
-                    var serviceWrapperList = new List<ServiceWrapperViewModel>();
-                    foreach (var service in atlasServerServices)
+                    try
                     {
-                        Uri serviceUri = service.Address.Uri;
-                        serviceWrapperList.Add(new ServiceWrapperViewModel { ServerName = serviceUri.Host, Port = serviceUri.Port });
-                    }
-
-                    //test connections
-                    TestConnections(serviceWrapperList, progressDialogVm);
-
-                    IOrderedEnumerable<Service> alServiceOffered = ViewModelLocator.MainStatic.Proxy.GetServices().SelectMany(s => s.Services).OrderBy(s => s.Server.ServerName + " " + s.Name);
-                    foreach (ServiceWrapperViewModel wrapper in serviceWrapperList)
-                    {
-                        // Id stays Guid.Empty when the connection failed, so unreachable endpoints
-                        // are dropped here. Services whose Id the main proxy already lists are
-                        // skipped, so already registered services never reappear.
-                        if (!wrapper.Id.Equals(Guid.Empty) && !alServiceOffered.Any(s => s.Id == wrapper.Id))
+                        // Both lists are cleared, so a new discovery also throws away services queued
+                        // manually.
+                        _discoveredServicesList.Clear();
+                        _servicesToAddList.Clear();
+                        var serviceWrapperList = new List<ServiceWrapperViewModel>();
+                        foreach (var service in atlasServerServices)
                         {
-                            _discoveredServicesList.Add(wrapper);
+                            Uri serviceUri = service.Address.Uri;
+                            serviceWrapperList.Add(new ServiceWrapperViewModel { ServerName = serviceUri.Host, Port = serviceUri.Port });
+                        }
+
+                        //test connections
+                        TestConnections(serviceWrapperList, progressDialogVm);
+
+                        IOrderedEnumerable<Service> alServiceOffered = ViewModelLocator.MainStatic.Proxy.GetServices().SelectMany(s => s.Services).OrderBy(s => s.Server.ServerName + " " + s.Name);
+                        foreach (ServiceWrapperViewModel wrapper in serviceWrapperList)
+                        {
+                            // Id stays Guid.Empty when the connection failed, so unreachable endpoints
+                            // are dropped here. Services whose Id the main proxy already lists are
+                            // skipped, so already registered services never reappear.
+                            if (!wrapper.Id.Equals(Guid.Empty) && !alServiceOffered.Any(s => s.Id == wrapper.Id))
+                            {
+                                _discoveredServicesList.Add(wrapper);
+                            }
                         }
                     }
-
-                    // The progress dialog and the wait cursor are released only on this path. If
-                    // the continuation throws before this point, both stay active.
-                    progressDialogVm.Close();
-                    cursor.Dispose();
+                    finally
+                    {
+                        // The progress dialog and the wait cursor are released here, even if the
+                        // continuation throws.
+                        progressDialogVm.Close();
+                        cursor.Dispose();
+                    }
                 }, ViewModelLocator.MainStatic.TaskScheduler);
             });
         }
