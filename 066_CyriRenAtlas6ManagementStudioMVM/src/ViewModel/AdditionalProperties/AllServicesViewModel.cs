@@ -64,7 +64,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
             {
                 lock (_atlasServices)
                 {
-                    foreach (Service service in services)
+                    foreach (Service service in services.Where(s=>s.DataPlatform!=DataPlatform.VirtualDataPortAdmin))
                     {
                         AtlasServiceViewModel newServiceVm = new AtlasServiceViewModel(service, null);
                         AtlasServiceViewModel existingServiceVm = _atlasServices.FirstOrDefault(s => s.Id == service.Id);
