@@ -224,7 +224,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
             // A port that does not parse becomes 0, so it can only match a service whose port is
             // 0.
             Int32.TryParse(user.ServerPort, out userPort);
-            return user.ServerName == _service.Server.ServerName && userPort == _service.Port;
+            return _service.Server != null && user.ServerName == _service.Server.ServerName && userPort == _service.Port;
         }
 
         public override string ToString()
@@ -388,9 +388,10 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
                 if (_service.Port != value)
                 {
                     _service.Port = value;
-                    // Keeps the config page's string copy of the port in step; _serviceConfig must
-                    // not be null here.
-                    _serviceConfig.ServicePort = Port.ToString();
+                    // Keeps the config page's string copy of the port in step when a config page
+                    // is present.
+                    if (_serviceConfig != null)
+                        _serviceConfig.ServicePort = Port.ToString();
                     RaisePropertyChanged(() => Port);
                 }
             }
@@ -408,7 +409,9 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
                 {
                     // The service and the config page are updated together so the two never
                     // disagree.
-                    _serviceConfig.LoggingEnabled = _service.EnableLogging = value;
+                    _service.EnableLogging = value;
+                    if (_serviceConfig != null)
+                        _serviceConfig.LoggingEnabled = value;
                     RaisePropertyChanged(() => EnableLogging);
                 }
             }
@@ -424,7 +427,9 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
             {
                 if (_service.EnableUpload != value)
                 {
-                    _serviceConfig.UploadEnabled = _service.EnableUpload = value;
+                    _service.EnableUpload = value;
+                    if (_serviceConfig != null)
+                        _serviceConfig.UploadEnabled = value;
                     RaisePropertyChanged(() => EnableUpload);
                 }
             }
@@ -697,7 +702,9 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
             {
                 if (_service.AuthenticationRequired != value)
                 {
-                    _serviceConfig.AuthenticationRequired = _service.AuthenticationRequired = value;
+                    _service.AuthenticationRequired = value;
+                    if (_serviceConfig != null)
+                        _serviceConfig.AuthenticationRequired = value;
                     RaisePropertyChanged(() => AuthenticationRequired);
                 }
             }
@@ -713,7 +720,9 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
             {
                 if (_service.SaveCache != value)
                 {
-                    _serviceConfig.SaveCache = _service.SaveCache = value;
+                    _service.SaveCache = value;
+                    if (_serviceConfig != null)
+                        _serviceConfig.SaveCache = value;
                     RaisePropertyChanged(() => SaveCache);
                 }
             }
