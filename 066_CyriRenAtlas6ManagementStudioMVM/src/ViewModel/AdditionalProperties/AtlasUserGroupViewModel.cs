@@ -38,13 +38,19 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
                         UserViewModelList.Clear();
                         // The view-model list and the model's Users are cleared and refilled in
                         // the same loop, so after a matching message both hold the same users in
-                        // the message's order.
-                        UserGroup.Users.Clear();
+                        // the message's order; a null Users on the model is left null.
+                        if (null != UserGroup.Users)
+                        {
+                            UserGroup.Users.Clear();
+                        }
 
                         foreach (var user in r.Users)
                         {
                             UserViewModelList.Add(new UserViewModel(user));
-                            UserGroup.Users.Add(user);
+                            if (null != UserGroup.Users)
+                            {
+                                UserGroup.Users.Add(user);
+                            }
                         }
                     }
                 });
