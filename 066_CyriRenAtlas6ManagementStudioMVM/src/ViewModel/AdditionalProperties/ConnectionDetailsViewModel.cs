@@ -413,9 +413,11 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
                         {
                             if (WpfMessageBoxHelper.ShowResult(string.Format("{0} is currently connected to the Management Service\r\n\r\nDo you want to take over the session?", clientSessionId), "Alert", MessageBoxButtonEnum.YesNo, MessageBoxImageEnum.Question) == MessageBoxResultEnum.No)
                             {
-                                // Declining leaves _proxy assigned to the open proxy, so
-                                // IsConnected reads true from here on even though this returns
+                                // Declining closes and clears the proxy, so IsConnected reads
                                 // false. The finally block still clears OverrideCantConnect.
+                                ((ResilientProxy<ManagementClient, IManagementService>)_proxy).CloseProxy();
+                                _proxy = null;
+                                IsConnected = false;
                                 return false;
                             }
 
