@@ -71,7 +71,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
 
         private void ConnectOrDisconnect()
         {
-            if (IsConnected)
+            if (IsConnected && !_testConnectionOnly)
             {
                 _connectionDetailsVm.Disconnect();
             }
@@ -79,7 +79,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
             {
                 if (_testConnectionOnly)
                 {
-                    if (TestConnect())
+                    if (TestConnect() && LastTestConnectionOk)
                     {
                         Shared.WpfMessageBoxHelper.Show("Success!", "Info", Shared.MessageBoxButtonEnum.OK, Shared.MessageBoxImageEnum.Information);
                     }
