@@ -90,11 +90,17 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
             lock (_refreshingPageLockObj)
             {
                 _isRefreshingPage = true;
-                // Keeping the cache lets a grouping switch or page activation reuse the last
-                // build; only changes to connection or services need to discard it.
-                if (deleteCache) { _svcGroupsCache = null; }
-                AtlasServiceGroups = null;
-                _isRefreshingPage = false;
+                try
+                {
+                    // Keeping the cache lets a grouping switch or page activation reuse the last
+                    // build; only changes to connection or services need to discard it.
+                    if (deleteCache) { _svcGroupsCache = null; }
+                    AtlasServiceGroups = null;
+                }
+                finally
+                {
+                    _isRefreshingPage = false;
+                }
             }
         }
 
