@@ -66,8 +66,11 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
                     // an extension is kept.
                     if (!Path.HasExtension(_selectedFilename))
                     {
-                        _selectedFilename += ".zip";
+                        SelectedFilename = _selectedFilename + ".zip";
                     }
+                }
+                if (_selectedFile == null)
+                {
                     // A name matching no existing set becomes a new set, which sets SelectedFile
                     // and through it SelectedFilename.
                     SelectedFile = new ArchiveFileSet(_selectedFilename);
@@ -118,10 +121,14 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
                 {
                     _selectedFilename = value;
 
-                    // Setting SelectedFile from here does not loop back, because its setter
-                    // assigns the same filename and the equality check stops it.
+                    // The selected file is set through its field, so its setter does not write
+                    // the filename back and the typed name is kept.
                     var selectedFile = _existingBackupFiles.FirstOrDefault(f => f.Filename == _selectedFilename);
-                    SelectedFile = selectedFile;
+                    if (_selectedFile != selectedFile)
+                    {
+                        _selectedFile = selectedFile;
+                        RaisePropertyChanged(() => SelectedFile);
+                    }
 
                     RaisePropertyChanged(() => SelectedFilename);
                 }
