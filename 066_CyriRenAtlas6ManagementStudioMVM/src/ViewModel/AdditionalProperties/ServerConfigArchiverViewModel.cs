@@ -86,10 +86,11 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
             {
                 AtlasEventLog.Write("Unexpected exception", e, EventLogEntryType.Error);
                 MessengerInstance.Send(new NotificationMessage<Exception>(e, "Unexpected exception"), Constants.MessageToken.Error);
+                return;
             }
 
-            // The window closes and the success box is shown even after an exception has been
-            // reported.
+            // The window closes and the success box is shown only after the backup call
+            // succeeded.
             MessengerInstance.Send(true, Constants.MessageToken.CloseModalWindow);
             WpfMessageBoxHelper.ShowResult("The config files were successfully archived", "Info", MessageBoxButtonEnum.OK, MessageBoxImageEnum.Information, null, false);
         }
@@ -112,9 +113,10 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
             {
                 AtlasEventLog.Write("Unexpected exception", e, EventLogEntryType.Error);
                 MessengerInstance.Send(new NotificationMessage<Exception>(e, "Unexpected exception"), Constants.MessageToken.Error);
+                return;
             }
 
-	        // As in backup, this runs after a caught failure as well.
+	        // As in backup, this runs only after the restore call succeeded.
 	        MessengerInstance.Send(true, Constants.MessageToken.CloseModalWindow);
 	        if (WpfMessageBoxHelper.ShowResult("The config files were successfully restored but to take effect the Management service must be restarted...do you want to do it now?",
 		        "Info", MessageBoxButtonEnum.YesNo,
