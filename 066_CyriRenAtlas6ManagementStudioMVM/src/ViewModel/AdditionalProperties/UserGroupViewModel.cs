@@ -46,12 +46,14 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
                         if (theUserGroup != null)
                         {
                             _userGroup = theUserGroup;
-                            // Unlike the other commands, this dereferences the tree node directly,
-                            // so a refresh that finds a match needs a node.
-                            _userGroupTreeNodeVm.UserViewModelList.Clear();
-                            foreach (var user in _userGroup.Users)
+                            // The tree node is optional, so its user list is only rebuilt when a node exists.
+                            if (_userGroupTreeNodeVm != null)
                             {
-                                _userGroupTreeNodeVm.UserViewModelList.Add(new UserViewModel(user));
+                                _userGroupTreeNodeVm.UserViewModelList.Clear();
+                                foreach (var user in _userGroup.Users)
+                                {
+                                    _userGroupTreeNodeVm.UserViewModelList.Add(new UserViewModel(user));
+                                }
                             }
                         }
                     }
@@ -215,9 +217,10 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
             }
             catch (Exception exc)
             {
-                // A failed save is reported but does not stop the folder rename or the local
-                // update below.
+                // A failed save is reported and skips the folder rename and the local update
+                // below.
                 MessengerInstance.Send(new NotificationMessage<Exception>(exc, "Error saving settings to the server"), Constants.MessageToken.Error);
+                return;
             }
             // may be null if running in the unit tests
             if (!MainViewModel.IsRunningUnitTest)
