@@ -150,9 +150,9 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
                 return;
             }
 
-            // Uniqueness is checked only for new groups. The comparison is exact and
+            // Uniqueness is checked for new groups and for renamed groups. The comparison is exact and
             // case-sensitive, so "sales" and "Sales" are both accepted.
-            if (_isNewGroup)
+            if (_isNewGroup || UserGroupSettings.Name != _userGroupVm.Name)
             {
                 var userGroups = GetUserGroups();
                 if (userGroups != null)
