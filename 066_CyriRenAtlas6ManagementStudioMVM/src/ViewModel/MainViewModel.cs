@@ -403,6 +403,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel
 
                 try
                 {
+                    _adDomainList.Clear();
                     _adDomainList.AddRange(AdDomain.GetLocalAdDomains());
 
                     #region Get Trust External Domains
