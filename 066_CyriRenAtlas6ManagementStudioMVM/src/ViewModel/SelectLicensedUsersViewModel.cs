@@ -220,7 +220,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel
                         UserLicenseAllocationViewModelWrapper userLicAllocVmWrapper;
                         // With no directory map (error or cancel), userVm stays null. Such rows
                         // cannot be checked and are shown red with a tooltip.
-                        if (adUserMap != null)
+                        if (adUserMap != null && userLicAllocVm.AllocatedTo != null)
                         {
                             // The map lookup uses AllocatedTo as the key exactly as stored in the
                             // license allocation.
@@ -566,7 +566,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel
 
         public string Domain
         {
-            get { return _userVm.DomainName;}
+            get { return _userVm != null ? _userVm.DomainName : null;}
         }
 
         public string DisplayName
