@@ -150,9 +150,9 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel
             {
                 try
                 {
-                    // Only rows currently shown and checked are returned, so checked users hidden
-                    // by the "not selected" view are not passed to the callback.
-                    var udate = _obserableFilteredUsersList.Where(r => r.IsChecked).Select(r => r.UserVm).ToList();
+                    // Every checked row in the full result list is returned, whether or not the
+                    // current view shows it.
+                    var udate = _filteredUsersList.Where(r => r.IsChecked).Select(r => r.UserVm).ToList();
                     var sn = _okCallback(udate,_contextObject, _selectedUserGroup, _activateNowChecked);
                     // The modal closes only when the callback reports success; on false it stays
                     // open for another attempt.
