@@ -1116,10 +1116,10 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.LicensingM
               {
                 MessengerInstance.Send(new List<UserViewModel>() { userVm }, Constants.MessageToken.UpdateAllocatedAdUsers);
               }
-              else
+              else if (errorMessages.Length == 0)
               {
                 // Returning here still disposes the wait cursor through the finally block. It
-                // skips the refresh and the error message.
+                // skips the refresh when there is no error text to report.
                 return;
               }
             }
