@@ -80,7 +80,10 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager
 				Constants.MessageToken.DisconnectedFromManagementService,
 				msg =>
 				{
-					_onlineUsersList = null;
+					lock (_onlineUsersListLock)
+					{
+						_onlineUsersList = null;
+					}
 				});
 
 			MessengerInstance.Register<ConnectionDetailsViewModel>(
@@ -167,10 +170,10 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager
 				{
 					_onlineUsersList.Clear();
 				}
-			}
 
-			// This line runs after the lock has been released.
-			_onlineUsersList.AddRange(userList);
+				// This line runs while the lock is still held.
+				_onlineUsersList.AddRange(userList);
+			}
 		}
 
 		private List<User> GetOnlineUsers()
