@@ -45,9 +45,9 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.ServiceIns
         private object ServiceConfigUpdate(CyriRen.Atlas6.Common.PCL.DataPlatform dataPlatform)
         {
             ServiceConfig = ServiceConfigFactory.Create(dataPlatform);
-            // Needs a non-null Server; the wizard allows a null server node, which would fail
-            // here.
-            ServiceConfig.ServerName = Server.ServerName;
+            // The wizard allows a null server node; the server name is only set when one is present.
+            if (Server != null)
+                ServiceConfig.ServerName = Server.ServerName;
             return null;
         }
 
