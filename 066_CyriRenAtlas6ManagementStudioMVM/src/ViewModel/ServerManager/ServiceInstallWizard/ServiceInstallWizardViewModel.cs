@@ -51,9 +51,12 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager.ServiceIns
 
         public void InstallService()
         {
-            // Rewrites a localhost name to the machine name on both the tree node and the config
-            // before the install message is sent.
-            _serverTreeNodeVm.ServerName = ServiceConfigViewModel.ServerName = ServerUtil.LocalhostToMachinename(_serverTreeNodeVm.ServerName);
+            // Rewrites a localhost name to the machine name on the tree node, when there is one, and
+            // the config before the install message is sent.
+            if (_serverTreeNodeVm != null)
+                _serverTreeNodeVm.ServerName = ServiceConfigViewModel.ServerName = ServerUtil.LocalhostToMachinename(_serverTreeNodeVm.ServerName);
+            else
+                ServiceConfigViewModel.ServerName = ServerUtil.LocalhostToMachinename(ServiceConfigViewModel.ServerName);
             var dataGroup = CyriRen.Atlas6.Common.DataPlatforms.DataPlatformGroup(ServiceConfigViewModel.DataPlatform);
             // Upload is only turned on for the Atlas v3 and v4 families; other platforms keep the
             // value from their config.
