@@ -27,9 +27,10 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig
             {
                 var service = new AxService();
                 service.BackendServerName = this.AXServerName ?? string.Empty;
-                // int.Parse throws if the stored port is not numeric. The setter below keeps only
+                // A stored port that is missing or not numeric gives 0. The setter below keeps only
                 // parseable text, but the config can be filled from elsewhere.
-                service.BackendPort = this.AXPortNumber != null ? int.Parse(this.AXPortNumber) : 0;
+                int port;
+                service.BackendPort = int.TryParse(this.AXPortNumber, out port) ? port : 0;
                 return service;
             }
         }
