@@ -77,9 +77,9 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig
 
         public bool EnabledDatabaseName
         {
-            // Only these platforms show the name field, while more of them require a name to count
-            // as valid.
-            get { return DataPlatform == DataPlatform.MsSql || DataPlatform == DataPlatform.FaDb || DataPlatform == DataPlatform.Excel; }
+            // Only these platforms show the name field, which covers every platform that requires a
+            // name to count as valid.
+            get { return DataPlatform == DataPlatform.MsSql || DataPlatform == DataPlatform.MsSqlExpress || DataPlatform == DataPlatform.MySql || DataPlatform == DataPlatform.SapHana || DataPlatform == DataPlatform.PostgreSql || DataPlatform == DataPlatform.OLAP2008 || DataPlatform == DataPlatform.OLAP2012 || DataPlatform == DataPlatform.OLAP2014 || DataPlatform == DataPlatform.OLAP2016 || DataPlatform == DataPlatform.FaDb || DataPlatform == DataPlatform.Excel; }
         }
 
         public string DBServerName
