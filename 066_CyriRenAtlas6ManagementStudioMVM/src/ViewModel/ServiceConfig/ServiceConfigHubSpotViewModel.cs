@@ -13,8 +13,8 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig
     public class ServiceConfigHubSpotViewModel : ServiceConfigViewModel, IServiceConfigHubSpotViewModel, IDataErrorInfo
 	{
 	    /// <summary>
-	    /// Caches of the hour and minute parts; once set they are not re-read from the config, so
-	    /// DailyRefreshTime set elsewhere does not refresh them while they hold a value.
+	    /// Caches of the hour and minute parts; setting DailyRefreshTime to a time other than the
+	    /// one they make up clears them so they are read again from the config.
 	    /// </summary>
 	    private string _dailyRefreshHour;
 	    private string _dailyRefreshMinute;
@@ -57,8 +57,14 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig
 	        set
 	        {
 	            this.ServiceConfig.DailyRefreshTime = value;
-                // Hour and minute are raised too, so bindings re-read them; their cached parts
-                // stay as they are unless empty.
+                // The hour and minute setters write the time their parts make up, which keeps the
+                // caches; any other time clears them.
+                if (value != $"{_dailyRefreshHour}:{_dailyRefreshMinute}")
+                {
+                    _dailyRefreshHour = null;
+                    _dailyRefreshMinute = null;
+                }
+                // Hour and minute are raised too, so bindings re-read them.
                 this.RaisePropertyChanged(() => this.DailyRefreshTime);
                 this.RaisePropertyChanged(() => this.DailyRefreshHour);
                 this.RaisePropertyChanged(() => this.DailyRefreshMinute);
