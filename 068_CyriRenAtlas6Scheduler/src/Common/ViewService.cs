@@ -462,10 +462,8 @@ namespace CyriRen.Atlas6.Scheduler.Common {
 
             foreach (var file in source.GetFiles("*", SearchOption.AllDirectories)) {
                 if (file.DirectoryName != null) {
-                    // Takes the path after the file's own directory, which is just the file name.
-                    // Files from nested folders therefore all land flat in target, and same-named
-                    // files overwrite one another.
-                    var path = file.FullName.Substring(file.DirectoryName.Length + 1);
+                    // Takes the path relative to source, so nested folders are kept under target.
+                    var path = file.FullName.Substring(source.FullName.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).Length + 1);
                     var newFile = new FileInfo(Path.Combine(target.FullName, path));
                     if (newFile.Directory?.Exists == false)
                         newFile.Directory?.Create();
