@@ -261,6 +261,8 @@ namespace CyriRen.Atlas6.Scheduler.MVM.MVM.ProfileManager
                     newProfile.Title = newTitle;
                     WorkingProfilesCollection.Add(newProfile);
                     SelectedProfile = newProfile;
+                    SelectedProfile.IsModified = WorkingProfile.IsModified = true;
+                    SelectedProfile.IsNew = WorkingProfile.IsNew = true;
                 }
                 catch (Exception ex)
                 {
@@ -435,7 +437,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.MVM.ProfileManager
                     // The scheduler collection is rebuilt from the working list so that it takes
                     // on the new order.
                     SchedulerProfileCollection.Clear();
-                    SchedulerProfileCollection.AddRange(WorkingProfilesCollection);
+                    SchedulerProfileCollection.AddRange(WorkingProfilesCollection.Where(p => !p.IsNew));
                 }
                 catch (Exception ex)
                 {
