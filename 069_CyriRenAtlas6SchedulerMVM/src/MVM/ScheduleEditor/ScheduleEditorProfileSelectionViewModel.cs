@@ -72,10 +72,10 @@ namespace CyriRen.Atlas6.Scheduler.MVM.MVM.ScheduleEditor
                 // edits.
                 if (Set(() => IsCustomOutputLocation, ref _isCustomOutputLocation, value))
                 {
-                    if (value)
+                    if (value && SelectedProfile != null)
                     {
-                        // Switching on seeds the editor with the selected profile's location; this
-                        // assumes a profile is selected.
+                        // Switching on seeds the editor with the selected profile's location, when
+                        // a profile is selected.
                         LocationEditor.Location.CopyFrom(SelectedProfile.Location);
                     }
                 }
