@@ -37,11 +37,11 @@ namespace CyriRen.Atlas6.Scheduler.MVM.MVM.TriggerEditor.Components
             {
                 // Only the first copied day is kept; from a multi-day selection of Tuesday and
                 // Saturday, Tuesday wins if it comes first in that list.
-                SelectedDayOfWeek = DayOfWeekList.First(item => item.Value == selectedDays.First());
+                OnDaySelectionChanged(DayOfWeekList.First(item => item.Value == selectedDays.First()));
             }
             else
             {
-                SelectedDayOfWeek = DayOfWeekList.First();
+                OnDaySelectionChanged(DayOfWeekList.First());
             }
         }
         public DayOfWeekViewModel SelectedDayOfWeek 
@@ -62,7 +62,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.MVM.TriggerEditor.Components
         {
             // An empty DaysOfWeek loads as Monday; with several days only the first is used.
             var dayOfWeekModel = trigger.DaysOfWeek.Any() ? trigger.DaysOfWeek.First() : DayOfWeek.Monday;
-            SelectedDayOfWeek = DayOfWeekList.First(item => item.Value == dayOfWeekModel);
+            OnDaySelectionChanged(DayOfWeekList.First(item => item.Value == dayOfWeekModel));
         }
 
         public override string GetError()
