@@ -195,7 +195,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.MVM.WorkbookDetails
             }
         }
 
-        private IList<WorkbookViewModel> Workbooks { get; set; }
+        private IList<WorkbookViewModel> Workbooks { get; set; } = new List<WorkbookViewModel>();
 
         /// <summary>
         /// Design-time constructor with a one-workbook list, so next and previous stay disabled.
