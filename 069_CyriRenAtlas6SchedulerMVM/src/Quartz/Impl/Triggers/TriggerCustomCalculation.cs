@@ -126,6 +126,10 @@ namespace Quartz.Impl.Triggers
 					break;
 			}
 			this.Trigger.MakeHourAdjustmentIfNeededExt(ref sTime, hour); 
+			if (!ignoreEndTime && sTime > endTime)
+			{
+				return null;
+			}
 			return sTime;
 		}
 
@@ -252,13 +256,13 @@ namespace Quartz.Impl.Triggers
 			var wom = this.Trigger.Extended.WeekOfMonth.Value;
 			var dayOfWeeks = this.Trigger.Extended.DayOfWeeks;
 
-			// Every matching date is indexed from the start month, and only every
-			// RepeatInterval-th match is kept. With an interval of 2, the 1st, 3rd, 5th… matches
-			// remain. First throws if nothing qualifies.
+			// Every matching date is indexed by its month count from the start month, and only
+			// matches in every RepeatInterval-th month are kept. With an interval of 2, matches in
+			// the 1st, 3rd, 5th… months remain. First throws if nothing qualifies.
 			sTime =
 				EnumerateDayOfWeeks(SetDay(sTime, 1), dayOfWeeks)
 				.Where(date => IsWeekOfMonth(date, wom))
-				.Select( ((date,index) => new {date, index }))
+				.Select(date => new { date, index = (date.Year - sTime.Year) * 12 + date.Month - sTime.Month })
 				.Where(pair => pair.index % this.Trigger.RepeatInterval == 0)
 				.Select(pair => pair.date)
 				.Where(date => date.UtcDateTime >= afterTime.Value.UtcDateTime).First();
@@ -271,9 +275,9 @@ namespace Quartz.Impl.Triggers
 			sTime=EnumerateDayOfWeeks(sTime, this.Trigger.Extended.DayOfWeeks)
 				.Where(date =>
 				{
-					// Week numbers count seven-day blocks from January 1st, not calendar weeks.
-					var diff = (date.DayOfYear - 1) / 7;
-					var diff2 = (sTime.DayOfYear - 1) / 7;
+					// Week numbers count seven-day blocks from January 1st of the start year, not calendar weeks.
+					var diff = (date.Date - new DateTime(sTime.Year, 1, 1)).Days / 7;
+					var diff2 = (sTime.Date - new DateTime(sTime.Year, 1, 1)).Days / 7;
 					return (diff - diff2) % this.Trigger.RepeatInterval == 0;
 				}).Where(date => date >= afterTime).FirstOrDefault(value => true);
 			return sTime;
