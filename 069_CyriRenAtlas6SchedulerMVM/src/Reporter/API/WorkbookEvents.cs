@@ -101,7 +101,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Reporter.API
                             // Worked example: range rows 5-10 (6 rows), delete 3 rows at row 5.
                             // finalRow = 7, 3 rows intersect, and the range shrinks to 3 rows.
                             int finalRow = row + numRows - 1;
-                            int numRowsIntersected = finalRow - asposeRange.Top + 1;
+                            int numRowsIntersected = Math.Min(finalRow, asposeRange.Bottom) - row + 1;
                             int rowCount = range.RowCount - numRowsIntersected;
                             // Every row of the range was deleted, so nothing remains to track.
                             if (rowCount <= 0)
@@ -213,8 +213,14 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Reporter.API
                     {
                         if (asposeRange.Top <= startRow && asposeRange.Bottom >= startRow)
                         {
-                            // The range contains startRow, so it shrinks by numRows.
-                            range = Resize(range, numRows: asposeRange.RowCount - numRows);
+                            // The range contains startRow, so it loses the shifted rows that fall inside it.
+                            int rowCount = asposeRange.RowCount - (Math.Min(endRow, asposeRange.Bottom) - startRow + 1);
+                            if (rowCount <= 0)
+                            {
+                                WeakRanges.Remove(weak.Reference);
+                                continue;
+                            }
+                            range = Resize(range, numRows: rowCount);
                         }
                         else if (asposeRange.Top >= startRow)
                         {
@@ -311,7 +317,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Reporter.API
                             // Worked example: columns 3-8 (6 columns), delete 2 columns at 3.
                             // finalColumn = 4, 2 columns intersect, and the range keeps 4 columns.
                             int finalColumn = column + numColumns - 1;
-                            int numColumnsIntersected = finalColumn - asposeRange.Left + 1;
+                            int numColumnsIntersected = Math.Min(finalColumn, asposeRange.Right) - column + 1;
                             int columnCount = range.ColumnCount - numColumnsIntersected;
                             if (columnCount <= 0)
                             {
@@ -322,11 +328,19 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Reporter.API
                                 range = Resize(range, numColumns: columnCount);
                             }
                         }
-                        // Unlike row deletion, the new left edge is not checked here before the
+                        // As with row deletion, the new left edge is checked here before the
                         // offset.
                         if (column < asposeRange.Left)
                         {
-                            range = Offset(range, columnOffset: -numColumns);
+                            int newLeft = asposeRange.Left - numColumns;
+                            if (newLeft <= 0)
+                            {
+                                isRemove = true;
+                            }
+                            else
+                            {
+                                range = Offset(range, columnOffset: -numColumns);
+                            }
                         }
                     }
 
