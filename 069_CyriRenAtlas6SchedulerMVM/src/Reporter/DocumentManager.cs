@@ -29,10 +29,10 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Reporter
             using (var spreadSheetDocument = SpreadsheetDocument.Open(file.FullName, false))
             {
                 // Entries that fail to deserialize come back as null from Util.Deserialize and
-                // stay in these lists.
-                this.Projects = FindParts(spreadSheetDocument.WorkbookPart.CustomXmlParts.ToList(), "/g:AtlasProjectEntry").Select(cxp => Util.Deserialize<AtlasProjectEntry>(cxp.GetStream())).ToList();
-                this.QueryEntries = FindParts(spreadSheetDocument.WorkbookPart.CustomXmlParts.ToList(), "/g:AtlasQueryEntry").Select(cxp => Util.Deserialize<AtlasQueryEntry>(cxp.GetStream())).ToList();
-                this.Parameters = FindParts(spreadSheetDocument.WorkbookPart.CustomXmlParts.ToList(), "/g:DocumentParameter").Select(cxp => Util.Deserialize<DocumentParameter>(cxp.GetStream())).ToList();
+                // are left out of these lists.
+                this.Projects = FindParts(spreadSheetDocument.WorkbookPart.CustomXmlParts.ToList(), "/g:AtlasProjectEntry").Select(cxp => Util.Deserialize<AtlasProjectEntry>(cxp.GetStream())).Where(e => e != null).ToList();
+                this.QueryEntries = FindParts(spreadSheetDocument.WorkbookPart.CustomXmlParts.ToList(), "/g:AtlasQueryEntry").Select(cxp => Util.Deserialize<AtlasQueryEntry>(cxp.GetStream())).Where(e => e != null).ToList();
+                this.Parameters = FindParts(spreadSheetDocument.WorkbookPart.CustomXmlParts.ToList(), "/g:DocumentParameter").Select(cxp => Util.Deserialize<DocumentParameter>(cxp.GetStream())).Where(e => e != null).ToList();
             }
         }
 
