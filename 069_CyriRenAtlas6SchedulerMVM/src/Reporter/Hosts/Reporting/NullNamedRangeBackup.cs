@@ -73,10 +73,10 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Reporter.Hosts.Reporting
                             var namedObject = Workbook.Worksheets.Names[name];
                             if (namedObject != null)
                             {
-                                // Brackets in a column name are escaped with a single quote so the
+                                // Apostrophes, hashes and brackets in a column name are escaped with a single quote so the
                                 // structured reference stays parseable, e.g. "A[1]" becomes
                                 // "A'[1']".
-                                namedObject.RefersTo = string.Format("={0}[{1}]", asposePivotListObject.Name, column.Name.Replace("[", "'[").Replace("]", "']"));
+                                namedObject.RefersTo = string.Format("={0}[{1}]", asposePivotListObject.Name, column.Name.Replace("'", "''").Replace("#", "'#").Replace("[", "'[").Replace("]", "']"));
                             }
                         }
                         catch (Exception e)
