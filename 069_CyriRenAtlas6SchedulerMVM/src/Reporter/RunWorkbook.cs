@@ -358,7 +358,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Reporter
                     var atlasFormulaFound = false;
                     // This value is passed into each rewrite and updated by it, so the value
                     // written with the formula is the one left by the last rewrite in the loop.
-                    object cellValue = 0;
+                    object cellValue = cell.Cell.Value;
                     if (atlasFormulas.Any())
                     {
                         var formulaRange = AsposeRange.Create(cell.Cell, Workbook.Workbook, Workbook.WorkbookEvents);
