@@ -211,7 +211,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Reporter
 
                 if (value != null)
                 {
-                    if (IsDateColumn(cell))
+                    if (IsDateColumn(value))
                     {
                         dataType = "DateTime";
                     }
