@@ -75,7 +75,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler.Home
                                     select new UpcomingJobItemViewModel(job));
 
                 // update the relative times displayed for history items
-                lock (History)
+                lock (HistorySync)
                 {
                     foreach (var historyItem in this.History)
                     {
@@ -271,7 +271,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler.Home
         /// </summary>
         public void AddHistory(HistoryItemBaseViewModel item)
         {
-            lock (History)
+            lock (HistorySync)
             {
                 History.Insert(0, item);
             }
