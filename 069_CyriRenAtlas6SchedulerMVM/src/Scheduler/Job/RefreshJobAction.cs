@@ -39,9 +39,9 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler.Job
         public bool CanExecute()
         {
             // Runs only when the job is idle, has workbooks and a profile, and any scheduler
-            // client reports Ready. A null Scheduler passes this check.
+            // client reports Ready. A null Scheduler fails this check.
             return !Job.IsJobRunning && Job.Workbooks.Any() &&
-                   (Job.Scheduler == null || Job.Scheduler.ClientStatus == ServiceStatus.Ready) && 
+                   (Job.Scheduler != null && Job.Scheduler.ClientStatus == ServiceStatus.Ready) && 
                    Job.Profile != null;
         }
     }
