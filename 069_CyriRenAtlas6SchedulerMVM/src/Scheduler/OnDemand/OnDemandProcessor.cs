@@ -29,8 +29,8 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler.OnDemand
             DeleteWorkbooksAction = new DeleteWorkbooksAction(this);
 
             // Enable multithreading access
-            BindingOperations.EnableCollectionSynchronization(CompletedWorkbooks, CollectionSync);
-            BindingOperations.EnableCollectionSynchronization(RunningWorkbooks, CollectionSync);
+            BindingOperations.EnableCollectionSynchronization(CompletedWorkbooks, SyncRoot);
+            BindingOperations.EnableCollectionSynchronization(RunningWorkbooks, SyncRoot);
 
             // Register collection changed event
             CollectionChangedEventManager.AddHandler(RunningWorkbooks, OnWorkbookCollectionChanged);
