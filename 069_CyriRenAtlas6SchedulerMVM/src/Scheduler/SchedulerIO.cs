@@ -475,7 +475,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
 
                 // The file is named by job title, not Id. Two jobs with the same title therefore
                 // overwrite one log file, and LoadLogs keeps only the last one written.
-                string fileName = string.Format("{0}.{1}", job.Title, LOG_FILE_EXTENSION);
+                string fileName = string.Format("{0}.{1}", SanitizeFileName(job.Title ?? string.Empty), LOG_FILE_EXTENSION);
 
                 string file = Path.Combine(LogsDirectory.FullName, fileName);
 
