@@ -255,9 +255,10 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX.AotGenerator
                         {
                             if (!enumField.Attributes.ContainsKey("EnumValue"))
                             {
-                                // Without an explicit EnumValue the position is used, and Id keeps
-                                // its default because it is not set here.
+                                // Without an explicit EnumValue the position is used for both
+                                // EnumValue and Id.
                                 enumField.Attributes["EnumValue"] = i.ToString();
+                                enumField.Id = i;
                             }
 
                             if (!enumField.Attributes.ContainsKey("Label"))
