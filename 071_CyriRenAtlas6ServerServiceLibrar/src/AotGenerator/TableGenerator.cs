@@ -455,7 +455,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX.AotGenerator
         /// <summary>
         /// Builds a synthetic system field with Id 0 whose Label and HelpText are just its name,
         /// with the label id kept in the Raw entries. The type comes from the name: dates,
-        /// date-times and CreatedTime get their own types, and every other name is typed String.
+        /// date-times and times get their own types, and every other name is typed String.
         /// </summary>
         private EntityField OptionalField(string attributeName, string rawLabel)
         {
@@ -474,7 +474,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX.AotGenerator
             {
                 field.Attributes.Add("Type", "DateTime");
             }
-            else if (attributeName == ("CreatedTime"))
+            else if (attributeName == ("ModifiedTime") || attributeName == ("CreatedTime"))
             {
                 field.Attributes.Add("Type", "Time");
             }
