@@ -326,9 +326,13 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
             // Each call re-runs the query and overwrites the entry for this company, so the
             // dictionary never serves an earlier result. It is static and shared across all
             // instances and sessions.
-            _totalAccountRecords[company] = axService.RunQuery(sessionId, GenerateMainAccountQuery(company, accountFilter));
+            var result = axService.RunQuery(sessionId, GenerateMainAccountQuery(company, accountFilter));
+            lock (_totalAccountRecords)
+            {
+                _totalAccountRecords[company] = result;
+            }
             
-            return _totalAccountRecords[company];
+            return result;
         }
 
         /// <summary>
