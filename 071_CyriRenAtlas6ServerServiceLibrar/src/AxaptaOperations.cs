@@ -474,7 +474,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
                     convertedValue = true;
                 }
 
-                if (field.Type != null && field.Type.Equals("Time"))
+                if (field.Type != null && field.Type.Equals("Time") && !fieldValue.Equals(string.Empty))
                 {
                     // time conversion
                     int timeValue = (int)(AtlasType.Time)fieldValue;
