@@ -280,11 +280,11 @@ namespace CyriRen.Atlas6.ClientServiceLibrary
             {
                 var resultArray = new List<string>();
                 // The company setting may hold several entries separated by commas. Each pass runs
-                // the same lookup, and duplicate ranges are dropped below.
+                // the lookup for one company, and duplicate ranges are dropped below.
                 var companies = _company.Split(',');
                 foreach (var axAndLegacy in companies)
                 {
-                    var axQueryResult = GetTotalAccounts(_axServerService, _sessionId, _company, ledgerTableFilter);
+                    var axQueryResult = GetTotalAccounts(_axServerService, _sessionId, axAndLegacy, ledgerTableFilter);
                     axQueryResult.InitReader();
                     while (axQueryResult.Read())
                     {
