@@ -32,9 +32,8 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
         {
             AxServerSession axsession = (AxServerSession)AtlasServerService.GetServerSession(sessionId);
 
-            // Locks AxObj itself, not AxaptaLock as the other methods do, so this call is not
-            // serialised against them.
-            lock (axsession.AxObj)
+            // Locks AxaptaLock as the other methods do, so this call is serialised against them.
+            lock (axsession.AxaptaLock)
             {
                 Microsoft.Dynamics.BusinessConnectorNet.Axapta axapta = axsession.AxObj;
 
