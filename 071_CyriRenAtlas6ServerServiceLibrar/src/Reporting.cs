@@ -130,57 +130,63 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
                          CompanyOperations.SetDataAreaId(query,companyDefaultGet);
                     }
                     
-                    // Read permission is checked against the company that is now active, which is
-                    // the switched one when a switch happened.
-                    if (CyriRen.Atlas6.ServerServiceLibrary.AX.Security.AxaptaSecurity.CanRead(axapta, serverSession, companyDefaultGet, query.PrimaryDataSource))
+                    try
                     {
-                        //Step 3 : Build aggregation table. if IsNeedAggregationTable is true it will produce rows which grouped by and it's aggregated value
-                        //such as SELECT INVOICEID, SUM(VALUE) FROM CUSTINVOICETRANS GROUP BY INVOICEID
-                        bool queryAggregateTable = query.HasAggregation();
-                        queryResult = new QueryResult(query);
-                        if (ApplysomeRule)
+                        // Read permission is checked against the company that is now active, which is
+                        // the switched one when a switch happened.
+                        if (CyriRen.Atlas6.ServerServiceLibrary.AX.Security.AxaptaSecurity.CanRead(axapta, serverSession, companyDefaultGet, query.PrimaryDataSource))
                         {
-                            QueryBuilderState queryBuilderState;
-                            using (AxaptaObject axqBuildDataSource = AxaptaOperations.GetQuery(axapta, query, query.PrimaryDataSource, queryAggregateTable, out queryBuilderState))
-                            {                                
-                                using (AxaptaObject axQueryRun = axapta.CreateAxaptaObject("QueryRun", axqBuildDataSource))
-                                {
-                                    // The version is compared here, while the expansion above used
-                                    // the data platform.
-                                    if (!query.IsCrossCompany(AtlasServerService.Version()))
+                            //Step 3 : Build aggregation table. if IsNeedAggregationTable is true it will produce rows which grouped by and it's aggregated value
+                            //such as SELECT INVOICEID, SUM(VALUE) FROM CUSTINVOICETRANS GROUP BY INVOICEID
+                            bool queryAggregateTable = query.HasAggregation();
+                            queryResult = new QueryResult(query);
+                            if (ApplysomeRule)
+                            {
+                                QueryBuilderState queryBuilderState;
+                                using (AxaptaObject axqBuildDataSource = AxaptaOperations.GetQuery(axapta, query, query.PrimaryDataSource, queryAggregateTable, out queryBuilderState))
+                                {                                
+                                    using (AxaptaObject axQueryRun = axapta.CreateAxaptaObject("QueryRun", axqBuildDataSource))
                                     {
-                                        foreach (KeyValuePair<string, FieldOutputField> outPutField in query.PrimaryDataSource.OutputFields)
+                                        // The version is compared here, while the expansion above used
+                                        // the data platform.
+                                        if (!query.IsCrossCompany(AtlasServerService.Version()))
                                         {
-
-                                            // Output fields found on the per-company clone are
-                                            // copied back onto the caller's query, so the merged
-                                            // result can address them.
-                                            if (!serverQuery.PrimaryDataSource.OutputFields.ContainsKey(outPutField.Key))
+                                            foreach (KeyValuePair<string, FieldOutputField> outPutField in query.PrimaryDataSource.OutputFields)
                                             {
-                                                var outputFieldClone = ObjectCopier.Clone(query.PrimaryDataSource.OutputFields[outPutField.Key]);
-                                                serverQuery.PrimaryDataSource.OutputFields.Add(outputFieldClone.Key, outputFieldClone);
+
+                                                // Output fields found on the per-company clone are
+                                                // copied back onto the caller's query, so the merged
+                                                // result can address them.
+                                                if (!serverQuery.PrimaryDataSource.OutputFields.ContainsKey(outPutField.Key))
+                                                {
+                                                    var outputFieldClone = ObjectCopier.Clone(query.PrimaryDataSource.OutputFields[outPutField.Key]);
+                                                    serverQuery.PrimaryDataSource.OutputFields.Add(outputFieldClone.Key, outputFieldClone);
+                                                }
+
                                             }
-
-                                        }
                                       
-                                    } 
+                                        } 
 
-                                    queryResult = (QueryResult)QueryResultExtractor.GenerateQueryResult(axapta, axQueryRun, query, queryAggregateTable, queryBuilderState);
-                                }
-                            }                           
+                                        queryResult = (QueryResult)QueryResultExtractor.GenerateQueryResult(axapta, axQueryRun, query, queryAggregateTable, queryBuilderState);
+                                    }
+                                }                           
+                            }
+                        }
+                        else
+                        {
+                            queryResult = new QueryResult(query); // Empty result due to LackingSecurityPrivilege
                         }
                     }
-                    else
+                    finally
                     {
-                        queryResult = new QueryResult(query); // Empty result due to LackingSecurityPrivilege
-                    }
-                    // Restores the previous default company so the session connection is left on
-                    // its original company for later calls.
-                    if (isNeedSetCompany)
-                    {
-                        using (AxaptaObject axAppl = axapta.GetObject("Appl"))
+                        // Restores the previous default company so the session connection is left on
+                        // its original company for later calls.
+                        if (isNeedSetCompany)
                         {
-                            axAppl.Call("setDefaultCompany", oldCompanyDefault);
+                            using (AxaptaObject axAppl = axapta.GetObject("Appl"))
+                            {
+                                axAppl.Call("setDefaultCompany", oldCompanyDefault);
+                            }
                         }
                     }
                    
