@@ -292,6 +292,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
                     retVal = 0;
                     break;
                 case "outerjoin":
+                    retVal = 1;
                     break;
                 default:
                     break;
