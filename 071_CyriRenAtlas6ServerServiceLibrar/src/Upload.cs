@@ -168,15 +168,24 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
                                     {
                                         transactionLog.AddWarningMessage(0, "Xpp exception. Using slower (but more accurate) deletion method.");
                                         transactionLog.AddWarningMessage(0, ex.StackTrace);
-                                        if (ignoreForeignKeysAndConstraints)
+                                        if (ignoreForeignKeysAndConstraints && transactionLogs.Count > 0)
                                         {
-                                            // abort transaction started so far
-                                            ax.TTSAbort();
-                                            // but restart the transaction since the upload will be committed later
-                                            ax.TTSBegin();
+                                            // the operations before this one were rolled back with the transaction, so the upload
+                                            // can't be committed as a whole any more
+                                            transactionLog.AddErrorMessage(0, ex.Message);
                                         }
+                                        else
+                                        {
+                                            if (ignoreForeignKeysAndConstraints)
+                                            {
+                                                // abort transaction started so far
+                                                ax.TTSAbort();
+                                                // but restart the transaction since the upload will be committed later
+                                                ax.TTSBegin();
+                                            }
 
-                                        AxaptaOperations.DeleteRecordAccurate(ax, result, transactionLog, ignoreForeignKeysAndConstraints);
+                                            AxaptaOperations.DeleteRecordAccurate(ax, result, transactionLog, ignoreForeignKeysAndConstraints);
+                                        }
                                     }
                                 }
                                 else
@@ -198,15 +207,24 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
                                     {
                                         transactionLog.AddWarningMessage(0, "Xpp exception. Using slower (but more accurate) deletion method.");
                                         transactionLog.AddWarningMessage(0, ex.StackTrace);
-                                        if (ignoreForeignKeysAndConstraints)
+                                        if (ignoreForeignKeysAndConstraints && transactionLogs.Count > 0)
                                         {
-                                            // abort transaction started so far
-                                            ax.TTSAbort();
-                                            // but restart the transaction since the upload will be committed later
-                                            ax.TTSBegin();
+                                            // the operations before this one were rolled back with the transaction, so the upload
+                                            // can't be committed as a whole any more
+                                            transactionLog.AddErrorMessage(0, ex.Message);
                                         }
+                                        else
+                                        {
+                                            if (ignoreForeignKeysAndConstraints)
+                                            {
+                                                // abort transaction started so far
+                                                ax.TTSAbort();
+                                                // but restart the transaction since the upload will be committed later
+                                                ax.TTSBegin();
+                                            }
 
-                                        AxaptaOperations.DeleteRecordAccurate(ax, result, transactionLog, ignoreForeignKeysAndConstraints);
+                                            AxaptaOperations.DeleteRecordAccurate(ax, result, transactionLog, ignoreForeignKeysAndConstraints);
+                                        }
                                     }
 
                                     if (transactionLog.ErrorMessages.Count == 0)
@@ -233,15 +251,24 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
                                     {
                                         transactionLog.AddWarningMessage(0, "Xpp exception. Using slower (but more accurate) update method.");
                                         transactionLog.AddWarningMessage(0, ex.StackTrace);
-                                        if (ignoreForeignKeysAndConstraints)
+                                        if (ignoreForeignKeysAndConstraints && transactionLogs.Count > 0)
                                         {
-                                            // abort transaction started so far
-                                            ax.TTSAbort();
-                                            // but restart the transaction since the upload will be committed later
-                                            ax.TTSBegin();
+                                            // the operations before this one were rolled back with the transaction, so the upload
+                                            // can't be committed as a whole any more
+                                            transactionLog.AddErrorMessage(0, ex.Message);
                                         }
+                                        else
+                                        {
+                                            if (ignoreForeignKeysAndConstraints)
+                                            {
+                                                // abort transaction started so far
+                                                ax.TTSAbort();
+                                                // but restart the transaction since the upload will be committed later
+                                                ax.TTSBegin();
+                                            }
 
-                                        AxaptaOperations.UpdateRecord(ax, result, transactionLog, false, ignoreForeignKeysAndConstraints, true);
+                                            AxaptaOperations.UpdateRecord(ax, result, transactionLog, false, ignoreForeignKeysAndConstraints, true);
+                                        }
                                     }
                                 }
                                 else
@@ -263,15 +290,24 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
                                     {
                                         transactionLog.AddWarningMessage(0, "Xpp exception. Using slower (but more accurate) update method.");
                                         transactionLog.AddWarningMessage(0, ex.StackTrace);
-                                        if (ignoreForeignKeysAndConstraints)
+                                        if (ignoreForeignKeysAndConstraints && transactionLogs.Count > 0)
                                         {
-                                            // abort transaction started so far
-                                            ax.TTSAbort();
-                                            // but restart the transaction since the upload will be committed later
-                                            ax.TTSBegin();
+                                            // the operations before this one were rolled back with the transaction, so the upload
+                                            // can't be committed as a whole any more
+                                            transactionLog.AddErrorMessage(0, ex.Message);
                                         }
+                                        else
+                                        {
+                                            if (ignoreForeignKeysAndConstraints)
+                                            {
+                                                // abort transaction started so far
+                                                ax.TTSAbort();
+                                                // but restart the transaction since the upload will be committed later
+                                                ax.TTSBegin();
+                                            }
 
-                                        AxaptaOperations.UpdateRecord(ax, result, transactionLog, true, ignoreForeignKeysAndConstraints, true);
+                                            AxaptaOperations.UpdateRecord(ax, result, transactionLog, true, ignoreForeignKeysAndConstraints, true);
+                                        }
                                     }
                                 }
                                 else
@@ -341,6 +377,13 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
                     if (ignoreForeignKeysAndConstraints)
                     {
                         ax.TTSAbort();
+                    }
+                    if (modifiedCompany)
+                    {
+                        using (var appl = ax.GetObject("Appl"))
+                        {
+                            appl.Call("setDefaultCompany", oldCompanyName);
+                        }
                     }
                     throw;
                 }
