@@ -447,7 +447,9 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
         /// </summary>
         private static void PerformRunningBalanceCalculation(global::Microsoft.Dynamics.BusinessConnectorNet.Axapta axapta, QueryResult data, FieldOutputField field)
         {
-            // The code is read from whichever row the reader is on when this method is entered.
+            // The code is read from the first row.
+            data.InitReader();
+            data.Read();
             string numberSeqCode = data.GetStringValue(field.Key, Thread.CurrentThread.CurrentCulture, "");
             string credFieldName = field.Attributes["PositiveFieldKey"];
             string debFieldName = field.Attributes["NegativeFieldKey"];
