@@ -265,7 +265,8 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.CRM
                     foreach (KeyValuePair<string, Object> attribute in checkEntity.Attributes)
                     {
                         // for optionsetvalue datatype comparision, need check value only, not ref. mem.
-                        if (referenceEntity[attribute.Key].Equals(attribute.Value) == false)
+                        object referenceValue = referenceEntity.Contains(attribute.Key) ? referenceEntity[attribute.Key] : null;
+                        if (Object.Equals(referenceValue, attribute.Value) == false)
                         {
                             identical = false;
                             break;
