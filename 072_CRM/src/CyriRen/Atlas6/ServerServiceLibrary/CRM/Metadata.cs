@@ -162,9 +162,9 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.CRM
                                 atlasField.Attributes.Add("Type", "Guid");
                                 if (attribute.AttributeType == AttributeTypeCode.Lookup)
                                 {
-                                    // A lookup keeps the owning entity's logical name
-                                    // (EntityLogicalName), not the target entity's.
-                                    atlasField.Attributes.Add("EntityReference", attribute.EntityLogicalName);
+                                    // A lookup keeps the logical name of its first target entity.
+                                    var lookupTargets = (attribute as LookupAttributeMetadata).Targets;
+                                    atlasField.Attributes.Add("EntityReference", lookupTargets != null && lookupTargets.Length > 0 ? lookupTargets[0] : null);
                                 }
                                 break;
                             case AttributeTypeCode.String:
