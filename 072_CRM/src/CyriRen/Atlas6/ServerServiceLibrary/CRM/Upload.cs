@@ -153,7 +153,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.CRM
                     {
                          Field tmp = new FieldString(data.GetStringValue(uniqueField.Key, System.Threading.Thread.CurrentThread.CurrentCulture, "") ?? string.Empty, dataSource, uniqueField.Name);
                          tmp.Id = uniqueField.Id;
-                         dataSource.RangeFields.Add(uniqueField.Key, tmp);
+                         dataSource.RangeFields[uniqueField.Key] = tmp;
                     }
                }
                Guid rec;
@@ -358,15 +358,17 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.CRM
                switch (typeKey)
                {
                     case "Guid":
+                         string guidText = Convert.ToString(dataRowValue);
+                         if (string.IsNullOrEmpty(guidText)) break;
                          if (entityField.Attributes.ContainsKey("EntityReference"))
                          {
-                              // dataRowValue must be a Guid string. The EntityReference attribute
+                              // dataRowValue must be a Guid or a Guid string. The EntityReference attribute
                               // gives the logical name of the target entity.
-                              CrmAttributeValue = new Microsoft.Xrm.Sdk.EntityReference(entityField.Attributes["EntityReference"], Guid.Parse(dataRowValue as string));
+                              CrmAttributeValue = new Microsoft.Xrm.Sdk.EntityReference(entityField.Attributes["EntityReference"], Guid.Parse(guidText));
                          }
                          else
                          {
-                              CrmAttributeValue = Guid.Parse(dataRowValue as string);
+                              CrmAttributeValue = Guid.Parse(guidText);
                          }
                          break;
                     case "Enum":
