@@ -285,7 +285,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.DB
                 // boxed values compares type as well as value: a stored int 5 does not equal a
                 // long 5 or the string "5", but Convert.ToInt32("5") gives an int that does.
                 var value = ConvertUploadValue(filterKeyFieldDict[filterKey.Name], data.GetValue(filterKey.Key));
-                isMatched = isMatched && filterKeyFieldDict[filterKey.Name].CurrentValue.Equals(value);
+                isMatched = isMatched && filterKeyFieldDict[filterKey.Name].CurrentValue != null && filterKeyFieldDict[filterKey.Name].CurrentValue.Equals(value);
             }
 
             return isMatched;
@@ -316,13 +316,13 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.DB
             {
                 uploadValue = Convert.ToDouble(originalValue);
             }
-            else if (dbField.DataType == typeof(byte))
+            else if (dbField.DataType == typeof(byte) || dbField.DataType == typeof(byte?))
             {
                 // Byte and Guid fields expect the uploaded value as a string; any other type
                 // becomes null here before conversion.
                 uploadValue = Convert.ToByte(Convert.ToInt32(originalValue as string));
             }
-            else if (dbField.DataType == typeof(Guid))
+            else if (dbField.DataType == typeof(Guid) || (dbField.DataType == typeof(Guid?) && originalValue != null))
             {
                 uploadValue = new Guid(originalValue as string);
             }
@@ -330,7 +330,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.DB
             {
                 uploadValue = Convert.ToDecimal(originalValue);
             }
-            else if (dbField.DataType == typeof(TimeSpan))
+            else if (dbField.DataType == typeof(TimeSpan) || dbField.DataType == typeof(TimeSpan?))
             {
                 // Time values are turned into whole seconds, so a Time of 90 becomes 00:01:30.
                 // Anything that is not a Time, including null, is stored as a database null.
