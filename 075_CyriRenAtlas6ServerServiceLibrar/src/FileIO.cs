@@ -173,8 +173,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.DB.Resources
 
         /// <summary>
         /// Reads entities and fields from an LLBLGen project XML. Errors are sent on the Error
-        /// token and the entities read so far are returned, so a partly parsed file gives a partial
-        /// list.
+        /// token and then rethrown, so a partly parsed file gives no list.
         /// </summary>
         public static IList<EntityDefinition> GetEntityDefinitions(string filename)
         {
@@ -257,6 +256,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.DB.Resources
             catch (Exception ex)
             {
                 Messenger.Default.Send(new NotificationMessage<Exception>(ex, "Error getting entity definitions"), Constants.MessageToken.Error);
+                throw;
             }
 
             return entityDefinitions;
