@@ -144,7 +144,9 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.DB.Resources
 				var copiedFiles = new List<string>();
 				foreach (var generatedProject in GeneratedProjects)
 				{
-					foreach (string file in Directory.GetFiles(Path.GetDirectoryName(GetOutputFilename(ProjectProperties.GeneratedCodeLocation, generatedProject)), "*.dll"))
+					var outputFilename = GetOutputFilename(ProjectProperties.GeneratedCodeLocation, generatedProject);
+					if (outputFilename == "") continue;
+					foreach (string file in Directory.GetFiles(Path.GetDirectoryName(outputFilename), "*.dll"))
 					{
 						string checkFile = Path.GetFileName(file);
 						// copiedFiles is never added to, so a DLL found in both generated projects
@@ -179,8 +181,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.DB.Resources
 		{
 			var xmlDocument = new XmlDocument();
 			var generatedProject = Path.Combine(generatedCodeLocation, generatedProjectName);
-			// A missing project returns an empty string, and ServiceUpdate then calls
-			// Path.GetDirectoryName on that value.
+			// A missing project returns an empty string, which ServiceUpdate skips.
 			if (!File.Exists(generatedProject)) return "";
 			xmlDocument.Load(generatedProject);
 			var mgr = new XmlNamespaceManager(xmlDocument.NameTable);
