@@ -191,12 +191,14 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.HubSpot
                             {
                                 if (tVal == "date")
                                 {
-                                    // For "date" the time of day is removed before conversion to
-                                    // local time.
-                                    resultDate = resultDate.Value.Date;
+                                    // For "date" the time of day is removed and the calendar day
+                                    // is kept as it is, with no shift to local time.
+                                    result = DateTime.SpecifyKind(resultDate.Value.Date, DateTimeKind.Unspecified);
                                 }
-
-                                result = resultDate.Value.ToLocalTime();
+                                else
+                                {
+                                    result = resultDate.Value.ToLocalTime();
+                                }
                             }
                         }
 
