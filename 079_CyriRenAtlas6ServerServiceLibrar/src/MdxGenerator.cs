@@ -168,8 +168,8 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OLAP
                 var dimensionFolder = measureDictionary[filter.Key].Attributes["Name"];
                 var measureFilterString = new List<string>();
                 var measureValueList = filter.Value.IsPassThroughFilter
-                    ? new List<string> { filter.Value.ToString() }
-                    : filter.Value.ToString().Split(',').ToList();
+                    ? new List<string> { filter.Value.Value.ToString() }
+                    : filter.Value.Value.ToString().Split(',').ToList();
 
                 foreach (var measureValue in measureValueList)
                 {
