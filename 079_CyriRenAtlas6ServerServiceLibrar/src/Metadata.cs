@@ -380,11 +380,11 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OLAP
         {
             if (refresh)
             {
-                // The cache is cleared before the lock is taken, so another caller can see an
-                // empty cache until the rebuild under the lock finishes.
-                ServerCache.Instance.ClearCache();
+                // The cache is cleared and rebuilt under the lock, and the read below takes the
+                // same lock, so another caller here does not see a partly built cache.
                 lock (ServerCache.Instance)
                 {
+                    ServerCache.Instance.ClearCache();
                     var connection = ((OLAPServerSession)_service.GetServerSession(sessionId)).OLAPConnection;
 
                     var selCube = connection.Cubes.Find(_cubeName);
@@ -395,7 +395,10 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OLAP
             }
             // Returns null when no measure group with that name is cached. Table names in the
             // request are measure group names.
-            return ServerCache.Instance.GetEntity(tableName);
+            lock (ServerCache.Instance)
+            {
+                return ServerCache.Instance.GetEntity(tableName);
+            }
         }
 
         //Not available for OLAP
