@@ -146,12 +146,21 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OLAP
                             {
                                 if (cellSet.Axes[0].Positions.Count > 0)
                                 {
-                                    queryResult.Next();
                                     int j = 0;
 
                                     foreach (Position position in cellSet.Axes[0].Positions)
                                     {
-                                        queryResult.Add(measureFieldsList[j].Key, cellSet[position.Ordinal].Value);
+                                        queryResult.Next();
+
+                                        foreach (Member member in position.Members)
+                                        {
+                                            // Get FieldOutputField to retrieve dsName and fieldName
+                                            FieldOutputField outputField =
+                                                dimensionFieldsList.Where(
+                                                    r => (r).Attributes["Name"].Equals(member.LevelName)).FirstOrDefault();
+
+                                            queryResult.Add(outputField.Key, member.Caption);
+                                        }
                                         j++;
                                     }
                                 }
