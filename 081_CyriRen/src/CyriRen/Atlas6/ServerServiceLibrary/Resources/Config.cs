@@ -576,10 +576,9 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.Resources
                         // a null factory result writes an empty element.
                         Config.Element(configurationXElement, "ConnectionString").Value = DbConnectionString((IServiceConfigData)config, Config.Element(configurationXElement, "ConnectionString").Value, Install.ConfigDataPlatform(config));
                     }
-                    // The check is on the value already stored in the file, not on the config. A
-                    // file with no project name gets "Sample.atlasproj", and only files that
-                    // already have a name take the config's AtlasProjectName.
-                    if (string.IsNullOrEmpty(Config.Element(configurationXElement, "AtlasProjectName").Value))
+                    // The check is on the config's value. A config with no project name writes
+                    // "Sample.atlasproj"; otherwise the config's AtlasProjectName is written.
+                    if (string.IsNullOrEmpty(((IServiceConfigDB)config).AtlasProjectName))
                     {
                         Config.Element(configurationXElement, "AtlasProjectName").Value = "Sample.atlasproj";
                     }
