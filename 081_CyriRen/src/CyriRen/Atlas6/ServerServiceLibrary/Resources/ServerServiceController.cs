@@ -147,6 +147,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.Resources
         while (!isRunning && attempts++ < STARTSTOPRETRIES)
         {
           Thread.Sleep(STARTSTOPSDELAY * attempts);
+          _serviceController.Refresh();
           isRunning = IsRunning();
         }
         // Throws instead of returning false when the service is still not running.
