@@ -563,10 +563,9 @@ namespace CyriRen.Atlas6.Utils
 
         private static void AtlasProcessList(string outputFilename = null)
         {
-            // Substring(14) drops the first 14 characters of the process name. That equals the
-            // length of the prefix only while MajorVersion is a single digit, and AtlasProcesses
-            // guarantees that the name is longer than the prefix.
-            var processes = AtlasProcesses().Select(p => !string.IsNullOrEmpty(p.MainWindowTitle) ? p.MainWindowTitle : p.ProcessName.Substring(14)).ToList();
+            // Substring drops the whole prefix, including its trailing dot, from the process
+            // name, and AtlasProcesses guarantees that the name is longer than the prefix.
+            var processes = AtlasProcesses().Select(p => !string.IsNullOrEmpty(p.MainWindowTitle) ? p.MainWindowTitle : p.ProcessName.Substring($@"CyriRen.Atlas{AtlasVersion.MajorVersion}.".Length)).ToList();
             if (!string.IsNullOrEmpty(outputFilename))
                 File.WriteAllLines(outputFilename, processes.OrderBy(p => p));
             else Console.Write(string.Join("\n", processes.OrderBy(p => p)));
