@@ -65,6 +65,8 @@ namespace CyriRen.Atlas6.Controls.Common
 
             // These list-box handlers cover drops on empty space below the items. Such a drop
             // always appends to the end of the list.
+            DragDropManager.RemoveDragOverHandler(listBox, OnDragOverListBox);
+            DragDropManager.RemoveDropHandler(listBox, OnListBoxDrop);
             DragDropManager.AddDragOverHandler(listBox, OnDragOverListBox);
 			DragDropManager.AddDropHandler(listBox, OnListBoxDrop);
 		}
@@ -184,6 +186,7 @@ namespace CyriRen.Atlas6.Controls.Common
                     if (lsb != null)
                     {
                         var info = (DragInfo)currentData.GetData(ColumnDragDataFormats.TopColumn);
+                        e.Handled = true;
                         var dragMoveCommand = GetMoveFromTopCommand(lsb);
                         if (dragMoveCommand != null)
                         {
@@ -205,6 +208,7 @@ namespace CyriRen.Atlas6.Controls.Common
                     if (lsb != null)
                     {
                         var info = (DragInfo)currentData.GetData(ColumnDragDataFormats.ValueColumn);
+                        e.Handled = true;
                         var dragMoveCommand = GetMoveFromValueCommand(lsb);
                         if (dragMoveCommand != null)
                         {
