@@ -36,8 +36,7 @@ namespace CyriRen.Atlas6.Controls.Common
 
         /// <summary>
         /// The target must be a ListBoxItem already inside a ListBox when the value is set. The
-        /// ListBox handlers are attached from here, so every enabled item adds them again to its
-        /// owner.
+        /// ListBox handlers are attached from here, removed first so the owner holds them once.
         /// </summary>
         private static void OnSet(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -62,6 +61,8 @@ namespace CyriRen.Atlas6.Controls.Common
 
             owner.AllowDrop = true;
 
+            DragDropManager.RemoveDragOverHandler(owner, OnDragOverListBox);
+            DragDropManager.RemoveDropHandler(owner, OnListBoxDrop);
             DragDropManager.AddDragOverHandler(owner, OnDragOverListBox);
             DragDropManager.AddDropHandler(owner, OnListBoxDrop);
         }
@@ -86,6 +87,7 @@ namespace CyriRen.Atlas6.Controls.Common
                     if (owner != null)
                     {
                         DragInfo ci = (DragInfo)data.GetData(ColumnDragDataFormats.SideColumn);
+                        e.Handled = true;
 
                         var command = GetMoveFromSideCommand(owner);
                         if (command != null)
@@ -105,6 +107,7 @@ namespace CyriRen.Atlas6.Controls.Common
                     if (owner != null)
                     {
                         DragInfo ci = (DragInfo)data.GetData(ColumnDragDataFormats.ValueColumn);
+                        e.Handled = true;
 
                         var command = GetMoveFromValueCommand(owner);
                         if (command != null)
