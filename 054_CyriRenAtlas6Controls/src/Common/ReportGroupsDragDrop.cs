@@ -136,6 +136,7 @@ namespace CyriRen.Atlas6.Controls.Common
                     if (listBox != null)
                     {
                         arg = (DragInfo)data.GetData(ColumnDragDataFormats.OutputColumn);
+                        e.Handled = true;
                         ICommand command = (ICommand)GetMoveColumnToGroupCommand(listBox);
                         if (command != null)
                         {
