@@ -128,6 +128,41 @@ namespace DesktopClient.Tests
             Assert.True(parts.Workspace.IsProjectFileExists("Loaded"));
         }
 
+        [Fact]
+        public void ImportingTwoPagesListsUnderEachPageOnlyTheReportOfItsOwnContent()
+        {
+            var parts = new DesktopParts(_host.Folder);
+            var exported = DesktopParts.SalesProject("Exported");
+            var canvas = new Canvas();
+            canvas.DiagramNodes.Add(new DiagramNode { Content = new TableContent { Title = "Payments" }, Width = 200, Height = 100 });
+            exported.Pages.Add(new Page { Title = "Costs", Layout = canvas, IsVisible = true });
+            exported.ContentIdToPresentationQueryDict["Payments"] = DesktopParts.Vouchers("Payments", "C-200");
+            var loaded = DesktopParts.SalesProject("Loaded");
+
+            var import = new ImportPagesViewModel(parts.Controller, parts.AddInCore, exported, parts.Workspace, loaded, (w, p) => { }, Save);
+            CheckAllAndApply(import);
+
+            var pages = ((ContentsToCopyViewModel)import.Wizard.Active.Content).NodeList.Where(node => node.Content is Page);
+            Assert.Equal(new[] { "Sales: Vouchers", "Costs: Payments" },
+                pages.Select(page => page.Name + ": " + string.Join(", ", page.Children.Single(node => node.Name == WizardViewModelBase.REPORTS_NODE).Children.Select(report => report.Name))));
+        }
+
+        [Fact]
+        public void ImportingFromAPresentationWithoutPagesListsItsParametersUnchecked()
+        {
+            var parts = new DesktopParts(_host.Folder);
+            var exported = new Project { Name = "Empty", ProjectType = ProjectType.Presentation };
+            exported.Parameters["Account"] = new DocumentParameter { Name = "Account", Value = "C-100" };
+            var loaded = DesktopParts.SalesProject("Loaded");
+
+            var import = new ImportPagesViewModel(parts.Controller, parts.AddInCore, exported, parts.Workspace, loaded, (w, p) => { }, Save);
+            CheckAllAndApply(import);
+
+            var parameters = ((ContentsToCopyViewModel)import.Wizard.Active.Content).NodeList.Single(node => node.Name == WizardViewModelBase.PARAMETERS_NODE);
+            Assert.Equal(new[] { "Account" }, parameters.Children.Select(node => node.Name));
+            Assert.False(parameters.Children.Single().IsChecked);
+        }
+
         /// <summary>The desktop client's dialogs as far as the new page needs them: the project its dialog opens on.</summary>
         private sealed class Dialogs : IDialogService
         {

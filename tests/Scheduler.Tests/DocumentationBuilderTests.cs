@@ -74,6 +74,17 @@ namespace Scheduler.Tests
             Assert.Equal("Customer transactions", ax.Entities.Single(e => e.Name == "CustTrans").Description);
         }
 
+        [Fact]
+        public void BuildIntoAFolderThatIsNotThereFailsInsteadOfPassingForBuilt()
+        {
+            var template = Template();
+            var helpFile = Path.Combine(_folder, "help", "documentation.help.xml");
+
+            var error = Assert.Throws<TargetInvocationException>(() => Call("BuildDocumentation", template, helpFile));
+
+            Assert.IsType<DirectoryNotFoundException>(error.InnerException);
+        }
+
         public void Dispose()
         {
             Directory.Delete(_folder, true);
