@@ -253,7 +253,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FilterSelector
                     // Primary filters reuse the shared node from the lookup, so selection state
                     // stays shared with AllFields and the search results. Filters from other data
                     // sources get a new node on each load.
-                    if (filter.DataSource.Name.Equals(PrimaryDataSource.Name))
+                    if (filter.DataSource.Key.Equals(PrimaryDataSource.Key))
                     {
                         // Throws if a primary filter names a field that is missing from the loaded
                         // entity.
