@@ -152,10 +152,10 @@ namespace CyriRen.Atlas6.Controls.MVM.Uploads.UploadFieldSelector
             foreach (var fieldInfo in Query.SelectedFields)
             {
                 UploadFieldNode fieldNode;
-                // Primary fields are matched by data source name and reuse the shared node from
+                // Primary fields are matched by data source key and reuse the shared node from
                 // AllFields, so selecting one here also updates its row in the full list. Fields
                 // from joined tables get a fresh node on every reload.
-                if (fieldInfo.DataSource.Name.Equals(PrimaryDataSource.Name))
+                if (fieldInfo.DataSource.Key.Equals(PrimaryDataSource.Key))
                 {
                     if (PrimaryFieldsLookup.ContainsKey(fieldInfo.Name))
                     {
@@ -783,9 +783,9 @@ namespace CyriRen.Atlas6.Controls.MVM.Uploads.UploadFieldSelector
                 {
                     try
                     {
-                        // This loop walks AllFields, which holds only primary-table nodes, so
-                        // selected fields from joined tables stay selected.
-                        foreach (var field in AllFields)
+                        // This loop walks the selected fields, so fields from joined tables are
+                        // removed too.
+                        foreach (var field in SelectedFields.ToList())
                         {
                             OnRemoveField(field);
                         }
