@@ -51,10 +51,14 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.SnippetsLibrary
                     {
                         parentDir = string.Empty;  // Root
                     }
-                    // The workspace title is matched ignoring case; if no workspace matches, Find
-                    // yields null and the resulting exception is reported by the catch below.
-                    Atlas.Workspaces.Find(ws => ws.Title.Equals(workspaceName, StringComparison.InvariantCultureIgnoreCase))
-                        .SaveSnippet(edited, parentDir, snippet.Title, true);
+                    // The workspace title is matched ignoring case; if no workspace matches, the
+                    // catch below reports it by name and nothing is saved.
+                    var workspace = Atlas.Workspaces.Find(ws => ws.Title.Equals(workspaceName, StringComparison.InvariantCultureIgnoreCase));
+                    if (workspace == null)
+                    {
+                        throw new InvalidOperationException(string.Format("Snippet's workspace '{0}' not found", workspaceName));
+                    }
+                    workspace.SaveSnippet(edited, parentDir, snippet.Title, true);
 
                     // The dialog closes before listeners are notified, so a refresh triggered by
                     // SnippetsChangedAction runs with the popup already gone.
