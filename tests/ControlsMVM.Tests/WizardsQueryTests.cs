@@ -6,8 +6,10 @@ using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Common.PCL.Query;
 using CyriRen.Atlas6.Common.PCL.ServiceType;
+using CyriRen.Atlas6.CommonClient;
 using CyriRen.Atlas6.Controls.MVM;
 using CyriRen.Atlas6.Controls.MVM.Wizards.Query;
+using CyriRen.Atlas6.Controls.MVM.Wizards.SuggestionsManager.TableSelector;
 using Xunit;
 
 namespace ControlsMVM.Tests
@@ -103,6 +105,33 @@ namespace ControlsMVM.Tests
                 rows.Add(string.Join(" ", query.SelectedFields.Select(field => result.GetValue(outputs[field].Key))));
             }
             Assert.Equal(new[] { "C-100 40000", "C-200 5000", "C-300 15000" }, rows);
+        }
+
+        /// <summary>
+        /// The query inspector asks to discard changes when QueryViewModelComparer finds the edited
+        /// query's properties differ from the last loaded ones (its QueryProperties overload, called
+        /// here as AreEqual(NewClientQuery) calls it: NewClientQuery doesn't load under Mono).
+        /// </summary>
+        [Fact]
+        public void ARefreshSettingChangedWithoutARecordLimitCountsAsAChange()
+        {
+            var loaded = new QueryProperties { IsLimitRecord = false, IsManualRefresh = false };
+            var edited = new QueryProperties { IsLimitRecord = false, IsManualRefresh = true };
+            MethodInfo areEqual = typeof(QueryViewModelComparer).GetMethods(BindingFlags.NonPublic | BindingFlags.Instance)
+                .Single(m => m.Name == "AreEqual" && m.GetParameters()[0].ParameterType == typeof(QueryProperties));
+
+            Assert.False((bool)areEqual.Invoke(new QueryViewModelComparer(), new object[] { loaded, edited }));
+        }
+
+        /// <summary>A table of a stored suggestion list, as the table list step shows it on the connection.</summary>
+        [Fact]
+        public void AStoredTableShowsTheUserLabelItWasSavedWith()
+        {
+            Entity custTable = _ax.Atlas().EntityByName(AxClientFixture.Connection, "CustTable");
+
+            TableNode node = TableNode.Create(custTable, new DataSourceEntry("CustTable", "Our customers", custTable.DsType.ToString(), custTable.Id), null);
+
+            Assert.Equal("Our customers", node.DisplayLabel);
         }
     }
 }
