@@ -59,9 +59,11 @@ namespace CyriRen.Atlas6.CommonClient.AddIn.Excel.Reporting
 
         public override void WriteStartReport(List<ColumnDefinition> outputColumns)
         {
-            // Clears rows only; formatter and hyperlink lists are appended to, so a second call on
-            // the same instance would leave them longer than the column count.
+            // Clears rows and the formatter and hyperlink lists, so a second call on the same
+            // instance starts them again at the column count.
             Rows.Clear();
+            OutputColumnFormatters.Clear();
+            ColumnHyperLinkBitFlags.Clear();
             OutputColumns = outputColumns;
 
             for (var i = 0; i < OutputColumns.Count; i++)
