@@ -54,6 +54,7 @@ namespace CyriRen.Atlas6.Common.PCL.Report.Presentation
         {
             this.OutputColumns = outputColumns;
             this._columnFormats.Clear();
+            this._columnHyperlinkBitFlags.Clear();
             
             foreach (ColumnDefinition colDef in this.OutputColumns)
             {
@@ -67,8 +68,6 @@ namespace CyriRen.Atlas6.Common.PCL.Report.Presentation
                 {
                     isHyperlinkFormula = FormulaConstants.IsHyperlinkFormatColumn(formatColumn);
                 }
-                // Only the format list is cleared above, so calling this a second time appends a
-                // second set of flags after the first.
                 this._columnHyperlinkBitFlags.Add(isHyperlinkFormula);
             }
         }
