@@ -41,14 +41,14 @@ namespace CyriRen.Atlas6.Common.PCL.Report.Presentation
             // WriteDataRow pairs cells with formats by position.
             OutputColumns = outputColumns;
             _columnFormats.Clear();
+            _columnTypes.Clear();
+            _columnHyperlinkBitFlags.Clear();
             foreach (var columnDefinition in OutputColumns)
             {
                 var reportColumn = columnDefinition.OutputColumn;
                 // Each column type determines which value renderer function should be applied
                 string format = GetColumnFormat(reportColumn);
                 _columnFormats.Add(format);
-                // Types and hyperlink flags are not cleared here as formats are, so a second start
-                // appends to them.
                 _columnTypes.Add(reportColumn.Column.GetComputedType());
 
                 var formatColumn = reportColumn.Column as FormatColumn;
