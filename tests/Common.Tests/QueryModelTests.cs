@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
@@ -114,6 +115,57 @@ namespace CyriRen.Atlas6.Common.Tests
             writer.Write(clientQuery, result);
 
             Assert.Equal(new[] { "0:North/Oslo", "1:C-001" }, writer.Headers);
+        }
+
+        [Fact]
+        public void ListReportGroupsASundayUnderTheMondayThatStartsItsWeek()
+        {
+            var query = new ServerQuery();
+            var sales = DataSource.Create(DataSourceType.Table, "SalesTable", "Sales");
+            query.AddDataSource(sales);
+            var master = new MasterQuery(false);
+            master.AddServerQuery(query);
+            var clientQuery = ClientQuery.CreateReport(ReportType.ReportList);
+            clientQuery.UnionQuery = new UnionQuery();
+            clientQuery.UnionQuery.AddMasterQuery(master);
+            var report = (ReportPresentation)clientQuery.Presentation;
+            var week = FieldOutputField.Create(sales, "InvoiceDate", "Week", Constants.SupportedTypes.DATETIME);
+            week.DataRounding = DataRoundingType.Week;
+            var amount = FieldOutputField.Create(sales, "Amount", "Amount", Constants.SupportedTypes.REAL);
+            sales.OutputFields.Add(week.Key, week);
+            sales.OutputFields.Add(amount.Key, amount);
+            var weekColumn = Column.CreateFieldColumn(query, week);
+            var amountColumn = Column.CreateFieldColumn(query, amount);
+            clientQuery.UnionQuery.Columns.Add(weekColumn);
+            clientQuery.UnionQuery.Columns.Add(amountColumn);
+            var group = new ReportGroup();
+            group.HeaderColumns.Add(ReportColumn.CreateReportColumn(weekColumn));
+            report.Groups.Add(group);
+            report.OutputColumns.Add(ReportColumn.CreateReportColumn(amountColumn));
+
+            // Saturday 12 and Sunday 13 December 2026 both lie in the week that starts on Monday 7.
+            var result = new QueryResult(query);
+            result.Next();
+            result.Add(week.Key, new DateTime(2026, 12, 12, 10, 0, 0));
+            result.Add(amount.Key, 10m);
+            result.Next();
+            result.Add(week.Key, new DateTime(2026, 12, 13, 16, 0, 0));
+            result.Add(amount.Key, 5m);
+
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                // A culture whose weeks start on Monday.
+                CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+                var writer = new HeaderRecorder();
+                writer.Write(clientQuery, result);
+
+                Assert.Equal(new[] { "0:" + new DateTime(2026, 12, 7) }, writer.Headers);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using CyriRen.Atlas6.Common.Metadata;
 using CyriRen.Atlas6.CommonClient.AddIn.Excel.Parser;
 using Xunit;
@@ -40,6 +41,27 @@ namespace CyriRen.Atlas6.CommonClient.Tests
                 "=Atlas6(\"AX\",\"T.[CustTable\",\"\",\"AccountNum\",\"[C0]\",\"\")", cell => cell.ToString(), name => null));
 
             Assert.Equal("Failed to parse table formula: 'T.[CustTable'", error.Message);
+        }
+
+        [Fact]
+        public void NativeFormulaWritesTheCachedNumberWithADecimalPointUnderADecimalCommaCulture()
+        {
+            const string formula = "Atlas6(\"AX\",\"T.[CustTable]\",\"\",\"Sum(AmountMST)\",\"[C0]\",\"\")";
+            var builder = new FormulaToQueryBuilder((connection, table) => Table("AmountMST", "Real"), null);
+            var query = builder.ParseFormula("=" + formula, cell => cell.ToString(), name => null);
+
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                var native = new QueryToFormulaBuilder().BuildAtlasFormulaNative(query, 1234.5);
+
+                Assert.EndsWith("),1234.5)", native);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }
