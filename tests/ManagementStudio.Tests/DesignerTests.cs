@@ -6,6 +6,7 @@ using CyriRen.Atlas6.Designer.DB.MVM;
 using CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Editor;
 using CyriRen.Atlas6.Designer.DB.MVM.ViewModel.ProjectExplorer;
 using CyriRen.Atlas6.Designer.DB.MVM.ViewModel.Wizard;
+using CyriRen.Atlas6.ManagementStudio.Shared;
 using CyriRen.Atlas6.ServerServiceLibrary.DB.Resources;
 using CyriRen.Atlas6.ServerServiceLibrary.DB.Resources.Model;
 using GalaSoft.MvvmLight.Messaging;
@@ -60,6 +61,35 @@ namespace ManagementStudio.Tests
             var savedEntity = saved.EntityDefinitionList.Single(e => e.Name == entity.Name);
             Assert.Equal("@SAL1", savedEntity.Label.LabelId);
             Assert.Equal("@SAL2", savedEntity.Fields.Single(f => f.Name == field.Name).Label.LabelId);
+            editor.Cleanup();
+        }
+
+        [Fact]
+        public void EditingTheDefaultReportFieldsUnderAFilterKeepsTheHiddenOnes()
+        {
+            var projectProperties = new ProjectProperties();
+            new NewAtlasProjectViewModel(projectProperties)
+            {
+                LlblGenProjectFilename = Path.Combine(Sample, "AtlasDB.llblgenproj"),
+                AtlasProjectFilename = Path.Combine(_folder, "Sales.atlasproj")
+            }.OkCommand.Execute(null);
+            var editor = new DbConfigEditorViewModel(null, projectProperties);
+            var entity = editor.ProjectExplorerVm.EntityContainerViewModel.EntDefViewModelList.First(e => e.FieldsContainerViewModel.FieldViewModelList.Count > 1);
+            var shown = entity.FieldsContainerViewModel.FieldViewModelList.First();
+            var hidden = entity.FieldsContainerViewModel.FieldViewModelList.First(f => !f.Name.ToLower().Contains(shown.Name.ToLower()));
+            var defaults = entity.DefaultReportFieldsContainerViewModel;
+            defaults.Clear();
+            defaults.Add(shown);
+            defaults.Add(hidden);
+            defaults.FilterOn(shown.Name.ToLower());
+
+            // The field selector is closed with the fields it was given still ticked.
+            Messenger.Default.Register<AtlasNotificationMessageAction<IList<FieldViewModel>, IList<FieldViewModel>>>(this,
+                CyriRen.Atlas6.Designer.DB.MVM.Constants.MessageToken.AddRemoveDefaultReportFields, msg => msg.Execute(msg.Content));
+            defaults.AddRemoveFieldsCommand.Execute(null);
+            Messenger.Default.Unregister(this);
+
+            Assert.Equal(new[] { shown, hidden }, defaults.FieldViewModelList);
             editor.Cleanup();
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using CyriRen.Atlas6.Scheduler.MVM.DataModels;
 using CyriRen.Atlas6.Scheduler.MVM.MVM;
@@ -59,6 +60,36 @@ namespace Scheduler.Tests
             interval.Interval = 0;
 
             Assert.Equal("Invalid interval", interval.GetError());
+        }
+
+        [Fact]
+        public void TheSingleDayEditorTicksTheLoadedDay()
+        {
+            var days = new DayOfWeekSingleSelectionComponent();
+
+            days.LoadTrigger(new Trigger(IntervalUnit.Week, 1) { DaysOfWeek = new List<DayOfWeek> { DayOfWeek.Wednesday } });
+
+            Assert.Equal(DayOfWeek.Wednesday, days.DayOfWeekList.Single(day => day.IsSelected).Value);
+        }
+
+        [Fact]
+        public void AJobWhoseTitleHasASlashIsSavedWithItsLog()
+        {
+            var profile = new RunProfile { Title = "Daily" };
+            var job = new RefreshJob(profile) { Title = "Sales/Daily" };
+            var workbook = new WorkbookEntry("/data/Sales.xlsx");
+            workbook.Logs.Add(new WorkbookLog(workbook.OriginalFile) { JobId = job.Id });
+            job.Workbooks.Add(workbook);
+
+            var io = new SchedulerIO();
+            var settings = new SchedulerSettings();
+            settings.Profiles.Add(profile);
+            settings.ProfileIds.Add(profile.Id);
+            settings.ScheduleJobs.Add(job);
+            io.SaveSchedulerSettings(settings);
+
+            var loadedJob = io.LoadSchedulerSettings().ScheduleJobs.Single(j => j.Id == job.Id);
+            Assert.Single(loadedJob.Workbooks.Single().Logs);
         }
     }
 }

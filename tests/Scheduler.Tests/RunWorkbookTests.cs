@@ -9,6 +9,7 @@ using CyriRen.Atlas6.CommonClient.AddIn.Excel.Parser;
 using DocumentFormat.OpenXml.Packaging;
 using CyriRen.Atlas6.Scheduler.MVM.DataModels;
 using CyriRen.Atlas6.Scheduler.MVM.Reporter;
+using CyriRen.Atlas6.Scheduler.MVM.Reporter.API;
 using Xunit;
 
 namespace Scheduler.Tests
@@ -128,6 +129,46 @@ namespace Scheduler.Tests
                 Assert.Equal("A3", table.RangeAddress.FirstAddress.ToString());
                 var rows = table.DataRange.Rows().Select(r => r.Cell(1).GetString() + "=" + r.Cell(2).GetDouble()).OrderBy(r => r).ToList();
                 Assert.Equal(new[] { "C-100=1750.5", "C-200=420", "C-300=980.25" }, rows);
+            }
+        }
+
+        [Fact]
+        public void AnEntryThatCannotBeReadDoesNotStopTheRefresh()
+        {
+            var source = MakeReportWorkbook();
+            using (var document = SpreadsheetDocument.Open(source, true))
+            {
+                var part = document.WorkbookPart.AddCustomXmlPart(CustomXmlPartType.CustomXml);
+                using (var writer = new StreamWriter(part.GetStream(FileMode.Create)))
+                {
+                    writer.Write("<AtlasQueryEntry xmlns=\"http://www.cyriren.com.au/Atlas6\"><QueryDetails>Old balances</QueryDetails></AtlasQueryEntry>");
+                }
+            }
+            var output = Path.Combine(_folder, "Output", "Customers.xlsx");
+
+            using (var run = new RunWorkbook(_fixture.Client, new WorkbookEntry(source), CreateTempFile))
+            {
+                run.Run(new RunProfile { IsRefreshAtlas = true, IsCalculateWorkbook = false }, CancellationToken.None, (p, fileName) => output);
+            }
+
+            using (var workbook = new XLWorkbook(output))
+            {
+                Assert.Equal(3, workbook.Worksheet("Customers").Tables.Single().DataRange.RowCount());
+            }
+        }
+
+        [Fact]
+        public void DeletingRowsInsideATrackedRangeShrinksItByThoseRows()
+        {
+            using (var workbook = new Aspose.Cells.Workbook(MakeWorkbook()))
+            {
+                var events = new WorkbookEvents();
+                var range = AsposeRange.Create(workbook.Worksheets["Report"].Cells.CreateRange("A5:C10"), workbook, events);
+
+                events.OnDeleteRow(7, 2);
+
+                Assert.Equal(5, range.Top);
+                Assert.Equal(8, range.Bottom);
             }
         }
 
