@@ -205,7 +205,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
         public override List<Entity> EntityList(Guid sessionId, bool refresh)
         {
             var session = (AxServerSession)GetServerSession(sessionId);
-            lock (session.AxObj)
+            lock (session.AxaptaLock)
             {
                 // The metadata list is cloned before labels are resolved, so per-session label
                 // text never writes into the shared cached list.
@@ -222,9 +222,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
         /// </summary>
         private void ResolveEntityListLabel(List<Entity> rawEnttiy, AxServerSession session)
         {
-            // This locks on the AxObj itself, while most other methods lock on AxaptaLock. The two
-            // locks do not exclude each other.
-            lock (session.AxObj)
+            lock (session.AxaptaLock)
             {
                 foreach (var entitiy in rawEnttiy)
                 {
