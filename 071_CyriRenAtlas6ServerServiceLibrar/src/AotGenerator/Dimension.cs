@@ -338,42 +338,47 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX.AotGenerator
                         // used and DefaultDimension is not written. For other types the
                         // DefaultDimension fields are used and written to the record. The result
                         // feeds the ledger dimension built next.
-                        long defaultDimensionId = Dimension.SetDefaultDimensionForLedgerJournalTrans(
-                                                           axapta,
-                                                           record,
-                                                           data,
-                                                           dataSource,
-                                                           ledgerDimensionsDict,
-                                                           defaultDimensionsDict,
-                                                           ledgerDimensionAccountType,
-                                                           ledgerJournalTrans,
-                                                           Dimension.LEDGER_DIMENSION,
-                                                           Dimension.DEFAULT_DIMENSION,
-                                                           log);
-
-                        // The chart of accounts is looked up for the line's company, not the
-                        // original default, so the main account is found in the right chart.
-                        record.set_Field(ledgerJournalTrans.Fields[Dimension.LEDGER_DIMENSION].Id, Dimension.GetLedgerDimensionIdForLedgerJournalTrans(
-                                                                                                                 axapta,
-                                                                                                                 data,
-                                                                                                                 dataSource,
-                                                                                                                 defaultDimensionId,
-                                                                                                                 Dimension.LEDGER_DIMENSION,
-                                                                                                                 ledgerDimensionAccountType,
-                                                                                                                 Dimension.GetLedgerChartofAccountsRecId(axapta, ledgerDimensionCompany),
-                                                                                                                 log));
-
-                        // Restore the company that was default before the switch, so the offset
-                        // block and later lines start from the caller's company. This is skipped
-                        // if an exception escapes between the switch and here.
-                        if (hasDimensionCompany)
+                        try
                         {
-                            using (AxaptaObject setAX = axapta.GetObject("Appl"))
+                            long defaultDimensionId = Dimension.SetDefaultDimensionForLedgerJournalTrans(
+                                                               axapta,
+                                                               record,
+                                                               data,
+                                                               dataSource,
+                                                               ledgerDimensionsDict,
+                                                               defaultDimensionsDict,
+                                                               ledgerDimensionAccountType,
+                                                               ledgerJournalTrans,
+                                                               Dimension.LEDGER_DIMENSION,
+                                                               Dimension.DEFAULT_DIMENSION,
+                                                               log);
+
+                            // The chart of accounts is looked up for the line's company, not the
+                            // original default, so the main account is found in the right chart.
+                            record.set_Field(ledgerJournalTrans.Fields[Dimension.LEDGER_DIMENSION].Id, Dimension.GetLedgerDimensionIdForLedgerJournalTrans(
+                                                                                                                     axapta,
+                                                                                                                     data,
+                                                                                                                     dataSource,
+                                                                                                                     defaultDimensionId,
+                                                                                                                     Dimension.LEDGER_DIMENSION,
+                                                                                                                     ledgerDimensionAccountType,
+                                                                                                                     Dimension.GetLedgerChartofAccountsRecId(axapta, ledgerDimensionCompany),
+                                                                                                                     log));
+                        }
+                        finally
+                        {
+                            // Restore the company that was default before the switch, so the offset
+                            // block and later lines start from the caller's company, also when an
+                            // exception escapes between the switch and here.
+                            if (hasDimensionCompany)
                             {
-                                ledgerDimensionCompanyDefaultBeforeSwitch = defaultCompany;
-                                defaultCompany = string.Empty;
-                                setAX.Call("setDefaultCompany", ledgerDimensionCompanyDefaultBeforeSwitch);
-                                hasDimensionCompany = false;
+                                using (AxaptaObject setAX = axapta.GetObject("Appl"))
+                                {
+                                    ledgerDimensionCompanyDefaultBeforeSwitch = defaultCompany;
+                                    defaultCompany = string.Empty;
+                                    setAX.Call("setDefaultCompany", ledgerDimensionCompanyDefaultBeforeSwitch);
+                                    hasDimensionCompany = false;
+                                }
                             }
                         }
                     }
@@ -417,36 +422,42 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX.AotGenerator
                                 }
                             }
 
-                            long defaultDimensionId = Dimension.SetDefaultDimensionForLedgerJournalTrans(
-                                                           axapta,
-                                                           record,
-                                                           data,
-                                                           dataSource,
-                                                           ledgerDimensionsDict,
-                                                           defaultDimensionsDict,
-                                                           offSetDimensionAccountType,
-                                                           ledgerJournalTrans,
-                                                           Dimension.OFFSET_LEDGER_DIMENSION,
-                                                           Dimension.OFFSET_DEFAULT_DIMENSION,
-                                                           log);
-
-                            record.set_Field(ledgerJournalTrans.Fields[Dimension.OFFSET_LEDGER_DIMENSION].Id, Dimension.GetLedgerDimensionIdForLedgerJournalTrans(
-                                                                                                                        axapta,
-                                                                                                                        data,
-                                                                                                                        dataSource,
-                                                                                                                        defaultDimensionId,
-                                                                                                                        Dimension.OFFSET_LEDGER_DIMENSION,
-                                                                                                                        offSetDimensionAccountType,
-                                                                                                                        Dimension.GetLedgerChartofAccountsRecId(axapta, offsetDimensionCompany),
-                                                                                                                        log));
-                            if (hasDimensionCompany)
+                            try
                             {
-                                using (AxaptaObject setAX = axapta.GetObject("Appl"))
+                                long defaultDimensionId = Dimension.SetDefaultDimensionForLedgerJournalTrans(
+                                                               axapta,
+                                                               record,
+                                                               data,
+                                                               dataSource,
+                                                               ledgerDimensionsDict,
+                                                               defaultDimensionsDict,
+                                                               offSetDimensionAccountType,
+                                                               ledgerJournalTrans,
+                                                               Dimension.OFFSET_LEDGER_DIMENSION,
+                                                               Dimension.OFFSET_DEFAULT_DIMENSION,
+                                                               log);
+
+                                record.set_Field(ledgerJournalTrans.Fields[Dimension.OFFSET_LEDGER_DIMENSION].Id, Dimension.GetLedgerDimensionIdForLedgerJournalTrans(
+                                                                                                                            axapta,
+                                                                                                                            data,
+                                                                                                                            dataSource,
+                                                                                                                            defaultDimensionId,
+                                                                                                                            Dimension.OFFSET_LEDGER_DIMENSION,
+                                                                                                                            offSetDimensionAccountType,
+                                                                                                                            Dimension.GetLedgerChartofAccountsRecId(axapta, offsetDimensionCompany),
+                                                                                                                            log));
+                            }
+                            finally
+                            {
+                                if (hasDimensionCompany)
                                 {
-                                    offSetDimensionCompanyDefaultBeforeSwitch = defaultCompany;
-                                    defaultCompany = string.Empty;
-                                    setAX.Call("setDefaultCompany", offSetDimensionCompanyDefaultBeforeSwitch);
-                                    hasDimensionCompany = false;
+                                    using (AxaptaObject setAX = axapta.GetObject("Appl"))
+                                    {
+                                        offSetDimensionCompanyDefaultBeforeSwitch = defaultCompany;
+                                        defaultCompany = string.Empty;
+                                        setAX.Call("setDefaultCompany", offSetDimensionCompanyDefaultBeforeSwitch);
+                                        hasDimensionCompany = false;
+                                    }
                                 }
                             }
                         }
@@ -642,18 +653,23 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX.AotGenerator
                             setAX.Call("setDefaultCompany", dataareaId);
                         }
 
-                        ledgerChartOfAccounts = Int64.Parse(axapta.CallStaticRecordMethod(Dimension.LEDGER_CHART_OF_ACCOUNTS_TABLE, Dimension.CURRENT_METHOD).ToString());
-
-                        // A zero result is not cached, so a company without a chart of accounts is
-                        // queried again on every call.
-                        if (ledgerChartOfAccounts != 0)
+                        try
                         {
-                            _companyLedgerChartOfAccounts.Add(dataareaId, ledgerChartOfAccounts);
+                            ledgerChartOfAccounts = Int64.Parse(axapta.CallStaticRecordMethod(Dimension.LEDGER_CHART_OF_ACCOUNTS_TABLE, Dimension.CURRENT_METHOD).ToString());
+
+                            // A zero result is not cached, so a company without a chart of accounts is
+                            // queried again on every call.
+                            if (ledgerChartOfAccounts != 0)
+                            {
+                                _companyLedgerChartOfAccounts.Add(dataareaId, ledgerChartOfAccounts);
+                            }
                         }
-
-                        if (defaultCompanyBeforeSwitch != dataareaId)
+                        finally
                         {
-                            setAX.Call("setDefaultCompany", defaultCompanyBeforeSwitch);
+                            if (defaultCompanyBeforeSwitch != dataareaId)
+                            {
+                                setAX.Call("setDefaultCompany", defaultCompanyBeforeSwitch);
+                            }
                         }
                     }
                 }
