@@ -55,5 +55,23 @@ namespace AX.Tests
             Assert.Equal(new object[] { "C-100", 1750.50m }, new[] { rows[0][0], Convert.ToDecimal(rows[0][1]) });
             Assert.Equal(new object[] { "C-300", 980.25m }, new[] { rows[2][0], Convert.ToDecimal(rows[2][1]) });
         }
+
+        [Fact]
+        public void AFailingQueryForAnotherCompanyLeavesTheSessionOnItsOwnCompany()
+        {
+            Guid id = _host.Logon("admin", "", "axpass").Id;
+            var query = new ServerQuery { QueryType = QueryType.Report };
+            query.Attributes[AtlasQueryAttributeName.CrossCompany] = bool.FalseString;
+            var trans = DataSource.Create(DataSourceType.Table, "CustTrans");
+            query.AddDataSource(trans);
+            Output(trans, "Voucher", "String");
+            // Not a date: the query for nzl stops with an error.
+            Filter(trans, "TransDate", "someday");
+            CompanyOperations.SetDataAreaId(query, "nzl");
+
+            Assert.ThrowsAny<Exception>(() => _host.Client.RunQuery(id, query));
+
+            Assert.Contains("C-100=Harbour Foods", UploadTests.Names(_host, id, "CustTable", "AccountNum", "Name"));
+        }
     }
 }

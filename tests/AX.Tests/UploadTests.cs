@@ -91,5 +91,20 @@ namespace AX.Tests
             Assert.DoesNotContain(Names(_host, id, "CustGroup", "CustGroup", "Name"), n => n.StartsWith("TMP="));
             Assert.Contains("C-100=Harbour Foods", Names(_host, id, "CustTable", "AccountNum", "Name"));
         }
+
+        [Fact]
+        public void AFailingUploadForAnotherCompanyLeavesTheSessionOnItsOwnCompany()
+        {
+            Guid id = _host.Logon("admin", "", "axpass").Id;
+            // The field name is misspelt, so the upload for nzl stops with an error.
+            var upload = new List<IQueryResult>
+            {
+                Rows(QueryType.Update, "CustTable", new[] { "DataAreaId", "AccountNum", "Nmae" }, "AccountNum", new object[] { "nzl", "C-100", "Kiwi Foods" })
+            };
+
+            Assert.ThrowsAny<Exception>(() => _host.Client.UploadData(id, upload));
+
+            Assert.Contains("C-100=Harbour Foods", Names(_host, id, "CustTable", "AccountNum", "Name"));
+        }
     }
 }

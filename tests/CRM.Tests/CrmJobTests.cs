@@ -98,5 +98,48 @@ namespace CRM.Tests
                 Assert.All(log.ErrorMessages.Values, messages => Assert.Equal(2, messages.Count));
             }
         }
+
+        [Fact]
+        public void ALookupNamesTheEntityItPointsTo()
+        {
+            using (var host = new CrmServiceHost())
+            using (var stream = System.IO.File.OpenRead(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "contact.metadata.xml")))
+            {
+                var metadata = (Microsoft.Xrm.Sdk.Metadata.EntityMetadata)new System.Runtime.Serialization.DataContractSerializer(typeof(Microsoft.Xrm.Sdk.Metadata.EntityMetadata)).ReadObject(stream);
+                var accountLookup = (Microsoft.Xrm.Sdk.Metadata.LookupAttributeMetadata)metadata.Attributes.Single(a => a.LogicalName == "accountid");
+                accountLookup.Targets = new[] { "account" };
+
+                var entity = host.Server.ToAtlasEntity(metadata);
+
+                Assert.Equal("account", entity.Fields["accountid"].Attributes["EntityReference"]);
+            }
+        }
+
+        [Fact]
+        public void AnInsertWithAUniqueFieldTriesEveryRow()
+        {
+            using (var host = new CrmServiceHost())
+            {
+                Guid sessionId = host.Server.SessionWithoutConnection();
+                var query = new ServerQuery { QueryType = QueryType.Insert };
+                var contact = DataSource.Create(DataSourceType.CRM, "contact");
+                query.AddDataSource(contact);
+                var lastname = Output(contact, "lastname", "String");
+                lastname.Attributes["UniqueField"] = bool.TrueString;
+                var rows = new QueryResult(query);
+                foreach (string name in new[] { "Smith", "Jones" })
+                {
+                    rows.Next();
+                    rows.Add(lastname.Key, name);
+                }
+
+                List<TransactionLog> logs = host.Client.UploadData(sessionId, new List<IQueryResult> { rows });
+
+                // Each row reaches the missing connection, as in the upload without a unique field.
+                TransactionLog log = Assert.Single(logs);
+                Assert.Equal(2, log.ErrorMessages.Count);
+                Assert.All(log.ErrorMessages.Values, messages => Assert.Equal(2, messages.Count));
+            }
+        }
     }
 }
