@@ -445,7 +445,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel
                     }
                     catch (Exception e)
                     {
-                        AtlasEventLog.Write(string.Format("Fail to GetAllTrustRelationships for domain {0}", Domain.GetCurrentDomain().Name), e,
+                        AtlasEventLog.Write(string.Format("Fail to GetAllTrustRelationships for domain {0}", Environment.UserDomainName), e,
                                                 EventLogEntryType.Error);
                     }
 
