@@ -7,6 +7,7 @@ using CyriRen.Atlas6.ManagementStudio.MVM.Model.LicenseManagement;
 using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel;
 using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties;
 using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager;
+using CyriRen.Atlas6.ManagementStudio.Shared;
 using Management.Tests;
 using TestSupport;
 using Xunit;
@@ -44,6 +45,31 @@ namespace ManagementStudio.Tests
 
             Assert.Contains("Please activate your management service license", Studio.Recorded());
             Assert.False(connection.IsConnected);
+        }
+
+        [Fact]
+        public void DecliningToTakeOverAnotherStudiosSessionLeavesThisStudioDisconnected()
+        {
+            Studio.UseActivatedManagement(true);
+            var first = Connect(_host.Port);
+            Assert.True(first.IsConnected, string.Join("\n", Studio.Recorded()));
+
+            var asked = new List<string>();
+            Action<ShowDialogWindowMsg<AtlasDialogMessage>> answerNo = m => { asked.Add(m.ParamObject.Content); m.DialogResult = MessageBoxResultEnum.No; };
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register(this, answerNo);
+            ConnectionDetailsViewModel second;
+            try
+            {
+                second = Connect(_host.Port);
+            }
+            finally
+            {
+                GalaSoft.MvvmLight.Messaging.Messenger.Default.Unregister(this);
+            }
+
+            Assert.Contains(asked, m => m.Contains("Do you want to take over the session?"));
+            Assert.False(second.IsConnected);
+            Assert.True(_host.Proxy().IsCurrentClientSession(first.ClientSessionId));
         }
 
         [Fact]

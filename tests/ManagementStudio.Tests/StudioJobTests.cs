@@ -151,6 +151,46 @@ namespace ManagementStudio.Tests
             _host.Proxy().RemoveService(services.Single(s => s.Id == kept.Id));
         }
 
+        [Fact]
+        public void ABackupNameTypedWithoutItsExtensionAsksBeforeOverwritingTheBackupOfThatName()
+        {
+            var weekly = new ArchiveFileSet("weekly.zip");
+            var select = new SelectBackupFileViewModel(new System.Collections.Generic.List<ArchiveFileSet> { weekly }, false) { SelectedFilename = "weekly" };
+            var asked = new System.Collections.Generic.List<string>();
+            bool closed = false;
+            Action<ShowDialogWindowMsg<AtlasDialogMessage>> answerNo = m => { asked.Add(m.ParamObject.Content); m.DialogResult = MessageBoxResultEnum.No; };
+            Messenger.Default.Register(this, answerNo);
+            Messenger.Default.Register<bool>(this, CyriRen.Atlas6.ManagementStudio.MVM.Constants.MessageToken.CloseModalWindow, b => closed = true);
+            try
+            {
+                select.OkCommand.Execute(null);
+            }
+            finally
+            {
+                Messenger.Default.Unregister(this);
+            }
+
+            Assert.Contains(asked, m => m.StartsWith("The existing backup file will be overwritten"));
+            Assert.False(closed);
+            Assert.Same(weekly, select.SelectedFile);
+        }
+
+        [Fact]
+        public void ANewDailyRefreshTimeShowsItsOwnHourAndMinute()
+        {
+            var hubSpot = (ServiceConfigHubSpotViewModel)ServiceConfigFactory.Create(DataPlatform.HubSpot);
+            hubSpot.DailyRefreshTime = "07:30";
+            Assert.Equal("07", hubSpot.DailyRefreshHour);
+            Assert.Equal("30", hubSpot.DailyRefreshMinute);
+
+            var edited = (ServiceConfigHubSpotViewModel)ServiceConfigFactory.Create(DataPlatform.HubSpot);
+            edited.DailyRefreshTime = "18:45";
+            hubSpot.AssignFrom(edited);
+
+            Assert.Equal("18", hubSpot.DailyRefreshHour);
+            Assert.Equal("45", hubSpot.DailyRefreshMinute);
+        }
+
         private void Register(Service service)
         {
             var server = new Server { ServerName = "archive-host", Services = new System.Collections.Generic.List<Service> { service } };
