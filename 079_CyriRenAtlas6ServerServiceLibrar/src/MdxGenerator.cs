@@ -92,7 +92,12 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OLAP
 
             foreach (var ds in query.DataSourcesList)
             {
-                var entity = ServerCache.Instance.GetEntity(ds.Name);
+                Entity entity;
+                // Read under the lock Metadata rebuilds the cache in, so a refresh is not seen half done.
+                lock (ServerCache.Instance)
+                {
+                    entity = ServerCache.Instance.GetEntity(ds.Name);
+                }
                 foreach (var rangeField in ds.RangeFields)
                 {
                     var entityField = entity.Fields[rangeField.Value.Name];

@@ -349,10 +349,14 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OLAP
                     // type throws InvalidCastException, which is logged and rethrown.
                     var connection = ((OLAPServerSession)_service.GetServerSession(sessionId)).OLAPConnection;
 
-                    var selCube = connection.Cubes.Find(_cubeName);
-                    ExtractMeasureGroups(connection, selCube);
-                    ExtractMeasures(selCube);
-                    ExtractDimensions(connection, selCube);
+                    // Rebuilt under the same lock as Entity, so two rebuilds do not run at once.
+                    lock (ServerCache.Instance)
+                    {
+                        var selCube = connection.Cubes.Find(_cubeName);
+                        ExtractMeasureGroups(connection, selCube);
+                        ExtractMeasures(selCube);
+                        ExtractDimensions(connection, selCube);
+                    }
                 }
                 catch (Exception e)
                 {
@@ -361,7 +365,10 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OLAP
                     throw;
                 }
             }
-            return ServerCache.Instance.EntityList();
+            lock (ServerCache.Instance)
+            {
+                return ServerCache.Instance.EntityList();
+            }
         }
 
         //Not available for OLAP

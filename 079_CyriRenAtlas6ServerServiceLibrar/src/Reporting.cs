@@ -240,7 +240,12 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OLAP
             // Fill entity dictionary based of datasource list
             foreach (var dataSource in query.DataSourcesList)
             {
-                Entity entity = ServerCache.Instance.GetEntity(dataSource.Name);
+                Entity entity;
+                // Read under the lock Metadata rebuilds the cache in, so a refresh is not seen half done.
+                lock (ServerCache.Instance)
+                {
+                    entity = ServerCache.Instance.GetEntity(dataSource.Name);
+                }
 
                 if (entity != null)
                 {
