@@ -114,6 +114,21 @@ namespace DB.Tests
             Assert.Equal("Wholesale", _host.Scalar("SELECT NAME FROM CUSTGROUP WHERE CUSTGROUP = @p0", "10"));
         }
 
+        [Fact]
+        public void UploadMatchesRowsByAUniqueFieldThatAnotherRowHoldsAsNull()
+        {
+            _host.Scalar("UPDATE CUSTTABLE SET MEMO = @p0 WHERE ACCOUNTNUM = @p1", "Key account", "4002");
+            _host.Scalar("UPDATE CUSTTABLE SET MEMO = NULL WHERE ACCOUNTNUM = @p0", "4001");
+            QueryResult update = Rows(QueryType.Upload, "Custtable", new[] { "Dataareaid", "Memo", "Address" }, new[] { "Dataareaid", "Memo" },
+                                      new object[] { "ceu", "Key account", "1 Harbour Road" });
+
+            List<TransactionLog> logs = _client.UploadData(_session.Id, new List<IQueryResult> { update });
+
+            // customer 4001's empty memo does not match, and does not stop the upload
+            Assert.Equal(1, logs[0].UpdatedRecords);
+            Assert.Equal("1 Harbour Road", _host.Scalar("SELECT ADDRESS FROM CUSTTABLE WHERE ACCOUNTNUM = @p0", "4002"));
+        }
+
         private static FieldOutputField Output(DataSource dataSource, FieldOutputField field)
         {
             dataSource.OutputFields.Add(field.Key, field);

@@ -93,5 +93,16 @@ namespace ManagementStudio.Tests
             editor.Cleanup();
         }
 
+        [Fact]
+        public void AProjectWhoseLlblGenProjectIsMissingIsNotLoadedAsOneWithoutEntities()
+        {
+            // the Atlas project alone, without the LLBLGen project it names beside it
+            string project = Path.Combine(_folder, "AtlasDB.atlasproj");
+            File.Copy(Path.Combine(Sample, "AtlasDB.atlasproj"), project);
+
+            IList<string> warnings;
+            Assert.Null(FileIO.LoadProjectProperties(project, out warnings));
+        }
+
     }
 }

@@ -95,5 +95,35 @@ namespace ServerResources.Tests
                 if (Directory.Exists(root)) Directory.Delete(root, true);
             }
         }
+
+        [Fact]
+        public void ADbServiceConfigSavedForTheFirstTimeKeepsItsProjectName()
+        {
+            var servicePath = Path.Combine(Path.GetTempPath(), "ServerResourcesTests", Guid.NewGuid().ToString("N"), "Shop");
+            try
+            {
+                var config = (ServiceConfigDB)ServiceConfig.Create(DataPlatform.MsSql);
+                config.InstanceName = "Shop";
+                config.ServicePath = servicePath;
+
+                var template = ServiceExeConfig.Replace("{INSTANCENAME}", "Shop").Replace("{DATAPLATFORM}", "MsSql").Replace("OData.ODataService", "DB.DbService");
+                var configFilename = Install.DataPlatformConfig(Install.ConfigDataPlatform(config)).ConfigFilename;
+                Install.InstallFileWrite(servicePath, new InstallFile(configFilename,
+                    new InstallFileContent(CyriRen.Atlas6.ServerServiceLibrary.Resources.Compress.Process.CompressByteArray(Encoding.ASCII.GetBytes(template)), true)));
+
+                config.ServicePort = "9615";
+                config.AtlasProjectName = "Shop.atlasproj";
+
+                Config.Save(config);
+                var loaded = Config.Load(servicePath);
+
+                Assert.Equal("Shop.atlasproj", Assert.IsType<ServiceConfigDB>(loaded).AtlasProjectName);
+            }
+            finally
+            {
+                var root = Path.GetDirectoryName(servicePath);
+                if (Directory.Exists(root)) Directory.Delete(root, true);
+            }
+        }
     }
 }
