@@ -41,10 +41,6 @@ namespace CyriRen.Atlas6.Controls.MVM.Common
         public DataSourceFetchMode Value { get; set; }
         public string Label { get; set; }
 
-        /// <summary>
-        /// Equals below compares only hash codes, so any object whose hash code matches this enum
-        /// value counts as equal.
-        /// </summary>
         public override int GetHashCode()
         {
             return (Value.GetHashCode());
@@ -52,8 +48,9 @@ namespace CyriRen.Atlas6.Controls.MVM.Common
 
         public override bool Equals(object obj)
         {
-            // Throws NullReferenceException when obj is null.
-            return obj.GetHashCode().Equals(GetHashCode());
+            // Equal when obj is a view model with the same Value.
+            var other = obj as DataSourceFetchModeViewModel;
+            return other != null && other.Value.Equals(Value);
         }
 
         public override string ToString()
