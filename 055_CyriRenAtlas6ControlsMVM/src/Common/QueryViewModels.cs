@@ -127,18 +127,11 @@ namespace CyriRen.Atlas6.Controls.MVM.Common
             return (Value.GetHashCode());
         }
 
-        /// <summary>
-        /// Null is handled, but any other object whose hash code equals this enum value's hash code
-        /// still counts as equal.
-        /// </summary>
         public override bool Equals(object obj)
         {
-            if (obj == null)
-            {
-                return false;
-            }
-            else
-                return obj.GetHashCode().Equals(GetHashCode());
+            // Equal when obj is a view model with the same Value.
+            var other = obj as AggregationTypeViewModel;
+            return other != null && other.Value.Equals(Value);
         }
 
         public override string ToString()
@@ -236,8 +229,9 @@ namespace CyriRen.Atlas6.Controls.MVM.Common
 
         public override bool Equals(object obj)
         {
-            // Throws NullReferenceException when obj is null.
-            return obj.GetHashCode().Equals(GetHashCode());
+            // Equal when obj is a view model with the same Value.
+            var other = obj as ColumnTypeViewModel;
+            return other != null && other.Value.Equals(Value);
         }
 
         public override string ToString()
@@ -316,8 +310,9 @@ namespace CyriRen.Atlas6.Controls.MVM.Common
 
         public override bool Equals(object obj)
         {
-            // Compares only hash codes, and throws NullReferenceException when obj is null.
-            return obj.GetHashCode().Equals(GetHashCode());
+            // Equal when obj is a view model with the same Value.
+            var other = obj as DataRoundingTypeViewModel;
+            return other != null && other.Value.Equals(Value);
         }
 
         public override string ToString()
