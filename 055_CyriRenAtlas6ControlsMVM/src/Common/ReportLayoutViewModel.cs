@@ -43,7 +43,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Common
         }
 
         /// <summary>
-        /// Two instances are equal when their layout values hash the same, so equality follows the
+        /// Two instances are equal when their layout values are equal, so equality follows the
         /// layout rather than the label.
         /// </summary>
         public override int GetHashCode()
@@ -53,9 +53,9 @@ namespace CyriRen.Atlas6.Controls.MVM.Common
 
         public override bool Equals(object obj)
         {
-            // Any object whose hash matches counts as equal, not only another view model of this
-            // type.
-            return obj != null && obj.GetHashCode().Equals(GetHashCode());
+            // Equal when obj is a view model with the same Value.
+            var other = obj as ReportLayoutViewModel;
+            return other != null && other.Value.Equals(Value);
         }
 
         public override string ToString()
