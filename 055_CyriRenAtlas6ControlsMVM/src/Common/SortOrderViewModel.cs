@@ -41,13 +41,11 @@ namespace CyriRen.Atlas6.Controls.MVM.Common
             return Value.GetHashCode();
         }
 
-        /// <summary>
-        /// Compares hash codes, so any object whose hash code equals this SortOrder's hash code
-        /// counts as equal, including a bare SortOrder value.
-        /// </summary>
         public override bool Equals(object obj)
         {
-            return obj != null && obj.GetHashCode().Equals(GetHashCode());
+            // Equal when obj is a view model with the same Value.
+            var other = obj as SortOrderViewModel;
+            return other != null && other.Value.Equals(Value);
         }
 
         public override string ToString()
