@@ -117,12 +117,12 @@ namespace CyriRen.Atlas6.Controls.MVM
         }
 
         /// <summary>
-        /// The content id is inserted unescaped, the match is case sensitive and unanchored, so
+        /// The content id is escaped, the match is case sensitive and unanchored, so
         /// "=Sales" also matches "=Sales2" or "x=Sales".
         /// </summary>
         public static bool ContainsContentId(UploadQuery uploadQuery, string contentId)
         {
-            var inParameterLookupRegex = string.Format("={0}(\\..+)?", contentId);
+            var inParameterLookupRegex = string.Format("={0}(\\..+)?", Regex.Escape(contentId));
             return uploadQuery.UploadTemplates.SelectMany(templates => templates.Columns)
                        .Count(template => Regex.IsMatch(template.UploadValue ?? string.Empty, inParameterLookupRegex)) > 0;
         }
