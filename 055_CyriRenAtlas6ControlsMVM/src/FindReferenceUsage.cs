@@ -136,11 +136,11 @@ namespace CyriRen.Atlas6.Controls.MVM
         /// <summary>
         /// Matches a reference written as "=Name" or "=Name.Column", ignoring case; for example
         /// "=Region.Code" matches the name "Region". Any "=" in the name is removed first. The name
-        /// goes into the pattern without escaping, so regex characters in it act as pattern syntax.
+        /// is escaped, so regex characters in it are matched literally.
         /// </summary>
         private static Regex MatchReferenceRegex(string name)
         {
-            return new Regex(string.Format(@"^=(?<name>{0})(?<column>\..+)?$", (name ?? string.Empty).Replace("=", string.Empty)), RegexOptions.IgnoreCase);
+            return new Regex(string.Format(@"^=(?<name>{0})(?<column>\..+)?$", Regex.Escape((name ?? string.Empty).Replace("=", string.Empty))), RegexOptions.IgnoreCase);
         }
     }
 }
