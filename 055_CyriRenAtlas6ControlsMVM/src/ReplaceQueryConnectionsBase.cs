@@ -112,7 +112,8 @@ namespace CyriRen.Atlas6.Controls.MVM
                 foreach (var conn in
                     presentation.GetAllColumns()
                         .SelectMany(col => col.ContextQueries)
-                        .Where(dataView => dataView != null && dataView.Project != null)
+                        .Where(dataView => dataView != null && dataView.Project != null &&
+                            !dataView.Project.ContentIdToPresentationQueryDict.Values.Contains(query))
                         .Select(dataView => dataView.Project)
                         .SelectMany(GetProjectConnections))
                 {
