@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects;
+using CyriRen.Atlas6.Common.PCL.PresentationLayer.Query;
 using CyriRen.Atlas6.Common.PCL.Query;
 using CyriRen.Atlas6.Controls.MVM;
 using CyriRen.Atlas6.Controls.MVM.Batch.Runtime;
@@ -92,6 +93,31 @@ namespace ControlsMVM.Tests
             Assert.Equal("Done", written["Status"]);
             Assert.Equal(ExecutionState.Skipped, upload.Status.State);
             Assert.Equal(new[] { "BF-1 WHS 10" }, _uploads.Customers("BF-"));
+        }
+
+        [Fact]
+        public async Task ABatchWhoseUploadNoLongerHasItsSplitColumnStopsAtTheUpload()
+        {
+            var written = new Dictionary<string, string>();
+            AtlasController atlas = _uploads.Controller(new Dictionary<string, object[]>
+            {
+                ["AccountNum"] = new object[] { "BS-1" },
+                ["Name"] = new object[] { "No group column" },
+                ["CreditMax"] = new object[] { "10" }
+            }, written);
+            UploadStatement upload;
+            BatchTask task = MonthEnd(out upload);
+            // The group field is taken out of the upload after the batch was split by it.
+            UploadTemplate template = upload.UploadQuery.UploadTemplates[0];
+            template.Query.DataSourcesList[0].OutputFields.Remove(template.Columns[2].FieldKey);
+            template.Columns.RemoveAt(2);
+
+            await new BatchRunner(task, new BatchExecution(atlas)).Run();
+
+            Assert.Equal(ExecutionState.Error, upload.Status.State);
+            Assert.NotEmpty(upload.Status.ErrorMessages);
+            Assert.Equal("Uploading", written["Status"]);
+            Assert.Equal(ExecutionState.Ready, task.Statements[2].Status.State);
         }
     }
 }

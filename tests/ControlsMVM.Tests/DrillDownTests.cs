@@ -100,5 +100,53 @@ namespace ControlsMVM.Tests
             Mock.Get(atlas.AtlasAddIn).Verify(a => a.InsertLookupValue(lookup, cell, "WHS"));
             Assert.Equal(new object[] { false, true }, rows.Select(r => r.Row[0]));
         }
+
+        [Fact]
+        public void AnAsteriskInsertedFromTheLookupPaneOfALookupWithANumberColumnIsWrittenToTheCell()
+        {
+            AtlasController atlas = _uploads.Controller(new Dictionary<string, object[]>());
+            var server = new ServerQuery { QueryType = QueryType.Report, DataConnection = new DataConnection { Name = AxClientFixture.Connection } };
+            var customers = DataSource.Create(DataSourceType.Table, "CustTable");
+            server.AddDataSource(customers);
+            var master = new MasterQuery(false);
+            master.AddServerQuery(server);
+            var union = new UnionQuery();
+            union.AddMasterQuery(master);
+            foreach (var field in new[] { Queries.Output(customers, "AccountNum", "String", SortOrder.Ascending), Queries.Output(customers, "CreditMax", "Real") })
+            {
+                var column = Column.CreateFieldColumn(server, field, master.Columns.Count);
+                master.Columns.Add(column);
+                union.Columns.Add(column);
+            }
+            ClientQuery lookup = ClientQuery.CreateLookup();
+            lookup.ContentControlTitle = "Customers";
+            lookup.UnionQuery = union;
+            object cell = new object();
+            Mock.Get(atlas.Core).Setup(c => c.GetActiveSelection()).Returns(cell);
+
+            var pane = new LookupContextItemViewModel(lookup, atlas, () => "");
+            pane.Run(atlas);
+            Assert.Equal("", pane.ErrorMessage);
+
+            pane.InsertAsteriskCommand.Execute(null);
+
+            Mock.Get(atlas.AtlasAddIn).Verify(a => a.InsertLookupValue(lookup, cell, "*"));
+        }
+
+        [Fact]
+        public void ALookupThatWritesToARenamedContentIsSavedWithTheNewName()
+        {
+            ClientQuery lookup = ClientQuery.CreateLookup();
+            lookup.ContentControlTitle = "Customer groups";
+            var group = ReportColumn.CreateReportColumn(Column.CreateFormatColumn(""));
+            group.LookupReturnLocation = "=Orders.CustGroup";
+            lookup.Lookup.Columns.Add(group);
+            var saved = new List<string>();
+
+            ReferenceOperations.UpdateReferencesInQueries("Orders", "Sales", new[] { lookup },
+                (name, query) => saved.Add(name + " " + query.Lookup.Columns[0].LookupReturnLocation), null, null);
+
+            Assert.Equal(new[] { "Customer groups =Sales.CustGroup" }, saved);
+        }
     }
 }
