@@ -26,8 +26,9 @@ namespace CyriRen.Atlas6.DesktopClient.MVM.ViewModel.Tabs
 
         public override bool Equals(object obj)
         {
-            // Compares hash codes, meaning Value alone; obj must not be null.
-            return obj.GetHashCode().Equals(GetHashCode());
+            // Equal when obj is a view model with the same Value.
+            var other = obj as ProjectGroupPropertyViewModel;
+            return other != null && other.Value.Equals(Value);
         }
     }
 }
