@@ -21,7 +21,9 @@ namespace CyriRen.Atlas6.DesktopClient.MVM.ViewModel.Tabs
 
         public override bool Equals(object obj)
         {
-            return obj.GetHashCode().Equals(GetHashCode());
+            // Equal when obj is a view model with the same Value.
+            var other = obj as PageSortPropertyViewModel;
+            return other != null && other.Value.Equals(Value);
         }
     }
 }
