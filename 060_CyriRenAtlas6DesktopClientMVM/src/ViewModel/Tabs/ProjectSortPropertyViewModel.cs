@@ -25,8 +25,9 @@ namespace CyriRen.Atlas6.DesktopClient.MVM.ViewModel.Tabs
 
         public override bool Equals(object obj)
         {
-            // Equality rests on Value's hash code alone; a null obj throws.
-            return obj.GetHashCode().Equals(GetHashCode());
+            // Equal when obj is a view model with the same Value.
+            var other = obj as ProjectSortPropertyViewModel;
+            return other != null && other.Value.Equals(Value);
         }
     }
 }
