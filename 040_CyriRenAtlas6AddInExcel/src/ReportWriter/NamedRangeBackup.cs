@@ -114,10 +114,10 @@ namespace CyriRen.Atlas6.AddIn.Excel.ReportWriter
                             try
                             {
                                 // Writes a structured reference such as =Table1[Amount], so the
-                                // Name follows the rebuilt table rather than fixed cells. Brackets
-                                // inside a column name are escaped with an apostrophe, as
+                                // Name follows the rebuilt table rather than fixed cells. Apostrophes,
+                                // hashes and brackets inside a column name are escaped with an apostrophe, as
                                 // structured references require.
-                                namedRange.RefersToR1C1 = string.Format("={0}[{1}]", listObject.Name, mappingColumn.Name.Replace("[", "'[").Replace("]", "']"));
+                                namedRange.RefersToR1C1 = string.Format("={0}[{1}]", listObject.Name, mappingColumn.Name.Replace("'", "''").Replace("#", "'#").Replace("[", "'[").Replace("]", "']"));
                             }
                             catch (System.Exception ex)
                             {
