@@ -634,12 +634,12 @@ namespace CyriRen.Atlas6.CommonClient.AddIn.Excel.Reporting
 
                                 if (listObject != null)
                                 {
-                                    // Brackets in a column name must be escaped with an apostrophe
+                                    // Apostrophes, hashes and brackets in a column name must be escaped with an apostrophe
                                     // inside a structured reference, so "Q[1]" becomes "Q'[1']".
                                     var label = listObject.Headers[i];
 
-                                    // transform [] to '[
-                                    label = label.Replace("[", "'[").Replace("]", "']");
+                                    // transform ' # [ ] to '' '# '[ ']
+                                    label = label.Replace("'", "''").Replace("#", "'#").Replace("[", "'[").Replace("]", "']");
 
                                     addresses.Add(string.Format("{0}[[#Totals],[{1}]]", listObject.ListObjectName, label));
                                 }
