@@ -17,8 +17,8 @@ namespace CyriRen.Atlas6.Controls.MVM
     public class ReferenceOperations
     {
         /// <summary>
-        /// Lookup return locations are rewritten, but only server query changes set the result, so
-        /// a rename touching only lookup columns returns false and the caller does not save.
+        /// Lookup return locations and server query references are rewritten; the result is true
+        /// if any of them changed, so the caller saves.
         /// </summary>
         public static bool UpdateReferencesInClientQuery(string oldName, string newName, ClientQuery query)
         {
@@ -29,11 +29,12 @@ namespace CyriRen.Atlas6.Controls.MVM
                 {
                     if (!string.IsNullOrEmpty(col.LookupReturnLocation))
                     {
-                        // The regex is rebuilt for each column; the name is inserted unescaped, so
-                        // regex metacharacters in it act as pattern syntax.
+                        // The regex is rebuilt for each column; the name is escaped, so regex
+                        // metacharacters in it are matched literally.
                         Match filterMatch = MatchReferenceRegex(oldName).Match(col.LookupReturnLocation);
                         if (filterMatch.Success)
                         {
+                            isChanged = true;
                             col.LookupReturnLocation = RenameRefMatch(newName, filterMatch);
                         }
                     }
@@ -116,12 +117,12 @@ namespace CyriRen.Atlas6.Controls.MVM
         }
 
         /// <summary>
-        /// The content id is inserted unescaped, the match is case sensitive and unanchored, so
+        /// The content id is escaped, the match is case sensitive and unanchored, so
         /// "=Sales" also matches "=Sales2" or "x=Sales".
         /// </summary>
         public static bool ContainsContentId(UploadQuery uploadQuery, string contentId)
         {
-            var inParameterLookupRegex = string.Format("={0}(\\..+)?", contentId);
+            var inParameterLookupRegex = string.Format("={0}(\\..+)?", Regex.Escape(contentId));
             return uploadQuery.UploadTemplates.SelectMany(templates => templates.Columns)
                        .Count(template => Regex.IsMatch(template.UploadValue ?? string.Empty, inParameterLookupRegex)) > 0;
         }
@@ -159,7 +160,7 @@ namespace CyriRen.Atlas6.Controls.MVM
         private static Regex MatchReferenceRegex(string name)
         {
             string equalsRemoved = (name ?? string.Empty).Replace("=", string.Empty);
-            return new Regex(string.Format("^=(?<name>{0})(?<column>\\..+)?$", equalsRemoved), RegexOptions.IgnoreCase);
+            return new Regex(string.Format("^=(?<name>{0})(?<column>\\..+)?$", Regex.Escape(equalsRemoved)), RegexOptions.IgnoreCase);
         }
         private static bool UpdateReferencesInBatch(BatchTask batch, string oldName, string newName)
         {

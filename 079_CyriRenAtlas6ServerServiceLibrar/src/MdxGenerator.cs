@@ -92,7 +92,12 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OLAP
 
             foreach (var ds in query.DataSourcesList)
             {
-                var entity = ServerCache.Instance.GetEntity(ds.Name);
+                Entity entity;
+                // Read under the lock Metadata rebuilds the cache in, so a refresh is not seen half done.
+                lock (ServerCache.Instance)
+                {
+                    entity = ServerCache.Instance.GetEntity(ds.Name);
+                }
                 foreach (var rangeField in ds.RangeFields)
                 {
                     var entityField = entity.Fields[rangeField.Value.Name];
@@ -168,8 +173,8 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OLAP
                 var dimensionFolder = measureDictionary[filter.Key].Attributes["Name"];
                 var measureFilterString = new List<string>();
                 var measureValueList = filter.Value.IsPassThroughFilter
-                    ? new List<string> { filter.Value.ToString() }
-                    : filter.Value.ToString().Split(',').ToList();
+                    ? new List<string> { filter.Value.Value.ToString() }
+                    : filter.Value.Value.ToString().Split(',').ToList();
 
                 foreach (var measureValue in measureValueList)
                 {

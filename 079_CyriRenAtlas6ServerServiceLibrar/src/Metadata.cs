@@ -349,10 +349,14 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OLAP
                     // type throws InvalidCastException, which is logged and rethrown.
                     var connection = ((OLAPServerSession)_service.GetServerSession(sessionId)).OLAPConnection;
 
-                    var selCube = connection.Cubes.Find(_cubeName);
-                    ExtractMeasureGroups(connection, selCube);
-                    ExtractMeasures(selCube);
-                    ExtractDimensions(connection, selCube);
+                    // Rebuilt under the same lock as Entity, so two rebuilds do not run at once.
+                    lock (ServerCache.Instance)
+                    {
+                        var selCube = connection.Cubes.Find(_cubeName);
+                        ExtractMeasureGroups(connection, selCube);
+                        ExtractMeasures(selCube);
+                        ExtractDimensions(connection, selCube);
+                    }
                 }
                 catch (Exception e)
                 {
@@ -361,7 +365,10 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OLAP
                     throw;
                 }
             }
-            return ServerCache.Instance.EntityList();
+            lock (ServerCache.Instance)
+            {
+                return ServerCache.Instance.EntityList();
+            }
         }
 
         //Not available for OLAP
@@ -380,11 +387,11 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OLAP
         {
             if (refresh)
             {
-                // The cache is cleared before the lock is taken, so another caller can see an
-                // empty cache until the rebuild under the lock finishes.
-                ServerCache.Instance.ClearCache();
+                // The cache is cleared and rebuilt under the lock, and the read below takes the
+                // same lock, so another caller here does not see a partly built cache.
                 lock (ServerCache.Instance)
                 {
+                    ServerCache.Instance.ClearCache();
                     var connection = ((OLAPServerSession)_service.GetServerSession(sessionId)).OLAPConnection;
 
                     var selCube = connection.Cubes.Find(_cubeName);
@@ -395,7 +402,10 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OLAP
             }
             // Returns null when no measure group with that name is cached. Table names in the
             // request are measure group names.
-            return ServerCache.Instance.GetEntity(tableName);
+            lock (ServerCache.Instance)
+            {
+                return ServerCache.Instance.GetEntity(tableName);
+            }
         }
 
         //Not available for OLAP

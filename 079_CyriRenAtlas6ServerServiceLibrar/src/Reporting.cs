@@ -146,12 +146,21 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OLAP
                             {
                                 if (cellSet.Axes[0].Positions.Count > 0)
                                 {
-                                    queryResult.Next();
                                     int j = 0;
 
                                     foreach (Position position in cellSet.Axes[0].Positions)
                                     {
-                                        queryResult.Add(measureFieldsList[j].Key, cellSet[position.Ordinal].Value);
+                                        queryResult.Next();
+
+                                        foreach (Member member in position.Members)
+                                        {
+                                            // Get FieldOutputField to retrieve dsName and fieldName
+                                            FieldOutputField outputField =
+                                                dimensionFieldsList.Where(
+                                                    r => (r).Attributes["Name"].Equals(member.LevelName)).FirstOrDefault();
+
+                                            queryResult.Add(outputField.Key, member.Caption);
+                                        }
                                         j++;
                                     }
                                 }
@@ -231,7 +240,12 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OLAP
             // Fill entity dictionary based of datasource list
             foreach (var dataSource in query.DataSourcesList)
             {
-                Entity entity = ServerCache.Instance.GetEntity(dataSource.Name);
+                Entity entity;
+                // Read under the lock Metadata rebuilds the cache in, so a refresh is not seen half done.
+                lock (ServerCache.Instance)
+                {
+                    entity = ServerCache.Instance.GetEntity(dataSource.Name);
+                }
 
                 if (entity != null)
                 {

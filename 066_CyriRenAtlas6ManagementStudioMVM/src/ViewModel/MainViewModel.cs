@@ -403,6 +403,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel
 
                 try
                 {
+                    _adDomainList.Clear();
                     _adDomainList.AddRange(AdDomain.GetLocalAdDomains());
 
                     #region Get Trust External Domains
@@ -444,7 +445,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel
                     }
                     catch (Exception e)
                     {
-                        AtlasEventLog.Write(string.Format("Fail to GetAllTrustRelationships for domain {0}", Domain.GetCurrentDomain().Name), e,
+                        AtlasEventLog.Write(string.Format("Fail to GetAllTrustRelationships for domain {0}", Environment.UserDomainName), e,
                                                 EventLogEntryType.Error);
                     }
 

@@ -253,7 +253,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FilterSelector
                     // Primary filters reuse the shared node from the lookup, so selection state
                     // stays shared with AllFields and the search results. Filters from other data
                     // sources get a new node on each load.
-                    if (filter.DataSource.Name.Equals(PrimaryDataSource.Name))
+                    if (filter.DataSource.Key.Equals(PrimaryDataSource.Key))
                     {
                         // Throws if a primary filter names a field that is missing from the loaded
                         // entity.
@@ -276,7 +276,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FilterSelector
             SelectedFields.Clear();
             SelectedFields.AddRange(selectedNodes);
 
-            var filterNodes = SelectedFields.Concat(AllFields);
+            var filterNodes = SelectedFields.Concat(AllFields).ToList();
 
             // Main-table lookups run off the UI thread so loading the selection is not blocked.
             // One failure stops the remaining nodes and is reported once.
@@ -735,7 +735,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FilterSelector
                     {
                         // Each node goes through OnRemoveField, so the query's filters are removed
                         // along with the selection.
-                        foreach (var node in AllFields)
+                        foreach (var node in AllFields.Concat(SelectedFields).ToList())
                         {
                             OnRemoveField(node);
                         }
