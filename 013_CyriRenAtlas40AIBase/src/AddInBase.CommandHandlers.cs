@@ -485,12 +485,12 @@ namespace CyriRen.Atlas40.AIBase
         {
             //Delete all copies of templates: Yes / No
 
-            string str1 = AtlasLabelResource.GetLabel("@LBL14");
-            string str2 = AtlasLabelResource.GetLabel("@LBL262");
-            string str3 = AtlasLabelResource.GetLabel("@LBL108");
+            string headerLabel = AtlasLabelResource.GetLabel("@LBL14");
+            string questionLabel = AtlasLabelResource.GetLabel("@LBL262");
+            string captionLabel = AtlasLabelResource.GetLabel("@LBL108");
 
             bool yesExecuted = true;
-            string confirmingMessage = string.Format("'{0}'{1}{2}", templateTitle, Environment.NewLine, str1);
+            string confirmingMessage = string.Format("'{0}'{1}{2}", templateTitle, Environment.NewLine, headerLabel);
             StringBuilder stAffectedBatchTasks = new StringBuilder();
 
             for (int i = 0; i < affectedBatchTasks.Count; i++)
@@ -499,8 +499,8 @@ namespace CyriRen.Atlas40.AIBase
                 stAffectedBatchTasks.AppendFormat("\t{0}. '{1}'", i + 1, afBatchTask.Title);
                 stAffectedBatchTasks.AppendLine();
             }
-            string confirmingMessage2 = string.Format("{0}{2}{2}{1}{2}{3}", confirmingMessage, stAffectedBatchTasks, Environment.NewLine, str2);
-            if (DialogResult.Yes == MessageBox.Show(confirmingMessage2, str3, MessageBoxButtons.YesNo, MessageBoxIcon.Question))
+            string confirmingMessage2 = string.Format("{0}{2}{2}{1}{2}{3}", confirmingMessage, stAffectedBatchTasks, Environment.NewLine, questionLabel);
+            if (DialogResult.Yes == MessageBox.Show(confirmingMessage2, captionLabel, MessageBoxButtons.YesNo, MessageBoxIcon.Question))
             {
                 foreach (AtlasCommonClient.BatchUpload.BatchTask batchTask in affectedBatchTasks)
                 {
@@ -527,8 +527,8 @@ namespace CyriRen.Atlas40.AIBase
         private void ResolveEmptyBatchTasks(List<AtlasCommonClient.BatchUpload.BatchTask> affectedBatchTasks)
         {
             //check whether there is empty Batch Task
-            string str1 = AtlasLabelResource.GetLabel("@LBL27");
-            string str2 = AtlasLabelResource.GetLabel("@LBL262");
+            string headerLabel = AtlasLabelResource.GetLabel("@LBL27");
+            string questionLabel = AtlasLabelResource.GetLabel("@LBL262");
 
             List<AtlasCommonClient.BatchUpload.BatchTask> emptyBatchTasks = new List<AtlasCommonClient.BatchUpload.BatchTask>();
             foreach (AtlasCommonClient.BatchUpload.BatchTask batchTask in affectedBatchTasks)
@@ -540,7 +540,7 @@ namespace CyriRen.Atlas40.AIBase
             if (emptyBatchTasks.Count > 0)
             {
                 StringBuilder sbMessage = new StringBuilder();
-                sbMessage.AppendLine(str1);
+                sbMessage.AppendLine(headerLabel);
                 for (int i = 0; i < emptyBatchTasks.Count; i++)
                 {
                     AtlasCommonClient.BatchUpload.BatchTask emptyBatchTask = emptyBatchTasks[i];
@@ -549,7 +549,7 @@ namespace CyriRen.Atlas40.AIBase
                 }
                 sbMessage.AppendLine();
                 sbMessage.AppendLine();
-                sbMessage.AppendFormat(str2);
+                sbMessage.AppendFormat(questionLabel);
 
                 if (DialogResult.Yes == MessageBox.Show(sbMessage.ToString(), AtlasAddInVersion, MessageBoxButtons.YesNo, MessageBoxIcon.Question))
                 {
