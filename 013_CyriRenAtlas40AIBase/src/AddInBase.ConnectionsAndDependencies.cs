@@ -692,11 +692,11 @@ namespace CyriRen.Atlas40.AIBase
         /// <returns></returns>
         public bool CompareDependencyNodes(object value1, object value2)
         {
-            string str1 = (string)value1;
-            string str2 = (string)value2;
+            string controlName1 = (string)value1;
+            string controlName2 = (string)value2;
             // This comparer is given to every dependency graph, so control names match without
             // regard to case, using the current culture.
-            return str1.Equals(str2, StringComparison.CurrentCultureIgnoreCase);
+            return controlName1.Equals(controlName2, StringComparison.CurrentCultureIgnoreCase);
         }
 
         /// <summary>

@@ -111,36 +111,36 @@ namespace CyriRen.Atlas40.AIBase
         public List<string> BuildCalcChain()
         {
             var list = new List<string>();
-            List<DAGNode<string>> list1 = new List<DAGNode<string>>();
+            List<DAGNode<string>> readyNodes = new List<DAGNode<string>>();
             foreach (DAGNode<string> node in DependencyTree.Nodes)
             {
                 if (node.Parents.Count == 0)
                 {
-                    list1.Add(node);
+                    readyNodes.Add(node);
                 }
             }
 
             List<KeyValuePair<DAGNode<string>, DAGNode<string>>> edges = new List<KeyValuePair<DAGNode<string>, DAGNode<string>>>();
-            while (list1.Count > 0)
+            while (readyNodes.Count > 0)
             {
-                DAGNode<string> node = list1[0];
-                list1.Remove(node);
+                DAGNode<string> node = readyNodes[0];
+                readyNodes.Remove(node);
                 list.Add(node.Value);
                 // Each pass removes Children[0], so the loop ends once all of this node's outgoing
                 // edges are gone. Nodes that sit on a cycle never reach zero parents and are left
                 // out of the result.
                 while (node.Children.Count > 0)
                 {
-                    DAGNode<string> node1 = node.Children[0];
+                    DAGNode<string> child = node.Children[0];
                     // This removes edges from DependencyTree itself, so the tree is left with no
                     // edges. It has to be rebuilt before it is used again, as RefreshDependents
                     // does by calling BuildDependencyTree first.
-                    DependencyTree.DeleteDirectedEdge(node, node1);
+                    DependencyTree.DeleteDirectedEdge(node, child);
                     // The removed edges are collected here but never put back in this method.
-                    edges.Add(new KeyValuePair<DAGNode<string>, DAGNode<string>>(node, node1));
-                    if (node1.Parents.Count == 0)
+                    edges.Add(new KeyValuePair<DAGNode<string>, DAGNode<string>>(node, child));
+                    if (child.Parents.Count == 0)
                     {
-                        list1.Add(node1);
+                        readyNodes.Add(child);
                     }
                 }
             }
@@ -168,8 +168,8 @@ namespace CyriRen.Atlas40.AIBase
 
                 foreach (DAGNode<string> child in node.Children)
                 {
-                    List<string> list1 = BuildCalcChain(child.Value, true);
-                    foreach (string value in list1)
+                    List<string> childChain = BuildCalcChain(child.Value, true);
+                    foreach (string value in childChain)
                     {
                         if (list.Contains(value))
                         {
