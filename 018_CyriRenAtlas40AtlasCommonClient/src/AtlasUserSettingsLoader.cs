@@ -383,16 +383,16 @@ namespace CyriRen.Atlas40.AtlasCommonClient {
                     XElement dictionaryNode = value.Element("dictionary");
                     if (dictionaryNode != null)
                     {
-                        foreach(var item2 in dictionaryNode.Elements("item"))
+                        foreach(var queryItem in dictionaryNode.Elements("item"))
                         {
-                            XElement itemElement2 = item2.Element("key");
-                            XElement itemElement3 = item2.Element("value");
-                            //Load keys into itemElement2 and values into itemElement3
-                            if (itemElement2 != null && itemElement3 != null)
+                            XElement queryKey = queryItem.Element("key");
+                            XElement queryValue = queryItem.Element("value");
+                            //Load keys into queryKey and values into queryValue
+                            if (queryKey != null && queryValue != null)
                             {
-                                string defaultQueryKey = LoadString(itemElement2, "string", "");
+                                string defaultQueryKey = LoadString(queryKey, "string", "");
 
-                                XElement atlasSavedQueryElement = itemElement3.Element("AtlasSavedQuery");
+                                XElement atlasSavedQueryElement = queryValue.Element("AtlasSavedQuery");
 
                                 // A missing AtlasSavedQuery element stores null under that key.
                                 defaultSavedQueries[queryType][defaultQueryKey] = LoadAtlasSavedQuery(atlasSavedQueryElement);

@@ -172,11 +172,11 @@ namespace CyriRen.Atlas40.AtlasCommonClient.BatchUpload
         {
             if (task != null)
             {
-                var str = task.TaskStatus.StatusMessage ?? string.Empty;
-                var str2 = str.Substring(0, Math.Min(20, str.Length));
+                var statusMessage = task.TaskStatus.StatusMessage ?? string.Empty;
+                var messageStart = statusMessage.Substring(0, Math.Min(20, statusMessage.Length));
 
                 TaskStatus.StatusMessage += String.Format("{0} {1} - ({2}){3}",
-                                                          str2,
+                                                          messageStart,
                                                           task.Title,
                                                           task.TaskStatus.TaskStatus,
                                                           Environment.NewLine);
