@@ -473,7 +473,7 @@ namespace CyriRen.Atlas40.AtlasCommon.Type {
         /// <inheritdoc/>
         public void Add(string fieldKey, Object value) {
             if (FieldKeys.Contains(fieldKey)) {
-                int pos = (int)FieldKeys.IndexOf(fieldKey);
+                int pos = FieldKeys.IndexOf(fieldKey);
                 List<Object> result = _values[pos];
                 // Writes into the slot Next created. Calling this without Next first fails with
                 // ArgumentOutOfRangeException.
