@@ -385,7 +385,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient
                             // Strings are sorted in place, so the caller's list is reordered and
                             // returned as the same instance. The other types return the result of
                             // ListSort.
-                            sortedList = (List<object>)list;
+                            sortedList = list;
                             sortedList.Sort();
                             break;
                         }
