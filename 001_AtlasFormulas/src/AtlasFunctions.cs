@@ -75,8 +75,7 @@ namespace AtlasFormulas
 
         private static string GetSubKeyName(Type type)
         {
-            string s = "CLSID\\{" + type.GUID.ToString().ToUpper() + "}\\Programmable";
-            return s;
+            return "CLSID\\{" + type.GUID.ToString().ToUpper() + "}\\Programmable";
         }
 
 

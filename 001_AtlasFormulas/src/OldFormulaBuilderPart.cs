@@ -230,8 +230,7 @@ namespace AtlasFormulas
                 fieldName = primaryDataSourceKeyField.Name;
             }
 
-            var result = string.Format("\"{0}|{1}|{2}\"", primaryDataSourceKeyField.Aggregation, fieldName, primaryDataSourceKeyField.Invert ? "1" : "0");
-            return result;
+            return string.Format("\"{0}|{1}|{2}\"", primaryDataSourceKeyField.Aggregation, fieldName, primaryDataSourceKeyField.Invert ? "1" : "0");
         }
 
         public static string BuildTablePart(Query query)

@@ -978,9 +978,7 @@ namespace AtlasFormulas
         /// </summary>
         public static DataSource GetDataSourceByAlias(Dictionary<string, DataSource> aliasToDsMap, string alias)
         {
-            DataSource dataSource = aliasToDsMap[alias];
-
-            return dataSource;
+            return aliasToDsMap[alias];
         }
 
         /// <summary>
