@@ -281,14 +281,12 @@ namespace CyriRen.Atlas40.AIBase
         #region ICmdGetAot Members
         public string GetAotObject(String aotIdentifier, String aotType)
         {
-            string xml = string.Empty;
-            return xml;
+            return string.Empty;
         }
 
         public string GetAotMenuObject(String aotIdentifier, String aotType, String aotItemSubType)
         {
-            string xml = string.Empty;
-            return xml;
+            return string.Empty;
         }
 
         public XmlDocument GetApplicationObjectTreeList(string type, string menu)

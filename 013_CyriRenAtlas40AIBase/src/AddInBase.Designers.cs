@@ -296,8 +296,7 @@ namespace CyriRen.Atlas40.AIBase
             {
                 sb.AppendFormat("{0}{1}", Environment.NewLine, err);
             }
-            var s = sb.ToString();
-            return s;
+            return sb.ToString();
         }
 
         /// <summary>

@@ -115,8 +115,7 @@ namespace CyriRen.Atlas40.AIBase
 
         private AtlasUserControlBaseControlProperties NewAddInControlProperties()
         {
-            AtlasUserControlBaseControlProperties c = new AtlasUserControlBaseControlProperties(ControlListener, UserSettings);
-            return c;
+            return new AtlasUserControlBaseControlProperties(ControlListener, UserSettings);
         }
 
         /// <summary>
