@@ -96,8 +96,7 @@ namespace CyriRen.Atlas40.AIExcel {
       }
       // A sheet-scoped name such as "Sheet1!Sales" gives "Sales". When there is no '!', IndexOf
       // returns -1, so the whole name is kept.
-      string ret = namedRange.Name.Substring(namedRange.Name.IndexOf('!') + 1);
-	    return ret;
+	    return namedRange.Name.Substring(namedRange.Name.IndexOf('!') + 1);
 	  }
 
     public int ReportNo { get { return _reportNo; } }
