@@ -322,8 +322,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
         private double Balance(Query query, ServerServiceResilientProxy server, Guid sessionId)
         {
             PreprocessQuery(query);
-            var balance = server.Balance(sessionId, ConvertDateRanges(query));
-            return balance;
+            return server.Balance(sessionId, ConvertDateRanges(query));
         }
 
         private void PreprocessQuery(Query query)
@@ -665,8 +664,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
         private QueryResult QueryGet(Query query, IAtlasServerService server, Guid sessionId)
         {
             PreprocessQuery(query);
-            var result = server.QueryGet(sessionId, ConvertDateRanges(query));
-            return result;
+            return server.QueryGet(sessionId, ConvertDateRanges(query));
         }
 
         private void ResolveEnumValuesToLabels(IQueryResult result)

@@ -251,8 +251,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary {
             // triggers a rebuild.
             ShieldInstance(_server);
 
-            Session session = _server.Logon(machineUserName, userName, domain, isNamedUser, password, clientSessionId);
-            return session;
+            return _server.Logon(machineUserName, userName, domain, isNamedUser, password, clientSessionId);
         }
 
         /// <summary>

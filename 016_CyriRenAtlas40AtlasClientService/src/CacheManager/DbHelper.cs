@@ -148,8 +148,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary.CacheManager
             var create = DBQuery.Create.Index("P_" + tableName);
             create.On(tableName);
             create.Columns(columnNames);
-            string sql = ToSQL(create);
-            return sql;
+            return ToSQL(create);
         }
 
         public static string BuildCreateTableSql(string tableName, IEnumerable<FieldDescription> fields)
@@ -163,8 +162,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary.CacheManager
                 // A length of -1 leaves the column unsized, and every column is created nullable.
                 create.Add(field.DbName, field.DbType, -1, DBColumnFlags.Nullable, nocase);
             }
-            string createSql = ToSQL(create);
-            return createSql;
+            return ToSQL(create);
         }
 
         public static string BuildDropTableSql(string tableName)
