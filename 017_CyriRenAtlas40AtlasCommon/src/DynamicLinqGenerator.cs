@@ -292,9 +292,7 @@ namespace CyriRen.Atlas40.AtlasCommon
         public QueryResult FilterResult(QueryResult result, Query query)
         {
             DataTable table = FilterResultToDataTable(result, query);
-            QueryResult queryResult = new QueryResultImpl(query, table);
-
-            return queryResult;
+            return new QueryResultImpl(query, table);
         }
 
         /// <summary>
