@@ -478,8 +478,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient
 
         public static string GetObjectValueAsString(object obj)
         {
-            string str = obj.ToString();
-            return str;
+            return obj.ToString();
         }
 
         internal static List<Report.GroupItem> DataRoundingValues(Column column, DataView validRecords, bool showAll, object itemValue, Column.DataRoundingType parentDataRoundingType, PeriodResult _periodResult)

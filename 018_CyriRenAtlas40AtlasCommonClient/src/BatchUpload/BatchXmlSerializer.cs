@@ -61,8 +61,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.BatchUpload
             StringWriter sw = new StringWriter();
 
             xs.Serialize(sw, this);
-            string result = sw.ToString();
-            return result;
+            return sw.ToString();
         }
 
         /// <summary>
@@ -71,14 +70,12 @@ namespace CyriRen.Atlas40.AtlasCommonClient.BatchUpload
         /// </summary>
         public string GetMatchPattern()
         {
-            string pattern = string.Format(@"/AtlasBatch[@Title=""{0}""]", Title);
-            return pattern;
+            return string.Format(@"/AtlasBatch[@Title=""{0}""]", Title);
         }
 
         public static string GetMatchPattern(BatchTask task)
         {
-            string pattern = string.Format(@"/AtlasBatch[@Title=""{0}""]", task.Title);
-            return pattern;
+            return string.Format(@"/AtlasBatch[@Title=""{0}""]", task.Title);
         }
 
         /// <summary>
@@ -112,8 +109,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.BatchUpload
                 {
                     BatchTaskDetails task = Task.LoadFromStream(stream, taskParameter) as BatchTaskDetails;
                     if (task == null) throw new Exception("Failed to deserialize batch.");
-                    BatchTask result = new BatchTask(task);
-                    return result;
+                    return new BatchTask(task);
                 }
             }
             catch (Exception innerException)
