@@ -1170,7 +1170,7 @@ namespace CyriRen.Atlas40.AIBase
 			/// </summary>
 			public int Control_GetSelectedMode(IRibbonControl control)
 			{
-				return _addIn.Mode == AddInMode.Designer ? 0 : 1;
+				return _addIn.Mode == AddInMode.Designer ? MODE_DESIGNER : MODE_CONTEXT;
 			}
 
 			/// <summary>
@@ -1179,11 +1179,11 @@ namespace CyriRen.Atlas40.AIBase
 			/// </summary>
 			public void Mode_OnAction(IRibbonControl control, string selectedId, int selectedIndex)
 			{
-				if (selectedIndex == 0)
+				if (selectedIndex == MODE_DESIGNER)
 				{
 					_addIn.Mode = AddInMode.Designer;
 				}
-				else if (selectedIndex == 1)
+				else if (selectedIndex == MODE_CONTEXT)
 				{
 					_addIn.Mode = AddInMode.Context;
 				}
