@@ -288,10 +288,10 @@ namespace AtlasFormulas
             String resolvedLanguage = ExcelCore.ResolveParameters(language, _excelApplication);
             String resolvedDataPack = ExcelCore.ResolveParameters(dataConnection, _excelApplication);
 
-            Dictionary<string, string> label1 = GetClient().GetLabelsByLanguage(resolvedDataPack, new List<string> {resolvedLabel}, resolvedLanguage);
+            Dictionary<string, string> labels = GetClient().GetLabelsByLanguage(resolvedDataPack, new List<string> {resolvedLabel}, resolvedLanguage);
             // Only one key is requested, so the first value is the translation; an empty
             // dictionary gives null.
-            return label1.Values.FirstOrDefault();
+            return labels.Values.FirstOrDefault();
         }
 
         /// <summary>
