@@ -535,10 +535,10 @@ namespace CyriRen.Atlas40.AIBase
             bool hasValues = false;
             if (!string.IsNullOrEmpty(attribute))
             {
-                var results2 = GetControlValues(controlName, attribute, isFormatted);
-                if (results2 != null)
+                var attributeValues = GetControlValues(controlName, attribute, isFormatted);
+                if (attributeValues != null)
                 {
-                    results.AddRange(results2);
+                    results.AddRange(attributeValues);
                     hasValues = true;
                 }
             }

@@ -55,9 +55,9 @@ namespace CyriRen.Atlas40.AIBase
                         string attrName = column.Split('.')[2];
                         string _value = qr.GetStringValue(column);
 
-                        Column col = query.Columns.Find(delegate (Column column1)
+                        Column col = query.Columns.Find(delegate (Column queryColumn)
                         {
-                            return column1.Name.Equals(attrName);
+                            return queryColumn.Name.Equals(attrName);
                         });
                         // Only attributes with no aggregation, or ones not found among the query
                         // columns, are collected. Values are kept without duplicates and in the

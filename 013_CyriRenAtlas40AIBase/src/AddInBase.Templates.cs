@@ -97,7 +97,7 @@ namespace CyriRen.Atlas40.AIBase
                     // every found template that uses oldConnection, including ones already
                     // validated or still waiting. ToList takes a copy first, so saving does not
                     // change the sequence being walked.
-                    Action<string, string> action2 = (oldConnection, newConnection) =>
+                    Action<string, string> replaceConnection = (oldConnection, newConnection) =>
                         foundTemplates.Where(
                             q => q.DataConnection.Name.Equals(oldConnection)
                             ).ToList().ForEach(q =>
@@ -106,7 +106,7 @@ namespace CyriRen.Atlas40.AIBase
                                 SaveTemplateInDocument(q);
                             });
 
-                    DataConnectionReplaceAll dcra = new DataConnectionReplaceAll(action2);
+                    DataConnectionReplaceAll dcra = new DataConnectionReplaceAll(replaceConnection);
 
                     bool validation = ValidateDataConnection(dataConnectionName, dcsu, dcra);
 
