@@ -1257,8 +1257,8 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
 
                 _data.Add(heading);
 
-                Dictionary<string, string> localValues1 = new Dictionary<string, string>(localValues);
-                int rowCount = ProcessGroup(groupNo + 1, groupItemRecords, localValues1, item);
+                Dictionary<string, string> childLocalValues = new Dictionary<string, string>(localValues);
+                int rowCount = ProcessGroup(groupNo + 1, groupItemRecords, childLocalValues, item);
 
                 // add total row
                 PreFooter(groupNo);
@@ -1587,7 +1587,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
         private DataTable CrossTabDistinct(DataView records)
         {
             DataTable cleansedRecords = records.Table.Clone();
-            List<string> records1 = new List<string>();
+            List<string> recordKeys = new List<string>();
 
             for (int i = 0; i < records.Count; i++)
             {
@@ -1600,7 +1600,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
 
                 // Records are deduplicated on the values of the non-calculated field columns,
                 // joined with ".". A record that produces an empty key is dropped.
-                if (!record.Length.Equals(0) && !records1.Contains(record.ToString()))
+                if (!record.Length.Equals(0) && !recordKeys.Contains(record.ToString()))
                 {
                     DataRow dataRow = cleansedRecords.NewRow();
                     foreach (DataColumn dataColumn in cleansedRecords.Columns)
@@ -1608,7 +1608,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                         dataRow[dataColumn.ColumnName] = records[i][dataColumn.ColumnName];
                     }
                     cleansedRecords.Rows.Add(dataRow);
-                    records1.Add(record.ToString());
+                    recordKeys.Add(record.ToString());
                 }
             }
             return cleansedRecords;
