@@ -672,8 +672,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
             var resultEnumFieldFieldsDictionary = new Dictionary<string, Dictionary<string, string>>();
             foreach (var fieldKey in result.FieldKeys)
             {
-                var fieldKey2 = fieldKey;
-                var outputField = result.GetField(fieldKey2);
+                var outputField = result.GetField(fieldKey);
 
                 string fieldType = outputField.Type;
                 if (string.IsNullOrEmpty(fieldType) &&
@@ -703,15 +702,14 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
                 {
                     foreach (var key in resultEnumFieldFieldsDictionary.Keys)
                     {
-                        var key2 = key;
                         var value = string.Empty;
-                        if (result.GetValue(key2) != null)
+                        if (result.GetValue(key) != null)
                         {
-                            value = result.GetValue(key2).ToString();
+                            value = result.GetValue(key).ToString();
                         }
-                        if (resultEnumFieldFieldsDictionary[key2].TryGetValue(value, out value))
+                        if (resultEnumFieldFieldsDictionary[key].TryGetValue(value, out value))
                         {
-                            result.Add(key2, value);
+                            result.Add(key, value);
                         }
                     }
                 }
