@@ -75,28 +75,28 @@ namespace CyriRen.Atlas40.Excel35Upgrade
             // The patterns are tried in order: with a sheet reference and filters, with a
             // reference and no filters, with no reference and no filters, then with no reference
             // and filters. bFilter must match the pattern that succeeded.
-            Regex emailvalidate = new Regex(@"=(?<ref>[^!]*!)AxaptaTable\(""(?<Version>[^""]*)"",(?<company>[^,]*),""(?<datasource>[^""]*)"",""(?<output>[^""]*)"",(?<filterfields>""[^""]*""),(?<filtervalues>[^\)]*)\)");
-            Match matchGroups = emailvalidate.Match(formula);
+            Regex tableFormulaRegex = new Regex(@"=(?<ref>[^!]*!)AxaptaTable\(""(?<Version>[^""]*)"",(?<company>[^,]*),""(?<datasource>[^""]*)"",""(?<output>[^""]*)"",(?<filterfields>""[^""]*""),(?<filtervalues>[^\)]*)\)");
+            Match matchGroups = tableFormulaRegex.Match(formula);
             if (!matchGroups.Success)
             {
                 bFilter = false;
-                emailvalidate = new Regex(@"=(?<ref>[^!]*!)AxaptaTable\(""(?<Version>[^""]*)"",(?<company>[^,]*),""(?<datasource>[^""]*)"",""(?<output>[^""]*)""\)");
-                matchGroups = emailvalidate.Match(formula);
+                tableFormulaRegex = new Regex(@"=(?<ref>[^!]*!)AxaptaTable\(""(?<Version>[^""]*)"",(?<company>[^,]*),""(?<datasource>[^""]*)"",""(?<output>[^""]*)""\)");
+                matchGroups = tableFormulaRegex.Match(formula);
 
 
             }
             if (!matchGroups.Success)
             {
-                emailvalidate = new Regex(@"=AxaptaTable\(""(?<Version>[^""]*)"",(?<company>[^,]*),""(?<datasource>[^""]*)"",""(?<output>[^""]*)""\)");
-                matchGroups = emailvalidate.Match(formula);
+                tableFormulaRegex = new Regex(@"=AxaptaTable\(""(?<Version>[^""]*)"",(?<company>[^,]*),""(?<datasource>[^""]*)"",""(?<output>[^""]*)""\)");
+                matchGroups = tableFormulaRegex.Match(formula);
 
 
             }
             if (!matchGroups.Success)
             {
                 bFilter = true;
-                emailvalidate = new Regex(@"=AxaptaTable\(""(?<Version>[^""]*)"",(?<company>[^,]*),""(?<datasource>[^""]*)"",""(?<output>[^""]*)"",(?<filterfields>""[^""]*""),(?<filtervalues>[^\)]*)\)");
-                matchGroups = emailvalidate.Match(formula);
+                tableFormulaRegex = new Regex(@"=AxaptaTable\(""(?<Version>[^""]*)"",(?<company>[^,]*),""(?<datasource>[^""]*)"",""(?<output>[^""]*)"",(?<filterfields>""[^""]*""),(?<filtervalues>[^\)]*)\)");
+                matchGroups = tableFormulaRegex.Match(formula);
 
 
             }
