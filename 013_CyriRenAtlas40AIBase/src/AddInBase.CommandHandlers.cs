@@ -441,7 +441,7 @@ namespace CyriRen.Atlas40.AIBase
         /// <returns>処理結果</returns>
         public bool SplitUploadTask(AtlasCommonClient.BatchUpload.UploadTask uploadTask, List<AtlasCommonClient.BatchUpload.UploadTask> splitUploadTasks)
         {
-            Query uploadQuery = (Query)ObjectCopier.Clone(uploadTask.Template);
+            Query uploadQuery = ObjectCopier.Clone(uploadTask.Template);
             List<TransactionLog> transactionLogs = new List<TransactionLog>();
             //フォーミュラリストに全体を取る
             List<QueryResult> queryResultsAll = new List<QueryResult>();
