@@ -6,7 +6,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
     /// </summary>
     public enum NodeType
     {
-        // 0: the top-level "Totals" node; callers test (int)ReportNodeType == 0 for it.
+        // 0: the top-level "Totals" node.
         Totals,
         Blank,
         Text,

@@ -2463,7 +2463,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             {
                 // Returns the first top-level node that is the report total or has node type value
                 // 0; TotalsExist tells the two apart. Returns null when neither is found.
-                if (item.ReportNodeType == NodeType.ReportTotal || (int)item.ReportNodeType == 0)
+                if (item.ReportNodeType == NodeType.ReportTotal || item.ReportNodeType == NodeType.Totals)
                 {
                     node = item;
                     break;
@@ -2525,7 +2525,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
                 {
                     groupTotalNodes.Add(node);
                 }
-                else if (((int)node.ReportNodeType) == 0)
+                else if (node.ReportNodeType == NodeType.Totals)
                 {
                     foreach (ReportTreeViewItem child in node.Items)
                     {
@@ -2898,7 +2898,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
                                 || tmp.ReportNodeType == NodeType.CrossTabReportGroupTotal
                                 || tmp.ReportNodeType == NodeType.ReportTotal
                                 || tmp.ReportNodeType == NodeType.CrossTabReportTotal
-                                || ((int)tmp.ReportNodeType == 0)) //gets the leaf nodes found in the "Totals" node
+                                || (tmp.ReportNodeType == NodeType.Totals)) //gets the leaf nodes found in the "Totals" node
                             {
                                 tmp.ChangeIcon(AtlasUserContentControlReportColumnSelection.LoadNodeImage(IMAGE_SUMROW, _host.QueryType));
                             }
@@ -2950,7 +2950,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
                                 || tmp.ReportNodeType == NodeType.CrossTabReportGroupTotal
                                 || tmp.ReportNodeType == NodeType.ReportTotal
                                 || tmp.ReportNodeType == NodeType.CrossTabReportTotal
-                                || ((int)tmp.ReportNodeType == 0)) //gets the leaf nodes found in the "Totals" node
+                                || (tmp.ReportNodeType == NodeType.Totals)) //gets the leaf nodes found in the "Totals" node
                             {
                                 tmp.ChangeIcon(AtlasUserContentControlReportColumnSelection.LoadNodeImage(IMAGE_SUMROW, _host.QueryType));
                             }
@@ -2993,7 +2993,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
                                 || tmp.ReportNodeType == NodeType.CrossTabReportGroupTotal
                                 || tmp.ReportNodeType == NodeType.ReportTotal
                                 || tmp.ReportNodeType == NodeType.CrossTabReportTotal
-                                || ((int)tmp.ReportNodeType == 0)) //gets the leaf nodes found in the "Totals" node
+                                || (tmp.ReportNodeType == NodeType.Totals)) //gets the leaf nodes found in the "Totals" node
                             {
                                 tmp.ChangeIcon(AtlasUserContentControlReportColumnSelection.LoadNodeImage(IMAGE_SUMROWCOL, _host.QueryType)); //the children of the totals are only copies of the 1st group total
                             }
