@@ -3586,7 +3586,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
             {
                 // The result is keyed by scope (shared or private). Both scopes are listed here,
                 // and the view toggles hide one later in FilterQueries.
-                Dictionary<bool, List<AtlasSavedQuery>> savedQueryList = AtlasUserControlIO.GetSavedQueryList(((QueryType)queryType).ToString(), queryType, string.Empty, DataConnectionSelected);
+                Dictionary<bool, List<AtlasSavedQuery>> savedQueryList = AtlasUserControlIO.GetSavedQueryList(queryType.ToString(), queryType, string.Empty, DataConnectionSelected);
 
                 // Populate nodes
                 foreach (KeyValuePair<bool, List<AtlasSavedQuery>> savedQueryListEntry in savedQueryList)

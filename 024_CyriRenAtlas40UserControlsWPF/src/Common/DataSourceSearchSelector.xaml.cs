@@ -17,13 +17,13 @@ namespace CyriRen.Atlas40.UserControlsWPF.Common
     {
         public static readonly DependencyProperty IsNothingSelectedProperty = DependencyProperty.Register(
             "IsNothingSelected", typeof (bool), typeof (DataSourceSearchSelector),
-            new FrameworkPropertyMetadata((bool) false));
+            new FrameworkPropertyMetadata(false));
 
         public static readonly DependencyProperty IsSingleSelectProperty = DependencyProperty.Register(
             "IsSingleSelect", typeof (bool), typeof (DataSourceSearchSelector),
-            new FrameworkPropertyMetadata((bool) false));
+            new FrameworkPropertyMetadata(false));
 
-        public static readonly DependencyProperty IsShowDocumentationProperty = DependencyProperty.Register("IsShowDocumentation", typeof(bool), typeof(DataSourceSearchSelector), new FrameworkPropertyMetadata((bool)false));
+        public static readonly DependencyProperty IsShowDocumentationProperty = DependencyProperty.Register("IsShowDocumentation", typeof(bool), typeof(DataSourceSearchSelector), new FrameworkPropertyMetadata(false));
 
         private readonly BindingList<TableSearchResults> _searchDataSourceResult = new BindingList<TableSearchResults>();
         private TableSearchResults _currentSelection;

@@ -10,7 +10,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
     /// </summary>
     public static class ContentPaneEvents
     {
-        public static readonly DependencyProperty RaisePinEventsProperty = DependencyProperty.RegisterAttached("RaisePinEvents", typeof(bool), typeof(ContentPaneEvents), new FrameworkPropertyMetadata((bool)false, new PropertyChangedCallback(OnRaisePinEventsChanged)));
+        public static readonly DependencyProperty RaisePinEventsProperty = DependencyProperty.RegisterAttached("RaisePinEvents", typeof(bool), typeof(ContentPaneEvents), new FrameworkPropertyMetadata(false, new PropertyChangedCallback(OnRaisePinEventsChanged)));
         /// <summary>
         /// Nullable so the first value pushed by the binding can be told apart from a real pin
         /// change; it starts as null.
