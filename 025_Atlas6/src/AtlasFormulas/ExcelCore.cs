@@ -482,7 +482,7 @@ namespace AtlasFormulas
                 {
                     if (namedRange.Name.Equals(name))
                     {
-                        resultRange = (Range) namedRange.RefersToRange;
+                        resultRange = namedRange.RefersToRange;
                         break;
                     }
                 }
@@ -630,13 +630,13 @@ namespace AtlasFormulas
         private static string GetDocumentPropertyValue(string docPropName, Microsoft.Office.Interop.Excel.Application excelApplication)
         {
             string value = string.Empty;
-            var workbook = (Workbook)excelApplication.ActiveWorkbook;
+            var workbook = excelApplication.ActiveWorkbook;
             // An unknown property name leaves the value empty. Matching is case-sensitive.
             foreach (DocumentProperty docProp in (DocumentProperties)workbook.CustomDocumentProperties)
             {
                 if (docProp.Name.Equals(docPropName))
                 {
-                    value = (string)docProp.Value.ToString();
+                    value = docProp.Value.ToString();
                     break;
                 }
             }
@@ -659,7 +659,7 @@ namespace AtlasFormulas
                 // The address is tried first. When that fails, a workbook name with that exact
                 // text is tried, and last the encoded form from GetValidExcelName, so names
                 // holding spaces or brackets can be found.
-                return (Range)excelApplication.Range[sAddress];
+                return excelApplication.Range[sAddress];
             }
             catch (Exception)
             {
@@ -669,7 +669,7 @@ namespace AtlasFormulas
 
                 try
                 {
-                    return (Range)excelApplication.Range[GetValidExcelName(sAddress)];
+                    return excelApplication.Range[GetValidExcelName(sAddress)];
                 }
                 catch
                 {
@@ -690,13 +690,13 @@ namespace AtlasFormulas
         {
             try
             {
-                return (Range)excelWorksheet.Range[sAddress];
+                return excelWorksheet.Range[sAddress];
             }
             catch (Exception)
             {
                 try
                 {
-                    return (Range)excelWorksheet.Range[GetValidExcelName(sAddress)];
+                    return excelWorksheet.Range[GetValidExcelName(sAddress)];
                 }
                 catch
                 {
@@ -723,16 +723,16 @@ namespace AtlasFormulas
                 // level.
                 if (address.Contains(NAME_RANGE_SEPERATOR))
                 {
-                    return (Range)application.Range[address];
+                    return application.Range[address];
                 }
 
                 try
                 {
-                    return (Range)worksheet.Range[address];
+                    return worksheet.Range[address];
                 }
                 catch (Exception)
                 {
-                    return (Range)application.Range[address];
+                    return application.Range[address];
                 }
             }
             catch (Exception)
@@ -742,8 +742,8 @@ namespace AtlasFormulas
                     // The fallback uses the same split as the first attempt: application level for
                     // addresses with a sheet prefix, and the given worksheet for all others.
                     return address.Contains(NAME_RANGE_SEPERATOR) ?
-                        (Range)application.Range[GetValidExcelName(address)] :
-                        (Range)worksheet.Range[GetValidExcelName(address)];
+                        application.Range[GetValidExcelName(address)] :
+                        worksheet.Range[GetValidExcelName(address)];
                 }
                 catch
                 {
