@@ -1201,8 +1201,7 @@ namespace AtlasFormulas
         public static Workbook GetWorkbook(this Range cell)
         {
             Worksheet workSheet = cell.Worksheet;
-            Workbook workBook = (Workbook)workSheet.Parent;
-            return workBook;
+            return (Workbook)workSheet.Parent;
         }
 
         /// <summary>

@@ -103,11 +103,7 @@ namespace Atlas6.Formulas
         private FormulaToQueryBuilder GetFormulaBuilder(IAtlasClientService client)
         {
             // The project resolver always yields null, so the builder never receives a project.
-            return new FormulaToQueryBuilder(GetEntity, s =>
-            {
-                CyriRen.Atlas6.Common.PCL.PresentationLayer.Projects.Project project = null;
-                return project;
-            });
+            return new FormulaToQueryBuilder(GetEntity, s => null);
         }
 
         public object Atlas6Cache(object cacheNamePar, [Optional] object suffix)
@@ -212,8 +208,7 @@ namespace Atlas6.Formulas
         }
         private static string GetSubKeyName(Type type)
         {
-            String sProgID = @"CLSID\{" + type.GUID.ToString().ToUpper() + @"}\Programmable";
-            return sProgID;
+            return @"CLSID\{" + type.GUID.ToString().ToUpper() + @"}\Programmable";
         }
 
         public void OnConnection(object application, ext_ConnectMode connectMode, object addInInst, ref Array custom)
