@@ -583,8 +583,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
             // cache or template is gone reads as null, and so does a group header.
             get
             {
-                TreeViewItem node = FindNode_ByTVI(_lastSelectedItem);
-                return node;
+                return FindNode_ByTVI(_lastSelectedItem);
             }
 
             set
@@ -602,8 +601,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
         {
             get
             {
-                TreeViewItem node = FindNode_ByTVI(_selectedItem);
-                return node;
+                return FindNode_ByTVI(_selectedItem);
             }
 
             set
@@ -3010,8 +3008,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 }
             }
 
-            string tempString = sb.ToString().Substring(0, sb.Length - 1);
-            return tempString;
+            return sb.ToString().Substring(0, sb.Length - 1);
         }
 
         public void UpdateDataSourceFiltering()

@@ -682,8 +682,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
         }
 
         private string GetFilterFieldLabelFromOutputField(FieldOutputField outputField) {
-            string label = outputField.Label;
-            return label;
+            return outputField.Label;
         }
         private string GetFilterFieldLabelFromField(Field outputField)
         {
@@ -2053,9 +2052,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
             // Uses the same "SavedFilters" name as SaveFilter, scoped to the data source and the
             // selected connection.
-            Dictionary<bool, List<string>> filters = AtlasUserControlIO.GetSavedQueryFileList("SavedFilters", dataSourceName, selectedDataConnection);
-
-            return filters;
+            return AtlasUserControlIO.GetSavedQueryFileList("SavedFilters", dataSourceName, selectedDataConnection);
         }
 
         #endregion Expander Bottom Buttons

@@ -323,8 +323,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
         public static List<AtlasUserControlField> FieldListFromAtlasQuery(System.Xml.XmlDocument xmlDoc)
         {
-            List<AtlasUserControlField> fields = new List<AtlasUserControlField>();
-            return fields;
+            return new List<AtlasUserControlField>();
         }
 
         #endregion

@@ -269,8 +269,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
         private static DirectoryInfo GetSavedBatchTaskDirectory(bool isShared, out string batchDirSavePath)
         {
             batchDirSavePath = Path.Combine(SavedQueriesDirName, BatchDirName, isShared ? "Shared" : "Private");
-            DirectoryInfo dir = AtlasFile.GetDirectory(batchDirSavePath);
-            return dir;
+            return AtlasFile.GetDirectory(batchDirSavePath);
         }
 
         private static bool GetOverwriteConfirmation(string fileName)

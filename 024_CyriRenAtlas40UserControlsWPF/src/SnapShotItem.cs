@@ -80,8 +80,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
         public List<DataSource> GetDataSources()
         {
             Query query = GetQuery(false);
-            List<DataSource> ret = new List<DataSource>(query.DataSources);
-            return ret;
+            return new List<DataSource>(query.DataSources);
         }
 
         /// <summary>
@@ -186,14 +185,12 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
         public Query GetSnapshotQuery()
         {
-            Query ret = GetQuery(false);
-            return ret;
+            return GetQuery(false);
         }
 
         public Query GetFinalQuery()
         {
-            Query finalquery = GetQuery(true);
-            return finalquery;
+            return GetQuery(true);
         }
 
         public Query GetQuery(bool isIncludeAdditionalFilter)

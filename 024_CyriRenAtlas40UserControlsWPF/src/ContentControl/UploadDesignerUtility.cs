@@ -88,8 +88,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
         public static NumberSequenceCondition GetNumberSequenceCondition(this Column column)
         {
             var field = column.GetFieldFromColumn(); 
-            var conditionField = field.NumSeqCondition;
-            return conditionField;
+            return field.NumSeqCondition;
         }
 
         /// <summary>

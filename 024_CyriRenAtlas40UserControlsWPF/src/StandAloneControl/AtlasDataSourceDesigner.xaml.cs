@@ -536,15 +536,12 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
 
         private bool GroupRename(string oldGroupName, string newGroupName)
         {
-            bool renameResult = _dsModel.RenameGroup(oldGroupName, newGroupName);
-            return renameResult;
+            return _dsModel.RenameGroup(oldGroupName, newGroupName);
         }
 
         private bool SubGroup_Rename(string groupName, string oldName, string newName)
         {
-            bool subGroupRenameResult = _dsModel.RenameSubGroup(groupName, oldName, newName);
-
-            return subGroupRenameResult;
+            return _dsModel.RenameSubGroup(groupName, oldName, newName);
         }
         #endregion
 

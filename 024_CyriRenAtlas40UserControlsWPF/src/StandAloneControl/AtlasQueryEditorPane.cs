@@ -414,8 +414,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
 
         private AddRemoveFieldControl BuildAddRemoveColumns(string connectionName, ReportTreeViewItem root)
         {
-            var columns = new AddRemoveFieldControl(connectionName, root, false);
-            return columns;
+            return new AddRemoveFieldControl(connectionName, root, false);
         }
 
         private AddRemoveFieldControl BuildAddRemoveFilters(string connectionName, ReportTreeViewItem root)

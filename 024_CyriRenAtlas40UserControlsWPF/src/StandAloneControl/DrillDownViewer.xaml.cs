@@ -1039,9 +1039,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
             text.Replace("<<<<<<<3", startFragment.ToString("00000000"));
             text.Replace("<<<<<<<4", endFragment.ToString("00000000"));
 
-            var result = text.ToString();
-
-            return result;        
+            return text.ToString();
         }
         #endregion
 

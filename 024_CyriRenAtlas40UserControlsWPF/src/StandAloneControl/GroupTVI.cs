@@ -72,8 +72,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
             _txtRename.SetBinding(TextBox.VisibilityProperty, visBindingVanish);
             _txtRename.LostFocus += new RoutedEventHandler(txtRename_LostFocus);
 
-            Grid grid = AtlasUserControlHelper.CreateGridFromElements(new UIElement[] { txtLabel, _txtRename });
-            return grid;
+            return AtlasUserControlHelper.CreateGridFromElements(new UIElement[] { txtLabel, _txtRename });
         }
 
         /// <summary>

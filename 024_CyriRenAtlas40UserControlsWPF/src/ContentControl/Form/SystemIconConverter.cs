@@ -16,8 +16,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
                 // The parameter must name a public static property of SystemIcons, such as
                 // "Warning"; the bound value itself is ignored.
                 System.Drawing.Icon sysicon = (System.Drawing.Icon)(typeof(System.Drawing.SystemIcons).GetProperty(parameter.ToString(), System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public).GetValue(null, null));
-                BitmapSource ImageSource = Imaging.CreateBitmapSourceFromHIcon(sysicon.Handle, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-                return ImageSource;
+                return Imaging.CreateBitmapSourceFromHIcon(sysicon.Handle, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
             }
             catch
             {

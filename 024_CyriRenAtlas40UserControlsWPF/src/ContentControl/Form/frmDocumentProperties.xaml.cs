@@ -192,9 +192,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form {
                 dataList.AddEntry(new SelectableDocPropertyEntry {Property=entry.Key,Value=entry.Value});
             }
 
-            frmDocumentProperties result = new frmDocumentProperties(host, dataList, "Custom Document Properties", propertyNames, inApplySelectedItems);
-
-            return result;
+            return new frmDocumentProperties(host, dataList, "Custom Document Properties", propertyNames, inApplySelectedItems);
         }
 
         public static frmDocumentProperties CreateAOTMethodNameForm(Aot aot, string existingFieldCriteria, AtlasUserControlBase host,ApplySelectedItemsDelegate inApplySelectedItems) {

@@ -16,8 +16,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.FieldSelector.View
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            BitmapImage bitmap = ClientUtility.ImageGet((string)value);
-            return bitmap;
+            return ClientUtility.ImageGet((string)value);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -386,8 +386,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.FieldSelector.ViewModel
 
         private DataSourceViewModel CreateDataSourceViewModel(DataSource dataSource, DataSourceViewModel parent)
         {
-            var newDataSourceViewModel = new DataSourceViewModel(_connectionName, dataSource, parent);
-            return newDataSourceViewModel;
+            return new DataSourceViewModel(_connectionName, dataSource, parent);
         }
 
         /// <summary>
