@@ -2378,7 +2378,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
 
             report.ReportGroupItem = groupNode;
          
-            ReportTreeViewItem node2;
+            ReportTreeViewItem totalsNode;
             // With no groups yet, the sub total goes just before the report total. The second
             // group creates Totals, holding the new sub total and the report total, and leaves the
             // older sub total at the top level. After that, each new sub total goes just before
@@ -2387,18 +2387,18 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             {
                 if (TotalsExist())
                 {
-                    node2 = GetReportTotalNode();
-                    node2.Items.Insert(node2.Items.Count - 1, report);
+                    totalsNode = GetReportTotalNode();
+                    totalsNode.Items.Insert(totalsNode.Items.Count - 1, report);
                 }
                 else
                 {
-                    node2 = new ReportTreeViewItem(SUM_IMAGE, TOTALS, NodeType.Totals);
+                    totalsNode = new ReportTreeViewItem(SUM_IMAGE, TOTALS, NodeType.Totals);
                     
-                    AttachEvents(node2, null, null, null);
-                    node2.Items.Add(report);
+                    AttachEvents(totalsNode, null, null, null);
+                    totalsNode.Items.Add(report);
                     treeView.Items.Remove(reportTotal);
-                    node2.Items.Add(reportTotal);
-                    treeView.Items.Add(node2);
+                    totalsNode.Items.Add(reportTotal);
+                    treeView.Items.Add(totalsNode);
                 }
             }
             else
@@ -2411,16 +2411,16 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
             // group. That matches its sub total landing last before the report total.
             treeView.Items.Insert(1, groupNode);
             
-            ReportTreeViewItem node3 = node;
+            ReportTreeViewItem groupChildNode = node;
 
             // Copy to new group leaves the original node in place and gives the group a fresh node
             // on a new Column. Group By moves the existing node itself.
             if (!removeField)
             {
-                node3 = this.GenerateReportDetailOrGroupChild(new Column(node.ReportColumn.Fields[0], 0));
+                groupChildNode = this.GenerateReportDetailOrGroupChild(new Column(node.ReportColumn.Fields[0], 0));
             }
             
-            groupNode.Items.Add(node3);
+            groupNode.Items.Add(groupChildNode);
 
             UpdateTreeViewIcons();
         }

@@ -73,16 +73,15 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
             ReportTreeViewItem root = new ReportTreeViewItem(null, query.PrimaryDataSource.Label, NodeType.ReportDetail);
 
             root.Ds = query.PrimaryDataSource;
-            var params1 = query.GetRangeFields();
+            var rangeFields = query.GetRangeFields();
 
-            foreach (FieldString field in params1)
+            foreach (FieldString field in rangeFields)
             {
                 string label = field.Attributes["Label"];
-                FieldString field2 = field;
 
                 ReportTreeViewItem riNode = new ReportTreeViewItem(null, label, NodeType.LeafNode);
                 riNode.Ds = query.PrimaryDataSource;
-                FieldOutputField column = new FieldOutputField(field2.Name, Aggregation.Group, false, field2.Attributes["Type"], label, query.PrimaryDataSource);
+                FieldOutputField column = new FieldOutputField(field.Name, Aggregation.Group, false, field.Attributes["Type"], label, query.PrimaryDataSource);
                 riNode.ReportColumn = new Column(column, 0);
 
                 root.Items.Add(riNode);

@@ -616,10 +616,10 @@ namespace CyriRen.Atlas40.UserControlsWPF.StandAloneControl
 
             using (var pack = System.IO.Packaging.Package.Open(path, System.IO.FileMode.Create))
             {
-                using (var x = new System.Windows.Xps.Packaging.XpsDocument(pack))
+                using (var xpsDocument = new System.Windows.Xps.Packaging.XpsDocument(pack))
                 {
-                    var x3 = System.Windows.Xps.Packaging.XpsDocument.CreateXpsDocumentWriter(x);
-                    x3.Write(grid);
+                    var writer = System.Windows.Xps.Packaging.XpsDocument.CreateXpsDocumentWriter(xpsDocument);
+                    writer.Write(grid);
                 }
             }
 
