@@ -1377,7 +1377,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
 
                         if (hasEmptyValue)
                         {
-                            queryDataSource.Call("joinMode", (int)NO_EXISTS_JOIN);
+                            queryDataSource.Call("joinMode", NO_EXISTS_JOIN);
                             queryDataSource.Call("fetchMode", ONE_TO_ONE);
                         }
                         else if (hasValue)
@@ -1480,7 +1480,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
 
                         if (hasEmptyValue)
                         {
-                            queryDataSource.Call("joinMode", (int)NO_EXISTS_JOIN);
+                            queryDataSource.Call("joinMode", NO_EXISTS_JOIN);
                             queryDataSource.Call("fetchMode", ONE_TO_ONE);
                         }
                         else if (hasValue)

@@ -46,7 +46,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
                             result = new Aot();
 
                             IAotGenerator generator = new TableGenerator();
-                            generator.GenerateAot(axapta, (AxaptaObject)aotTable, result);
+                            generator.GenerateAot(axapta, aotTable, result);
                             
                             // The object is cached before RecId is added, so the cached instance
                             // also gets the RecId field through the shared reference.
@@ -95,7 +95,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
                         result = new Aot();
 
                         IAotGenerator generator = new TableGenerator();
-                        generator.GenerateAot(axapta, (AxaptaObject)aotTable, result);
+                        generator.GenerateAot(axapta, aotTable, result);
 
                         ServerCache.Instance.AddAotTable(tableName, result);
 
@@ -211,7 +211,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
                             result.Id = enumId;
 
                             IAotGenerator generator = new EnumGenerator();
-                            generator.GenerateAot(axapta, (AxaptaObject)aotEnum, result);
+                            generator.GenerateAot(axapta, aotEnum, result);
                             ServerCache.Instance.AddAotEnum(enumId, result);
                         }
                     }
@@ -429,7 +429,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
                             result.Id = ServerUtility.TableName2Id(viewName, axapta);
 
                             IAotGenerator generator = new ViewGenerator();
-                            generator.GenerateAot(axapta, (AxaptaObject)aotView, result);
+                            generator.GenerateAot(axapta, aotView, result);
                             
                             ServerCache.Instance.AddAotView(viewName, result);
                             
@@ -568,7 +568,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
                                 dispMenuItem = new Aot();
                                 IAotGenerator generator = new MenuItemGenerator();
 
-                                generator.GenerateAot(axapta, (AxaptaObject)aotMenuItem, dispMenuItem);
+                                generator.GenerateAot(axapta, aotMenuItem, dispMenuItem);
                                 result.Add(dispMenuItem);
 
                                 ServerCache.Instance.AddDisplayMenuItem(dispMenuItem.Attributes["Name"], dispMenuItem);
@@ -645,7 +645,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
                                 dispMenuItem = new Aot();
                                 IAotGenerator generator = new MenuItemGenerator();
 
-                                generator.GenerateAot(axapta, (AxaptaObject)aotMenuItem, dispMenuItem);
+                                generator.GenerateAot(axapta, aotMenuItem, dispMenuItem);
                                 result.Add(dispMenuItem);
 
                                 ServerCache.Instance.AddOutputMenuItem(dispMenuItem.Attributes["Name"], dispMenuItem);
@@ -720,7 +720,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
                                 dispMenuItem = new Aot();
                                 IAotGenerator generator = new MenuItemGenerator();
 
-                                generator.GenerateAot(axapta, (AxaptaObject)aotMenuItem, dispMenuItem);
+                                generator.GenerateAot(axapta, aotMenuItem, dispMenuItem);
                                 result.Add(dispMenuItem);
 
                                 ServerCache.Instance.AddActionMenuItem(dispMenuItem.Attributes["Name"], dispMenuItem);
