@@ -285,9 +285,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceAppShared
             // When no client settings file is found, LoadClientSettings returns a new default
             // object, so this never gets null from it.
             var clientSettings = LoadClientSettings(userSettings.SharedConfigFilePath);
-            var connectionSettings = clientSettings.ConnectionSettings;
-
-            return connectionSettings;
+            return clientSettings.ConnectionSettings;
         }
 
         /// <summary>
@@ -326,9 +324,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceAppShared
             var localConfigs = GetLocalConnectionSettings();
             var sharedConfigs = GetSharedConnectionSettings();
 
-            var activeConfig = SelectActiveConnectionConfig(loginSettings, sharedConfigs, localConfigs);
-
-            return activeConfig;
+            return SelectActiveConnectionConfig(loginSettings, sharedConfigs, localConfigs);
         }
 
         /// <summary>
