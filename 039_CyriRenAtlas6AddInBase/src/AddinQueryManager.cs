@@ -41,9 +41,7 @@ namespace CyriRen.Atlas6.AddIn.Base
 
 
             XmlReader stringReader = XmlReader.Create(new StringReader(xml));
-            T deserialized = (T)ser.ReadObject(stringReader);
-
-            return deserialized;
+            return (T)ser.ReadObject(stringReader);
         }
 
 
@@ -250,9 +248,7 @@ namespace CyriRen.Atlas6.AddIn.Base
             DataContractSerializer ser = new DataContractSerializer(typeof(AtlasUploadQueryEntry));
 
             var stringReader = XmlReader.Create(new StringReader(xml));
-            AtlasUploadQueryEntry deserialized = (AtlasUploadQueryEntry)ser.ReadObject(stringReader);
-
-            return deserialized;
+            return (AtlasUploadQueryEntry)ser.ReadObject(stringReader);
         }
 
         /// <summary>
