@@ -1534,8 +1534,7 @@ namespace CyriRen.Atlas6.AddIn.Excel
                 return 0;
             }
 
-            var result = range.Cells.Count;
-            return result;
+            return range.Cells.Count;
         }
 
         private string GetContentSubRange(string contentAddress, int offset1, int offset2)
