@@ -905,7 +905,7 @@ namespace CyriRen.Atlas6.AddIn.Excel
                 candidate = string.Format("{0}_{1}", name, i++);
             }
                                 
-            workbook.Names.Add(candidate, (object)range, missing, missing, missing, missing, missing, missing, missing, missing, missing);
+            workbook.Names.Add(candidate, range, missing, missing, missing, missing, missing, missing, missing, missing, missing);
         }
 
         public override bool ContentNameExists(string contentName)
