@@ -724,8 +724,7 @@ namespace CyriRen.Atlas6.AddIn.PowerPoint
 
             PickControlViewModel viewModel = new PickControlViewModel(pages) { Title = "Pick content" };
             Controller.View.ShowPickControlDialog(viewModel);
-            string contentName = viewModel.Result ?? string.Empty;
-            return contentName;
+            return viewModel.Result ?? string.Empty;
         }
 
         public override DrillDownContext GetDrillDownContext(object selection)
