@@ -97,8 +97,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
 
                 var formatter = new BinaryFormatter { Binder = new AtlasTypeBinder() };
 
-                var old = formatter.Deserialize(stream) as QueryImpl;
-                return old;
+                return formatter.Deserialize(stream) as QueryImpl;
             }
             catch (Exception)
             {

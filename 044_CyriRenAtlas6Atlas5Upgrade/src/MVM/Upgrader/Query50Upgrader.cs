@@ -533,8 +533,7 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.MVM.Upgrader
 
                     #endregion
 
-                    string columnToken = m.Groups["Op"].Value + fieldIndexLookup[fieldOutputField6.Key] + m.Groups["FormatKey"].Value;
-                    return columnToken;
+                    return m.Groups["Op"].Value + fieldIndexLookup[fieldOutputField6.Key] + m.Groups["FormatKey"].Value;
                 });
             }
 
