@@ -98,8 +98,7 @@ namespace CyriRen.Atlas6.CacheManager
                 createQuery.Add(name, type, -1, DBColumnFlags.NotNull, localeCollation);
             }
             
-            var sql = SQLiteUtility.ToSQL(createQuery);
-            return sql;
+            return SQLiteUtility.ToSQL(createQuery);
         }
 
         public static string BuildDropTableSql(string tableName)
