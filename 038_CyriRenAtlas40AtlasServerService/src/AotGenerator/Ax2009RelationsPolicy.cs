@@ -9,8 +9,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
     {
         public override AxaptaObject ExtractRelations(AxaptaObject aotEdt)
         {
-            AxaptaObject aotEdtRelations = (AxaptaObject)aotEdt.Call("AOTfindChild", "Relations");
-            return aotEdtRelations;
+            return (AxaptaObject)aotEdt.Call("AOTfindChild", "Relations");
         }
     }
 }

@@ -23,8 +23,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
     {
         public override AxaptaObject ExtractRelations(AxaptaObject aotEdt)
         {
-            var relations = (AxaptaObject)aotEdt.Call("AOTfindChild", "Relations");
-            return relations;
+            return (AxaptaObject)aotEdt.Call("AOTfindChild", "Relations");
         }
     }
     
