@@ -293,18 +293,18 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
                 DataSource RootDs = new DataSource(DataSourceType.Table, "NumberSequenceTable");
                 query.AddDataSource(RootDs);
 
-                FieldOutputField fieldOutput2 = new FieldOutputField("NumberSequenceScope", Aggregation.None, false, "Int64", RootDs);
-                RootDs.OutputFields.Add(fieldOutput2.Key, fieldOutput2);
+                FieldOutputField scopeOutputField = new FieldOutputField("NumberSequenceScope", Aggregation.None, false, "Int64", RootDs);
+                RootDs.OutputFields.Add(scopeOutputField.Key, scopeOutputField);
 
-                FieldOutputField fieldOutput3 = new FieldOutputField("RecId", Aggregation.None, false, "Int64", RootDs);
-                RootDs.OutputFields.Add(fieldOutput3.Key, fieldOutput3);
-                Column column3 = new Column(fieldOutput3, 0);
-                query.Columns.Add(column3);
+                FieldOutputField recIdOutputField = new FieldOutputField("RecId", Aggregation.None, false, "Int64", RootDs);
+                RootDs.OutputFields.Add(recIdOutputField.Key, recIdOutputField);
+                Column recIdColumn = new Column(recIdOutputField, 0);
+                query.Columns.Add(recIdColumn);
 
-                Field field4 = new FieldString(numberSeqCode, RootDs, "NumberSequence");
-                RootDs.RangeFields.Add(field4.Key, field4);
+                Field numberSequenceRange = new FieldString(numberSeqCode, RootDs, "NumberSequence");
+                RootDs.RangeFields.Add(numberSequenceRange.Key, numberSequenceRange);
 
-                DataSource DataAreaDS = new DataSource(DataSourceType.Table, "NumberSequenceScope", fieldOutput2, "RecId", "");
+                DataSource DataAreaDS = new DataSource(DataSourceType.Table, "NumberSequenceScope", scopeOutputField, "RecId", "");
                 query.AddDataSource(DataAreaDS);
 
 
@@ -333,7 +333,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
 
                     while (intCompanyIds.Read())
                     {
-                        refRecId = (long)intCompanyIds.GetValue(fieldOutput3.Key);
+                        refRecId = (long)intCompanyIds.GetValue(recIdOutputField.Key);
 
                         // An empty DataArea marks a sequence shared by all companies, so it is
                         // cached under "Shared".
@@ -469,7 +469,7 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
 
             while (data.Read())
             {
-                decimal value2;
+                decimal amount;
                 object offset = null;
                 if (data.FieldKeys.Contains(offsetAccountKey))
                 {
@@ -484,25 +484,25 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
                 // itself.
                 if (hasPositivField && data.GetValue(positiveFieldKey) != null && Convert.ToDecimal(data.GetValue(positiveFieldKey)) != 0)
                 {
-                    value2 = Convert.ToDecimal(data.GetValue(positiveFieldKey));
+                    amount = Convert.ToDecimal(data.GetValue(positiveFieldKey));
 
                     if (offset != null && !offset.Equals(string.Empty))
                     {
-                        value2 = 0;
+                        amount = 0;
                     }
 
-                    balance += value2;
+                    balance += amount;
                 }
                 else if (hasNegativField && data.GetValue(negativeFieldKey) != null)
                 {
-                    value2 = Convert.ToDecimal(data.GetValue(negativeFieldKey));
+                    amount = Convert.ToDecimal(data.GetValue(negativeFieldKey));
 
                     if (offset != null && !offset.Equals(string.Empty))
                     {
-                        value2 = 0;
+                        amount = 0;
                     }
 
-                    balance -= value2;
+                    balance -= amount;
                 }
 
                 data.Add(field.Key, value);
