@@ -373,13 +373,13 @@ namespace CyriRen.Atlas6.AddIn.Outlook
             switch (tableType)
             {
                 case WordTableType.DataTable: //normal table
-                    object styleName1 = Microsoft.Office.Interop.Word.WdBuiltinStyle.wdStyleTableMediumShading1Accent1;
-                    table.set_Style(ref styleName1);
+                    object styleName = Microsoft.Office.Interop.Word.WdBuiltinStyle.wdStyleTableMediumShading1Accent1;
+                    table.set_Style(ref styleName);
                     break;
                 case WordTableType.SubTotal: //Jump Number
                 case WordTableType.GrandTotal: //Jump Percent Change
-                    styleName1 = "Plain Table 2";
-                    table.set_Style(ref styleName1);
+                    styleName = "Plain Table 2";
+                    table.set_Style(ref styleName);
                     break;
             }
             
