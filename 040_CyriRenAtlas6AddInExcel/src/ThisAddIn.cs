@@ -217,9 +217,9 @@ namespace CyriRen.Atlas6.AddIn.Excel
                     // still processed.
                     try
                     {
-                        var a1 = AtlasFormulas.ExcelCore.GetUnencodedName(name.Name);
+                        var unencodedName = AtlasFormulas.ExcelCore.GetUnencodedName(name.Name);
 
-                        if (regex.IsMatch(a1))
+                        if (regex.IsMatch(unencodedName))
                         {
                             toDelete.Add(name);
                         }
