@@ -53,7 +53,7 @@ namespace CyriRen.Atlas.DBWindowsService
                     {
                         // The default serializer behavior is removed so each operation has only
                         // the reference-preserving one added below.
-                        DataContractSerializerOperationBehavior dcsb = od.Behaviors.Find<DataContractSerializerOperationBehavior>() as DataContractSerializerOperationBehavior;
+                        DataContractSerializerOperationBehavior dcsb = od.Behaviors.Find<DataContractSerializerOperationBehavior>();
                         if (dcsb != null)
                         {
                             od.Behaviors.Remove(dcsb);
