@@ -8,9 +8,9 @@ namespace CyriRen.Atlas6.Client.MVM
         {
             // Maps the two remember flags to 50 (both), 25 (user name only) or 0; password without
             // user name also gives 0.
-            return logonCredential.RememberPassword && logonCredential.RememberUserName ? 50
-                : (!logonCredential.RememberPassword && logonCredential.RememberUserName ? 25
-                    : 0);
+            return logonCredential.RememberPassword && logonCredential.RememberUserName ? (int)UserExperience.RememberBoth
+                : (!logonCredential.RememberPassword && logonCredential.RememberUserName ? (int)UserExperience.RememberUserName
+                    : (int)UserExperience.RememberNothing);
         }
     }
 }

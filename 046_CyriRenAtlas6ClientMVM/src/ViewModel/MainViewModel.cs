@@ -204,7 +204,7 @@ namespace CyriRen.Atlas6.Client.MVM.ViewModel
             // Nothing remembered gives 0. User name only gives 25. User name and password give 50.
             // All three give 75. Any other combination, such as auto-login without a remembered
             // password, falls back to 0.
-            AdLogon = new ServicesLogonStatusViewModel(clientConfig, 75, null) { RequireAuthentication = true }
+            AdLogon = new ServicesLogonStatusViewModel(clientConfig, (int)UserExperience.AutoLogin, null) { RequireAuthentication = true }
             ;
             AdLogon.ServiceName = "Windows Domain";
             AdLogon.CredentialTitleTxt = "Login with your Windows Domain credentials\nto get started with Atlas 6";
@@ -214,23 +214,23 @@ namespace CyriRen.Atlas6.Client.MVM.ViewModel
             AdLogon.LoginError = false;
             if (clientConfig.RememberUserName == false && clientConfig.RememberPassword == false && clientConfig.AutoLogin == false)
             {
-                AdLogon.UserExperienceValue = 0;
+                AdLogon.UserExperienceValue = (int)UserExperience.RememberNothing;
             }
             else if (clientConfig.RememberUserName && clientConfig.RememberPassword == false && clientConfig.AutoLogin == false)
             {
-                AdLogon.UserExperienceValue = 25;
+                AdLogon.UserExperienceValue = (int)UserExperience.RememberUserName;
             }
             else if (clientConfig.RememberUserName && clientConfig.RememberPassword && clientConfig.AutoLogin == false)
             {
-                AdLogon.UserExperienceValue = 50;
+                AdLogon.UserExperienceValue = (int)UserExperience.RememberBoth;
             }
             else if (clientConfig.RememberUserName && clientConfig.RememberPassword && clientConfig.AutoLogin)
             {                
-                AdLogon.UserExperienceValue = 75;
+                AdLogon.UserExperienceValue = (int)UserExperience.AutoLogin;
             }
             else
             {
-                AdLogon.UserExperienceValue = 0;
+                AdLogon.UserExperienceValue = (int)UserExperience.RememberNothing;
             }
         }
 

@@ -67,7 +67,7 @@ namespace CyriRen.Atlas6.Client.MVM.ViewModel
         /// attempt doing nothing but announcing the current state, and a null host or service makes
         /// the toggle return at once.
         /// </summary>
-        public ServicesLogonStatusViewModel(ClientConfig clientConfig, int maxSecurityLevel = 50, ServiceHost<AtlasClientService> serviceHost = null, Service serviceReference = null)
+        public ServicesLogonStatusViewModel(ClientConfig clientConfig, int maxSecurityLevel = (int)UserExperience.RememberBoth, ServiceHost<AtlasClientService> serviceHost = null, Service serviceReference = null)
         {
             _clientConfig = clientConfig;
             MaxSecurityLevel = maxSecurityLevel;
@@ -156,19 +156,19 @@ namespace CyriRen.Atlas6.Client.MVM.ViewModel
             // truncation to int, leaves the previous text in place.
             switch ((int)_userExperienceValue)
             {
-                case 0:
+                case (int)UserExperience.RememberNothing:
                     UserExperienceTxt = "";
                     break;
 
-                case 25:
+                case (int)UserExperience.RememberUserName:
                     UserExperienceTxt = "Remember username";
                     break;
 
-                case 50:
+                case (int)UserExperience.RememberBoth:
                     UserExperienceTxt = "Remember username and password";
                     break;
 
-                case 75:
+                case (int)UserExperience.AutoLogin:
                     UserExperienceTxt = "Automatic login";
                     break;
             }
@@ -358,17 +358,17 @@ namespace CyriRen.Atlas6.Client.MVM.ViewModel
             // Value 75 is not handled here, so automatic login sets no remember flags of its own.
             switch ((int)UserExperienceValue)
             {
-                case 0:
+                case (int)UserExperience.RememberNothing:
                     logonCredential.RememberUserName = false;
                     logonCredential.RememberPassword = false;
                     break;
 
-                case 25:
+                case (int)UserExperience.RememberUserName:
                     logonCredential.RememberUserName = true;
                     logonCredential.RememberPassword = false;
                     break;
 
-                case 50:
+                case (int)UserExperience.RememberBoth:
                     logonCredential.RememberUserName = true;
                     logonCredential.RememberPassword = true;
                     break;
