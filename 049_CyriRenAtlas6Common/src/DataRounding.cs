@@ -79,7 +79,7 @@ namespace CyriRen.Atlas6.Common
                     dt = (DateTime) value;
                     dt = dt.Subtract(((DateTime) value).TimeOfDay);
                     // Day 15 gives AddDays(-14), which lands on the 1st.
-                    reply = dt.AddDays((Int32) ((DateTime) value).Day*-1 + 1);
+                    reply = dt.AddDays(((DateTime) value).Day*-1 + 1);
 
                     break;
                 case DataRoundingType.Quarter:
@@ -93,7 +93,7 @@ namespace CyriRen.Atlas6.Common
                     dt = (DateTime) value;
                     dt = dt.Subtract(((DateTime) value).TimeOfDay);
                     // DayOfYear 40 gives AddDays(-39), which lands on the first day of the year.
-                    reply = dt.AddDays((Int32) ((DateTime) value).DayOfYear*-1 + 1);
+                    reply = dt.AddDays(((DateTime) value).DayOfYear*-1 + 1);
 
                     break;
                 case DataRoundingType.Period:
@@ -114,7 +114,7 @@ namespace CyriRen.Atlas6.Common
             dt = dt.Subtract(((DateTime) value).TimeOfDay);
 
             //set to first of the month
-            dt = dt.AddDays((Int32) ((DateTime) value).Day*-1 + 1);
+            dt = dt.AddDays(((DateTime) value).Day*-1 + 1);
 
             // Quarters start in months 1, 4, 7 and 10. For example, month 5 moves back 1 month to
             // month 4.
