@@ -53,7 +53,7 @@ namespace CyriRen.Atlas6.Client.Shared
                 _labels = new Dictionary<string, string>();
                 foreach (string label in labels)
                 {
-                    _labels.Add(label, (string)label);
+                    _labels.Add(label, label);
                 }
             }
             return _labels;
