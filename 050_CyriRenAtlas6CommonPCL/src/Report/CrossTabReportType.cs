@@ -18,7 +18,7 @@ namespace CyriRen.Atlas6.Common.PCL.Report
             out ColumnGroup[] topColumns,
             out ValueColumnGroup[] valueColumns)
         {
-            var r = (PivotPresentation)(object)GetReport(query);
+            var r = (PivotPresentation)GetReport(query);
 
             // Hidden side columns are dropped, but top and value columns are kept whether visible
             // or not.
