@@ -28,7 +28,7 @@ namespace CyriRen.Atlas6.CommonClient.Common.AttachedProperties
 
         public static object GetComboBoxBottomContent(DependencyObject obj)
         {
-            return (object) obj.GetValue(ComboBoxBottomContentProperty);
+            return obj.GetValue(ComboBoxBottomContentProperty);
         }
 
         public static void SetComboBoxBottomContent(DependencyObject obj, object value)
