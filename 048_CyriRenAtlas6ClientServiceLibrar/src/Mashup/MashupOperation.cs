@@ -403,7 +403,7 @@ namespace CyriRen.Atlas6.ClientServiceLibrary.Mashup
                     object defaultValue;
                     if (col is FieldColumn)
                     {
-                        computedType = ((Column)(FieldColumn)col).GetComputedType();
+                        computedType = ((FieldColumn)col).GetComputedType();
                         dataType = computedType.DataType();
                         defaultValue = computedType.GetDefaultValue();
                     }
