@@ -580,7 +580,7 @@ namespace CyriRen.Atlas6.CommonClient.AddIn.Excel.Reporting
                 bool isInteractive = true;
 
                 // unless someone went and turned on grouping, implying we want spreadsheet style subtotal
-                if (query.Report is ReportPresentation && ((ReportPresentationBase)(ReportPresentation)query.Report).Groups.Any())
+                if (query.Report is ReportPresentation && ((ReportPresentation)query.Report).Groups.Any())
                 {
                     isInteractive = false;
                 }
