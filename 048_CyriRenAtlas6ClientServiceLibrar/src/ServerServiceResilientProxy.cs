@@ -305,8 +305,7 @@ namespace CyriRen.Atlas6.ClientServiceLibrary
         /// <returns>Query Reult</returns>
         public IQueryResult RunQuery(Guid sessionId, IServerQuery query)
         {
-            IQueryResult queryResult = Proxy.RunQuery(sessionId, query);
-            return queryResult;
+            return Proxy.RunQuery(sessionId, query);
         }
 
         #region Uploader
