@@ -395,8 +395,7 @@ namespace CyriRen.Atlas6.Common
         /// </summary>
         public static DirectoryInfo GetTempDirectory()
         {
-            var tempPath = AtlasFile.GetDirectory(TempDirectoryName);
-            return tempPath;
+            return AtlasFile.GetDirectory(TempDirectoryName);
         }
 
     }
