@@ -150,53 +150,47 @@ namespace CyriRen.Atlas6.Common.PCL.Query
 
         public static FormatColumn CreateFormatColumn(string formula = "")
         {
-            var col = new FormatColumn
+            return new FormatColumn
             {
                 Formula = formula,
             };
-            return col;
         }
 
         public static FieldColumn CreateFieldColumn(IServerQuery serverQuery, FieldOutputField field, int order = 0)
         {
-            var fieldCol = new FieldColumn(field)
+            return new FieldColumn(field)
             {
                 ServerQuery = serverQuery,
                 SortOrder = field.SortOrder,
             };
-            return fieldCol;
         }
 
         public static RankColumn CreateRankColumn()
         {
-            var rankColumn = new RankColumn
+            return new RankColumn
             {
             };
-            return rankColumn;
         }
 
         public static ManagedColumn CreateManagedColumn(string formula)
         {
-            var col = new ManagedColumn
+            return new ManagedColumn
             {
                 Formula = formula,
             };
-            return col;
         }
 
         public static RunningBalanceColumn CreateRunningBalanceColumn()
         {
-            var runningBalanceColumn = new RunningBalanceColumn
+            return new RunningBalanceColumn
             {
                 Label = "Balance",
             };
-            return runningBalanceColumn;
         }
         
         public static PercentageColumn CreatePercentageColumn()
         {
-            var percentageColumn = new PercentageColumn();
-            return percentageColumn;
+            return new PercentageColumn();
         }
         
     }

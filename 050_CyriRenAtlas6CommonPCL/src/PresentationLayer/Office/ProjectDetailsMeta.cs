@@ -19,8 +19,7 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Office
         /// </summary>
         public ProjectDetails GetDetails()
         {
-            var details = new ProjectDetails { Id = Id, IsFormulaDrillDown = IsFormulaDrillDown };   
-            return details;
+            return new ProjectDetails { Id = Id, IsFormulaDrillDown = IsFormulaDrillDown };   
         }
     }
 }

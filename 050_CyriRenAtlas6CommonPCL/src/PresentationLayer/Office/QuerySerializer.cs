@@ -13,8 +13,7 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Office
 		{
 			// Builds the details first, so an empty id throws before any XML is written.
 			var entry = CreateQueryEntry(id, query);
-			var xml = SerializeQueryEntry(entry);
-			return xml;
+			return SerializeQueryEntry(entry);
 		}
 
 		public static string SerializeQueryEntry(AtlasQueryEntry entry)
@@ -29,15 +28,13 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Office
 
 		public static AtlasQueryEntry CreateQueryEntry(string id, ClientQuery query)
 		{
-			var entry = new AtlasQueryEntry { QueryDetails = QueryDetails.Create(id, query), Query = query };
-			return entry;
+			return new AtlasQueryEntry { QueryDetails = QueryDetails.Create(id, query), Query = query };
 		}
 
 		public static string SaveUploadQuery(string id, UploadQuery query)
 		{
 			var entry = new AtlasUploadQueryEntry { QueryDetails = QueryDetails.Create(id, query), UploadQuery = query };
-			var xml = SerializeUploadQueryEntry(entry);
-			return xml;
+			return SerializeUploadQueryEntry(entry);
 		}
 
 		private static string SerializeUploadQueryEntry(AtlasUploadQueryEntry entry)
@@ -88,8 +85,7 @@ namespace CyriRen.Atlas6.Common.PCL.PresentationLayer.Office
 		public static string SaveProject(string id, Project project, bool isFormulaDrillDown)
 		{ 
 			var entry = new AtlasProjectEntry{ Details = new ProjectDetails(){ Id = id, IsFormulaDrillDown = isFormulaDrillDown }, Project = project };
-			var xml = SerializeProject(entry);
-			return xml;
+			return SerializeProject(entry);
 		}
 
 		private static string SerializeProject(AtlasProjectEntry entry)

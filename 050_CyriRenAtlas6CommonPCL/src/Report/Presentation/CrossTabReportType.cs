@@ -50,9 +50,8 @@ namespace CyriRen.Atlas6.Common.PCL.Report.Presentation
             {
                 Func<ColumnGroup, ReportColumnDefinition> buildColumnDefinition = (side) => 
                     {
-                        var columnDef = new ReportColumnDefinition(side.Field, 
+                        return new ReportColumnDefinition(side.Field, 
                             walker.Builder.DataColumns.FindIndex(item => item.ReportColumn == side.Field));
-                        return columnDef;
                     };
 
                 var columns = walker.Builder.SideColumns
