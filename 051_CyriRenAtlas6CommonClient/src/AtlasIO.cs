@@ -287,8 +287,7 @@ namespace CyriRen.Atlas6.CommonClient
 
 		public IWorkspace DuplicateWorkspace(IWorkspace workspace)
 		{
-			var duplicateWorkspace = workspace.Duplicate();
-			return duplicateWorkspace;
+			return workspace.Duplicate();
 		}
 
 		public void SaveTempSnippet(string name, AtlasSnippet snippet)

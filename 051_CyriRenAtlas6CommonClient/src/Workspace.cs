@@ -349,7 +349,7 @@ namespace CyriRen.Atlas6.CommonClient
         public IEnumerable<SnippetFileInfo> GetSnippets(DirectoryInfo dir, string directoryName)
         {
             // Most recently accessed files come first.
-            var snippets = dir.GetFiles(String.Format("*.{0}", "Atlas6Snippet"), SearchOption.TopDirectoryOnly)
+            return dir.GetFiles(String.Format("*.{0}", "Atlas6Snippet"), SearchOption.TopDirectoryOnly)
                 .OrderByDescending(file => file.LastAccessTime)
                 .Select(file => new SnippetFileInfo(new AtlasSavedQuery
                 {
@@ -357,8 +357,6 @@ namespace CyriRen.Atlas6.CommonClient
                     Directory = directoryName,
                     Location = SavedQueryLocation.Local
                 }, file.FullName));
-
-            return snippets;
         }
 
         public void Delete()

@@ -54,7 +54,7 @@ namespace CyriRen.Atlas6.CommonClient.AddIn.Excel
                     numRows = row2 - row + 1;
                 }
 
-                var excelAddress = new ExcelAddress
+                return new ExcelAddress
                 {
                     SheetName = sheetName,
                     Address = match.Groups["address"].Value,
@@ -63,7 +63,6 @@ namespace CyriRen.Atlas6.CommonClient.AddIn.Excel
                     NumRows = numRows,
                     NumColumns = numCols
                 };
-                return excelAddress;
             }
             return null;
         }

@@ -246,9 +246,7 @@ namespace CyriRen.Atlas6.CommonClient.AddIn.Excel.Reporting
 
         private object FormatValue(Formatter formatter, Object value)
         {
-            object result = formatter.GetValue(value);
-
-            return result;
+            return formatter.GetValue(value);
         }
 
         private string BuildGroupKey(object[] headerRow)
