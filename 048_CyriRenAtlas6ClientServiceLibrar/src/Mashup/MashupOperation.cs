@@ -530,7 +530,7 @@ namespace CyriRen.Atlas6.ClientServiceLibrary.Mashup
                 }
 
                 // Convert row arrays to dictionaries for building IQueryResult
-                var rows1 = new List<Dictionary<string, object>>();
+                var rowDictionaries = new List<Dictionary<string, object>>();
                 foreach (var row in rows)
                 {
                     var dic = new Dictionary<string, object>();
@@ -541,10 +541,10 @@ namespace CyriRen.Atlas6.ClientServiceLibrary.Mashup
                         // CreateQueryResultFromListofDictionaries reads.
                         dic[column.ColumnIndex.ToString()] = row[columnIndex];
                     }
-                    rows1.Add(dic);
+                    rowDictionaries.Add(dic);
                 }
 
-                result = QueryResultOperations.CreateQueryResultFromListofDictionaries(masterQuery, rows1);
+                result = QueryResultOperations.CreateQueryResultFromListofDictionaries(masterQuery, rowDictionaries);
             }
             return result;
         }
