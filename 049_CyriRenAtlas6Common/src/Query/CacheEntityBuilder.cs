@@ -88,8 +88,8 @@ namespace CyriRen.Atlas6.Common.Query
 
                 if (column is FieldColumn)
                 {
-                    var fieldColumns1 = (FieldColumn)column;
-                    var field = fieldColumns1.Field;
+                    var fieldColumn = (FieldColumn)column;
+                    var field = fieldColumn.Field;
 
                     var fieldName = RemoveInvalidFieldChars(field.Name);
 
@@ -101,12 +101,12 @@ namespace CyriRen.Atlas6.Common.Query
                     // field, looked up by the unsanitised field name.
                     if (String.IsNullOrEmpty(label))
                     {
-                        string connectionName2;
-                        if (!fieldToConnection.TryGetValue(field, out connectionName2))
+                        string fieldConnectionName;
+                        if (!fieldToConnection.TryGetValue(field, out fieldConnectionName))
                         {
                             throw new KeyNotFoundException(string.Format("Connection for field column '{0}' not found", field.Key));
                         }
-                        label = GetEntityField(LookupEntity(entities, connectionName2, field.DsName), field.Name).GetLabel();
+                        label = GetEntityField(LookupEntity(entities, fieldConnectionName, field.DsName), field.Name).GetLabel();
                     }
 
                     // Group-by fields are flagged unique.
