@@ -342,7 +342,7 @@ namespace CyriRen.Atlas6.CommonClient.AddIn.Excel.Reporting
                 }
 
                 // Re-assemble the row
-                var data2 = new object[CompactOutputColumns.Count];
+                var compactRow = new object[CompactOutputColumns.Count];
                 for (int i = 0; i < CompactOutputColumns.Count; i++)
                 {
                     var column = CompactOutputColumns[i];
@@ -355,10 +355,10 @@ namespace CyriRen.Atlas6.CommonClient.AddIn.Excel.Reporting
                             cell = FormulaConstants.GenerateHyperlinkData(cell, hyperlink);
                         }
                     }
-                    data2[i] = cell;
+                    compactRow[i] = cell;
                 }
 
-                NewRow(data2);
+                NewRow(compactRow);
             }
             else
                 NewRow(row);
