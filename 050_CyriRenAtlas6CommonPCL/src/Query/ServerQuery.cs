@@ -180,7 +180,7 @@ namespace CyriRen.Atlas6.Common.PCL.Query
 
             if (this._dataSources.ContainsKey(dataSourceKey))
             {
-                value = (DataSource)_dataSources[dataSourceKey];
+                value = _dataSources[dataSourceKey];
             }
 
             return value;
@@ -196,7 +196,7 @@ namespace CyriRen.Atlas6.Common.PCL.Query
             DataSource value = null;
             if (this._dsShortKey.ContainsKey(dataSourceShortKey))
             {
-                value = (DataSource)_dataSources[_dsShortKey[dataSourceShortKey].ToString()];
+                value = _dataSources[_dsShortKey[dataSourceShortKey].ToString()];
             }
 
             return value;
