@@ -174,7 +174,7 @@ namespace CyriRen.Atlas6.Common.PCL.Query
                 System.Collections.Generic.Dictionary<string, FieldOutputField> cols = ds.OutputFields;
                 if (cols.ContainsKey(field.Key))
                 {
-                    field = (FieldOutputField)cols[field.Key];
+                    field = cols[field.Key];
                     // Removed from the old dictionary so that the copy loop below does not put it
                     // back after the other fields.
                     cols.Remove(field.Key);
