@@ -45,9 +45,9 @@ namespace CyriRen.Atlas6.Controls
             {
                 yield return e;
 
-                foreach (var e1 in AggregateExceptions(e.InnerException))
+                foreach (var inner in AggregateExceptions(e.InnerException))
                 {
-                    yield return e1;
+                    yield return inner;
                 }
             }
         }

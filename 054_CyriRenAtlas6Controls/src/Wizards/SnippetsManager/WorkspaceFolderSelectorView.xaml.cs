@@ -22,10 +22,10 @@ namespace CyriRen.Atlas6.Controls.Wizards.SnippetsManager
         /// </summary>
         private void OnListSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var oo = lst.SelectedItem;
+            var selectedItem = lst.SelectedItem;
             // A cleared selection gives null, so there is nothing to scroll to.
-            if (oo != null)
-                lst.ScrollIntoView(oo);
+            if (selectedItem != null)
+                lst.ScrollIntoView(selectedItem);
         }
     }
 }

@@ -101,9 +101,9 @@ namespace CyriRen.Atlas6.Controls.Projects.Pages.Contents
                     foreach (var col in pivotFields.AggregateDescriptions)
                     {
                         // An empty format string keeps the provider's default aggregate format.
-                        var o = new PropertyAggregateDescription { PropertyName = col.Name };
-                        if (!string.IsNullOrEmpty(col.FormatString)) o.StringFormat = col.FormatString;
-                        localDataSourceProvider.AggregateDescriptions.Add(o);
+                        var aggregateDescription = new PropertyAggregateDescription { PropertyName = col.Name };
+                        if (!string.IsNullOrEmpty(col.FormatString)) aggregateDescription.StringFormat = col.FormatString;
+                        localDataSourceProvider.AggregateDescriptions.Add(aggregateDescription);
                     }
                 }
             }
