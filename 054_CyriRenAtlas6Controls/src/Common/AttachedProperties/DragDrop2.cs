@@ -125,15 +125,15 @@ namespace CyriRen.Atlas6.Controls.Common.AttachedProperties
 
         private static void OnDragInitialized(object sender, DragInitializeEventArgs e)
         {
-            ListBoxItem itemsctl = (ListBoxItem)sender;
-            var listbox = ItemsControl.ItemsControlFromItemContainer(itemsctl);
-            var container = GetDragChannel(itemsctl);
-            var visual = Panes.Inspectors.ViewHelper.RenderVisual(itemsctl);
+            ListBoxItem item = (ListBoxItem)sender;
+            var listbox = ItemsControl.ItemsControlFromItemContainer(item);
+            var channel = GetDragChannel(item);
+            var visual = Panes.Inspectors.ViewHelper.RenderVisual(item);
             e.DragVisual = visual;
             var data = new DataObject();
             // The source index is read while the item is still in its container generator.
-            var sourceindex = listbox.ItemContainerGenerator.IndexFromContainer(itemsctl);
-            DragInfo2 info = new DragInfo2(container, sourceindex) { SourceItem = itemsctl, ListBox = listbox };
+            var sourceindex = listbox.ItemContainerGenerator.IndexFromContainer(item);
+            DragInfo2 info = new DragInfo2(channel, sourceindex) { SourceItem = item, ListBox = listbox };
             data.SetData(DRAG_DATA_KEY, info);
             e.AllowedEffects = DragDropEffects.All;
             e.Data = data;
