@@ -30,8 +30,8 @@ namespace CyriRen.Atlas6.Controls.Wizards.FieldPropertiesEditor
         //cast an windows UI element to an transparent bitmapsource
         static RenderTargetBitmap RenderToBitmap(FrameworkElement element)
         {
-            double dpiX = 0;
-            double dpiY = 0;
+            double originX = 0;
+            double originY = 0;
             // Fractional sizes are truncated, so a 120.6 px wide item gives a 120 pixel bitmap
             // rendered at 96 dpi.
             int pixelWidth = (int)(element.ActualWidth);
@@ -46,7 +46,7 @@ namespace CyriRen.Atlas6.Controls.Wizards.FieldPropertiesEditor
             DrawingContext drawingContext = drawingVisual.RenderOpen();
 
             drawingContext.DrawRectangle(drawingBrush, null,
-                new Rect(dpiX, dpiY, pixelWidth, pixelHeight));
+                new Rect(originX, originY, pixelWidth, pixelHeight));
 
             drawingContext.Close();
 
