@@ -26,7 +26,7 @@ namespace CyriRen.Atlas6.Controls.Wizards.FieldPropertiesEditor
                             // Every InlineUIContainer child must be a ContentControl, or the cast
                             // throws.
                             var element = (ContentControl)container.Child;
-                            var text = element.Tag as object;
+                            var text = element.Tag;
                             sb.Append(text);
                         }
                         else if (inline is Run)
