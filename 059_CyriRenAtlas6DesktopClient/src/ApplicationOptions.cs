@@ -27,8 +27,7 @@ namespace CyriRen.Atlas6.DesktopClient
 
 							// Converts the 1-based page given by the user to a 0-based index, e.g.
 							// "/p 3" gives 2; "0" underflows the unsigned value to uint.MaxValue.
-							var pageNumber = page - 1;
-							ShowPage = pageNumber;
+							ShowPage = page - 1;
 							break;
 
 						default:
