@@ -439,7 +439,7 @@ namespace CyriRen.Atlas6.Controls.Projects.Pages.Contents
             {
                 foreach (var co in groups)
                 {
-                    var groupDescriptor = new ColumnGroupDescriptor() as ColumnGroupDescriptor;
+                    var groupDescriptor = new ColumnGroupDescriptor();
                     var column = new GridViewDataColumn()
                     {
                         DataMemberBinding = new Binding(co.Name),
