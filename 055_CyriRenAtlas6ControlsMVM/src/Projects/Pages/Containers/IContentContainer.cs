@@ -1,14 +1,17 @@
+using CyriRen.Atlas6.Controls.MVM.Common;
 using CyriRen.Atlas6.Controls.MVM.Projects.Pages.Contents;
 
 namespace CyriRen.Atlas6.Controls.MVM.Projects.Pages.Containers
 {
     /// <summary>
-    /// Read-only view of a pane or diagram node that layouts and messages rely on.
+    /// A node on a page that shows one content model.
     /// </summary>
-    public interface IContentContainer
+    public interface IContentContainer : INode
     {
-        string Title { get; }
-        string Error { get; }
-        ContentViewModelBase DisplayedContent { get; }
+        ContentViewModelBase DisplayedContent { get; set; }
+        /// <summary>
+        /// Error text for the container's content.
+        /// </summary>
+        string Error { get; set; }
     }
 }
