@@ -37,13 +37,13 @@ namespace CyriRen.Atlas6.Controls.MVM.Inspectors.Style
 
                 // A weak event manager keeps the report's collections from holding this inspector
                 // alive after the panel switches to another inspector.
-                CollectionChangedEventManager.AddHandler((INotifyCollectionChanged)Report.OutputColumns, (a, b) => 
+                CollectionChangedEventManager.AddHandler(Report.OutputColumns, (a, b) => 
                 {
                     BuildOutputColumns();
                 });
                 BuildOutputColumns();
 
-                CollectionChangedEventManager.AddHandler((INotifyCollectionChanged)Report.Groups, (a, b) => 
+                CollectionChangedEventManager.AddHandler(Report.Groups, (a, b) => 
                 {
                     BuildGroups();
                 });

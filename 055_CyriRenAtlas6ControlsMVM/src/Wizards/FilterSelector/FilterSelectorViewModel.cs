@@ -174,9 +174,9 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FilterSelector
         {
             // Removing before adding keeps repeated calls from attaching the same handler twice.
             // The weak event manager does not keep this view model alive through the query.
-            CollectionChangedEventManager.RemoveHandler((INotifyCollectionChanged)Query.DataSources, OnQueryDataSourcesChanged);
+            CollectionChangedEventManager.RemoveHandler(Query.DataSources, OnQueryDataSourcesChanged);
             UnregisterQueryFiltersChangedEventHandler(Query.DataSources);
-            CollectionChangedEventManager.AddHandler((INotifyCollectionChanged)Query.DataSources, OnQueryDataSourcesChanged);
+            CollectionChangedEventManager.AddHandler(Query.DataSources, OnQueryDataSourcesChanged);
             RegisterQueryFiltersChangedEventHandler();
         }
 
@@ -204,7 +204,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FilterSelector
         {
             foreach (var dataSource in dataSources)
             {
-                CollectionChangedEventManager.RemoveHandler((INotifyCollectionChanged)dataSource.Filters, OnQueryFiltersChanged);
+                CollectionChangedEventManager.RemoveHandler(dataSource.Filters, OnQueryFiltersChanged);
             }
         }
 
@@ -216,8 +216,8 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FilterSelector
                 {
                     // Remove then add so a data source that already has the handler ends up with
                     // exactly one.
-                    CollectionChangedEventManager.RemoveHandler((INotifyCollectionChanged)dataSource.Filters, OnQueryFiltersChanged);
-                    CollectionChangedEventManager.AddHandler((INotifyCollectionChanged)dataSource.Filters, OnQueryFiltersChanged);
+                    CollectionChangedEventManager.RemoveHandler(dataSource.Filters, OnQueryFiltersChanged);
+                    CollectionChangedEventManager.AddHandler(dataSource.Filters, OnQueryFiltersChanged);
                 }
             }
         }
@@ -228,7 +228,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FilterSelector
 
             if (Query != null)
             {
-                CollectionChangedEventManager.RemoveHandler((INotifyCollectionChanged)Query.DataSources, OnQueryDataSourcesChanged);
+                CollectionChangedEventManager.RemoveHandler(Query.DataSources, OnQueryDataSourcesChanged);
                 UnregisterQueryFiltersChangedEventHandler(Query.DataSources);
             }
         }
