@@ -81,7 +81,7 @@ namespace CyriRen.Atlas6.Controls.MVM
                             ActiveTab = Inspectors.InspectorTab.Data,
                             IsSnippet = false
                         };
-                        ((IControlNavigation)Atlas.Core).SelectControl(imported.ContentControlTitle);
+                        Atlas.Core.SelectControl(imported.ContentControlTitle);
                         Atlas.ActiveNavigation.ShowInspector(imported, option);
                     }
                 };

@@ -109,7 +109,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Inspectors
                     //bring the latest query to view if no update
                     var lastQueryEntry = Atlas.Core.GetDocumentControls().FirstOrDefault(entry => string.Equals(entry.Id, LastQuery.Title));
                     if (lastQueryEntry != null)
-                        ((IControlNavigation) Atlas.Core).SelectControl(lastQueryEntry);
+                        Atlas.Core.SelectControl(lastQueryEntry);
                 }
                 
                 // Stored whether or not the inspector reloads, so the snippet check on the next
