@@ -203,7 +203,7 @@ namespace CyriRen.Atlas6.Controls.MVM
 
                         // The resolver's values are expected to be a List<object>, and null
                         // entries become empty strings.
-                        values = ((List<object>)res.Values).Select(obj => (obj ?? string.Empty).ToString()).ToArray();
+                        values = res.Values.Select(obj => (obj ?? string.Empty).ToString()).ToArray();
 
                         if (values == null) // still lack
                             return string.Format("Named control '{0}' does not exist", controlName);

@@ -162,7 +162,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Uploads.Logs
                         // The record key is zero-based, while the "Record" column shows it
                         // one-based, so record 0 appears as 1. The upload values follow in
                         // template column order.
-                        row.ItemArray = new object[] { record + 1 }.Concat( (object[])record0 ).ToArray();
+                        row.ItemArray = new object[] { record + 1 }.Concat( record0 ).ToArray();
 
                         table.Rows.Add( row );
                     }

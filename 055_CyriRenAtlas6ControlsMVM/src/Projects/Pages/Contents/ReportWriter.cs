@@ -271,7 +271,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Projects.Pages.Contents
                                                                     // column.
                                                                     if (cell is Time)
                                                                     {
-                                                                        return (object)DateTime.Parse(((Time)cell).ToString());
+                                                                        return DateTime.Parse(((Time)cell).ToString());
                                                                     }
                                                                     if (cell == null)
                                                                         return DBNull.Value;
