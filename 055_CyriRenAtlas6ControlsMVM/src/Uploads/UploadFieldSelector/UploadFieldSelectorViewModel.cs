@@ -611,8 +611,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Uploads.UploadFieldSelector
         
         private UploadFieldNode CreateFieldNode(EntityField field, NewField fieldInfo)
         {
-            var fieldNode = new UploadFieldNode(field, this, fieldInfo);
-            return fieldNode;
+            return new UploadFieldNode(field, this, fieldInfo);
         }
         
         /// <summary>
@@ -684,8 +683,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Uploads.UploadFieldSelector
 
         private IEnumerable<TableInfo> BuildAddMoreFields(IList<NewDataSource> dataSources)
         {
-            var result = AddMoreFieldsViewModel.BuildOutputFields(Atlas, Connection.Name, dataSources);
-            return result;
+            return AddMoreFieldsViewModel.BuildOutputFields(Atlas, Connection.Name, dataSources);
         }
 
         private void OnBrowseFieldTable(NewField field)

@@ -729,8 +729,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.FieldSelector
 
         private IEnumerable<TableInfo> BuildAddMoreFields(IList<NewDataSource> dataSources)
         {
-            var tables = AddMoreFieldsViewModel.BuildOutputFields(Atlas, Connection.Name, dataSources);
-            return tables;
+            return AddMoreFieldsViewModel.BuildOutputFields(Atlas, Connection.Name, dataSources);
         }
 
         private void OnBrowseFieldTable(NewField field)
