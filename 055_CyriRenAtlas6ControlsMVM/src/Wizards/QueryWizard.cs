@@ -554,8 +554,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards
 
                         var queryWizardItem = wizard.Items[activeIndex];
                         wizard.Active = queryWizardItem;
-                        var x = queryWizardItem as QueryWizardItem;
-                        return x;
+                        return queryWizardItem as QueryWizardItem;
                     }
                     catch (Exception ex)
                     {

@@ -751,8 +751,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
             {
                 // Queries without a relation count as valid, so an empty list or a single query
                 // gives true.
-                bool areLinksReady = Queries.All(query => query.Relation == null || query.Relation.IsValidRelation);
-                return areLinksReady;
+                return Queries.All(query => query.Relation == null || query.Relation.IsValidRelation);
             }
         }
 

@@ -114,8 +114,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.SuggestionsManager.TableSelector
             if (entity == null)
                 return TableNode.CreateMissing(tableEntry, this);
 
-            TableNode newNode = TableNode.Create(entity, tableEntry, this);
-            return newNode;
+            return TableNode.Create(entity, tableEntry, this);
         }
 
         private bool IsNewTableList { get; }
@@ -553,8 +552,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.SuggestionsManager.TableSelector
             }
 
             // The name lookup throws for unknown tables, so only the four sample names resolve.
-            var model = new TableSelectorViewModel(null, suggestion, "localhost", DataPlatform.NAV2013, null, null, (con, tab) => entityLookup[tab], con => entityLookup.Values.ToList());
-            return model;
+            return new TableSelectorViewModel(null, suggestion, "localhost", DataPlatform.NAV2013, null, null, (con, tab) => entityLookup[tab], con => entityLookup.Values.ToList());
         }
 
         #endregion
