@@ -904,8 +904,7 @@ namespace CyriRen.Atlas6.Controls.MVM
             {
                 ContentNameExists = cName => Core.ContentNameExists(cName)
             };
-            var uniqueName = uniqueNameResolver.GetUniqueContentName(contentName, true);
-            return uniqueName;
+            return uniqueNameResolver.GetUniqueContentName(contentName, true);
         }
 
         public List<UploadQuery> GetUploadQueries()

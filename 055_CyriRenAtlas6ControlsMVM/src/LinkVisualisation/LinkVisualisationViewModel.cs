@@ -239,8 +239,7 @@ namespace CyriRen.Atlas6.Controls.MVM.LinkVisualisation
             {
                 try
                 {
-                    var s = new LinkVisualisationViewModel(null, null, null);
-                    return s;
+                    return new LinkVisualisationViewModel(null, null, null);
                 }
                 catch (Exception caught)
                 {

@@ -22,8 +22,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Panes
         /// </summary>
         public IAtlasTaskPane GetTaskPane()
         {
-            IAtlasTaskPane created = LazyPane.Value;
-            return created;
+            return LazyPane.Value;
         }
 
         public void ShowPopup(ShowDialogParameter parameter)

@@ -193,8 +193,7 @@ namespace CyriRen.Atlas6.Controls.MVM.DrillDown.ContextPane
             // reads values from the result; a column not in the union gives -1.
             var i = query.UnionQuery.Columns.IndexOf(unionColumn);
             var dataType = TypeUtil.DataType(unionColumn.GetComputedType());
-            var c = new ColumnEntry(i, label, dataType) { Column = unionColumn };
-            return c;
+            return new ColumnEntry(i, label, dataType) { Column = unionColumn };
         }
         private DataTable BuildDataTable(ClientQuery query, IQueryResult result)
         {
