@@ -169,27 +169,27 @@ namespace CyriRen.Atlas6.Controls.MVM.Projects.Pages.Contents
         {
             if (target != null)
             {
-                var temp = target.TableStyle;
+                var previousStyle = target.TableStyle;
                 // The style goes through ToModel and FromModel to make a separate copy, so later
                 // edits to one table do not show in the other.
                 target.TableStyle = TableContentStyleViewModel.FromModel(TableStyle.ToModel());
-                target.TableStyle.IsInteractive = temp.IsInteractive;
+                target.TableStyle.IsInteractive = previousStyle.IsInteractive;
 
                 // ToDictionary throws if two output columns share a name; group columns are not
                 // matched.
                 var dictionary = OutputColumns.ToDictionary(c => c.Name);
                 foreach (var column in target.OutputColumns)
                 {
-                    TableColumnViewModel tmp;
-                    if (dictionary.TryGetValue(column.Name, out tmp))
+                    TableColumnViewModel sourceColumn;
+                    if (dictionary.TryGetValue(column.Name, out sourceColumn))
                     {
                         // The format string is copied only for source columns without a column
                         // binding; the column style is always copied.
-                        if (tmp.ColumnBinding == null)
+                        if (sourceColumn.ColumnBinding == null)
                         {
-                            column.FormatString = tmp.FormatString;
+                            column.FormatString = sourceColumn.FormatString;
                         }
-                        column.ColumnStyle = tmp.ColumnStyle.Clone();
+                        column.ColumnStyle = sourceColumn.ColumnStyle.Clone();
                     }
                 }
             }
