@@ -113,7 +113,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Projects.Pages
         public void UpdateThumbnailSize()
         {
             // Thumbnail height is fixed at 120, with the width scaled to match the aspect ratio.
-            ThumbnailSize = ProjectDefaultConstants.SizeRatioByHeight(AspectRatio, 120);
+            ThumbnailSize = ProjectDefaultConstants.SizeRatioByHeight(AspectRatio, ProjectDefaultConstants.ThumbnailHeight);
         }
 
         public Size ThumbnailSize
