@@ -142,7 +142,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Batch.Inspector
             ShowPopupCallback.Invoke(
                 shiftPopupParameter
                 .SetTitle("Edit Step")
-                .SetHeight(400));
+                .SetHeight(ShowDialogParameter.Height400));
         }
 
         private void PickRange(string label, ShowDialogParameter parameter, Action<string> callback)
@@ -357,7 +357,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Batch.Inspector
 
                         ShowPopupCallback.Invoke(
                             pwvm.SetViewModel(vm)
-                            .SetHeight(400));
+                            .SetHeight(ShowDialogParameter.Height400));
                     });
             }
         }

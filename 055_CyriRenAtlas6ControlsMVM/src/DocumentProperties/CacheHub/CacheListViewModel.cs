@@ -436,7 +436,7 @@ namespace CyriRen.Atlas6.Controls.MVM.DocumentProperties.CacheHub
                     // from the load are not caught here.
                     vm.InitializeAsync().ConfigureAwait(false);
 
-                    var dlgParameter = ShowDialogParameter.CreateWindow(vm).SetTitle("CACHE PREVIEW").SetHeight(600);
+                    var dlgParameter = ShowDialogParameter.CreateWindow(vm).SetTitle("CACHE PREVIEW").SetHeight(ShowDialogParameter.Height600);
                     Atlas.View.ShowPopup(dlgParameter);
                 }
             }

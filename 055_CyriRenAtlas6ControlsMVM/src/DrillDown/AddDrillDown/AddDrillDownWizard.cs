@@ -28,7 +28,7 @@ namespace CyriRen.Atlas6.Controls.MVM.DrillDown.AddDrillDown
             // without building a new dialog.
             DialogParameter = ShowDialogParameter.CreateWindow(Navigation)
                 .SetTitle("Manage Drill Downs")
-                .SetHeight(600);
+                .SetHeight(ShowDialogParameter.Height600);
         }
 
         private ShowDialogParameter DialogParameter { get; set; }

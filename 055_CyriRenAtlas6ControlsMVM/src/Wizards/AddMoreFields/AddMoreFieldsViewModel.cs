@@ -314,7 +314,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.AddMoreFields
         {
             // The dialog does not close on Escape, so leaving it goes through the dialog's own
             // controls.
-            return ShowDialogParameter.CreateWidePaneModal(viewmodel).SetHeight(500).CloseOnEscape(false);
+            return ShowDialogParameter.CreateWidePaneModal(viewmodel).SetHeight(ShowDialogParameter.Height500).CloseOnEscape(false);
         }
 
         public HelpViewModel Help { get; set; }

@@ -742,7 +742,7 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.TableSelector
                     {
                         var vm = new SuggestionsManagerViewModel(Atlas, Connection.Name, Connection.Service.DataPlatform);
                         var param = ShowDialogParameter.CreateWindow(vm).SetTitle("Manage List")
-                            .SetHeight(500)
+                            .SetHeight(ShowDialogParameter.Height500)
                             .CloseOnEscape(false);
                         Callback.ShowPopup(param);
                         // Reloads from disk to pick up changes made in the manager. If no working
