@@ -221,8 +221,7 @@ namespace CyriRen.Atlas6.DesktopClient.MVM.ViewModel.Dialog
 			{
 				if(!string.IsNullOrEmpty(columnName) && columnName.Equals(GetPropertyName(() => PageName)))
 				{
-					var result = GetPageNameErrors();
-					return result;
+					return GetPageNameErrors();
 				}
 				else
 				{
