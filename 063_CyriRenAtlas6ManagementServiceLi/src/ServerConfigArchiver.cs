@@ -20,16 +20,12 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary
 
         internal static string GetServerMgrDataPath()
         {
-            string result = Path.Combine(AtlasFile.GetPath(AtlasFile.AtlasIOLocation.CommonAppData), ServerManagerName);
-
-            return result;
+            return Path.Combine(AtlasFile.GetPath(AtlasFile.AtlasIOLocation.CommonAppData), ServerManagerName);
         }
 
         internal static string GetServerMgrBackupPath()
         {
-            string result = Path.Combine(GetServerMgrDataPath(), BackupFolderName);
-
-            return result;
+            return Path.Combine(GetServerMgrDataPath(), BackupFolderName);
         }
 
         private static string GetBackupFilePath(string filename)
