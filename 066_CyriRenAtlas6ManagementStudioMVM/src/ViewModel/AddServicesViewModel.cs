@@ -80,8 +80,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel
                 if (!string.IsNullOrEmpty(ServerName?.Trim()) && !string.IsNullOrEmpty(Port?.Trim()))
                 {
                     int port;
-                    var successPort = int.TryParse(Port, out port);
-                    return successPort;
+                    return int.TryParse(Port, out port);
                 }
                 return false;
             });
