@@ -750,51 +750,51 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary
                     }
                 }
                 //read external config file
-                var config1 = LoadConfigFile();
-                if (config1.Element("AtlasConfiguration") == null)
+                var configFile = LoadConfigFile();
+                if (configFile.Element("AtlasConfiguration") == null)
                 {
-                    config1.Add(new XElement("AtlasConfiguration"));
+                    configFile.Add(new XElement("AtlasConfiguration"));
                 }
 
-                if (config1.Element("AtlasConfiguration").Element("ClientSideAuthentication") == null)
+                if (configFile.Element("AtlasConfiguration").Element("ClientSideAuthentication") == null)
                 {
-                    config1.Element("AtlasConfiguration").Add(new XElement("ClientSideAuthentication"));
+                    configFile.Element("AtlasConfiguration").Add(new XElement("ClientSideAuthentication"));
                 }
                 else
                 {
                     // RemoveNodes clears the old value but keeps the element and its attributes,
                     // so the new value replaces rather than appends.
-                    config1.Element("AtlasConfiguration").Element("ClientSideAuthentication").RemoveNodes();
+                    configFile.Element("AtlasConfiguration").Element("ClientSideAuthentication").RemoveNodes();
                 }
-                config1.Element("AtlasConfiguration").Element("ClientSideAuthentication").Add(config.ClientSideAuthentication);
+                configFile.Element("AtlasConfiguration").Element("ClientSideAuthentication").Add(config.ClientSideAuthentication);
 
-                if (config1.Element("AtlasConfiguration").Element("DisableSecurity") == null)
+                if (configFile.Element("AtlasConfiguration").Element("DisableSecurity") == null)
                 {
-                    config1.Element("AtlasConfiguration").Add(new XElement("DisableSecurity"));
+                    configFile.Element("AtlasConfiguration").Add(new XElement("DisableSecurity"));
                 }
                 else
                 {
-                    config1.Element("AtlasConfiguration").Element("DisableSecurity").RemoveNodes();
+                    configFile.Element("AtlasConfiguration").Element("DisableSecurity").RemoveNodes();
                 }
-                config1.Element("AtlasConfiguration").Element("DisableSecurity").Add(config.DisableSecurity);
+                configFile.Element("AtlasConfiguration").Element("DisableSecurity").Add(config.DisableSecurity);
 
-                if (config1.Element("AtlasConfiguration").Element("MobilePublishLocation") == null)
+                if (configFile.Element("AtlasConfiguration").Element("MobilePublishLocation") == null)
                 {
-                    config1.Element("AtlasConfiguration").Add(new XElement("MobilePublishLocation"));
+                    configFile.Element("AtlasConfiguration").Add(new XElement("MobilePublishLocation"));
                 }
                 else
                 {
-                    config1.Element("AtlasConfiguration").Element("MobilePublishLocation").RemoveNodes();
+                    configFile.Element("AtlasConfiguration").Element("MobilePublishLocation").RemoveNodes();
                 }
-                config1.Element("AtlasConfiguration").Element("MobilePublishLocation").Add(config.MobilePublishLocation);
+                configFile.Element("AtlasConfiguration").Element("MobilePublishLocation").Add(config.MobilePublishLocation);
 
-                if (config1.Element("AtlasConfiguration").Element("InactivityTimeout") == null)
+                if (configFile.Element("AtlasConfiguration").Element("InactivityTimeout") == null)
                 {
-                    config1.Element("AtlasConfiguration").Add(new XElement("InactivityTimeout"));
+                    configFile.Element("AtlasConfiguration").Add(new XElement("InactivityTimeout"));
                 }
                 else
                 {
-                    config1.Element("AtlasConfiguration").Element("InactivityTimeout").RemoveNodes();
+                    configFile.Element("AtlasConfiguration").Element("InactivityTimeout").RemoveNodes();
                 }
 
                 // The timeout is clamped to the Int32 range before saving. For example, 3e9 is
@@ -807,11 +807,11 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary
                 {
                     config.InactivityTimeout = 0;
                 }
-                config1.Element("AtlasConfiguration").Element("InactivityTimeout").Add(config.InactivityTimeout);
+                configFile.Element("AtlasConfiguration").Element("InactivityTimeout").Add(config.InactivityTimeout);
 
                 // Config.xml is rewritten as a whole. If an earlier step throws, the application
                 // config may already be saved while this file is not.
-                config1.Save(ConfigFilename());
+                configFile.Save(ConfigFilename());
             }
             catch (Exception ex)
             {
