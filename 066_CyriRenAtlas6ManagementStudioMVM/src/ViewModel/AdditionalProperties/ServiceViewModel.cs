@@ -401,12 +401,12 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
                     // node is reloaded afterwards.
                     if (exception != null)
                     {
-                        var proxy2 = CreateServiceProxy(serviceSettingsVm);
+                        var editedSettingsProxy = CreateServiceProxy(serviceSettingsVm);
                         try
                         {
-                            svcCfg = proxy2.GetServerConfig();
+                            svcCfg = editedSettingsProxy.GetServerConfig();
                             ((IResilientProxy)proxy).CloseProxy();
-                            proxy = proxy2;
+                            proxy = editedSettingsProxy;
                             exception = null;
                             _origPort = serviceSettingsVm.Port;
                             needsToReloadSVs = true;
