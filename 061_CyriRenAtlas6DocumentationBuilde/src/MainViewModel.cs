@@ -549,10 +549,10 @@ namespace CyriRen.Atlas6.DocumentationBuilder.ViewModels
             if (System.IO.File.Exists(fileName))
             {
                 // rename existing file to prepare for saving new one
-                var n = System.IO.Path.GetFileName(fileName);
-                var d = System.IO.Path.GetDirectoryName(fileName);
-                var bak = $"{n}.bak";
-                var tempFile = string.IsNullOrEmpty(d) ? bak : System.IO.Path.Combine(d, bak);
+                var name = System.IO.Path.GetFileName(fileName);
+                var directory = System.IO.Path.GetDirectoryName(fileName);
+                var bak = $"{name}.bak";
+                var tempFile = string.IsNullOrEmpty(directory) ? bak : System.IO.Path.Combine(directory, bak);
                 // File.Move throws when the destination already exists, so any .bak left from an
                 // earlier run is removed first.
                 if (System.IO.File.Exists(tempFile)) { System.IO.File.Delete(tempFile); }
