@@ -82,9 +82,9 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
             if (CurrentViewModel == null)
                 return;
 
-            var temp = CurrentViewModel as PropertiesPageViewModelBase;
-            if (temp != null)
-                temp.RefreshPage();
+            var propertiesPage = CurrentViewModel as PropertiesPageViewModelBase;
+            if (propertiesPage != null)
+                propertiesPage.RefreshPage();
         }
     }
 }
