@@ -850,7 +850,7 @@ namespace CyriRen.Atlas6.DesktopClient.MVM.AddInImpl
         public void OnDropSnippet(DesktopClientDropInfo drop)
         {
             if (DropSnippet != null)
-                DropSnippet((IDropInfo)drop);
+                DropSnippet(drop);
         }
 
         public event Action DocumentOpened;
