@@ -87,7 +87,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
         {
             if (!SettingsVm.IsConnected)
             {
-                SelectedTab = 0;
+                SelectedTab = SettingsTabIndex;
             }
         }
 
