@@ -766,14 +766,14 @@ namespace CyriRen.Atlas6.ManagementStudio.Views
                 Title = "Service Settings"
             };
             window.BtnOk.Content = StrSaveAndClose;
-            // The mode defaults to 1. When a Tag is present it must be a boxed int, or the unbox
+            // The tab number defaults to 1. When a Tag is present it must be a boxed int, or the unbox
             // throws InvalidCastException.
-            var mode = 1;
+            var tabNumber = 1;
             if (msg.Tag != null)
             {
-                mode = (int)msg.Tag;
+                tabNumber = (int)msg.Tag;
             }
-            var vm = new EditServiceSettingsViewModel(msg.ParamObject, mode);
+            var vm = new EditServiceSettingsViewModel(msg.ParamObject, tabNumber);
             window.DataContext = vm;
             window.TheView.Content = new EditServiceSettingsView();
 
