@@ -32,9 +32,9 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig
         {
             get
             {
-                // Despite its name, this flag holds whether the database-name rule is met for the
-                // platform, not whether a name is needed.
-                var dbNameRequired = false;
+                // This flag holds whether the database-name rule is met for the platform, not
+                // whether a name is needed.
+                var dbNameRuleMet = false;
                 switch (DataPlatform)
                 {
                     case DataPlatform.MsSql:
@@ -47,15 +47,15 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig
                     case DataPlatform.OLAP2012:
                     case DataPlatform.OLAP2014:
                     case DataPlatform.OLAP2016:
-                        dbNameRequired = !string.IsNullOrEmpty(DatabaseName);
+                        dbNameRuleMet = !string.IsNullOrEmpty(DatabaseName);
                         break;
                     case DataPlatform.MsOle:
                         // For this platform the rule is inverted: the settings are valid only when
                         // the database name is empty.
-                        dbNameRequired = string.IsNullOrEmpty(DatabaseName);
+                        dbNameRuleMet = string.IsNullOrEmpty(DatabaseName);
                         break;
                     case DataPlatform.Excel:
-                        dbNameRequired = true;
+                        dbNameRuleMet = true;
                         break;
                     case DataPlatform.HiveMetaStore:
                         // Platforms that fall through (these and any not named above) leave the flag
@@ -71,7 +71,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig
                 }
 
                 // The non-short-circuit & evaluates both sides; with bools the result matches &&.
-                return !string.IsNullOrEmpty(DBServerName) & dbNameRequired;
+                return !string.IsNullOrEmpty(DBServerName) & dbNameRuleMet;
             }
         }
 
