@@ -152,13 +152,13 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel
                 {
                     // Every checked row in the full result list is returned, whether or not the
                     // current view shows it.
-                    var udate = _filteredUsersList.Where(r => r.IsChecked).Select(r => r.UserVm).ToList();
-                    var sn = _okCallback(udate,_contextObject, _selectedUserGroup, _activateNowChecked);
+                    var selectedUsers = _filteredUsersList.Where(r => r.IsChecked).Select(r => r.UserVm).ToList();
+                    var close = _okCallback(selectedUsers,_contextObject, _selectedUserGroup, _activateNowChecked);
                     // The modal closes only when the callback reports success; on false it stays
                     // open for another attempt.
-                    if (sn)
+                    if (close)
                     {
-                        MessengerInstance.Send(sn, Constants.MessageToken.CloseModalWindow);
+                        MessengerInstance.Send(close, Constants.MessageToken.CloseModalWindow);
                     }
                 }
                 catch (Exception exception)
