@@ -455,10 +455,10 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties
                         NewPort = null;
                     // The live view model keeps its old port across AssignFrom, so the page goes
                     // on using the port the service answered on until the new one is activated.
-                    var porVal = _serviceSettingsVm.Port ;
+                    var livePort = _serviceSettingsVm.Port ;
                     if (serviceSettingsVm != _serviceSettingsVm)
                         _serviceSettingsVm.AssignFrom(serviceSettingsVm);
-                    _serviceSettingsVm.Port = porVal;
+                    _serviceSettingsVm.Port = livePort;
                     // By this point the running service already holds the new config. A failure
                     // here marks the save as failed but does not undo that update.
                     try
