@@ -222,17 +222,17 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager
                 using (new OverrideWaitCursor())
                 {
                     adminProxy = ViewModelLocator.MainStatic.CreateServerServiceProxy(ServerTreeNodeVm.ServerName, service.Port, service.Domain, service.UserName, service.Password);
-                    Exception exx = null;
+                    Exception exception = null;
                     try
                     {
                         Name = adminProxy.GetServiceName();
                     }
                     catch (Exception ex)
                     {
-                        exx = ex;
+                        exception = ex;
                     }
 
-                    if(exx != null)
+                    if(exception != null)
                     {
                         // The first call failed, so try the pending new port if one is set. A
                         // failure there is ignored, which leaves the first exception in place to
@@ -245,7 +245,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager
                                 Name = adminProxyNewPort.GetServiceName();
                                 ((IResilientProxy)adminProxy).CloseProxy();
                                 adminProxy = adminProxyNewPort;
-                                exx = null;
+                                exception = null;
                                 // Only after the new port has answered is it saved as the
                                 // service's port and made the active one.
                                 _serviceVm.ServiceSettings.Port = _serviceVm.NewPort.Value;
@@ -258,9 +258,9 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager
 
                     // A connection failure goes to the outer catch, so the node is marked
                     // Unreachable rather than Offline.
-                    if(exx != null)
+                    if(exception != null)
                     {
-                        throw exx;
+                        throw exception;
                     }
 
                     var config = adminProxy.GetServerConfig();
