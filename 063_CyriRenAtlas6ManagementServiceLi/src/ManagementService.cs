@@ -843,13 +843,13 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary
                 var files = dirInfo.EnumerateFiles(@"*.*", SearchOption.TopDirectoryOnly);
 
                 // The capacity is only an initial size. Any number of archives is returned.
-                var fss = new List<ArchiveFileSet>(10);
+                var fileSets = new List<ArchiveFileSet>(10);
                 foreach(var file in files)
                 {
                     var contentNames = ServerConfigArchiver.GetArchivedFileList(file.FullName);
                     // NOTE: Names contained in the archive include an extension, remove it
-                    var fs = new ArchiveFileSet() { Filename = file.Name };
-                    List<ConfigFileEnum> ns = new List<ConfigFileEnum>();
+                    var fileSet = new ArchiveFileSet() { Filename = file.Name };
+                    List<ConfigFileEnum> configFileNames = new List<ConfigFileEnum>();
                     foreach(var cname in contentNames)
                     {
                         string fname = cname;
@@ -865,7 +865,7 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary
                             // Names that do not parse to ConfigFileEnum are dropped silently.
                             // Enum.Parse here is case-sensitive and also accepts numeric strings.
                             ConfigFileEnum fid = (ConfigFileEnum)Enum.Parse(typeof(ConfigFileEnum), fname);
-                            ns.Add(fid);
+                            configFileNames.Add(fid);
                         }
                         catch
                         {
@@ -875,14 +875,14 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary
 
                     // Archives with no recognised configuration file names are left out of the
                     // result.
-                    if (ns.Count > 0)
+                    if (configFileNames.Count > 0)
                     {
-                        fs.ConfigFileNames = ns.ToArray();
-                        fss.Add(fs);
+                        fileSet.ConfigFileNames = configFileNames.ToArray();
+                        fileSets.Add(fileSet);
                     }
 
                 }
-                return fss.ToArray();
+                return fileSets.ToArray();
             }
             catch (Exception ex)
             {
