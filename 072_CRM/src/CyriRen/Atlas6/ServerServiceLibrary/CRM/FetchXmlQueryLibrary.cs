@@ -163,7 +163,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.CRM
         {
             List<filter> filterCollection = new List<filter>();
 
-            Entity atlasEntity = ServerCache.Instance.GetEntity((string) sourceTable);
+            Entity atlasEntity = ServerCache.Instance.GetEntity(sourceTable);
             foreach(KeyValuePair<string,Field> field in datasourceFilter)
             {
                 filter filterObj = new filter();
@@ -262,7 +262,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.CRM
 
                     try
                     {
-                        singleConditionObj = (object)new filter();
+                        singleConditionObj = new filter();
 
                         (singleConditionObj as filter).type = filterType.and;
                         (singleConditionObj as filter).Items = new condition[2] { 
@@ -397,7 +397,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.CRM
         public static FetchLinkEntityType addLinkEntity(DataSource childDataSource, CrmService crmService,bool aggregate,Dictionary<string,AtlasCrmFieldMapping> fieldMapping)
         {
             FetchLinkEntityType fetchLink = null;
-            Entity atlasEntity = ServerCache.Instance.GetEntity((string)childDataSource.ParentDataSourceName);
+            Entity atlasEntity = ServerCache.Instance.GetEntity(childDataSource.ParentDataSourceName);
             if (childDataSource.IsRelationJoin)
             {
                 EntityRelation entorRelation = atlasEntity.Relations.Where(rel => { return rel.Attributes["Name"].Equals(childDataSource.ParentFieldName); }).FirstOrDefault();

@@ -520,7 +520,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.CRM
                     case "Date":
                     case "DateTime":
                          // The value must be a DateTime, or the cast throws.
-                         strValue = ((DateTime)(object)data.GetValue(field.Key)).ToString(CrmServiceService.ServerDateFormat);
+                         strValue = ((DateTime)data.GetValue(field.Key)).ToString(CrmServiceService.ServerDateFormat);
                          break;
                     default:
                          break;
