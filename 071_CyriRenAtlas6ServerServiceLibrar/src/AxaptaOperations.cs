@@ -1446,7 +1446,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
                     if (filtersLedgerDimensionFields.ContainsKey(ledgerDimensionField.Name))
                     {
                         string fieldValue =
-                            ((object)filtersLedgerDimensionFields[ledgerDimensionField.Name]).ToString().Trim();
+                            filtersLedgerDimensionFields[ledgerDimensionField.Name].ToString().Trim();
                         // An empty filter means the dimension has no value. A NoExists join keeps
                         // only parent rows without a matching value. "*" means any value and adds
                         // no range, so an outer join is used.
@@ -1627,7 +1627,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
                     if (filtersDefaultDimensionFields.ContainsKey(defaultDimensionField.Name))
                     {
                         string fieldValue =
-                            ((object)filtersDefaultDimensionFields[defaultDimensionField.Name]).ToString().Trim();
+                            filtersDefaultDimensionFields[defaultDimensionField.Name].ToString().Trim();
                         // This uses Equals(string.Empty) after Trim, which gives the same result
                         // as the IsNullOrEmpty check in AddLedgerDimensions, because
                         // ToString().Trim() never returns null.
@@ -1759,7 +1759,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
                 {
                     using (AxaptaObject axRange = (AxaptaObject)axDataSource.Call("AddRange", field.Id))
                     {
-                        string axRangeValue = ((object)field).ToString();
+                        string axRangeValue = field.ToString();
 
                         // An empty String or VarString filter becomes "!>0", so it matches blank
                         // values instead of adding no restriction.

@@ -171,7 +171,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX.ResultExtractor
                         // Dimension fields read DisplayValue from a view located through the index
                         // stored for that field, rather than the raw value from the data source
                         // table.
-                        int recId = (int)(axQueryState.FieldTableIndex[field.Key]);
+                        int recId = axQueryState.FieldTableIndex[field.Key];
                         using (
                             AxaptaRecord axLedgerDimTable =
                                 (AxaptaRecord)axObject.Call("get", ServerUtility.TableName2Id("DimensionAttributeLevelValueView", axapta),
@@ -182,7 +182,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX.ResultExtractor
                     }
                     else if (defaultDimensionFields.Contains(field))
                     {
-                        int recId = (int)(axQueryState.FieldTableIndex[field.Key]);
+                        int recId = axQueryState.FieldTableIndex[field.Key];
                         using (
                             AxaptaRecord axDefDimTable =
                                 (AxaptaRecord)axObject.Call("get", ServerUtility.TableName2Id("DimensionAttributeValueSetItemView", axapta),
@@ -196,7 +196,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX.ResultExtractor
                         using (
                             AxaptaRecord axRecord =
                                 (AxaptaRecord)axObject.Call("get", dataSource.Id,
-                                    (int)(axQueryState.FieldTableIndex[field.Key])))
+                                    axQueryState.FieldTableIndex[field.Key]))
                         {
                             if (field.IsMethodCall)
                             {
