@@ -116,7 +116,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OLAP
 
                                         for (int j = 0; j < r.FieldCount; j++)
                                         {
-                                            var value = ((r[j] ?? (object)r[j]));
+                                            var value = ((r[j] ?? r[j]));
 
                                             if (columnFieldDic.ContainsKey(j))
                                             {
