@@ -172,8 +172,7 @@ namespace CyriRen.Atlas6.ClientServiceLibrary
 
         public bool HasLedgerAccountFilter(ServerQuery query)
         {
-            var result = GetLedgerAccountFilterField(query) != null;
-            return result;
+            return GetLedgerAccountFilterField(query) != null;
         }
 
         public Field GetLedgerAccountFilterField(ServerQuery query)
