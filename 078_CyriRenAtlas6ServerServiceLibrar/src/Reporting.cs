@@ -418,9 +418,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OData
                 parent = query.DataSourcesDict[parent.ParentFieldDataSourceKey];
             }
 
-            string odataName = string.Join("/", dataSourceNameParts);
-
-            return odataName;
+            return string.Join("/", dataSourceNameParts);
         }
 
         private static string BuildFieldODataName(IServerQuery query, Field field)
@@ -443,9 +441,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OData
 
             // For example a field "Name" under navigation "Customer" of the root becomes
             // "Customer/Name".
-            string odataFieldName = string.Join("/", fieldNameParts);
-
-            return odataFieldName;
+            return string.Join("/", fieldNameParts);
         }
 
         internal IQueryResult ExtractODataResult(Guid sessionId, IServerQuery query, IEnumerable<IDictionary<string, object>> result)
