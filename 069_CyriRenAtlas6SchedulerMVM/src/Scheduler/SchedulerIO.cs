@@ -340,9 +340,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
             {
                 DirectoryInfo directory = GetSchedulerSettingsDirectory();
 
-                string file = Path.Combine(directory.FullName, SCHEDULER_SETTINGS_FILE);
-
-                return file;
+                return Path.Combine(directory.FullName, SCHEDULER_SETTINGS_FILE);
             }
         }
 
@@ -618,8 +616,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
         {
             string invalid = new string(Path.GetInvalidFileNameChars());
             Regex regex = new Regex("[" + Regex.Escape(invalid) + "]");
-            string sanitanizedInvalidChars =  regex.Replace(title, "");
-            return sanitanizedInvalidChars;
+            return regex.Replace(title, "");
         }
 
         [SuppressMessage("ReSharper", "InvertIf")]

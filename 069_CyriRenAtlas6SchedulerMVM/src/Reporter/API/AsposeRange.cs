@@ -164,8 +164,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Reporter.API
                 int columnOfRange = Column - startColumn;
                 ListColumn listColumn = listObject.ListColumns[columnOfRange];
 
-                AsposeListColumn ret = AsposeListColumn.Create(this.Workbook, listObject, listColumn, this.WorkbookEvents);
-                return ret;
+                return AsposeListColumn.Create(this.Workbook, listObject, listColumn, this.WorkbookEvents);
             }
 
             return null;
