@@ -235,7 +235,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
                                     // Each workbook gets only the entries whose OriginalFileName
                                     // matches its OriginalFile. Workbooks with no entries keep
                                     // their current Logs.
-                                    var lookup = log.Logs.GroupBy(log1 => log1.OriginalFileName).ToDictionary(wb => wb.Key, group => group.ToList());
+                                    var lookup = log.Logs.GroupBy(workbookLog => workbookLog.OriginalFileName).ToDictionary(wb => wb.Key, group => group.ToList());
 
                                     foreach (var wbItem in job.Workbooks)
                                     {

@@ -41,7 +41,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Reporter.Hosts.Reporting
 
                     // Only the first matching name per column is kept; a later Backup for the same
                     // column name overwrites the earlier entry.
-                    var name = names.FirstOrDefault(name2 => name2.IsNameInRange(columnRange));
+                    var name = names.FirstOrDefault(nameEntry => nameEntry.IsNameInRange(columnRange));
 
                     if (name != null)
                     {
