@@ -982,16 +982,16 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
             {
                 PauseScheduler();
             }
-            var o = ShowDialogParameter.CreateWindow(null)
+            var dialogParameter = ShowDialogParameter.CreateWindow(null)
                 .SetTitle($"Configure {Constants.APP_TITLE}")
                 .SetSize(500, 700)
                 .CloseOnEscape(false);
-            ScheduleEditorViewModel jobEditor = ScheduleEditorViewModel.Create(this, o, job);
+            ScheduleEditorViewModel jobEditor = ScheduleEditorViewModel.Create(this, dialogParameter, job);
             ScheduleEditorBaseViewModel tabs = isWizard
                 ? new NewScheduleWizardViewModel(jobEditor)
                 : (ScheduleEditorBaseViewModel)new TabbedScheduleEditorViewModel(jobEditor, Documentation);
-            o.SetViewModel(tabs);
-            o.OnClose(() =>
+            dialogParameter.SetViewModel(tabs);
+            dialogParameter.OnClose(() =>
             {
                 if (!jobEditor.IsCancel)
                 {
@@ -1009,7 +1009,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
                     ResumeScheduler();
                 }
             });
-            ViewService.ShowDialog(o);
+            ViewService.ShowDialog(dialogParameter);
         }
 
         public void AddWorkbooksToQueue(IList<string> fileNames, string profileName)
