@@ -113,9 +113,9 @@ namespace CyriRen.Atlas6.Scheduler.MVM.MVM
             {
                 // Set returns false when the value is unchanged, so browse operations are only
                 // told about real changes.
-                var flag = this.Set(() => LastLog, ref _lastLog, value);
+                var changed = this.Set(() => LastLog, ref _lastLog, value);
 
-                if (flag)
+                if (changed)
                 {
                     BrowseOperations.OnLogUpdated(value);
                 }
