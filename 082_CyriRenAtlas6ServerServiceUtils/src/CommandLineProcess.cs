@@ -23,9 +23,9 @@ namespace CyriRen.Atlas6.ServerServiceUtils
         /// </summary>
         private static Boolean BoolParse(String value)
         {
-            Boolean flag;
-            Boolean.TryParse(value, out flag);
-            return flag;
+            Boolean parsed;
+            Boolean.TryParse(value, out parsed);
+            return parsed;
         }
 
         public CommandLineProcess(IEnumerable<String> arguments)
