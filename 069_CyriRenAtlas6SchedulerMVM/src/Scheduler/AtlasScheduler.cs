@@ -656,9 +656,9 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
 
         public RunProfileViewModel ManageProfiles(RunProfileViewModel selectedProfile)
         {
-            ShowDialogParameter o = ShowDialogParameter.CreatePaneModal(null);
+            ShowDialogParameter dialogParameter = ShowDialogParameter.CreatePaneModal(null);
             var dialog = new RunProfileManagerViewModel(
-                o,
+                dialogParameter,
                 IO,
                 ViewService,
                 selectedProfile,
@@ -669,8 +669,8 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
                 ResetFactorySettings,
                 new SaveLocationEditorViewModel(this),
                 SaveSettings);
-            o.SetViewModel(dialog).SetSize(730, 600);
-            ViewService.ShowDialog(o);
+            dialogParameter.SetViewModel(dialog).SetSize(730, 600);
+            ViewService.ShowDialog(dialogParameter);
             dialog.Cleanup();
             return dialog.SelectedProfile;
         }
