@@ -10,7 +10,7 @@ using Xunit;
 namespace AddIn40.Tests
 {
     /// <summary>
-    /// A batch task designed, saved into the document and run as the add-in does (AddInBase.2.cs):
+    /// A batch task designed, saved into the document and run as the add-in does (AddInBase.CommandHandlers.cs):
     /// 018's batch model, 013's action factory and patterns, stored through BatchXmlSerializer.
     /// The add-in is the batch's IBatchAddIn but can't load without WPF, so a small host double
     /// keeps the document's templates and batches and uploads through the client service.
