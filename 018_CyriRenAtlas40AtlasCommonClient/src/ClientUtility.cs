@@ -385,7 +385,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient
                             // Strings are sorted in place, so the caller's list is reordered and
                             // returned as the same instance. The other types return the result of
                             // ListSort.
-                            sortedList = (List<object>)list;
+                            sortedList = list;
                             sortedList.Sort();
                             break;
                         }
@@ -478,8 +478,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient
 
         public static string GetObjectValueAsString(object obj)
         {
-            string str = obj.ToString();
-            return str;
+            return obj.ToString();
         }
 
         internal static List<Report.GroupItem> DataRoundingValues(Column column, DataView validRecords, bool showAll, object itemValue, Column.DataRoundingType parentDataRoundingType, PeriodResult _periodResult)

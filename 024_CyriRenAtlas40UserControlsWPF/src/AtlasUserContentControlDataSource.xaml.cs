@@ -583,8 +583,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
             // cache or template is gone reads as null, and so does a group header.
             get
             {
-                TreeViewItem node = FindNode_ByTVI(_lastSelectedItem);
-                return node;
+                return FindNode_ByTVI(_lastSelectedItem);
             }
 
             set
@@ -602,8 +601,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
         {
             get
             {
-                TreeViewItem node = FindNode_ByTVI(_selectedItem);
-                return node;
+                return FindNode_ByTVI(_selectedItem);
             }
 
             set
@@ -3010,8 +3008,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 }
             }
 
-            string tempString = sb.ToString().Substring(0, sb.Length - 1);
-            return tempString;
+            return sb.ToString().Substring(0, sb.Length - 1);
         }
 
         public void UpdateDataSourceFiltering()
@@ -3586,7 +3583,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
             {
                 // The result is keyed by scope (shared or private). Both scopes are listed here,
                 // and the view toggles hide one later in FilterQueries.
-                Dictionary<bool, List<AtlasSavedQuery>> savedQueryList = AtlasUserControlIO.GetSavedQueryList(((QueryType)queryType).ToString(), queryType, string.Empty, DataConnectionSelected);
+                Dictionary<bool, List<AtlasSavedQuery>> savedQueryList = AtlasUserControlIO.GetSavedQueryList(queryType.ToString(), queryType, string.Empty, DataConnectionSelected);
 
                 // Populate nodes
                 foreach (KeyValuePair<bool, List<AtlasSavedQuery>> savedQueryListEntry in savedQueryList)

@@ -217,9 +217,9 @@ namespace CyriRen.Atlas6.AddIn.Excel
                     // still processed.
                     try
                     {
-                        var a1 = AtlasFormulas.ExcelCore.GetUnencodedName(name.Name);
+                        var unencodedName = AtlasFormulas.ExcelCore.GetUnencodedName(name.Name);
 
-                        if (regex.IsMatch(a1))
+                        if (regex.IsMatch(unencodedName))
                         {
                             toDelete.Add(name);
                         }
@@ -905,7 +905,7 @@ namespace CyriRen.Atlas6.AddIn.Excel
                 candidate = string.Format("{0}_{1}", name, i++);
             }
                                 
-            workbook.Names.Add(candidate, (object)range, missing, missing, missing, missing, missing, missing, missing, missing, missing);
+            workbook.Names.Add(candidate, range, missing, missing, missing, missing, missing, missing, missing, missing, missing);
         }
 
         public override bool ContentNameExists(string contentName)
@@ -1534,8 +1534,7 @@ namespace CyriRen.Atlas6.AddIn.Excel
                 return 0;
             }
 
-            var result = range.Cells.Count;
-            return result;
+            return range.Cells.Count;
         }
 
         private string GetContentSubRange(string contentAddress, int offset1, int offset2)

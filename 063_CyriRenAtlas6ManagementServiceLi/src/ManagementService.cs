@@ -750,51 +750,51 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary
                     }
                 }
                 //read external config file
-                var config1 = LoadConfigFile();
-                if (config1.Element("AtlasConfiguration") == null)
+                var configFile = LoadConfigFile();
+                if (configFile.Element("AtlasConfiguration") == null)
                 {
-                    config1.Add(new XElement("AtlasConfiguration"));
+                    configFile.Add(new XElement("AtlasConfiguration"));
                 }
 
-                if (config1.Element("AtlasConfiguration").Element("ClientSideAuthentication") == null)
+                if (configFile.Element("AtlasConfiguration").Element("ClientSideAuthentication") == null)
                 {
-                    config1.Element("AtlasConfiguration").Add(new XElement("ClientSideAuthentication"));
+                    configFile.Element("AtlasConfiguration").Add(new XElement("ClientSideAuthentication"));
                 }
                 else
                 {
                     // RemoveNodes clears the old value but keeps the element and its attributes,
                     // so the new value replaces rather than appends.
-                    config1.Element("AtlasConfiguration").Element("ClientSideAuthentication").RemoveNodes();
+                    configFile.Element("AtlasConfiguration").Element("ClientSideAuthentication").RemoveNodes();
                 }
-                config1.Element("AtlasConfiguration").Element("ClientSideAuthentication").Add(config.ClientSideAuthentication);
+                configFile.Element("AtlasConfiguration").Element("ClientSideAuthentication").Add(config.ClientSideAuthentication);
 
-                if (config1.Element("AtlasConfiguration").Element("DisableSecurity") == null)
+                if (configFile.Element("AtlasConfiguration").Element("DisableSecurity") == null)
                 {
-                    config1.Element("AtlasConfiguration").Add(new XElement("DisableSecurity"));
+                    configFile.Element("AtlasConfiguration").Add(new XElement("DisableSecurity"));
                 }
                 else
                 {
-                    config1.Element("AtlasConfiguration").Element("DisableSecurity").RemoveNodes();
+                    configFile.Element("AtlasConfiguration").Element("DisableSecurity").RemoveNodes();
                 }
-                config1.Element("AtlasConfiguration").Element("DisableSecurity").Add(config.DisableSecurity);
+                configFile.Element("AtlasConfiguration").Element("DisableSecurity").Add(config.DisableSecurity);
 
-                if (config1.Element("AtlasConfiguration").Element("MobilePublishLocation") == null)
+                if (configFile.Element("AtlasConfiguration").Element("MobilePublishLocation") == null)
                 {
-                    config1.Element("AtlasConfiguration").Add(new XElement("MobilePublishLocation"));
+                    configFile.Element("AtlasConfiguration").Add(new XElement("MobilePublishLocation"));
                 }
                 else
                 {
-                    config1.Element("AtlasConfiguration").Element("MobilePublishLocation").RemoveNodes();
+                    configFile.Element("AtlasConfiguration").Element("MobilePublishLocation").RemoveNodes();
                 }
-                config1.Element("AtlasConfiguration").Element("MobilePublishLocation").Add(config.MobilePublishLocation);
+                configFile.Element("AtlasConfiguration").Element("MobilePublishLocation").Add(config.MobilePublishLocation);
 
-                if (config1.Element("AtlasConfiguration").Element("InactivityTimeout") == null)
+                if (configFile.Element("AtlasConfiguration").Element("InactivityTimeout") == null)
                 {
-                    config1.Element("AtlasConfiguration").Add(new XElement("InactivityTimeout"));
+                    configFile.Element("AtlasConfiguration").Add(new XElement("InactivityTimeout"));
                 }
                 else
                 {
-                    config1.Element("AtlasConfiguration").Element("InactivityTimeout").RemoveNodes();
+                    configFile.Element("AtlasConfiguration").Element("InactivityTimeout").RemoveNodes();
                 }
 
                 // The timeout is clamped to the Int32 range before saving. For example, 3e9 is
@@ -807,11 +807,11 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary
                 {
                     config.InactivityTimeout = 0;
                 }
-                config1.Element("AtlasConfiguration").Element("InactivityTimeout").Add(config.InactivityTimeout);
+                configFile.Element("AtlasConfiguration").Element("InactivityTimeout").Add(config.InactivityTimeout);
 
                 // Config.xml is rewritten as a whole. If an earlier step throws, the application
                 // config may already be saved while this file is not.
-                config1.Save(ConfigFilename());
+                configFile.Save(ConfigFilename());
             }
             catch (Exception ex)
             {
@@ -843,13 +843,13 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary
                 var files = dirInfo.EnumerateFiles(@"*.*", SearchOption.TopDirectoryOnly);
 
                 // The capacity is only an initial size. Any number of archives is returned.
-                var fss = new List<ArchiveFileSet>(10);
+                var fileSets = new List<ArchiveFileSet>(10);
                 foreach(var file in files)
                 {
                     var contentNames = ServerConfigArchiver.GetArchivedFileList(file.FullName);
                     // NOTE: Names contained in the archive include an extension, remove it
-                    var fs = new ArchiveFileSet() { Filename = file.Name };
-                    List<ConfigFileEnum> ns = new List<ConfigFileEnum>();
+                    var fileSet = new ArchiveFileSet() { Filename = file.Name };
+                    List<ConfigFileEnum> configFileNames = new List<ConfigFileEnum>();
                     foreach(var cname in contentNames)
                     {
                         string fname = cname;
@@ -865,7 +865,7 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary
                             // Names that do not parse to ConfigFileEnum are dropped silently.
                             // Enum.Parse here is case-sensitive and also accepts numeric strings.
                             ConfigFileEnum fid = (ConfigFileEnum)Enum.Parse(typeof(ConfigFileEnum), fname);
-                            ns.Add(fid);
+                            configFileNames.Add(fid);
                         }
                         catch
                         {
@@ -875,14 +875,14 @@ namespace CyriRen.Atlas6.ManagementServiceLibrary
 
                     // Archives with no recognised configuration file names are left out of the
                     // result.
-                    if (ns.Count > 0)
+                    if (configFileNames.Count > 0)
                     {
-                        fs.ConfigFileNames = ns.ToArray();
-                        fss.Add(fs);
+                        fileSet.ConfigFileNames = configFileNames.ToArray();
+                        fileSets.Add(fileSet);
                     }
 
                 }
-                return fss.ToArray();
+                return fileSets.ToArray();
             }
             catch (Exception ex)
             {

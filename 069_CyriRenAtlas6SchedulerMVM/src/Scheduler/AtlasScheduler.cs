@@ -656,9 +656,9 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
 
         public RunProfileViewModel ManageProfiles(RunProfileViewModel selectedProfile)
         {
-            ShowDialogParameter o = ShowDialogParameter.CreatePaneModal(null);
+            ShowDialogParameter dialogParameter = ShowDialogParameter.CreatePaneModal(null);
             var dialog = new RunProfileManagerViewModel(
-                o,
+                dialogParameter,
                 IO,
                 ViewService,
                 selectedProfile,
@@ -669,8 +669,8 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
                 ResetFactorySettings,
                 new SaveLocationEditorViewModel(this),
                 SaveSettings);
-            o.SetViewModel(dialog).SetSize(730, 600);
-            ViewService.ShowDialog(o);
+            dialogParameter.SetViewModel(dialog).SetSize(730, 600);
+            ViewService.ShowDialog(dialogParameter);
             dialog.Cleanup();
             return dialog.SelectedProfile;
         }
@@ -982,16 +982,16 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
             {
                 PauseScheduler();
             }
-            var o = ShowDialogParameter.CreateWindow(null)
+            var dialogParameter = ShowDialogParameter.CreateWindow(null)
                 .SetTitle($"Configure {Constants.APP_TITLE}")
                 .SetSize(500, 700)
                 .CloseOnEscape(false);
-            ScheduleEditorViewModel jobEditor = ScheduleEditorViewModel.Create(this, o, job);
+            ScheduleEditorViewModel jobEditor = ScheduleEditorViewModel.Create(this, dialogParameter, job);
             ScheduleEditorBaseViewModel tabs = isWizard
                 ? new NewScheduleWizardViewModel(jobEditor)
                 : (ScheduleEditorBaseViewModel)new TabbedScheduleEditorViewModel(jobEditor, Documentation);
-            o.SetViewModel(tabs);
-            o.OnClose(() =>
+            dialogParameter.SetViewModel(tabs);
+            dialogParameter.OnClose(() =>
             {
                 if (!jobEditor.IsCancel)
                 {
@@ -1009,7 +1009,7 @@ namespace CyriRen.Atlas6.Scheduler.MVM.Scheduler
                     ResumeScheduler();
                 }
             });
-            ViewService.ShowDialog(o);
+            ViewService.ShowDialog(dialogParameter);
         }
 
         public void AddWorkbooksToQueue(IList<string> fileNames, string profileName)

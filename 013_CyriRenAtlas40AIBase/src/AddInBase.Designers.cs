@@ -55,9 +55,9 @@ namespace CyriRen.Atlas40.AIBase
                         string attrName = column.Split('.')[2];
                         string _value = qr.GetStringValue(column);
 
-                        Column col = query.Columns.Find(delegate (Column column1)
+                        Column col = query.Columns.Find(delegate (Column queryColumn)
                         {
-                            return column1.Name.Equals(attrName);
+                            return queryColumn.Name.Equals(attrName);
                         });
                         // Only attributes with no aggregation, or ones not found among the query
                         // columns, are collected. Values are kept without duplicates and in the
@@ -111,36 +111,36 @@ namespace CyriRen.Atlas40.AIBase
         public List<string> BuildCalcChain()
         {
             var list = new List<string>();
-            List<DAGNode<string>> list1 = new List<DAGNode<string>>();
+            List<DAGNode<string>> readyNodes = new List<DAGNode<string>>();
             foreach (DAGNode<string> node in DependencyTree.Nodes)
             {
                 if (node.Parents.Count == 0)
                 {
-                    list1.Add(node);
+                    readyNodes.Add(node);
                 }
             }
 
             List<KeyValuePair<DAGNode<string>, DAGNode<string>>> edges = new List<KeyValuePair<DAGNode<string>, DAGNode<string>>>();
-            while (list1.Count > 0)
+            while (readyNodes.Count > 0)
             {
-                DAGNode<string> node = list1[0];
-                list1.Remove(node);
+                DAGNode<string> node = readyNodes[0];
+                readyNodes.Remove(node);
                 list.Add(node.Value);
                 // Each pass removes Children[0], so the loop ends once all of this node's outgoing
                 // edges are gone. Nodes that sit on a cycle never reach zero parents and are left
                 // out of the result.
                 while (node.Children.Count > 0)
                 {
-                    DAGNode<string> node1 = node.Children[0];
+                    DAGNode<string> child = node.Children[0];
                     // This removes edges from DependencyTree itself, so the tree is left with no
                     // edges. It has to be rebuilt before it is used again, as RefreshDependents
                     // does by calling BuildDependencyTree first.
-                    DependencyTree.DeleteDirectedEdge(node, node1);
+                    DependencyTree.DeleteDirectedEdge(node, child);
                     // The removed edges are collected here but never put back in this method.
-                    edges.Add(new KeyValuePair<DAGNode<string>, DAGNode<string>>(node, node1));
-                    if (node1.Parents.Count == 0)
+                    edges.Add(new KeyValuePair<DAGNode<string>, DAGNode<string>>(node, child));
+                    if (child.Parents.Count == 0)
                     {
-                        list1.Add(node1);
+                        readyNodes.Add(child);
                     }
                 }
             }
@@ -168,8 +168,8 @@ namespace CyriRen.Atlas40.AIBase
 
                 foreach (DAGNode<string> child in node.Children)
                 {
-                    List<string> list1 = BuildCalcChain(child.Value, true);
-                    foreach (string value in list1)
+                    List<string> childChain = BuildCalcChain(child.Value, true);
+                    foreach (string value in childChain)
                     {
                         if (list.Contains(value))
                         {
@@ -296,8 +296,7 @@ namespace CyriRen.Atlas40.AIBase
             {
                 sb.AppendFormat("{0}{1}", Environment.NewLine, err);
             }
-            var s = sb.ToString();
-            return s;
+            return sb.ToString();
         }
 
         /// <summary>

@@ -535,10 +535,10 @@ namespace CyriRen.Atlas40.AIBase
             bool hasValues = false;
             if (!string.IsNullOrEmpty(attribute))
             {
-                var results2 = GetControlValues(controlName, attribute, isFormatted);
-                if (results2 != null)
+                var attributeValues = GetControlValues(controlName, attribute, isFormatted);
+                if (attributeValues != null)
                 {
-                    results.AddRange(results2);
+                    results.AddRange(attributeValues);
                     hasValues = true;
                 }
             }
@@ -692,11 +692,11 @@ namespace CyriRen.Atlas40.AIBase
         /// <returns></returns>
         public bool CompareDependencyNodes(object value1, object value2)
         {
-            string str1 = (string)value1;
-            string str2 = (string)value2;
+            string controlName1 = (string)value1;
+            string controlName2 = (string)value2;
             // This comparer is given to every dependency graph, so control names match without
             // regard to case, using the current culture.
-            return str1.Equals(str2, StringComparison.CurrentCultureIgnoreCase);
+            return controlName1.Equals(controlName2, StringComparison.CurrentCultureIgnoreCase);
         }
 
         /// <summary>
