@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using CyriRen.Atlas40.AIBase.BatchTasks;
 using CyriRen.Atlas40.AtlasCommon;
@@ -65,6 +66,21 @@ namespace AddIn40.Tests
 
             Assert.True(UploadTaskSplitter.Create(task, template, data, split).SplitTask());
             Assert.Same(data, Assert.Single(split).UploadData);
+        }
+
+        [Fact]
+        public void ABatchWhoseDataNamesAForeignTypeIsNotRead()
+        {
+            Query template = UploadTests.CustTableTemplate();
+            template.Columns[0].Fields[0].Value = new System.Version(1, 0);
+            var design = new BatchTask("Foreign");
+            design.AddSubTask(new UploadTask(template));
+            var parameter = new TaskParameter();
+            var stream = new MemoryStream();
+            Assert.True(design.ExportToStream(stream, parameter));
+            stream.Position = 0;
+
+            Assert.Null(BatchTask.LoadFromStream(stream, parameter));
         }
 
         /// <summary>

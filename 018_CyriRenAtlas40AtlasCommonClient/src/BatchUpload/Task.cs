@@ -209,7 +209,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.BatchUpload
 
             try
             {
-                var formatter = new BinaryFormatter();
+                var formatter = new BinaryFormatter { Binder = new AtlasTypeBinder() };
                 task = formatter.Deserialize(stream) as Task;
 
                 if (task != null)
