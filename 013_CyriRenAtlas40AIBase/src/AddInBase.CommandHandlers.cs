@@ -664,7 +664,7 @@ namespace CyriRen.Atlas40.AIBase
 
                 MemoryStream objMemoryStream = new MemoryStream();
                 objMemoryStream.Write(serializedQuery, 0, serializedQuery.Length);
-                BinaryFormatter bf = new BinaryFormatter();
+                BinaryFormatter bf = new BinaryFormatter { Binder = new AtlasTypeBinder() };
                 objMemoryStream.Position = 0;
                 query = (Query)bf.Deserialize(objMemoryStream);
                 if (query.DataConnection == null)
