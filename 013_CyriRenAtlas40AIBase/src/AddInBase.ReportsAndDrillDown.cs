@@ -130,7 +130,7 @@ namespace CyriRen.Atlas40.AIBase
             MemoryStream stream = new MemoryStream();
             stream.Write(queryBytes, 0, queryBytes.Length);
 
-            BinaryFormatter binaryFormatter = new BinaryFormatter();
+            BinaryFormatter binaryFormatter = new BinaryFormatter { Binder = new AtlasTypeBinder() };
             stream.Position = 0;
             report = (Report)binaryFormatter.Deserialize(stream);
             return report;
