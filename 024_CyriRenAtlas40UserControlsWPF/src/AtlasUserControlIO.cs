@@ -119,7 +119,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
             Query query = null;
             if (stream != null)
             {
-                BinaryFormatter formatter = new BinaryFormatter();
+                BinaryFormatter formatter = new BinaryFormatter { Binder = new AtlasTypeBinder() };
                 query = formatter.Deserialize(stream) as Query;
             }
             return query;
