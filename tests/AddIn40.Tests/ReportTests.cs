@@ -40,6 +40,21 @@ namespace AddIn40.Tests
         }
 
         [Fact]
+        public void AListReportTransposedHasARowPerColumnAndAColumnPerRow()
+        {
+            Query query = List("1001");
+
+            var reportData = new ReportData(query, _server.Client.QueryGet(query), HostAppType.Excel, new PeriodResult(),
+                CultureInfo.InvariantCulture.DateTimeFormat.ShortDatePattern);
+            reportData.PopulateReportData();
+            object[,] transposed = reportData.TransposedData;
+
+            Assert.Equal(new[] { 2, 4 }, new[] { transposed.GetLength(0), transposed.GetLength(1) });
+            Assert.Equal(new object[] { "Voucher", "'ARI-0001", "'ARI-0002", "'ARP-0001", "AmountMST", 1200.0, 845.25, -1200.0 },
+                transposed.Cast<object>().ToArray());
+        }
+
+        [Fact]
         public void ACrossTabReportHasAColumnPerLabelValueWithItsSumAndARowTotal()
         {
             Query query = CrossTab();

@@ -2247,10 +2247,10 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
             get
             {
                 object[,] dataIn = Data;
-                object[,] dataOut = new object[Columns, Rows];
-                for (int i = 0; i < Rows; i++)
+                object[,] dataOut = new object[dataIn.GetLength(1), dataIn.GetLength(0)];
+                for (int i = 0; i < dataIn.GetLength(0); i++)
                 {
-                    for (int j = 0; j < Columns; j++)
+                    for (int j = 0; j < dataIn.GetLength(1); j++)
                     {
                         dataOut[j, i] = dataIn[i, j];
                     }
