@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using CyriRen.Atlas40.AtlasCommon;
@@ -52,6 +53,29 @@ namespace AddIn40.Tests
             Assert.Equal(new[] { 2, 4 }, new[] { transposed.GetLength(0), transposed.GetLength(1) });
             Assert.Equal(new object[] { "Voucher", "'ARI-0001", "'ARI-0002", "'ARP-0001", "AmountMST", 1200.0, 845.25, -1200.0 },
                 transposed.Cast<object>().ToArray());
+        }
+
+        [Fact]
+        public void AListReportGroupedOnAColumnHasAHeadingForEachValue()
+        {
+            Query query = new QueryImpl { QueryType = QueryType.Report, DataConnection = new DataConnection { Name = "AX" } };
+            query.DataAreaId = "dat";
+            var trans = new DataSource(DataSourceType.Table, "CustTrans");
+            query.AddDataSource(trans);
+            Add(query, trans, "AccountNum", "String", Aggregation.None);
+            Add(query, trans, "Voucher", "String", Aggregation.None);
+            // Grouped with the account as its heading, as the report designer sets a group column.
+            query.Columns[0].Group = true;
+            query.Columns[0].HeaderColumns = new List<Column> { new Column(query.Columns[0].Fields[0], 0) };
+
+            var reportData = new ReportData(query, _server.Client.QueryGet(query), HostAppType.Excel, new PeriodResult(),
+                CultureInfo.InvariantCulture.DateTimeFormat.ShortDatePattern);
+            reportData.PopulateReportData();
+
+            // Each account's heading as a string formula, then its vouchers under the column heading.
+            Assert.Equal(new[] { 8, 1 }, new[] { reportData.Rows, reportData.Columns });
+            Assert.Equal(new object[] { "=\"1001\"", "Voucher", "'ARI-0001", "'ARI-0002", "'ARP-0001", "=\"1002\"", "Voucher", "'ARI-0003" },
+                reportData.Data.Cast<object>().ToArray());
         }
 
         [Fact]

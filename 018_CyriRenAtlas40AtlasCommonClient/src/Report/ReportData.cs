@@ -74,7 +74,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
         private readonly string _seperator = "|";
         private string _nullLabel = "N/A";
         private readonly int MaxFormulaLength = 8192;
-        private ReportStyles _reportStyles;
+        private ReportStyles _reportStyles = new ReportStyles();
         private Dictionary<Locale, string> _localeSetting;
         private string _shortdatePattern;
         private readonly Query _reportQuery;
