@@ -101,6 +101,40 @@ namespace AddIn40.Tests
         }
 
         [Fact]
+        public void ACrossTabReportGroupedOnItsRowColumnIsLaidOutUnderEachGroupHeading()
+        {
+            Query query = CrossTab();
+            // Grouped on the currency, with the vouchers as rows and the group's heading and footers as
+            // the report designer keeps them: the currency, then one footer for each column after it.
+            Add(query, query.DataSources[0], "Voucher", "String", Aggregation.None);
+            query.Columns[0].Group = true;
+            query.Columns[0].HeaderColumns = new List<Column> { new Column(query.Columns[0].Fields[0], 0) };
+            query.Columns[0].FooterColumns = query.Columns.Skip(1).Select(column => new Column(column.Fields[0], column.Order - 1)).ToList();
+
+            var reportData = new ReportData(query, _server.Client.QueryGet(query), HostAppType.Excel, new PeriodResult(),
+                CultureInfo.InvariantCulture.DateTimeFormat.ShortDatePattern);
+            reportData.PopulateReportData();
+
+            // The currency's heading, then a row per voucher with its amount under its account and
+            // the row total, and the total row.
+            Assert.Equal(new[] { 8, 4 }, new[] { reportData.Rows, reportData.Columns });
+            Assert.Equal(new object[]
+                {
+                    "=\"USD\"", "", "", "",
+                    "Voucher", "'1001", "'1002", "Total - AmountMST",
+                    "'ARI-0001", 1200.0, 0.0, "=RC[-2]+RC[-1]",
+                    "'ARI-0002", 845.25, 0.0, "=RC[-2]+RC[-1]",
+                    "'ARP-0001", -1200.0, 0.0, "=RC[-2]+RC[-1]",
+                    "'ARI-0003", 0.0, 310.4, "=RC[-2]+RC[-1]",
+                    "", "", "", "",
+                    "Total", "[AtlasFormula]Sum(AtlasReport_(n)_Table_1[[#Totals],['1001]])",
+                    "[AtlasFormula]Sum(AtlasReport_(n)_Table_1[[#Totals],['1002]])",
+                    "[AtlasFormula]Sum(AtlasReport_(n)_Table_1[[#Totals],[Total - AmountMST]])"
+                },
+                reportData.Data.Cast<object>().ToArray());
+        }
+
+        [Fact]
         public void AListReportCreatedByTheAddInIsSavedAndReopenedAsAList()
         {
             // The add-in creates a list report as ReportListing (AddInBase.ShowDesignQuery_ReportList); the

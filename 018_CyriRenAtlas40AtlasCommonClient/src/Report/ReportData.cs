@@ -812,7 +812,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
             Column footerColumn = null;
             switch (column.CrossTab)
             {
-                case Column.CrossTabColumnType.Total:
+                default:
                     foreach (Column c in column.FooterColumns)
                     {
                         if (c.ColumnType.Equals(ColumnType.AXField) && c.Fields[0].Key.Equals(fieldKey))
