@@ -65,7 +65,16 @@ namespace CyriRen.Atlas40.AtlasCommonClient
                 _values.Sort();
                 if (showAll && !column.DataRounding.Equals(Column.DataRoundingType.None))
                 {
-                    MissingValues(column.DataRounding, periodResult);
+                    // The null entry keeps its own group ahead of the others but is no bound of the fill.
+                    bool hasNull = _values.Remove(default(T));
+                    if (_values.Count > 0)
+                    {
+                        MissingValues(column.DataRounding, periodResult);
+                    }
+                    if (hasNull)
+                    {
+                        _values.Insert(0, default(T));
+                    }
                 }
             }
         }

@@ -1,8 +1,11 @@
+using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Globalization;
 using System.Linq;
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.Type;
+using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.AtlasCommonClient.Report;
 using CyriRen.Atlas40.UserControlsWPF;
 using Microsoft.Office.Interop.Excel;
@@ -132,6 +135,24 @@ namespace AddIn40.Tests
                     "[AtlasFormula]Sum(AtlasReport_(n)_Table_1[[#Totals],[Total - AmountMST]])"
                 },
                 reportData.Data.Cast<object>().ToArray());
+        }
+
+        [Fact]
+        public void AMonthGroupShowingMissingMonthsWithABlankDateFillsOnlyTheMonthsBetweenItsDates()
+        {
+            var trans = new DataSource(DataSourceType.Table, "CustTrans");
+            var column = new Column(new FieldOutputField("TransDate", Aggregation.None, false, "Date", "TransDate", trans), 0);
+            column.DataRounding = Column.DataRoundingType.Month;
+            var records = new DataTable();
+            records.Columns.Add(column.FieldKey, typeof(DateTime));
+            records.Rows.Add(new DateTime(2026, 1, 1));
+            records.Rows.Add(DBNull.Value);
+            records.Rows.Add(new DateTime(2026, 3, 1));
+
+            var values = new DataRoundingValues<DateTime>(column, new DataView(records), true, null, Column.DataRoundingType.None, new PeriodResult());
+
+            // The blank date keeps its own group, the default date that the report filters as null.
+            Assert.Equal(new[] { new DateTime(), new DateTime(2026, 1, 1), new DateTime(2026, 2, 1), new DateTime(2026, 3, 1) }, values.Values);
         }
 
         [Fact]
