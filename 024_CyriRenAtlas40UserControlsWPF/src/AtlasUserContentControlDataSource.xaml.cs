@@ -3187,14 +3187,20 @@ namespace CyriRen.Atlas40.UserControlsWPF
                     if (savedQueryTVI != null)
                     {
                         // The query is saved under the new title before the old file is deleted,
-                        // so a failed save keeps the existing file.
+                        // so a failed or declined save keeps the existing file. A title giving the
+                        // same file name, or one that differs only in case (the same file on a
+                        // case-insensitive file system), was saved over the old file, so it stays.
                         string oldFilename = savedQueryTVI.QueryFilename;
                         string queryName = tvEdit.Text;
                         Query q = AtlasUserControlIO.LoadQuery(oldFilename, savedQueryTVI.IsShared, DataConnectionSelected);
                         q.Attributes[AtlasQueryAttributeName.ReportTitle] = queryName;
-                        AtlasUserControlIO.SaveQuery(q, q.Attributes[AtlasQueryAttributeName.ReportTitle], q.QueryType.ToString(), savedQueryTVI.IsShared, DataConnectionSelected);
+                        bool isSaved = AtlasUserControlIO.SaveQuery(q, q.Attributes[AtlasQueryAttributeName.ReportTitle], q.QueryType.ToString(), savedQueryTVI.IsShared, DataConnectionSelected);
                         bool isShared = savedQueryTVI.IsShared;
-                        AtlasUserControlIO.DeleteSavedQuery(oldFilename, isShared, DataConnectionSelected);
+                        string newFilename = string.Join("~", queryName.Split(Path.GetInvalidFileNameChars()));
+                        if (isSaved && !newFilename.Equals(savedQueryTVI.GetFileName(false), StringComparison.OrdinalIgnoreCase))
+                        {
+                            AtlasUserControlIO.DeleteSavedQuery(oldFilename, isShared, DataConnectionSelected);
+                        }
                     }
                     tvEdit.Visibility = Visibility.Collapsed;
                     tbDisplay.Visibility = Visibility.Visible;
