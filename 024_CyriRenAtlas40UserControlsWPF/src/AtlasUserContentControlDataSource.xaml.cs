@@ -2480,10 +2480,12 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 {
                     SavedQueryTVI savedQuerySource = source;
                     Query query = savedQuerySource.Query;
-                    // Save comes before delete: if saving to the shared scope throws, the private
-                    // file stays.
-                    AtlasUserControlIO.SaveQuery(query, query.Attributes[AtlasQueryAttributeName.ReportTitle], ((QueryType)_host.QueryType).ToString(), true, DataConnectionSelected);
-                    AtlasUserControlIO.DeleteSavedQuery(savedQuerySource.QueryFilename, false, DataConnectionSelected);
+                    // Save comes before delete: if saving to the shared scope throws, fails or is
+                    // declined, the private file stays.
+                    if (AtlasUserControlIO.SaveQuery(query, query.Attributes[AtlasQueryAttributeName.ReportTitle], ((QueryType)_host.QueryType).ToString(), true, DataConnectionSelected))
+                    {
+                        AtlasUserControlIO.DeleteSavedQuery(savedQuerySource.QueryFilename, false, DataConnectionSelected);
+                    }
 
                     DataSourceTVI tvi = FindNode_DataSource(savedQuerySource.DataSourceName);
                     SelectTreeViewItem(tvi);
@@ -2509,10 +2511,12 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 {
                     SavedQueryTVI savedQuerySource = source;
                     Query query = savedQuerySource.Query;
-                    // Save comes before delete: if saving to the private scope throws, the shared
-                    // file stays.
-                    AtlasUserControlIO.SaveQuery(query, query.Attributes[AtlasQueryAttributeName.ReportTitle], ((QueryType)_host.QueryType).ToString(), false, DataConnectionSelected);
-                    AtlasUserControlIO.DeleteSavedQuery(savedQuerySource.QueryFilename, true, DataConnectionSelected);
+                    // Save comes before delete: if saving to the private scope throws, fails or is
+                    // declined, the shared file stays.
+                    if (AtlasUserControlIO.SaveQuery(query, query.Attributes[AtlasQueryAttributeName.ReportTitle], ((QueryType)_host.QueryType).ToString(), false, DataConnectionSelected))
+                    {
+                        AtlasUserControlIO.DeleteSavedQuery(savedQuerySource.QueryFilename, true, DataConnectionSelected);
+                    }
                     
                     DataSourceTVI tvi = FindNode_DataSource(savedQuerySource.DataSourceName);
                     SelectTreeViewItem(tvi);
