@@ -286,7 +286,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                         aot = serviceProxy.AotByName(AtlasUserContentControlBase._query.DataConnection.Name, item.Tag.ToString());
                         break;
                     case AotType.Enum:
-                        aot = serviceProxy.AotEnum(AtlasUserContentControlBase._query.DataConnection.Name, int.Parse(item.Tag.ToString()));
+                        aot = serviceProxy.AotEnum(AtlasUserContentControlBase._query.DataConnection.Name, serviceProxy.EnumNameToId(AtlasUserContentControlBase._query.DataConnection.Name, item.Tag.ToString()));
                         break;
                 }
 
@@ -412,11 +412,11 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
                             if (selectedItem.HasItems)
                             {
-                                enumHandle = int.Parse(selectedItem.Tag.ToString());
+                                enumHandle = serviceProxy.EnumNameToId(AtlasUserContentControlBase._query.DataConnection.Name, selectedItem.Tag.ToString());
                             }
                             else
                             {
-                                enumHandle = int.Parse(((TreeViewItem)selectedItem.Parent).Tag.ToString());
+                                enumHandle = serviceProxy.EnumNameToId(AtlasUserContentControlBase._query.DataConnection.Name, ((TreeViewItem)selectedItem.Parent).Tag.ToString());
                             }
                             aot = serviceProxy.AotEnum(AtlasUserContentControlBase._query.DataConnection.Name, enumHandle);
 
