@@ -185,19 +185,22 @@ namespace CyriRen.Atlas40.UserControlsWPF
                     bool doesntMatchType = existingDataview == null;
                     bool isTypeDifferent = existingDataview != null && !taskPaneTypeWanted.IsInstanceOfType(existingDataview);
                     // The pane control is swapped only when the snapshot needs a different control
-                    // type. The new control takes over the old IPanel and is set on the navigation
-                    // pane.
+                    // type. The new control takes over the old IPanel, or for an empty slot the pane
+                    // of that slot, and is set on the navigation pane.
                     if (doesntMatchType || isTypeDifferent)
                     {
                         existingDataview = (IAtlasContentControlDataview)Activator.CreateInstance(taskPaneTypeWanted, new object[] { this });
-                        ((IAtlasUserContentControl)existingDataview).IPanel = this.RunTimeControl[dataviewType].IPanel;
+                        ((IAtlasUserContentControl)existingDataview).IPanel = doesntMatchType ? snapShotTypesIndex + index : this.RunTimeControl[dataviewType].IPanel;
                         this.RunTimeControl[dataviewType] = (IAtlasUserContentControl)existingDataview;
                         this.NavigationPaneSet(this.RunTimeControl[dataviewType]);
                     }
                 }
 
-                // A null dataview clears the slot.
-                existingDataview.Dataview = dataview;
+                // A null dataview clears the slot. An empty slot has nothing to clear.
+                if (existingDataview != null)
+                {
+                    existingDataview.Dataview = dataview;
+                }
 
                 snapShotTypesIndex++;
             }
