@@ -24,7 +24,7 @@ namespace CyriRen.Atlas40.UserControlsWPF.Common
     {
         private static string SUM_ID = "@LBL156";
         private static string COUNT_ID = "@LBL211";
-        private static string MAX_ID = "@LBL211";
+        private static string MAX_ID = "@LBL64";
         private static string MIN_ID = "@LBL107";
         private static string AVERAGE_ID = "@LBL352";
         /// <summary>
