@@ -137,12 +137,12 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl.Form
                 chkShowAllRecords.IsChecked = true;
             }
 
+            UpdateLabels();
+
             // This relies on the enum value matching the position of its label in the list.
             lstInsertMethod.SelectedIndex = (int)query.ReportInsertMethod;
             // The insert method only applies to Excel, so the list is disabled in any other host.
             lblInsertMethod.IsEnabled = lstInsertMethod.IsEnabled = host.AddInState.HostAppType.Equals(HostAppType.Excel);
-
-            UpdateLabels();
 
             string link = host.QueryType.ToString();
             lblReportOptions.Content = AtlasUserControlHelper.ImageText(link, GetReportLabel(host.QueryType));
