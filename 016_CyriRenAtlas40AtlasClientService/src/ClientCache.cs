@@ -33,7 +33,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
         private ClientCache() { }
 
         /// <summary>
-        /// Entries are added under the lock, but reads outside it can run while another thread is
+        /// Entries are looked up and added under the lock, so no read overlaps another thread
         /// adding to the unsynchronized dictionary.
         /// </summary>
         public static ClientCache Instance(string name)
@@ -44,14 +44,13 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
                     if (_instance == null)
                         _instance = new Dictionary<string, ClientCache>();
                 }
-            // Double-checked so that two callers with the same new name end up sharing one cache.
-            if (!_instance.ContainsKey(name))
-                lock (_syncRoot)
-                {
-                    if (!_instance.ContainsKey(name))
-                        _instance.Add(name,new ClientCache());
-                }
-            return _instance[name];
+            // Checked under the lock so that two callers with the same new name end up sharing one cache.
+            lock (_syncRoot)
+            {
+                if (!_instance.ContainsKey(name))
+                    _instance.Add(name,new ClientCache());
+                return _instance[name];
+            }
         }
 
         /// <summary>
@@ -69,8 +68,8 @@ namespace CyriRen.Atlas40.AtlasClientServiceLibrary
             lock (_syncRoot)
             {
                 _instance[name] = clientCache ?? new ClientCache();
+                return _instance[name];
             }
-            return _instance[name];
         }
         
         public List<Aot> AotTableList
