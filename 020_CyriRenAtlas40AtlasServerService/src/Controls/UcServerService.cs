@@ -260,15 +260,15 @@ namespace CyriRen.Atlas40.AtlasServerServiceApp.Controls {
                                     bool isRunning = _serverServiceController.IsRunning();
                                     string current = string.Empty;
                                     _serverServiceController.StopService();
-                                    // Busy-waits on the UI thread until the service reports
-                                    // stopped, refreshing the status each pass; the cache is
-                                    // deleted only after the stop so the service is not using it.
-                                    // A service that never stops keeps this loop running.
-                                    while (!_serverServiceController.IsStopped()) {
-                                        ServiceStatus();
+                                    // Waits up to 30 seconds for the service to report stopped,
+                                    // then refreshes the status; the cache is deleted only after
+                                    // the stop so the service is not using it.
+                                    using (System.ServiceProcess.ServiceController serviceController = new System.ServiceProcess.ServiceController(Atlas40.ServerServiceResource.ServiceUtils.DataServiceServiceName(_config.InstanceName, _config.DataPlatform))) {
+                                        serviceController.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, TimeSpan.FromMilliseconds(30000));
                                     }
-                                    // An exception from the stop, the delete or the start skips
-                                    // the restart and the success message.
+                                    ServiceStatus();
+                                    // An exception from the stop, the wait, the delete or the
+                                    // start skips the restart and the success message.
                                     Atlas40.AtlasServerServiceApp.ServerServiceIO.CacheDelete(_config);
                                     if (isRunning) {
                                         _serverServiceController.StartService();
