@@ -310,10 +310,12 @@ namespace CyriRen.Atlas40.AtlasServerServiceApp.Controls {
                                     if (isRunning) {
                                         _serverServiceController.StopService();
                                         // The service is stopped before the config is saved so it
-                                        // picks up the new settings on restart.
-                                        while (!_serverServiceController.IsStopped()) {
-                                            ServiceStatus();
+                                        // picks up the new settings on restart; a stop that takes
+                                        // over 30 seconds throws and the config is not saved.
+                                        using (System.ServiceProcess.ServiceController serviceController = new System.ServiceProcess.ServiceController(Atlas40.ServerServiceResource.ServiceUtils.DataServiceServiceName(_config.InstanceName, _config.DataPlatform))) {
+                                            serviceController.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, TimeSpan.FromMilliseconds(30000));
                                         }
+                                        ServiceStatus();
                                     }                                
                                     ServerConfigFromUI(_config);
                                     Atlas40.AtlasServerServiceApp.ServerServiceIO.ConfigSave(_config);
