@@ -596,9 +596,9 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
 
         public void CompanyLoad(Guid session)
         {
-            // The list is replaced before it is filled. A reader outside _companyLock can see it
-            // part-filled.
-            _companiesList = new List<string>();
+            // The list is filled first and then replaced, so a failed company query leaves it as
+            // it was (null before the first load, so the next logon loads it again).
+            var companiesList = new List<string>();
             var companyList = CompanyListGet(session);
 
             companyList.InitReader();
@@ -608,9 +608,10 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
                 // comparison.
                 if (!Convert.ToBoolean(companyList.GetValue(DATAAREA_ISVIRTUAL_KEY)))
                 {
-                    _companiesList.Add(companyList.GetValue(DATAAREA_ID_KEY).ToString().ToUpper());
+                    companiesList.Add(companyList.GetValue(DATAAREA_ID_KEY).ToString().ToUpper());
                 }
             }
+            _companiesList = companiesList;
         }
 
         #endregion

@@ -30,6 +30,20 @@ namespace AX.Tests
         }
 
         [Fact]
+        public void ALogonAfterAFailedCompanyQueryLoadsTheCompanies()
+        {
+            using (var host = new AxServiceHost(AxServiceFixture.ServiceName))
+            {
+                // The company query of a session the service doesn't know throws.
+                Assert.ThrowsAny<Exception>(() => host.Server.CompanyLoad(Guid.NewGuid()));
+
+                host.Logon("admin", "", "axpass");
+
+                Assert.Equal(new[] { "DAT", "NZL" }, host.Server.CompaniesList);
+            }
+        }
+
+        [Fact]
         public void LogonWithAWrongPasswordIsRefused()
         {
             Assert.ThrowsAny<FaultException>(() => _host.Logon("hanna", "CONTOSO", "wrong"));
