@@ -627,10 +627,10 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OData
         {
             var tableName = query.PrimaryDataSource.Name;
 
-            DbConnection inMemoryDatabaseConn = DBHelper.CreateMemoryDbConnection();
+            using DbConnection inMemoryDatabaseConn = DBHelper.CreateMemoryDbConnection();
 
-            // The in-memory connection is never closed here, so the table exists only while that
-            // connection stays open.
+            // The in-memory table exists only while the connection is open; the connection is
+            // disposed, and the table dropped, once the aggregated result has been read.
             inMemoryDatabaseConn.Open();
 
             //Create table based on input query
@@ -645,7 +645,7 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OData
                 createTableStatement.Add(rangeField.Key, SQLiteUtility.GetDbType(fieldType), -1, DBColumnFlags.AutoinserValueDelayed);
             }
 
-            var command = inMemoryDatabaseConn.CreateCommand();
+            using var command = inMemoryDatabaseConn.CreateCommand();
             command.CommandText = SQLiteUtility.ToSQL(createTableStatement);
             command.ExecuteNonQuery();
 

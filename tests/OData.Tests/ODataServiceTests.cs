@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SQLite;
 using System.Linq;
 using System.ServiceModel;
 using CyriRen.Atlas6.Common;
@@ -117,6 +118,42 @@ namespace OData.Tests
                 Assert.Equal(new[] { "Northwind Traders", "Fabrikam Supplies", "Contoso Retail", "Contoso GmbH" }, rows.Select(r => (string)r[1]));
                 Assert.Equal(new[] { "usmf", "usmf", "usmf", "demf" }, rows.Select(r => (string)r[0]));
                 Assert.Equal(new[] { 75000m, 12500.5m, 50000m, 30000m }, rows.Select(r => Convert.ToDecimal(r[2])));
+                client.Close();
+            }
+        }
+
+        [Fact]
+        public void ASortedQueryClosesTheInMemoryDatabaseItSortsIn()
+        {
+            using (var host = new ODataServiceHost())
+            {
+                var client = host.Client();
+                Session session = client.Logon(ODataServiceHost.Credential());
+
+                var query = new ServerQuery { QueryType = QueryType.Report };
+                var contacts = DataSource.Create(DataSourceType.Table, "contacts");
+                query.AddDataSource(contacts);
+                Output(contacts, "contactnumber", Constants.SupportedTypes.STRING, SortOrder.Ascending);
+                var open = new HashSet<object>();
+                var opened = 0;
+                SQLiteConnectionEventHandler collect = (sender, e) =>
+                {
+                    if (e.EventType == SQLiteConnectionEventType.Opened && open.Add(sender)) opened++;
+                    if (e.EventType == SQLiteConnectionEventType.Closed) open.Remove(sender);
+                };
+
+                SQLiteConnection.Changed += collect;
+                try
+                {
+                    client.RunQuery(session.Id, query);
+                }
+                finally
+                {
+                    SQLiteConnection.Changed -= collect;
+                }
+
+                Assert.NotEqual(0, opened);
+                Assert.Empty(open);
                 client.Close();
             }
         }
