@@ -490,8 +490,9 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX.AotGenerator
                         mainTable = AotTable(axapta, mainTableName, false);
                         if (mainTable != null)
                         {
-                            // This writes into the cached table entity, so every other user of
-                            // that entity sees RelatedField too.
+                            // A copy of the cached table entity takes the relation, so each field's
+                            // result keeps its own RelatedField and the cached table none.
+                            mainTable = mainTable.Clone();
                             mainTable.Attributes["RelatedField"] = edt.Relations[0].Attributes["RelatedField"];
                             if (numRelations > 1)
                             {
