@@ -60,6 +60,18 @@ namespace AtlasServer40.Tests
             Assert.Equal("CustVendorBlocked", custTable.Fields["Blocked"].Attributes["EnumType"]);
             Assert.Equal(new[] { "No", "Invoice", "All" }, blocked.Fields.Values.Select(f => f.Attributes["Name"]).ToArray());
         }
+
+        [Fact]
+        public void AMainTableLookupLeavesTheTableItRelatesToWithoutARelatedField()
+        {
+            Guid id = _host.Logon("admin", "", "axpass").Id;
+
+            Aot mainTable = _host.Client.AotMainTable(id, "CustTrans", "AccountNum");
+            Aot custTable = _host.Client.AotTable(id, "CustTable", false);
+
+            Assert.Equal("AccountNum", mainTable.Attributes["RelatedField"]);
+            Assert.False(custTable.Attributes.ContainsKey("RelatedField"));
+        }
     
         [Fact]
         public void LabelsComeFromTheLabelFilesThenFromAx()

@@ -513,9 +513,10 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary.AotGenerator
                             result = AotTable(axapta, relatedTableName, false);
                             if (result != null)
                             {
-                                // These attributes are written onto the cached table object, so
-                                // they persist on later AotTable results and are overwritten by
-                                // later lookups.
+                                // These attributes are written onto a copy of the cached table
+                                // object, so each lookup keeps its own and later AotTable results
+                                // have none.
+                                result = result.Clone();
                                 result.Attributes["RelatedField"] = edt.Relations[0].Attributes["RelatedField"];
                                 if (relationsCount > 1)
                                 {
