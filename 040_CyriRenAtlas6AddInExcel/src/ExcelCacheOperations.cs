@@ -183,9 +183,9 @@ namespace CyriRen.Atlas6.AddIn.Excel
                 foreach (var range in formulaeWithCacheUsage.Concat(formulaeWithNonCacheUsage))
                 {
                     var formula = range.GetFormula();
-                    // Plain text replace: any occurrence of the old name, including inside longer
-                    // names, is replaced.
-                    range.SetFormula(formula.Replace(cacheName, newName));
+                    // Only the whole old name is replaced, bounded by \b as in GetCacheUsage, so
+                    // renaming "Sales" leaves "Sales2" alone.
+                    range.SetFormula(Regex.Replace(formula, $@"\b{Regex.Escape(cacheName)}\b", newName));
                 }
             }
             finally
