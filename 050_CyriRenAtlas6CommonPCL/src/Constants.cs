@@ -54,9 +54,9 @@ namespace CyriRen.Atlas6.Common.PCL
     // Encode a name so that can be used as a string with special characters
     public static String EncodeName(String name)
     {
-      // Names of two characters or fewer are returned unchanged, so they are never bracketed and a
-      // null name throws here.
-      if (name.Length <= 2) return (name);
+      // Only an empty name is returned unchanged, since the match pattern needs at least one
+      // character between the brackets; a null name throws here.
+      if (name.Length == 0) return (name);
       String encodedName;
       // Doubling ']' lets the match pattern tell an escaped bracket from the closing one, e.g.
       // "a]b" becomes "[a]]b]".

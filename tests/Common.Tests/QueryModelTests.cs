@@ -167,5 +167,16 @@ namespace CyriRen.Atlas6.Common.Tests
                 CultureInfo.CurrentCulture = culture;
             }
         }
+
+        [Fact]
+        public void AFieldWithATwoLetterNameIsFoundAgainByItsAliasKey()
+        {
+            var query = new ServerQuery();
+            var customers = DataSource.Create(DataSourceType.Table, "CustTable", "Customers");
+            query.AddDataSource(customers);
+            var id = FieldOutputField.Create(customers, "ID", "Id", Constants.SupportedTypes.STRING);
+
+            Assert.Equal(id.Key, query.GetFullFieldKey(query.GetAliasFieldKey(id)));
+        }
     }
 }
