@@ -70,10 +70,6 @@ namespace CyriRen.Atlas6.AddIn.Excel.ReportWriter
             }
 
             string selection = GetSelectionAddress(application);
-            // The source range goes to the clipboard before the scratch sheet is found or created,
-            // because selecting or adding a sheet here does not replace it; the PasteSpecial below
-            // relies on that copy.
-            listObject.Range.Copy();
 
             Excel.Worksheet worksheet =
                 application.ActiveWorkbook.Sheets.OfType<Excel.Worksheet>()
@@ -118,7 +114,9 @@ namespace CyriRen.Atlas6.AddIn.Excel.ReportWriter
 
             // Pasting formats runs after the widths are set and after the header values are
             // copied, so only the look of the copied source range lands on the scratch table and
-            // its header text stays.
+            // its header text stays. The source range is copied only now, because adding the sheet
+            // and table, writing the headers and setting the widths each cancel Excel's copy mode.
+            listObject.Range.Copy();
             tempListObject.Range.PasteSpecial(
                 Excel.XlPasteType.xlPasteFormats); 
 
