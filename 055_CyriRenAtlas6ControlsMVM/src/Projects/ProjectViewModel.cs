@@ -433,8 +433,8 @@ namespace CyriRen.Atlas6.Controls.MVM.Projects
         /// </summary>
         private ProjectViewModel(string title)
         {
-            // Setting Title here dereferences the project model, which this constructor never
-            // assigns.
+            // Title is kept in the project model, so an empty one is made before it is set.
+            _project = new Project();
             Title = title;
             DocumentQueryManager = new DocumentQueryManager();
         }
