@@ -133,5 +133,15 @@ namespace ControlsMVM.Tests
 
             Assert.Equal("Our customers", node.DisplayLabel);
         }
+
+        /// <summary>A field's chart style given a column series, as the query loader gives it a saved series' type.</summary>
+        [Fact]
+        public void AFieldChartStyleTakesAColumnSeriesAndOffersItsLabels()
+        {
+            var style = new ChartFieldStyle { SeriesType = SeriesType.Column };
+
+            Assert.Equal(SeriesType.Column, Assert.Single(style.SupportedTypes));
+            Assert.True(style.CanShowLabels);
+        }
     }
 }

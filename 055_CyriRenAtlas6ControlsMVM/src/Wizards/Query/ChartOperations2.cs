@@ -73,8 +73,8 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
 
         /// <summary>
         /// Lists the series types a series may switch to, itself included. Bar, line and area may
-        /// switch only among each other; pie and scatter keep their own type. Bar gives [Bar, Line,
-        /// Area].
+        /// switch only among each other; pie, scatter, column and Pareto keep their own type. Bar
+        /// gives [Bar, Line, Area].
         /// </summary>
         public static List<SeriesType> SupportedSeriesTypeConversion(SeriesType seriesType)
         {
@@ -99,6 +99,11 @@ namespace CyriRen.Atlas6.Controls.MVM.Wizards.Query
                 case SeriesType.Scatter:
                     result.Clear();
                     result.Add(SeriesType.Scatter);
+                    break;
+                case SeriesType.Column:
+                case SeriesType.Pareto:
+                    result.Clear();
+                    result.Add(seriesType);
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
