@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using CyriRen.Atlas40.AtlasCommon.Type;
+using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.AtlasCommonClient.BatchUpload;
 
 namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
@@ -34,32 +34,6 @@ namespace CyriRen.Atlas6.Atlas5Upgrade.Atlas5
         
         public static readonly Regex TableFormulaRegex = new Regex(
             RegexMatchPattern, RegexOptions.Compiled);
-
-        private sealed class AtlasTypeBinder : SerializationBinder
-        {
-            public override Type BindToType(string assemblyName, string typeName)
-            {
-                var type = Type.GetType(typeName + ", " + assemblyName);
-                if (type == null || !IsAllowed(type))
-                    throw new SerializationException("Type not permitted: " + typeName);
-                return type;
-            }
-
-            private static bool IsAllowed(Type type)
-            {
-                if (type.IsArray)
-                    return IsAllowed(type.GetElementType());
-                if (type.IsGenericType && !type.IsGenericTypeDefinition)
-                    return IsAllowed(type.GetGenericTypeDefinition()) && type.GetGenericArguments().All(IsAllowed);
-                if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) ||
-                    type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(DateTimeOffset) ||
-                    type == typeof(Guid) || type == typeof(Nullable<>) || type == typeof(object))
-                    return true;
-                if (type.Namespace == "System.Collections" || type.Namespace == "System.Collections.Generic")
-                    return true;
-                return type.Namespace != null && type.Namespace.StartsWith("CyriRen.", StringComparison.Ordinal);
-            }
-        }
 
         public static QueryImpl DeserializeQuery(XElement query)
         {
