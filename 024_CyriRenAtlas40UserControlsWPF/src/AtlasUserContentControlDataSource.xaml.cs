@@ -2480,10 +2480,12 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 {
                     SavedQueryTVI savedQuerySource = source;
                     Query query = savedQuerySource.Query;
-                    // Save comes before delete: if saving to the shared scope throws, the private
-                    // file stays.
-                    AtlasUserControlIO.SaveQuery(query, query.Attributes[AtlasQueryAttributeName.ReportTitle], ((QueryType)_host.QueryType).ToString(), true, DataConnectionSelected);
-                    AtlasUserControlIO.DeleteSavedQuery(savedQuerySource.QueryFilename, false, DataConnectionSelected);
+                    // Save comes before delete: if saving to the shared scope throws, fails or is
+                    // declined, the private file stays.
+                    if (AtlasUserControlIO.SaveQuery(query, query.Attributes[AtlasQueryAttributeName.ReportTitle], ((QueryType)_host.QueryType).ToString(), true, DataConnectionSelected))
+                    {
+                        AtlasUserControlIO.DeleteSavedQuery(savedQuerySource.QueryFilename, false, DataConnectionSelected);
+                    }
 
                     DataSourceTVI tvi = FindNode_DataSource(savedQuerySource.DataSourceName);
                     SelectTreeViewItem(tvi);
@@ -2509,10 +2511,12 @@ namespace CyriRen.Atlas40.UserControlsWPF
                 {
                     SavedQueryTVI savedQuerySource = source;
                     Query query = savedQuerySource.Query;
-                    // Save comes before delete: if saving to the private scope throws, the shared
-                    // file stays.
-                    AtlasUserControlIO.SaveQuery(query, query.Attributes[AtlasQueryAttributeName.ReportTitle], ((QueryType)_host.QueryType).ToString(), false, DataConnectionSelected);
-                    AtlasUserControlIO.DeleteSavedQuery(savedQuerySource.QueryFilename, true, DataConnectionSelected);
+                    // Save comes before delete: if saving to the private scope throws, fails or is
+                    // declined, the shared file stays.
+                    if (AtlasUserControlIO.SaveQuery(query, query.Attributes[AtlasQueryAttributeName.ReportTitle], ((QueryType)_host.QueryType).ToString(), false, DataConnectionSelected))
+                    {
+                        AtlasUserControlIO.DeleteSavedQuery(savedQuerySource.QueryFilename, true, DataConnectionSelected);
+                    }
                     
                     DataSourceTVI tvi = FindNode_DataSource(savedQuerySource.DataSourceName);
                     SelectTreeViewItem(tvi);
@@ -3187,14 +3191,20 @@ namespace CyriRen.Atlas40.UserControlsWPF
                     if (savedQueryTVI != null)
                     {
                         // The query is saved under the new title before the old file is deleted,
-                        // so a failed save keeps the existing file.
+                        // so a failed or declined save keeps the existing file. A title giving the
+                        // same file name, or one that differs only in case (the same file on a
+                        // case-insensitive file system), was saved over the old file, so it stays.
                         string oldFilename = savedQueryTVI.QueryFilename;
                         string queryName = tvEdit.Text;
                         Query q = AtlasUserControlIO.LoadQuery(oldFilename, savedQueryTVI.IsShared, DataConnectionSelected);
                         q.Attributes[AtlasQueryAttributeName.ReportTitle] = queryName;
-                        AtlasUserControlIO.SaveQuery(q, q.Attributes[AtlasQueryAttributeName.ReportTitle], q.QueryType.ToString(), savedQueryTVI.IsShared, DataConnectionSelected);
+                        bool isSaved = AtlasUserControlIO.SaveQuery(q, q.Attributes[AtlasQueryAttributeName.ReportTitle], q.QueryType.ToString(), savedQueryTVI.IsShared, DataConnectionSelected);
                         bool isShared = savedQueryTVI.IsShared;
-                        AtlasUserControlIO.DeleteSavedQuery(oldFilename, isShared, DataConnectionSelected);
+                        string newFilename = string.Join("~", queryName.Split(Path.GetInvalidFileNameChars()));
+                        if (isSaved && !newFilename.Equals(savedQueryTVI.GetFileName(false), StringComparison.OrdinalIgnoreCase))
+                        {
+                            AtlasUserControlIO.DeleteSavedQuery(oldFilename, isShared, DataConnectionSelected);
+                        }
                     }
                     tvEdit.Visibility = Visibility.Collapsed;
                     tbDisplay.Visibility = Visibility.Visible;

@@ -1,7 +1,11 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
 using System.Globalization;
 using System.Linq;
 using CyriRen.Atlas40.AtlasCommon;
 using CyriRen.Atlas40.AtlasCommon.Type;
+using CyriRen.Atlas40.AtlasCommonClient;
 using CyriRen.Atlas40.AtlasCommonClient.Report;
 using CyriRen.Atlas40.UserControlsWPF;
 using Microsoft.Office.Interop.Excel;
@@ -40,6 +44,44 @@ namespace AddIn40.Tests
         }
 
         [Fact]
+        public void AListReportTransposedHasARowPerColumnAndAColumnPerRow()
+        {
+            Query query = List("1001");
+
+            var reportData = new ReportData(query, _server.Client.QueryGet(query), HostAppType.Excel, new PeriodResult(),
+                CultureInfo.InvariantCulture.DateTimeFormat.ShortDatePattern);
+            reportData.PopulateReportData();
+            object[,] transposed = reportData.TransposedData;
+
+            Assert.Equal(new[] { 2, 4 }, new[] { transposed.GetLength(0), transposed.GetLength(1) });
+            Assert.Equal(new object[] { "Voucher", "'ARI-0001", "'ARI-0002", "'ARP-0001", "AmountMST", 1200.0, 845.25, -1200.0 },
+                transposed.Cast<object>().ToArray());
+        }
+
+        [Fact]
+        public void AListReportGroupedOnAColumnHasAHeadingForEachValue()
+        {
+            Query query = new QueryImpl { QueryType = QueryType.Report, DataConnection = new DataConnection { Name = "AX" } };
+            query.DataAreaId = "dat";
+            var trans = new DataSource(DataSourceType.Table, "CustTrans");
+            query.AddDataSource(trans);
+            Add(query, trans, "AccountNum", "String", Aggregation.None);
+            Add(query, trans, "Voucher", "String", Aggregation.None);
+            // Grouped with the account as its heading, as the report designer sets a group column.
+            query.Columns[0].Group = true;
+            query.Columns[0].HeaderColumns = new List<Column> { new Column(query.Columns[0].Fields[0], 0) };
+
+            var reportData = new ReportData(query, _server.Client.QueryGet(query), HostAppType.Excel, new PeriodResult(),
+                CultureInfo.InvariantCulture.DateTimeFormat.ShortDatePattern);
+            reportData.PopulateReportData();
+
+            // Each account's heading as a string formula, then its vouchers under the column heading.
+            Assert.Equal(new[] { 8, 1 }, new[] { reportData.Rows, reportData.Columns });
+            Assert.Equal(new object[] { "=\"1001\"", "Voucher", "'ARI-0001", "'ARI-0002", "'ARP-0001", "=\"1002\"", "Voucher", "'ARI-0003" },
+                reportData.Data.Cast<object>().ToArray());
+        }
+
+        [Fact]
         public void ACrossTabReportHasAColumnPerLabelValueWithItsSumAndARowTotal()
         {
             Query query = CrossTab();
@@ -59,6 +101,58 @@ namespace AddIn40.Tests
                     "", "", "", ""
                 },
                 reportData.Data.Cast<object>().ToArray());
+        }
+
+        [Fact]
+        public void ACrossTabReportGroupedOnItsRowColumnIsLaidOutUnderEachGroupHeading()
+        {
+            Query query = CrossTab();
+            // Grouped on the currency, with the vouchers as rows and the group's heading and footers as
+            // the report designer keeps them: the currency, then one footer for each column after it.
+            Add(query, query.DataSources[0], "Voucher", "String", Aggregation.None);
+            query.Columns[0].Group = true;
+            query.Columns[0].HeaderColumns = new List<Column> { new Column(query.Columns[0].Fields[0], 0) };
+            query.Columns[0].FooterColumns = query.Columns.Skip(1).Select(column => new Column(column.Fields[0], column.Order - 1)).ToList();
+
+            var reportData = new ReportData(query, _server.Client.QueryGet(query), HostAppType.Excel, new PeriodResult(),
+                CultureInfo.InvariantCulture.DateTimeFormat.ShortDatePattern);
+            reportData.PopulateReportData();
+
+            // The currency's heading, then a row per voucher with its amount under its account and
+            // the row total, and the total row.
+            Assert.Equal(new[] { 8, 4 }, new[] { reportData.Rows, reportData.Columns });
+            Assert.Equal(new object[]
+                {
+                    "=\"USD\"", "", "", "",
+                    "Voucher", "'1001", "'1002", "Total - AmountMST",
+                    "'ARI-0001", 1200.0, 0.0, "=RC[-2]+RC[-1]",
+                    "'ARI-0002", 845.25, 0.0, "=RC[-2]+RC[-1]",
+                    "'ARP-0001", -1200.0, 0.0, "=RC[-2]+RC[-1]",
+                    "'ARI-0003", 0.0, 310.4, "=RC[-2]+RC[-1]",
+                    "", "", "", "",
+                    "Total", "[AtlasFormula]Sum(AtlasReport_(n)_Table_1[[#Totals],['1001]])",
+                    "[AtlasFormula]Sum(AtlasReport_(n)_Table_1[[#Totals],['1002]])",
+                    "[AtlasFormula]Sum(AtlasReport_(n)_Table_1[[#Totals],[Total - AmountMST]])"
+                },
+                reportData.Data.Cast<object>().ToArray());
+        }
+
+        [Fact]
+        public void AMonthGroupShowingMissingMonthsWithABlankDateFillsOnlyTheMonthsBetweenItsDates()
+        {
+            var trans = new DataSource(DataSourceType.Table, "CustTrans");
+            var column = new Column(new FieldOutputField("TransDate", Aggregation.None, false, "Date", "TransDate", trans), 0);
+            column.DataRounding = Column.DataRoundingType.Month;
+            var records = new DataTable();
+            records.Columns.Add(column.FieldKey, typeof(DateTime));
+            records.Rows.Add(new DateTime(2026, 1, 1));
+            records.Rows.Add(DBNull.Value);
+            records.Rows.Add(new DateTime(2026, 3, 1));
+
+            var values = new DataRoundingValues<DateTime>(column, new DataView(records), true, null, Column.DataRoundingType.None, new PeriodResult());
+
+            // The blank date keeps its own group, the default date that the report filters as null.
+            Assert.Equal(new[] { new DateTime(), new DateTime(2026, 1, 1), new DateTime(2026, 2, 1), new DateTime(2026, 3, 1) }, values.Values);
         }
 
         [Fact]

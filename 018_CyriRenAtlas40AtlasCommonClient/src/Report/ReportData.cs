@@ -74,7 +74,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
         private readonly string _seperator = "|";
         private string _nullLabel = "N/A";
         private readonly int MaxFormulaLength = 8192;
-        private ReportStyles _reportStyles;
+        private ReportStyles _reportStyles = new ReportStyles();
         private Dictionary<Locale, string> _localeSetting;
         private string _shortdatePattern;
         private readonly Query _reportQuery;
@@ -812,7 +812,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
             Column footerColumn = null;
             switch (column.CrossTab)
             {
-                case Column.CrossTabColumnType.Total:
+                default:
                     foreach (Column c in column.FooterColumns)
                     {
                         if (c.ColumnType.Equals(ColumnType.AXField) && c.Fields[0].Key.Equals(fieldKey))
@@ -2247,10 +2247,10 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
             get
             {
                 object[,] dataIn = Data;
-                object[,] dataOut = new object[Columns, Rows];
-                for (int i = 0; i < Rows; i++)
+                object[,] dataOut = new object[dataIn.GetLength(1), dataIn.GetLength(0)];
+                for (int i = 0; i < dataIn.GetLength(0); i++)
                 {
-                    for (int j = 0; j < Columns; j++)
+                    for (int j = 0; j < dataIn.GetLength(1); j++)
                     {
                         dataOut[j, i] = dataIn[i, j];
                     }
