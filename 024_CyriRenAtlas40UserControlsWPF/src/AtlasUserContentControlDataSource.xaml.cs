@@ -1093,7 +1093,10 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
                 ValidateQuery(query);
 
-                lstDataConnection.Text = dc.ConnectionName;
+                if (dc != null)
+                {
+                    lstDataConnection.Text = dc.ConnectionName;
+                }
 
                 AtlasQueryHelper.ResolveQueryLabels(_query, _host.Client);
 
