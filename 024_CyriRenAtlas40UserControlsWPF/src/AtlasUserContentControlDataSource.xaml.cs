@@ -4139,7 +4139,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                                     queryNode = dsTvi;
                                 }
                             }
-                            else
+                            else if (dsTvi.IsEqual(queryDataSource))
                             {
                                 queryNode = dsTvi;
                             }
