@@ -443,14 +443,14 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
                     if (item.ReportColumn != null)
                     {
                         // A basis column is appended here only if it is not already a query
-                        // column. Its keys are recorded only in that case, and the aggregation
+                        // column. Its keys are recorded in either case, and the aggregation
                         // step below uses those keys.
                         if (!columnsReport.Contains(item.ReportColumn))
                         {
                             columnsReport.Add(item.ReportColumn);
-                            topNBasisDsKey = item.ReportColumn.Fields[0].DataSourceKey;
-                            topNBasisKey = item.ReportColumn.Fields[0].Key;
                         }
+                        topNBasisDsKey = item.ReportColumn.Fields[0].DataSourceKey;
+                        topNBasisKey = item.ReportColumn.Fields[0].Key;
                     }
                 }
 
