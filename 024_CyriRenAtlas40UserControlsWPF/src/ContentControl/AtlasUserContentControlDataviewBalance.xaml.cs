@@ -269,11 +269,11 @@ namespace CyriRen.Atlas40.UserControlsWPF.ContentControl
                 }
                 
                 List<AtlasFieldString> fieldStringCollection;
-                string runType;
-                // An empty run type becomes the "=dataAreaId" reference. A missing attribute stays
-                // missing.
-                if (query.Attributes.TryGetValue(AtlasQueryAttributeName.QueryRunType, out runType) && runType == "") 
-                    query.Attributes[AtlasQueryAttributeName.QueryRunType] = "=dataAreaId";
+                string companyField;
+                // An empty company field gives the "=dataAreaId" parameter alternative. A missing
+                // attribute leaves it unset.
+                if (query.Attributes.TryGetValue(AtlasQueryAttributeName.QueryCompanyField, out companyField) && companyField == "") 
+                    query.Attributes[AtlasQueryAttributeName.QueryCompanyParameterAlternative] = "=dataAreaId";
 
                 // Attribute references are resolved before range references, and both before
                 // Balance, so the query sent to Balance carries resolved values.
