@@ -89,7 +89,7 @@ namespace CyriRen.Atlas40.AtlasClientServiceApp {
         /// <returns>Always false</returns>
         public static bool IsServerServiceAlive() {
             bool serviceAlive = false;
-            // The status read throws NullReferenceException if Initialize has not run yet.
+            if (_myServiceController == null) { Initialize(); }
             ServiceControllerStatus currentStatus = _myServiceController.Status;
 
             return serviceAlive;
