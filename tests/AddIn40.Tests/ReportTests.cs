@@ -82,6 +82,34 @@ namespace AddIn40.Tests
         }
 
         [Fact]
+        public void APageBreakBeforeAGroupHeadingComesBetweenTheGroupsInTheOutputObjects()
+        {
+            Query query = new QueryImpl { QueryType = QueryType.Report, DataConnection = new DataConnection { Name = "AX" } };
+            query.DataAreaId = "dat";
+            var trans = new DataSource(DataSourceType.Table, "CustTrans");
+            query.AddDataSource(trans);
+            Add(query, trans, "AccountNum", "String", Aggregation.None);
+            Add(query, trans, "Voucher", "String", Aggregation.None);
+            query.Columns[0].Group = true;
+            query.Columns[0].HeaderColumns = new List<Column> { new Column(query.Columns[0].Fields[0], 0) };
+            query.Columns[0].HeaderPageBreak = Column.BreakPosition.Before;
+
+            var reportData = new ReportData(query, _server.Client.QueryGet(query), HostAppType.Excel, new PeriodResult(),
+                CultureInfo.InvariantCulture.DateTimeFormat.ShortDatePattern);
+            reportData.PopulateReportData();
+
+            // Each account's heading line and vouchers' list object; the break recorded at the second
+            // heading's row (the first heading takes none) comes between the two accounts.
+            Assert.Equal(new[] { 5 }, reportData.PageBreaks.ToArray());
+            Assert.Equal(new[]
+                {
+                    OutputObject.OutputObjectType.BlankLine, OutputObject.OutputObjectType.ListObject, OutputObject.OutputObjectType.PageBreak,
+                    OutputObject.OutputObjectType.BlankLine, OutputObject.OutputObjectType.ListObject
+                },
+                reportData.OutputObjects().Cast<OutputObject>().Select(o => o.OutputType).ToArray());
+        }
+
+        [Fact]
         public void ACrossTabReportHasAColumnPerLabelValueWithItsSumAndARowTotal()
         {
             Query query = CrossTab();

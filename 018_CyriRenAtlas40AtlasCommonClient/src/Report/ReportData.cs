@@ -2206,7 +2206,8 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                     outputObjects.Add(new OutputObject(OutputObject.OutputObjectType.BlankLine, 0));
                 }
 
-                if (_pageBreaks.Count < pageBreak && _pageBreaks[pageBreak] > lineno)
+                // A page break is recorded at the row it comes before, so it follows the line above.
+                while (pageBreak < _pageBreaks.Count && _pageBreaks[pageBreak] <= lineno + 1)
                 {
                     outputObjects.Add(new OutputObject(OutputObject.OutputObjectType.PageBreak, pageBreak++));
                 }
