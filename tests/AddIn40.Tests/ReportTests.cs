@@ -110,6 +110,35 @@ namespace AddIn40.Tests
         }
 
         [Fact]
+        public void AListReportGroupedOnADateUnderAThaiCultureHasTheRecordsOfEachDateUnderItsHeading()
+        {
+            Query query = new QueryImpl { QueryType = QueryType.Report, DataConnection = new DataConnection { Name = "AX" } };
+            query.DataAreaId = "dat";
+            var trans = new DataSource(DataSourceType.Table, "CustTrans");
+            query.AddDataSource(trans);
+            Add(query, trans, "TransDate", "Date", Aggregation.None);
+            Add(query, trans, "Voucher", "String", Aggregation.None);
+            query.Columns[0].Group = true;
+            query.Columns[0].HeaderColumns = new List<Column> { new Column(query.Columns[0].Fields[0], 0) };
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            // The Thai culture writes dates in its Buddhist calendar (2026 is 2569).
+            System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("th-TH");
+            try
+            {
+                var reportData = new ReportData(query, _server.Client.QueryGet(query), HostAppType.Excel, new PeriodResult(),
+                    CultureInfo.InvariantCulture.DateTimeFormat.ShortDatePattern);
+                reportData.PopulateReportData();
+
+                Assert.Equal(new object[] { "'ARI-0001", "'ARP-0001", "'ARI-0003", "'ARI-0002" },
+                    reportData.Data.Cast<object>().Where(cell => cell.ToString().StartsWith("'")).ToArray());
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void ACrossTabReportHasAColumnPerLabelValueWithItsSumAndARowTotal()
         {
             Query query = CrossTab();

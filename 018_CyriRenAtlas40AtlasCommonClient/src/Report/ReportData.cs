@@ -1303,13 +1303,13 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                             valueString = "is null";
                         else
                         {
-                            valueString = string.Format("= #{0:MM/dd/yyyy}#", fieldValue); 
+                            valueString = string.Format(System.Globalization.CultureInfo.InvariantCulture, "= #{0:MM/dd/yyyy HH:mm:ss.fffffff}#", fieldValue); 
                         }
                         break;
                     case "System.Double":
                     case "System.Int32":
                     case "System.Int64":
-                        valueString = string.Format("= {0}", fieldValue);
+                        valueString = string.Format(System.Globalization.CultureInfo.InvariantCulture, "= {0}", fieldValue);
                         break;
                     default : // "System.DBNull"
                         // Any other type, including DBNull, filters for null.
