@@ -333,11 +333,11 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OData
                             }
                             else if (parameterValue.StartsWith("*"))
                             {
-                                clause = string.Format("{0}({1}, {2})", "startswith", fieldName, valueToCompare);
+                                clause = string.Format("{0}({1}, {2})", "endswith", fieldName, valueToCompare);
                             }
                             else if (parameterValue.EndsWith("*"))
                             {
-                                clause = string.Format("{0}({1}, {2})", "endswith", fieldName, valueToCompare);
+                                clause = string.Format("{0}({1}, {2})", "startswith", fieldName, valueToCompare);
                             }
                             else
                             {

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.ServiceModel;
@@ -41,7 +42,8 @@ namespace OData.Tests
         public int Port { get; }
         public int EndpointPort { get; }
 
-        public ODataServiceHost()
+        /// <param name="dataPlatform">The service's DataPlatform setting, when not the shipped one (Ax7).</param>
+        public ODataServiceHost(string dataPlatform = null)
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory;
             EndpointPort = Ports.Free();
@@ -54,6 +56,12 @@ namespace OData.Tests
             _folder = Path.Combine(Path.GetTempPath(), "odata-service-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(_folder);
             File.Copy(Path.Combine(bin, "ODataService", ExeConfig), Path.Combine(_folder, ExeConfig));
+            if (dataPlatform != null)
+            {
+                var exeConfig = XDocument.Load(Path.Combine(_folder, ExeConfig));
+                exeConfig.Descendants("add").Single(e => (string)e.Attribute("key") == "DataPlatform").SetAttributeValue("value", dataPlatform);
+                exeConfig.Save(Path.Combine(_folder, ExeConfig));
+            }
             var config = XDocument.Load(Path.Combine(bin, "ODataService", "config.xml"));
             config.Root.Element("Url").Value = string.Format("http://localhost:{0}/data/", EndpointPort);
             config.Root.Element("Authority").Value = string.Format("https://localhost:{0}/adfs", signInPort);

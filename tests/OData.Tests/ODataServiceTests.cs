@@ -123,6 +123,28 @@ namespace OData.Tests
         }
 
         [Fact]
+        public void ALikeFilterWithATrailingWildcardOutsideAxMatchesTheStartOfTheText()
+        {
+            using (var host = new ODataServiceHost("OData"))
+            {
+                var client = host.Client();
+                Session session = client.Logon(ODataServiceHost.Credential());
+
+                var query = new ServerQuery { QueryType = QueryType.Report };
+                var accounts = DataSource.Create(DataSourceType.Table, "accounts");
+                query.AddDataSource(accounts);
+                var name = Output(accounts, "name", Constants.SupportedTypes.STRING, SortOrder.Ascending);
+                var filter = new FieldString(accounts, "name", "Contoso*");
+                accounts.RangeFields.Add(filter.Key, filter);
+
+                List<object[]> rows = Rows(client.RunQuery(session.Id, query), name);
+
+                Assert.Equal(new[] { "Contoso GmbH", "Contoso Retail" }, rows.Select(r => (string)r[0]));
+                client.Close();
+            }
+        }
+
+        [Fact]
         public void ASortedQueryClosesTheInMemoryDatabaseItSortsIn()
         {
             using (var host = new ODataServiceHost())
