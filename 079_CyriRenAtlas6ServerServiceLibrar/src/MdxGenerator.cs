@@ -178,9 +178,10 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.OLAP
 
                 foreach (var measureValue in measureValueList)
                 {
+                    // With no dimension on rows, the measure's own set is filtered.
                     var measureString = sb.GetMeasureFilterString(
                                 dimensionFolder,
-                        string.Join("*", onRowsFilter),
+                        onRowsFilter.Any() ? string.Join("*", onRowsFilter) : "{" + dimensionFolder + "}",
                         measureValue);
 
                     if (!string.IsNullOrEmpty(measureString))

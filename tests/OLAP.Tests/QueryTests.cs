@@ -54,6 +54,23 @@ namespace OLAP.Tests
         }
 
         [Fact]
+        public void AMeasureFilterWithNoDimensionFiltersTheTotal()
+        {
+            Guid id = _host.Logon("ann", "corp", "secret").Id;
+            _host.Client.Entity(id, "Internet Sales", false);
+            var query = new ServerQuery { QueryType = QueryType.Report };
+            var sales = DataSource.Create(DataSourceType.Table, "Internet Sales");
+            query.AddDataSource(sales);
+            FieldOutputField amount = Output(sales, SalesAmount, "Real");
+            var range = new FieldString(sales, SalesAmount, ">1000");
+            sales.RangeFields.Add(range.Key, range);
+
+            List<object[]> rows = Rows(_host.Client.RunQuery(id, query), amount);
+
+            Assert.Equal(new[] { 6920.75 }, rows.ConvertAll(r => Convert.ToDouble(r[0])).ToArray());
+        }
+
+        [Fact]
         public void MdxGeneratorPutsTheFilterInASubSelectAndTheSortInOrder()
         {
             // The service's metadata fills the server cache the generator reads.
