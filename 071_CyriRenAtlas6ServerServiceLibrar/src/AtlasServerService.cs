@@ -451,9 +451,10 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
                 // always taken.
                 if (GetDataPlatform() == DataPlatform.NavSp1U2R2)
                 {
-                    retVal = DateTime.Parse(axapta.CallStaticClassMethod("Atlas4SupportFunction", "getSystemDate").ToString());
-                    // The parsed value is converted with ToLocalTime. A string without an offset
-                    // parses as Local kind and is left unchanged.
+                    retVal = DateTime.Parse(axapta.CallStaticClassMethod("Atlas4SupportFunction", "getSystemDate").ToString(),
+                                            null, System.Globalization.DateTimeStyles.AssumeLocal);
+                    // The parsed value is converted with ToLocalTime. The AX date carries no
+                    // offset, so it is read as Local kind and left unchanged.
                     retVal = retVal.ToLocalTime();
                 }
                 else

@@ -30,6 +30,24 @@ namespace AX.Tests
         }
 
         [Fact]
+        public void SystemDateIsTodayOutsideUtc()
+        {
+            Guid id = _host.Logon("admin", "", "axpass").Id;
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "America/New_York");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                Assert.Equal(DateTime.Now.Date, _host.Client.GetSystemDate(id));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
+        [Fact]
         public void DateIntervalListsTheLedgerPeriodsOfTheAskedCompany()
         {
             Guid id = _host.Logon("admin", "", "axpass").Id;
