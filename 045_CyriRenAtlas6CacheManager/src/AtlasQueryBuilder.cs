@@ -16,8 +16,8 @@ namespace CyriRen.Atlas6.CacheManager
 {
     /// <summary>
     /// Builds SQL text for a stored query. Table aliases are per-call state, and the two field
-    /// delegates can be replaced by the aggregation builder. For both reasons one instance should
-    /// not build two queries at the same time.
+    /// delegates are replaced by the aggregation builder while it builds. For both reasons one
+    /// instance should not build two queries at the same time.
     /// </summary>
     public class AtlasQueryBuilder
     {
@@ -42,7 +42,7 @@ namespace CyriRen.Atlas6.CacheManager
                 }
             };
             // Default output column name is the field Name. The aggregation builder replaces this
-            // and GetDbField, and the replacements stay on the instance for later calls.
+            // and GetDbField for its own call only, and puts them back when it is done.
             GetDBFieldName = output => output.Name;
         }
 
@@ -86,6 +86,8 @@ namespace CyriRen.Atlas6.CacheManager
 		{
 			//No need to fix aggregation column values as sqlite does not allow aggregation function in group by clause
 			//Otherwise all the group by columns should be written in SQL query as received without replacing with aliases.
+			var getDBFieldName = GetDBFieldName;
+			var getDbField = GetDbField;
 			GetDBFieldName = output => output.Key;
 			// Columns are named by output Key without a table alias. The Key also becomes the
 			// column alias, and GROUP BY and ORDER BY use the same bare Key.
@@ -105,11 +107,20 @@ namespace CyriRen.Atlas6.CacheManager
 				{query.PrimaryDataSource.Key, "T0"} //Always use T0 for the primary DataSource
 			};
 
-			var sqlQuery = BuildQuerySelect(query, isApplyRecordLimit);
-			BuildQueryFrom(query, sqlQuery);
-			BuildQueryGroupBy(query, sqlQuery);
-			BuildQueryOrderBy(query, sqlQuery);
-			return sqlQuery.ToSQL();
+			try
+			{
+				var sqlQuery = BuildQuerySelect(query, isApplyRecordLimit);
+				BuildQueryFrom(query, sqlQuery);
+				BuildQueryGroupBy(query, sqlQuery);
+				BuildQueryOrderBy(query, sqlQuery);
+				return sqlQuery.ToSQL();
+			}
+			finally
+			{
+				// A later query on this instance is built with the field mapping it had before.
+				GetDBFieldName = getDBFieldName;
+				GetDbField = getDbField;
+			}
 		}
 
 		/// <summary>

@@ -163,5 +163,23 @@ namespace CyriRen.Atlas6.CacheManager.Tests
                 Assert.Equal(new object[] { "INV-2", "INV-3" }, ids.ToArray());
             }
         }
+
+        [Fact]
+        public void BuilderThatBuiltASummaryQueryStillQualifiesTheColumnsOfTheNextQuery()
+        {
+            using (var cache = AtlasCacheManager.CreateMemoryCache())
+            {
+                var query = new ServerQuery();
+                var ds = DataSource.Create(DataSourceType.Cache, CacheName);
+                query.AddDataSource(ds);
+                var id = FieldOutputField.Create("InvoiceId", SortOrder.Ascending, ds, Constants.SupportedTypes.STRING);
+                ds.OutputFields.Add(id.Key, id);
+                var expected = new AtlasQueryBuilder(cache).BuildQuerySqlStatement(query, new Dictionary<string, string>());
+
+                var builder = new AtlasQueryBuilder(cache);
+                builder.BuildODataAggregationQuerySqlStatement(query, true);
+                Assert.Equal(expected, builder.BuildQuerySqlStatement(query, new Dictionary<string, string>()));
+            }
+        }
     }
 }
