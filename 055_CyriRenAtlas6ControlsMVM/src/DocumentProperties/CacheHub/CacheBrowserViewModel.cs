@@ -389,7 +389,7 @@ namespace CyriRen.Atlas6.Controls.MVM.DocumentProperties.CacheHub
         {
             // A counter query has been implemented to simulate SELECT COUNT(*)
             // There is no support for aggregate expression yet
-            // so we had to use SUM to simulate it for now until a new implementation is provided
+            // so each field is counted instead, and the largest count is the row count
 
             ServerQuery serverQuery = new ServerQuery();
 
@@ -402,14 +402,14 @@ namespace CyriRen.Atlas6.Controls.MVM.DocumentProperties.CacheHub
             var list = entity.Fields.Values.Select(f => new { type = f.GetFieldType(), field = f });
 
             // These are the field types that take part in the count query, compared against the
-            // string returned by GetFieldType.
-            var supportedTypes = new List<string> { "Int64", "Integer", "Int16", "Real", "String" };
+            // string returned by GetFieldType. A field of any of them can be counted.
+            var supportedTypes = new List<string> { "Int64", "Integer", "Int16", "Real", "String", "VarString", "Enum", "Date", "DateTime", "Time", "Guid" };
             
             foreach (var field in list.Where(f => supportedTypes.Contains(f.type)).Select(f => f.field))
             {
                 FieldOutputField outputField = FieldOutputField.Create(queryDataSource, field.GetName(), field.GetLabel(), AtlasExtensions.GetFieldType(field));
-                outputField.Aggregation = CyriRen.Atlas6.Common.PCL.Aggregation.Sum;
-                // The output type is forced to Int64 so each sum comes back as a whole number for
+                outputField.Aggregation = CyriRen.Atlas6.Common.PCL.Aggregation.Count;
+                // The output type is forced to Int64 so each count comes back as a whole number for
                 // Convert.ToInt32, whatever the source type.
                 outputField.Type = "Int64";
 
@@ -434,9 +434,9 @@ namespace CyriRen.Atlas6.Controls.MVM.DocumentProperties.CacheHub
                 unionQuery.Columns.Add(col);
             }
 
-            // Every selected field is summed, and the largest of those sums is taken as the count.
-            // The count only reflects the row total if at least one of those sums does. With no
-            // field of a supported type, no output columns are added.
+            // Every selected field is counted, and the largest of those counts is taken as the count.
+            // A count skips empty (null) values, so it is the row total when at least one field
+            // has a value in every row.
             return Task.Run(() => Convert.ToInt32(Atlas.Client.RunUnionQuery(unionQuery, false).AsEnumerable().SelectMany(row => row).Max()));
         }
     }
