@@ -180,11 +180,12 @@ namespace CyriRen.Atlas6.AddIn.Excel
 
                 //Update named range controls
                 Addin.RenameControlName(cacheName, newName);
-                foreach (var range in formulaeWithCacheUsage.Concat(formulaeWithNonCacheUsage))
+                foreach (var range in formulaeWithCacheUsage.Concat(formulaeWithNonCacheUsage).Distinct())
                 {
                     var formula = range.GetFormula();
-                    // Only the whole old name is replaced, bounded by \b as in GetCacheUsage, so
-                    // renaming "Sales" leaves "Sales2" alone.
+                    // Each cell is rewritten once, however many formulas it holds. Only the whole
+                    // old name is replaced, bounded by \b as in GetCacheUsage, so renaming "Sales"
+                    // leaves "Sales2" alone.
                     range.SetFormula(Regex.Replace(formula, $@"\b{Regex.Escape(cacheName)}\b", newName));
                 }
             }
