@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using CyriRen.Atlas6.Common.PCL;
 using CyriRen.Atlas6.Common.PCL.ServiceType;
+using CyriRen.Atlas6.Common.ServiceConfig;
+using CyriRen.Atlas6.Contracts.Contract;
+using CyriRen.Atlas6.ManagementServiceLibrary;
 using CyriRen.Atlas6.ManagementStudio.MVM.Model.LicenseManagement;
 using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel;
 using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.AdditionalProperties;
@@ -10,6 +13,7 @@ using CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServerManager;
 using CyriRen.Atlas6.ManagementStudio.Shared;
 using Management.Tests;
 using TestSupport;
+using Unity;
 using Xunit;
 
 namespace ManagementStudio.Tests
@@ -98,6 +102,55 @@ namespace ManagementStudio.Tests
                 ((CyriRen.Atlas6.Contracts.Contract.IResilientProxy)proxy).CloseProxy();
             }
             _host.Proxy().RemoveService(ax);
+        }
+
+        /// <summary>A HubSpot or OData data service's administrative endpoint, answering with its settings.</summary>
+        private sealed class OnlineAdministration : IAdministrativeService
+        {
+            private readonly IServiceConfig _config;
+
+            public OnlineAdministration(IServiceConfig config)
+            {
+                _config = config;
+            }
+
+            public DataPlatform GetDataPlatform() => (DataPlatform)Enum.Parse(typeof(DataPlatform), _config.DataPlatform);
+            public string GetServiceName() => "Atlas 6 " + _config.DataPlatform;
+            public IServiceConfig GetServerConfig() => _config;
+            public void MarkUserAsInvalid(Guid clientSessionId) => throw new NotSupportedException();
+            public List<CyriRen.Atlas6.Common.LicensingUtilities.LicenseSession> GetValidUsers() => throw new NotSupportedException();
+            public void SetManagementService(string serverName, int port) => throw new NotSupportedException();
+            public void ClearCache() => throw new NotSupportedException();
+            public void UpdateConfig(IServiceConfig config) => throw new NotSupportedException();
+        }
+
+        [Fact]
+        public void TestingAddedHubSpotAndODataServicesFillsTheirKeyPortalAndUrl()
+        {
+            var hubSpot = new ServiceConfigHubSpot(new Dictionary<string, string> { { "ApiKey", "demo-hapikey" }, { "PortalId", "62515" } }, DataPlatform.HubSpot);
+            var odata = new ServiceConfigOData(new Dictionary<string, string> { { "Url", "http://localhost:5078/data/" } }, DataPlatform.OData);
+            var tested = new List<ServiceWrapperViewModel>();
+            try
+            {
+                foreach (IServiceConfig config in new IServiceConfig[] { hubSpot, odata })
+                {
+                    // The Add Services dialog's proxy to the data service, resolved from the studio's container.
+                    Studio.Main.Container.RegisterInstance<IAdministrativeService>(new OnlineAdministration(config));
+                    var add = new AddServicesViewModel { ServerName = "online-host", Port = "9700" };
+                    add.AddSingleServiceCommand.Execute(null);
+                    Assert.True(add.EventCompleted.WaitOne(TimeSpan.FromSeconds(60)));
+                    tested.Add(add.ServicesToAddList.Single());
+                }
+            }
+            finally
+            {
+                Studio.Main.Container.RegisterType<IAdministrativeService, AdministrativeServiceResilientProxy>();
+            }
+
+            Assert.Equal(ServiceStatusEnum.Online, tested[0].ServiceStatus);
+            Assert.Equal("demo-hapikey", tested[0].ApiKey);
+            Assert.Equal("62515", tested[0].PortalId);
+            Assert.Equal("http://localhost:5078/data/", tested[1].ODataUrl);
         }
     }
 }

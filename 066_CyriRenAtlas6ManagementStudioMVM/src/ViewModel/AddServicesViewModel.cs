@@ -356,6 +356,23 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel
                                         service.BackendCubeName = ((ServiceConfigOLAP)serverConfig).CubeName;
                                     }
                                     break;
+
+                                case DataPlatformGroup.HubSpot:
+                                    {
+                                        service.ApiKey = ((ServiceConfigHubSpot)serverConfig).ApiKey;
+                                        service.PortalId = ((ServiceConfigHubSpot)serverConfig).PortalId;
+                                        service.DailyRefreshTime = ((ServiceConfigHubSpot)serverConfig).DailyRefreshTime;
+                                        service.LastRefreshTime = ((ServiceConfigHubSpot)serverConfig).LastRefreshTime;
+                                        service.IncrementalRefreshPeriod = ((ServiceConfigHubSpot)serverConfig).IncrementalRefreshPeriod;
+                                        service.ForceDataRefresh = ((ServiceConfigHubSpot)serverConfig).ForceDataRefresh;
+                                    }
+                                    break;
+
+                                case DataPlatformGroup.OData:
+                                    {
+                                        service.ODataUrl = ((ServiceConfigOData)serverConfig).Url;
+                                    }
+                                    break;
                             }
 
                             service.CloseTimeout = serverConfig.ConnectionSettings.CloseTimeout;
