@@ -191,6 +191,28 @@ namespace ManagementStudio.Tests
             Assert.Equal("45", hubSpot.DailyRefreshMinute);
         }
 
+        [Fact]
+        public void AssignedCrmAndODataAddressesAreAnnouncedToTheSettingsPage()
+        {
+            var crm = (ServiceConfigCRMViewModel)ServiceConfigFactory.Create(DataPlatform.CRM365);
+            var editedCrm = (ServiceConfigCRMViewModel)ServiceConfigFactory.Create(DataPlatform.CRM365);
+            editedCrm.OrganisationUri = "http://localhost:5555/org/XRMServices/2011/Organization.svc";
+            editedCrm.DiscoveryUri = "http://localhost:5555/XRMServices/2011/Discovery.svc";
+            var odata = (ServiceConfigODataViewModel)ServiceConfigFactory.Create(DataPlatform.OData);
+            var editedOData = (ServiceConfigODataViewModel)ServiceConfigFactory.Create(DataPlatform.OData);
+            editedOData.Url = "http://localhost:5078/data/";
+            var changed = new System.Collections.Generic.List<string>();
+            crm.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            odata.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            crm.AssignFrom(editedCrm);
+            odata.AssignFrom(editedOData);
+
+            Assert.Contains("OrganisationUri", changed);
+            Assert.Contains("DiscoveryUri", changed);
+            Assert.Contains("Url", changed);
+        }
+
         private void Register(Service service)
         {
             var server = new Server { ServerName = "archive-host", Services = new System.Collections.Generic.List<Service> { service } };

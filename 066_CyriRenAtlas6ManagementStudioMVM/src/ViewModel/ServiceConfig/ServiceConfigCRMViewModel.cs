@@ -48,11 +48,10 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig
         public string OrganisationUri
         {
             get { return ServiceConfig.OrganisationUri; }
-            // Unlike the other settings, this raises no change notification, so bound views do not
-            // refresh after code assigns it.
             set
             {
                 ServiceConfig.OrganisationUri = value;
+                RaisePropertyChanged(() => OrganisationUri);
             }
         }
 
@@ -62,6 +61,7 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig
             set
             {
                 ServiceConfig.DiscoveryUri = value;
+                RaisePropertyChanged(() => DiscoveryUri);
             }
         }
     }

@@ -40,32 +40,28 @@ namespace CyriRen.Atlas6.ManagementStudio.MVM.ViewModel.ServiceConfig
 			Resource = assignFrom.Resource;
 		}
 
-		/// <summary>
-		/// These setters raise no change notification, so bound views do not refresh on code-side
-		/// changes.
-		/// </summary>
 		public string Url
 		{
 			get { return ServiceConfig.Url; }
-			set { this.ServiceConfig.Url = value; }
+			set { this.ServiceConfig.Url = value; RaisePropertyChanged(() => Url); }
 		}
 
 		public string ClientId
 		{
 			get { return ServiceConfig.ClientId; }
-			set { this.ServiceConfig.ClientId = value; }
+			set { this.ServiceConfig.ClientId = value; RaisePropertyChanged(() => ClientId); }
 		}
 
 		public string Authority
 		{
 			get { return ServiceConfig.Authority; }
-			set { this.ServiceConfig.Authority = value; }
+			set { this.ServiceConfig.Authority = value; RaisePropertyChanged(() => Authority); }
 		}
 
 		public string Resource
 		{
 			get { return ServiceConfig.Resource; }
-			set { this.ServiceConfig.Resource = value; }
+			set { this.ServiceConfig.Resource = value; RaisePropertyChanged(() => Resource); }
 		}
 	}
 }
