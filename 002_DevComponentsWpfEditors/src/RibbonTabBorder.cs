@@ -228,12 +228,36 @@ namespace  DevComponents.WpfEditors
                                                                     SweepDirection.Counterclockwise, true)
                                                               }, false ) );
 
+                // The inner outline traces the same path one pixel further inside, so the two
+                // strokes lie side by side.
+                _BorderInnerGeometry = new PathGeometry();
+                _BorderInnerGeometry.Figures.Add( new PathFigure( new Point( 1, shapeSize.Height ),
+                                                            new PathSegment[]
+                                                              {
+                                                                new ArcSegment(new Point(cornerSize + 1, shapeSize.Height - cornerSize),
+                                                                    new Size( cornerSize, cornerSize), 0, false,
+                                                                    SweepDirection.Counterclockwise, true),
+                                                                new LineSegment( new Point( cornerSize + 1, cornerSize + 1 ), true ),
+                                                                new ArcSegment(new Point(cornerSize * 2 + 1, 1),
+                                                                    new Size( cornerSize, cornerSize), 0, false,
+                                                                    SweepDirection.Clockwise, true),
+                                                                new LineSegment( new Point( shapeSize.Width - ( cornerSize * 2 ) - 1, 1 ), true ),
+                                                                new ArcSegment(new Point(shapeSize.Width - cornerSize - 1, cornerSize + 1),
+                                                                    new Size( cornerSize, cornerSize), 0, false,
+                                                                    SweepDirection.Clockwise, true),
+                                                                new LineSegment( new Point( shapeSize.Width - cornerSize - 1, shapeSize.Height - cornerSize ), true ),
+                                                                new ArcSegment(new Point(shapeSize.Width - 1, shapeSize.Height),
+                                                                    new Size( cornerSize, cornerSize), 0, false,
+                                                                    SweepDirection.Counterclockwise, true)
+                                                              }, false ) );
+
                 if( tabStripPlacement == Dock.Bottom )
                     _BorderGeometry.Transform = new MatrixTransform( 1, 0, 0, -1, 0, arrangeSize.Height );
                 else if( tabStripPlacement == Dock.Left )
                     _BorderGeometry.Transform = new MatrixTransform( 0, -1, 1, 0, 0, arrangeSize.Height );
                 else if( tabStripPlacement == Dock.Right )
                     _BorderGeometry.Transform = new MatrixTransform( 0, 1, -1, 0, arrangeSize.Width, 0 );
+                _BorderInnerGeometry.Transform = _BorderGeometry.Transform;
 
             return( arrangeSize );
         }
