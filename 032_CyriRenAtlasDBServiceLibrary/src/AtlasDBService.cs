@@ -59,6 +59,8 @@ namespace CyriRen.Atlas.DBServiceLibrary
         private readonly Dictionary<string, int> _enumNameToId = new Dictionary<string, int>();
         private readonly Dictionary<int, Aot> _inheritedTypes = new Dictionary<int, Aot>();
         private readonly Dictionary<string, int> _inheritedTypeNameToId = new Dictionary<string, int>();
+        // Guards the table and label caches, which concurrent requests read and fill.
+        private readonly object _cacheLock = new object();
 
         #region Constructors
 
@@ -237,13 +239,16 @@ namespace CyriRen.Atlas.DBServiceLibrary
         private Aot AotTable(string tableName, bool refresh)
         {
             Aot aot = null;
-            if (_tables.ContainsKey(tableName) && !refresh)
+            lock (_cacheLock)
             {
-                aot = _tables[tableName];
-            }
-            else if (_tableNameToEntityName.ContainsKey(tableName))
-            {
-                aot = AotTable(tableName);
+                if (_tables.ContainsKey(tableName) && !refresh)
+                {
+                    aot = _tables[tableName];
+                }
+                else if (_tableNameToEntityName.ContainsKey(tableName))
+                {
+                    aot = AotTable(tableName);
+                }
             }
 
             return aot;
@@ -404,7 +409,10 @@ namespace CyriRen.Atlas.DBServiceLibrary
             axGroup.Fields = new Dictionary<string, AxField>(allAxFields);
             aotTable.Groups.Add("AutoReport", axGroup);
             
-            _tables[tableName] = aotTable;
+            lock (_cacheLock)
+            {
+                _tables[tableName] = aotTable;
+            }
 
             return aotTable;
         }
@@ -504,14 +512,17 @@ namespace CyriRen.Atlas.DBServiceLibrary
         {
             Dictionary<string, string> labelsDictionary;
             string label = labelIdentifier;
-            if (_languageCodeToLabels.ContainsKey(language))
+            lock (_cacheLock)
             {
-                labelsDictionary = _languageCodeToLabels[language];
-            }
-            else
-            {
-                labelsDictionary = new Dictionary<string, string>();
-                _languageCodeToLabels.Add(language, labelsDictionary);
+                if (_languageCodeToLabels.ContainsKey(language))
+                {
+                    labelsDictionary = _languageCodeToLabels[language];
+                }
+                else
+                {
+                    labelsDictionary = new Dictionary<string, string>();
+                    _languageCodeToLabels.Add(language, labelsDictionary);
+                }
             }
 
             if (labelsDictionary.ContainsKey(labelIdentifier))
