@@ -29,7 +29,7 @@ namespace CyriRen.Atlas.DBDesigner.MVM
         /// Converts the specified LLBL Gen project fiel to a list of <see cref="EntityDefinition">EntityDefinition</see>.
         /// </summary>
         /// <param name="filename">LLBL Gen project filename.</param>
-        /// <returns>A list of <see cref="EntityDefinition">EntityDefinition</see></returns>
+        /// <returns>A list of <see cref="EntityDefinition">EntityDefinition</see>, or null if the file cannot be read.</returns>
         public static IList<EntityDefinition> GetEntityDefinitions(string filename)
         {
             IList<EntityDefinition> entityDefList = new List<EntityDefinition>();
@@ -43,7 +43,7 @@ namespace CyriRen.Atlas.DBDesigner.MVM
                 }
 
                 // The file counts as an LLBL Gen project only if its root is Project and carries
-                // TargetFrameworkName; anything else throws and yields an empty list.
+                // TargetFrameworkName; anything else throws and yields no list.
                 if (xmlDoc.Root != null && xmlDoc.Root.Name.LocalName.Equals(Constants.LlblGenConstants.Project) && 
                     xmlDoc.Root.HasAttributes && xmlDoc.Root.Attribute(Constants.LlblGenConstants.TargetFrameworkName) != null)
                 {
@@ -51,7 +51,7 @@ namespace CyriRen.Atlas.DBDesigner.MVM
                     {
                         var fieldList = new List<Field>();
                         // First throws if an entity has no Fields element; the catch below then
-                        // returns only the entities read so far.
+                        // returns no list rather than the entities read so far.
                         foreach (
                             var fieldNode in entityNode.Descendants(Constants.LlblGenConstants.Fields).First().Descendants(Constants.LlblGenConstants.Field)
                                 )
@@ -108,8 +108,9 @@ namespace CyriRen.Atlas.DBDesigner.MVM
             catch (Exception ex)
             {
                
-                // Errors are reported through the messenger instead of thrown, so callers always
-                // get a list, possibly partial or empty.
+                // Errors are reported through the messenger instead of thrown, and null is returned
+                // so that a partly read or missing file is not taken for a project with fewer entities.
+                entityDefList = null;
                 Messenger.Default.Send(ex, Constants.MessageToken.Exception);       
             }
             return entityDefList;

@@ -76,6 +76,22 @@ namespace AtlasDB.Tests
         }
 
         [Fact]
+        public void SavedProjectDoesNotOpenWhenItsLlblGenProjectIsMissing()
+        {
+            DataAccess.SaveProjectProperties(new ProjectProperties
+            {
+                AtlasProjectFileName = _atlasProjectFile,
+                LlblGenProjectFileName = Path.Combine(SampleFolder, "Missing.llblgenproj"),
+                EntityDefinitionList = DataAccess.GetEntityDefinitions(Path.Combine(SampleFolder, "AtlasDB.llblgenproj")),
+                EnumDefinitionList = new List<EnumDefinition>(),
+                InheritedTypeList = new List<InheritedType>()
+            });
+
+            // Opened with no entities, the saved definitions would be lost on the next save.
+            Assert.Null(DataAccess.LoadProjectProperties(_atlasProjectFile));
+        }
+
+        [Fact]
         public void LabelsAreReadFromTheLabelFile()
         {
             IList<Label> labels = DataAccess.LoadLabels(Path.Combine(SampleFolder, "Labels", "axAT4de.ald"));
