@@ -1093,7 +1093,10 @@ namespace CyriRen.Atlas40.UserControlsWPF
 
                 ValidateQuery(query);
 
-                lstDataConnection.Text = dc.ConnectionName;
+                if (dc != null)
+                {
+                    lstDataConnection.Text = dc.ConnectionName;
+                }
 
                 AtlasQueryHelper.ResolveQueryLabels(_query, _host.Client);
 
@@ -4136,7 +4139,7 @@ namespace CyriRen.Atlas40.UserControlsWPF
                                     queryNode = dsTvi;
                                 }
                             }
-                            else
+                            else if (dsTvi.IsEqual(queryDataSource))
                             {
                                 queryNode = dsTvi;
                             }

@@ -1303,13 +1303,13 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                             valueString = "is null";
                         else
                         {
-                            valueString = string.Format("= #{0:MM/dd/yyyy}#", fieldValue); 
+                            valueString = string.Format(System.Globalization.CultureInfo.InvariantCulture, "= #{0:MM/dd/yyyy HH:mm:ss.fffffff}#", fieldValue); 
                         }
                         break;
                     case "System.Double":
                     case "System.Int32":
                     case "System.Int64":
-                        valueString = string.Format("= {0}", fieldValue);
+                        valueString = string.Format(System.Globalization.CultureInfo.InvariantCulture, "= {0}", fieldValue);
                         break;
                     default : // "System.DBNull"
                         // Any other type, including DBNull, filters for null.
@@ -2206,7 +2206,8 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                     outputObjects.Add(new OutputObject(OutputObject.OutputObjectType.BlankLine, 0));
                 }
 
-                if (_pageBreaks.Count < pageBreak && _pageBreaks[pageBreak] > lineno)
+                // A page break is recorded at the row it comes before, so it follows the line above.
+                while (pageBreak < _pageBreaks.Count && _pageBreaks[pageBreak] <= lineno + 1)
                 {
                     outputObjects.Add(new OutputObject(OutputObject.OutputObjectType.PageBreak, pageBreak++));
                 }
