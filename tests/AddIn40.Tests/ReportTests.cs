@@ -195,6 +195,60 @@ namespace AddIn40.Tests
         }
 
         [Fact]
+        public void ACrossTabReportGroupedOverASourceWithABlankAmountSumsTheOtherAmounts()
+        {
+            Query query = CrossTab();
+            Add(query, query.DataSources[0], "Voucher", "String", Aggregation.None);
+            query.Columns[0].Group = true;
+            query.Columns[0].HeaderColumns = new List<Column> { new Column(query.Columns[0].Fields[0], 0) };
+            query.Columns[0].FooterColumns = query.Columns.Skip(1).Select(column => new Column(column.Fields[0], column.Order - 1)).ToList();
+            // A source with nulls (SQL, OData) gives a blank amount, which the report's table holds as DBNull.
+            var result = new QueryResultImpl(query, new[] { "1001", "1002", "1002" }.Zip(new object[] { 845.25, null, 310.4 },
+                (account, amount) => new Dictionary<string, object>
+                {
+                    { query.Columns[0].FieldKey, "USD" }, { query.Columns[1].FieldKey, account },
+                    { query.Columns[2].FieldKey, amount }, { query.Columns[3].FieldKey, "V" + amount }
+                }));
+
+            var reportData = new ReportData(query, result, HostAppType.Excel, new PeriodResult(),
+                CultureInfo.InvariantCulture.DateTimeFormat.ShortDatePattern);
+            reportData.PopulateReportData();
+
+            Assert.Equal(new object[]
+                {
+                    "'V845.25", 845.25, 0.0, "=RC[-2]+RC[-1]",
+                    "'V", 0.0, 0.0, "=RC[-2]+RC[-1]",
+                    "'V310.4", 0.0, 310.4, "=RC[-2]+RC[-1]"
+                },
+                reportData.Data.Cast<object>().Skip(8).Take(12).ToArray());
+        }
+
+        [Fact]
+        public void AListReportGroupedOverASourceWithABlankAmountTotalsTheOtherAmounts()
+        {
+            var query = new QueryImpl { QueryType = QueryType.Report, DataConnection = new DataConnection { Name = "AX" } };
+            var trans = new DataSource(DataSourceType.Table, "CustTrans");
+            query.AddDataSource(trans);
+            Add(query, trans, "CurrencyCode", "String", Aggregation.None);
+            Add(query, trans, "AmountMST", "Real", Aggregation.Sum);
+            query.Columns[0].Group = true;
+            query.Columns[0].HeaderColumns = new List<Column> { new Column(query.Columns[0].Fields[0], 0) };
+            query.Columns[0].FooterColumns = new List<Column> { new Column(query.Columns[1].Fields[0], 0) };
+            var result = new QueryResultImpl(query, new object[] { 845.25, null, 310.4 }.Select(amount =>
+                new Dictionary<string, object> { { query.Columns[0].FieldKey, "USD" }, { query.Columns[1].FieldKey, amount } }));
+
+            var reportData = new ReportData(query, result, HostAppType.Excel, new PeriodResult(),
+                CultureInfo.InvariantCulture.DateTimeFormat.ShortDatePattern);
+            reportData.PopulateReportData();
+
+            Assert.Equal(new object[]
+                {
+                    "=\"USD\"", "AmountMST", 845.25, DBNull.Value, 310.4, "", "[AtlasFormula]Sum(AtlasReport_(n)_Table_1[[#Totals],[AmountMST]])"
+                },
+                reportData.Data.Cast<object>().ToArray());
+        }
+
+        [Fact]
         public void AMonthGroupShowingMissingMonthsWithABlankDateFillsOnlyTheMonthsBetweenItsDates()
         {
             var trans = new DataSource(DataSourceType.Table, "CustTrans");

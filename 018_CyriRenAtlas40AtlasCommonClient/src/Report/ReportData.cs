@@ -1729,7 +1729,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                     List<double> values = new List<double>();
                     for (int i = 0; i < groupView.Count; i++)
                     {
-                        if (groupView[i][column.FieldKey] != null)
+                        if (groupView[i][column.FieldKey] != null && groupView[i][column.FieldKey] != DBNull.Value)
                         {
                             values.Add(Convert.ToDouble(groupView[i][column.FieldKey]));
                         }
@@ -1846,7 +1846,8 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                                     {
                                         for (int i = 0; i < itemRecords.Count; i++)
                                         {
-                                            values.Add(Convert.ToDouble(itemRecords[i][outputColumn.FieldKey]));
+                                            if (itemRecords[i][outputColumn.FieldKey] != DBNull.Value)
+                                                values.Add(Convert.ToDouble(itemRecords[i][outputColumn.FieldKey]));
                                         }
                                     }
                                 }
@@ -1881,7 +1882,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                                     for (int i = 0; i < itemRecords.Count; i++)
                                     {
                                         // null value is null, empty is empty string
-                                        if (itemRecords[i][ReportQuery.Columns[_iGroupByLabelKey].FieldKey] == null)
+                                        if (itemRecords[i][ReportQuery.Columns[_iGroupByLabelKey].FieldKey] == null && itemRecords[i][outputColumn.FieldKey] != DBNull.Value)
                                         {
                                             values.Add(Convert.ToDouble(itemRecords[i][outputColumn.FieldKey]));
                                         }
@@ -1893,7 +1894,7 @@ namespace CyriRen.Atlas40.AtlasCommonClient.Report
                                     {
                                         int d =
                                             ((IComparable)itemRecords[i][ReportQuery.Columns[_iGroupByLabelKey].FieldKey]).CompareTo(outputColumn.CrossTabValue);
-                                        if (d.Equals(0))
+                                        if (d.Equals(0) && itemRecords[i][outputColumn.FieldKey] != DBNull.Value)
                                         {
                                             values.Add(Convert.ToDouble(itemRecords[i][outputColumn.FieldKey]));
                                         }
