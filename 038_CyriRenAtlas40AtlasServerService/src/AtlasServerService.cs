@@ -628,13 +628,24 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
 
         public override void Logoff(Guid sessionId)
         {
-            lock (SessionsLock)
+            try
             {
-                GetAxaptaSession(sessionId).Logoff();
-                GetAxaptaSession(sessionId).Dispose();
+                lock (SessionsLock)
+                {
+                    try
+                    {
+                        GetAxaptaSession(sessionId).Logoff();
+                    }
+                    finally
+                    {
+                        GetAxaptaSession(sessionId).Dispose();
+                    }
+                }
             }
-
-            base.Logoff(sessionId);
+            finally
+            {
+                base.Logoff(sessionId);
+            }
         }
 
         public override void SaveServerCache()
@@ -645,9 +656,16 @@ namespace CyriRen.Atlas40.AtlasServerServiceLibrary
             {
                 foreach (ServerSession serverSession in Sessions.Values)
                 {
-                    clientIdList.Add(serverSession.ClientSessionId);
-                    GetAxaptaSession(serverSession.Id).Logoff();
-                    GetAxaptaSession(serverSession.Id).Dispose();
+                    try
+                    {
+                        clientIdList.Add(serverSession.ClientSessionId);
+                        GetAxaptaSession(serverSession.Id).Logoff();
+                        GetAxaptaSession(serverSession.Id).Dispose();
+                    }
+                    catch (Exception ex)
+                    {
+                        AtlasEventLog.Write(ex);
+                    }
                 }
             }
 

@@ -624,15 +624,27 @@ namespace CyriRen.Atlas6.ServerServiceLibrary.AX
         /// </summary>
         public override void Logoff(Guid sessionId, bool updateManagementService)
         {
-            lock (SessionsLock)
+            try
             {
-                // This runs under SessionsLock so the session cannot be removed during logoff. The
-                // AX object is logged off before it is disposed, and the base class then drops the
-                // session.
-                GetAxaptaSession(sessionId).Logoff();
-                GetAxaptaSession(sessionId).Dispose();
+                lock (SessionsLock)
+                {
+                    // This runs under SessionsLock so the session cannot be removed during logoff. The
+                    // AX object is logged off before it is disposed, and the base class then drops the
+                    // session, also when the AX logoff throws.
+                    try
+                    {
+                        GetAxaptaSession(sessionId).Logoff();
+                    }
+                    finally
+                    {
+                        GetAxaptaSession(sessionId).Dispose();
+                    }
+                }
             }
-            base.Logoff(sessionId, updateManagementService);
+            finally
+            {
+                base.Logoff(sessionId, updateManagementService);
+            }
         }
 
         #endregion
